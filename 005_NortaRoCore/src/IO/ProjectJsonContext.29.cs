@@ -1,0 +1,23 @@
+using System.Text.Json.Serialization;
+using System.Collections.Generic;
+using NortaRo.Core.Model;
+using NortaRo.Core.Theming;
+
+namespace NortaRo.Core.IO;
+
+[JsonSourceGenerationOptions(PropertyNamingPolicy = JsonKnownNamingPolicy.CamelCase, WriteIndented = true, UseStringEnumConverter = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, ReadCommentHandling = System.Text.Json.JsonCommentHandling.Skip, AllowTrailingCommas = true, NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals)]
+[JsonSerializable(typeof(Project))]
+[JsonSerializable(typeof(SlideObject))]
+[JsonSerializable(typeof(Slide))]
+[JsonSerializable(typeof(Layer))]
+[JsonSerializable(typeof(Scene))]
+[JsonSerializable(typeof(Trigger))]
+[JsonSerializable(typeof(List<SlideObject>))]
+[JsonSerializable(typeof(List<Trigger>))]
+[JsonSerializable(typeof(PropOverrides))]
+[JsonSerializable(typeof(CourseTheme))]
+[JsonSerializable(typeof(SlideMaster))]
+[JsonSerializable(typeof(SlideLayout))]
+[JsonSerializable(typeof(Theme))]
+[JsonSerializable(typeof(QuestionBank))]
+public sealed partial class ProjectJsonContext : JsonSerializerContext { }

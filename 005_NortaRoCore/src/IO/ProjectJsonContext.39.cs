@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using System.Text.Json.Serialization.Metadata;
+using NortaRo.Core.Model;
+using NortaRo.Core.Theming;
+namespace NortaRo.Core.IO; [JsonSerializable(typeof(Project))] [
+              JsonSerializable(typeof(SlideObject))] [JsonSerializable(typeof(Slide))] [
+              JsonSerializable(typeof(Layer))] [JsonSerializable(typeof(Scene))] [
+              JsonSerializable(typeof(Trigger))] [JsonSerializable(typeof(
+              List<SlideObject>))] [JsonSerializable(typeof(List<Trigger>))] [
+              JsonSerializable(typeof(PropOverrides))] [JsonSerializable(typeof(
+              CourseTheme))] [JsonSerializable(typeof(SlideMaster))] [JsonSerializable(typeof(
+              SlideLayout))] [JsonSerializable(typeof(Theme))] [JsonSerializable(typeof(
+              QuestionBank))] [JsonSourceGenerationOptions(PropertyNamingPolicy =
+              JsonKnownNamingPolicy.CamelCase, DefaultIgnoreCondition =
+              JsonIgnoreCondition.WhenWritingNull, UseStringEnumConverter = true, WriteIndented
+              = true, AllowTrailingCommas = true, ReadCommentHandling =
+              JsonCommentHandling.Skip, NumberHandling = JsonNumberHandling.
+              AllowNamedFloatingPointLiterals)] public sealed partial class 
+              ProjectJsonContext:System.Text.
+              Json.Serialization.
+              JsonSerializerContext, System.Text.Json.Serialization.Metadata.
+              IJsonTypeInfoResolver{}

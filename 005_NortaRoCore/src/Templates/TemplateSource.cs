@@ -1,0 +1,1 @@
+namespace NortaRo.Core.Templates { public enum TemplateSource { BuiltIn, Personal, Imported } }
