@@ -6,10 +6,7 @@ using Fluent;
 using NortaRo.App.Services;
 using NortaRo.App.ViewModels;
 using NortaRo.App.ViewModels.Properties;
-using NortaRo.Core.ChangeTracking;
 using NortaRo.Core.Model;
-using NortaRo.Core.Motion;
-using NortaRo.Wpf.Animation;
 using NortaRo.Wpf.Editing;
 
 namespace NortaRo.App;

@@ -35,7 +35,7 @@ public static class CssGenerator
         // A null theme tail concatenates as an empty string, so leaving out the base rules adds
         // nothing after the container blocks.
         return Generate(
-            project.AllSlidesAndBankSlides().Where(s => s.Mode == SlideLayoutMode.SlideDivLayout),
+            project.AllSlidesAndBankSlides().Where(s => s.Mode == SlideLayoutMode.Responsive),
             project.Responsive, project.Theme, options, themeCss)
             + themeTail;
     }
@@ -254,9 +254,9 @@ public static class CssGenerator
 
         var isContainer = node is ContainerObject;
         var grid = isContainer &&
-            p.Mode == ContainerMode.FlexLayout && p.WrapMode == WrapMode.AutoGrid && p.Direction == LayoutDirection.RowFlow;
+            p.Mode == ContainerMode.Flow && p.WrapMode == WrapMode.Balanced && p.Direction == LayoutDirection.Row;
         d["display"] = grid ? "grid"
-            : isContainer && p.Mode == ContainerMode.FlexLayout ? "flex"
+            : isContainer && p.Mode == ContainerMode.Flow ? "flex"
             : "block";
 
         // The parent's own resolution decides how this item is laid out.
@@ -268,15 +268,15 @@ public static class CssGenerator
         else
         {
             parentP = PropertyCascade.Resolve(parent, bp, null);
-            if (parentP.Mode == ContainerMode.StaticPositioning) StaticItem(d, node, p);
-            else if (parentP.Direction == LayoutDirection.RowFlow) RowItem(d, node, p, parentP);
+            if (parentP.Mode == ContainerMode.Static) StaticItem(d, node, p);
+            else if (parentP.Direction == LayoutDirection.Row) RowItem(d, node, p, parentP);
             else ColumnItem(d, node, p, parentP);
         }
 
         MinMax(d, p);
         // Only under a squeezing row parent.
-        if (parentP is not null && parentP.Mode == ContainerMode.FlexLayout &&
-            parentP.Direction == LayoutDirection.RowFlow && parentP.WrapMode == WrapMode.Squeeze)
+        if (parentP is not null && parentP.Mode == ContainerMode.Flow &&
+            parentP.Direction == LayoutDirection.Row && parentP.WrapMode == WrapMode.Squeeze)
             SqueezeItem(d, node, p);
 
         // A root never gets a margin, so it stays flush with the slide at width 100%.
@@ -284,7 +284,7 @@ public static class CssGenerator
 
         // The order is written only where the parent's reading order diverges from its
         // document order.
-        if (parent is not null && parentP?.Mode == ContainerMode.FlexLayout &&
+        if (parent is not null && parentP?.Mode == ContainerMode.Flow &&
             ReadingOrder.Diverges(parent, bp)) d["order"] = (ReadingOrder.Sorted(parent, bp).ToList().IndexOf(node) + 1)
                 .ToString(CultureInfo.InvariantCulture);
 
@@ -307,7 +307,7 @@ public static class CssGenerator
             // An adaptive box reads its own width by declaring itself a size container; its
             // version rules live in the @container blocks.
             if (((ContainerObject)node).Adaptive) d["container"] = ContainerName(node.Id) + " / inline-size";
-            if (p.Mode == ContainerMode.FlexLayout)
+            if (p.Mode == ContainerMode.Flow)
             {
                 if (grid)
                 {
@@ -323,7 +323,7 @@ public static class CssGenerator
                 }
                 else
                 {
-                    d["flex-direction"] = p.Direction == LayoutDirection.RowFlow ? "row" : "column";
+                    d["flex-direction"] = p.Direction == LayoutDirection.Row ? "row" : "column";
                     d["flex-wrap"] = LayoutRules.Wraps(p) ? "wrap" : "nowrap";
                 }
                 // align-content is set to flex-start for both grid and flex containers, so wrapped
@@ -353,7 +353,7 @@ public static class CssGenerator
         if (p.Fill is { } fill)
         {
             GradientPaint paint = default;
-            if (GradientPaint.TryParse(fill, ref paint)) d["background-image"] = paint.ToCss(Color);
+            if (GradientPaint.TryParse(fill, out paint)) d["background-image"] = paint.ToCss(Color);
             else d["background-color"] = Color(fill);
         }
         var allBorders = LayoutRules.Border(p);
@@ -379,7 +379,7 @@ public static class CssGenerator
         if (transforms.Length > 0) d["transform"] = transforms;
         // Dash styles map to the nearest CSS border styles.
         if (node.StrokeDash != StrokeDash.Solid && allBorders > 0)
-            d["border-style"] = node.StrokeDash == StrokeDash.Screen ? "dotted" : "dashed";
+            d["border-style"] = node.StrokeDash == StrokeDash.Dot ? "dotted" : "dashed";
         if (p.FontScale != 1) d["--cf-font-scale"] = Num(p.FontScale);
         if (FluidType.IsFluid(p)) d["--cf-fs"] = FluidFontSize(node, p, ctx);
         // Pictures and videos share the same fit and focus custom properties.
@@ -442,7 +442,7 @@ public static class CssGenerator
         {
             case SizeMode.Fixed: d["height"] = Px(p.Height); break;
             case SizeMode.Fill: d["height"] = "100%"; break;
-            case SizeMode.FractionalPercent: d["height"] = Pct(p.Height); break;
+            case SizeMode.Percent: d["height"] = Pct(p.Height); break;
             default:
                 if (p.AspectRatio > 0) d["aspect-ratio"] = Num(p.AspectRatio);
                 d["height"] = "auto";
@@ -454,7 +454,7 @@ public static class CssGenerator
     /// height, otherwise a viewport-height cap with the overflow scrolling.</summary>
     private static void RootHeight(Dictionary<string, string> d, ResolvedProps p, SlideHeightMode mode)
     {
-        if (mode == SlideHeightMode.Film)
+        if (mode == SlideHeightMode.Content)
         {
             // --cf-vh is used when it is set; otherwise the value falls back to 100dvh.
             d["min-height"] = p.MinHeight > 0 ? $"max({Px(p.MinHeight)}, {"var(--cf-vh, 100dvh)"})" : "var(--cf-vh, 100dvh)";
@@ -474,7 +474,7 @@ public static class CssGenerator
         d["flex-basis"] = p.WidthMode switch
         {
             SizeMode.Fixed => Px(p.Width),
-            SizeMode.FractionalPercent => Pct(p.Width),
+            SizeMode.Percent => Pct(p.Width),
             SizeMode.Fill => "0px",
             _ => node is ContainerObject ? "auto" : Px(p.Width),
         };
@@ -489,7 +489,7 @@ public static class CssGenerator
             // the author asks.
             d["align-self"] = AlignSelfCss(LayoutRules.CrossAlign(p, parent));
             d["height"] = CrossOrNaturalHeight(node, p);
-            if (p.HeightMode == SizeMode.Automatic && p.AspectRatio > 0) d["aspect-ratio"] = Num(p.AspectRatio);
+            if (p.HeightMode == SizeMode.Hug && p.AspectRatio > 0) d["aspect-ratio"] = Num(p.AspectRatio);
         }
     }
 
@@ -505,10 +505,10 @@ public static class CssGenerator
         double cap;
         switch (p.WidthMode)
         {
-            case SizeMode.Automatic when node is ContainerObject:
+            case SizeMode.Hug when node is ContainerObject:
                 // A nested container sizes to its content.
                 d["flex-grow"] = "1"; d["max-width"] = "max-content"; return;
-            case SizeMode.FractionalPercent:
+            case SizeMode.Percent:
                 // The percentage doubles as the grow weight. Example: 25 gives flex-grow 25 and
                 // max-width 25%.
                 d["flex-grow"] = Num(p.Width); d["max-width"] = Pct(p.Width); return;
@@ -528,12 +528,12 @@ public static class CssGenerator
         d["flex-basis"] = p.HeightMode switch
         {
             SizeMode.Fixed => Px(p.Height),
-            SizeMode.FractionalPercent => Pct(p.Height),
+            SizeMode.Percent => Pct(p.Height),
             _ => NaturalHeightCss(node, p),
         };
         // The aspect ratio applies only when the height is not given outright, which leaves the
         // ratio to fix the height from the width.
-        if (p.AspectRatio > 0 && p.HeightMode is SizeMode.Fill or SizeMode.Automatic) d["aspect-ratio"] = Num(p.AspectRatio);
+        if (p.AspectRatio > 0 && p.HeightMode is SizeMode.Fill or SizeMode.Hug) d["aspect-ratio"] = Num(p.AspectRatio);
         // Under a wrapping parent a Fill width takes the full line width instead of stretching.
         if (LayoutRules.Wraps(parent) && p.WidthMode == SizeMode.Fill)
         {
@@ -554,8 +554,8 @@ public static class CssGenerator
             // design pixels.
             d["width"] = p.WidthMode switch
             {
-                SizeMode.Automatic when node is ContainerObject => "fit-content",
-                SizeMode.FractionalPercent => Pct(p.Width),
+                SizeMode.Hug when node is ContainerObject => "fit-content",
+                SizeMode.Percent => Pct(p.Width),
                 _ => Px(p.Width),
             };
         }
@@ -570,19 +570,19 @@ public static class CssGenerator
         d["top"] = Pct(p.Y);
         d["width"] = p.WidthMode switch
         {
-            SizeMode.FractionalPercent => Pct(p.Width),
+            SizeMode.Percent => Pct(p.Width),
             SizeMode.Fill => "100%",
-            SizeMode.Automatic when node is ContainerObject => "max-content",
+            SizeMode.Hug when node is ContainerObject => "max-content",
             _ => Px(p.Width),
         };
         d["height"] = p.HeightMode switch
         {
             SizeMode.Fixed => Px(p.Height),
-            SizeMode.FractionalPercent => Pct(p.Height),
+            SizeMode.Percent => Pct(p.Height),
             SizeMode.Fill => "100%",
             _ => NaturalHeightCss(node, p),
         };
-        if (p.HeightMode == SizeMode.Automatic && p.AspectRatio > 0) d["aspect-ratio"] = Num(p.AspectRatio);
+        if (p.HeightMode == SizeMode.Hug && p.AspectRatio > 0) d["aspect-ratio"] = Num(p.AspectRatio);
     }
 
     /// <summary>
@@ -592,7 +592,7 @@ public static class CssGenerator
     private static string CrossOrNaturalHeight(SlideObject node, ResolvedProps p) => p.HeightMode switch
     {
         SizeMode.Fixed => Px(p.Height),
-        SizeMode.FractionalPercent => Pct(p.Height),
+        SizeMode.Percent => Pct(p.Height),
         _ => NaturalHeightCss(node, p),
     };
 

@@ -66,7 +66,7 @@ public static class LayoutEngine
             // View sets a minimum of one screen. Any other mode caps the height at one screen, and
             // also respects a smaller existing maximum. For example, with a MaxHeight of 0 and a
             // viewport of 800, the cap becomes 800.
-            rootProps = heightMode == SlideHeightMode.View
+            rootProps = heightMode == SlideHeightMode.Content
                 ? rootProps with { MinHeight = Math.Max(rootProps.MinHeight, viewportHeight) }
                 : rootProps with { MaxHeight = rootProps.MaxHeight > 0 ? Math.Min(rootProps.MaxHeight, viewportHeight) : viewportHeight };
         }
@@ -326,11 +326,11 @@ public static class LayoutEngine
         {
             double w;
             // A leaf with Auto width uses its declared Width as its intrinsic width.
-            if (p.WidthMode is SizeMode.Fixed || (node is not ContainerObject && p.WidthMode is SizeMode.Auto))
+            if (p.WidthMode is SizeMode.Fixed || (node is not ContainerObject && p.WidthMode is SizeMode.Hug))
             {
                 w = p.Width;
             }
-            else if (node is ContainerObject c && p.WidthMode is SizeMode.Auto)
+            else if (node is ContainerObject c && p.WidthMode is SizeMode.Hug)
             {
                 Insets pad = LayoutRules.ContentInset(p);
                 if (p.Mode == ContainerMode.Static)
@@ -389,7 +389,7 @@ public static class LayoutEngine
                 {
                     SizeMode.Percent => innerW * cp.Width / 100.0,
                     SizeMode.Fill => innerW,
-                    SizeMode.Auto when child is ContainerObject => IntrinsicWidth(child, cp),
+                    SizeMode.Hug when child is ContainerObject => IntrinsicWidth(child, cp),
                     _ => cp.Width
                 };
                 cw = LayoutRules.Clamp(cw, cp.MinWidth, cp.MaxWidth);
@@ -503,7 +503,7 @@ public static class LayoutEngine
             if (p.Direction == LayoutDirection.Row)
             {
                 RowBaseSizes(p, items, cw);
-                if (p.WrapMode == WrapMode.None)
+                if (p.WrapMode == WrapMode.NoWrap)
                 {
                     // A non-wrapping row overflows on width, allowing 0.5 px of tolerance. A
                     // wrapping row or a column can only overflow on height, and only when the
@@ -573,7 +573,7 @@ public static class LayoutEngine
         private double FlowRow(ResolvedProps p, List<Item> items, double cx, double cy, double cw, double? ch, bool record)
         {
             RowBaseSizes(p, items, cw);
-            if (p.WrapMode == WrapMode.Grid)
+            if (p.WrapMode == WrapMode.Balanced)
             {
                 return FlowGrid(p, items, cx, cy, cw, ch, record);
             }
@@ -656,7 +656,7 @@ public static class LayoutEngine
                 it.Stretch || it.CrossDefinite ? it.Cross : (double?)null, record: true);
         }
 
-        /// <summary>Grid wrap (<see cref="WrapMode.Grid"/>): items of a row flow into equal-width columns with a fixed per-item width, wrapping into uniform rows — gallery use.</summary>
+        /// <summary>Grid wrap (<see cref="WrapMode.Balanced"/>): items of a row flow into equal-width columns with a fixed per-item width, wrapping into uniform rows — gallery use.</summary>
         private double FlowGrid(ResolvedProps p, List<Item> items, double cx, double cy, double cw, double? ch, bool record)
         {
             int n = items.Count;
@@ -726,7 +726,7 @@ public static class LayoutEngine
                     {
                         SizeMode.Fixed => ip.Width,
                         SizeMode.Percent => cw * ip.Width / 100.0,
-                        SizeMode.Auto when it.Node is ContainerObject => Math.Min(IntrinsicWidth(it.Node, ip), boxW),
+                        SizeMode.Hug when it.Node is ContainerObject => Math.Min(IntrinsicWidth(it.Node, ip), boxW),
                         _ => ip.Width
                     };
                 it.Cross = LayoutRules.Clamp(it.Cross, ip.MinWidth, ip.MaxWidth);
@@ -791,7 +791,7 @@ public static class LayoutEngine
                     ic,
                     my + it.MarginMainStart,
                     it.Cross,
-                    (ip.HeightMode is SizeMode.Fixed || (ch is not null && (ip.HeightMode is not SizeMode.Auto || it.Grow > 0))) ? it.Main : null,
+                    (ip.HeightMode is SizeMode.Fixed || (ch is not null && (ip.HeightMode is not SizeMode.Hug || it.Grow > 0))) ? it.Main : null,
                     record: true);
                 my += it.OuterMain + p.Gap + extra;
             }
@@ -835,7 +835,7 @@ public static class LayoutEngine
                         ic,
                         my + it.MarginMainStart,
                         it.Cross,
-                        ip.HeightMode is not SizeMode.Auto || it.Grow > 0 ? it.Main : null,
+                        ip.HeightMode is not SizeMode.Hug || it.Grow > 0 ? it.Main : null,
                         record: true);
                     my += it.OuterMain + p.Gap + extra;
                 }

@@ -29,7 +29,7 @@ public static class LayoutLint
         // Only layout-mode slides are checked; issues from all of them share one list, and each
         // slide gets its own de-duplication set.
         var issues = new List<ValidationIssue>();
-        foreach (var slide in project.AllSlides().Where(s => s.Mode == SlideLayoutMode.Layout))
+        foreach (var slide in project.AllSlides().Where(s => s.Mode == SlideLayoutMode.Responsive))
             Check(project, slide, issues, measurer);
         return issues;
     }
@@ -41,7 +41,7 @@ public static class LayoutLint
     public static IReadOnlyList<ValidationIssue> Check(Project project, Slide slide, IContentMeasurer? measurer = null)
     {
         var issues = new List<ValidationIssue>();
-        if (slide.Mode == SlideLayoutMode.Layout)
+        if (slide.Mode == SlideLayoutMode.Responsive)
             Check(project, slide, issues, measurer);
         return issues;
     }
@@ -89,7 +89,7 @@ public static class LayoutLint
                             Add($"hid|{c.Id}|{bp}", $"'{c.Name}' has nothing visible at {bp}: every child is hidden.", c.Id);
 
                         // Only flex containers are checked for horizontal overflow.
-                        if (resolved.Mode == ContainerMode.Flex)
+                        if (resolved.Mode == ContainerMode.Flow)
                         {
                             var inset = LayoutRules.ContentInset(resolved);
                             // The 0.5 px slack keeps rounding from raising an overflow. For

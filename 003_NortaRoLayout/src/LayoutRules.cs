@@ -62,7 +62,7 @@ public static class LayoutRules
         // An aspect-ratio item (AspectRatio above 0) is never stretched by request, but a Fill
         // mode still stretches it.
         return crossMode is SizeMode.Fill
-            || (item.AlignSelf is AlignSelf.Stretch && crossMode is SizeMode.Content && item.AspectRatio <= 0);
+            || (item.AlignSelf is AlignSelf.Stretch && crossMode is SizeMode.Hug && item.AspectRatio <= 0);
     }
 
     /// <summary>Whether a container lets its items skip to the next line.</summary>
@@ -79,7 +79,7 @@ public static class LayoutRules
     public static double SqueezeWeight(SlideObject node, ResolvedProps item, double preferred, double min)
         => item.WidthMode switch
         {
-            SizeMode.Content => node is ContainerObject ? 1 : Math.Max(0, preferred - min),
+            SizeMode.Hug => node is ContainerObject ? 1 : Math.Max(0, preferred - min),
             SizeMode.Fixed => item.Width,
             _ => Math.Max(0, preferred - min),
         };

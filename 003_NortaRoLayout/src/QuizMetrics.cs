@@ -117,7 +117,7 @@ public static class QuizMetrics
     public static bool Supports(QuizQuestionObject q) =>
         QuestionTypes.UsesChoices(q.QuestionType)
         || AnswerObjects.IsNative(q)
-        || q.QuestionType is QuestionType.Matching or QuestionType.Drag or QuestionType.Hotspot;
+        || q.QuestionType is QuestionType.MatchingDragDrop or QuestionType.MatchingDropDown or QuestionType.Hotspot;
 
     /// <summary>Visual height of an answer group, mirroring the HTML layout.
     /// <paramref name="imageSize"/> supplies intrinsic pixel dimensions
@@ -143,8 +143,8 @@ public static class QuizMetrics
         h += q.QuestionType switch
         {
             _ when AnswerObjects.IsNative(q) => NativeAltHeight(q, inner, text, fontScale),
-            QuestionType.Matching => MatchingHeight(q, inner, f, text, drag: true),
-            QuestionType.Drag => MatchingHeight(q, inner, f, text, drag: false),
+            QuestionType.MatchingDragDrop => MatchingHeight(q, inner, f, text, drag: true),
+            QuestionType.MatchingDropDown => MatchingHeight(q, inner, f, text, drag: false),
             QuestionType.Hotspot => FreeformQuestion.IsObjectHotspot(q) ? 0 : HotspotHeight(q, inner, imageSize),
             _ when FreeformQuestion.IsFreeform(q) => 0,
             _ => ChoicesHeight(q, inner, f, text, columns),
@@ -159,10 +159,10 @@ public static class QuizMetrics
         if (q.Spec is not { } spec) return 0;
         (List<string> items, List<string> targets) = q.QuestionType switch
         {
-            QuestionType.Matching => (
+            QuestionType.MatchingDragDrop or QuestionType.MatchingDropDown => (
                 AnswerObjects.MatchOptions(spec).Select(o => o.Item2).ToList(),
                 spec.Pairs.Select(p => p.Prompt).ToList()),
-            QuestionType.DragAndDrop or QuestionType.DragAndDropExtended => (
+            QuestionType.SequenceDragDrop or QuestionType.SequenceDropDown => (
                 spec.Items.Select(i => i.Text).ToList(),
                 spec.Items.Select((_, i) => (i + 1).ToString(CultureInfo.InvariantCulture)).ToList()),
             _ => (new List<string>(), new List<string>()),

@@ -406,8 +406,8 @@ public static class ThemeCssGenerator
         {
             // Responsive: one theme-wide multiplier per breakpoint, then per-style overrides
             // — appended into the media-query half.
-            mq.Append("@media (max-width: ").Append(CssGenerator.Num(resp.DesktopMinWidth - 0.02)).Append("px) { :root { --cf-type-scale: ").Append(tokens.Multiplier("tablet").ToString("0.###", CultureInfo.InvariantCulture)).Append("; } }\n");
-            mq.Append("@media (max-width: ").Append(CssGenerator.Num(resp.TabletMinWidth - 0.02)).Append("px) { :root { --cf-type-scale: ").Append(tokens.Multiplier("mobile").ToString("0.###", CultureInfo.InvariantCulture)).Append("; } }\n");
+            mq.Append("@media (max-width: ").Append(CssGenerator.Num(resp.DesktopMinWidth - 0.02)).Append("px) { :root { --cf-type-scale: ").Append(tokens.ScaleByBreakpoint.GetValueOrDefault("tablet", 1.0).ToString("0.###", CultureInfo.InvariantCulture)).Append("; } }\n");
+            mq.Append("@media (max-width: ").Append(CssGenerator.Num(resp.TabletMinWidth - 0.02)).Append("px) { :root { --cf-type-scale: ").Append(tokens.ScaleByBreakpoint.GetValueOrDefault("mobile", 1.0).ToString("0.###", CultureInfo.InvariantCulture)).Append("; } }\n");
             foreach (var style in ts.Styles.Where(s => s.SizeByBreakpoint is not null))
             {
                 var cls = Slug(style.Id);

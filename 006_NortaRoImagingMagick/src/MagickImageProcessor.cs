@@ -3,6 +3,7 @@ using NortaRo.Core;
 using NortaRo.Core.Media.Imaging;
 using NortaRo.Imaging.Magick;
 using ImageMagick;
+using AlphaAction = ImageMagick.AlphaOption;
 
 namespace NortaRo.Imaging.Magick;
 
@@ -24,7 +25,7 @@ public sealed class MagickImageProcessor : IImageProcessor
     /// </summary>
     static readonly global::System.Collections.Generic.HashSet<ImageFormatKind> Readable = new()
     {
-        ImageFormatKind.Png, ImageFormatKind.Jpeg, ImageFormatKind.Gif, ImageFormatKind.Webp,
+        ImageFormatKind.Png, ImageFormatKind.Jpeg, ImageFormatKind.Gif, ImageFormatKind.WebP,
         ImageFormatKind.Avif, ImageFormatKind.Heic, ImageFormatKind.Bmp, ImageFormatKind.Tiff,
         ImageFormatKind.Tga, ImageFormatKind.Ico, ImageFormatKind.Psd, ImageFormatKind.Emf,
         ImageFormatKind.Wmf, ImageFormatKind.Raw,
@@ -88,7 +89,7 @@ public sealed class MagickImageProcessor : IImageProcessor
             CheckSize(first.Width, first.Height);
             var animated = kind == ImageFormatKind.Psd ? 1 : collection.Count;   // PSD layers count as one picture
             return new ImageInfo(kind, (int)first.Width, (int)first.Height, animated, first.HasAlpha,
-                first.Orientation, size);
+                (ImageOrientation)first.Orientation, size);
         }
         catch (MagickException ex) { throw Rejected(ex); }
     }
@@ -289,7 +290,7 @@ public sealed class MagickImageProcessor : IImageProcessor
         using (var through = image.GetPixels())
             pixels = through.ToByteArray(PixelMapping.RGBA) ?? throw new ImageRejectedException("The picture has no pixels.");
 
-        adjust.Apply(pixels, (int)width, (int)height, PixelOrder.TopToBottom);
+        adjust.Apply(pixels, (int)width, (int)height, PixelOrder.Rgba);
         // The import must use the same size, channel order and 8-bit storage as the export, or the
         // pixels are misplaced.
         image.ImportPixels(pixels, new PixelImportSettings(width, height, StorageType.Char, PixelMapping.RGBA));
@@ -323,7 +324,7 @@ public sealed class MagickImageProcessor : IImageProcessor
                     quality >= 90 ? "1x1" : "2x2");
                 image.Settings.Interlace = Interlace.Jpeg;
                 break;
-            case ImageEncodeFormat.Webp:
+            case ImageEncodeFormat.WebP:
                 image.Format = MagickFormat.WebP;
                 image.Quality = quality;
                 image.Settings.SetDefine(MagickFormat.WebP, "method", "5");
@@ -347,7 +348,7 @@ public sealed class MagickImageProcessor : IImageProcessor
     static MagickFormat WriteFormat(ImageEncodeFormat format) => format switch
     {
         ImageEncodeFormat.Jpeg => MagickFormat.Jpeg,
-        ImageEncodeFormat.Webp => MagickFormat.WebP,
+        ImageEncodeFormat.WebP => MagickFormat.WebP,
         ImageEncodeFormat.Avif => MagickFormat.Avif,
         _ => MagickFormat.Png,
     };

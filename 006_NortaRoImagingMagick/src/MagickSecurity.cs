@@ -138,7 +138,7 @@ public static class MagickSecurity
         ImageFormatKind.Png => MagickFormat.Png,
         ImageFormatKind.Jpeg => MagickFormat.Jpeg,
         ImageFormatKind.Gif => MagickFormat.Gif,
-        ImageFormatKind.Webp => MagickFormat.WebP,
+        ImageFormatKind.WebP => MagickFormat.WebP,
         ImageFormatKind.Avif => MagickFormat.Avif,
         ImageFormatKind.Heic => MagickFormat.Heic,
         ImageFormatKind.Bmp => MagickFormat.Bmp,

@@ -75,7 +75,7 @@ internal static class ContentJson
             // matches the rendered markup.
             var spoken = MathSpeech.Speak(parsed.Root);
             j["latex"] = eq.Latex;
-            j["mathml"] = MathMlWriter.Write(parsed.Root, eq.Display, pageTitle: null);
+            j["mathml"] = MathMlWriter.Write(parsed.Root, eq.Display, ariaLabel: null);
             // Speakable human description of the same tree.
             j["spoken"] = spoken;
             j["fontSize"] = InteractionJson.R(eq.FontSize);
@@ -98,7 +98,7 @@ internal static class ContentJson
         {
             if (o is not DiagramObject d) return;
             var layout = DiagramLayouts.Compute(d.Type, d.Outline, d.Width, d.FontSize,
-                wrapLines: false, rounded: d.Rounded);
+                compact: false, rounded: d.Rounded);
             var diagram = new JsonObject
             {
                 ["type"] = InteractionJson.Camel(d.Type),

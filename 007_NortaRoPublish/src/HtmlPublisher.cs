@@ -82,7 +82,7 @@ public sealed class HtmlPublisher : IPublisher
         Report(0.02, "Validating project");
         foreach (var issue in ProjectValidator.Validate(project))
         {
-            if (issue.Severity != Core.Validation.IssueSeverity.Information)
+            if (issue.Severity != Core.Validation.IssueSeverity.Info)
             {
                 warnings.Add($"{issue.Severity}: {issue.Message}");
             }
@@ -361,7 +361,7 @@ public sealed class HtmlPublisher : IPublisher
                     i.States.Any(st => st.ImageAssetId != null && usedIds.Contains(st.ImageAssetId)));
             var imageOptions = options.Images!;
             bool writable = !options.IsPreview && imageOptions.IsActive &&
-                (imageOptions.Quality != default || imageOptions.ResizeToDisplaySize || imageOptions.Format != ImageFormat.Original);
+                (imageOptions.Quality != default || imageOptions.ResizeToDisplaySize || imageOptions.Format != ImageOutputFormat.Original);
             var scratch = Path.Combine(imageOptions.CacheDirectory ?? Path.Combine(Path.GetTempPath(), "NortaRo", "publish-images"), "effects");
             pictureEffects = PictureEffectBaking.BakeAsync(project, effected, store, processor, scratch, writable, imageOptions.ParallelJobs, ct)
                 .GetAwaiter().GetResult();

@@ -22,10 +22,10 @@ public sealed record PublishMediaOptions
     public int ParallelJobs { get; init; } = DefaultParallelJobs;
 
     /// <summary>
-    /// Compression is on only with a quality other than None and both a probe and a transcoder
+    /// Compression is on only with a quality other than Original and both a probe and a transcoder
     /// supplied; missing either leaves media untouched.
     /// </summary>
-    public bool IsActive => Quality != MediaQuality.None && Probe is not null && Transcoder is not null;
+    public bool IsActive => Quality != MediaQuality.Original && Probe is not null && Transcoder is not null;
 }
 
 /// <summary>

@@ -34,8 +34,8 @@ public static class ScormManifest
     public static XDocument Create(NortaRo.Core.Model.Project project, PublishOptions options, string title, IEnumerable<string> files, bool hasQuiz)
     {
         var identifier = CourseIdentifier(project, options);
-        // Only course-level score reporting needs the mastery score.
-        var reportsQuiz = hasQuiz && (StoryBuilder.ReportingFor(project, options) is NortaRo.Core.Model.LmsReporting.CourseScore or NortaRo.Core.Model.LmsReporting.CourseAndLoScores);
+        // Only a course whose quiz result is tracked needs the mastery score.
+        var reportsQuiz = hasQuiz && NortaRo.Core.Runtime.LmsRules.EffectiveTracking(project).HasFlag(NortaRo.Core.Model.LmsTracking.QuizResult);
         var item = new XElement(Imscp + "item",
             new XAttribute("identifier", "ITEM-1"),
             new XAttribute("identifierref", "RES-1"),

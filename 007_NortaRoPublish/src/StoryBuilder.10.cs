@@ -229,4 +229,10 @@ public sealed partial class StoryBuilder {
         }
         return d;
     }
+
+    /// <summary>The same as <see cref="E{T}"/>: an enum value's camel-cased name.</summary>
+    private static string Enum<T>(T value) where T : struct, System.Enum => E(value);
+
+    /// <summary>The same as <see cref="R"/>: a number rounded to three decimals.</summary>
+    private static double Round(double v) => R(v);
 }

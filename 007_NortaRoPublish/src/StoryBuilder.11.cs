@@ -34,7 +34,7 @@ public sealed partial class StoryBuilder
                     j["matchCase"] = true;
                 }
                 // List part / index are optional fields, written only when set.
-                if (v.Part != ListPart.Auto)
+                if (v.Part != ListPart.Whole)
                 {
                     j["part"] = E(v.Part);
                 }
@@ -244,14 +244,14 @@ public sealed partial class StoryBuilder
     /// <summary>
     /// Looks up the part keyed "role:id" and returns null when none is found.
     /// </summary>
-    static string? lc(string role, string id, ref dw locals)
+    static string? lc(string role, string id, IReadOnlyDictionary<string, string> parts)
     {
-        return locals.parts.TryGetValue(role + ":" + id, out var value) ? value : null;
+        return parts.TryGetValue(role + ":" + id, out var value) ? value : null;
     }
 
-    static string? ld(string role, string id, ref dy locals)
+    static string? ld(string role, string id, IReadOnlyDictionary<string, string> parts)
     {
-        return locals.parts.TryGetValue(role + ":" + id, out var value) ? value : null;
+        return parts.TryGetValue(role + ":" + id, out var value) ? value : null;
     }
 
     /// <summary>
@@ -259,19 +259,19 @@ public sealed partial class StoryBuilder
     /// settings, satisfies the predicate; slides without options fall back to the default options.
     /// With no slides the result is false.
     /// </summary>
-    private bool le(Func<EffectivePlayerFeatures, bool> f) => _project.AllSlides().Any(s => f((s.PlayerOptions ?? SlidePlayerOptions.Default).Resolve(_project.Player)));
+    private bool Any(Func<EffectivePlayerFeatures, bool> f) => _project.AllSlides().Any(s => f((s.PlayerOptions ?? SlidePlayerOptions.Default).Resolve(_project.Player)));
 
-    static string? lg(string? target, ref ed locals)
+    static string? LayerKey(string? target, Layer owner, Slide slide)
     {
         // A null target resolves to the owner's id.
         if (target is null)
         {
-            return locals.owner.Id;
+            return owner.Id;
         }
         // A target equal to the slide's own id is redirected to the slide's base layer id.
-        if (target == locals.slide.Id)
+        if (target == slide.Id)
         {
-            return locals.slide.BaseLayer.Id;
+            return slide.BaseLayer.Id;
         }
         return target;
     }

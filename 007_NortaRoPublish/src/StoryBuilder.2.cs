@@ -86,7 +86,7 @@ public sealed partial class StoryBuilder
             },
         };
         // Only the submit action is written; any other time-up action leaves timeUp absent.
-        if (quiz.TimeUpAction == QuestionTimeoutAction.Submit)
+        if (quiz.TimeUpAction == QuestionTimeoutAction.SubmitAnswer)
             ((JsonObject)story["quiz"]!["timer"]!)["timeUp"] = "submit";
         // The time-extension values are copied field by field with explicit casts, so a missing or
         // mistyped key in the returned object throws here instead of reaching the player.
@@ -236,7 +236,7 @@ public sealed partial class StoryBuilder
         if (s.LogoAssetId is { } logo && AssetUrl(logo, "player logo") is { } logoUrl)
             j["logo"] = new JsonObject { ["url"] = logoUrl, ["alt"] = s.LogoAltText ?? "" };
         // The cover belongs to the whole course: only a full-course export carries it.
-        if (_options.Scope == ExportScope.FullCourse
+        if (_options.Scope == PublishScope.WholeProject
             && s.CoverAssetId is { } cover && AssetUrl(cover, "player cover photo") is { } coverUrl)
             j["cover"] = new JsonObject
             {
@@ -248,7 +248,7 @@ public sealed partial class StoryBuilder
         // Captions carry only what differs from the player's defaults.
         var captions = new JsonObject();
         // Below is the player's default position, so it is not written.
-        if (s.CaptionPosition != CaptionPosition.Below) captions["position"] = E(s.CaptionPosition);
+        if (s.CaptionPosition != CaptionPosition.Bottom) captions["position"] = E(s.CaptionPosition);
         // A scale within 1e-9 of 1 counts as the default; other values are rounded to three
         // places, e.g. 1.23456 becomes 1.235.
         if (Math.Abs(s.CaptionScale - 1) > 1e-9) captions["scale"] = Math.Round(s.CaptionScale, 3);
@@ -309,7 +309,7 @@ public sealed partial class StoryBuilder
                 ScormCompletion.PassedFailed => LmsReporting.PassedFailed,
                 ScormCompletion.CompletedIncomplete => LmsReporting.CompletedIncomplete,
                 ScormCompletion.CompletedFailed => LmsReporting.CompletedFailed,
-                _ => LmsReporting.CompletedPassed,
+                _ => LmsReporting.PassedIncomplete,
             };
 
     private JsonObject BuildLms()

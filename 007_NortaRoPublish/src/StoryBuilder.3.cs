@@ -56,8 +56,8 @@ public sealed partial class StoryBuilder
             };
             // Only directions up to DownRight are written. Default and any value ordered after
             // DownRight are left out.
-            if (slide.Transition.Direction != NortaRo.Core.Model.AnimationDirection.Default &&
-                slide.Transition.Direction <= NortaRo.Core.Model.AnimationDirection.DownRight)
+            if (slide.Transition.Direction != NortaRo.Core.Model.AnimationDirection.None &&
+                slide.Transition.Direction <= NortaRo.Core.Model.AnimationDirection.FromBottomRight)
             {
                 j["transition"]!["direction"] = E(slide.Transition.Direction);
             }
@@ -69,8 +69,8 @@ public sealed partial class StoryBuilder
         var po = slide.PlayerOptions;
         // The nextGate flag is left out when there are no player options or Next is always
         // enabled. Any gate other than WhenLayersComplete is written as "timeline".
-        if (po is { NextEnabled: not NextGate.Anytime })
-            j["nextGate"] = po.NextEnabled == NextGate.WhenLayersComplete ? "layers" : "timeline";
+        if (po is { NextEnabled: not NextGate.Always })
+            j["nextGate"] = po.NextEnabled == NextGate.AfterTimelineAndLayers ? "layers" : "timeline";
         var layers = new JsonArray();
         foreach (var layer in slide.AllLayers())
             layers.Add(BuildLayer(layer, responsive));
@@ -89,8 +89,8 @@ public sealed partial class StoryBuilder
             ["duration"] = R(layer.Duration),
             ["revisit"] = layer.Revisit switch
             {
-                LayerRevisit.Resume => "resume",
-                LayerRevisit.Auto => "auto",
+                LayerRevisit.ResumeSavedState => "resume",
+                LayerRevisit.Automatic => "auto",
                 _ => "reset",
             },
         };
@@ -249,7 +249,7 @@ public sealed partial class StoryBuilder
                         cj["y"] = R(r.Y - oy);
                         cj["width"] = R(r.Width);
                         cj["height"] = R(r.Height);
-                        if (ct.Mode == ContainerMode.Responsive && res.Get(ct.Id) is { } box)
+                        if (ct.Mode == ContainerMode.Flow && res.Get(ct.Id) is { } box)
                             StatesToPixels(cj, ch, r, box, ct);
                     }
                     yield return cj;
@@ -366,11 +366,11 @@ public sealed partial class StoryBuilder
             ["text"] = c.Text,
             ["correct"] = c.IsCorrect,
         }).ToArray());
-        if (q.QuestionType == QuestionType.FillInBlank || q.QuestionType == QuestionType.ShortAnswer)
+        if (q.QuestionType == QuestionType.FillIn || q.QuestionType == QuestionType.ShortAnswer)
         {
             j["acceptedAnswers"] = new JsonArray(q.AcceptedAnswers.Select(a => (JsonNode)a).ToArray());
             j["caseSensitive"] = q.CaseSensitive;
-            if (q.QuestionType == QuestionType.FillInBlank && q.InputObjectId is { } inputId)
+            if (q.QuestionType == QuestionType.FillIn && q.InputObjectId is { } inputId)
                 j["inputObjectId"] = inputId;
         }
         if (q.ShuffleChoices) j["shuffle"] = true;

@@ -1,9 +1,6 @@
 using System.Text.Json.Nodes;
 using NortaRo.Core.Animation;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Common;
-using NortaRo.Core.Cspt;
-using NortaRo.Core.Geometry;
 using NortaRo.Core.Models3D;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.IO;
@@ -167,7 +164,7 @@ public sealed partial class StoryBuilder
     private static JsonNode VarJson(VarValue v) => v.Type switch
     {
         VariableType.Number => v.NumberValue,
-        VariableType.Boolean => v.BoolValue,
+        VariableType.TrueFalse => v.BoolValue,
         VariableType.List => new JsonArray(v.ListValue.Select(i => (JsonNode)JsonValue.Create(i)!).ToArray()),
         _ => JsonValue.Create(v.TextValue ?? string.Empty)!,
     };
@@ -217,8 +214,8 @@ public sealed partial class StoryBuilder
         if (w.AllowFullscreen) o["fullscreen"] = true;
         // Load-on-click applies only to embedded display, and the window size only to expand
         // display.
-        if (w.LoadOnClick && w.Display == WebDisplay.Embedded) o["loadOnClick"] = true;
-        if (w.HasWindowSize && w.Display == WebDisplay.Expand) o["window"] = new JsonObject { ["w"] = w.WindowWidth, ["h"] = w.WindowHeight };
+        if (w.LoadOnClick && w.Display == WebDisplay.InSlide) o["loadOnClick"] = true;
+        if (w.HasWindowSize && w.Display == WebDisplay.NewWindow) o["window"] = new JsonObject { ["w"] = w.WindowWidth, ["h"] = w.WindowHeight };
         Set(o, "title", string.IsNullOrWhiteSpace(w.Title) ? null : w.Title.Trim());
         Set(o, "openLabel", string.IsNullOrWhiteSpace(w.OpenLabel) ? null : w.OpenLabel.Trim());
 
@@ -289,7 +286,7 @@ public sealed partial class StoryBuilder
         };
         // Top-bottom is written as "tb" and side-by-side as "sbs". Monoscopic, the default, writes
         // nothing.
-        if (v.Stereo != VideoStereoLayout.Monoscopic) pano["stereo"] = v.Stereo == VideoStereoLayout.TopBottom ? "tb" : "sbs";
+        if (v.Stereo != VideoStereoLayout.Mono) pano["stereo"] = v.Stereo == VideoStereoLayout.TopBottom ? "tb" : "sbs";
         if (!v.AllowZoom) pano["allowZoom"] = false;
         if (!v.ShowViewControls) pano["controls"] = false;
         if (!v.Gyroscope) pano["gyro"] = false;
@@ -333,28 +330,28 @@ public sealed partial class StoryBuilder
         // A page link must name an existing slide and a resource link must resolve; any other link is published
         // only when it is a safe http, https, mailto, tel or relative link.
         string? href = null; string? slide = null;
-        if (target is { Kind: LinkKind.Page or LinkKind.Resource })
+        if (target is { Kind: LinkKind.Slide or LinkKind.Resource })
         {
             switch (target.Kind)
             {
                 // This guarded case must stay above the plain Page case. Otherwise every page link
                 // would be reported as pointing at a missing slide.
-                case LinkKind.Page when _project!.FindSlide(target.Value) is not null:
+                case LinkKind.Slide when _project!.FindSlide(target.Value) is not null:
                     slide = target.Value;
                     break;
-                case LinkKind.Page:
+                case LinkKind.Slide:
                     _warnings.Add($"A link points to a slide that no longer exists ('{r.Text}').");
                     break;
                 case LinkKind.Resource:
                 {
-                    var resource = _project!.Resources.FirstOrDefault(i => i.Id == target.ResourceId);
+                    var resource = _project!.Resources.FirstOrDefault(i => i.Id == target.Value);
                     // An embedded resource travels as an asset; a web resource by its address, once that is checked.
                     if (resource is not null)
-                        href = resource.Kind == ResourceKind.Embedded ? AssetUrl(resource.AssetId, "link '" + r.Text + "'") : resource.Url;
+                        href = resource.Kind == ResourceKind.File ? AssetUrl(resource.AssetId, "link '" + r.Text + "'") : resource.Url;
                     // A web resource must also pass the safety check on its address. The condition
                     // is true first when href is null, and the whole case then ends in a single
                     // warning with no href.
-                    if (href is null || (resource!.Kind == ResourceKind.Web && !HyperlinkTarget.IsSafeWeb(href)))
+                    if (href is null || (resource!.Kind == ResourceKind.Link && !HyperlinkTarget.IsSafeWeb(href)))
                     { href = null; _warnings.Add($"A link to a resource is unusable ('{r.Text}')."); }
                     break;
                 }

@@ -25,8 +25,8 @@ public sealed partial class StoryBuilder
         // Survey-type questions are excluded; other formats opt into authored survey feedback here, unless their correct
         // feedback still reads "That's right!".
         if (q.IsSurvey && !QuestionTypes.IsSurveyType(q.QuestionType) && q.CorrectFeedback != "That's right!") j["surveyFeedback"] = true;
-        if (q.FeedbackMode != OutcomeMode.Layer) j["feedbackMode"] = E(q.FeedbackMode);   // layer is the player's default
-        if (q.BranchMode != OutcomeMode.Duration) j["branchMode"] = E(q.BranchMode);       // duration is the player's default
+        if (q.FeedbackMode != OutcomeMode.ByQuestion) j["feedbackMode"] = E(q.FeedbackMode);   // layer is the player's default
+        if (q.BranchMode != OutcomeMode.None) j["branchMode"] = E(q.BranchMode);       // duration is the player's default
         if (InteractionScoring.ScoresByChoice(q)) j["scoreMode"] = "choice";
         if (q.MaySkip) j["maySkip"] = true;
         if (q.Required) j["required"] = true;
@@ -35,11 +35,11 @@ public sealed partial class StoryBuilder
         if (q.TimeLimitSeconds > 0)                                                         // a full per-question time limit
         {
             j["timeLimit"] = R(q.TimeLimitSeconds);
-            if (q.TimeoutAction == QuestionTimeoutAction.Submit) j["timeoutAction"] = "submit";   // submit the answer too
+            if (q.TimeoutAction == QuestionTimeoutAction.SubmitAnswer) j["timeoutAction"] = "submit";   // submit the answer too
             if (q.TimeoutFeedback is { } tf) j["timeoutFeedback"] = tf;
         }
         // Branching outcomes: jump targets are published only in layer branch mode.
-        if (q.BranchMode == OutcomeMode.Layer)
+        if (q.BranchMode == OutcomeMode.ByQuestion)
         {
             JsonObject go = new();
             Set(go, "correct", q.CorrectGoTo); Set(go, "incorrect", q.IncorrectGoTo); Set(go, "tryAgain", q.TryAgainGoTo);
@@ -81,20 +81,20 @@ public sealed partial class StoryBuilder
         JsonObject spec = new();
         switch (q.QuestionType)
         {
-            case QuestionType.Matching: case QuestionType.SeriesMatching:             // pairs + distractors
+            case QuestionType.MatchingDragDrop: case QuestionType.MatchingDropDown:             // pairs + distractors
                 spec["pairs"] = new JsonArray(s.Pairs.Select(p => (JsonNode)new JsonObject { ["id"] = p.Id, ["prompt"] = p.Prompt, ["answer"] = p.Answer }).ToArray());
                 spec["distractors"] = TextItems(s.Distractors);
                 spec["shuffleItems"] = s.ShuffleItems;
                 // Series matching never gets a native drag block, even with answer objects.
-                if (native != null && q.QuestionType == QuestionType.Matching) spec["drag"] = NativeDrag(native, s, matching: true);
+                if (native != null && q.QuestionType == QuestionType.MatchingDragDrop) spec["drag"] = NativeDrag(native, s, matching: true);
                 break;
-            case QuestionType.SequencingText: case QuestionType.SequencingRanking: case QuestionType.Likert:   // an ordered item list
+            case QuestionType.SequenceDragDrop: case QuestionType.SequenceDropDown: case QuestionType.Ranking:   // an ordered item list
                 spec["items"] = TextItems(s.Items);
                 spec["shuffleItems"] = s.ShuffleItems;
                 // Likert has no correct order, so it gets no native drag block.
                 if (native != null && q.QuestionType != QuestionType.Likert) spec["drag"] = NativeDrag(native, s, matching: false);
                 break;
-            case QuestionType.Semantic:                                                 // items + a scale
+            case QuestionType.Likert:                                                 // items + a scale
                 spec["items"] = TextItems(s.Items);
                 spec["scale"] = TextItems(s.Scale);
                 break;
@@ -137,13 +137,13 @@ public sealed partial class StoryBuilder
                     return (JsonNode)region;
                 }).ToArray());
                 break;
-            case QuestionType.FillInWords:                                              // a template with blanks + a word bank
+            case QuestionType.WordBank:                                              // a template with blanks + a word bank
                 spec["template"] = s.Template;
                 spec["caseSensitive"] = s.CaseSensitive;
                 spec["distractors"] = TextItems(s.Distractors);
                 if (native != null) spec["drag"] = NativeWordBankDrag(native, s);
                 break;
-            case QuestionType.DragDrop:                                                 // an object-drag game screen (#66/#74-#76)
+            case QuestionType.FreeformDragDrop:                                                 // an object-drag game screen (#66/#74-#76)
                 JsonObject drag = new()
                 {
                     ["snap"] = s.SnapToTarget, ["stack"] = s.StackItems,
@@ -178,7 +178,7 @@ public sealed partial class StoryBuilder
                 // A maximum length of zero or less means no limit and is left out.
                 if (s.MaxLength > 0) spec["maxLength"] = s.MaxLength;
                 break;
-            case QuestionType.GraphicAssembly:                                          // an image with labelled markers
+            case QuestionType.LabeledGraphic:                                          // an image with labelled markers
                 if (AssetUrl(s.ImageAssetId, $"labeled graphic '{q.Name}'") is { } glUrl) spec["imageUrl"] = glUrl;
                 spec["markers"] = new JsonArray(s.Markers.Select(m => (JsonNode)new JsonObject
                     { ["id"] = m.Id, ["label"] = m.Label, ["info"] = m.Info, ["x"] = R(m.X), ["y"] = R(m.Y) }).ToArray());

@@ -23,7 +23,7 @@ public sealed partial class StoryBuilder
             var entry = new JsonObject { ["id"] = id, ["text"] = item, ["targets"] = new JsonArray(targets) };
             // objectId is set only when parts has an object for this item. A missing entry leaves
             // the key out rather than writing null.
-            if (Lib.Try("wbWord", id, parts) is { } word) entry["objectId"] = word;
+            if (lc("wbWord", id, parts) is { } word) entry["objectId"] = word;
             items.Add(entry);
         }
 
@@ -36,7 +36,7 @@ public sealed partial class StoryBuilder
         {
             var id = i.ToString(CultureInfo.InvariantCulture);
             var slot = new JsonObject { ["id"] = id, ["label"] = "Blank " + (i + 1).ToString(CultureInfo.InvariantCulture) };
-            if (Lib.Try("wbBlank", id, parts) is { } blank) slot["objectId"] = blank;
+            if (lc("wbBlank", id, parts) is { } blank) slot["objectId"] = blank;
             blanks.Add(slot);
         }
 
@@ -128,7 +128,7 @@ public sealed partial class StoryBuilder
             // every slide and trigger. The cache is never reset, so project changes after the
             // first read are not seen here.
             _tagsNeeded ??= _project.AllSlides().Any(s =>
-                s.ResultScope is { Calculates: ResultCalculation.ByTag } or { Breakdown: ResultBreakdown.Tags }
+                s.ResultScope is { Calculates: ResultCalculation.Tags } or { Breakdown: ResultBreakdown.ByTag }
                 || s.AllLayers().SelectMany(l => l.Triggers).Any(t =>
                        t.Action is RetryQuizAction { Tag: not null } or ReviewQuizAction { Tag: not null }));
             return _tagsNeeded.Value;
@@ -152,9 +152,9 @@ public sealed partial class StoryBuilder
     private void AddResultBreakdown(JsonObject rj, Slide resultSlide)
     {
         var sc = resultSlide.ResultScope!;
-        if (sc.Calculates == ResultCalculation.ByBank)
+        if (sc.Calculates == ResultCalculation.Banks)
             rj["banks"] = new JsonArray((sc.BankIds ?? Array.Empty<string>()).Select(b => (JsonNode)JsonValue.Create(b)!).ToArray());
-        if (sc.Calculates == ResultCalculation.ByTag)
+        if (sc.Calculates == ResultCalculation.Tags)
             rj["tags"] = new JsonArray((sc.Tags ?? Array.Empty<string>()).Select(t => (JsonNode)JsonValue.Create(t)!).ToArray());
         var rows = ResultBreakdowns.Rows(_project, resultSlide);
         if (rows.Count == 0) return;
@@ -163,7 +163,7 @@ public sealed partial class StoryBuilder
         rj["rows"] = new JsonArray(rows.Select(r => (JsonNode)new JsonObject
         {
             // Any row kind other than Banks is written as "tag".
-            ["kind"] = r.Kind == ResultBreakdown.Banks ? "bank" : "tag",
+            ["kind"] = r.Kind == ResultBreakdown.ByBank ? "bank" : "tag",
             ["id"] = r.Id,
             ["key"] = r.Key,
             ["label"] = r.Label,
@@ -269,6 +269,6 @@ public sealed partial class StoryBuilder
         };
     }
 
-    static bool IsNumberedList(ListStyle s) => s is ListStyle.Decimal or ListStyle.LowerAlpha
+    static bool IsNumberedList(ListStyle s) => s is ListStyle.Number or ListStyle.LowerAlpha
         or ListStyle.UpperAlpha or ListStyle.LowerRoman or ListStyle.UpperRoman;
 }

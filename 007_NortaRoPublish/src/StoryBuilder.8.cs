@@ -27,7 +27,7 @@ public sealed partial class StoryBuilder
                 Set(run, "color", r.Color);
                 AddLink(run, r);
                 if (r.Strikethrough) run["strike"] = true;
-                if (r.Baseline != TextBaseline.None) run["baseline"] = E(r.Baseline);
+                if (r.Baseline != TextBaseline.Normal) run["baseline"] = E(r.Baseline);
                 Set(run, "highlight", r.Highlight);
                 if (r.Shadow) run["shadow"] = true;
                 Set(run, "outline", r.OutlineColor);
@@ -70,7 +70,7 @@ public sealed partial class StoryBuilder
                     pn["listPicture"] = lpUrl;
                 // Lists start at 1 unless this says otherwise, so a start of 0 or 5 is written.
                 if (p.ListStart != 1) pn["listStart"] = p.ListStart;
-                if (p.ListNumberFormat is { } lf && lf != ListNumberFormat.Auto) pn["numFormat"] = E(lf);
+                if (p.ListNumberFormat is { } lf && lf != ListNumberFormat.Period) pn["numFormat"] = E(lf);
             }
             if (p.TabStops is { Count: > 0 } tabs)
             {
@@ -88,7 +88,7 @@ public sealed partial class StoryBuilder
             ["padding"] = new JsonArray(R(t.Padding.Left), R(t.Padding.Top), R(t.Padding.Right), R(t.Padding.Bottom)),
             ["paras"] = paras
         };
-        if (t.Direction != TextDirection.LeftToRight) n["direction"] = E(t.Direction);
+        if (t.Direction != TextDirection.Horizontal) n["direction"] = E(t.Direction);
         // Columns and the column gap are written only when there are two or more effective
         // columns.
         if (t.EffectiveColumns > 1) { n["columns"] = t.EffectiveColumns; n["columnGap"] = R(t.EffectiveColumnSpacing); }
@@ -96,7 +96,7 @@ public sealed partial class StoryBuilder
         if (t.ShrinkOnOverflow) n["shrink"] = true;
         // author override: "rtl" force / "ltr" suppress; Auto (per-run).
         if (t.ReadingDirection != TextReadingDirection.Auto)
-            n["dir"] = t.ReadingDirection == TextReadingDirection.Rtl ? "rtl" : "ltr";
+            n["dir"] = t.ReadingDirection == TextReadingDirection.RightToLeft ? "rtl" : "ltr";
         return n;
     }
     public static JsonObject BuildEventBuckets(Slide slide)

@@ -23,12 +23,16 @@ public sealed partial class StoryBuilder
   private IReadOnlyDictionary<string, string> _searchText = null!;
 
   private static readonly Dictionary<Type, KindWriter> s_kindWriters =
-    RuntimeStoryWriters.Table;
+    CreateKindWriters();
 
   internal const double PanoramaHotspotSize = 32d;
-  private static readonly Scene BankScene;
+  private static readonly Scene BankScene = new() { Id = "banks", Name = "Question banks" };
   private bool? _tagsNeeded;
-  private static readonly (string, Func<EffectivePlayerFeatures, bool>)[] SlideFeatures;
+  private static readonly (string, Func<EffectivePlayerFeatures, bool>)[] SlideFeatures =
+  [
+    ("prev", f => f.Prev), ("next", f => f.Next), ("submit", f => f.Submit), ("swipe", f => f.Swipe), ("menu", f => f.Menu),
+    ("seekbar", f => f.Seekbar), ("title", f => f.Title), ("resources", f => f.Resources), ("allowSeeking", f => f.AllowSeeking),
+  ];
 
   private StoryBuilder(Project project, PublishOptions options)
   {

@@ -91,8 +91,8 @@ public sealed class ColorPickerSurface : Border
     public ColorPickerSurface()
     {
         _square = new ColorSquare();
-        _hue = new ColorSlider(vertical: true);
-        _alphaSlider = new ColorSlider(vertical: false);
+        _hue = new ColorSlider(isHue: true);
+        _alphaSlider = new ColorSlider(isHue: false);
         _current = new Border { Width = 28, Height = 28, BorderThickness = new Thickness(1),
             BorderBrush = Brushes.Gray, Margin = new Thickness(0, 0, 8, 0) };
         _currentFill = new Border();

@@ -49,6 +49,91 @@ public sealed class MarkerLabelEditor : Canvas
     private bool _moved;
     private bool _bodyDirty, _loadingBody;
 
+    /// <summary>Builds the callout over <paramref name="marker"/>; every edit goes out through
+    /// <paramref name="write"/> as (property, value) pairs.</summary>
+    public MarkerLabelEditor(IMarkerContent marker, Theme theme, Action<IReadOnlyList<(string, object?)>> write)
+    {
+        Marker = marker;
+        _theme = theme;
+        _write = write;
+        _scale = 1;
+        _bodySource = marker.Body ?? MarkerDefaults.EmptyBody();
+
+        _pointerFill = new Polygon { IsHitTestVisible = false };
+        _pointerEdge = new Polyline { IsHitTestVisible = false, StrokeLineJoin = PenLineJoin.Round };
+        _title = new TextBox
+        {
+            Background = Brushes.Transparent,
+            BorderThickness = new Thickness(0),
+            Padding = new Thickness(0),
+            FontWeight = FontWeights.SemiBold,
+            TextWrapping = TextWrapping.Wrap,
+        };
+        AutomationProperties.SetName(_title, "Marker title");
+        _titleHint = new TextBlock { Text = "Title", Opacity = 0.5, IsHitTestVisible = false };
+        _body = new RichTextBox
+        {
+            Background = Brushes.Transparent,
+            BorderThickness = new Thickness(0),
+            Padding = new Thickness(0),
+            AcceptsReturn = true,
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+        };
+        AutomationProperties.SetName(_body, "Marker text");
+        _bodyHint = new TextBlock { Text = "Type the marker's text", Opacity = 0.5, IsHitTestVisible = false, TextWrapping = TextWrapping.Wrap };
+
+        var titleCell = new Grid();
+        titleCell.Children.Add(_title);
+        titleCell.Children.Add(_titleHint);
+        var bodyCell = new Grid { Margin = new Thickness(0, 4, 0, 0) };
+        bodyCell.Children.Add(_body);
+        bodyCell.Children.Add(_bodyHint);
+        var content = new DockPanel { LastChildFill = true };
+        DockPanel.SetDock(titleCell, Dock.Top);
+        content.Children.Add(titleCell);
+        content.Children.Add(bodyCell);
+        _frame = new Border { Child = content, Cursor = Cursors.SizeAll };
+        _frame.PreviewMouseLeftButtonDown += FrameDown;
+        _frame.MouseMove += FrameMove;
+        _frame.MouseLeftButtonUp += FrameUp;
+
+        Children.Add(_pointerFill);
+        Children.Add(_frame);
+        Children.Add(_pointerEdge);
+
+        var template = HandleTemplate();
+        for (int hy = -1; hy <= 1; hy++)
+            for (int hx = -1; hx <= 1; hx++)
+            {
+                if (hx == 0 && hy == 0) continue;
+                var thumb = new Thumb { Width = 8, Height = 8, Template = template, Cursor = CursorFor(hx, hy) };
+                int cx = hx, cy = hy;
+                thumb.DragDelta += (_, e) => ResizeBy(cx, cy, e.HorizontalChange / _scale, e.VerticalChange / _scale);
+                thumb.DragCompleted += ThumbDragCompleted;
+                _thumbs.Add((thumb, hx, hy));
+                Children.Add(thumb);
+            }
+
+        _textColorBar = new Rectangle { Height = 3, VerticalAlignment = VerticalAlignment.Bottom, IsHitTestVisible = false };
+        _fillColorBar = new Rectangle { Height = 3, VerticalAlignment = VerticalAlignment.Bottom, IsHitTestVisible = false };
+        _textPalette = new ColorPalette();
+        _fillPalette = new ColorPalette();
+        _toolbar = new StackPanel { Orientation = Orientation.Horizontal, Visibility = Visibility.Collapsed };
+        BuildToolbar();
+        Children.Add(_toolbar);
+
+        _title.TextChanged += TitleTextChanged;
+        _title.GotKeyboardFocus += TitleGotFocus;
+        _title.LostKeyboardFocus += TitleLostFocus;
+        _title.PreviewKeyDown += TitleKeyDown;
+        _body.TextChanged += BodyTextChanged;
+        _body.GotKeyboardFocus += BodyGotFocus;
+        _body.LostKeyboardFocus += BodyLostFocus;
+        _title.GotKeyboardFocus += HintFocusChanged;
+
+        Refresh(force: true);
+    }
+
     public double Scale
     {
         get => _scale;

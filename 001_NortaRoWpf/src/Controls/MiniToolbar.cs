@@ -133,7 +133,7 @@ namespace NortaRo.Wpf.Controls
                 Margin = new Thickness(0, 3, 0, 0),
                 Children = { _bold, _italic, _underline, fontColorButton, _colorPopup, Separator(),
                     IconButton("Icon.BulletList", "Bullets", () => _target.ApplyParagraphFormat(p => { p.List = p.List == ListStyle.Bullet ? ListStyle.None : ListStyle.Bullet; return p; })),
-                    IconButton("Icon.NumberList", "Numbering", () => _target.ApplyParagraphFormat(p => { p.List = p.List == ListStyle.Numbered ? ListStyle.None : ListStyle.Numbered; return p; })),
+                    IconButton("Icon.NumberList", "Numbering", () => _target.ApplyParagraphFormat(p => { p.List = p.List == ListStyle.Number ? ListStyle.None : ListStyle.Number; return p; })),
                     Separator(),
                 }
             };

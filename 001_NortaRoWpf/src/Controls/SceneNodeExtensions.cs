@@ -25,7 +25,7 @@ internal static class SceneNodeExtensions
         Rect box = containerNode.Rect;
         // A Floating container only loses its border on each side; for example, a 200 by 100 frame
         // with a 4 border gives a 192 by 92 box.
-        if (props.Mode == ContainerMode.Floating)
+        if (props.Mode == ContainerMode.Static)
             return new Rect(box.X + borderW, box.Y + borderW,
                 Math.Max(0, box.Width - 2 * borderW), Math.Max(0, box.Height - 2 * borderW));
         // An embedded container uses its content inset instead, which may differ per side.

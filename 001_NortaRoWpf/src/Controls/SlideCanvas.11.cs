@@ -14,11 +14,7 @@ using System.Linq;
 using System.Windows.Media.Animation;
 using NortaRo.Wpf.Rendering;
 using NortaRo.Core.Accessibility;
-using NortaRo.Core.Correction;
-using NortaRo.Core.Grading;
 using NortaRo.Core.Import;
-using NortaRo.Core.Interactivity;
-using NortaRo.Core.Options;
 
 namespace NortaRo.Wpf.Controls;
 

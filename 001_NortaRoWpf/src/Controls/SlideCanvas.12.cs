@@ -85,7 +85,7 @@ public partial class SlideCanvas
                 // The role suffix is left off when the name already begins with the role. A static
                 // container always reads "static", ahead of its row, column or grid role.
                 string role = container.Role != ContainerRole.None && container.Name.StartsWith(container.Role.ToString(), StringComparison.OrdinalIgnoreCase)
-                    ? "" : n.Props.Mode == ContainerMode.Static ? "  · static" : NortaRo.Core.Responsive.StructureQueries.RoleOf(container, n.Parent) switch { ContainerRole.Row => "  · row", ContainerRole.Column => "  · column", ContainerRole.Grid => "  · grid", _ => n.Props.Direction == LayoutDirection.Horizontal ? "  · row" : "  · column" };
+                    ? "" : n.Props.Mode == ContainerMode.Static ? "  · static" : NortaRo.Core.Responsive.StructureQueries.RoleOf(container, n.Parent) switch { ContainerRole.Row => "  · row", ContainerRole.Column => "  · column", ContainerRole.Grid => "  · grid", _ => n.Props.Direction == LayoutDirection.Row ? "  · row" : "  · column" };
                 var lt = new FormattedText(label + role, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, s_labelFace, DividerHit, Brushes.White, ppd);
                 var tabRect = new Rect(nb.Left, nb.Top - (n.Placement == PlacementKind.Root ? 0 : 0), lt.Width + 8, lt.Height + 2);
                 dc.DrawRectangle(s_containerLabel, null, tabRect);
@@ -121,7 +121,7 @@ public partial class SlideCanvas
                 if (!hv)
                 {
                     var dash = new Pen(accent, 1) { DashStyle = DashStyles.Dash };
-                    dc.DrawRectangle(null, dash, Snap(new Rect(hp[0].Local, hp[4].Local)));
+                    dc.DrawRectangle(null, dash, Snap(new Rect(hp[0].Center, hp[4].Center)));
                 }
                 var hpen = new Pen(accent, 1.25);
                 foreach (var (kind, pt) in hp)
@@ -130,7 +130,7 @@ public partial class SlideCanvas
                     {
                         // The rotate knob joins to the Top handle, so a handle list with a Rotate
                         // entry must also hold a Top entry or First throws.
-                        var top = hp.First(h => h.Kind == HandleKind.Top).Local;
+                        var top = hp.First(h => h.Kind == HandleKind.Top).Center;
                         dc.DrawLine(hpen, top, pt);
                         dc.DrawEllipse(Brushes.White, hpen, pt, 5, 5);
                         dc.DrawEllipse(accent, null, pt, 2, 2);

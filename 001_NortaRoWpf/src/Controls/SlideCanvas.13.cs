@@ -542,10 +542,10 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             if (node.Parent is not null && _playbackFrames.TryGetValue(media, out var frame) && !frame.Visible)
                 cue = cue with { Playing = false };
             run.Cue = cue;
-            Drive(run.Player, run.Cue, running);
+            Drive(run.Player, cue, running);
             // This records whether any layer media is actually sounding, and passes that to the
             // background track.
-            keepAudible |= run.Cue.Playing;
+            keepAudible |= cue.Playing;
             if (media is VideoObject video)
                 AttachSurface(video, run);
         }

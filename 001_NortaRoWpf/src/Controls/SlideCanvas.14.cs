@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
@@ -110,7 +111,7 @@ public partial class SlideCanvas
         // The cue depends on the player's duration, which can still be unknown before the media
         // opens; the Opened handler calls this again once it is known.
         run.Cue = TimelineMedia.BackgroundAt(project, slide, t, run.Player.Duration, slideMediaPlaying);
-        Drive(run.Player, run.Cue, running);
+        Drive(run.Player, run.Cue.Value, running);
     }
 
     /// <summary>
@@ -239,7 +240,7 @@ public partial class SlideCanvas
     private static Stretch StretchOf(MediaFit fit) => fit switch
     {
         MediaFit.Cover => Stretch.UniformToFill,
-        MediaFit.Stretch => Stretch.Fill,
+        MediaFit.Fill => Stretch.Fill,
         _ => Stretch.Uniform,
     };
 

@@ -118,7 +118,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     {
         if (Selection is not { Count: 1 } || Selection.Primary is not ShapeObject s) return null;
         // Only a single, slide-anchored shape gets edit handles.
-        return _nodeMap.TryGetValue(s, out var n) && n.Placement == CoordPlacement.SlideAnchored ? (s, n) : null;
+        return _nodeMap.TryGetValue(s, out var n) && n.Placement == PlacementKind.Root ? (s, n) : null;
     }
 
     /// <summary>Slide positions of a shape's adjust handles, placed from the node's rendered
@@ -152,7 +152,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     private static double[] AdjustValues(ShapeObject s, IShapeGeometry geo, double w, double h)
     {
         var adjust = geo.Resolve(s.Adjust);
-        if (s.Shape == ShapeKind.RoundedRect)
+        if (s.Shape == ShapeKind.RoundedRectangle)
         {
             // Floored at 1 so a zero-size shape gives no division by zero. Radius 10 on a 100×40
             // box gives adjust 10/40 = 0.25.
@@ -172,7 +172,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         {
             var (start, end) = ConnectorRouter.Endpoints(WithBox(s, n));
             foreach (var (isStart, pt) in new[] { (true, start), (false, end) })
-                if ((ToSurface(new(pt.X, pt.Y)) - screen).Length <= 8)
+                if ((ToSurface(new Point(pt.X, pt.Y)) - screen).Length <= 8)
                 {
                     // Sealing before the drag starts keeps the gesture from merging into whatever
                     // undo step came before it.
@@ -208,8 +208,8 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         if (ShapeLibrary.IsConnector(s.Shape))
         {
             var (start, end) = ConnectorRouter.Endpoints(WithBox(s, n));
-            if ((ToSurface(new(start.X, start.Y)) - screen).Length <= 8
-                || (ToSurface(new(end.X, end.Y)) - screen).Length <= 8)
+            if ((ToSurface(new Point(start.X, start.Y)) - screen).Length <= 8
+                || (ToSurface(new Point(end.X, end.Y)) - screen).Length <= 8)
             { _surface.Cursor = Cursors.Cross; return true; }
         }
         if (AdjustHandlePoints(s, n).Any(h => (ToSurface(h.P) - screen).Length <= 8))
@@ -242,7 +242,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         // Values are clamped to each adjust's own range. Rounding to 4 places keeps tiny pointer
         // jitter from producing distinct stored values.
         for (var i = 0; i < next.Length; i++) rounded[i] = Math.Round(geo.Adjusts[i].Clamp(next[i]), 4);
-        if (s.Shape == ShapeKind.RoundedRect)
+        if (s.Shape == ShapeKind.RoundedRectangle)
         {
             // Rounded rect's handle drives CornerRadius.
             var radius = Math.Round(rounded[0] * Math.Max(1, Math.Min(w, h)), 1);
@@ -268,7 +268,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
                 // A connector cannot glue to itself, and only slide-anchored objects take part,
                 // matching the rule in SingleShape.
                 if (node.Object is not { } other || other == d.Shape
-                    || node.Placement != CoordPlacement.SlideAnchored) continue;
+                    || node.Placement != PlacementKind.Root) continue;
                 // Lines, arrows and other connectors have no connection sites, so they are never
                 // glue targets.
                 if (other is not ShapeObject target || target.Shape is ShapeKind.Line or ShapeKind.Arrow
@@ -326,7 +326,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         {
             var glued = isStart ? s.StartConnection is not null : s.EndConnection is not null;
             dc.DrawEllipse(glued ? s_glueBrush : Brushes.White, new Pen(accent, 1.5),
-                ToSurface(new(pt.X, pt.Y)), 5.5, 5.5);
+                ToSurface(new Point(pt.X, pt.Y)), 5.5, 5.5);
         }
         if (_shapeDrag is { Kind: ShapeDragKind.ConnectorEnd } drag)
             foreach (var target in _nodes.Where(x => x.Object is ShapeObject o && o != s
@@ -345,7 +345,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
                     // small and white.
                     var hot = ReferenceEquals(drag.GlueTarget, target.Object) && drag.Glue?.Site == i;
                     dc.DrawEllipse(hot ? s_glueBrush : Brushes.White, new Pen(s_glueBrush, 1.5),
-                        ToSurface(new(pt.X, pt.Y)), hot ? 6 : 4, hot ? 6 : 4);
+                        ToSurface(new Point(pt.X, pt.Y)), hot ? 6 : 4, hot ? 6 : 4);
                 }
             }
     }

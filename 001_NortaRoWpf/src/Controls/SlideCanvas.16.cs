@@ -189,11 +189,11 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         _structButtons.Select(b => (b.Grip ? "Grip" : b.Action!.Value.ToString(), b.Enabled)).ToList();
 
     // Visible empty-zone + buttons, one per empty container that is currently visible.
-    public IReadOnlyList<ContainerObject> EmptyDropZones => _addButtons.Select(a => a.Zone).ToList();
+    public IReadOnlyList<ContainerObject> EmptyDropZones => _addButtons.Select(a => a.Container).ToList();
 
     // Screen (view) rect of the + button for a given container, or null when its + is hidden.
     public Rect? AddButtonRect(ContainerObject c) =>
-        _addButtons.Where(a => ReferenceEquals(a.Zone, c)).Select(a => (Rect?)a.Rect).FirstOrDefault();
+        _addButtons.Where(a => ReferenceEquals(a.Container, c)).Select(a => (Rect?)a.Bounds).FirstOrDefault();
 
     // Screen rect of a structure button by name ("Add", "Duplicate", "Remove", "Replace", "Grip").
     public Rect? StructureButtonRect(string name) =>
@@ -247,11 +247,11 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         _addButtons.Clear();
         _dividers.Clear();
         // structure chrome only on structured slides
-        if (Slide is null || Slide.Mode != SlideLayoutMode.Structured) return;
+        if (Slide is null || Slide.Mode != SlideLayoutMode.Responsive) return;
         var dpi = VisualTreeHelper.GetDpi(_overlay);
         var pixelsPerDip = dpi.PixelsPerDip;
         DrawEmptyColumns(dc, accent, pixelsPerDip);
-        if (_gesture?.Kind is GestureKind.RowGrip or GestureKind.Divider or GestureKind.RowCancel or GestureKind.FlowDrag)
+        if (_gesture?.Kind is GestureKind.FlowDrag)
             return; // hide chrome while kicking the handle away (document Ao 5.1, 5.8)
         if (Selection is not { Count: 1 } || Selection.Primary is not ContainerObject c) return;
         // The root container gets no dividers or handle bar; a container missing from the node map
@@ -272,8 +272,8 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         pen.Freeze();
         foreach (var node in _nodes)
         {
-            if (node.Object is not ContainerObject ec || ec.Children?.Count != 0 || node.Props.Mode != ContainerMode.Framed) continue;
-            if (ec.Role != ContainerRole.Origin && node.Placement != PlacementKind.Root) continue;
+            if (node.Object is not ContainerObject ec || ec.Children?.Count != 0 || node.Props.Mode != ContainerMode.Flow) continue;
+            if (ec.Role != ContainerRole.None && node.Placement != PlacementKind.Root) continue;
             var r = node.Rect; // model space
             var scr = ToSurface(r);
             // Zones smaller than 60 by 44 surface units get no ring or button, so tiny empty
@@ -313,7 +313,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         if (cols is < 2 or > 12) return;
         // Indexing the node map directly assumes every child of a mapped row has its own node.
         var cols1 = row.Children!.Select(ch => _nodeMap[ch]).ToList();
-        if (cols1.Any(static n => n.Props.SpanSet)) return; // varying widths: locked
+        if (cols1.Any(static n => n.Props.WidthMode != SizeMode.Fill)) return; // varying widths: locked
         if (cols1.Any(n => (n.Object as ContainerObject)?.Children?.Count == 1)) return; // single-slot
         var drag = new Pen(accent, 1) { DashStyle = DashStyles.Dot };
         for (var d = 0; d < cols1.Count - 1; d++)

@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using NortaRo.Core;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Layout;
 using NortaRo.Core.Media;
 using NortaRo.Core.Model;
 using NortaRo.Core.Responsive;
@@ -195,8 +194,8 @@ public partial class SlideCanvas : Control, NortaRo.Wpf.Controls.IHotspotCanvas,
             ShowBarTip(btn.Rect, btn.Enabled ? btn.Tip : btn.Tip + " (unavailable here)");
             return true;
         }
-        var add = _addButtons.FirstOrDefault(a => a.R.Contains(screen));
-        if (add.Row != null) { _surface.Cursor = Cursors.Hand; ShowBarTip(add.R, "Add content to this column"); return true; }
+        var add = _addButtons.FirstOrDefault(a => a.Bounds.Contains(screen));
+        if (add.Container != null) { _surface.Cursor = Cursors.Hand; ShowBarTip(add.Bounds, "Add content to this column"); return true; }
         var div = _dividers.FirstOrDefault(d => d.Screen.Contains(screen));
         if (div != null)
         {
@@ -273,7 +272,7 @@ public partial class SlideCanvas : Control, NortaRo.Wpf.Controls.IHotspotCanvas,
             _ => null
         };
         // Structural commands run in authoring mode only.
-        if (action == null || Slide?.Mode != SlideLayoutMode.Authoring) return false;
+        if (action == null || Slide?.Mode != SlideLayoutMode.Responsive) return false;
         RunStructureAction(action.Value);
         return true;
     }

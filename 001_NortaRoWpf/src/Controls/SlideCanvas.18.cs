@@ -38,7 +38,7 @@ public partial class SlideCanvas : System.Windows.Controls.Control, IFreeformCan
                 _focus = cell.Value;
                 // The anchor-to-focus rectangle is widened by Expand, which keeps the range from
                 // cutting through a merged cell.
-                _selRange = TableOps.Expand(metrics, new CellRange(_anchor.Row, _anchor.Col, cell.Value.Row, cell.Value.Col));
+                _selRange = TableOps.Expand(metrics, new CellRange(_anchor.Row, _anchor.Col, cell.Value.row, cell.Value.col));
                 RaiseTableSelection();
             }
         }

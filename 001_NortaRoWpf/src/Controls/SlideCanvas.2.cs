@@ -145,6 +145,8 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             // The full source picture is drawn at its uncropped position, so parts hidden by the
             // crop may fall outside the frame and are cut off by the clip below.
             var whole = new Rect(rect.X + crop.X * Zoom, rect.Y + crop.Y * Zoom, crop.W * Zoom, crop.H * Zoom);
+            // A mark's fraction of the picture, as a point on the drawn picture.
+            Point Off((double X, double Y) f) => new(whole.X + f.X * whole.Width, whole.Y + f.Y * whole.Height);
             // The rotation is pushed first so the clip, picture, marks and border all turn about
             // the frame centre together.
             bool rotated = node.Rotation != 0;
@@ -334,7 +336,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         if (Selection.Primary is not ImageObject img) return null;
         // Only frame-placed pictures have a crop window to edit; other placements are left to the
         // normal handles.
-        if (!_nodeMap.TryGetValue(img, out SceneNode? node) || node.Placement != RenderPlacement.Frame) return null;
+        if (!_nodeMap.TryGetValue(img, out SceneNode? node) || node.Placement != PlacementKind.Root) return null;
         return (img, node);
     }
     /// <summary>Handle points around a rect, clockwise from the top-left corner.</summary>

@@ -74,7 +74,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         }
         else if (e.ClickCount == 2)
         {
-            if (WordAt(pointer, expanded: true) is { } word) editor.Selection.Select(word.Start, word.End);
+            if (WordAt(pointer, trailingSpace: true) is { } word) editor.Selection.Select(word.Start, word.End);
             _editorDrag = null;
         }
         else

@@ -185,7 +185,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         return 0;
     }
 
-    internal static bool IsNumberedList(ListStyle l) => l >= ListStyle.Decimal;
+    internal static bool IsNumberedList(ListStyle l) => l >= ListStyle.Number;
 
     /// <summary>Tests a uniform property of <paramref name="range"/>; null when mixed or unset.</summary>
     private static bool? RangeFlag(TextRange range, DependencyProperty dp, Func<object, bool> test)
@@ -213,8 +213,8 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     private sealed class BackgroundDrag
     {
         public required BackgroundTarget Target { get; init; }
-        public required (double, double) Start { get; init; }
-        public (double, double) Current { get; set; }
+        public required (double X, double Y) Start { get; init; }
+        public (double X, double Y) Current { get; set; }
         public Point LastScreen { get; set; }
     }
 
@@ -279,7 +279,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         public required int Index { get; init; }
         public required bool Resize { get; init; }
         public required DragDropAreaEdit.Box Start { get; init; }
-        public required (double, double) StartFraction { get; init; }
+        public required (double X, double Y) StartFraction { get; init; }
         public (double, double) At { get; set; }
         public List<(double, double)>? Trace { get; init; }
     }

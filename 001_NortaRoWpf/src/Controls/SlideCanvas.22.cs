@@ -11,22 +11,11 @@ using System.Windows.Media.TextFormatting;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.Input;
-using NortaRo.Core.Actions;
-using NortaRo.Core.Ai;
-using NortaRo.Core.Animations;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Geometry;
-using NortaRo.Core.Interaction;
-using NortaRo.Core.Markup;
 using NortaRo.Core.Media;
 using NortaRo.Core.Model;
 using NortaRo.Layout;
-using NortaRo.Layout.Wpf;
-using NortaRo.Layout.Wpf.Layout;
-using NortaRo.Wpf.Perf;
 using NortaRo.Wpf.Rendering;
-using NortaRo.Wpf.Services;
-using NortaRo.Wpf.Text;
 using WGeometry = System.Windows.Media.Geometry;
 using WGeometryGroup = System.Windows.Media.GeometryGroup;
 using WMedia = System.Windows.Media;
@@ -41,11 +30,6 @@ namespace NortaRo.Wpf.Controls;
 /// </summary>
 public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAnimationCanvas, IShapeDrawCanvas, ITableTarget, ITablePenTarget, ITextEditTarget
 {
-    /// <summary>
-    /// Captures an element's state before playback alters it, so each of these properties can be
-    /// restored afterwards.
-    /// </summary>
-    private sealed record PlaybackOriginal(WMedia.Transform? Transform, Point Position, double Opacity, WMedia.Geometry? Clip, WMedia.Effects.Effect? Effect, Visibility Visibility);
     /// <summary>
     /// Ties one playback player to the asset it plays; surface, host and cue are filled in later
     /// and may stay null.
@@ -151,7 +135,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     }
     /// <summary>A table's column split: total width (gaps included), gutter
     /// width, one (left, width, weight) triple per column slot, and height.</summary>
-    private sealed record ColumnSplit(double Width, double Gap, (double Left, double W, double Wt)[] Cols, double Height);
+    private sealed record ColumnSplit(double Width, double Gap, (double X, double Top, double Bottom)[] Cols, double Height);
 
     private sealed class ZoomPreviewRun
     {

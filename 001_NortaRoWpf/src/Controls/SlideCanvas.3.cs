@@ -1,9 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Threading;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Layout;
 using NortaRo.Core.Localization;
 using NortaRo.Core.Model;
 using NortaRo.Wpf.Editing;

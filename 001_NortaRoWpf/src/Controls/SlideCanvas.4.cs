@@ -518,7 +518,7 @@ public partial class SlideCanvas : System.Windows.Controls.Control, IFreeformCan
                           o is ShapeObject or MarkerObject or CheckboxObject or RadioButtonObject;
             if (needNew)
             {
-                element = SlideRenderer.CreateVisual(o, node.Props, rect.Width, rect.Height, renderContext, state: node.State, parent: node.Parent, scroll: node.Scroll);
+                element = SlideRenderer.CreateVisual(o, node.Props, rect.Width, rect.Height, renderContext, stateName: node.State, parent: node.Parent, scroll: node.Scroll);
                 _elements[o] = element;
                 _scrollSeen[o] = node.Scroll;
             }

@@ -77,9 +77,9 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         if (IsZoomToFit && _slideSize.Width > 0 && _slideSize.Height > 0)
         {
             // Slide mode fits to the width only, leaving room for the vertical scrollbar.
-            var width = Slide?.Mode == SlideLayoutMode.Slide
+            var width = Slide?.Mode == SlideLayoutMode.Responsive
                 ? availW - SystemParameters.VerticalScrollBarWidth - 64 : availW - 64;
-            var fit = Slide?.Mode == SlideLayoutMode.Slide
+            var fit = Slide?.Mode == SlideLayoutMode.Responsive
                 ? width / _slideSize.Width
                 : Math.Min(width / _slideSize.Width, (availH - 64) / _slideSize.Height);
             // The fit is limited to 0.1–4.0, while manual zoom allows up to 8.0 in ZoomBy.
@@ -107,7 +107,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         // slide at Pad from the top. Rounding keeps the page on whole pixels.
         _origin = new Point(Math.Round((surfW - scaledW) / 2), Math.Round(Math.Min((surfH - scaledH) / 2, Math.Max(Pad, (availH - scaledH) / 2))));
         // Slide mode always pins the page to the top padding instead of centering it vertically.
-        if (Slide?.Mode == SlideLayoutMode.Slide) _origin.Y = Pad;
+        if (Slide?.Mode == SlideLayoutMode.Responsive) _origin.Y = Pad;
         Canvas.SetLeft(_content, _origin.X);
         Canvas.SetTop(_content, _origin.Y);
         Canvas.SetLeft(_page, _origin.X);
@@ -253,7 +253,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             if (n.Clip is not null && (n.VisibleRect.IsEmpty || !n.Clip.Value.Contains(slidePoint))) continue;
             // Lines and connectors grab within a few pixels; other shapes keep the
             // fixed 3-unit tolerance.
-            var tol = n.Object is ShapeObject { Shape: ShapeKind.Line or ShapeKind.Arrow or ShapeKind.Connector or ShapeKind.ConnectorElbow or ShapeKind.ConnectorCurve }
+            var tol = n.Object is ShapeObject { Shape: ShapeKind.Line or ShapeKind.Arrow or ShapeKind.StraightConnector or ShapeKind.ElbowConnector or ShapeKind.CurvedConnector }
                 ? Math.Max(hitTolerance, 6.0 / Zoom) : hitTolerance;
             if (TransformMath.Contains(n.Rect, n.Rotation, slidePoint, tol))
                 return n.Object;
@@ -277,7 +277,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         PropertyChangedEventHandler dirty)
     {
         if (q.QuestionType == QuestionType.Hotspot) { SubscribeHotspotQuestion(spec, dirty); return; }
-        if (q.QuestionType != QuestionType.DragDrop) return;
+        if (q.QuestionType != QuestionType.FreeformDragDrop) return;
         On(spec, dirty);
         // Adding or removing items or targets rebuilds structure, not just visuals.
         OnCollection(spec.DragItems, (_, _) => Structure());
@@ -364,7 +364,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     private static DragDropAreaEdit.Part? PartOf(QuestionSpec s, object? model) => model switch
     {
         DragItem d when s.DragItems.IndexOf(d) is var i and >= 0 => new(DragDropAreaEdit.PartKind.Item, i),
-        DropTarget t when s.DropTargets.IndexOf(t) is var i and >= 0 => new(DragDropAreaEdit.PartKind.Target, i),
+        NortaRo.Core.Model.DropTarget t when s.DropTargets.IndexOf(t) is var i and >= 0 => new(DragDropAreaEdit.PartKind.Target, i),
         _ => null,
     };
 
@@ -378,9 +378,9 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 
     private bool TryDragDropPartMouseDown(Point screen, Point p, MouseButtonEventArgs e)
     {
-        if (e.ChangedButton != MouseButton.Left || HitHandle(screen) != TransformGesture.Handle.None) return false;
+        if (e.ChangedButton != MouseButton.Left || HitHandle(screen) != HandleKind.None) return false;
         if (TryHotspotQuestionMouseDown(screen, p, e)) return true;
-        if (QuestionPartsAt(p, QuestionType.DragDrop) is not { } q) return false;
+        if (QuestionPartsAt(p, QuestionType.FreeformDragDrop) is not { } q) return false;
         var mods = Mods & (ModifierKeys.Control | ModifierKeys.Shift);
         // A pairing grab on the item's badge drags a line instead of the item.
         if ((mods & ModifierKeys.Shift) == 0 && BadgeAt(q, screen) is { } badgeItem)
@@ -453,7 +453,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
                 var spec = pair.Question.Spec;
                 var cmd = DragDropAreaEdit.SetPair(spec.DragItems[pair.Item],
                     targetIndex >= 0 ? spec.DropTargets[targetIndex].Id : null,
-                    multiple: (Mods & ModifierKeys.Control) != 0);
+                    add: (Mods & ModifierKeys.Control) != 0);
                 // Sealing on both sides makes the pairing its own undo step, separate from any
                 // neighbouring edits.
                 if (cmd is not null) { Undo?.SealMerge(); Execute(cmd); Undo?.SealMerge(); }
@@ -489,9 +489,9 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 
     private bool DragDropPartHoverCursor(Point screen, Point p)
     {
-        if (HitHandle(screen) != TransformGesture.Handle.None) return false;
+        if (HitHandle(screen) != HandleKind.None) return false;
         if (HotspotQuestionHoverCursor(p)) return true;
-        if (QuestionPartsAt(p, QuestionType.DragDrop) is not { } q) return false;
+        if (QuestionPartsAt(p, QuestionType.FreeformDragDrop) is not { } q) return false;
         if (BadgeAt(q, screen) is not null)
         {
             _surface.Cursor = System.Windows.Input.Cursors.Hand;

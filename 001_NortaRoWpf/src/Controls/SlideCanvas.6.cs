@@ -13,20 +13,12 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using NortaRo.Core.Assessment;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
-using NortaRo.Core.Personalities;
-using NortaRo.Core.Rendering;
 using NortaRo.Core.Text;
-using NortaRo.Core.TextEditing;
 using NortaRo.Wpf.Editing;
-using NortaRo.Wpf.Media;
-using NortaRo.Wpf.Player;
 using NortaRo.Wpf.Rendering;
-using Geometry = NortaRo.Core.Primitives.Geometry;
-using HAlign = NortaRo.Core.Text.HAlignment;
 using WLink = System.Windows.Documents.Hyperlink;
 using WMedia = System.Windows.Media;
 using WShapes = System.Windows.Shapes;
@@ -56,7 +48,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         int dy = key == Key.Down ? step : key == Key.Up ? -step : 0;
         if (q.QuestionType == QuestionType.Hotspot && sel.SubItem is HotspotRegion region)
             return NudgeHotspotArea(q, region, dx, dy);
-        if (q.QuestionType == QuestionType.DragDrop && PartOf(q.Spec!, sel.SubItem) is { } part
+        if (q.QuestionType == QuestionType.FreeformDragDrop && PartOf(q.Spec!, sel.SubItem) is { } part
             && DragDropAreaEdit.BoxOf(q.Spec!, part) is { } box)
         {
             PropertyBatchCommand? batch = DragDropAreaEdit.Move(q.Spec!, part, box, dx, dy);
@@ -90,7 +82,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
                 QuestionCommands.RemoveChoice(project, q.Choices, choice, true),
             HotspotRegion region when q.QuestionType == QuestionType.Hotspot
                 && q.Spec is { } spec => HotspotAreaEdit.Remove(spec, region),
-            _ when q.QuestionType == QuestionType.DragDrop && q.Spec is { } spec
+            _ when q.QuestionType == QuestionType.FreeformDragDrop && q.Spec is { } spec
                     && PartOf(spec, part) is { } p => DragDropAreaEdit.Remove(spec, p),
             _ => null,
         };
@@ -153,7 +145,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         {
             model = spec.Regions[hit.Index]; area = spot;
         }
-        else if (q.QuestionType == QuestionType.DragDrop
+        else if (q.QuestionType == QuestionType.FreeformDragDrop
             && DragDropHit(q, slidePoint) is { } part
             && DragDropPartRect(q, part.Part) is { } rect)
         {
@@ -190,7 +182,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     static string CaptionOf(object model) => model switch
     {
         DragItem item => item.Text,
-        DropTarget target => target.Label,
+        NortaRo.Core.Model.DropTarget target => target.Label,
         HotspotRegion region => region.Label,
         _ => string.Empty,
     };
@@ -212,7 +204,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             IModelCommand? command = model switch
             {
                 DragItem item => SetPropertyCommand.Create(item, nameof(DragItem.Text), box.Text, "Edit drag item"),
-                DropTarget target => SetPropertyCommand.Create(target, nameof(DropTarget.Label), box.Text, "Edit drop target"),
+                NortaRo.Core.Model.DropTarget target => SetPropertyCommand.Create(target, nameof(NortaRo.Core.Model.DropTarget.Label), box.Text, "Edit drop target"),
                 _ => SetPropertyCommand.Create((HotspotRegion)model, nameof(HotspotRegion.Label), box.Text, "Rename hotspot"),
             };
             Undo?.Execute(command);
@@ -230,10 +222,10 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         // its node; rotated or otherwise placed stages would not line up with these axis-aligned
         // rectangles.
         if (Selection is not { Count: 1 } sel
-            || sel.Primary is not QuizQuestionObject { QuestionType: QuestionType.DragDrop,
+            || sel.Primary is not QuizQuestionObject { QuestionType: QuestionType.FreeformDragDrop,
                 Spec: { } spec } q
             || !_nodeMap.TryGetValue(q, out SceneNode? node)
-            || node.Placement != SlideObjectPlacement.Cover || q.Rotation != 0) return;
+            || node.Placement != PlacementKind.Root || q.Rotation != 0) return;
 
         // Where a part shows on the surface.
         Rect? Screen(DragDropAreaEdit.Part which) =>

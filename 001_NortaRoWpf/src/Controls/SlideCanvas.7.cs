@@ -82,7 +82,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 			bool first = true;
 			foreach (string tid in item.TargetIds)
 			{
-				int num = spec.DropTargets.IndexOf(spec.DropTargets.FirstOrDefault((DropTarget x) => ((ModelObject)x).Id == tid));
+				int num = spec.DropTargets.IndexOf(spec.DropTargets.FirstOrDefault((NortaRo.Core.Model.DropTarget x) => ((ModelObject)x).Id == tid));
 				if (num < 0)
 				{
 					continue;
@@ -135,14 +135,14 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 			Rect value3 = rect5.GetValueOrDefault();
 			// A drop target takes its own pair color. A drag item takes the color of its first
 			// target. Anything that matches neither falls back to gray.
-			int num2 = spec.DropTargets.ToList().FindIndex((DropTarget x) => x.ObjectId == id);
+			int num2 = spec.DropTargets.ToList().FindIndex((NortaRo.Core.Model.DropTarget x) => x.ObjectId == id);
 			if (num2 < 0)
 			{
 				DragItem dragItem = spec.DragItems.FirstOrDefault((DragItem x) => x.ObjectId == id);
 				if (dragItem != null && dragItem.TargetIds != null && dragItem.TargetIds.Count >= 1)
 				{
 					string first = dragItem.TargetIds[0];
-					num2 = spec.DropTargets.ToList().FindIndex((DropTarget x) => ((ModelObject)x).Id == first);
+					num2 = spec.DropTargets.ToList().FindIndex((NortaRo.Core.Model.DropTarget x) => ((ModelObject)x).Id == first);
 				}
 			}
 			Color color2 = ((num2 >= 0) ? DragDropVisual.PairColor(num2) : Color.FromRgb((byte)107, (byte)114, (byte)128));
@@ -156,7 +156,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 		double pixelsPerDip = VisualTreeHelper.GetDpi(_overlay).PixelsPerDip;
 		foreach (var (targetId, status) in DragOverHints())
 		{
-			int num3 = spec.DropTargets.ToList().FindIndex((DropTarget x) => x.ObjectId == targetId);
+			int num3 = spec.DropTargets.ToList().FindIndex((NortaRo.Core.Model.DropTarget x) => x.ObjectId == targetId);
 			if (num3 < 0)
 			{
 				continue;
@@ -258,7 +258,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 		{
 			return new List<(string, bool)>();
 		}
-		return FreeformParts.DragOverStates(qo, slide).Select(((DropTarget Target, bool Highlighted) x) => (x.Target.ObjectId, x.Highlighted)).ToList();
+		return FreeformParts.DragOverStates(qo, slide).Select(((NortaRo.Core.Model.DropTarget Target, bool Highlighted) x) => (x.Target.ObjectId, x.Highlighted)).ToList();
 	}
 
 	/// <summary>
@@ -301,7 +301,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 		CanvasEditButton entry = ((slideObject == null) ? null : CanvasEditButtons.For(slideObject));
 		// Any active gesture, text editing, crop, preview or timeline playback hides the button so
 		// it does not cover the interaction.
-		bool flag = _gesture != null && _gesture!.Kind != Gesture.Kinds.None || IsEditingText || _cropMode || IsPreviewing || IsTimelinePlayback;
+		bool flag = _gesture != null && _gesture!.Kind != GestureKind.Pending || IsEditingText || _cropMode || IsPreviewing || IsTimelinePlayback;
 		if (slideObject == null || entry == null || flag || !_nodeMap.TryGetValue(slideObject, out var value))
 		{
 			if (_editButton != null)
@@ -395,7 +395,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 		frameworkElementFactory2.SetValue(FrameworkElement.VerticalAlignmentProperty, VerticalAlignment.Center);
 		frameworkElementFactory.AppendChild(frameworkElementFactory2);
 		controlTemplate.VisualTree = frameworkElementFactory;
-		Trigger trigger = new Trigger
+		System.Windows.Trigger trigger = new System.Windows.Trigger
 		{
 			Property = UIElement.IsMouseOverProperty,
 			Value = true
@@ -449,7 +449,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 		{
 			return null;
 		}
-		if (Selection == null || Selection.Count != 1 || !(Selection.Primary is ShapeObject { Shape: ShapeKind.Freeform, Freeform: not null } result) || ((ModelObject)result).Locked)
+		if (Selection == null || Selection.Count != 1 || !(Selection.Primary is ShapeObject { Shape: ShapeKind.Freeform, Freeform: not null } result) || ((SlideObject)result).Locked)
 		{
 			return null;
 		}

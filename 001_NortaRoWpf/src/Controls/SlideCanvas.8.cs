@@ -16,7 +16,6 @@ using NortaRo.Core.Media;
 using NortaRo.Core.Model;
 using NortaRo.Wpf.Editing;
 using NortaRo.Wpf.Rendering;
-using NortaRo.Wpf.Services;
 
 namespace NortaRo.Wpf.Controls;
 
@@ -626,7 +625,7 @@ public partial class SlideCanvas
 
         int index = GuideAt(screen);
         // Resize handles and objects take priority over guides under them.
-        if (index < 0 || HitHandle(screen) != ResizeHandle.None || HitTest(p) is not null)
+        if (index < 0 || HitHandle(screen) != HandleKind.None || HitTest(p) is not null)
         {
             return false;
         }
@@ -723,7 +722,7 @@ public partial class SlideCanvas
         }
 
         int index = GuideAt(screen);
-        if (index < 0 || HitHandle(screen) != ResizeHandle.None || HitTest(p) is not null)
+        if (index < 0 || HitHandle(screen) != HandleKind.None || HitTest(p) is not null)
         {
             return false;
         }

@@ -29,7 +29,7 @@ public partial class SlideCanvas : System.Windows.Controls.Control, IFreeformCan
     private void DrawHotspotQuestionOverlay(DrawingContext dc, Brush accent)
     {
         QuizQuestionObject? quiz = Selection is { Count: 1 } ? Selection.Primary as QuizQuestionObject : null;
-        QuestionSpec? spec = quiz is { QuestionType: QuestionType.HotspotClick } ? quiz.Spec : null;
+        QuestionSpec? spec = quiz is { QuestionType: QuestionType.Hotspot } ? quiz.Spec : null;
         // Only a lone selected hotspot-click question placed at the root and unrotated gets the
         // overlay; the area rects are axis-aligned, so a rotated question would misplace them.
         if (spec == null || !_nodeMap.TryGetValue(quiz!, out var node) || node.Placement != PlacementKind.Root || quiz!.Rotation != 0)

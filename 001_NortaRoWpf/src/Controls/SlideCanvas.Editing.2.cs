@@ -9,7 +9,6 @@ using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
 using NortaRo.Layout;
 using NortaRo.Wpf.Rendering;
-using static NortaRo.Wpf.Controls.ChromeMetrics;
 
 namespace NortaRo.Wpf.Controls;
 

@@ -96,7 +96,7 @@ public partial class SlideCanvas
         // Only hotspots placed on the slide are editable. Ones fixed on the layout are drawn
         // elsewhere and can't have their points moved here.
         return _nodeMap.TryGetValue(h, out var node)
-               && node.Placement == FixedPlacement.Slide ? h : null;
+               && node.Placement == PlacementKind.Root ? h : null;
     }
 
     /// <summary>The polygon's handles as screen-space points (scaled + rotated
@@ -117,14 +117,14 @@ public partial class SlideCanvas
         bool ctrl = (Keyboard.Modifiers & ModifierKeys.Control) != 0;
         // A handle hit wins over an edge hit, so Ctrl-click on a vertex removes it instead of
         // inserting a point beside it.
-        if (HotspotPointEdit.HitPoint(pts, (screen.X, screen.Y)) is int index)
+        if (HotspotPointEdit.HitPoint(pts, (screen.X, screen.Y), HotspotPointHit) is int index)
         {
             e.Handled = true;
             if (ctrl) RemoveHotspotPoint(h, index);
             else BeginHotspotPointDrag(h, index);
             return true;
         }
-        if (ctrl && HotspotPointEdit.HitEdge(pts, (screen.X, screen.Y)) is var (at, tx, ty))
+        if (ctrl && HotspotPointEdit.HitEdge(pts, (screen.X, screen.Y), HotspotPointHit) is var (at, tx, ty))
         {
             e.Handled = true;
             // The insert and the drag that follows make one undo step.
@@ -175,14 +175,14 @@ public partial class SlideCanvas
         if (EditableFreeformHotspot() is not { } h) return false;
         var pts = HotspotScreenPoints(h);
         bool ctrl = (Keyboard.Modifiers & ModifierKeys.Control) != 0;
-        if (HotspotPointEdit.HitPoint(pts, (screen.X, screen.Y)) is not null)
+        if (HotspotPointEdit.HitPoint(pts, (screen.X, screen.Y), HotspotPointHit) is not null)
         {
             // The cursor shows what a click would do: No means remove, SizeAll means move. This
             // mirrors TryHotspotPointMouseDown.
             _surface.Cursor = ctrl ? Cursors.No : Cursors.SizeAll;
             return true;
         }
-        if (ctrl && HotspotPointEdit.HitEdge(pts, (screen.X, screen.Y)) is not null)
+        if (ctrl && HotspotPointEdit.HitEdge(pts, (screen.X, screen.Y), HotspotPointHit) is not null)
         {
             _surface.Cursor = Cursors.Cross;
             return true;
@@ -312,7 +312,7 @@ public partial class SlideCanvas
     /// area — Alt traces a freeform one. Ctrl leaves the click alone.</summary>
     private bool TryHotspotQuestionMouseDown(Point screen, Point p, MouseButtonEventArgs e)
     {
-        if (QuestionPartsAt(p, QuestionType.HotspotImage) is not { } q
+        if (QuestionPartsAt(p, QuestionType.Hotspot) is not { } q
             || HotspotFraction(q, p) is not var (fx, fy)) return false;
         var spec = q.Spec!;
         // Alt is masked out here, so Alt only picks trace over box for a new area and never blocks
@@ -438,7 +438,7 @@ public partial class SlideCanvas
 
     private bool HotspotQuestionHoverCursor(Point p)
     {
-        if (QuestionPartsAt(p, QuestionType.HotspotImage) is not { } q) return false;
+        if (QuestionPartsAt(p, QuestionType.Hotspot) is not { } q) return false;
         if (HotspotAreaAt(q, p) is { } hit)
         {
             _surface.Cursor = hit.Grip ? Cursors.SizeNWSE : Cursors.SizeAll;

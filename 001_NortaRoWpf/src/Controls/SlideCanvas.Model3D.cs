@@ -78,7 +78,7 @@ public partial class SlideCanvas
     private bool TryModel3DMouseDown(Point screen, MouseButtonEventArgs e)
     {
         // A resize handle wins
-        if (HitHandle(screen) != ResizeHandle.None)
+        if (HitHandle(screen) != HandleKind.None)
             return false;
         var kind = HitModel3D(screen);
         if (kind == Model3DHandle.None)
@@ -213,7 +213,7 @@ public partial class SlideCanvas
     {
         // No overlay is drawn while a box, rotate or endpoint gesture is in progress.
         if (SingleModel() is not (_, var n) || _gesture is
-            { Kind: GestureKind.Box or GestureKind.Rotate or GestureKind.Endpoint })
+            { Kind: GestureKind.Resize or GestureKind.Rotate or GestureKind.Move })
             return;
         var pen = new Pen(accent, 1.5);
         var c = Model3DCenter(n);
@@ -434,7 +434,7 @@ public partial class SlideCanvas
         }
         // A click adds a hotspot only in hotspot mode, inside the rotated box, and not on a resize
         // handle.
-        if (Model3DHotspotMode && InsideRotated(t.Node, screen) && HitHandle(screen) == ResizeHandle.None)
+        if (Model3DHotspotMode && InsideRotated(t.Node, screen) && HitHandle(screen) == HandleKind.None)
         {
             AddModel3DHotspotAt(screen);
             e.Handled = true;

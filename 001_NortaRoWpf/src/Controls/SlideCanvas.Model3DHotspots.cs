@@ -5,8 +5,6 @@ using NortaRo.Core.Model;
 using NortaRo.Layout;
 using NortaRo.Wpf.Editing;
 using NortaRo.Wpf.Rendering;
-using NortaRo.Wpf.Resources;
-using NortaRo.Wpf.ViewModels;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -4,7 +4,6 @@ using NortaRo.Core.Commands;
 using NortaRo.Core.Model;
 using NortaRo.Wpf.Editing;
 using NortaRo.Wpf.Rendering;
-using NortaRo.Wpf.Resources;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -75,7 +74,7 @@ public partial class SlideCanvas
         if (Selection is not { Count: 1 } || Selection.Primary is not { } owner) return null;
         // Only objects placed in the slide body get path editing; other placements are not shown
         // or editable.
-        if (!_nodeMap.TryGetValue(owner, out var node) || node.Placement != SceneNode.SlidePlacement.Body) return null;
+        if (!_nodeMap.TryGetValue(owner, out var node) || node.Placement != PlacementKind.Root) return null;
         return (owner, node);
     }
 
@@ -119,7 +118,7 @@ public partial class SlideCanvas
     {
         var d = PathShift(p, n);
         return PathSampler.Flatten(p.Nodes, p.Closed, _slideSize.Width, _slideSize.Height)
-            .Select(pt => new Point(pt.X + d.X, pt.Y + d.Y)).ToList();
+            .Select(pt => new Point(pt.x + d.X, pt.y + d.Y)).ToList();
     }
 
     private void DrawMotionOverlay(DrawingContext dc, Brush accent)
@@ -129,7 +128,7 @@ public partial class SlideCanvas
         foreach (var owner in Selection.Items)
         {
             if (owner.Timeline.Paths.Count == 0 || !_nodeMap.TryGetValue(owner, out var node)
-                || node.Placement != SceneNode.SlidePlacement.Body) continue;
+                || node.Placement != PlacementKind.Root) continue;
             foreach (var path in owner.Timeline.Paths)
             {
                 // Only a single selection has an active path, so with several objects selected
@@ -230,7 +229,6 @@ public partial class SlideCanvas
         }
     }
 
-    private enum PathPart { Anchor, InHandle, OutHandle }
     private (int Index, PathPart Part)? HitPathNode(MotionPathSpec path, SceneNode node, Point screen)
     {
         // Topmost-first: the out handle, then the in handle, then the anchor itself
@@ -307,8 +305,8 @@ public partial class SlideCanvas
                 // Only when the click actually lands on the curve (not just in the segment's
                 // bounding region) — otherwise empty clicks would edit paths.
                 var seg_ = PathSampler.Segments(path.Nodes, path.Closed)[seg];
-                var on = NodePoint(path, node, PathSampler.Cubic(seg_.P1x, seg_.C1x, seg_.C2x, seg_.P2x, t),
-                    PathSampler.Cubic(seg_.P1y, seg_.C1y, seg_.C2y, seg_.P2y, t));
+                var on = NodePoint(path, node, PathSampler.Cubic(seg_.x0, seg_.c1x, seg_.c2x, seg_.x3, t),
+                    PathSampler.Cubic(seg_.y0, seg_.c1y, seg_.c2y, seg_.y3, t));
                 // The 9-unit tolerance is slightly looser than the 7-unit node hit radius.
                 if ((ToSurface(on) - screen).Length <= 9)
                 {
@@ -336,7 +334,7 @@ public partial class SlideCanvas
         var (xPct, yPct) = ToPct(path, d.Node, p);
         // Alt moves a handle on its own. Straight-line paths never move handle pairs together.
         var shift = (System.Windows.Input.Keyboard.Modifiers & ModifierKeys.Alt) == 0
-            && path.Kind != MotionPathKind.StraightLine;
+            && path.Kind != MotionPathKind.Line;
         var nodes = d.Part switch
         {
             PathPart.Anchor => PathEditing.MoveAnchor(path.Nodes, d.NodeIndex, xPct, yPct),

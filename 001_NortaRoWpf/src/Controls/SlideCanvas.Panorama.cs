@@ -150,6 +150,6 @@ public partial class SlideCanvas
         // Pitch is held inside ±85° so the view never reaches the poles.
         double pitch = Math.Clamp(l.StartPitch + dy * sensitivity, -85, 85);
         _look = l with { Yaw = yaw, Pitch = pitch };
-        EmbedVisuals.ShowPanoramaView(l.Element, l.Spec, l.Picture, yaw, pitch, width, height, live: true);
+        EmbedVisuals.ShowPanoramaView(l.Element, l.Spec, l.Picture, yaw, pitch, width, height, draft: true);
     }
 }

@@ -73,8 +73,8 @@ public partial class SlideCanvas
             bool number = ReferenceEquals(e.Command, EditingCommands.ToggleNumbering);
             var paras = SelectedEditorParagraphs(ed).ToList();
             // All-on toggles off, so a mixed selection settles uniformly.
-            bool on = paras.Count > 0 && paras.All(p => p.Tag is TextParagraph tp && tp.List != ListStyle.None && UsesNumber(tp.List) == number);
-            ApplyParagraphFormat(p => { p.List = on ? ListStyle.None : number ? ListStyle.Numbered : ListStyle.Bulleted; return p; });
+            bool on = paras.Count > 0 && paras.All(p => p.Tag is TextParagraph tp && tp.List != ListStyle.None && IsNumberedList(tp.List) == number);
+            ApplyParagraphFormat(p => { p.List = on ? ListStyle.None : number ? ListStyle.Number : ListStyle.Bullet; return p; });
             e.Handled = true;
         }
     }
@@ -133,7 +133,7 @@ public partial class SlideCanvas
             // exactly that baseline; a mixed selection reports no single value and so gets the
             // effect applied.
             bool isSup = (bline.Selection.GetPropertyValue(Inline.BaselineAlignmentProperty) is BaselineAlignment ba && ba == (sup ? BaselineAlignment.Superscript : BaselineAlignment.Subscript));
-            ApplyRunFormat(new() { Baseline = isSup ? TextBaseline.Baseline : sup ? TextBaseline.Superscript : TextBaseline.Subscript });
+            ApplyRunFormat(new() { Baseline = isSup ? TextBaseline.Normal : sup ? TextBaseline.Superscript : TextBaseline.Subscript });
             e.Handled = true;
             return;
         }

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using NortaRo.Core.Model;
 using NortaRo.Wpf.Editing;
 using NortaRo.Wpf.Rendering;
-using static NortaRo.Wpf.Controls.ChromeMetrics;
 
 namespace NortaRo.Wpf.Controls;
 
@@ -53,7 +52,7 @@ public partial class SlideCanvas
     public Rect? ShapeDrawDraft
     {
         get => _shapeDrawStart is { } s && _shapeDrawPointer is { } p
-            ? DrawnBox(s, p).Rect
+            ? DrawnBox(s, p).Box
             : null;
     }
 

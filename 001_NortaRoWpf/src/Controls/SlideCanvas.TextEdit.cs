@@ -100,7 +100,7 @@ public partial class SlideCanvas
         var plain = writeState is null ? null : obj.FindState(writeState)?.Text;
         // With no state text and no base text, an empty 18-point centred, middle-aligned frame is
         // edited.
-        var text = plain ?? obj.Text ?? RichText.FromPlain(string.Empty, 18, false, align: TextAlign.Center, vAlign: VerticalTextAlign.Middle);
+        var text = plain ?? obj.Text ?? RichText.FromPlain(string.Empty, 18, false, align: TextAlign.Center, verticalAlign: VerticalTextAlign.Middle);
         _textEditObject = obj;
         // Kept so the commit can compare against the text the editor opened with.
         _textEditOriginal = text;
@@ -114,7 +114,7 @@ public partial class SlideCanvas
         var scale = EditScale();
         var theme = EffectiveTheme;
         var rtl = TextBidi.IsRightToLeft(text.ReadingDirection, CourseDirection.IsRightToLeft(Project));
-        var doc = RichTextFlow.ToFlowDocument(text, scale, theme, rtl, natural: _textEditNaturalLines);
+        var doc = RichTextFlow.ToFlowDocument(text, scale, theme, rtl, naturalLineHeight: _textEditNaturalLines);
         var fg = WpfColors.ToBrush("@text", theme) ?? Brushes.Black;
         var editor = new RichTextBox
         {
@@ -172,7 +172,7 @@ public partial class SlideCanvas
         _textEditor.PreviewMouseMove += OnEditorMouseMove;
         _textEditor.PreviewMouseUp += OnEditorMouseUp;
         // Area-flow text gets its own frame; all other text is placed on the canvas editor host.
-        if (slot is { Flow: TextFlow.Area })
+        if (slot is { Flow: not TextFlow.None })
         {
             OpenFlowFrame(_textEditor, slot.Value, rtl);
         }
@@ -249,7 +249,7 @@ public partial class SlideCanvas
     /// </summary>
     private bool TryBeginTextEditFromClick(Gesture g, Point surfacePoint)
     {
-        if (g.Kind != GestureKind.None || !g.ClickWasSelected || g.ClickTarget is not { SupportsText: true, Locked: false } target ||
+        if (g.Kind != GestureKind.Pending || !g.ClickWasSelected || g.ClickTarget is not { SupportsText: true, Locked: false } target ||
             Selection is not { Count: 1 } selection || !ReferenceEquals(selection.Primary, target) || selection.SubItem is not null || target is TableObject)
         {
             return false;

@@ -129,7 +129,7 @@ public partial class SlideCanvas
         // paragraphs, or the caret at the item's start.
         var sel = ed.Selection;
         var paragraph = sel.Start.Paragraph;
-        if (paragraph is not { Tag: TextParagraph { List: not (null or ListStyle.None) } })
+        if (paragraph is not { Tag: TextParagraph { List: not ListStyle.None } })
         {
             return false;
         }
@@ -147,7 +147,7 @@ public partial class SlideCanvas
     private static bool AtListItemStart(RichTextBox ed)
     {
         var sel = ed.Selection;
-        return sel.IsEmpty && sel.Start.Paragraph is { Tag: TextParagraph { List: not (null or ListStyle.None) } } p
+        return sel.IsEmpty && sel.Start.Paragraph is { Tag: TextParagraph { List: not ListStyle.None } } p
             && new TextRange(p.ContentStart, sel.Start).IsEmpty;
     }
 
@@ -196,7 +196,7 @@ public partial class SlideCanvas
         {
             return false;
         }
-        if (paragraph.Tag is TextParagraph { List: not (null or ListStyle.None) })
+        if (paragraph.Tag is TextParagraph { List: not ListStyle.None })
         {
             return false; // already a list item
         }
@@ -242,7 +242,7 @@ public partial class SlideCanvas
     {
         if (_paragraphUndo is { } u)
         {
-            u.Ed.TextChanged -= OnEditorTextChangedAfterParagraphChange;
+            u.Editor.TextChanged -= OnEditorTextChangedAfterParagraphChange;
         }
         _paragraphUndo = null;
     }

@@ -159,25 +159,9 @@ public partial class SlideCanvas
     /// </summary>
     private Project? _guidesProject;
 
-    public static readonly DependencyProperty ShowGuidesProperty =
-        DependencyProperty.Register(
-            nameof(ShowGuides), typeof(bool), typeof(SlideCanvas),
-            new PropertyMetadata(true, (d, _) =>
-            {
-                var self = (SlideCanvas)d;
-                self._overlay.InvalidateVisual();
-                self.RulerSource?.InvalidateVisual();
-            }));
 
-    public static readonly DependencyProperty LockGuidesProperty =
-        DependencyProperty.Register(nameof(LockGuides), typeof(bool), typeof(SlideCanvas),
-            new PropertyMetadata(false));
 
-    private static readonly Pen GuideBackPen =
-        new(new SolidColorBrush(Color.FromRgb(0xFF, 0xFF, 0xFF)), 2) { DashStyle = DashStyles.Dash };
 
-    private static readonly Pen GuidePen =
-        new(new SolidColorBrush(Color.FromRgb(0x00, 0x66, 0xFF)), 0.6) { DashStyle = DashStyles.Dash };
 
     private const double HotspotCloseRadius = 8;
     private const double HotspotTraceStep = 4;                // slide units
@@ -231,20 +215,9 @@ public partial class SlideCanvas
     /// The combined 2-in-1 control's middle dot — screen px. Smaller than the other handles, so the slider band's hit can clear it.
     /// </summary>
     private const double ZoomHandleRadius = 9;
-    public static readonly DependencyProperty Model3DPanZoomProperty =
-        DependencyProperty.Register(nameof(Model3DPanZoom), typeof(bool), typeof(SlideCanvas),
-            new PropertyMetadata(false));
     private ModelDrag? _modelDrag;
 
-    private static readonly Brush s_model3dFill = Brushes.White;
 
-    /// <summary>
-    /// On while the designer is marking hotspot spots on the selected 3D model. Canvas-side, never the model's — see <see cref="Model3DHotspot"/>.
-    /// </summary>
-    public static readonly DependencyProperty Model3DHotspotModeProperty =
-        DependencyProperty.Register(
-            nameof(Model3DHotspotMode), typeof(bool), typeof(SlideCanvas),
-            new PropertyMetadata(false, (d, _) => ((SlideCanvas)d).MiniChanged()));
 
     /// <summary>
     /// The hotspot whose tooltip editor is open. Null while nothing is.
@@ -269,14 +242,9 @@ public partial class SlideCanvas
     /// </summary>
     private const double PathMinLength = 8.0;
     private const string EditPathDescription = "Edit Motion Path";
-    private static readonly Brush s_pathStart = Brushes.LimeGreen;
-    private static readonly Brush s_pathEnd = Brushes.Red;
-    private static readonly Brush s_pathGhost = PathStroke.Brush;
 
     private MotionDrag? _motionDrag;
-    private string? _activePathId;
 
-    private bool _pathDrawMode;
     private List<Point>? _penPoints;
 
     private DispatcherTimer? _previewTimerBacking;
@@ -286,30 +254,19 @@ public partial class SlideCanvas
     private PreviewRun? _preview;
 
     // --- palette ---------------------------------------------------------
-    private static readonly Brush s_guideBrush = new SolidColorBrush(Color.FromRgb(0x28, 0x78, 0xF0));
-    private static readonly Brush s_containerBrush = new SolidColorBrush(Color.FromArgb(24, 0x28, 0x78, 0xF0));
-    private static readonly Brush s_containerLabel = new SolidColorBrush(Color.FromArgb(180, 0x28, 0x78, 0xF0));
-    private static readonly Brush s_marqueeFill = new SolidColorBrush(Color.FromArgb(40, 0x28, 0x78, 0xF0));
-    private static readonly Brush s_gridBrush = new SolidColorBrush(Color.FromArgb(0x38, 0x88, 0x88, 0x88));
-    private static readonly Brush s_dropBrush = new SolidColorBrush(Color.FromRgb(0x46, 0x82, 0x1E));
-    private static readonly Brush s_stateBadge = new SolidColorBrush(Color.FromArgb(220, 0xC0, 0x20, 0x20));
-    private static readonly Typeface s_labelFace = new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.SemiBold, FontStretches.Normal);
 
-    public static readonly RoutedUICommand EditPanoramaCommand = new("Replace Background", nameof(EditPanoramaCommand), typeof(SlideCanvas));
     private Button? _panoramaButton;
 
     private Thumb? _lookThumb;
 
-    private (SlideObject Object, IPanoramaView View, BitmapSource Atlas, FrameworkElement Button, double Yaw, double Pitch, double Field, ValueTuple<double> Originals)? _look;
+    private (SlideObject View, IPanoramaView Spec, BitmapSource Picture, FrameworkElement Element, double StartYaw, double StartPitch, double Yaw, double Pitch)? _look;
     private bool _pictureColorPick;
 
-    public static readonly DependencyProperty PlaybackTimeProperty;
     private readonly Dictionary<FrameworkElement, PlaybackOriginal> _playbackOriginals = [];
     private readonly Dictionary<FrameworkElement, Model3DObject> _turned = [];
     private readonly Dictionary<SlideObject, PlaybackFrame> _playbackFrames = [];
     private TimelinePlayback? _playback;
     private Size _playbackStage;
-    public static readonly DependencyProperty PlaybackRunningProperty;
     private const double PlayingTolerance = 0.3;
     private const double PausedTolerance = 0.04;
     private readonly Dictionary<MediaObject, MediaRun> _mediaRuns = [];
@@ -327,8 +284,6 @@ public partial class SlideCanvas
     private const double AdjustHandleHit = 8;
     private const double GlueRadiusPx = 14;
     private const double RoundedRadiusFraction = 0.15;
-    private static readonly Brush s_adjustFill;
-    private static readonly Brush s_glueBrush;
     private ShapeDrag? _shapeDrag;
     public const int ParkedSlideLimit = 3;
     public const int ParkMinimumVisuals = 24;
@@ -345,8 +300,8 @@ public partial class SlideCanvas
     private string? _barTipText;
     private TableObject? _selTable;
     private CellRange _selRange;
-    private (int Row, int Column) _anchor;
-    private (int Row, int Column) _focus;
+    private (int Row, int Col) _anchor;
+    private (int Row, int Col) _focus;
     private (TableObject Table, int Row, int Column)? _cellEdit;
     private TableDrag? _tableDrag;
     private TablePenMode _tablePen;
@@ -358,7 +313,6 @@ public partial class SlideCanvas
     private string? _textEditState;
     private bool _committing;
     private Func<RichTextBox, bool>? _selectOnOpen;
-    public static readonly DependencyProperty KeepsTextEditProperty;
     private (RichTextBox Editor, Paragraph Block, TextParagraph Model, bool Flag, string Text)? _paragraphUndo;
     private TextFlow _flow;
     private Canvas? _editorFrame;
@@ -379,15 +333,10 @@ public partial class SlideCanvas
     private (SlideObject Object, int Start, int Length, (int, int)? Selection)? _resumeTextEdit;
     private bool _lineSyncQueued;
     private double _liveShrink;
-    private static readonly ControlTemplate InlineEditorTemplate;
-    public static readonly DependencyProperty PreviewThemeProperty;
-    public static readonly DependencyProperty ThemeRevisionProperty;
-    public static readonly DependencyProperty PreviewBackgroundProperty;
     private Theme? _themeCache;
     private IReadOnlyList<FrameworkElement>? _decorations;
     private TransitionPreviewRun? _transitionRun;
     private const double ZoomAreaMinDrag = 6;
-    public static readonly DependencyProperty ZoomAreaModeProperty;
     private Point? _zoomAreaStart;
     private Rect _zoomAreaRect;
     private DispatcherTimer? _zoomPreviewTimer;
@@ -404,8 +353,8 @@ public partial class SlideCanvas
     /// entry, so an object with an entrance and two emphasis effects counts 3.
     /// </summary>
     public static int AnimationCount(SlideObject o) =>
-        (o.Timeline.Entrance.Effect == EntranceEffect.None ? 0 : 1) +
-        (o.Timeline.Exit.Effect == ExitEffect.None ? 0 : 1) +
+        (o.Timeline.Entrance.Effect == AnimationEffect.None ? 0 : 1) +
+        (o.Timeline.Exit.Effect == AnimationEffect.None ? 0 : 1) +
         o.Timeline.Emphasis.Count + o.Timeline.Paths.Count;
 
     /// <summary>

@@ -242,9 +242,9 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             if (n.Object is not ContainerObject c || dragSet.Contains(c) || n.Layer != activeLayer || c.Locked || !n.Rect.Contains(p)) continue;
             // A slot container accepts the drop as a whole with no index and no indicator, so no
             // child-order search is done.
-            if (n.Props.Mode == ContainerMode.Slot) return new DropTarget(c, n, -1, null);
+            if (n.Props.Mode == ContainerMode.Static) return new DropTarget(c, n, -1, null);
             var kids = c.Children.Where(o => o != dragged).ToList();
-            bool horizontal = n.Props.Direction == LayoutDirection.Horizontal;
+            bool horizontal = n.Props.Direction == LayoutDirection.Row;
             double gap = n.Props.Gap;
             foreach (var child in kids)
             {
@@ -315,7 +315,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
                     if (sameParent && target < 0) target = drop.Container.Children.Count - 1;
                     Undo.Execute(ModelCommands.MoveObject(Slide, obj, drop.Container.Children, target));
                 }
-                if (drop.ContainerNode.Props.Mode == ContainerMode.Slot)
+                if (drop.ContainerNode.Props.Mode == ContainerMode.Static)
                 {
                     var cb = drop.ContainerNode.ParentBoxOf(drop.Container);
                     // The object's top-left follows the pointer by the same offset it had at grab

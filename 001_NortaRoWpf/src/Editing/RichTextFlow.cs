@@ -198,8 +198,8 @@ public static class RichTextFlow
                     basePara.List = list.MarkerStyle is TextMarkerStyle.Decimal
                         or TextMarkerStyle.UpperLatin or TextMarkerStyle.LowerLatin
                         or TextMarkerStyle.UpperRoman or TextMarkerStyle.LowerRoman
-                        ? ListStyle.Numbered
-                        : ListStyle.Bulleted;
+                        ? ListStyle.Number
+                        : ListStyle.Bullet;
                 }
                 // Depth starts at -1, so a paragraph directly inside one List gets level 0. Deeper
                 // nesting is capped at 8.

@@ -213,7 +213,7 @@ public static class WpfMathLowering
             case MathFont.Italic: sb.Append(text is null ? Lower(s.Body) : "\\mathit{" + text + "}").Append(' '); break;
             // Script style is applied only to plain text; a structural body falls through to the
             // default case and gets no style.
-            case MathFont.Script when text is not null: sb.Append($"\\mathcal{{{text}}} "); break;
+            case MathFont.Calligraphic when text is not null: sb.Append($"\\mathcal{{{text}}} "); break;
             case MathFont.Bold or MathFont.Sans when text is not null:
                 string bold = NortaRo.Core.Equations.MathAlphabets.Style(text, s.Font);
                 // If the styled text needs surrogate pairs, meaning characters outside the BMP, it

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -109,8 +110,8 @@ public static class CursorFrames
                 o.Opacity = 0;
 
             return SlideImageExporter.Render(slide, project, assetPath,
-                viewport: default, scale: 1.0, maxWidth: options.EffectiveWidth,
-                staticTakeaway: true);
+                breakpoint: default, scale: 1.0, targetWidth: options.EffectiveWidth,
+                opaque: true);
         }
         finally
         {

@@ -1,3 +1,4 @@
+using System.IO;
 using NortaRo.Core.Export;
 using NortaRo.Core.Export.Pdf;
 using NortaRo.Core.IO;
@@ -28,23 +29,23 @@ public sealed class PdfHandoutExporter : IExportTarget<PdfHandoutOptions>
         IProgress<ExportProgress>? progress = null, CancellationToken cancellation = default)
     {
         // Snapshot the output-affecting project against later mutation: render reads below reflect it.
-        var snapshot = ProjectContentSnapshot.Of(project);
+        var snapshot = ModelCloner.Clone(project, newIds: false);
         // A new GUID folder keeps concurrent exports from sharing files.
         var work = Path.Combine(Path.GetTempPath(), "coursetool-handout-" + Guid.NewGuid().ToString("N"));
         // A missing asset resolves to a path inside the work folder that is never written. The
         // renderer therefore meets a missing file instead of a null path.
-        Func<Asset, string?> assetPath = a => assets.ExistsOnDisk(a.FileName)
-            ? assets.FilePath(a.FileName)
+        Func<Asset, string?> assetPath = a => assets.Exists(a)
+            ? assets.GetFilePath(a)
             : Path.Combine(work, "missing-" + a.FileName);
         try
         {
             Directory.CreateDirectory(work);
             // Slides the snapshot no longer holds are dropped before rendering, so FindSlide on
             // line 349 cannot return null.
-            var ids = options.Expanded(snapshot).Where(id => snapshot.FindSlide(id) is not null).ToList();
+            var ids = options.SlideIds.Where(id => snapshot.FindSlide(id) is not null).ToList();
             var warnings = new List<string>();
 
-            var names = await Task.Run(() =>
+            var names = await StaRunner.RunAsync(() =>
             {
                 var rendered = new List<string?>();
                 for (var i = 0; i < ids.Count; i++)
@@ -58,7 +59,7 @@ public sealed class PdfHandoutExporter : IExportTarget<PdfHandoutOptions>
                     try
                     {
                         var bitmap = SlideImageExporter.Render(slide, snapshot, assetPath,
-                            Breakpoint.Desktop, 1.0, maxWidth: PictureWidth, staticTakeaway: true);
+                            Breakpoint.Desktop, 1.0, targetWidth: PictureWidth, opaque: true);
                         // Images are named by their position in ids, so the names stay unique and
                         // ordered even when a slide fails.
                         var name = $"slide-{i + 1:D4}.png";
@@ -76,7 +77,7 @@ public sealed class PdfHandoutExporter : IExportTarget<PdfHandoutOptions>
                 }
 
                 return rendered;
-            }).ConfigureAwait(false);
+            }, cancellation).ConfigureAwait(false);
 
             progress?.Report(new ExportProgress(ids.Count, ids.Count + 1, "Writing PDF"));
             // Only slides that rendered are passed to the PDF composer. Each image is keyed by its
@@ -85,18 +86,18 @@ public sealed class PdfHandoutExporter : IExportTarget<PdfHandoutOptions>
                 .Where(x => x.Item2 != null)
                 .ToDictionary(x => x.Item1, x => x.Item2!);
             await _pdf.ComposeAsync(snapshot, images, work, options, cancellation).ConfigureAwait(false);
-            return ExportResult.Succeeded(options.Path, warnings);
+            return new ExportResult([options.OutputPath], warnings);
         }
         catch (OperationCanceledException)
         {
             // A cancel is not a failure.
-            return ExportResult.Cancelled();
+            return new ExportResult([], []);
         }
         catch (Exception ex)
         {
             // PDF composition and the renderer can fail beyond this exporter's own set; the contract is
             // degrade-not-crash.
-            return ExportResult.Fail("PDF handout: " + ex.Message);
+            return new ExportResult([], ["PDF handout: " + ex.Message]);
         }
         finally
         {

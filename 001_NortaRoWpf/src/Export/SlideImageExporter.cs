@@ -27,7 +27,7 @@ public sealed class SlideImageExporter : IExportTarget<SlideImageOptions>
     {
         // The clone is taken on the calling thread before the hand-off, so later edits to the live
         // project cannot change what gets rendered.
-        var snapshot = ModelCloner.Clone(project);
+        var snapshot = ModelCloner.Clone(project, newIds: false);
         Func<Asset, string?> assetPath = assets.GetFilePath;
 
         return await StaRunner.RunAsync(() => Export(snapshot, assetPath, options, progress, cancellation), cancellation)
@@ -47,7 +47,7 @@ public sealed class SlideImageExporter : IExportTarget<SlideImageOptions>
         // Null slides are dropped only after numbering, so a missing slide leaves a gap in the
         // numbers rather than shifting later files.
         var jobs = wanted.Select((s, i) => (s, n: i + 1)).Where(j => j.s is not null)
-                         .Select(j => (j.s!, j.n)).ToList();
+                         .Select(j => (s: j.s!, j.n)).ToList();
         // The total counts one step per slide and breakpoint, matching the inner loop, so progress
         // reaches total exactly once all jobs finish.
         int total = jobs.Sum(j => BreakpointsFor(j.s, options).Count);
@@ -71,7 +71,7 @@ public sealed class SlideImageExporter : IExportTarget<SlideImageOptions>
                     // The name is reserved before the write, so a file that later fails to write
                     // still keeps its name and the next duplicate gets "-2".
                     string name = Unique(used, ExportFileNames.ForSlide(n, wanted.Count, slide.Name,
-                        slide.Mode == SlideLayoutMode.Flow ? ImageSizing.Suffix(breakpoint) : null, options.Extension));
+                        slide.Mode == SlideLayoutMode.Responsive ? ImageSizing.Suffix(breakpoint) : null, options.Extension));
                     string path = Path.Combine(options.OutputFolder, name);
                     File.WriteAllBytes(path, Encode(image, options.Format, options.JpegQuality));
                     written.Add(path);
@@ -91,7 +91,7 @@ public sealed class SlideImageExporter : IExportTarget<SlideImageOptions>
 
     /// <summary>Breakpoints rendered for a slide: one for Absolute, selected sizes for Flow.</summary>
     private static IReadOnlyList<Breakpoint> BreakpointsFor(Slide slide, SlideImageOptions options) =>
-        slide.Mode == SlideLayoutMode.Flow ? options.EffectiveBreakpoints : new[] { Breakpoint.Default };
+        slide.Mode == SlideLayoutMode.Responsive ? options.EffectiveBreakpoints : new[] { Breakpoint.Default };
 
     /// <summary>Unique file name: <c>name.png</c>, then <c>name-2.png</c>, <c>name-3.png</c>...</summary>
     private static string Unique(HashSet<string> used, string name)

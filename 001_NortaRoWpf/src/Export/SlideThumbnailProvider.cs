@@ -14,7 +14,7 @@ public static class SlideThumbnailProvider
     {
         // The clone is taken once, when the provider is created, so the thumbnails show the
         // project as it was then and later edits do not appear.
-        var snapshot = ModelCloner.Clone(project);
+        var snapshot = ModelCloner.Clone(project, newIds: false);
 
         // Each request runs on its own fresh STA thread, because the WPF rendering inside needs
         // one.

@@ -78,7 +78,7 @@ public static class CharacterThumbnails
         // Any crop other than Full drops the body parts, so its bounds cover only the remaining
         // parts.
         var parts = library.Compose(look)
-            .Where(p => crop == CharacterThumbnailCrop.Full || p.Part.Slot != PeepSlot.Body)
+            .Where(p => crop == CharacterThumbnailCrop.Full || p.Part.Slot != CharacterSlot.Body)
             .ToList();
 
         var (frameW, frameH) = library.FrameSize(look);

@@ -62,7 +62,7 @@ public static class ChartVisuals
                 return rect;
             case ChartMarkKind.Line:
                 return new Line { X1 = m.X, Y1 = m.Y, X2 = m.X2, Y2 = m.Y2, Stroke = stroke, StrokeThickness = m.StrokeWidth, SnapsToDevicePixels = true };
-            case ChartMarkKind.Dot:
+            case ChartMarkKind.Circle:
                 var dot = new Ellipse { Width = m.R * 2, Height = m.R * 2, Fill = fill, Stroke = stroke, StrokeThickness = m.StrokeWidth };
                 // Dot marks are positioned by their centre, so the ellipse moves back by one
                 // radius.

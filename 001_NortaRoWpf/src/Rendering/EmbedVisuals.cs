@@ -2,13 +2,14 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using Controls = System.Windows.Controls;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
 using WpfPanel = System.Windows.Controls.Panel;
 using WpfTextBlock = System.Windows.Controls.TextBlock;
 
 namespace NortaRo.Wpf.Rendering;
+
+using Controls = System.Windows.Controls;
 
 /// <summary>
 /// The non-video embeds: a <b>web object</b> is drawn as a link card, and a <b>panorama</b> as an image
@@ -41,7 +42,7 @@ public static class EmbedVisuals
         stack.Children.Add(new WpfTextBlock
         {
             Text = web.Display == WebDisplay.NewWindow ? "↗  Opens in a new window"
-                 : web.Source == WebSourceKind.Code ? "</>  HTML code" : "🌐  Web page",
+                 : web.Source == WebSourceKind.Html ? "</>  HTML code" : "🌐  Web page",
             Foreground = s_subText,
             FontSize = 13,
             HorizontalAlignment = HorizontalAlignment.Center,

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
-using NortaRo.Core.Quiz;
 
 namespace NortaRo.Wpf.Rendering;
 
@@ -136,7 +135,7 @@ public sealed class HotspotVisual : FrameworkElement
             {
                 dc.DrawGeometry(fill, pen, outline);
             }
-            else if (r.Shape == HotspotShape.Circle)
+            else if (r.Shape == HotspotShape.Ellipse)
             {
                 dc.DrawEllipse(fill, pen,
                     new Point(box.X + box.Width / 2, box.Y + box.Height / 2), box.Width / 2, box.Height / 2);

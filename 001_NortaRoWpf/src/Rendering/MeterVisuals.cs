@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
-using NortaRo.Core.Rendering;
 
 namespace NortaRo.Wpf.Rendering;
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.Concurrent;
 using System.Windows;
 using System.Windows.Controls;
@@ -525,7 +526,7 @@ public static class Model3DVisuals
         return viewport3D2;
     }
 
-    public static bool SetLiveRotation(DependencyObject element, ModelView view, double[]? rotation)
+    public static bool SetLiveRotation(DependencyObject element, ModelView view, double[]? rotation = null)
     {
         Viewport3D viewport3D = FindViewport(element);
         ModelBounds modelBounds;

@@ -115,7 +115,7 @@ internal static class Model3DSceneCache
                 () => Model3DWorker.Run(() =>
                     {
                         Interlocked.Increment(ref s_builds);
-                        return Model3DVisuals.TryBuild(() => File.ReadAllBytes(full), shared: true);
+                        return Model3DVisuals.TryBuild(() => File.ReadAllBytes(full), withProxy: true);
                     }),
                 LazyThreadSafetyMode.ExecutionAndPublication);
         });

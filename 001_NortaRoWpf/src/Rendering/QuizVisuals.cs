@@ -27,9 +27,9 @@ internal static class QuizVisuals
     public static FrameworkElement Create(QuizQuestionObject q, Theme? theme = null, int columns = 1)
     {
         // A drag-and-drop whose items are not slide objects draws its own items and targets.
-        if (q.QuestionType == QuestionType.ObjectDragDrop && !FreeformQuestion.IsObjectDragDrop(q)) return new DragDropVisual(q, theme: theme);
+        if (q.QuestionType == QuestionType.FreeformDragDrop && !FreeformQuestion.IsObjectDragDrop(q)) return new DragDropVisual(q, theme: theme);
         // Likewise a hotspot whose areas are not slide objects.
-        if (q.QuestionType == QuestionType.ObjectHotspot && !FreeformQuestion.IsObjectHotspot(q)) return new HotspotVisual(q, zoom: (0, 0), theme: theme);
+        if (q.QuestionType == QuestionType.Hotspot && !FreeformQuestion.IsObjectHotspot(q)) return new HotspotVisual(q, null, pictureSize: (0, 0), theme: theme);
 
         var column = new StackPanel { Margin = new Thickness(Inset) };
         if (q.PromptBoxId == null && q.Prompt.Length > 0)
@@ -134,14 +134,14 @@ internal static class QuizVisuals
             return q.AcceptedAnswers.Select(a => "Answer: " + a);
         switch (q.QuestionType)
         {
-            case QuestionType.Matching:
-            case QuestionType.Jumbled:
+            case QuestionType.MatchingDragDrop:
+            case QuestionType.MatchingDropDown:
                 return spec.Pairs.Select((p, i) => $"{ChoiceLetters.For(i)}. {p.Prompt} → {p.Answer}");
-            case QuestionType.ObjectHotspot:
+            case QuestionType.Hotspot:
                 return spec.Regions.Select((r, i) => ChoiceLetters.For(i) + ". " + r.Label);
-            case QuestionType.GraphicMarker:
+            case QuestionType.LabeledGraphic:
                 return spec.Markers.Select((m, i) => ChoiceLetters.For(i) + ". " + m.Label);
-            case QuestionType.ObjectDragDrop:
+            case QuestionType.FreeformDragDrop:
                 return spec.DragItems.Select((d, i) => ChoiceLetters.For(i) + ". " + d.Text);
             default:
                 return spec.Items.Select((c, i) => ChoiceLetters.For(i) + ". " + c.Text);
@@ -181,21 +181,21 @@ internal static class QuizVisuals
         {
             case QuestionType.MultipleChoice:
             case QuestionType.TrueFalse:
-            case QuestionType.Quotation:
+            case QuestionType.PickOneSurvey:
                 return q.Choices.Select(c => Choice(c, radio: true, theme));
             case QuestionType.MultipleResponse:
-            case QuestionType.Likert:
+            case QuestionType.PickManySurvey:
                 return q.Choices.Select(c => Choice(c, radio: false, theme));
-            case QuestionType.Matching:
-            case QuestionType.Jumbled:
+            case QuestionType.MatchingDragDrop:
+            case QuestionType.MatchingDropDown:
                 if (spec is not null) return spec.Pairs.Select(p => Pair(p.Prompt));
                 break;
-            case QuestionType.Sorting:
-            case QuestionType.SortingText:
-            case QuestionType.ClickSelectImage:
+            case QuestionType.SequenceDragDrop:
+            case QuestionType.SequenceDropDown:
+            case QuestionType.Ranking:
                 if (spec is not null) return spec.Items.Select((c, i) => Label($"{i + 1}.  {c.Text}", AnswerFontSize, System.Windows.FontWeights.Normal));
                 break;
-            case QuestionType.Numeric:
+            case QuestionType.Likert:
                 if (spec is not null)
                 {
                     // At least one circle is drawn even when the scale is empty.
@@ -203,12 +203,12 @@ internal static class QuizVisuals
                     return spec.Items.Select(c => Label($"{c.Text}   {steps}", AnswerFontSize, System.Windows.FontWeights.Normal));
                 }
                 break;
-            case QuestionType.FillInTheBlank:
-            case QuestionType.ShortText:
-            case QuestionType.MatchingDropdown:
-            case QuestionType.MissingWord:
+            case QuestionType.FillIn:
+            case QuestionType.ShortAnswer:
+            case QuestionType.Numeric:
+            case QuestionType.WordBank:
                 return [Entry(EntryHeight)];
-            case QuestionType.LongText:
+            case QuestionType.Essay:
                 return [Entry(EntryHeight * 3)];
         }
         return [Label(QuestionTypes.Info(q.QuestionType).Name, AnswerFontSize, System.Windows.FontWeights.Normal)];

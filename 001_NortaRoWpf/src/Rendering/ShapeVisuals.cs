@@ -12,7 +12,7 @@ using NortaRo.Core.Shapes.Icons;
 /// transparent canvas, so the shared canvas/host centers it naturally.</summary>
 public static class ShapeVisuals
 {
-    public static Geometry ToGeometry(ShapePath path)
+    public static Geometry ToGeometry(this ShapePath path)
     {
         Geometry g = Geometry.Parse("F1 " + path.D);
         if (g.CanFreeze) g.Freeze();

@@ -227,7 +227,7 @@ public static class SlideRenderer
             var framed = !FocalPoint.IsCentre(r.FocusX, r.FocusY);
             // Only these fits show the focal point. Stretch fills the box and has nothing to
             // place, so it falls through to a plain Image.
-            if (framed && r.Fit is MediaFit.Contain or MediaFit.Cover or MediaFit.Cover_DownOnly)
+            if (framed && r.Fit is MediaFit.Contain or MediaFit.Cover or MediaFit.None)
             {
                 var cropped = new FocalImage { Source = source, Fit = r.Fit, FocusX = r.FocusX, FocusY = r.FocusY };
                 if (effects.Blur > 0) cropped.Effect = PictureEffectsPreview.BlurFor(effects.Blur);
@@ -239,9 +239,9 @@ public static class SlideRenderer
 
             var image = new Image { Source = source, Stretch = r.Fit switch
             {
-                MediaFit.Stretch => Stretch.Fill,
+                MediaFit.Fill => Stretch.Fill,
                 MediaFit.Contain => Stretch.Uniform,
-                MediaFit.Cover_DownOnly => Stretch.None,
+                MediaFit.None => Stretch.None,
                 _ => Stretch.UniformToFill,
             } };
             if (effects.Blur > 0) image.Effect = PictureEffectsPreview.BlurFor(effects.Blur);
@@ -435,7 +435,7 @@ public static class SlideRenderer
         var id = b.IconId;
         var glyph = IconVisual(id, WpfColors.ToBrush(ButtonIcons.ColorFor(b, text), theme) ?? Brushes.Black, size);
         // A centred icon, or a button with no text, shows just the glyph in the middle of the box.
-        if (b.IconPlacement == ButtonIconPlacement.Centre || text is null)
+        if (b.IconPlacement == ButtonIconPlacement.IconOnly || text is null)
         {
             glyph.HorizontalAlignment = HorizontalAlignment.Center;
             glyph.VerticalAlignment = VerticalAlignment.Center;
@@ -452,7 +452,7 @@ public static class SlideRenderer
                 glyph.Margin = new Thickness(0, 0, margin.Right, 0);
                 glyph.VerticalAlignment = VerticalAlignment.Center;
                 break;
-            case ButtonIconPlacement.Above:
+            case ButtonIconPlacement.Top:
                 DockPanel.SetDock(glyph, Dock.Top);
                 glyph.Margin = new Thickness(0, margin.Top, 0, 0);
                 glyph.HorizontalAlignment = HorizontalAlignment.Center;
@@ -522,7 +522,7 @@ public static class SlideRenderer
         var nodes = SlideScene.Build(slide, new SlideScene.Options
         {
             Project = project,
-            Breakpoint = ctx.Breakpoint,
+            Breakpoint = ctx.Breakpoint ?? Breakpoint.Desktop,
             ResponsiveWidth = ctx.ResponsiveWidth,
             ResponsiveHeight = ctx.ResponsiveHeight,
             LayerFilter = ctx.LayerFilter,
@@ -558,7 +558,7 @@ public static class SlideRenderer
 
             // Outlines are drawn for advanced-mode slides only, and are added after the node so
             // they sit over it.
-            if (ctx.ShowContainerOutlines && node.Object is ContainerObject scrollHost && slide.Mode == SlideLayoutMode.Advanced)
+            if (ctx.ShowContainerOutlines && node.Object is ContainerObject scrollHost && slide.Mode == SlideLayoutMode.Responsive)
                 AddOutline(canvas, scrollHost, node.Rect, node.Depth);
         }
 
@@ -621,13 +621,13 @@ public static class SlideRenderer
         var result = new List<FrameworkElement>();
         // Only basic-mode slides on a layout show decorations. In every other case the list is
         // empty.
-        if (slide.LayoutId is null || slide.Mode != SlideLayoutMode.Basic) return result;
+        if (slide.LayoutId is null || slide.Mode != SlideLayoutMode.Fixed) return result;
         var cascade = CascadeContext.For(ctx.Project, slide);
         if (!LayeredCascade.ShowsDecorations(cascade)) return result;
         // Master decorations come first, so layout decorations draw above them.
         foreach (var deco in (cascade.Master?.Decorations ?? []).Concat(cascade.Layout?.Decorations ?? []))
         {
-            var r = PropertyCascade.Resolve(deco, Breakpoint.Standard);
+            var r = PropertyCascade.Resolve(deco, Breakpoint.Desktop);
             var visual = CreateVisual(deco, r, r.Width, r.Height, ctx, null);
             if (visual is null) continue;
             // No state passed: decorations pick no variants.
@@ -983,7 +983,7 @@ public static class SlideRenderer
                 var path = ShapeVisuals.Create(s, w, h, fill, stroke, r.StrokeWidth);
                 return Overlay(path, ShapeLibrary.IsConnector(s.Shape) ? null : text, r, theme);
             }
-            case ShapeObject { Shape: ShapeKind.RoundedRect }:
+            case ShapeObject { Shape: ShapeKind.RoundedRectangle }:
                 // At least 15% of the shorter side: a 200×100 rounded rectangle gets a radius of
                 // 15 unless a larger one is set.
                 var radius = Math.Max(r.CornerRadius, Math.Min(w, h) * 0.15);
@@ -1014,7 +1014,7 @@ public static class SlideRenderer
             case MarkerObject marker:
                 return new Grid { Children = { MarkerVisuals.CreateButton(marker.Icon,
                     fill ?? MarkerVisuals.ButtonBrush(marker, theme),
-                    Math.Max(4, Math.Min(w, h)), marker.Pulse, preview: false) } };
+                    Math.Max(4, Math.Min(w, h)), marker.Pulse, selected: false) } };
 
             case CheckboxObject or RadioButtonObject:
                 // Checkbox and radio share one rule except for the glyph's shape.
@@ -1023,7 +1023,7 @@ public static class SlideRenderer
             case PanoramaObject pano: return EmbedVisuals.CreatePanorama(pano, w, h, PanoramaPicture(pano, ctx));
             case Model3DObject model: return Model3DVisuals.Create(model, fill, w, h, ctx);
             case LottieObject lottie: return LottieVisuals.Create(lottie, fill, w, h, ctx);
-            case DiagramObject diagram: return ContentVisuals.CreateDiagram(diagram, w, h, theme, ctx.Breakpoint == Breakpoint.Compact);
+            case DiagramObject diagram: return ContentVisuals.CreateDiagram(diagram, w, h, theme, ctx.Breakpoint == Breakpoint.Mobile);
             case ChartObject chart: return Box(fill, stroke, r.StrokeWidth, r.CornerRadius, ChartVisuals.Create(chart, w, h, theme));
             case TimerObject t: return Box(fill, stroke, r.StrokeWidth, r.CornerRadius, MeterVisuals.CreateTimer(t, w, h, theme));
             case ProgressObject p: return Box(fill, stroke, r.StrokeWidth, r.CornerRadius, MeterVisuals.CreateProgress(p, w, h, theme));
@@ -1031,7 +1031,7 @@ public static class SlideRenderer
             case EquationObject eq: return ContentVisuals.CreateEquation(eq, w, h, theme, null);
             case CharacterObject c: return CharacterVisuals.Create(c.LookFor(stateName), w, h);
             case DialObject d: return InteractionVisuals.CreateDial(d, w, h, fill, stroke, r.StrokeWidth, theme);
-            case QuizQuestionObject mq when mq.QuestionType == QuestionType.Match && !FreeformQuestion.IsObjectDragDrop(mq):
+            case QuizQuestionObject mq when mq.QuestionType == QuestionType.FreeformDragDrop && !FreeformQuestion.IsObjectDragDrop(mq):
                 // The question is framed with its own fill and stroke; the stroke is drawn over the visual's edge.
                 return Box(fill ?? Brushes.White, stroke ?? Brushes.LightGray, Math.Max(1, r.StrokeWidth), r.CornerRadius,
                     new DragDropVisual(mq, id => QuestionPicture(id, ctx), theme) { Margin = new Thickness(-Math.Max(1, r.StrokeWidth)) });
@@ -1384,7 +1384,7 @@ public static class SlideRenderer
     {
         // An inherited direction leaves the flag as the caller set it. An explicit one is applied
         // only for this text and restored afterwards.
-        if (text.ReadingDirection == TextReadingDirection.Inherit) return TextForPlainCore(text, r, theme);
+        if (text.ReadingDirection == TextReadingDirection.Auto) return TextForPlainCore(text, r, theme);
         var wasRtl = t_rightToLeft;
         t_rightToLeft = text.ReadingDirection == TextReadingDirection.RightToLeft;
         try

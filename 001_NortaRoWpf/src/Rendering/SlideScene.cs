@@ -130,7 +130,7 @@ public static class SlideScene
         var shown = StateObjects.ShownFilter(slide, stateFor);
 
         // Under Full the slide renders at its NATURAL size - one layout, unscaled.
-        if (slide.Mode == SlideLayoutMode.Full)
+        if (slide.Mode == SlideLayoutMode.Fixed)
         {
             size = new Size(p.SlideWidth, p.SlideHeight);
             var viewport = new Rect(0, 0, p.SlideWidth, p.SlideHeight);
@@ -240,8 +240,8 @@ public static class SlideScene
         var border = LayoutRules.Border(pp);
         // Children of an absolute container are reported as Static, not Absolute; Absolute is
         // reserved for Full-mode roots.
-        PlacementKind placement = pp.Mode == ContainerMode.Absolute ? PlacementKind.Static : PlacementKind.Flow;
-        Rect paddingBox = pp.Mode == ContainerMode.Absolute
+        PlacementKind placement = pp.Mode == ContainerMode.Static ? PlacementKind.Static : PlacementKind.Flow;
+        Rect paddingBox = pp.Mode == ContainerMode.Static
             ? new Rect(parentRect.X + border, parentRect.Y + border,
                 Math.Max(0, parentRect.Width - 2 * border), Math.Max(0, parentRect.Height - 2 * border))
             : new Rect(parentRect.X + pad.Left, parentRect.Y + pad.Top,

@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
-using NortaRo.Core.Rules;
 using NortaRo.Core.Templates;
 using NortaRo.Layout;
 
@@ -81,7 +80,7 @@ public sealed class TemplateThumbnailService : IDisposable
             var project = Scratch(pkg, variant);
             // First throws when the package has no slide master or no layout with this type key;
             // the exception surfaces through the returned task.
-            var lay = pkg.Masters.First(m => m.Kind == MasterKind.Slide).Layouts.First(l => l.TypeKey == typeKey);
+            var lay = pkg.Masters.First(m => m.Kind == MasterKind.Content).Layouts.First(l => l.TypeKey == typeKey);
             return RenderLayout(project, lay, bp, w, h);
         });
     }
@@ -320,7 +319,7 @@ public sealed class TemplateThumbnailService : IDisposable
 
     private static BitmapSource RenderLayout(Project project, SlideLayout layout, Breakpoint bp, int w, int h)
     {
-        var slide = new Slide { Name = layout.Name, Mode = SlideLayoutMode.Layout, LayoutId = layout.Id };
+        var slide = new Slide { Name = layout.Name, Mode = SlideLayoutMode.Responsive, LayoutId = layout.Id };
         slide.BaseLayer.Objects.Add(Slide.CreateRootContainer());
         if (layout.Skeleton is not null) slide.ResponsiveRoot.Children.Add(ModelCloner.CloneObject(layout.Skeleton, true));
         return RenderSlide(project, slide, bp, w, h);

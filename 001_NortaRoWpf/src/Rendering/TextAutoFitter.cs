@@ -21,7 +21,7 @@ public static class TextAutoFitter
         if (project is null) return null;
         // Only absolutely positioned slides are fit, so any other open slide records no heights or
         // widths and skips its own fit.
-        var open = slide is { Mode: SlideLayoutMode.Absolute } ? slide : null;
+        var open = slide is { Mode: SlideLayoutMode.Fixed } ? slide : null;
         // Keyed by reference, not by value equality, so two equal-looking objects never share one
         // recorded size.
         var before = new Dictionary<SlideObject, double>(ReferenceEqualityComparer.Instance);
@@ -31,7 +31,7 @@ public static class TextAutoFitter
             {
                 // The heights before the edit; a height that differs afterwards means the user
                 // sized the box by hand.
-                if (o.ResizesToFit()) before[o] = o.Height;
+                if (TextAutoFit.ResizesToFit(o)) before[o] = o.Height;
                 // The widths before the edit; a width that differs afterwards means the user sized
                 // the box by hand.
                 if (FitsWidth(o)) widths[o] = o.Width;
@@ -105,7 +105,7 @@ public static class TextAutoFitter
         IReadOnlyDictionary<SlideObject, double>? before = null,
         IReadOnlyDictionary<SlideObject, double>? widths = null)
     {
-        if (slide.Mode != SlideLayoutMode.Absolute) return null;
+        if (slide.Mode != SlideLayoutMode.Fixed) return null;
         var cmds = new List<IModelCommand>();
         // Theme and cascade are passed by ref to every measure, so the first box that needs them
         // builds them and the rest reuse them.
@@ -129,7 +129,7 @@ public static class TextAutoFitter
                     cmds.Add(SetPropertyCommand.Create(o, nameof(SlideObject.Width), w, "Resize Shape to Fit Text")!);
                     // A wider shape re-wraps its text, changing the height it needs: re-measure the height
                     // at the new width under the same gates (a manually sized box never auto-fits)
-                    if (o.ResizesToFit()
+                    if (TextAutoFit.ResizesToFit(o)
                         && (before is null || !before.TryGetValue(o, out var w0) || Math.Abs(o.Height - w0) <= 0.01)
                         && NeededHeightAt(project, slide, o, w, ref theme, ref cascade) is { } h2
                         && Math.Abs(h2 - o.Height) > 0.5)
@@ -141,7 +141,7 @@ public static class TextAutoFitter
             }
             // A box whose height was changed during the edit stops autofitting; otherwise its height
             // follows its text.
-            if (o.ResizesToFit())
+            if (TextAutoFit.ResizesToFit(o))
             {
                 // A manual height change turns autofit off for the box rather than undoing the
                 // user's resize.
@@ -183,8 +183,8 @@ public static class TextAutoFitter
         if (t is null || t.ShrinkOnOverflow || t.Direction != TextDirection.Horizontal) return null;
         if (slide.LayoutId is not null) cascade ??= CascadeContext.For(project, slide);
         var props = cascade is null
-            ? PropertyCascade.Resolve(o, Breakpoint.PC)
-            : LayeredCascade.Resolve(cascade, o, Breakpoint.PC);
+            ? PropertyCascade.Resolve(o, Breakpoint.Desktop)
+            : LayeredCascade.Resolve(cascade, o, Breakpoint.Desktop);
         // A PC width that differs from the stored width means the cascade overrides it, and
         // fitting the stored value would have no visible effect.
         if (Math.Abs(props.Width - o.Width) > 0.01) return null;
@@ -203,12 +203,12 @@ public static class TextAutoFitter
         if (t is null) return null;
         if (slide.LayoutId is not null) cascade ??= CascadeContext.For(project, slide);
         var props = cascade is null
-            ? PropertyCascade.Resolve(o, Breakpoint.PC)
-            : LayeredCascade.Resolve(cascade, o, Breakpoint.PC);
+            ? PropertyCascade.Resolve(o, Breakpoint.Desktop)
+            : LayeredCascade.Resolve(cascade, o, Breakpoint.Desktop);
         theme ??= ThemeView.ForSlide(project, slide);
         // The box is measured as if already at the new width, because the width command hasn't run
         // yet.
-        double needed = SlideRenderer.MeasureTextHeight(t, props with { Width = width }, theme, maxWidth: width);
+        double needed = SlideRenderer.MeasureTextHeight(t, props with { Width = width }, theme, width: width);
         // The height rounds up to half a pixel, at least 1. For example, 40.2 gives 40.5 and 40.5
         // stays 40.5.
         return Math.Max(1, Math.Ceiling(needed * 2) / 2);
@@ -225,13 +225,13 @@ public static class TextAutoFitter
         if (t is null || t.ShrinkOnOverflow || t.Direction != TextDirection.Horizontal) return null;
         if (slide.LayoutId is not null) cascade ??= CascadeContext.For(project, slide);
         var props = cascade is null
-            ? PropertyCascade.Resolve(o, Breakpoint.PC)
-            : LayeredCascade.Resolve(cascade, o, Breakpoint.PC);
+            ? PropertyCascade.Resolve(o, Breakpoint.Desktop)
+            : LayeredCascade.Resolve(cascade, o, Breakpoint.Desktop);
         // A height the cascade overrides is left alone, and so is a width under 1 px, which can't
         // be measured.
         if (Math.Abs(props.Height - o.Height) > 0.01 || props.Width < 1) return null;
         theme ??= ThemeView.ForSlide(project, slide);
-        var needed = SlideRenderer.MeasureTextHeight(t, props, theme, maxWidth: props.Width);
+        var needed = SlideRenderer.MeasureTextHeight(t, props, theme, width: props.Width);
         return Math.Max(1, Math.Ceiling(needed * 2) / 2);
     }
 
@@ -250,7 +250,7 @@ public static class TextAutoFitter
 
     /// <summary>Whether anything in this group is an autofit-text box, or a nested group that holds one.</summary>
     private static bool HoldsFittingText(ContainerObject g)
-        => g.Children.Any(o => o.ResizesToFit()
+        => g.Children.Any(o => TextAutoFit.ResizesToFit(o)
             || o is ContainerObject c && c.IsGroup && HoldsFittingText(c));
 
     /// <summary>Fit the children of one box: fitting text boxes and text-holding groups get new heights
@@ -265,17 +265,17 @@ public static class TextAutoFitter
         {
             // Percentage sizes are resolved against the parent's pixel size. For example, 50% of
             // 300 px is 150 px.
-            double w = ch.WidthMode == SizeMode.Percentage ? gw * ch.Width / 100 : ch.Width;
-            double oldH = ch.HeightMode == SizeMode.Percentage ? gh * ch.Height / 100 : ch.Height;
+            double w = ch.WidthMode == SizeMode.Percent ? gw * ch.Width / 100 : ch.Width;
+            double oldH = ch.HeightMode == SizeMode.Percent ? gh * ch.Height / 100 : ch.Height;
             double newH = oldH;
-            if (ch.ResizesToFit() && ch.Text is { } t && !t.ShrinkOnOverflow
+            if (TextAutoFit.ResizesToFit(ch) && ch.Text is { } t && !t.ShrinkOnOverflow
                 && t.Direction == TextDirection.Horizontal && w >= 1)
             {
                 // Children resolve without the slide's layout cascade, using the pixel width
                 // worked out above.
-                var props = PropertyCascade.Resolve(ch, Breakpoint.PC) with { Width = w };
+                var props = PropertyCascade.Resolve(ch, Breakpoint.Desktop) with { Width = w };
                 double h = Math.Max(1, Math.Ceiling(
-                    SlideRenderer.MeasureTextHeight(t, props, theme, maxWidth: w) * 2) / 2);
+                    SlideRenderer.MeasureTextHeight(t, props, theme, width: w) * 2) / 2);
                 // This compares against the stored Height, which for a percentage child is a
                 // percent and not pixels.
                 if (Math.Abs(h - ch.Height) > 0.5)
@@ -290,7 +290,7 @@ public static class TextAutoFitter
                 // A nested change of half a pixel or less is treated as no change, so no rescale
                 // cascades upward.
                 if (Math.Abs(newH - oldH) <= 0.5) newH = oldH;
-                else if (cg.HeightMode != SizeMode.Percentage)
+                else if (cg.HeightMode != SizeMode.Percent)
                     cmds.Add(SetPropertyCommand.Create(cg, nameof(SlideObject.Height), newH, "Resize Shape to Fit Text")!);
             }
             stats[ch] = (oldH, newH);
@@ -310,7 +310,7 @@ public static class TextAutoFitter
                 "Resize Shape to Fit Text")!);
             // Percentage heights must be recomputed whenever the group height or the child's own
             // height changes.
-            if (ch.HeightMode == SizeMode.Percentage
+            if (ch.HeightMode == SizeMode.Percent
                 && (h2 != gh || Math.Abs(newH - oldH) > 0.5))
                 cmds.Add(SetPropertyCommand.Create(ch, nameof(SlideObject.Height), newH / h2 * 100,
                     "Resize Shape to Fit Text")!);

@@ -78,7 +78,7 @@ public static class TextOverflowReport
     {
         // keepIds false gives the copy new ids, so pseudo findings may never match the source by
         // Key and keep AlsoInSource false.
-        var copy = ModelCloner.Clone(project, keepIds: false);
+        var copy = ModelCloner.Clone(project, newIds: true);
         var view = new PseudoTextView();
         foreach (var o in copy.AllSlides().SelectMany(s => s.AllObjects()))
         {
@@ -108,7 +108,7 @@ public static class TextOverflowReport
 
             // Only slides in Scenes mode are laid out per breakpoint; every other slide is checked
             // at Desktop alone.
-            var breakpoints = slide.Mode == SlideLayoutMode.Scenes
+            var breakpoints = slide.Mode == SlideLayoutMode.Responsive
                 ? [Breakpoint.Desktop, Breakpoint.Tablet, Breakpoint.Mobile]
                 : new[] { Breakpoint.Desktop };
 

@@ -170,14 +170,14 @@ public static class ThemePreview
             ?? ProjectThemes.Primary(project));
         var sheet = new Size(project.SlideWidth, project.SlideHeight);
         FrameworkElement root;
-        if (layout.Mode == SlideLayoutMode.SkeletonDriven && layout.Skeleton != null)
+        if (layout.Mode == SlideLayoutMode.Responsive && layout.Skeleton != null)
         {
             // Skeleton layouts go through the full slide renderer. The probe is a throwaway slide
             // in a throwaway one-scene project, so the real project's scenes are never touched.
-            var probe = new Slide { Mode = SlideLayoutMode.SkeletonDriven, HeightMode = SlideHeightMode.HtmlNatural };
+            var probe = new Slide { Mode = SlideLayoutMode.Responsive, HeightMode = SlideHeightMode.Content };
             // The skeleton is cloned with fresh ids so the probe slide never shares objects or ids
             // with the layout it previews.
-            probe.BaseLayer.Objects.Add(ModelCloner.CloneObject(layout.Skeleton, regenerateIds: true));
+            probe.BaseLayer.Objects.Add(ModelCloner.CloneObject(layout.Skeleton, newIds: true));
             var probeProject = new Project { SlideWidth = project.SlideWidth, SlideHeight = project.SlideHeight, Responsive = project.Responsive, Theme = theme };
             probeProject.Scenes.Add(new Scene { Name = "t" });
             probeProject.Scenes[0].Slides.Add(probe);
@@ -210,7 +210,7 @@ public static class ThemePreview
                 var element = SlideRenderer.CreateVisual(o, props, props.Width, props.Height, ctx, null, null, null);
                 // Objects with no visual are skipped and leave no gap in the stack.
                 if (element == null) continue;
-                SlideRenderer.ApplyFrame(element, new Rect(props.X, props.Y, props.Width, props.Height), props, o, hasFullSlideBackground: false, thumbnailScale: null);
+                SlideRenderer.ApplyFrame(element, new Rect(props.X, props.Y, props.Width, props.Height), props, o, ghostHidden: false);
                 canvas.Children.Add(element);
             }
             var pink = new SolidColorBrush(Color.FromArgb(150, 99, 102, 241));

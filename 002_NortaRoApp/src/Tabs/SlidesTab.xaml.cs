@@ -1,3 +1,5 @@
+using Fluent;
+
 namespace NortaRo.App.Tabs;
 
 /// <summary>

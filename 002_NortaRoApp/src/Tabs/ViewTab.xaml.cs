@@ -1,3 +1,4 @@
+using Fluent;
 using System.Windows.Threading;
 
 namespace NortaRo.App.Tabs;

@@ -1,7 +1,6 @@
 using System.Windows;
 using NortaRo.Core.Localization;
 using NortaRo.Core.Model;
-using NortaRo.Core.Scorm;
 using NortaRo.Core.Theming;
 using NortaRo.Core.Validation;
 using NortaRo.Publish;

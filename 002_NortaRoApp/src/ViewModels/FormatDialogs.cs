@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 using NortaRo.App.Services;
 using NortaRo.App.ViewModels.Properties;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Geometry;
 using NortaRo.Core.Localization;
 using NortaRo.Core.Model;
 using NortaRo.Core.Responsive;

@@ -18,88 +18,13 @@ namespace NortaRo.App.ViewModels;
 /// </summary>
 public sealed partial class MainViewModel : ObservableObject, IDisposable
 {
-    [ObservableProperty]
-    private bool _isAnimationPainterActive;
-
-    [ObservableProperty]
-    private bool _isAnimationPainterSticky;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(WindowTitle))]
-    [NotifyPropertyChangedFor(nameof(HasDocument))]
-    [NotifyPropertyChangedFor(nameof(IsEditorVisible))]
-    [NotifyPropertyChangedFor(nameof(IsStartScreenVisible))]
-    private DocumentViewModel? _document;
 
     [ObservableProperty]
     private string _statusText;
 
     [ObservableProperty]
-    private bool _isBusy;
-
-    [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ZoomText))]
     private double _zoom;
-
-    [ObservableProperty]
-    private bool _isZoomToFit;
-
-    [ObservableProperty]
-    private bool _showGrid;
-
-    [ObservableProperty]
-    private bool _snapToGrid;
-
-    [ObservableProperty]
-    private bool _snapToObjects;
-
-    [ObservableProperty]
-    private bool _showRulers;
-
-    [ObservableProperty]
-    private string _pointerText;
-
-    [ObservableProperty]
-    private bool _isZoomAreaMode;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(AlignSelectedObjects))]
-    private bool _alignToSlide;
-
-    [ObservableProperty]
-    private bool _isFormatPainterActive;
-
-    [ObservableProperty]
-    private bool _isFormatPainterSticky;
-
-    [ObservableProperty]
-    private bool _showGuides;
-
-    [ObservableProperty]
-    private double _gridSpacing;
-
-    [ObservableProperty]
-    private bool _hasFixableReferences;
-
-    [ObservableProperty]
-    private bool _isDarkTheme;
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsStartScreenVisible))]
-    [NotifyPropertyChangedFor(nameof(IsEditorVisible))]
-    private bool _isStartPageVisible;
-
-    [ObservableProperty]
-    private bool _lockGuides;
-
-    [ObservableProperty]
-    private string _lastFontColor;
-
-    [ObservableProperty]
-    private string _lastHighlight;
-
-    [ObservableProperty]
-    private string _lastFill;
 
     /// <summary>
     /// Sets the transition's direction; <see cref="AnimationDirection.Auto"/>

@@ -6,17 +6,6 @@ namespace NortaRo.App.ViewModels;
 
 public sealed partial class MainViewModel : ObservableObject, IDisposable
 {
-    [ObservableProperty]
-    private string _lastOutline;
-
-    [ObservableProperty]
-    private bool _showStoryArrows;
-
-    [ObservableProperty]
-    private string _tableBorderColor;
-
-    [ObservableProperty]
-    private double _tableBorderWeight;
 
     [ObservableProperty]
     private bool _isTemplateGalleryVisible = true;
@@ -29,9 +18,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [NotifyPropertyChangedFor(nameof(IsAnimationPaneOpen))]
     [NotifyPropertyChangedFor(nameof(IsSidePaneOpen))]
     private string _sidePane;
-
-    [ObservableProperty]
-    private TranslationViewModel? _translation;
 
     partial void OnDocumentChanged(DocumentViewModel? value)
     {

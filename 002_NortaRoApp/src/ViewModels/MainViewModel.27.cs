@@ -37,7 +37,4 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     /// <summary>A cue the timeline can link a trigger to: its display header and the cue's stable id.</summary>
     public sealed record TimelineCueChoice(string Header, string Id);
-
-    /// <summary>Everything the ungroup needs to put a group back the way the learner found it.</summary>
-    private sealed record UngroupMemory(Slide Slide, string Name, IReadOnlyList<SlideObject> Children);
 }

@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using NortaRo.App.Services;
 using NortaRo.App.Services.Busy;
 using NortaRo.App.Services.Preview;
-using NortaRo.App.Services.Shapes;
 using NortaRo.App.Views;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Model;

@@ -6,30 +6,17 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using NortaRo.App.Dialogs;
 using NortaRo.App.Services;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Dependency;
-using NortaRo.Core.Dialogue;
-using NortaRo.Core.Hotspots;
 using NortaRo.Core.Integrity;
 using NortaRo.Core.Model;
-using NortaRo.Core.Quiz;
 using NortaRo.Core.Responsive;
 using NortaRo.Core.Runtime;
-using NortaRo.Core.State;
-using NortaRo.Core.States;
-using NortaRo.Core.Templates.Library;
-using NortaRo.Core.Timed;
-using NortaRo.Core.Transitions;
 using NortaRo.Layout;
 using NortaRo.Publish.Compatibility;
 using NortaRo.Publish.Package;
-using NortaRo.Wpf.Import.Storyline;
 using NortaRo.Wpf.Rendering;
 
-using NortaRo.App.Shell.Menus;
-using NortaRo.Core.Events;
 namespace NortaRo.App.ViewModels;
 
 /// <summary>The root view-model: owns the open document and exposes the commands the whole UI uses.</summary>

@@ -6,24 +6,17 @@ using NortaRo.App.Services.Media;
 using NortaRo.App.ViewModels.Content;
 using NortaRo.App.ViewModels.Design;
 using NortaRo.App.ViewModels.Templates;
-using NortaRo.Core.Analytics;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Dialogs;
-using NortaRo.Core.History;
 using NortaRo.Core.Jobs;
 using NortaRo.Core.Media.Ffmpeg;
 using NortaRo.Core.Model;
-using NortaRo.Core.Project;
-using NortaRo.Core.Questions;
 using NortaRo.Core.Samples;
 using NortaRo.Core.Shapes;
 using NortaRo.Core.Templates;
-using NortaRo.Core.Web;
 using NortaRo.Publish;
 using NortaRo.Publish.Review;
 using NortaRo.Wpf.Controls;
 using NortaRo.Wpf.Editing;
-using NortaRo.Wpf.Hit;
 using NortaRo.Wpf.Rendering;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -188,7 +181,6 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private MasterViewModel _masterView;
     private TemplateGalleryViewModel _templateGallery;
     private TemplateGalleryViewModel _startGallery;
-    [ObservableProperty] private bool _isTemplateGalleryVisible;
     /// <summary>
     /// Records the objects last duplicated and a left/top pair stored with them.
     /// </summary>

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using NortaRo.Core.Model;
 using NortaRo.Core.Theming;
-using NortaRo.Wpf.Commanding;
 using NortaRo.Wpf.Rendering;
 
 namespace NortaRo.App.ViewModels;

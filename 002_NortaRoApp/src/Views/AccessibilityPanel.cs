@@ -5,6 +5,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using NortaRo.App.ViewModels;
+using NortaRo.App.Views.Common;
 using NortaRo.Core.Accessibility;
 
 namespace NortaRo.App.Views;

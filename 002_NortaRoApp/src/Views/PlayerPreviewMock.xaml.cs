@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using NortaRo.App.ViewModels;
-using NortaRo.Layout.Presentation;
 
 namespace NortaRo.App.Views;
 

@@ -16,12 +16,12 @@ namespace NortaRo.App.Views;
 /// <param name="Entries">Types sélectionnés avec leur compte (> 0 chacun).</param>
 /// <param name="Target">Où insérer les questions.</param>
 /// <param name="Bank">Banque où lire les modèles <c>{{N}}</c>.</param>
-/// <param name="Mode">Slide ou Handout ; <c>Slide</c> par défaut.</param>
+/// <param name="Mode">Fixed ou Responsive ; <c>Fixed</c> par défaut.</param>
 public sealed record QuestionWizardResult(
     IReadOnlyList<QuestionTypeInfo> Entries,
     QuestionTarget Target,
     QuestionBank? Bank,
-    SlideLayoutMode Mode = SlideLayoutMode.Slide)
+    SlideLayoutMode Mode = SlideLayoutMode.Fixed)
 {
     /// <summary>
     /// Types builds a new list from Entries on every read, in entry order, so callers that index

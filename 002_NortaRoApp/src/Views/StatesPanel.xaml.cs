@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using NortaRo.App.Helpers;
 using NortaRo.App.ViewModels;
 
 namespace NortaRo.App.Views;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using NortaRo.App.ViewModels;
-using NortaRo.App.ViewModels.Timeline;
 
 namespace NortaRo.App.Views;
 

@@ -60,8 +60,8 @@ public static class AccessibilityChecker
                 $"Player text contrast is {text:0.0}:1 on the player background; WCAG needs 4.5:1. Change the player colours (Player settings > Colors).",
                 "", null, PlayerLocation,
                 new A11yFix("Use the default player colours", () => new CompositeCommand("Default Player Colors",
-                    SetPropertyCommand.Create(s, nameof(PlayerSettings.ChromeBackground), null, null),
-                    SetPropertyCommand.Create(s, nameof(PlayerSettings.ChromeText), null, null)))));
+                    [SetPropertyCommand.Create(s, nameof(PlayerSettings.ChromeBackground), null, null),
+                    SetPropertyCommand.Create(s, nameof(PlayerSettings.ChromeText), null, null)]))));
         }
 
         if (s.PhoneOrientation != PhoneOrientation.Any)
@@ -73,7 +73,7 @@ public static class AccessibilityChecker
         }
 
         // A timed quiz that cannot be extended breaks 2.2.1; the author may have meant "essential", so this is Info.
-        if (p.Quiz.TimerEnabled && !p.Quiz.Adjustable())
+        if (p.Quiz.TimerEnabled && !TimeExtension.Adjustable(p.Quiz))
         {
             issues.Add(new A11yIssue(A11yRule.MediaControl, IssueSeverity.Info,
                 "The quiz has a time limit and learners cannot extend it. WCAG 2.2.1 allows this only when the timing is essential; otherwise let learners extend the time (Quiz settings > Extra time) or turn it off.",
@@ -97,7 +97,7 @@ public static class AccessibilityChecker
 
     static A11yFix ExtendTimeFix(Project p)
         => new A11yFix("Let learners extend the time",
-            () => SetPropertyCommand.Create(p.Quiz, nameof(QuizConfig.ExtendTimeAllowed), true, "Extend Time"));
+            () => SetPropertyCommand.Create(p.Quiz, nameof(QuizSettings.ExtendTimeAllowed), true, "Extend Time"));
 
     static bool HasAlt(SlideObject o) => !string.IsNullOrWhiteSpace(o.Accessibility.AltText);
 
@@ -161,7 +161,7 @@ public static class AccessibilityChecker
         }
 
         // A question with its own time limit is timed even when the quiz-wide limit is off.
-        if (o is QuizQuestionObject q && q.TimeLimitSeconds > 0 && !c.Project.Quiz.Adjustable())
+        if (o is QuizQuestionObject q && q.TimeLimitSeconds > 0 && !TimeExtension.Adjustable(c.Project.Quiz))
             Add(A11yRule.MediaControl, IssueSeverity.Info,
                 $"Question has a {q.TimeLimitSeconds:0} s time limit and learners cannot extend it. WCAG 2.2.1 allows this only when the timing is essential; otherwise let learners extend the time (Quiz settings > Extra time).",
                 ExtendTimeFix(c.Project));
@@ -192,7 +192,7 @@ public static class AccessibilityChecker
         }
 
         // The target-size check applies to responsive slides only. Zero-sized objects are skipped.
-        if (c.Slide.Mode == SlideMode.Responsive && Clickable(c, o) && (o.Width < MinTargetSize || o.Height < MinTargetSize) && o.Width > 0 && o.Height > 0)
+        if (c.Slide.Mode == SlideLayoutMode.Responsive && Clickable(c, o) && (o.Width < MinTargetSize || o.Height < MinTargetSize) && o.Width > 0 && o.Height > 0)
             Add(A11yRule.TargetSize, IssueSeverity.Warning,
                 $"Clickable object is {o.Width:0} x {o.Height:0} px; make it at least {MinTargetSize:0} x {MinTargetSize:0} px so it is easy to hit with a finger or an unsteady hand.",
                 new A11yFix($"Enlarge to at least {MinTargetSize:0} x {MinTargetSize:0} px around its center", () => EnlargeCommand(o)));
@@ -571,10 +571,12 @@ public static class AccessibilityChecker
         // Only a side that is too small grows; a larger side keeps its size.
         double w = Math.Max(o.Width, MinTargetSize), h = Math.Max(o.Height, MinTargetSize);
         return new CompositeCommand("Enlarge Target",
+        [
             SetPropertyCommand.Create(o, nameof(SlideObject.X), o.X - (w - o.Width) / 2),
             SetPropertyCommand.Create(o, nameof(SlideObject.Y), o.Y - (h - o.Height) / 2),
             SetPropertyCommand.Create(o, nameof(SlideObject.Width), w),
-            SetPropertyCommand.Create(o, nameof(SlideObject.Height), h));
+            SetPropertyCommand.Create(o, nameof(SlideObject.Height), h),
+        ]);
     }
 
     /// <summary>Interactive objects that participate in the slide's focus order.</summary>
@@ -691,7 +693,7 @@ public static class AccessibilityChecker
 
         // Reading order, not z-order: a screen reader steps through headings in the order a learner
         // meets them, by focus order, then top to bottom, then left to right.
-        if (c.Slide.Mode == SlideMode.Responsive)
+        if (c.Slide.Mode == SlideLayoutMode.Responsive)
             headings = headings.OrderBy(x => x.Obj.Accessibility.TabIndex ?? int.MaxValue)
                                .ThenBy(x => Math.Round(x.Obj.Y)).ThenBy(x => x.Obj.X).ToList();
         // On the base layer, headings are measured from an assumed level 2, so a first heading at
@@ -738,7 +740,7 @@ public static class AccessibilityChecker
                 $"The {spec.Kind} effect flashes {perSec:0.#} times a second; more than {MaxFlashesPerSecond:0} flashes a second can cause seizures (WCAG 2.3.1). Slow it down or play it fewer times.",
                 c.Slide.Id, o.Id, c.Where(o),
                 new A11yFix($"Slow the effect to {safe:0.##} s a cycle",
-                    () => SetPropertyCommand.Create(o.Timeline, nameof(ObjectTimeline.Emphasis),
+                    () => SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Emphasis),
                         o.Timeline.Emphasis.Select(e => ReferenceEquals(e, spec) ? e with { Duration = safe } : e).ToList(), "Emphasis Speed"))));
         }
     }

@@ -18,8 +18,8 @@ internal sealed class SpinEffect : IEmphasisEffect
     /// </summary>
     public IReadOnlyList<EffectFrame> Frames(double k) =>
     [
-        new(0, Rotation: 0),
-        new(1, Rotation: 360 * Math.Max(1, Math.Round(k))),
+        new(0, RotateDeg: 0),
+        new(1, RotateDeg: 360 * Math.Max(1, Math.Round(k))),
     ];
 }
 
@@ -43,7 +43,7 @@ internal sealed class GrowShrinkEffect : IEmphasisEffect
     ];
 }
 
-/// <summary>Shifts hue and brightness briefly, then returns.</summary>
+/// <summary>Shifts hue and saturation briefly, then returns.</summary>
 internal sealed class ColorPulseEffect : IEmphasisEffect
 {
     public EmphasisKind Kind => EmphasisKind.ColorPulse;
@@ -51,14 +51,14 @@ internal sealed class ColorPulseEffect : IEmphasisEffect
     public string Description => "Shifts the hue and saturation, then returns.";
 
     /// <summary>
-    /// Hue and brightness both scale with strength and return to 0 and 1, so the effect leaves no
+    /// Hue and saturation both scale with strength and return to 0 and 1, so the effect leaves no
     /// lasting colour change.
     /// </summary>
     public IReadOnlyList<EffectFrame> Frames(double k) =>
     [
-        new(0, Hue: 0, Brightness: 1),
-        new(0.5, Hue: 70 * k, Brightness: 1 + 0.5 * k),
-        new(1, Hue: 0, Brightness: 1),
+        new(0, HueDeg: 0, Saturate: 1),
+        new(0.5, HueDeg: 70 * k, Saturate: 1 + 0.5 * k),
+        new(1, HueDeg: 0, Saturate: 1),
     ];
 }
 
@@ -89,16 +89,16 @@ internal sealed class BounceEffect : IEmphasisEffect
     public string Description => "Hops up and lands twice.";
 
     /// <summary>
-    /// Negative OffsetY lifts the element; the second hop is 10 against 25, and every path returns
+    /// Negative TranslateYPct lifts the element; the second hop is 10 against 25, and every path returns
     /// to 0 at the end.
     /// </summary>
     public IReadOnlyList<EffectFrame> Frames(double k) =>
     [
-        new(0, OffsetY: 0),
-        new(0.3, OffsetY: -25 * k),
-        new(0.55, OffsetY: 0),
-        new(0.75, OffsetY: -10 * k),
-        new(1, OffsetY: 0),
+        new(0, TranslateYPct: 0),
+        new(0.3, TranslateYPct: -25 * k),
+        new(0.55, TranslateYPct: 0),
+        new(0.75, TranslateYPct: -10 * k),
+        new(1, TranslateYPct: 0),
     ];
 }
 
@@ -119,5 +119,22 @@ internal sealed class FlashEffect : IEmphasisEffect
         new(0.5, Opacity: 1),
         new(0.75, Opacity: 0),
         new(1, Opacity: 1),
+    ];
+}
+
+/// <summary>Rises and tilts like a passing wave, then settles.</summary>
+internal sealed class WaveEffect : IEmphasisEffect
+{
+    public EmphasisKind Kind => EmphasisKind.Wave;
+    public string DisplayName => "Wave";
+    public string Description => "Rises and tilts like a passing wave.";
+
+    public IReadOnlyList<EffectFrame> Frames(double k) =>
+    [
+        new(0, RotateDeg: 0, TranslateYPct: 0),
+        new(0.25, RotateDeg: -6 * k, TranslateYPct: -10 * k),
+        new(0.5, RotateDeg: 6 * k, TranslateYPct: 0),
+        new(0.75, RotateDeg: -3 * k, TranslateYPct: -5 * k),
+        new(1, RotateDeg: 0, TranslateYPct: 0),
     ];
 }

@@ -86,6 +86,7 @@ public static class EmphasisEffects
         new TransparencyEffect(),
         new BounceEffect(),
         new FlashEffect(),
+        new WaveEffect(),
         .. Models3D.Model3DEffects.EmphasisStrategies,
     ];
 

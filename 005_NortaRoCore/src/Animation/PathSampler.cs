@@ -188,7 +188,7 @@ public static class PathSampler
 }
 
 /// <summary>Clip insets (%) from each slide edge plus a circle value. Fully-open all sides is <see cref="None"/>.</summary>
-public readonly record struct RevealClip(double Left, double Top, double Right, double Bottom, double Circle)
+public readonly record struct RevealClip(double Left = 0, double Top = 0, double Right = 0, double Bottom = 0, double Circle = double.NaN)
 {
     public static RevealClip None { get; } = new(0, 0, 0, 0, double.NaN);
     /// <summary>

@@ -73,7 +73,7 @@ public sealed class TimelinePlayback
                 // applied.
                 frame = Reveal(tl.Entrance, p, x, y, width, height);
             }
-            else if (obj is Model3DObject && Model3DPreview.EntranceOrExit(tl.Entrance, since, entrance: false) is { } depth)
+            else if (obj is Model3DObject && Model3DPreview.EntranceOrExit(tl.Entrance, since, exit: false) is { } depth)
             {
                 // A 3D model's entrance plays as a depth frame.
                 frame = Depth(frame, depth, width, height);
@@ -101,7 +101,7 @@ public sealed class TimelinePlayback
                 return Reveal(tl.Exit, 1.0 - p, x, y, width, height);
             // A 3D model's exit plays as a depth frame.
             if (obj is Model3DObject && time - end >= 0
-                && Model3DPreview.EntranceOrExit(tl.Exit, time - end, entrance: true) is { } depth)
+                && Model3DPreview.EntranceOrExit(tl.Exit, time - end, exit: true) is { } depth)
                 return Depth(PlaybackFrame.Shown, depth, width, height);
         }
 
@@ -214,7 +214,7 @@ public sealed class TimelinePlayback
             case AnimationEffect.Circle:
                 // At p = 1 no clip is set, so the finished frame keeps RevealClip.None and stays
                 // neutral.
-                if (p < 1.0) f = f with { Clip = new RevealClip(Radius: 71.0 * p) };
+                if (p < 1.0) f = f with { Clip = new RevealClip(Circle: 71.0 * p) };
                 break;
             case AnimationEffect.Swivel:
             {

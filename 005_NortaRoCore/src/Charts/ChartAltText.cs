@@ -39,7 +39,7 @@ public static class ChartAltText
                 // Ordinal equality with the earlier generated text is the only sign the author
                 // never overwrote it; any edit, even whitespace, keeps their version.
                 if (string.Equals(chart.Accessibility.AltText, original, StringComparison.Ordinal))
-                    commands.Add(SetPropertyCommand.Create(chart.Accessibility, nameof(AccessibilityProps.AltText), fresh, "Chart Alt Text"));
+                    commands.Add(SetPropertyCommand.Create(chart.Accessibility, nameof(AccessibilityInfo.AltText), fresh, "Chart Alt Text"));
             }
             return commands.Count == 0 ? null : new CompositeCommand("Chart Alt Text", commands);
         };

@@ -24,8 +24,8 @@ public static class AnimationPainting
 
     /// <summary>True when the source carries anything at all to copy.</summary>
     public static bool HasAnimations(SlideObject source)
-        => source.Timeline.Entrance.Effect != EntranceEffect.None
-           || source.Timeline.Exit.Effect != ExitEffect.None
+        => source.Timeline.Entrance.Effect != AnimationEffect.None
+           || source.Timeline.Exit.Effect != AnimationEffect.None
            || source.Timeline.Emphasis.Count > 0
            || source.Timeline.Paths.Count > 0;
 

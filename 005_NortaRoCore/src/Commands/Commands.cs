@@ -104,8 +104,8 @@ public static class Model3DCommands
                 double cx = o.X + o.Width / 2, cy = o.Y + o.Height / 2;
                 // Only dimensions in fixed mode get the default size, yet X and Y are still
                 // recentred as if both were defaultSize.
-                if (o.WidthMode == DimensionMode.Fixed) writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.Width), defaultSize));
-                if (o.HeightMode == DimensionMode.Fixed) writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.Height), defaultSize));
+                if (o.WidthMode == SizeMode.Fixed) writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.Width), defaultSize));
+                if (o.HeightMode == SizeMode.Fixed) writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.Height), defaultSize));
                 writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.X), Math.Round(cx - defaultSize / 2, 2)));
                 writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.Y), Math.Round(cy - defaultSize / 2, 2)));
                 writes.Add(ShapeCommands.PlainWrite(o, nameof(ShapeObject.Rotation), 0.0));

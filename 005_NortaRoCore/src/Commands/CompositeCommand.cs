@@ -6,7 +6,7 @@ public sealed class CompositeCommand : IModelCommand
 {
     private readonly List<IModelCommand> _commands;
 
-    public CompositeCommand(string description, IEnumerable<IModelCommand> commands)
+    public CompositeCommand(string description, params IEnumerable<IModelCommand> commands)
     {
         Description = description;
         _commands = commands.ToList();

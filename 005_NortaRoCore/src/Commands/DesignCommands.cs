@@ -258,7 +258,7 @@ public static class DesignCommands
         var source = ProjectThemes.ThemeFor(p, slides.FirstOrDefault());
         // The edit is applied to this clone. The source theme and its other slides keep their
         // theme.
-        var derived = source.Clone(preserveIds: true);
+        var derived = source.Clone(keepIds: true);
         derived.BuiltIn = false;
         derived.LegacyBound = false;
         // A source "Ocean" edited with what "Colors" becomes "Ocean (Colors)". This also names the

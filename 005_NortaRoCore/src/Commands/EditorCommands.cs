@@ -33,7 +33,7 @@ public sealed class PropertyBatchCommand : IMergeableCommand
     /// </summary>
     private object?[] _new;
 
-    public PropertyBatchCommand(string description, IEnumerable<PropertyWrite> writes)
+    public PropertyBatchCommand(string description, params IEnumerable<PropertyWrite> writes)
     {
         Description = description;
         _writes = writes.ToArray();

@@ -11,7 +11,7 @@ public static class GroupCommands
     /// <summary>>=2 objects, all top-level, all on the same layer.</summary>
     public static bool CanGroup(Slide slide, IReadOnlyCollection<SlideObject> objects)
     {
-        if (slide.Mode != ContainerMode.Static || objects.Count < 2) return false;
+        if (slide.Mode != SlideLayoutMode.Fixed || objects.Count < 2) return false;
         Layer layer = null;
         foreach (SlideObject o in objects)
         {
@@ -24,7 +24,7 @@ public static class GroupCommands
     }
 
     public static bool CanUngroup(Slide slide, SlideObject obj) =>
-        slide.Mode == ContainerMode.Static && obj is ContainerObject { IsGroup: true } && ObjectLocation.Find(slide, obj)?.Parent == null;
+        slide.Mode == SlideLayoutMode.Fixed && obj is ContainerObject { IsGroup: true } && ObjectLocation.Find(slide, obj)?.Parent == null;
 
     /// <summary>
     /// Groups the (non-empty) set. The group box is the set's absolute bounding box; each member's

@@ -397,7 +397,7 @@ public static class QuestionSlideGenerator
                 bespokeMessage.States = new();
                 bespokeMessage.Text = RichText.FromPlain(text, style.SizePx,
                     style.Weight >= 600, style.Color,
-                    font: style.Font);
+                    fontFamily: style.Font);
                 message = bespokeMessage;
             }
             else message = new TextBoxObject

@@ -100,7 +100,7 @@ public sealed class LayoutCommand : IModelCommand, IThemeAffecting
             };
             // Each added object's index is read now, while the applier's insertions are still in
             // place, so redo can put it back at the same position.
-            _added = Result.Added.Select(a => (a.Parent, a.Obj, a.Parent.IndexOf(a.Obj))).ToList();
+            _added = Result.Added.Select(a => (a.Target, a.Object, a.Target.IndexOf(a.Object))).ToList();
             _after = Capture();
         }
         else

@@ -224,7 +224,7 @@ public static class QuestionBankCommands
         {
             // New ids keep the copy from clashing with the original, which may stay on its slide
             // when removeOriginals is false.
-            var copy = ModelCloner.CloneObject(q, renewIds: true)!;
+            var copy = ModelCloner.CloneObject(q, newIds: true)!;
             copy.X = 0;
             copy.Y = 0;
             added.Add(copy);
@@ -306,7 +306,7 @@ public static class QuestionBankCommands
         b.Y = y;
         b.Width = 200;
         b.Text = RichText.FromPlain("Submit", 18, bold: true, color: "#FFFFFF",
-            align: TextAlign.Center, vAlign: VerticalTextAlign.Middle);
+            align: TextAlign.Center, verticalAlign: VerticalTextAlign.Middle);
         b.States.Add(new ObjectState { Name = "Hover", Props = { Opacity = 0.9 } });
         // Down state only changes the fill, and Hover only changes the opacity. Every other
         // property comes from the base button.

@@ -93,7 +93,7 @@ public static class ResponsiveQuestionLayout
 
     public static IModelCommand? ConvertToResponsive(Project project, Slide slide)
     {
-        if (slide.Mode != SlideLayoutMode.Absolute) return null;
+        if (slide.Mode != SlideLayoutMode.Fixed) return null;
         if (!slide.BaseLayer.Objects.OfType<QuizQuestionObject>().Any()) return null;
         var scene = project.FindSceneOf(slide);
         if (scene is null) return null;

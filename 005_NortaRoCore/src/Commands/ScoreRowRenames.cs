@@ -90,7 +90,7 @@ public static class ScoreRowRenames
                     trig.ElseActions, ReferenceEqualityComparer.Instance))
             {
                 changes.Add(new SetPropertyCommand<(TriggerAction, IReadOnlyList<TriggerAction>)>(
-                    trig, nameof(Trigger.Definition),
+                    trig, "Definition",
                     () => (trig.Action, trig.ElseActions),
                     v => { trig.Action = v.Item1; trig.ElseActions = v.Item2; },
                     (action, elseActions), "Rename Tag"));
@@ -211,7 +211,7 @@ public static class ScoreRowRenames
             {
                 if (alt == pre + from)
                     yield return SetPropertyCommand.Create(o.Accessibility,
-                        nameof(AccessibilityOptions.AltText), pre + to, description);
+                        nameof(AccessibilityInfo.AltText), pre + to, description);
             }
         }
     }

@@ -134,7 +134,7 @@ public static class StorySizeCommands
         }
 
         if (o.Timeline.Paths.Count > 0)
-            yield return SetPropertyCommand.Create(o.Timeline, nameof(ObjectTimeline.Paths),
+            yield return SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Paths),
                 o.Timeline.Paths.Select(p => MapPath(p, m, oldW, oldH, newW, newH)).ToList());
     }
 

@@ -91,7 +91,7 @@ public static class StructureCommands
         // 0% explicitly, so the column takes its weighted share.
         column = StructureBuilder.NewColumn(
             new StructureColumn(weight, 0), options ?? new StructureOptions(), row.Children.Count + 1,
-            row.WrapMode != WrapMode.Never);
+            row.WrapMode != WrapMode.NoWrap);
         // The new column takes the look of the ones beside it, layout included.
         if (row.Children.OfType<ContainerObject>().FirstOrDefault() is { } sibling)
         {

@@ -24,7 +24,7 @@ public sealed record StructureTarget(ContainerObject Parent, int Index)
             return new(root, -1);
         // A static structure container or column takes the insertion itself.
         if (selection is ContainerObject container && container.Mode == ContainerMode.Static && !container.IsGroup
-            && container.Role is ContainerRole.SlideStructure or ContainerRole.Column)
+            && container.Role is ContainerRole.Grid or ContainerRole.Column)
             return new(container, -1);
         // Inserting at Index + 1 places the new row or column directly after the selection among
         // its siblings.

@@ -24,9 +24,9 @@ public static class UngroupCarryOver
             var intersected = Intersect(own.Spans, g.Spans);
             if (intersected != null)
                 yield return SetPropertyCommand.Create(own, "Spans", intersected, "Ungroup");
-            if (g.Entrance.Effect != EntranceEffect.None && own.Entrance.Effect == EntranceEffect.None)
+            if (g.Entrance.Effect != AnimationEffect.None && own.Entrance.Effect == AnimationEffect.None)
                 yield return SetPropertyCommand.Create(own, "Entrance", g.Entrance, "Ungroup");
-            if (g.Exit.Effect != ExitEffect.None && own.Exit.Effect == ExitEffect.None)
+            if (g.Exit.Effect != AnimationEffect.None && own.Exit.Effect == AnimationEffect.None)
                 yield return SetPropertyCommand.Create(own, "Exit", g.Exit, "Ungroup");
             // The group's emphasis effects come first and the child's own follow.
             if (g.Emphasis.Count > 0)

@@ -48,7 +48,7 @@ internal static class BoxLayout
                 // The arrow runs down the gap below box i, inset by ArrowMargin at both ends so it
                 // touches neither box.
                 lines.Add(new DiagramLine(x + nodeW / 2, y + ArrowMargin, x + nodeW / 2, y + VerticalGap - ArrowMargin,
-                    ColorIndex: DiagramMetrics.Color(i)));
+                    ColorIndex: DiagramMetrics.Color(i), Arrow: true));
                 y += VerticalGap;
             }
         }

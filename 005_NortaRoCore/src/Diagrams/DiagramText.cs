@@ -57,7 +57,7 @@ public static class DiagramText
             // e.g. level 2 gets 72 points and a 14-point font at the default 18.
             result.Add(new TextParagraph
             {
-                List = level == 0 ? ListStyle.Bullet : ListStyle.Decimal,
+                List = level == 0 ? ListStyle.Bullet : ListStyle.Number,
                 ListLevel = level,
                 IndentLeft = IndentPerLevel * (level + 1),
                 FirstLineIndent = -20,

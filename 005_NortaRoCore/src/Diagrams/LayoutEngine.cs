@@ -70,6 +70,6 @@ public sealed record DiagramItem(string Text, IReadOnlyList<DiagramItem> Childre
 /// <summary>A fully-resolved drawable: position, size and final colour slot.</summary>
 public sealed record DiagramShape(ShapeKind? Kind, double X, double Y, double Width, double Height, string Text, string Detail, int ColorIndex, double Opacity = 1, double[]? Adjust = null, bool TextOnBody = true, TextAlign Align = TextAlign.Center, bool Bold = false, int Level = 0);
 
-public sealed record DiagramLine(double X1, double Y1, double X2, double Y2, int ColorIndex, bool Arrow);
+public sealed record DiagramLine(double X1, double Y1, double X2, double Y2, int ColorIndex = 0, bool Arrow = false);
 
 public sealed record DiagramLayoutResult(double Width, double Height, IReadOnlyList<DiagramShape> Shapes, IReadOnlyList<DiagramLine> Lines);

@@ -45,7 +45,7 @@ internal sealed class ProcessHorizontalLayout : IDiagramLayout
                 // Horizontal arrow across the gap after box i, inset by ArrowMargin at each end.
                 lines.Add(new DiagramLine(x + nodeW + BoxLayout.ArrowMargin, nodeH / 2,
                     x + nodeW + BoxLayout.Gap - BoxLayout.ArrowMargin, nodeH / 2,
-                    ColorIndex: DiagramMetrics.Color(i)));
+                    ColorIndex: DiagramMetrics.Color(i), Arrow: true));
             }
         }
 
@@ -103,7 +103,7 @@ internal sealed class ProcessChevronLayout : IDiagramLayout
         {
             // Only the first chevron uses the flat-backed kind; later ones are notched to receive
             // the point of the one before, each starting Overlap before the previous one ends.
-            shapes.Add(new DiagramShape(i == 0 ? ShapeKind.ChevronFirst : ShapeKind.InnerChevron,
+            shapes.Add(new DiagramShape(i == 0 ? ShapeKind.HomePlate : ShapeKind.Chevron,
                 i * (w - Overlap), 0, w, nodeH, items[i].Text, items[i].Detail, ColorIndex: DiagramMetrics.Color(i), TextOnBody: true));
         }
 

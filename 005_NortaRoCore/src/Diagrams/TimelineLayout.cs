@@ -48,7 +48,7 @@ internal sealed class TimelineLayout : IDiagramLayout
             var th = textH(items[i]);
             var top = above ? aboveHeight - th : markerY + Marker / 2 + LabelGap;
 
-            shapes.Add(new DiagramShape(ShapeKind.Ellipse, cx - Marker / 2, markerY - Marker / 2, Marker, Marker, Color: DiagramMetrics.Color(i)));
+            shapes.Add(new DiagramShape(ShapeKind.Ellipse, cx - Marker / 2, markerY - Marker / 2, Marker, Marker, "", "", DiagramMetrics.Color(i)));
             // The label is clamped to stay inside the panel, so the first and last labels shift
             // inward instead of overflowing. The outer Max keeps the upper bound at 0 or more when
             // the label is wider than the panel.
@@ -76,7 +76,7 @@ internal sealed class TimelineLayout : IDiagramLayout
             // the label.
             markerY = y + 8 + 4;
             if (i == 0) firstMarker = markerY;
-            shapes.Add(new DiagramShape(ShapeKind.Ellipse, 4, markerY - Marker / 2, Marker, Marker, Color: DiagramMetrics.Color(i)));
+            shapes.Add(new DiagramShape(ShapeKind.Ellipse, 4, markerY - Marker / 2, Marker, Marker, "", "", DiagramMetrics.Color(i)));
             shapes.Add(new DiagramShape(null, VerticalLabelLeft, y, labelW, height, items[i].Text, items[i].Detail, DiagramMetrics.Color(i), Align: TextAlign.Left));
             y += height + RowGap;
         }

@@ -502,9 +502,9 @@ public static class LatexParser
                 case "frac" or "dfrac" or "tfrac":
                     // The two ParseArg calls run in C# argument order, so the first braced group
                     // is always the numerator.
-                    return new MathFraction(ParseArg(), ParseArg(), bar: true);
+                    return new MathFraction(ParseArg(), ParseArg(), HasBar: true);
                 case "binom" or "dbinom" or "tbinom":
-                    return new MathFraction(ParseArg(), ParseArg(), bar: false);
+                    return new MathFraction(ParseArg(), ParseArg(), HasBar: false);
                 case "sqrt":
                     return ParseRoot();
                 case "text" or "mbox" or "textrm" or "textnormal":
@@ -744,7 +744,7 @@ public static class LatexParser
                 "vmatrix" => ("|", "|", MatrixKind.Plain),
                 "Vmatrix" => ("‖", "‖", MatrixKind.Plain),
                 "cases" => ("{", "", MatrixKind.Cases),
-                "align*" or "align" or "split" or "aligned" or "gathered" => ("", "", name == "gathered" ? MatrixKind.Plain : MatrixKind.Align),
+                "align*" or "align" or "split" or "aligned" or "gathered" => ("", "", name == "gathered" ? MatrixKind.Plain : MatrixKind.Aligned),
                 _ => ("", "", MatrixKind.Plain),
             };
             // Supported plain environments are listed again here because the switch maps unknown

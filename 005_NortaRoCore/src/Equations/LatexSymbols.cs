@@ -162,8 +162,8 @@ internal static class LatexSymbols
     /// </summary>
     public static string ToStyled(string text, MathFont font)
     {
-        // Plain and italic runs come back unchanged.
-        if (font is MathFont.Plain or MathFont.Italic)
+        // Roman and italic runs come back unchanged.
+        if (font is MathFont.Roman or MathFont.Italic)
             return text;
         var b = new System.Text.StringBuilder();
         // Enumerating runes keeps characters outside the Basic Multilingual Plane whole instead of

@@ -245,7 +245,7 @@ public static class MathMlWriter
             w.WriteElementString("mi", LatexSymbols.ToStyled(letter, s.Font));
             return;
         }
-        if (s.Font == MathFont.Plain && PlainText(s.Body) is { } roman)
+        if (s.Font == MathFont.Roman && PlainText(s.Body) is { } roman)
         {
             w.WriteStartElement("mi");
             // A single-letter mi renders italic by default, so it needs mathvariant="normal" to

@@ -4,7 +4,7 @@ namespace NortaRo.Core.Equations;
 /// A single atom in the parsed expression tree. Every node is a record; the
 /// whole tree is therefore compare-by-value.
 /// </summary>
-public abstract record MathNode;
+public abstract partial record MathNode;
 
 /// <summary>An identifier such as 'x' or 'Θ'.</summary>
 public sealed record MathIdentifier(string Text, string Speech, string? Command = null) : MathNode;
@@ -27,8 +27,8 @@ public enum MathOperatorKind
     Accent,
     Large,
     Ordinary,
-    Closing,
-    Opening,
+    Close,
+    Open,
     Inner,
 }
 

@@ -28,6 +28,12 @@ public enum ImageFormat
 public enum TranscriptBlockKind
 {
     Heading,
+    /// <summary>A heading inside a slide (a layer, the notes, a caption track).</summary>
+    Subheading,
+    /// <summary>A short line that names what follows (an object, a question).</summary>
+    Label,
+    /// <summary>Spoken text (a media transcript).</summary>
+    Quote,
     Paragraph,
     BulletItem,
     NumberedItem,

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using NortaRo.Core.Models;
+using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Export;
 

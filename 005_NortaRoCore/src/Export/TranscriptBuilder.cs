@@ -184,7 +184,7 @@ public static class TranscriptBuilder
 			// indent level — a nested bullet reads as nested in the transcript, as on the slide.
 			blocks.Add(paragraph.List == default
 				? new TranscriptBlock(TranscriptBlockKind.Paragraph, line)
-				: new TranscriptBlock(TranscriptBlockKind.Bullet, line, Level: Math.Max(0, paragraph.ListLevel)));
+				: new TranscriptBlock(TranscriptBlockKind.BulletItem, line, Level: Math.Max(0, paragraph.ListLevel)));
 		}
 	}
 
@@ -279,19 +279,19 @@ public static class TranscriptBuilder
 			case QuestionType.MatchingDragDrop or QuestionType.MatchingDropDown when spec is not null:
 				foreach (var pair in spec.Pairs)
 				{
-					blocks.Add(new TranscriptBlock(TranscriptBlockKind.Bullet, pair.Prompt + " → " + pair.Answer));
+					blocks.Add(new TranscriptBlock(TranscriptBlockKind.BulletItem, pair.Prompt + " → " + pair.Answer));
 				}
 				break;
 			case QuestionType.SequenceDragDrop or QuestionType.SequenceDropDown when spec is not null:
 				for (var i = 0; i < spec.Items.Count; i++)
 				{
-					blocks.Add(new TranscriptBlock(TranscriptBlockKind.Bullet, (i + 1) + ". " + spec.Items[i].Text));
+					blocks.Add(new TranscriptBlock(TranscriptBlockKind.BulletItem, (i + 1) + ". " + spec.Items[i].Text));
 				}
 				break;
 			case QuestionType.Likert or QuestionType.Ranking when spec is not null:
 				foreach (var item in spec.Items)
 				{
-					blocks.Add(new TranscriptBlock(TranscriptBlockKind.Bullet, item.Text));
+					blocks.Add(new TranscriptBlock(TranscriptBlockKind.BulletItem, item.Text));
 				}
 				if (spec.Scale.Count > 0)
 				{
@@ -308,7 +308,7 @@ public static class TranscriptBuilder
 			case QuestionType.FreeformDragDrop when spec is not null:
 				foreach (var item in spec.DragItems)
 				{
-					blocks.Add(new TranscriptBlock(TranscriptBlockKind.Bullet, item.Text));
+					blocks.Add(new TranscriptBlock(TranscriptBlockKind.BulletItem, item.Text));
 				}
 				break;
 			default:
@@ -316,7 +316,7 @@ public static class TranscriptBuilder
 				// its plain choice list is authored and reads correctly.
 				foreach (var choice in q.Choices)
 				{
-					blocks.Add(new TranscriptBlock(TranscriptBlockKind.Bullet, choice.Text + Mark(choice.IsCorrect)));
+					blocks.Add(new TranscriptBlock(TranscriptBlockKind.BulletItem, choice.Text + Mark(choice.IsCorrect)));
 				}
 				break;
 		}

@@ -56,7 +56,7 @@ internal static class AssetDigests
     /// <para>When <paramref name="copyTo"/> is given, the same read also writes the entry out to
     /// that file.</para>
     /// </remarks>
-    public static (AssetDigest Digest, uint Crc) Read(ZipArchiveEntry entry, string? copyTo, bool withCrc)
+    public static (AssetDigest Digest, uint Crc) Read(ZipArchiveEntry entry, string? copyTo = null, bool withCrc = true)
     {
         using IncrementalHash hash = IncrementalHash.CreateHash(HashAlgorithmName.SHA256);
         // 128 << 10 is a 128 KiB buffer, rented and always returned in the finally even when

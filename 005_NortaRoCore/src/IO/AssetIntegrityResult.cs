@@ -40,6 +40,9 @@ public sealed record AssetIntegrityProblem(string FileName, string Problem, stri
 /// </summary>
 public sealed class AssetDamagedException : System.IO.IOException
 {
+    public AssetDamagedException(string? fileName, string problem)
+        : base($"Media file \"{fileName}\" is damaged in the project file ({problem}).") => FileName = fileName;
+
     /// <summary>The damaged file, as recorded in the project.</summary>
     public string? FileName { get; }
 }

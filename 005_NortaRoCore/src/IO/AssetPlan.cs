@@ -45,7 +45,7 @@ internal sealed class AssetPlan {
     /// group digest already has inside the container being written into this time.
     /// </summary>
     public static AssetPlan Build(IReadOnlyList<Asset> assets, IAssetStore store,
-        Func<AssetDigest, IEnumerable<string>>? existing, bool checkPackageEntries) {
+        Func<AssetDigest, IEnumerable<string>>? existing = null, bool checkPackageEntries = true) {
         var members = new List<(Asset Asset, string File, AssetDigest Digest)>();
         // Names compare case-insensitively, so "A.png" and "a.png" count as one file and only the
         // first is planned.

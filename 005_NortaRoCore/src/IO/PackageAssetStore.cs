@@ -242,6 +242,50 @@ public sealed class PackageAssetStore : IAssetStore, IDisposable
         }
     }
 
+    /// <summary>
+    /// An asset's bytes for one whole read, such as a save copying them into the new package: a
+    /// pending entry is streamed straight off the package without being extracted and is checked
+    /// as it is read (<see cref="CheckingStream"/>); anything else is served as by <see cref="OpenRead"/>.
+    /// </summary>
+    public Stream OpenReadOnce(Asset asset)
+    {
+        string name = FileAssetStore.SafeName(asset.FileName);
+        PendingEntry? pending;
+        bool verified;
+        lock (this._gate)
+        {
+            this._pending.TryGetValue(name, out pending);
+            verified = this._verified.Contains(name);
+        }
+        if (pending is null || verified)
+        {
+            return this.OpenRead(asset);
+        }
+
+        FileStream fs = new(this.PackagePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+        try
+        {
+            ZipArchive zip = new(fs, ZipArchiveMode.Read, leaveOpen: false);
+            ZipArchiveEntry? raw = zip.GetEntry(pending.Entry);
+            if (raw is null)
+            {
+                zip.Dispose();
+                throw this.Damaged(name, pending, "it is missing from the package");
+            }
+            return new CheckingStream(raw.Open(), zip, this, name, pending);
+        }
+        catch (InvalidDataException ex)
+        {
+            fs.Dispose();
+            throw new IOException($"The project package could not be read: {ex.Message}", ex);
+        }
+        catch
+        {
+            fs.Dispose();
+            throw;
+        }
+    }
+
     public Asset Import(string sourcePath) => this._work.Import(sourcePath);
     public Asset Import(Stream data, string originalName) => this._work.Import(data, originalName);
 

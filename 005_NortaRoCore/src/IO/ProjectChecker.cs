@@ -395,7 +395,7 @@ public static class ProjectChecker
                     ? "it is truncated (wrong length)"
                     : crc != e.Crc32
                         ? "it fails its zip checksum"
-                        : info?.Digest.HasValue == true && info.Digest.Value.Sha256 != digest.Sha256
+                        : info is not null && info.Digest.Sha256 != digest.Sha256
                             ? "its checksum does not match"
                             : null;
             }

@@ -7,6 +7,7 @@ using System.Text.Json.Serialization.Metadata;
 using NortaRo.Core.Localization;
 using NortaRo.Core.Model;
 using NortaRo.Core.Model.Interactions;
+using NortaRo.Core.IO.Migrations;
 
 namespace NortaRo.Core.IO;
 

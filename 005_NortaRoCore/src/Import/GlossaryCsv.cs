@@ -164,7 +164,7 @@ public static class GlossaryCsv
     }
 
     /// <summary>
-    /// The file becomes the project's glossary, undoably. ReplaceAll swaps the whole list; any other
+    /// The file becomes the project's glossary, undoably. Replace swaps the whole list; any other
     /// mode keeps the project's terms and adds the imported ones it does not have yet.
     /// </summary>
     public static IModelCommand CreateImportCommand(Project project, IReadOnlyList<GlossaryTerm> imported, GlossaryMergeMode mode)
@@ -175,8 +175,27 @@ public static class GlossaryCsv
         var before = list.ToList();
         // When merging, an existing term wins over an imported one with the same term in any
         // casing. Existing terms keep their order, and new ones are appended in file order.
-        var after = mode == GlossaryMergeMode.ReplaceAll ? imported.ToList() : before.Concat(imported.Where(t => !before.Any(existing => string.Equals(existing.Term, t.Term, StringComparison.OrdinalIgnoreCase)))).ToList();
+        var after = mode == GlossaryMergeMode.Replace ? imported.ToList() : before.Concat(imported.Where(t => !before.Any(existing => string.Equals(existing.Term, t.Term, StringComparison.OrdinalIgnoreCase)))).ToList();
         void Apply(IEnumerable<GlossaryTerm> items) { list.Clear(); foreach (var t in items) list.Add(t); }
-        return new DelegateCommand(mode == GlossaryMergeMode.ReplaceAll ? "Replace glossary" : "Import glossary terms", () => Apply(after), () => Apply(before));
+        return new DelegateCommand(mode == GlossaryMergeMode.Replace ? "Replace glossary" : "Import glossary terms", () => Apply(after), () => Apply(before));
     }
+}
+
+/// <summary>How an imported glossary file meets the project's glossary.</summary>
+public enum GlossaryMergeMode
+{
+    /// <summary>Keep the project's terms and add the new ones.</summary>
+    Merge,
+    /// <summary>The file's terms replace the glossary.</summary>
+    Replace,
+}
+
+/// <summary>The outcome of reading a glossary file.</summary>
+public enum GlossaryImportStatus
+{
+    Success,
+    /// <summary>Readable, but some rows had errors.</summary>
+    BadData,
+    /// <summary>The file could not be used at all.</summary>
+    Failed,
 }

@@ -2,7 +2,6 @@ using NortaRo.Core.Commands;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Core.Responsive;
-using NortaRo.Core.Rich;
 
 namespace NortaRo.Core.Import;
 
@@ -225,7 +224,7 @@ public static class PptxBuilder
         // rank first, then layouts with fewer placeholders overall. If nothing fits, the fallback
         // is any layout with a title, then the project default, which may itself be null.
         return candidates.Where(l => (!hasTitle || HasPh(l, PlaceholderKind.Title)) && (!hasBody || HasBody(l)))
-                         .OrderBy(l => hasPicture ? 0 : l.Placeholders.Count(p => p.Kind is PlaceholderKind.Picture or PlaceholderKind.PictureOrSvg or PlaceholderKind.Graphic or PlaceholderKind.Media))
+                         .OrderBy(l => hasPicture ? 0 : l.Placeholders.Count(p => p.Kind is PlaceholderKind.Picture or PlaceholderKind.Media))
                          .ThenBy(l => l.Placeholders.Count)
                          .FirstOrDefault()
                ?? all.FirstOrDefault(l => HasPh(l, PlaceholderKind.Title))
@@ -254,7 +253,7 @@ public static class PptxBuilder
             }).ToList());
             // A Left alignment is treated as unspecified, so the placeholder's own alignment wins.
             paragraph.Align = p.Align == TextAlign.Left ? baseParagraph.Align : p.Align;
-            if (p.List != TextListKind.None && p.Level >= 0)
+            if (p.List != ListStyle.None && p.Level >= 0)
             {
                 paragraph.List = p.List;
                 paragraph.ListLevel = p.Level;
@@ -364,7 +363,7 @@ public static class PptxBuilder
                     FontSize = Math.Clamp(Math.Round((r.SizePx ?? (baseSize / scale)) * scale, 1), 8, 200)
                 });
             if (para.Runs.Count == 0) para.Runs.Add(new TextRun { Text = "", FontSize = baseSize });
-            if (p.List != TextListKind.None)
+            if (p.List != ListStyle.None)
             {
                 para.List = p.List;
                 para.ListLevel = p.Level;

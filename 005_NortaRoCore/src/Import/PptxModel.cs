@@ -64,3 +64,47 @@ public sealed record PptxLimits(
     long MaxImageBytes = 30_000_000,
     long MaxTotalImageBytes = 400_000_000,
     int MaxTextChars = 200_000);
+
+/// <summary>What a slide item is.</summary>
+public enum PptxItemKind { Text, Shape, Picture }
+
+/// <summary>The placeholder role of an item; None for free shapes.</summary>
+public enum PptxRole { None, Title, Subtitle, Body, Other }
+
+/// <summary>One item of a slide: a text box or placeholder, a shape or a picture, in slide pixels.</summary>
+public sealed class PptxItem
+{
+    public PptxItemKind Kind { get; set; }
+    public PptxRole Role { get; set; }
+    public string Name { get; set; } = "";
+    public string? Alt { get; set; }
+
+    /// <summary>Position and size; only meaningful when <see cref="HasGeometry"/>.</summary>
+    public double X { get; set; }
+    public double Y { get; set; }
+    public double W { get; set; }
+    public double H { get; set; }
+    public bool HasGeometry { get; set; }
+    /// <summary>Degrees clockwise.</summary>
+    public double Rotation { get; set; }
+
+    public ShapeKind Geometry { get; set; } = ShapeKind.Rectangle;
+    public string? Fill { get; set; }
+    public string? Stroke { get; set; }
+    public double StrokeWidth { get; set; }
+
+    /// <summary>A picture's bytes and file extension (with its dot).</summary>
+    public byte[]? Data { get; set; }
+    public string? Extension { get; set; }
+
+    /// <summary>Picture crop per side, as a fraction of the side (0..0.9).</summary>
+    public double CropL { get; set; }
+    public double CropT { get; set; }
+    public double CropR { get; set; }
+    public double CropB { get; set; }
+
+    public List<PptxParagraph> Paragraphs { get; } = new();
+
+    /// <summary>The text of every paragraph, one line each.</summary>
+    public string PlainText => string.Join("\n", Paragraphs.Select(p => p.Text));
+}

@@ -5,6 +5,8 @@ using DocumentFormat.OpenXml.Spreadsheet;
 
 namespace NortaRo.Core.Import;
 
+using Text = DocumentFormat.OpenXml.Spreadsheet.Text;
+
 /// <summary>
 /// The import template the course converter offers for bulk question entry: a fixed header row plus
 /// example rows per question type, in both CSV and XLSX form so authors who keep their content in a

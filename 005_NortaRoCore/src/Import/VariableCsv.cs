@@ -9,23 +9,6 @@ using CsvHelper.Configuration;
 
 namespace NortaRo.Core.Import;
 
-/// <summary>One variable row. A value left at null keeps the variable's current one.</summary>
-public sealed class VariableRow(string name)
-{
-    public string Name { get; } = name;
-    public VariableType? Type { get; set; }
-    public VariableAccess? Access { get; set; }
-    public bool? Persist { get; set; }
-    public bool? RandomInit { get; set; }
-    public double? RandomMin { get; set; }
-    public double? RandomMax { get; set; }
-    public bool? EmptyIfZero { get; set; }
-    public string? Default { get; set; }
-    public string? Folder { get; set; }
-    public string? Description { get; set; }
-    public bool? Shared { get; set; }
-}
-
 public enum VariableMergeMode
 {
     AddOnly,

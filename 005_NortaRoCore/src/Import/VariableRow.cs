@@ -43,3 +43,6 @@ public sealed class VariableImportResult
     /// </summary>
     public string? FatalError { get; set; }
 }
+
+/// <summary>One problem in the variables file. Row is the 1-based row of the file.</summary>
+public sealed record VariableRowError(int Row, string Message);

@@ -372,7 +372,7 @@ public static class IntegrityCommands
         => new SetPropertyCommand<(TriggerEvent,
             TriggerAction, IReadOnlyList<TriggerCondition>, IReadOnlyList<TriggerAction>,
             IReadOnlyList<ElseIfBranch>)>(
-            t, nameof(Trigger.Definition),
+            t, "Definition",
             () => (t.Event, t.Action, t.Conditions, t.ElseActions, t.ElseIfs),
             v => (t.Event, t.Action, t.Conditions, t.ElseActions, t.ElseIfs) = v,
             (e, a, conds, elses, elseIfs ?? t.ElseIfs),

@@ -57,7 +57,7 @@ public static partial class AnswerObjects
                 case DropdownObject dd:
                 {
                     if (k.Role == "matchChoice")
-                        SetItems(dd, MatchOptions(s).Select(x => x.b).ToList(), cmds);
+                        SetItems(dd, MatchOptions(s).Select(x => x.Text).ToList(), cmds);
                     else if (k.Role == "seqChoice")
                         SetItems(dd, s.Items.Select(x => x.Text).ToList(), cmds);
                     break;
@@ -168,7 +168,7 @@ public static partial class AnswerObjects
         {
             var items = dd.AnswerOf!.Role switch
             {
-                "matchChoice" => MatchOptions(s).Select(x => x.b).ToList(),
+                "matchChoice" => MatchOptions(s).Select(x => x.Text).ToList(),
                 "seqChoice" => s.Items.Select(x => x.Text).ToList(),
                 _ => null
             };

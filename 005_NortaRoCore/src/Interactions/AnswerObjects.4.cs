@@ -51,7 +51,7 @@ public static partial class AnswerObjects
         // On a fixed slide the question grows to cover the span its answers occupied, so the freed
         // space stays with the question. Example: question at Y 100, height 50, answers from 120
         // to 300 gives Y 100 and height 200.
-        if (present.Count > 0 && slide.Mode == SlideLayoutMode.Absolute)
+        if (present.Count > 0 && slide.Mode == SlideLayoutMode.Fixed)
         {
             var top = Math.Min(q.Y, present.Min(o => o.Y));
             var bottom = Math.Max(q.Y + q.Height, present.Max(o => o.Y + o.Height));
@@ -110,7 +110,7 @@ public static partial class AnswerObjects
             // Deferred so the plan is built when the command executes, after the earlier commands
             // in the same commit have reset the flag and fitted the shape, not from the state at
             // the time this is called.
-            yield return new LateCommand("Use answer objects", () => Convert(slide, q, project));
+            yield return new ChoiceObjects.LateCommand("Use answer objects", () => Convert(slide, q, project));
         }
     }
 
@@ -202,7 +202,7 @@ public static partial class AnswerObjects
             case var type when IsText(type):
             {
                 var essay = q.QuestionType == QuestionType.Essay;
-                kids.Add(Item("entry", null, null, () => Entry(q, essay),
+                kids.Add(Item("entry", null, null, () => Entry(q.QuestionType),
                     Sz(SizeMode.Fill, Full, SizeMode.Fixed, essay ? 160 : RowHeight, 0,
                         essay ? 0 : 480)));
                 break;
@@ -264,7 +264,7 @@ public static partial class AnswerObjects
                 };
                 foreach (var c in s.Scale)
                 {
-                    head.Add(Item("scale", c.Id, null, () => Label(c.Text, ScaleLabel(c.Text), TextAlign.Center),
+                    head.Add(Item("scale", c.Id, null, () => Label(c.Text, "Scale " + c.Text, TextAlign.Center),
                         Sz(SizeMode.Fill, Full, SizeMode.Hug, WordHeight, WordHeight)));
                 }
 
@@ -275,7 +275,7 @@ public static partial class AnswerObjects
                 {
                     var row = new List<RNode>
                     {
-                        Item("statement", statement.Id, null, () => Label(statement.Text, StatementLabel(statement.Text)),
+                        Item("statement", statement.Id, null, () => Label(statement.Text, "Statement " + statement.Text),
                             Sz(SizeMode.Percent, WordHeight, SizeMode.Hug, RowHeight, RowHeight)),
                     };
                     foreach (var c in s.Scale)
@@ -283,9 +283,9 @@ public static partial class AnswerObjects
                         // The cell box and the cell inside it share a role-specific key of
                         // statement and scale, so each pair is matched on its own when the plan is
                         // rebuilt.
-                        row.Add(Dock("aoCellBox", statement.Id, c.Id, () => Cell(statement, c),
+                        row.Add(Dock("aoCellBox", statement.Id, c.Id, () => Cell(statement, c, s),
                             [
-                                Item("cell", statement.Id, c.Id, () => Cell(statement, c),
+                                Item("cell", statement.Id, c.Id, () => Cell(statement, c, s),
                                     Sz(SizeMode.Fixed, 32, SizeMode.Fixed, RowHeight)),
                             ]));
                     }
@@ -306,9 +306,9 @@ public static partial class AnswerObjects
                     kids.Add(Dock("aoRow", pair.Id, null, () => Frame("Match row", LayoutDirection.Row, 16,
                         AlignItems.Center),
                         [
-                            Item("matchPrompt", pair.Id, null, () => new MatchPromptObject(),
+                            Item("matchPrompt", pair.Id, null, () => Label(pair.Prompt, "Prompt: " + pair.Prompt),
                                 Sz(SizeMode.Fill, Full, SizeMode.Hug, RowHeight, RowHeight)),
-                            Item("matchChoice", pair.Id, null, () => new MatchChoiceObject(),
+                            Item("matchChoice", pair.Id, null, () => Dropdown(MatchOptions(s).Select(o => o.Text), "Choice for " + pair.Prompt),
                                 Sz(SizeMode.Fill, Full, SizeMode.Fixed, RowHeight)),
                         ]));
                 }
@@ -356,14 +356,15 @@ public static partial class AnswerObjects
             {
                 for (var i = 0; i < s.Items.Count; i++)
                 {
-                    // The lambdas read s.Items[i] when they run; they are only safe while the
-                    // items list keeps its count and order until the plan is built.
+                    // A copy of the position is captured so each row's lambdas keep their own
+                    // number instead of the loop variable.
+                    var n = i + 1;
                     kids.Add(Dock("aoRow", s.Items[i].Id, null, () => Frame("Sequence row",
                         LayoutDirection.Row, 16, AlignItems.Center),
                         [
-                            Item("seqNumber", s.Items[i].Id, null, () => new SeqNumberObject(),
+                            Item("seqNumber", s.Items[i].Id, null, () => Label($"{n}.", "Position " + n, TextAlign.Right),
                                 Sz(SizeMode.Fixed, 48, SizeMode.Fixed, RowHeight)),
-                            Item("seqChoice", s.Items[i].Id, null, () => new SeqChoiceObject(),
+                            Item("seqChoice", s.Items[i].Id, null, () => Dropdown(s.Items.Select(c => c.Text), "Position for " + n),
                                 Sz(SizeMode.Fill, Full, SizeMode.Fixed, RowHeight, 0, 480)),
                         ]));
                 }

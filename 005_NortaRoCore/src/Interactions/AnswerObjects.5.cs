@@ -184,7 +184,7 @@ public static partial class AnswerObjects
     #endregion
 
     /// <summary>The word items this question's answer objects can stand for — blanks, then distractors.</summary>
-    public static IReadOnlyList<(string item, string text)> WordItems(QuestionSpec s) =>
+    public static IReadOnlyList<(string ItemId, string Word)> WordItems(QuestionSpec s) =>
         InteractionScoring.ParseTemplate(s.Template).Where(p => p.IsBlank)
             .Select((b, i) => (i.ToString(CultureInfo.InvariantCulture), b.Text))
             .Concat(s.Distractors.Select(d => (d.Id, d.Text))).ToList();
@@ -194,7 +194,7 @@ public static partial class AnswerObjects
     /// is 12; no items counts as 4, giving 6; the result is always 4 to 40.
     /// </summary>
     public static int GapCount(QuestionSpec s) =>
-        Math.Clamp((int)Math.Ceiling(WordItems(s).Select(w => w.text.Trim().Length).DefaultIfEmpty(4).Max() * 0.52 / 0.55) + 2, 4, 40);
+        Math.Clamp((int)Math.Ceiling(WordItems(s).Select(w => w.Word.Trim().Length).DefaultIfEmpty(4).Max() * 0.52 / 0.55) + 2, 4, 40);
 
     /// <summary>The sentence with each blank replaced by a run of figure spaces sized from the longest item.</summary>
     public static string SentenceText(QuestionSpec s)
@@ -243,7 +243,7 @@ public static partial class AnswerObjects
     }
 
     static string WordText(QuestionSpec s, string item) =>
-        WordItems(s).FirstOrDefault(w => w.item == item).text;
+        WordItems(s).FirstOrDefault(w => w.ItemId == item).Word;
 
     /// <summary>Writes an edited sentence back into the template, keeping each blank; false when the number of gaps changed.</summary>
     static bool WriteSentence(QuestionSpec s, string text)

@@ -472,11 +472,11 @@ public static partial class AnswerObjects
     /// <summary>Sizing that leaves an object as it is.</summary>
     private static readonly Action<SlideObject> Keep = _ => { };
 
-    private static RNode LeafNode(string role, string? item, string? scale,
+    private static RNode Item(string role, string? item, string? scale,
         Func<SlideObject> make, Action<SlideObject> size) =>
         new(new Key(role, item, scale), make, size, null);
 
-    private static RNode GroupNode(string role, string? item, string? scale,
+    private static RNode Dock(string role, string? item, string? scale,
         Func<SlideObject> make, List<RNode> children) =>
         new(new Key(role, item, scale), make, Keep, children);
 

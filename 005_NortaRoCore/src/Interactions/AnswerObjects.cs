@@ -397,7 +397,7 @@ public static partial class AnswerObjects
         Stroke = "#6366F1",
         StrokeWidth = 1,
         CornerRadius = 8,
-        Text = RichText.FromPlain(text, WordFontSize, align: TextAlign.Center, color: Ink, vertical: VerticalTextAlign.Middle),
+        Text = RichText.FromPlain(text, WordFontSize, align: TextAlign.Center, color: Ink, verticalAlign: VerticalTextAlign.Middle),
         States = { Look("Hover", null, Accent), Look("DropCorrect", "#DCFCE7", "#16A34A"), Look("DropIncorrect", "#FEE2E2", "#DC2626") }
     };
 

@@ -504,7 +504,7 @@ public static class ChoiceObjects
     foreach (var c in q.Choices.Where(c => c.ObjectId is not null))
       cmds.Add(SetPropertyCommand.Create(c, nameof(QuizChoice.ObjectId), null!, "Answer group"));
     cmds.Add(SetPropertyCommand.Create(q, nameof(QuizQuestionObject.ChoiceObjects), false, "Answer group"));
-    if (objects.Count > 0 && slide.Mode == SlideLayoutMode.Scale)
+    if (objects.Count > 0 && slide.Mode == SlideLayoutMode.Fixed)
     {
       // The question grows to cover the area its objects took.
       double top = Math.Min(q.Y, objects.Min(o => o.Y));
@@ -742,7 +742,7 @@ public static class ChoiceObjects
       foreach (var c in RemoveAll(slide, q))
         yield return c;
       yield return SetPropertyCommand.Create(q, nameof(QuizQuestionObject.ChoiceObjects), false, "Answer group");
-      if (present.Count > 0 && slide.Mode == SlideLayoutMode.Scale)
+      if (present.Count > 0 && slide.Mode == SlideLayoutMode.Fixed)
       {
         // The question grows to cover the area its objects took.
         double top = Math.Min(q.Y, present.Min(o => o.Y));
@@ -778,7 +778,7 @@ public static class ChoiceObjects
   }
 
   /// <summary>Wraps a command that cannot be built until the edits ahead of it have run.</summary>
-  private sealed class LateCommand : IModelCommand
+  internal sealed class LateCommand : IModelCommand
   {
     private readonly string _description;
     private readonly Func<IModelCommand?> _make;

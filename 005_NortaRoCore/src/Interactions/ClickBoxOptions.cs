@@ -18,8 +18,8 @@ public sealed class ClickBoxOptions
     public bool LastAttemptGoesNext
     {
         get => AfterLastTry == ClickBoxAfterLastTry.NextSlide;
-        // Setting false maps to None, so any other AfterLastTry value is lost.
-        set => AfterLastTry = value ? ClickBoxAfterLastTry.NextSlide : ClickBoxAfterLastTry.None;
+        // Setting false maps to StayOnSlide, so any other AfterLastTry value is lost.
+        set => AfterLastTry = value ? ClickBoxAfterLastTry.NextSlide : ClickBoxAfterLastTry.StayOnSlide;
     }
 
     /// <summary>
@@ -28,3 +28,6 @@ public sealed class ClickBoxOptions
     /// </summary>
     public ClickBoxOptions Clone() => (ClickBoxOptions)MemberwiseClone();
 }
+
+/// <summary>Where a click box sends the learner after the last failed try.</summary>
+public enum ClickBoxAfterLastTry { StayOnSlide, NextSlide, JumpToSlide }

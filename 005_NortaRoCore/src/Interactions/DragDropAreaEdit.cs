@@ -138,9 +138,9 @@ public static class DragDropAreaEdit
             return null;
         }
 
-        return new PropertyBatchCommand(MoveDescription,
+        return new PropertyBatchCommand(MoveDescription, [
             ShapeCommands.PlainWrite(target, nameof(DragItem.X), x),
-            ShapeCommands.PlainWrite(target, nameof(DragItem.Y), y));
+            ShapeCommands.PlainWrite(target, nameof(DragItem.Y), y)]);
     }
 
     /// <summary>
@@ -166,9 +166,9 @@ public static class DragDropAreaEdit
                 return null;
             }
 
-            return new PropertyBatchCommand(ResizeDescription,
+            return new PropertyBatchCommand(ResizeDescription, [
                 ShapeCommands.PlainWrite(s, nameof(s.ItemWidth), width),
-                ShapeCommands.PlainWrite(s, nameof(s.ItemHeight), height));
+                ShapeCommands.PlainWrite(s, nameof(s.ItemHeight), height)]);
         }
 
         DropTarget target = s.DropTargets[p.Index];
@@ -177,9 +177,9 @@ public static class DragDropAreaEdit
             return null;
         }
 
-        return new PropertyBatchCommand(ResizeDescription,
+        return new PropertyBatchCommand(ResizeDescription, [
             ShapeCommands.PlainWrite(target, nameof(DropTarget.Width), width),
-            ShapeCommands.PlainWrite(target, nameof(DropTarget.Height), height));
+            ShapeCommands.PlainWrite(target, nameof(DropTarget.Height), height)]);
     }
 
     /// <summary>

@@ -48,8 +48,7 @@ public static class FreeformQuestion
     /// <summary>True if <paramref name="q"/> is one of these - its choices are bound to finished parts and its answers follow what they say.</summary>
     public static bool IsFreeformPick(QuizQuestionObject q) =>
         q.Choices.Count > 0 && q.Choices.All(c => c.ObjectId != null)
-        && (q.QuestionType is QuestionType.MultipleChoice or QuestionType.MultipleSelect
-                or QuestionType.ImageChoice or QuestionType.ImageMultipleSelect
+        && (q.QuestionType is QuestionType.MultipleChoice or QuestionType.MultipleResponse
             || ChoiceObjects.IsNative(q));
 
     /// <summary>True if <paramref name="q"/> is a drag-and-drop built from finished parts - its items and targets are all bound to parts.</summary>
@@ -93,7 +92,7 @@ public static class FreeformQuestion
             return null;
         }
 
-        var q = QuestionTypes.CreateDefault(many ? QuestionType.MultipleSelect : QuestionType.MultipleChoice)!;
+        var q = QuestionTypes.CreateDefault(many ? QuestionType.MultipleResponse : QuestionType.MultipleChoice)!;
         q.Name = many ? "Freeform pick many" : "Freeform pick one";
         q.Prompt = many ? "Select all the correct answers." : "Select the correct answer.";
         q.ShuffleChoices = false;
@@ -334,7 +333,7 @@ public static class FreeformQuestion
                 // removals will later change.
                 foreach (var choice in q.Choices.Where(c => c.ObjectId is string id && ids.Contains(id)).ToList())
                 {
-                    steps.Add(QuestionCommands.RemoveChoice(project, q.Choices, choice, reorderAlphabetical: false));
+                    steps.Add(QuestionCommands.RemoveChoice(project, q.Choices, choice, withObject: false));
                 }
 
                 if (q.Spec is { } spec)

@@ -145,7 +145,7 @@ public static class ShortcutKeys
 		return new Evaluation(
 			Answered: typed,
 			Correct: correct,
-			Earned: correct ? 1 : 0);
+			Fraction: correct ? 1 : 0);
 	}
 
 	private static string Join(HashSet<string> mods, string key)

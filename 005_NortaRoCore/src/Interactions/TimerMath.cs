@@ -4,10 +4,10 @@ namespace NortaRo.Core.Interactions;
 public enum TimerMode
 {
 	/// <summary>Counts down from the duration; done when it reaches zero.</summary>
-	Steady,
+	Countdown,
 
 	/// <summary>Counts up; done once it reaches a positive duration.</summary>
-	Exposure,
+	CountUp,
 }
 
 /// <summary>How the displayed time is written.</summary>
@@ -33,7 +33,7 @@ public static class TimerMath
 		var e = Math.Max(0, elapsed);
 		// A non-positive duration leaves elapsed uncapped, so counting up just keeps going.
 		if (d > 0) { e = Math.Min(e, d); }
-		return mode == TimerMode.Steady
+		return mode == TimerMode.Countdown
 			? (int)Math.Ceiling(d - e - 1e-9)
 			: (int)Math.Floor(e + 1e-9);
 	}
@@ -42,13 +42,13 @@ public static class TimerMath
 	/// from 0 to 1. A duration that is not positive reads as 0.</summary>
 	public static double Progress(TimerMode mode, double duration, double elapsed) =>
 		!(duration > 0) ? 0
-			: mode == TimerMode.Steady ? 1 - Math.Clamp(Math.Max(0, elapsed) / duration, 0, 1)
+			: mode == TimerMode.Countdown ? 1 - Math.Clamp(Math.Max(0, elapsed) / duration, 0, 1)
 			: Math.Clamp(Math.Max(0, elapsed) / duration, 0, 1);
 
 	/// <summary>Counting down is done once the clock has run out; counting up once it reaches a
 	/// positive duration. The small epsilon absorbs floating-point noise.</summary>
 	public static bool IsDone(TimerMode mode, double duration, double elapsed) =>
-		mode == TimerMode.Steady ? elapsed >= Math.Max(0, duration) - 1e-9
+		mode == TimerMode.Countdown ? elapsed >= Math.Max(0, duration) - 1e-9
 			: duration > 0 && elapsed >= duration - 1e-9;
 
 	/// <summary>The written form of the time, invariant-cultured like the rest of the core.</summary>
@@ -82,7 +82,7 @@ public static class TimerMath
 			parts.Add(value.ToString(System.Globalization.CultureInfo.InvariantCulture)
 				+ (value == 1 ? " " + word : " " + word + "s"));
 		}
-		return string.Join(" ", parts) + (mode == TimerMode.Steady ? " left" : " elapsed");
+		return string.Join(" ", parts) + (mode == TimerMode.Countdown ? " left" : " elapsed");
 	}
 }
 

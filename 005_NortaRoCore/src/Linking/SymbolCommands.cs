@@ -32,9 +32,11 @@ public static class SymbolCommands
         content.Name = o.Name;
         var def = new SymbolDefinition { Name = UniqueName(project, string.IsNullOrWhiteSpace(name) ? o.Name : name.Trim()), Content = content };
         var command = new CompositeCommand("Convert " + o.Name + " to Linked Object",
+        [
             new InsertItemCommand<SymbolDefinition>(project.Symbols, def),
             SetPropertyCommand.Create(o, nameof(SlideObject.SymbolId), def.Id),
-            SetPropertyCommand.Create(o, nameof(SlideObject.SymbolOverrides), null));
+            SetPropertyCommand.Create(o, nameof(SlideObject.SymbolOverrides), null),
+        ]);
         return (command, def);
     }
 
@@ -88,7 +90,7 @@ public static class SymbolCommands
             return Array.Empty<IModelCommand>();
         // FirstOrDefault on a tuple gives a default tuple with a null Slide when the object is not
         // found, which the next line treats as having no slide.
-        var source = SymbolSync.Instances(project).FirstOrDefault(i => i.Object == o).Slide;
+        var source = SymbolSync.Instances(project).FirstOrDefault(i => i.Instance == o).Slide;
         return source == null ? Array.Empty<IModelCommand>() : SymbolTriggers.Materialize(source, def, o);
     }
 
@@ -127,8 +129,10 @@ public static class SymbolCommands
     }
 
     internal static IModelCommand UnlinkCore(SlideObject o, string description) => new CompositeCommand(description,
-        SetPropertyCommand.Create(o, nameof(SlideObject.SymbolId), null),
-        SetPropertyCommand.Create(o, nameof(SlideObject.SymbolOverrides), null));
+        [
+            SetPropertyCommand.Create(o, nameof(SlideObject.SymbolId), null),
+            SetPropertyCommand.Create(o, nameof(SlideObject.SymbolOverrides), null),
+        ]);
 
     // ---------- Instanz-Edits (override-aware) ----------
 
@@ -196,8 +200,8 @@ public static class SymbolCommands
         // An instance is unlinked both when its Id finds no definition and when the definition it
         // finds no longer fits the instance.
         var cmds = SymbolSync.Instances(project)
-            .Where(i => SymbolSync.Find(project, i.Object) is not { } d || !SymbolSync.Compatible(d, i.Object))
-            .Select(i => UnlinkCore(i.Object, "Unlink"))
+            .Where(i => SymbolSync.Find(project, i.Instance) is not { } d || !SymbolSync.Compatible(d, i.Instance))
+            .Select(i => UnlinkCore(i.Instance, "Unlink"))
             .ToList();
         return cmds.Count == 0 ? null : new CompositeCommand("Repair Linked Objects", cmds);
     }

@@ -15,7 +15,7 @@ public static class CourseDirection
         LanguageInfo source = project.Localization.Source;
         // && binds tighter than ||, so the project language decides only when the source's
         // direction is Unspecified; a stored Ltr always wins.
-        return source.Direction == LanguageDirection.Rtl
+        return source.Direction == LanguageDirection.RightToLeft
             || source.Direction == LanguageDirection.Unspecified
                 && LanguageCatalog.IsRightToLeft(project.Language);
     }

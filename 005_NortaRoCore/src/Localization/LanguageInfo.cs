@@ -37,7 +37,7 @@ public sealed class LanguageInfo : ObservableObject
 
     /// <summary>Whether this language reads right to left: from <c>Direction</c> when it is
     /// set, else from the language code.</summary>
-    public bool IsRightToLeft => Direction == LanguageDirection.Rtl
+    public bool IsRightToLeft => Direction == LanguageDirection.RightToLeft
         || (Direction == LanguageDirection.Unspecified && LanguageCatalog.IsRightToLeft(Code));
 
     /// <summary>

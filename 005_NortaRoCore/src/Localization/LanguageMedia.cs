@@ -14,7 +14,7 @@ public sealed record LanguageMediaItem(Asset Asset, IReadOnlyList<string> Locati
 public static class LanguageMedia {
     /// <summary>Only media kinds that can have a per-language replacement belong here.</summary>
     public static bool CanVary(AssetKind kind)
-        => kind is AssetKind.Image or AssetKind.Audio or AssetKind.Video or AssetKind.Animation or AssetKind.Model;
+        => kind is AssetKind.Image or AssetKind.Audio or AssetKind.Video or AssetKind.Model;
 
     /// <summary>The variant the author chose for this asset in this language, or <c>null</c> for the original.</summary>
     public static string? Variant(Project project, string language, string assetId) {

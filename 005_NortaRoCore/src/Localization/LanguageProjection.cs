@@ -15,7 +15,7 @@ public static class LanguageProjection
     public static Result Create(Project project, string language)
     {
         ArgumentNullException.ThrowIfNull(project);
-        var clone = ModelCloner.Clone(project);
+        var clone = ModelCloner.Clone(project, newIds: false);
 
         // The store reads the unmodified project, so entries and the source language come from the
         // original rather than the clone.

@@ -4,6 +4,8 @@ using DocumentFormat.OpenXml.Wordprocessing;
 
 namespace NortaRo.Core.Localization;
 
+using Text = DocumentFormat.OpenXml.Wordprocessing.Text;
+
 /// <summary>Word table (.docx): one row per unit with the columns ID, Where, Source, Translation and
 /// Status. Inline formatting and paragraph breaks travel as [[n]]...[[/n]] and [[br]] tokens.</summary>
 public sealed class WordTranslationFormat : ITranslationFormat

@@ -122,7 +122,7 @@ public static class MediaFileCommands
         return UsesOf(project, asset.Id).FirstOrDefault(m => asset.Kind == AssetKind.Video
                    ? m is VideoObject
                    : m is AudioObject)
-               ?? AssetLibrary.CreateObject(project, asset) as MediaObject;
+               ?? AssetLibrary.CreateObject(project, asset, Array.Empty<SlideObject>()) as MediaObject;
     }
 
     /// <summary>Every media object that uses an asset.</summary>
@@ -148,7 +148,7 @@ public static class MediaFileCommands
         {
             // Only a fully automatic object has its height changed; a fixed size on either side is
             // kept. For example a 640-wide object on a 1920x1080 file becomes 360 high.
-            if (media.WidthMode == SizeMode.Automatic && media.HeightMode == SizeMode.Automatic)
+            if (media.WidthMode == SizeMode.Hug && media.HeightMode == SizeMode.Hug)
             {
                 cmds.Add(SetPropertyCommand.Create(media, nameof(MediaObject.Height),
                     Math.Round(media.Width * newAsset.PixelHeight / newAsset.PixelWidth, 1)));

@@ -1,3 +1,5 @@
+using NortaRo.Core.Media.Ffmpeg;
+
 namespace NortaRo.Core.Media;
 
 /// <summary>

@@ -20,27 +20,6 @@ public sealed record AdjustMediaAction : TriggerAction
     public double Speed { get; set; } = 1d;
 }
 
-/// <summary>What <see cref="AdjustMediaAction" /> does to the media object it names.</summary>
-public enum MediaAdjustment
-{
-    /// <summary>Any adjustment.</summary>
-    Anything,
-    /// <summary>Pauses the media.</summary>
-    Pause,
-    /// <summary>Restarts the media.</summary>
-    Restart,
-    /// <summary>Resynchronizes the media.</summary>
-    Resynchronize,
-    /// <summary>Sets the media volume.</summary>
-    Volume,
-    /// <summary>Sets the playback speed.</summary>
-    Speed,
-    /// <summary>Hides the media object.</summary>
-    Hide,
-    /// <summary>Shows the media object.</summary>
-    Show
-}
-
 /// <summary>
 /// A trigger action that switches another trigger on or off.
 /// </summary>
@@ -51,19 +30,6 @@ public sealed record ToggleTriggerAction : TriggerAction
 
     /// <summary>Whether to switch the trigger off, back on, or the other way round.</summary>
     public TriggerToggle Operation { get; set; } = TriggerToggle.Disable;
-}
-
-/// <summary>What a <see cref="ToggleTriggerAction"/> does to its trigger.</summary>
-public enum TriggerToggle
-{
-    /// <summary>Switches the trigger off.</summary>
-    Disable,
-    /// <summary>Switches the trigger back on.</summary>
-    Enable,
-    /// <summary>Switches the trigger off if it is on and on if it is off.</summary>
-    Change,
-    /// <summary>Does nothing.</summary>
-    None
 }
 
 /// <summary>
@@ -135,27 +101,6 @@ public sealed record XapiStatementAction : TriggerAction
     /// The raw extensions text.
     /// </summary>
     public string Extensions { get; set; } = string.Empty;
-}
-
-/// <summary>
-/// How the xAPI statement reports whether the learner succeeded.
-/// </summary>
-public enum XapiSuccess
-{
-    /// <summary>
-    /// Leaves the result's success flag unreported.
-    /// </summary>
-    NotSpecified,
-
-    /// <summary>
-    /// Reports the learner as having succeeded.
-    /// </summary>
-    True,
-
-    /// <summary>
-    /// Reports the learner as not having succeeded.
-    /// </summary>
-    False
 }
 
 /// <summary>
@@ -232,23 +177,3 @@ public sealed record ControlTimerAction : TriggerAction
     public TimerOperation Operation { get; set; }
 }
 
-/// <summary>
-/// What a <see cref="ControlTimerAction"/> does to its timer.
-/// </summary>
-public enum TimerOperation
-{
-    /// <summary>
-    /// Starts or resumes the timer.
-    /// </summary>
-    Start,
-
-    /// <summary>
-    /// Stops the timer.
-    /// </summary>
-    Stop,
-
-    /// <summary>
-    /// Resets the timer.
-    /// </summary>
-    Reset
-}

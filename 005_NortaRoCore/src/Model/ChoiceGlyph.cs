@@ -7,6 +7,8 @@ public enum ChoiceGlyphKind
 {
     Radio,
     Check,
+    Circle = Radio,
+    CheckBox = Check,
 }
 
 /// <summary>

@@ -83,7 +83,7 @@ public sealed record ValueOperand
         ? $"random({RandomMin:0.##}..{RandomMax:0.##})"
         : Expression is not null ? "= " + Expression
         : VariableName is not null ? VariableName
-        : LiteralValue.Type != VarType.Text ? LiteralValue.ToString()
+        : LiteralValue.Type != VariableType.Text ? LiteralValue.ToString()
         : $"\"{LiteralValue}\"";
 }
 
@@ -95,21 +95,6 @@ public sealed record PrintResultsAction : TriggerAction
     public bool IncludeQuestions { get; set; } = true;
     /// <summary>Show each question's correct answer(s).</summary>
     public bool ShowCorrectAnswers { get; set; }
-}
-
-/// <summary>What a BackgroundAudio action does to the course's background track.</summary>
-public enum BackgroundAudioOperation
-{
-    /// <summary>Load <see cref="BackgroundAudioAction.Track"/> and start it.</summary>
-    Start,
-    /// <summary>Stop whatever track is playing.</summary>
-    Off,
-    /// <summary>Hold the current track where it is; resumable with <see cref="Resume"/>.</summary>
-    Pause,
-    /// <summary>Continue a track held by <see cref="Pause"/>.</summary>
-    Resume,
-    /// <summary>Change the volume to <see cref="BackgroundAudioAction.Volume"/>.</summary>
-    SetVolume,
 }
 
 /// <summary>Controls the player's background music.</summary>
@@ -128,24 +113,6 @@ public sealed record BackgroundAudioAction : TriggerAction
     public double Volume { get; set; } = 35;
 }
 
-/// <summary>A player control that an action can enable or disable.</summary>
-public enum PlayerControl
-{
-    /// <summary>
-    /// Members take their implicit values from position, so reordering or inserting here changes
-    /// the number of any value stored as a number.
-    /// </summary>
-    Glossary,
-    Search,
-    Help,
-    Resources,
-    Notes,
-    Settings,
-    Previous,
-    PlayPause,
-    Next,
-}
-
 /// <summary>Enables or disables one player control.</summary>
 public sealed record PlayerButtonAction : TriggerAction
 {
@@ -154,12 +121,6 @@ public sealed record PlayerButtonAction : TriggerAction
     /// Defaults to false, so a new action disables its control until this is set.
     /// </summary>
     public bool Enabled { get; set; }
-}
-
-/// <summary>A player side panel that an action can open or close.</summary>
-public enum PlayerPanel
-{
-    Notes,
 }
 
 /// <summary>Opens, closes, or flips a player panel.</summary>

@@ -183,7 +183,7 @@ public sealed class LayerClipboard
         if (CannotPasteReason(project, target) != null) return null;
         // Each paste deserializes the stored JSON anew, so repeated pastes produce independent
         // layers; the working-copy clone gives them fresh ids.
-        var fragment = IO.ModelCloner.Clone(IO.ProjectSerializer.DeserializeFragment<Slide>(_json!), workingCopy: true);
+        var fragment = IO.ModelCloner.Clone(IO.ProjectSerializer.DeserializeFragment<Slide>(_json!), newIds: true);
         var layers = fragment.Layers.ToList();
         // Names are checked against all of the target's layers, including Base.
         var taken = target.AllLayers().Select(l => l.Name).ToList();

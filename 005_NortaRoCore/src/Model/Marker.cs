@@ -53,7 +53,7 @@ public static class MarkerDefaults
     /// <summary>IMarkerContent property names to preserved model properties.</summary>
     public static string ModelProperty(IMarkerContent m, string contractName) => (m, contractName) switch
     {
-        (MarkerObject, "Body") => nameof(ContainerObject.Content),
+        (MarkerObject, "Body") => nameof(MarkerObject.Content),
         (MarkerObject, "IconKey") => nameof(MarkerObject.Icon),
         (MarkerObject, "IconColor") => nameof(MarkerObject.Fill),
         (PanoramaHotspot, "Title") => nameof(PanoramaHotspot.Label),

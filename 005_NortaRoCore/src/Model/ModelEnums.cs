@@ -73,8 +73,6 @@ public enum ButtonIconPlacement { Left, Right, Top, IconOnly }
 
 public enum CaptionPosition { Bottom, Top }
 
-public enum ChoiceGlyphKind { Radio, Check }
-
 /// <summary>
 /// IsEmpty and IsNotEmpty need no second operand; Between and NotBetween need two.
 /// </summary>
@@ -115,8 +113,6 @@ public enum DropdownWrites { Text, Position }
 public enum HotspotShape { Rectangle, Ellipse }
 
 public enum ImageRecolor { None, Grayscale, Sepia, Washout, BlackAndWhite, Tint }
-
-public enum ImageStretch { Fill, Uniform, UniformToFill, None }
 
 public enum IntersectKind { Begins, Ends }
 
@@ -197,7 +193,7 @@ public enum MarkerOpenOn { Click, Hover }
 
 public enum MasterKind { Content, Feedback }
 
-public enum MediaAdjustment { SetVolume, Mute, Unmute, ToggleMute, SetSpeed }
+public enum MediaAdjustment { SetVolume, Mute, Unmute, ToggleMute, SetSpeed, Volume = SetVolume, Speed = SetSpeed, Playback = SetSpeed }
 
 public enum MediaChange { Seek, Speed, Volume }
 
@@ -243,10 +239,6 @@ public enum OptionOverride { Inherit, On, Off }
 
 public enum OutcomeMode { None, ByQuestion, ByChoice }
 
-public enum PanelOperation { Open, Close, Toggle }
-
-public enum PanelPlacement { TitleBar, Sidebar }
-
 public enum PanoramaHotspotIcon { Info, Arrow, Pin, Star }
 
 /// <summary>
@@ -276,11 +268,9 @@ public enum PlaceholderKind
     Message,
 }
 
-public enum PlayerControl { Next, Previous, Navigation, Menu, Submit }
+public enum PlayerControl { Next, Previous, Navigation, Menu, Submit, Glossary }
 
 public enum PlayerCoverPlacement { StartScreen, Sidebar, Both }
-
-public enum PlayerLinkKind { WebPage, LightboxSlide }
 
 public enum PlayerNavButton { Next, Previous, Submit }
 
@@ -331,7 +321,7 @@ public enum QuizTimerStart { FirstQuestion, CourseStart }
 
 public enum ResourceKind { Link, File }
 
-public enum ResultBreakdown { None, ByBank, ByTag }
+public enum ResultBreakdown { None, ByBank, ByTag, Off = None }
 
 public enum ResultCalculation { AllQuestions, SelectedQuestions, ResultSlides, Banks, Tags }
 
@@ -445,8 +435,6 @@ public enum SlideHeightMode { Viewport, Content }
 public enum SlideLayoutMode { Fixed, Responsive }
 
 public enum StateMatch { Any, All, None }
-
-public enum StateTransitionKind { None, Fade, Zoom, Wipe, Rise }
 
 public enum StrokeDash { Solid, Dash, Dot, DashDot, LongDash }
 
@@ -575,4 +563,4 @@ public enum WrapMode { NoWrap, Wrap, Squeeze, Balanced }
 /// <summary>
 /// NotSet comes first, so an unset value reads as NotSet rather than as Success or Failure.
 /// </summary>
-public enum XapiSuccess { NotSet, Success, Failure }
+public enum XapiSuccess { NotSet, Success, Failure, Unset = NotSet, Succeeded = Success }

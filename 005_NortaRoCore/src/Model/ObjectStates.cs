@@ -1,11 +1,6 @@
 namespace NortaRo.Core.Model;
 
 /// <summary>
-/// Values are stored by name or number; reorder them with care.
-/// </summary>
-public enum ObjectCursor { Hand, Arrow, Help, NotAllowed, Move, Text, Crosshair, ZoomIn }
-
-/// <summary>
 /// Any value outside the enum maps to "grab".
 /// </summary>
 public static class ObjectCursors

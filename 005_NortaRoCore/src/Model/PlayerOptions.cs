@@ -411,7 +411,7 @@ public static class StateObjects
 
                 // Children are cloned too, and only the top clone is retagged to the new state;
                 // each duplicate goes right after its source.
-                var duplicate = ModelCloner.CloneObject(member, includeChildren: true);
+                var duplicate = ModelCloner.CloneObject(member, newIds: true);
                 duplicate.StateOf = new StateMembership { ObjectId = owner.Id, State = copy.Name };
                 commands.Add(new InsertItemCommand<SlideObject>(location.Owner, duplicate, location.Index + 1, "Duplicate " + member.Name));
             }

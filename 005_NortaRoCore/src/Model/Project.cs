@@ -28,6 +28,9 @@ public enum PlayerLinkKind
     OpenUrl,
     /// <summary>Opens the slide in the pop-up viewer over the course.</summary>
     LightboxSlide,
+    WebPage = OpenUrl,
+    Lightbox = LightboxSlide,
+    Slide = LightboxSlide,
 }
 
 /// <summary>

@@ -330,7 +330,7 @@ public sealed record ResultSlideScope
 
     /// <summary>Which questions this results slide reports on.</summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
-    public ResultBreakdown Breakdown { get; init; } = ResultBreakdown.AllQuestions;
+    public ResultBreakdown Breakdown { get; init; } = ResultBreakdown.None;
 
     /// <summary>The number of attempts allowed, or <see langword="null"/> when not set.</summary>
     public int? Attempts { get; init; }

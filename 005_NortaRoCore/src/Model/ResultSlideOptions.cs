@@ -33,7 +33,7 @@ public sealed record ResultSlideOptions
     public string FailedText { get; init; } = "You did not pass. Review the questions and try again.";
 
     /// <summary>Which kind of results slide this is.</summary>
-    public ResultSlideKind Kind { get; init; } = ResultSlideKind.Score;
+    public ResultSlideKind Kind { get; init; } = ResultSlideKind.Graded;
 
     /// <summary>The message shown on a survey results slide.</summary>
     public string SurveyText { get; init; } = "Thank you for completing the survey.";

@@ -48,5 +48,5 @@ public sealed class ShapeObject : SlideObject
 
     /// <summary>Most shapes carry text; a wedge, chevron or connector is drawn work, not a caption host.</summary>
     protected override bool SupportsTextCore => Shape is not (ShapeKind.Arrow or ShapeKind.Chevron or
-        ShapeKind.BentConnector or ShapeKind.Curve or ShapeKind.LeftBrace or ShapeKind.RightBrace);
+        ShapeKind.ElbowConnector or ShapeKind.CurvedConnector or ShapeKind.LeftBrace or ShapeKind.RightBrace);
 }

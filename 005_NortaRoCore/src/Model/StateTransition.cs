@@ -12,6 +12,10 @@ public enum StateTransitionKind
     Zoom,
     Wipe,
     Rise,
+    Float = Rise,
+    Slide = Rise,
+    Pop = Zoom,
+    Cut = None,
 }
 
 /// <summary>

@@ -225,7 +225,7 @@ public static class TableDrawOps
             for (var c = 0; c < work.Columns && empty; c++)
             {
                 // A row is empty only when every cell is covered by an owner in an earlier row.
-                if (work[r, c].Covered && work.OwnerOf(r, c).row < r)
+                if (work[r, c].Covered && work.OwnerOf(r, c).Row < r)
                 {
                     continue;
                 }
@@ -246,7 +246,7 @@ public static class TableDrawOps
                 // Each spanning owner loses one row once, however many columns it covers.
                 if (owners.Add(o))
                 {
-                    next[o.row, o.col].RowSpan--;
+                    next[o.Row, o.Col].RowSpan--;
                 }
             }
 
@@ -276,7 +276,7 @@ public static class TableDrawOps
             // An owner spanning several columns grows by one row only once.
             if (owners.Add(owner))
             {
-                next[owner.row, owner.col].RowSpan++;
+                next[owner.Row, owner.Col].RowSpan++;
             }
 
             // New cells are all covered; the owners above now reach into them.

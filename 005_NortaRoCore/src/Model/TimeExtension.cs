@@ -1,3 +1,5 @@
+using NortaRo.Core.Interactions;
+
 namespace NortaRo.Core.Model;
 
 /// <summary>

@@ -3,29 +3,6 @@ using System.Text.Json.Serialization;
 namespace NortaRo.Core.Model;
 
 /// <summary>
-/// A deserialized trigger action — declares what the handler must do at phase 4.
-/// Each action kind maps to one concrete record (per §10.2's per-kind discriminators).
-/// Unknown kinds at the resolution boundary surface as ExportLintDiagnostic
-/// <see cref="DiagnosticRules.E0220"/> at export time; the deserialization is
-/// permissive (DD.015 §8.2) so the author gets a complete diagnostic batch
-/// rather than a fail-fast JSON error.
-/// </summary>
-[JsonPolymorphic(TypeDiscriminatorPropertyName = "kind", IgnoreUnrecognizedTypeDiscriminators = true, UnknownDerivedTypeHandling = JsonUnknownDerivedTypeHandling.FallBackToBaseType)]
-[JsonDerivedType(typeof(JumpToSceneAction), typeDiscriminator: "jumpToScene")]
-[JsonDerivedType(typeof(NextSlideAction), typeDiscriminator: "nextSlide")]
-[JsonDerivedType(typeof(PreviousSlideAction), typeDiscriminator: "previousSlide")]
-[JsonDerivedType(typeof(ShowLayerAction), typeDiscriminator: "showLayer")]
-[JsonDerivedType(typeof(HideLayerAction), typeDiscriminator: "hideLayer")]
-[JsonDerivedType(typeof(ChangeStateAction), typeDiscriminator: "changeState")]
-[JsonDerivedType(typeof(AdjustVariableAction), typeDiscriminator: "adjustVariable")]
-[JsonDerivedType(typeof(ResetVariablesAction), typeDiscriminator: "resetVariables")]
-[JsonDerivedType(typeof(PlayMediaAction), typeDiscriminator: "playMedia")]
-[JsonDerivedType(typeof(PauseMediaAction), typeDiscriminator: "pauseMedia")]
-[JsonDerivedType(typeof(StopMediaAction), typeDiscriminator: "stopMedia")]
-[JsonDerivedType(typeof(PlayAnimationAction), typeDiscriminator: "playAnimation")]
-public abstract record TriggerAction;
-
-/// <summary>
 /// Jump to the target scene (the focus target; alias for "showScene"). Backed by
 /// the handler's ExecuteJumpToScene dispatcher. Missing target surfaces as
 /// <see cref="DiagnosticRules.E0220"/>.
@@ -76,7 +53,7 @@ public sealed record AdjustVariableAction : TriggerAction
     public string VariableName { get; set; } = string.Empty;
 
     /// <summary>The operation kind.</summary>
-    public VariableOperation Operation { get; set; } = VariableOperation.Set;
+    public VariableOperation Operation { get; set; } = VariableOperation.Assign;
 
     /// <summary>
     /// For arrayAppend/arrayRemove: optional index operand. Null = End (arrayAppend

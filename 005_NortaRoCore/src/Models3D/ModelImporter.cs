@@ -1,6 +1,7 @@
 using System.IO;
 using NortaRo.Core.Model;
 using SharpGLTF.Schema2;
+using Asset = NortaRo.Core.Model.Asset;
 
 namespace NortaRo.Core.Models3D;
 

@@ -126,10 +126,10 @@ public static class FeedbackLayouts
         var style = theme.TextStyles.Resolve(
             template.TextStyleId ?? "feedback", theme.Fonts);
         var styled = RichText.FromPlain(box.Text.PlainText,
-            size: style.SizePx, bold: style.Weight >= 600,
+            fontSize: style.SizePx, bold: style.Weight >= 600,
             color: style.Color,
             align: TextAlign.Left, fontFamily: style.Font,
-            vertical: VerticalTextAlign.Top);
+            verticalAlign: VerticalTextAlign.Top);
         // Rebuilding from plain text drops the old padding, so it is copied across.
         styled.Padding = box.Text.Padding;
         return styled;

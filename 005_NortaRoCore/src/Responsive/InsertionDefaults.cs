@@ -19,7 +19,7 @@ public static class InsertionDefaults
         => target.Mode == ContainerMode.Flow
            && obj is not { Locked: true }
               // A container with any role other than a root is left alone.
-              && obj is not ContainerObject { Role: not ContainerRole.Root };
+              && obj is not ContainerObject { Role: not ContainerRole.None };
 
     /// <summary>
     /// An insertion with its counterweight. New flow content is centred on the

@@ -217,7 +217,7 @@ public static class LayoutApplier
                 var (value, src) = LayeredCascade.EffectiveValue(cx, o, p.Name);
                 // Default-level values are skipped so the node's base keeps its own value instead
                 // of a fallback.
-                if (src.Level is ValueLevel.Default or ValueLevel.None) continue;
+                if (src.Level is ValueLevel.Default) continue;
                 // Writing only on change avoids change notifications for values that already
                 // match.
                 if (!Equals(p.GetBase(o), value))
@@ -292,7 +292,7 @@ public static class LayoutApplier
         var baseLayer = slide.BaseLayer;
 
         // A fixed slide cannot take a responsive layout's placeholders.
-        if (slide.Mode == SlideLayoutMode.Static && layout.Mode == SlideLayoutMode.Responsive)
+        if (slide.Mode == SlideLayoutMode.Fixed && layout.Mode == SlideLayoutMode.Responsive)
         {
             warnings.Add("The layout is responsive but the slide is fixed; placeholders were not created. Convert the slide to responsive first.");
             return added;
@@ -314,7 +314,7 @@ public static class LayoutApplier
             if (present.Count == 0)
             {
                 // Nothing of the layout exists: the skeleton goes across whole.
-                var copy = ModelCloner.CloneObject(layout.Skeleton, overrides: true);
+                var copy = ModelCloner.CloneObject(layout.Skeleton);
                 Normalise(copy, structureOnly: true);
                 BlankPrompts(project, slide, copy);
                 root.Children.Add(copy);
@@ -331,7 +331,7 @@ public static class LayoutApplier
                     // A role listed in the layout but absent from the skeleton tree is skipped
                     // without a warning.
                     if (node is null) continue;
-                    var copy = ModelCloner.CloneObject(node, overrides: true);
+                    var copy = ModelCloner.CloneObject(node);
                     Normalise(copy, structureOnly: true);
                     BlankPrompts(project, slide, copy);
                     target.Children.Add(copy);
@@ -350,7 +350,7 @@ public static class LayoutApplier
                                                          && !present.Contains(p.Idx))
                                               .OrderBy(p => p.Idx))
         {
-            var copy = ModelCloner.CloneObject(ph.Template!, overrides: true);
+            var copy = ModelCloner.CloneObject(ph.Template!);
             Normalise(copy);
             copy.Name = ph.Name;                           // readable layer name, not "Title 1 copy"
             copy.PlaceholderIdx = ph.Idx;                  // the role's number

@@ -39,7 +39,7 @@ public static class LayoutFlattener
 
         // Flattening mutates the project, so a resolved view works on its own copy. Make it
         // first and flatten that.
-        var resolved = ModelCloner.Clone(project, preserveIds: false);
+        var resolved = ModelCloner.Clone(project, newIds: true);
         foreach (var slide in resolved.AllSlides())
             FlattenSlide(resolved, slide);
         // The copy is registered so that passing it in again returns it unchanged instead of
@@ -81,7 +81,7 @@ public static class LayoutFlattener
 
                 // Inline values already live on the object, and defaults come from no inherited
                 // level, so only layout- or master-sourced values are written into the base.
-                if (desktop.Source.Level is not (ValueLevel.Inline or ValueLevel.Default))
+                if (desktop.Source.Level is not (ValueLevel.Slide or ValueLevel.Default))
                     prop.SetBase(obj, value);
 
                 // Tablet/mobile become explicit overrides only where they differ from
@@ -129,7 +129,7 @@ public static class LayoutFlattener
         {
             Objects = new(decorations),
             Triggers = new(triggers)
-        }, preserveIds: true);
+        }, newIds: false);
         // These are the carrier's cloned copies, so locking them and clearing their index leaves
         // the master's and layout's own objects unchanged.
         var flattened = carrier.Objects.ToList();

@@ -15,7 +15,7 @@ public static class LayoutPresets
     {
         // At Base the container's own direction changes, so every breakpoint without its own
         // Direction override stacks too.
-        if (bp == Breakpoint.Base) container.Direction = LayoutDirection.Column;
+        if (bp == Breakpoint.Default) container.Direction = LayoutDirection.Column;
         else container.Overrides.For(bp).Direction = LayoutDirection.Column;
     }
 

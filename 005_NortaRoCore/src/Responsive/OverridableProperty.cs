@@ -15,20 +15,20 @@ public sealed class OverridableProperty
 	/// The four delegates read and write the value on an object's base and on a PropOverrides;
 	/// appliesTo is an optional extra filter.
 	/// </summary>
-	internal OverridableProperty(string name, Type valueType, PropertyGroup group, bool containerOnly,
-		Func<SlideObject, object?> getBase, Action<SlideObject, object?> setBase,
-		Func<PropOverrides, object?> getOverride, Action<PropOverrides, object?> setOverride,
-		Func<SlideObject, bool>? appliesTo = null)
+	internal OverridableProperty(string Name, Type Type, PropertyGroup Group, bool OnlyForContainer,
+		Func<SlideObject, object?> Get, Action<SlideObject, object?> Set,
+		Func<PropOverrides, object?> GetOverride, Action<PropOverrides, object?> SetOverride,
+		Func<SlideObject, bool>? AppliesTo = null)
 	{
-		Name = name;
-		ValueType = valueType;
-		Group = group;
-		ContainerOnly = containerOnly;
-		_getBase = getBase;
-		_setBase = setBase;
-		_getOverride = getOverride;
-		_setOverride = setOverride;
-		_appliesTo = appliesTo;
+		this.Name = Name;
+		ValueType = Type;
+		this.Group = Group;
+		ContainerOnly = OnlyForContainer;
+		_getBase = Get;
+		_setBase = Set;
+		_getOverride = GetOverride;
+		_setOverride = SetOverride;
+		_appliesTo = AppliesTo;
 	}
 
 	public string Name { get; }

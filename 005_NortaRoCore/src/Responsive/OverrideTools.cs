@@ -16,7 +16,7 @@ public static class OverrideTools
     {
         // Base holds the values themselves, not overrides, so nothing at Base counts as overridden
         // and the registry is never consulted.
-        if (bp == Breakpoint.Base) return Array.Empty<string>();
+        if (bp == Breakpoint.Default) return Array.Empty<string>();
         var set = obj.Overrides.For(bp);
         return OverridableProperties.All
             .Where(p => p.AppliesTo(obj) && p.GetOverride(set) != null)
@@ -32,7 +32,7 @@ public static class OverrideTools
     {
         // Writing into Base would turn values into overrides of themselves, and copying a
         // breakpoint onto itself writes nothing new, so both report zero.
-        if (to == Breakpoint.Base || from == to) return 0;
+        if (to == Breakpoint.Default || from == to) return 0;
         var dst = obj.Overrides.For(to);
         int n = 0;
         foreach (var p in OverridableProperties.All)
@@ -40,7 +40,7 @@ public static class OverrideTools
             if (!p.AppliesTo(obj)) continue;
             // From Base every applicable property has a value to snapshot; from another breakpoint
             // only its explicit overrides carry over.
-            var v = from == Breakpoint.Base
+            var v = from == Breakpoint.Default
                 ? p.GetBase(obj)
                 : p.GetOverride(obj.Overrides.For(from));
             // An unset value is skipped rather than cleared, so overrides already present at the

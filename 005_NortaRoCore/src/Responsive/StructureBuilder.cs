@@ -105,7 +105,7 @@ public static class StructureBuilder
     {
         // The ids are kept from the source row; the columns survive as empty shells so the new row
         // keeps their widths and overrides.
-        var row = ModelCloner.CloneObject(like, duplicateId: true);
+        var row = ModelCloner.CloneObject(like, newIds: false);
         foreach (var col in row.Children.OfType<ContainerObject>()) col.Children.Clear();
         row.Name = like.Name;
         return row;

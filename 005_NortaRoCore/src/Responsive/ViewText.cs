@@ -53,7 +53,7 @@ public static class ViewText
     };
 
     /// <summary>A compact UI label.</summary>
-    public static string Describe(ParagraphAlign a) => a == ParagraphAlign.Default ? "As typed" : a.ToString();
+    public static string Describe(ParagraphAlign a) => a == ParagraphAlign.AsTyped ? "As typed" : a.ToString();
 
     /// <summary>A copy of <paramref name="text"/> with <paramref name="a"/> on every paragraph; the INPUT is
     /// returned UNCHANGED for Default or when every paragraph already has it — a no-op edit must not clone a

@@ -31,4 +31,4 @@ public sealed record QuestionAnswer(
 /// What the learner did on one question: whether they answered, whether they
 /// were right, and the fraction of the question that was right.
 /// </summary>
-public readonly record struct Evaluation(bool Answered, bool Correct, double Fraction);
+public record struct Evaluation(bool Answered, bool Correct, double Fraction);

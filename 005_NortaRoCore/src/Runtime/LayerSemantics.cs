@@ -11,7 +11,7 @@ public static class LayerSemantics
 	public static bool ShouldReset(LayerRevisit revisit, bool previousVisitCompleted) => revisit switch
 	{
 		LayerRevisit.ResetToInitialState => true,
-		LayerRevisit.StatePersists => false,
+		LayerRevisit.ResumeSavedState => false,
 		_ => previousVisitCompleted
 	};
 

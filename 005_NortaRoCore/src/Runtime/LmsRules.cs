@@ -98,7 +98,7 @@ public static class LmsRules
         // The small subtraction stops floating-point noise from rounding up. For example, 10
         // slides at 30 percent gives 3, not 4. Percent is capped at 100, and a count is rounded
         // up.
-        var required = settings.SlidesViewedUnit == SlidesViewedUnit.Percent
+        var required = settings.SlidesViewedUnit == ThresholdUnit.Percent
             ? (int)Math.Ceiling(total * Math.Min(threshold, 100) / 100 - 1e-9)
             : (int)Math.Ceiling(threshold);
         // At least one slide is always required, and never more than exist; a count of 50 over 12

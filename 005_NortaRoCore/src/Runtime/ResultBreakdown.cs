@@ -11,14 +11,6 @@ public sealed record TaggedQuestion(QuizQuestionObject Question, string? BankId,
 /// <summary>The score of one breakdown row's items, sized by the project's quiz settings.</summary>
 public sealed record RowScore(double Points, double MaxPoints, double Percent, bool Passed, int Total, int Answered, int Correct, string Status);
 
-/// <summary>A row of one slide's breakdown table: its variable name and the items it measures.</summary>
-public readonly record struct BreakdownRow(ResultBreakdown Kind, string Id, string Key, string Title)
-{
-    /// <summary>The row's variable name under its slide's key: Results.&lt;Key&gt;.&lt;groupKey&gt;.&lt;part&gt;.</summary>
-    public string Prefix(string? slideKey)
-        => NortaRo.Core.Model.ResultSlideScope.TableKey(slideKey) + ".";
-}
-
 /// <summary>
 /// The rows of a result slide's breakdown. A breakdown measures the questions of a bank, or of a tag, the slide can
 /// see: those of its Draw (or the slide's own questions otherwise) that its scope also reaches. Every row is

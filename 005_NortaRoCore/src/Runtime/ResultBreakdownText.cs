@@ -5,6 +5,14 @@ namespace NortaRo.Core.Runtime;
 /// <summary>Readable text for a trigger action's quiz target: its bank, its tag and its results slide.</summary>
 public static class ResultBreakdownText
 {
+    /// <summary>Whether a retry or review action narrows its questions: to a bank, to a tag, or to the incorrect ones.</summary>
+    public static bool IsFiltered(TriggerAction a) => a switch
+    {
+        RetryQuizAction r => r.BankId is not null || r.Tag is not null || r.IncorrectOnly is not null,
+        ReviewQuizAction r => r.BankId is not null || r.Tag is not null,
+        _ => false,
+    };
+
     /// <summary>What an action targets: what it retries or reviews, a bank's or a tag's question pool, and its slide.</summary>
     public static string Describe(TriggerAction a, Project project)
     {

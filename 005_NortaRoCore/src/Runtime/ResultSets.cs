@@ -23,7 +23,7 @@ public static class ResultSets
             return [];
         ResultSlideScope? scope = slide.ResultScope;
         // Null propagates up through every referring slide, meaning the whole quiz is graded.
-        if (scope is null || scope.Calculates == ResultCalculation.None)
+        if (scope is null || scope.Calculates == ResultCalculation.AllQuestions)
             return null;
         if (scope.Calculates == ResultCalculation.SelectedQuestions)
             return scope.QuestionSlideIds.Where(id => project.FindSlide(id) is not null).ToHashSet(StringComparer.Ordinal);

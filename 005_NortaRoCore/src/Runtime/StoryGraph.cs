@@ -185,7 +185,7 @@ public static class StoryGraph
             bool nx = !p.BarNavigationLocked && (ef.Next || ef.Swipe || p.EnableKeyboardNav);
             bool pv = !p.BarNavigationLocked && (ef.Prev || ef.Swipe || p.EnableKeyboardNav);
             if (nx && PlayerTriggers.UsesBuiltIn(s, PlayerNavButton.Next)
-                || s.Advance == AdvanceMode.AudioOrClick)        // audio drives its own next
+                || s.Advance == SlideAdvance.Automatically)        // audio drives its own next
                 Next(Step(i, +1));
             if (pv && PlayerTriggers.UsesBuiltIn(s, PlayerNavButton.Previous))
                 Next(Step(i, -1));

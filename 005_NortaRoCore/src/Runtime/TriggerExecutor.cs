@@ -149,7 +149,7 @@ namespace NortaRo.Core.Runtime
             {
                 // Enter and leave steps come in the order the semantics helper yields them, so the
                 // tracked target matches what each fired event describes.
-                if (kind == DragOverKind.Enter) _dragOver[draggedId] = target!;
+                if (kind == DragOverKind.DraggedOver) _dragOver[draggedId] = target!;
                 else _dragOver.Remove(draggedId);
                 FireWhere("dragOver", (e, _) =>
                     e is DragOverEvent d && TriggerSemantics.DragOverFires(d, draggedId, target, kind));
@@ -175,8 +175,8 @@ namespace NortaRo.Core.Runtime
         public void TimelineStarts(string layerId) =>
             FireWhere("timelineStarts", (e, owner) => e is TimelineStartsEvent t && ResolveLayer(t.TargetId, owner) == layerId);
 
-        public void KeyPress(string key) =>
-            FireWhere("keyPress", (e, _) => e is KeyPressEvent k && TriggerSemantics.KeyMatches(k, key));
+        public void KeyPress(string key, bool shift = false, bool ctrl = false, bool alt = false) =>
+            FireWhere("keyPress", (e, _) => e is KeyPressEvent k && TriggerSemantics.KeyMatches(k, key, shift, ctrl, alt));
 
         public bool SetVariable(string name, VarValue value)
         {

@@ -1,5 +1,6 @@
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
+using NortaRo.Core.Shapes;
 
 namespace NortaRo.Core.Runtime;
 public static class TriggerSemantics
@@ -113,12 +114,12 @@ public static class TriggerSemantics
         bool over = targetUnderPointer is not null && e.TargetIds.Contains(targetUnderPointer);
         // A drop outside fires when the pointer is over no listed target, including when it is
         // over nothing.
-        return e.Kind == DropKind.OverObject ? over : !over;
+        return e.Kind == DropKind.DroppedOn ? over : !over;
     }
 
-    public static bool Intersects(Bounds a, Bounds b) =>
+    public static bool Intersects(RectD a, RectD b) =>
         a.X < b.X + b.Width && b.X < a.X + a.Width && a.Y < b.Y + b.Height && b.Y < a.Y + a.Height;
 
     public static bool IntersectFires(IntersectEvent e, bool wasIntersecting, bool isIntersecting) =>
-        e.Kind == IntersectKind.Enters ? !wasIntersecting && isIntersecting : wasIntersecting && !isIntersecting;
+        e.Kind == IntersectKind.Begins ? !wasIntersecting && isIntersecting : wasIntersecting && !isIntersecting;
 }

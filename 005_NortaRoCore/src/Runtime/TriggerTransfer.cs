@@ -11,7 +11,7 @@ public static class TriggerTransfer
         var built = NameMatches(project, target, list);
         return list.Select(t =>
         {
-            var copy = ModelCloner.Clone(t, keepSourceOid: false, built);
+            var copy = ModelCloner.Clone(t, newIds: true, built);
             // Each copy gets a fresh id so it never collides with the trigger it came from.
             copy.Id = Ids.New();
             return copy;

@@ -32,12 +32,12 @@ public static class VariableOperators
     /// this type.</summary>
     public static bool Fits(CompareOperator op, VariableType type) => type switch
     {
-        VariableType.TrueFalse => op <= CompareOperator.IsNotEqualTo,
-        VariableType.Number => op is not (CompareOperator.Contains or CompareOperator.DoesNotContain
+        VariableType.TrueFalse => op <= CompareOperator.NotEqual,
+        VariableType.Number => op is not (CompareOperator.Contains or CompareOperator.NotContains
             or CompareOperator.IsEmpty or CompareOperator.IsNotEmpty),
-        VariableType.List => op <= CompareOperator.IsNotEqualTo || op is CompareOperator.Contains or CompareOperator.DoesNotContain
+        VariableType.List => op <= CompareOperator.NotEqual || op is CompareOperator.Contains or CompareOperator.NotContains
             or CompareOperator.IsEmpty or CompareOperator.IsNotEmpty,
-        _ => op <= CompareOperator.IsNotEqualTo || op is CompareOperator.Contains or CompareOperator.DoesNotContain
+        _ => op <= CompareOperator.NotEqual || op is CompareOperator.Contains or CompareOperator.NotContains
             or CompareOperator.IsEmpty or CompareOperator.IsNotEmpty,
     };
 
@@ -46,7 +46,7 @@ public static class VariableOperators
     /// nothing.</summary>
     public static bool Fits(CompareOperator op, VariableType type, ListPart part) => part switch
     {
-        ListPart.List => Fits(op, type),
+        ListPart.Whole => Fits(op, type),
         _ => type == VariableType.List && Fits(op, part == ListPart.Count ? VariableType.Number : VariableType.Text),
     };
 

@@ -98,21 +98,21 @@ public static class LargeProjectFactory
         {
             Name = "Title",
             X = 60, Y = 30, Width = 1100, Height = 80,
-            Text = RichText.FromPlain($"Topic {i + 1}: a reasonably long slide title", size: 40, bold: true, color: "#FFFFFF"),
+            Text = RichText.FromPlain($"Topic {i + 1}: a reasonably long slide title", fontSize: 40, bold: true, color: "#FFFFFF"),
         });
         layer.Objects.Add(new TextBoxObject
         {
             Name = "Body",
             X = 60, Y = 180, Width = 700, Height = 300,
-            Text = RichText.FromPlain("Hello %" + name.Name + "%. " + string.Join(' ', Enumerable.Repeat("This paragraph is filler text for benchmarking.", 8)), size: 20),
+            Text = RichText.FromPlain("Hello %" + name.Name + "%. " + string.Join(' ', Enumerable.Repeat("This paragraph is filler text for benchmarking.", 8)), fontSize: 20),
         });
         for (int d = 0; d < 4; d++)
             layer.Objects.Add(new ShapeObject { Name = $"Dot {d}", X = 800 + d * 110, Y = 220, Width = 90, Height = 90, Fill = d % 2 == 0 ? "@accent2" : "@accent3", CornerRadius = 45 });
-        layer.Objects.Add(new ButtonObject { Name = "Next", X = 1060, Y = 600, Width = 160, Height = 56, Text = RichText.FromPlain("Next", size: 20, color: "#FFFFFF"), Fill = "@accent1" });
+        layer.Objects.Add(new ButtonObject { Name = "Next", X = 1060, Y = 600, Width = 160, Height = 56, Text = RichText.FromPlain("Next", fontSize: 20, color: "#FFFFFF"), Fill = "@accent1" });
 
         // An extra layer holding an overlay panel.
         var overlay = s.CreateLayer("Popup");
-        overlay.Objects.Add(new TextBoxObject { Name = "Popup text", X = 300, Y = 200, Width = 600, Height = 200, Text = RichText.FromPlain("A layer", size: 24) });
+        overlay.Objects.Add(new TextBoxObject { Name = "Popup text", X = 300, Y = 200, Width = 600, Height = 200, Text = RichText.FromPlain("A layer", fontSize: 24) });
         // CreateLayer alone does not attach the layer; it is added to Layers explicitly.
         s.Layers.Add(overlay);
         return s;
@@ -138,12 +138,12 @@ public static class LargeProjectFactory
                 {
                     Name = $"Column {c + 1}",
                     Width = 300, Height = 60, HeightMode = SizeMode.Hug,
-                    Text = RichText.FromPlain($"Column {c + 1} of slide {i + 1}. " + string.Join(' ', Enumerable.Repeat("Adaptive text.", 6)), size: 18),
+                    Text = RichText.FromPlain($"Column {c + 1} of slide {i + 1}. " + string.Join(' ', Enumerable.Repeat("Adaptive text.", 6)), fontSize: 18),
                 });
             }
         }
         root.Children.Add(grid);
-        root.Children.Add(new ButtonObject { Name = "Next", Width = 160, Height = 56, Text = RichText.FromPlain("Next", size: 20, color: "#FFFFFF"), Fill = "@accent1" });
+        root.Children.Add(new ButtonObject { Name = "Next", Width = 160, Height = 56, Text = RichText.FromPlain("Next", fontSize: 20, color: "#FFFFFF"), Fill = "@accent1" });
         return s;
     }
 }

@@ -10,18 +10,6 @@ using NortaRo.Core.Theming;
 
 namespace NortaRo.Core.Samples;
 
-/// <summary>
-/// Build creates a project without an asset store. BuildTour, when set, builds it using the
-/// supplied store.
-/// </summary>
-public sealed record SampleCourse(
-    string Id,
-    string Title,
-    string Summary,
-    IReadOnlyList<string> Features,
-    Func<Project> Build,
-    Func<IAssetStore, Project>? BuildTour = null);
-
 public static class SampleCourses
 {
     /// <summary>
@@ -58,7 +46,7 @@ public static class SampleCourses
     public static SampleCourse? Find(string id) => All.FirstOrDefault(s => s.Id == id);
 
     /// <summary>
-    /// This takes an optional asset store. The catalogue's Build passes null, and BuildTour passes
+    /// This takes an optional asset store. The catalogue's Build passes null, and BuildWithMedia passes
     /// a real store.
     /// </summary>
     private static Project Tour(IAssetStore? assets)
@@ -478,7 +466,7 @@ public static class SampleCourses
         button.X = x;
         button.Y = y;
         button.Width = width;
-        button.Text = RichText.FromPlain(label, 18, bold: true, color: "#FFFFFF", horizontal: TextAlign.Center, vertical: VerticalTextAlign.Middle);
+        button.Text = RichText.FromPlain(label, 18, bold: true, color: "#FFFFFF", align: TextAlign.Center, verticalAlign: VerticalTextAlign.Middle);
         button.States.Add(new ObjectState { Name = "Hover", Props = { Opacity = 0.9 } });
         button.Accessibility.AltText = label;
         return button;

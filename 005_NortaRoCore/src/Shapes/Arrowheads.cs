@@ -58,7 +58,7 @@ public static class Arrowheads
                           (Back(len, 0).X, Back(len, 0).Y),
                           (Back(len / 2, -width).X, Back(len / 2, -width).Y));
                 return b.Build();
-            case ArrowheadKind.Circle:
+            case ArrowheadKind.Oval:
             // Any kind not listed falls back to the circle.
             default:
                 var c = Back(len / 2, 0);

@@ -18,7 +18,7 @@ public static class ConnectionSites
     public const int Count = 4;
 
     /// <summary>A site's position in the shape's local box space.</summary>
-    public static PointD Local(double width, double height, int site) => (site % Count + Count) % Count switch
+    public static PointD Local(double width, double height, int site) => ((site % Count + Count) % Count) switch
     {
         0 => new PointD(width / 2, 0),          // top
         1 => new PointD(width, height / 2),     // right

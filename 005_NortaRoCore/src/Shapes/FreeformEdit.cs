@@ -117,8 +117,8 @@ public static class FreeformEdit
         // corner; only opposed, collinear handles count as smooth or symmetric.
         if (ix * ox + iy * oy >= 0 || sin >= 0.01) return n with { Kind = FreeformPointKind.Corner };
         // Lengths within 1% of the longer one count as equal, so handles of 10 and 10.05 read as
-        // Smooth and 10 and 12 as Symmetric.
-        return n with { Kind = Math.Abs(il - ol) < 0.01 * Math.Max(il, ol) ? FreeformPointKind.Smooth : FreeformPointKind.Symmetric };
+        // Smooth and 10 and 12 as Straight.
+        return n with { Kind = Math.Abs(il - ol) < 0.01 * Math.Max(il, ol) ? FreeformPointKind.Smooth : FreeformPointKind.Straight };
     }
 
     // ---- one edit of one anchor ---------------------------------------------
@@ -158,7 +158,7 @@ public static class FreeformEdit
         {
             double dx = to.X - n.P.X, dy = to.Y - n.P.Y;
             double len = Math.Sqrt(dx * dx + dy * dy);
-            // A Smooth anchor mirrors the dragged length; a Symmetric one keeps the opposite
+            // A Smooth anchor mirrors the dragged length; a Straight one keeps the opposite
             // handle's own length and only turns it.
             double r = n.Kind == FreeformPointKind.Smooth ? len : Dist(o, n.P);
             // A handle dropped onto its anchor has no direction, so the opposite handle is left
@@ -266,7 +266,7 @@ public static class FreeformEdit
         tx /= tl; ty /= tl;
         double lIn = n.In is { } li ? Dist(li, n.P) : (prev is { } p3 ? Dist(p3, n.P) / 3.0 : 0);
         double lOut = n.Out is { } lo ? Dist(lo, n.P) : (next is { } n2 ? Dist(n2, n.P) / 3.0 : 0);
-        // Smooth takes the mean length; Symmetric keeps each side's own length and only aligns the
+        // Smooth takes the mean length; Straight keeps each side's own length and only aligns the
         // directions.
         if (kind == FreeformPointKind.Smooth) lIn = lOut = (lIn + lOut) / 2;
         f[node] = n with
@@ -406,11 +406,11 @@ public static class FreeformEdit
 
     /// <summary>
     /// Snaps an offset to the nearest direction that is a multiple of
-    /// <paramref name="stepDegrees"/>. With <paramref name="project"/> the offset is projected
+    /// <paramref name="stepDegrees"/>. With <paramref name="withChordSnap"/> the offset is projected
     /// onto that direction; otherwise it keeps its own length.
     /// </summary>
     public static (double Dx, double Dy) ConstrainOffset(double dx, double dy, double stepDegrees,
-        bool project)
+        bool withChordSnap)
     {
         double len = Math.Sqrt(dx * dx + dy * dy);
         if (len < Eps || stepDegrees <= 0) return (dx, dy);
@@ -420,7 +420,7 @@ public static class FreeformEdit
         var (sin, cos) = Math.SinCos(angle);
         // When projecting, the length becomes the component of the offset along the snapped
         // direction, which can be negative or shorter than the original.
-        double along = project ? dx * cos + dy * sin : len;
+        double along = withChordSnap ? dx * cos + dy * sin : len;
         double rx = along * cos, ry = along * sin;
         // Tiny leftovers from sin and cos, such as cos 90°, are set to exactly 0 so a snapped
         // offset stays purely horizontal or vertical.

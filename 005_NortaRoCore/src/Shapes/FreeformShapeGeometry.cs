@@ -22,7 +22,7 @@ internal sealed class FreeformShapeGeometry : IShapeGeometry
         var h = Math.Max(0.0, height);
         // Without an outline the shape falls back to a plain rectangle of the clamped size, still
         // marked closed.
-        return new PathBuilder().Rect(0, 0, w, h, false).Build(isClosed: true);
+        return new PathBuilder().Rect(0, 0, w, h, false).Build(closed: true);
     }
 
     /// <summary>Build from a FreeformOutline data: the outline path in its virtual box (FreeformOutline.Width×Height),
@@ -33,6 +33,6 @@ internal sealed class FreeformShapeGeometry : IShapeGeometry
         // negative target width scales to 0. Example: outline width 200, width 50 gives sx 0.25.
         var sx = outline.Width > 1e-9 ? Math.Max(0.0, width) / outline.Width : 1.0;
         var sy = outline.Height > 1e-9 ? Math.Max(0.0, height) / outline.Height : 1.0;
-        return PathBuilder.Parse(outline.D, sx, sy).Build(isClosed: true);
+        return PathBuilder.Parse(outline.D, sx, sy).Build(closed: true);
     }
 }

@@ -203,7 +203,7 @@ public sealed class PathBuilder
 
     // ---------------- Build ----------------
 
-    public ShapePath Build(bool closed)
+    public ShapePath Build(bool closed = true)
     {
         var sb = new StringBuilder();
         foreach (var c in _cmds)

@@ -72,7 +72,7 @@ internal static class ShapeDefinitions
         yield return S(ShapeKind.Rectangle, "Rectangle", basic, Array.Empty<AdjustDef>(),
             (w, h, a) => new PathBuilder().Rect(0, 0, w, h));
 
-        yield return S(ShapeKind.RoundRectangle, "Rounded Rectangle", basic, new[] { A("Radius", 0.15, 0, 0.5) },
+        yield return S(ShapeKind.RoundedRectangle, "Rounded Rectangle", basic, new[] { A("Radius", 0.15, 0, 0.5) },
             (w, h, a) => new PathBuilder().RoundRect(0, 0, w, h, a[0] * Math.Min(w, h)),
             HX("Radius", 0, 0, Min));
 
@@ -222,7 +222,7 @@ internal static class ShapeDefinitions
                 (w, h, a, p) => { var n = (double[])a.Clone(); n[0] = (w - p.X) / Math.Max(1e-6, h); return n; }));
 
         // Pentagon arrow (ppt): a square left body with a triangular tip at the middle of the right edge.
-        yield return S(ShapeKind.PentagonArrow, "Pentagon Arrow", blocks, new AdjustDef[] { A("Point", 0.5, 0, 1) },
+        yield return S(ShapeKind.HomePlate, "Pentagon Arrow", blocks, new AdjustDef[] { A("Point", 0.5, 0, 1) },
             (w, h, a) =>
             {
                 var t = Math.Min(a[0] * h, w * 0.9);

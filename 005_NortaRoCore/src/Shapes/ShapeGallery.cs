@@ -13,7 +13,7 @@ internal sealed class ParametricShape : IShapeGeometry
     private readonly HandleDef[]? _handles;
 
     public ParametricShape(ShapeKind kind, string name, ShapeCategory category, bool closed, AdjustDef[] adjusts,
-        Func<double, double, double[], PathBuilder> build, HandleDef[]? handles = null)
+        Func<double, double, double[], PathBuilder> build, params HandleDef[]? handles)
     {
         Kind = kind;
         DisplayName = name;
@@ -67,7 +67,7 @@ public static class ShapeLibrary
     public static IEnumerable<IShapeGeometry> InCategory(ShapeCategory category) => Map.Values.Where(g => g.Category == category);
 
     /// <summary>False for the old path/outline foundation picks; true for every other shape, which has its own kind.</summary>
-    public static bool IsPathShape(ShapeKind kind) => kind is not (ShapeKind.Rectangle or ShapeKind.Ellipse or ShapeKind.Triangle or ShapeKind.Line or ShapeKind.FreehandPath);
+    public static bool IsPathShape(ShapeKind kind) => kind is not (ShapeKind.Rectangle or ShapeKind.Ellipse or ShapeKind.Triangle or ShapeKind.Line);
 
-    public static bool IsConnector(ShapeKind kind) => kind is ShapeKind.ConnectorStraight or ShapeKind.ConnectorElbow or ShapeKind.ConnectorCurved;
+    public static bool IsConnector(ShapeKind kind) => kind is ShapeKind.StraightConnector or ShapeKind.ElbowConnector or ShapeKind.CurvedConnector;
 }

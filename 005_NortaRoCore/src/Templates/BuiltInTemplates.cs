@@ -143,7 +143,7 @@ public static class BuiltInTemplates
                 Major = new FontSet { Latin = s.Major, Fallbacks = s.MajorFallback.ToList() },
                 Minor = new FontSet { Latin = s.Minor, Fallbacks = s.Minor == "Georgia" ? Serif.ToList() : Sans.ToList() },
             },
-            Formats = DesignPresets.EffectSchemes().First(e => e.Id == s.Effects).Scheme,
+            Formats = DesignPresets.EffectSchemes().First(e => e.Name == s.Effects).Scheme,
         };
 
         // Radius scale derived from the medium radius. With RadiusMd 16: sm 4, md 16, lg 32. With

@@ -24,7 +24,7 @@ public sealed record LayoutVocabularyEntry(string Key, string Name, string Group
 public static class LayoutTools
 {
     /// <summary>Footers-only filter: footer text, page number and date — not the body placeholders.</summary>
-    public static bool IsFooterKind(PlaceholderKind k) => k is PlaceholderKind.Footer or PlaceholderKind.PageNumber or PlaceholderKind.Date;
+    public static bool IsFooterKind(PlaceholderKind k) => k is PlaceholderKind.Footer or PlaceholderKind.SlideNumber or PlaceholderKind.Date;
 
     /// <summary>The style a new layout's default geometry derives from: the theme's radius.md,
     /// gap-default, and ContentMaxWidth capped at 1120. Themeless masters get the fallbacks (radius 8, default style otherwise).</summary>

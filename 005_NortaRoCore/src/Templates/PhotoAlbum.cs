@@ -106,7 +106,7 @@ public static class PhotoAlbum
                 var title = (TextBoxObject)ObjectKinds.Create("text", "Title");
                 // slideWidth − 80 is the slide less the two margins.
                 title.X = Margin; title.Y = Margin; title.Width = slideWidth - 80; title.Height = TitleHeight; title.AutoHeight = false;
-                title.Text = RichText.FromPlain(o.Title, 36, bold: true, foreground: onWhite, align: TextAlign.Center, verticalAlign: VerticalTextAlign.Middle);
+                title.Text = RichText.FromPlain(o.Title, 36, bold: true, color: onWhite, align: TextAlign.Center, verticalAlign: VerticalTextAlign.Middle);
                 objects.Add(title);
             }
             for (var i = 0; i < page.Count; i++)
@@ -132,7 +132,7 @@ public static class PhotoAlbum
                     // bottom. Its height of 28 stays inside the 32 px band.
                     text.X = cell.X; text.Y = place.Y + place.Height + 4; text.Width = cell.Width; text.Height = 28;
                     text.AutoHeight = false;
-                    text.Text = RichText.FromPlain(page[i].Caption, 16, foreground: onWhite, align: TextAlign.Center, verticalAlign: VerticalTextAlign.Top);
+                    text.Text = RichText.FromPlain(page[i].Caption, 16, color: onWhite, align: TextAlign.Center, verticalAlign: VerticalTextAlign.Top);
                     objects.Add(text);
                 }
             }

@@ -118,7 +118,7 @@ public static class ProjectSlideImporter
             var layout = source.FindLayout(c.LayoutId);
             var candidates = target.Masters.Where(m => m.Kind == MasterKind.Content)
                 .SelectMany(m => m.Layouts).Where(l => l.Mode == c.Mode).ToList();
-            var mv = layout == null ? null : TemplateRemapper.FindTarget(layout, candidates).Layout;
+            var mv = layout == null ? null : TemplateRemapper.FindTarget(layout, candidates).Match;
             if (mv == null)
             {
                 var d = target.FindLayout(target.DefaultLayoutId);

@@ -419,7 +419,7 @@ public static class SimulationBuilder
             typed.Shape = ShapeKind.RoundedRectangle;
             Place(typed, box);
             typed.Fill = "#FFFFFFE6"; typed.Stroke = Accent; typed.StrokeWidth = 3;
-            typed.Text = RichText.FromPlain(text, size: 16, color: "#111827");
+            typed.Text = RichText.FromPlain(text, fontSize: 16, color: "#111827");
             slide.BaseLayer.Objects.Add(typed);
             slide.BaseLayer.Objects.Add(Caption(caption, box, slideWidth, slideHeight));
             slide.BaseLayer.Duration = o.StepSeconds;
@@ -659,7 +659,7 @@ public static class SimulationBuilder
         var ax = (box.X + box.Width / 2 - r.X) / r.Width;
         var ay = (box.Y + box.Height / 2 - r.Y) / r.Height;
         s.Adjust = new[] { Math.Clamp(ax, -1, 2), Math.Clamp(ay, -1, 2.5) };
-        s.Text = RichText.FromPlain(text, size: 18, color: color);
+        s.Text = RichText.FromPlain(text, fontSize: 18, color: color);
         return s;
     }
 

@@ -4,11 +4,6 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Templates;
 
-public sealed record SimulationScoring(
-    bool HasTryMe, bool TryMeGraded,
-    bool HasTestMe, bool TestMeGraded,
-    double TestPoints);
-
 /// <summary>
 /// Turns scoring on and off for the Try me and Test me slides of a
 /// step-by-step simulation group.
@@ -48,8 +43,7 @@ public static class SimulationGrading
     public static int SetTryMeGraded(Project project, string group, bool on, double points, Action<IModelCommand> run)
     {
         var options = new SimulationOptions(56, 4, "Not quite. Try again:",
-            Congratulate: true, End: false, TestPoints: 0, Interaction: false,
-            TryMePoints: points, TryMeScored: true);
+            Graded: false, Points: points, GradeTryMe: true);
         var slides = SimulationSteps.ModeSlides(project, group, SimulationMode.TryMe);
         var changed = 0;
         for (var i = 0; i < slides.Count; i++)
@@ -74,8 +68,7 @@ public static class SimulationGrading
     public static int SetTestMeGraded(Project project, string group, bool on, double points, Action<IModelCommand> run)
     {
         var options = new SimulationOptions(56, 4, "Not quite. Try again:",
-            Congratulate: true, End: false, TestPoints: 0, Interaction: true,
-            TryMePoints: points, TryMeScored: false);
+            Graded: true, Points: points, GradeTryMe: false);
         var slides = SimulationSteps.ModeSlides(project, group, SimulationMode.TestMe);
         var changed = 0;
         for (var i = 0; i < slides.Count; i++)

@@ -223,7 +223,7 @@ public sealed class TemplateLibrary
             }
             catch (Exception ex) when (ex is TemplateFormatException or IOException or UnauthorizedAccessException) { continue; }
             if (fragment is not null)
-                list.Add((e.Id, ProjectSerializer.DeserializeFragment<CourseTheme>(fragment).Clone(preserveId: true)));
+                list.Add((e.Id, ProjectSerializer.DeserializeFragment<CourseTheme>(fragment).Clone(keepIds: true)));
         }
         return list;
     }

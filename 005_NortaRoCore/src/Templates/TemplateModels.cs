@@ -91,3 +91,33 @@ public sealed class TemplatePackage
     /// </summary>
     public IEnumerable<SlideLayout> AllLayouts() => Masters.SelectMany(m => m.Layouts);
 }
+
+/// <summary>A template's designs loaded with fresh ids and ready to add to a project: the
+/// content (and feedback) master, their themes with the variant baked in, the old → new layout
+/// and asset ids, and the media imported for them.</summary>
+public sealed class ImportedDesign
+{
+    public SlideMaster Content { get; set; } = null!;
+    public SlideMaster? Feedback { get; set; }
+    public TemplatePackage Package { get; set; } = null!;
+    public TemplateVariant? Variant { get; set; }
+    public List<CourseTheme> Themes { get; } = new();
+    /// <summary>Package layout id → imported layout id.</summary>
+    public Dictionary<string, string> LayoutMap { get; } = new();
+    /// <summary>Package asset id → project asset id.</summary>
+    public Dictionary<string, string> AssetMap { get; } = new();
+    /// <summary>Assets imported into the store that the project must list.</summary>
+    public List<Asset> NewAssets { get; } = new();
+    public List<string> Warnings { get; } = new();
+}
+
+/// <summary>How <see cref="TemplateService.CreateProject"/> starts a project from a template.</summary>
+public sealed class CreateProjectOptions
+{
+    public string? Title { get; init; }
+    /// <summary>The look to use; null takes the template's default variant.</summary>
+    public TemplateVariant? Variant { get; init; }
+    public bool IncludeFeedbackMaster { get; init; } = true;
+    /// <summary>Copy the template's sample slides into the new project.</summary>
+    public bool IncludeSamples { get; init; }
+}

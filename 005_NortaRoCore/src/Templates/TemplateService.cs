@@ -257,14 +257,14 @@ public static class TemplateService
         foreach (var i in indexes)
         {
             var s = CopySample(d, pkg.Samples[i]);
-            if (mode == InsertDesignMode.MatchProject)
+            if (mode == InsertDesignMode.KeepCurrentDesign)
             {
                 // Without a matching layout, the project's default responsive layout is used,
                 // then its first responsive one.
                 var origin = matchMaster.Layouts.FirstOrDefault(l => l.Id == pkg.Samples[i].Slide.LayoutId);
                 // The role-based match is tried first. A sample with no layout, or one not in the
                 // content master, goes straight to the fallbacks.
-                SlideLayout target = origin == null ? null : TemplateRemapper.FindTarget(origin, projectLayouts).Resolved;
+                SlideLayout target = origin == null ? null : TemplateRemapper.FindTarget(origin, projectLayouts).Match;
                 if (target == null)
                 {
                     var def = p.FindLayout(p.DefaultLayoutId);
@@ -423,7 +423,7 @@ public static class TemplateService
         foreach (var m in masters)
         {
             // The copy gets fresh ids, so the saved package shares no ids with the project.
-            var c = ModelCloner.Clone(m, keepIds: false);
+            var c = ModelCloner.Clone(m, newIds: true);
             if (m.Kind == MasterKind.Content)
             {
                 foreach (var l in c.Layouts.ToList())

@@ -60,11 +60,11 @@ public static class AutoList
         // Roman numerals (i. ii. I)) before the single letters; of the one-letter
         // numerals only i/I counts as Roman, the rest are letters.
         if (Roman(body) is { } value && (body.Length > 1 || body == "i" || body == "I"))
-            return new AutoListMatch(char.IsUpper(body[0]) ? ListStyle.RomanUpper : ListStyle.RomanLower, value, format, null);
+            return new AutoListMatch(char.IsUpper(body[0]) ? ListStyle.UpperRoman : ListStyle.LowerRoman, value, format, null);
 
         if (body.Length == 1 && char.IsAsciiLetter(body[0]))
             return new AutoListMatch(
-                char.IsUpper(body[0]) ? ListStyle.AlphaUpper : ListStyle.AlphaLower,
+                char.IsUpper(body[0]) ? ListStyle.UpperAlpha : ListStyle.LowerAlpha,
                 char.ToLowerInvariant(body[0]) - 'a' + 1, format, null);
 
         return null;

@@ -51,7 +51,7 @@ public static class ProjectSpellCheck
         SpellDictionaries? dictionaries = null)
     {
         // Without supplied dictionaries, one set is built around the given checker.
-        dictionaries ??= new SpellDictionaries(checker);
+        dictionaries ??= new SpellDictionaries(checker, SpellDictionaries.DefaultFolder);
         var result = new List<ProjectSpellIssue>();
         foreach (var slide in slides ?? project.AllSlidesAndBankSlides())
         {

@@ -9,6 +9,8 @@ using Markdig.Syntax.Inlines;
 
 namespace NortaRo.Core.Text;
 
+using TableCell = Markdig.Extensions.Tables.TableCell;
+
 /// <summary>
 /// Converts clipboard HTML (Word, Docs, browsers) or Markdown into a formatted, native RichText.
 /// </summary>
@@ -93,7 +95,7 @@ public static class RichTextImport
             }
             case ListBlock lb:
             {
-                var style = lb.IsOrdered ? ListStyle.Decimal : ListStyle.Bullet;
+                var style = lb.IsOrdered ? ListStyle.Number : ListStyle.Bullet;
                 int start = int.TryParse(lb.OrderedStart, out var n) ? n : 1;
                 bool first = true;
                 foreach (var item in lb.OfType<ListItemBlock>())
@@ -335,7 +337,7 @@ public static class RichTextImport
                         // The enclosing list's counter was just bumped, so ListStart is this
                         // item's ordinal. The indent grows 24 per nesting depth, for example 48 at
                         // the second level, with a -20 hanging first line.
-                        cur = new TextParagraph { List = ord ? ListStyle.Decimal : ListStyle.Bullet, ListLevel = Math.Max(0, lists.Count - 1), IndentLeft = 24 * Math.Max(1, lists.Count), FirstLineIndent = -20, ListStart = n + 1 };
+                        cur = new TextParagraph { List = ord ? ListStyle.Number : ListStyle.Bullet, ListLevel = Math.Max(0, lists.Count - 1), IndentLeft = 24 * Math.Max(1, lists.Count), FirstLineIndent = -20, ListStart = n + 1 };
                         Push(tag, null);
                         continue;
                     case "strong" or "b":

@@ -23,9 +23,8 @@ public static class MasterFactory
         // Only text boxes get a text style id. Body and any kind not listed use "body", so an
         // unmapped kind still resolves to a style.
         if (o is TextBoxObject tb)
-            tb.TextStyleId = kind switch { PlaceholderKind.Title => "title", PlaceholderKind.Object or PlaceholderKind.Text
-                or PlaceholderKind.Quiz => "body", PlaceholderKind.Message => "feedback",
-                PlaceholderKind.Caption or PlaceholderKind.Label or PlaceholderKind.Feedback => "caption", _ => "body" };
+            tb.TextStyleId = kind switch { PlaceholderKind.Title => "title", PlaceholderKind.Body or PlaceholderKind.Text
+                or PlaceholderKind.Quiz => "body", PlaceholderKind.Message => "feedback", _ => "body" };
         return o;
     }
 
@@ -162,7 +161,7 @@ public static class MasterFactory
             c.PlaceholderIdx = idx;
             l.Placeholders.Add(new Placeholder
             {
-                Idx = idx, Kind = presetId == "hero" ? PlaceholderKind.Title : PlaceholderKind.Object,
+                Idx = idx, Kind = presetId == "hero" ? PlaceholderKind.Title : PlaceholderKind.Container,
                 Name = c.Name, PromptText = "Add content here"
             });
             idx++;

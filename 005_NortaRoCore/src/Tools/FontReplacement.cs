@@ -1,5 +1,5 @@
 using NortaRo.Core.Commands;
-using NortaRo.Core.Commands.EditorCommands;
+using static NortaRo.Core.Commands.EditorCommands;
 using NortaRo.Core.Model;
 using NortaRo.Core.Theming;
 

@@ -1,4 +1,4 @@
-using NortaRo.Core.Commands.EditorCommands;
+using static NortaRo.Core.Commands.EditorCommands;
 using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Tools;

@@ -1,4 +1,4 @@
-using NortaRo.Core.Commands.EditorCommands;
+using static NortaRo.Core.Commands.EditorCommands;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Core.Theming;

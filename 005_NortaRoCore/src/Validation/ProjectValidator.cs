@@ -512,7 +512,7 @@ public static class ProjectValidator
         // message labels it with its list wording for that reason.
         return type != VariableType.List
             ? $"'{Runtime.VariableOperators.Label(a.Operation, VariableType.List)}' only works on a list variable and '{a.VariableName}' is not a list, so the action has no effect."
-            : $"'{a.VariableName}' is a list; '{Runtime.VariableOperators.Label(a.Operation)}' does not change a list, so the action has no effect.";
+            : $"'{a.VariableName}' is a list; '{Runtime.VariableOperators.Label(a.Operation, type)}' does not change a list, so the action has no effect.";
     }
 
     /// <summary>

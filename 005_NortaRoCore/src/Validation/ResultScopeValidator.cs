@@ -90,6 +90,26 @@ public static partial class ResultScopeValidator
            || s.Id == project.Quiz.ResultSlideId
            || (s.Layers.Any(l => l.Name == "Passed") && s.Layers.Any(l => l.Name == "Failed"));
 
+    /// <summary>Score rows left on a results slide whose bank or tag is no longer in its breakdown
+    /// (renamed or removed), so they show nothing.</summary>
+    static IEnumerable<ValidationIssue> CheckScoreRows(Project project)
+    {
+        foreach (var slide in project.AllSlides())
+        {
+            if (slide.ResultScope is not { Breakdown: not ResultBreakdown.None }) continue;
+            var labels = Runtime.ResultBreakdowns.Rows(project, slide).Select(r => r.Label).ToHashSet(StringComparer.Ordinal);
+            var stale = slide.AllObjects()
+                .Where(o => o.Name.StartsWith(Commands.ResultBreakdownCommands.RowPrefix + " ", StringComparison.Ordinal))
+                .Select(BreakdownPrefix)
+                .Where(label => !labels.Contains(label))
+                .Distinct(StringComparer.Ordinal);
+            foreach (var label in stale)
+                yield return new ValidationIssue(IssueSeverity.Warning,
+                    $"Results slide '{slide.Name}' has a score row for '{label}', which none of its questions use any more.",
+                    slide.Id);
+        }
+    }
+
     static IEnumerable<ValidationIssue> CheckTargets(Project project)
     {
         foreach (var slide in project.AllSlides())

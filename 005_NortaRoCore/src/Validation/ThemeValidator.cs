@@ -30,7 +30,7 @@ public static class ThemeValidator
 					if (!idxs.Add(ph.Idx))
 						Add(IssueSeverity.Error, $"Layout '{l.Name}' has two placeholders with index {ph.Idx}.", l.Id);
 				// Feedback layouts render the item's explanatory text (form view's "Message" role).
-				if (m.Kind == MasterKind.Feedback && l.Role >= LayoutRole.Correct && !l.Placeholders.Any(x => x.Kind == PlaceholderKind.Message))
+				if (m.Kind == MasterKind.Feedback && l.Role >= LayoutRole.FeedbackCorrect && !l.Placeholders.Any(x => x.Kind == PlaceholderKind.Message))
 					Add(IssueSeverity.Warning, "Feedback layout '" + l.Name + "' has no Message placeholder; form-view text has nowhere to go.", l.Id);
 				if (l.Skeleton != null)
 					foreach (var n in l.Skeleton.SelfAndDescendants().Where(x => x.PlaceholderIdx != null))
@@ -58,7 +58,7 @@ public static class ThemeValidator
 			else
 			{
 				// A layout-less slide with placeholder boxes renders no placeholder text.
-				var ph = s.AllObjects().Where(x => x.IsPlaceholder);
+				var ph = s.AllObjects().Where(x => x.PlaceholderIdx != null);
 				foreach (var o in ph)
 					Add(IssueSeverity.Warning, $"'{o.Name}' on '{s.Name}' is a placeholder but the slide has no layout.", o.Id);
 			}

@@ -109,7 +109,7 @@ public sealed class ValidationCache
 					else
 					{
 						// Fresh ids keep the pruned copy apart from its source slide.
-						copy = ModelCloner.CloneSlide(s, preserveIds: false);
+						copy = ModelCloner.CloneSlide(s, newIds: true);
 						HiddenObjects.PruneSlide(copy);
 						rebuilt[s] = copy;
 					}

@@ -185,7 +185,7 @@ public sealed class FileVersionStore : IVersionStore
             CreatedUtc: now,
             Note: note?.Trim() ?? string.Empty,
             IsAutomatic: automatic,
-            ProjectTitle: snapshot.Title,
+            Title: snapshot.Title,
             SlideCount: snapshot.SlideCount,
             AssetCount: snapshot.Assets.Count,
             SizeBytes: size,

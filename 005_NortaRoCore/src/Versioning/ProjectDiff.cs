@@ -2,34 +2,6 @@ using System.Text;
 
 namespace NortaRo.Core.Versioning;
 
-/// <summary>What kind of change an entry describes.</summary>
-public enum ChangeKind
-{
-    Added,
-    Removed,
-    Changed,
-    Moved,
-}
-
-/// <summary>What the change is <em>about</em>, so a report or a filter can group it.</summary>
-public enum ChangeTarget
-{
-    /// <summary>The slide as a whole.</summary>
-    Slide,
-    /// <summary>One object.</summary>
-    Object,
-    /// <summary>A text object's content.</summary>
-    Text,
-    /// <summary>One trigger on an object.</summary>
-    Trigger,
-    /// <summary>Course-level data rather than a slide.</summary>
-    Project,
-    /// <summary>A connection between slides.</summary>
-    Link,
-    /// <summary>A linked object.</summary>
-    LinkedObject,
-}
-
 /// <summary>
 /// One atomic change — a single row in a change list. Kept deliberately small and flat:
 /// <paramref name="Name"/> is what to show, <paramref name="Detail"/> is the human description of

@@ -1,4 +1,8 @@
+using System.Reflection;
+using System.Text.Json.Serialization;
+using NortaRo.Core.Commands;
 using NortaRo.Core.IO;
+using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Versioning;
 
@@ -58,7 +62,7 @@ public sealed class VersionRecorder(IVersionStore store, Func<VersionSettings> s
             }
         }
 
-        VersionInfo info = await Store.CreateAsync(snapshot, assets, note: string.Empty, isAutomatic: true, ct)
+        VersionInfo info = await Store.CreateAsync(snapshot, assets, note: string.Empty, automatic: true, ct)
             .ConfigureAwait(false);
         // Retention runs after the write, so the new version is counted when old ones are trimmed.
         Store.ApplyRetention(s, now);
@@ -69,9 +73,56 @@ public sealed class VersionRecorder(IVersionStore store, Func<VersionSettings> s
     public async Task<VersionInfo> RecordManualAsync(VersionSnapshot snapshot, IAssetStore assets, string note,
         CancellationToken ct = default)
     {
-        VersionInfo info = await Store.CreateAsync(snapshot, assets, note, isAutomatic: false, ct).ConfigureAwait(false);
+        VersionInfo info = await Store.CreateAsync(snapshot, assets, note, automatic: false, ct).ConfigureAwait(false);
         // A manual save also triggers retention, even when automatic versions are disabled.
         Store.ApplyRetention(_settings(), _clock.GetUtcNow().UtcDateTime);
         return info;
+    }
+
+    /// <summary>
+    /// Restores version <paramref name="id"/> into <paramref name="document"/>: the current state
+    /// (<paramref name="backup"/>) is first recorded as a manual version noted <paramref name="label"/>,
+    /// then the version's content replaces the document's as one undo step, left unsaved.
+    /// </summary>
+    public async Task RestoreAsync(string id, ProjectDocument document, VersionSnapshot backup, string label,
+        CancellationToken ct = default)
+    {
+        await RecordManualAsync(backup, document.Assets, label, ct).ConfigureAwait(true);
+        var (restored, assets) = await Store.LoadAsync(id, ct).ConfigureAwait(true);
+        using (assets)
+        {
+            // The version's media files join the document's store under their own names.
+            foreach (var asset in restored.Assets)
+            {
+                if (document.Assets.Exists(asset) || !assets.Exists(asset)) continue;
+                File.Copy(assets.GetFilePath(asset),
+                    Path.Combine(document.Assets.RootDirectory, FileAssetStore.SafeName(asset.FileName)), overwrite: true);
+            }
+        }
+        document.Execute(new ReplaceContentCommand(document.Project, restored, "Restore Version"));
+    }
+
+    /// <summary>Puts every stored property of another project in place of a project's own; undo puts them back.</summary>
+    private sealed class ReplaceContentCommand(Project target, Project source, string description) : IModelCommand
+    {
+        private static readonly PropertyInfo[] s_stored = typeof(Project)
+            .GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            .Where(p => p.CanRead && p.GetSetMethod() is not null && p.GetIndexParameters().Length == 0
+                && !p.IsDefined(typeof(JsonIgnoreAttribute), true))
+            .ToArray();
+
+        private readonly object?[] _before = s_stored.Select(p => p.GetValue(target)).ToArray();
+        private readonly object?[] _after = s_stored.Select(p => p.GetValue(source)).ToArray();
+
+        public string Description => description;
+
+        public void Execute() => Apply(_after);
+
+        public void Undo() => Apply(_before);
+
+        private void Apply(object?[] values)
+        {
+            for (var i = 0; i < s_stored.Length; i++) s_stored[i].SetValue(target, values[i]);
+        }
     }
 }

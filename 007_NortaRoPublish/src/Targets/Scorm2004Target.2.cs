@@ -19,5 +19,7 @@ internal sealed class Scorm2004Target : IPackageTarget
         lms["masteryPercent"] = Math.Round(project.Quiz.PassingPercent, 4);
         // The flag is written only when true, so single-item packages leave it unset.
         if (Scorm2004Manifest.IsMultiSco(project, options)) lms["multiSco"] = true;
+        // A dual package also runs where the LMS offers only the SCORM 1.2 runtime.
+        if (options.Scorm2004Edition == Scorm2004Edition.FourthEditionDualScorm) lms["dualScorm"] = true;
     }
 }

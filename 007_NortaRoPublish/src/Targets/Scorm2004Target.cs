@@ -21,10 +21,11 @@ public static class Scorm2004Manifest
     public static readonly XNamespace Imsss = "http://www.imsglobal.org/xsd/imsss";
     public static readonly XNamespace Xsi = "http://www.w3.org/2001/XMLSchema-instance";
 
-    /// <summary>The metadata &lt;schemaversion&gt;; distinguishes 3rd from 4th edition.</summary>
+    /// <summary>The metadata &lt;schemaversion&gt;; distinguishes 2nd, 3rd and 4th edition (dual packages are 4th).</summary>
     public static string SchemaVersion(Scorm2004Edition edition) => edition switch
     {
-        Scorm2004Edition.Fourth => "2004 4th Edition",
+        Scorm2004Edition.Fourth or Scorm2004Edition.FourthEditionDualScorm => "2004 4th Edition",
+        Scorm2004Edition.SecondEdition => "CAM 1.3",
         _ => "2004 3rd Edition"
     };
 
@@ -50,11 +51,11 @@ public static class Scorm2004Manifest
 
         // A completion threshold is written only for 4th edition; 3rd edition packages never get
         // one.
-        if (options.Scorm2004Edition != Scorm2004Edition.Fourth) return null;
+        if (options.Scorm2004Edition is not (Scorm2004Edition.Fourth or Scorm2004Edition.FourthEditionDualScorm)) return null;
         // With one item per scene, each item reports its own completion, so a course-wide slide
         // fraction cannot apply.
         if (IsMultiSco(project, options)) return null;
-        if (!LmsRules.EffectiveTracking(project).HasFlag(LmsTracking.Completion)) return null;
+        if (!LmsRules.EffectiveTracking(project).HasFlag(LmsTracking.SlidesViewed)) return null;
 
         int total = LmsRules.CountableSlides(project);
         // With no countable slides the fraction would divide by zero, so no threshold is written.
@@ -72,7 +73,7 @@ public static class Scorm2004Manifest
         var reporting = StoryBuilder.ReportingFor(project, c.Options);
 
         // A mastery objective is only written where the quiz result is what gets reported.
-        bool usesMastery = c.HasQuiz && reporting is LmsReporting.QuizResult or LmsReporting.Cumulative;
+        bool usesMastery = c.HasQuiz && LmsRules.EffectiveTracking(project).HasFlag(LmsTracking.QuizResult);
 
         // Scenes without slides never become items, so item numbering skips them.
         var scenes = project.Scenes.Where(s => s.Slides.Count > 0).ToList();

@@ -1,8 +1,6 @@
 using System.IO;
 using System.Text.Json.Nodes;
-using NortaRo.Core.Diagnostics;
 using NortaRo.Core.Model;
-using NortaRo.Core.Serialization;
 using NortaRo.Layout;
 using LmsRules = NortaRo.Core.Runtime.LmsRules;
 

@@ -35,7 +35,7 @@ public sealed class ChoiceBody : IQuestionFormBody
         // Surveys have no correct answer, so they get no marker column; multiple response marks
         // several correct choices with checkboxes, the rest mark exactly one with a radio.
         CorrectMarker marker = q.IsEffectiveSurvey ? CorrectMarker.None
-            : q.QuestionType == QuestionType.MultipleResponse ? CorrectMarker.Checkbox
+            : q.QuestionType == QuestionType.MultipleResponse ? CorrectMarker.Check
             : CorrectMarker.Radio;
         // Graded lists come from the question itself so the correct flags travel with the choices;
         // survey lists need only the choice collection.

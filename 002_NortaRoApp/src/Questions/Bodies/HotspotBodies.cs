@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using NortaRo.App.Commands;
 using NortaRo.App.Views;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Interactions;

@@ -20,27 +20,6 @@ public enum CharacterEditorPage
     Accessory
 }
 
-/// <summary>One page of the picker with its page-level preview.</summary>
-public sealed class CharacterEditorPageItem : ObservableObject
-{
-    public CharacterEditorPageItem(CharacterEditorPage page, string title, CharacterThumbnailCrop crop)
-    {
-        Page = page;
-        Title = title;
-        Crop = crop;
-    }
-
-    public CharacterEditorPage Page { get; }
-    public string Title { get; }
-    public CharacterThumbnailCrop Crop { get; }
-
-    /// <summary>The preview of the editing look (the whole-character thumbnail of the Character page).</summary>
-    public CharacterLook? Look { get; set; }
-
-    /// <summary>The page's current choice, e.g. "Suit" on the Body page.</summary>
-    public string Value { get; set; } = "";
-}
-
 /// <summary>
 /// The character editor: a wizard of pages, each one a grid of tile thumbnails, with a toggle for editing
 /// the normal look or one of the element's other named states.

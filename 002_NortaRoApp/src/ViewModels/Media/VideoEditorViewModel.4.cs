@@ -55,9 +55,6 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
         }
     }
 
-    public static IReadOnlyList<string> ZoomLevelTexts { get; } =
-        [..Enumerable.Range(0, 18).Select(i => (1 + i * 0.25).ToString("0.##", System.Globalization.CultureInfo.CurrentCulture) + "x")];
-
     public ZoomRegion? SelectedZoomWindow => SelectedZoom;
 
     /// <summary>Spatial edits are select-first, then drag the selected focus box over the video.

@@ -1,11 +1,6 @@
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
-using NortaRo.Core.Editor;
 using NortaRo.Core.Media.Ffmpeg;
-using NortaRo.Core.Options;
-using NortaRo.Core.Utility;
-using NortaRo.App.Util;
-using NortaRo.Wpf.Player;
 
 namespace NortaRo.App.ViewModels.Media
 {

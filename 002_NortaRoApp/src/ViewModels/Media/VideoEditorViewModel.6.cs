@@ -23,7 +23,7 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
     [NotifyPropertyChangedFor(nameof(SelectedZoomWindow))]
     [NotifyPropertyChangedFor(nameof(IsPlacingZoom))]
     [NotifyCanExecuteChangedFor(nameof(RemoveZoomCommand))]
-    public partial int SelectedZoomIndex { get; set; }
+    public partial int SelectedZoomIndex { get; set; } = -1;
 
     /// <summary>
     /// Selecting a blur clears any magnifier selection, and the magnifier handler clears the blur

@@ -80,15 +80,15 @@ namespace NortaRo.App.ViewModels.Media {
     private void OnNestedChanged(object? _, PropertyChangedEventArgs e) {
       // Toggling ShowResult changes whether the crop frame and the placing modes apply, so those
       // bindings are refreshed and nothing else is handled.
-      if (e.PropertyName == nameof(CropEditor.ShowResult)) {
-        OnPropertyChanged(nameof(CropEditor.ShowCropFrame));
+      if (e.PropertyName == nameof(VideoLivePreview.ShowResult)) {
+        OnPropertyChanged(nameof(ShowCropFrame));
         OnPropertyChanged(nameof(IsPlacingZoom));
         OnPropertyChanged(nameof(IsPlacingBlur));
         return;
       }
       // The blur frame size and the selected blur rectangle follow the crop editor's frame size,
       // so they are raised again when it changes.
-      if (e.PropertyName is nameof(CropEditor.FrameWidth) or nameof(CropEditor.FrameHeight)) {
+      if (e.PropertyName is nameof(VideoLivePreview.FrameWidth) or nameof(VideoLivePreview.FrameHeight)) {
         OnPropertyChanged(nameof(BlurFrameWidth));
         OnPropertyChanged(nameof(BlurFrameHeight));
         OnPropertyChanged(nameof(SelectedBlurRect));

@@ -382,10 +382,6 @@ public sealed partial class VideoEditorViewModel
 /// </summary>
 public sealed partial class VideoEditorViewModel
 {
-    /// <summary>Every level the zoom can be set to, in the order the list draws them: the default
-    /// first, then the wider ones.</summary>
-    public static IReadOnlyList<double> ZoomLevels { get; } =
-        [ZoomRegion.DefaultZoom, .. ZoomRegion.WiderZooms];
     public IReadOnlyList<ZoomRegion> Zooms => Spec.Zooms;
     public bool HasZooms => Spec.Zooms.Count > 0;
 

@@ -6,8 +6,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using NortaRo.App.Controls.Mse;
-using NortaRo.App.Options;
 using NortaRo.App.Services;
 using NortaRo.App.Services.Media;
 using NortaRo.Core;
@@ -81,39 +79,6 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
     [ObservableProperty] private int _cutStyle;
     [ObservableProperty] private IReadOnlyList<(double, double, double)>? _speedRanges;
     [ObservableProperty] private IReadOnlyList<double>? _boundaries;
-    [ObservableProperty] private IReadOnlyList<(double, double)>? _holds;
-    [ObservableProperty] private IReadOnlyList<double>? _mutedHolds;
-    [ObservableProperty] private double _freezeSeconds;
-    [ObservableProperty] private string? _holdPicture;
-    [ObservableProperty] private int _videoWidth;
-    [ObservableProperty] private int _videoHeight;
-    [ObservableProperty] private CropRect? _crop;
-    [ObservableProperty] private bool _cropEnabled;
-    [ObservableProperty] private MediaOption<double> _aspect;
-    [ObservableProperty] private int _rotate;
-    [ObservableProperty] private bool _flipHorizontal;
-    [ObservableProperty] private bool _flipVertical;
-    [ObservableProperty] private double _speed;
-    [ObservableProperty] private double _fadeIn;
-    [ObservableProperty] private double _fadeOut;
-    [ObservableProperty] private double _cutFade;
-    [ObservableProperty] private bool _cutDissolve;
-    [ObservableProperty] private double _volume;
-    [ObservableProperty] private double _brightness;
-    [ObservableProperty] private double _contrast;
-    [ObservableProperty] private bool _mute;
-    [ObservableProperty] private string? _replacementAudio;
-    [ObservableProperty] private string? _overlayText;
-    [ObservableProperty] private int _overlayTextX;
-    [ObservableProperty] private int _overlayTextY;
-    [ObservableProperty] private int _overlayTextSize;
-    [ObservableProperty] private string? _overlayTextColor;
-    [ObservableProperty] private double _overlayTextFrom;
-    [ObservableProperty] private double _overlayTextTo;
-    [ObservableProperty] private string? _overlayImage;
-    [ObservableProperty] private int _overlayImageX;
-    [ObservableProperty] private int _overlayImageY;
-    [ObservableProperty] private int _overlayImageWidth;
 
     private (double, int, IReadOnlyList<SilenceRange>)? _pauseScan;
     private (double, int, IReadOnlyList<(double, double)>)? _stillScan;
@@ -156,9 +121,7 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
         RefreshBlurs();
     }
 
-    [ObservableProperty] private MarkKind _marking;
 
-    [ObservableProperty] private IReadOnlyList<(double start, double end)>? _foundRanges;
 
     public const int TransitionFrameWidth = 960;
 
@@ -168,14 +131,6 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
 
     public const double NewZoomSeconds = 3;
 
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasSelectedZoom), nameof(SelectedZoomStart), nameof(SelectedZoomEnd),
-        nameof(SelectedZoomLevel), nameof(SelectedZoomCentreX), nameof(SelectedZoomCentreY),
-        nameof(SelectedZoomLevelText), nameof(SelectedZoomWindow), nameof(IsPlacingZoom))]
-    [NotifyCanExecuteChangedFor(nameof(RemoveZoomCommand))]
-    private int _selectedZoomIndex = -1;
-
-    public static IReadOnlyList<string> BlurStyles { get; } = ["Blur", "Pixelate"];
 
     public IReadOnlyList<BlurRegion> Blurs => Spec.Blurs;
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using NortaRo.App.Authoring;
 using NortaRo.Core.Model;
 using NortaRo.Wpf.Controls;
 

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using NortaRo.Core.Charts;
 using NortaRo.Core.Theming;
-using NortaRo.Core.Theming.Authoring;
 using NortaRo.Wpf.Controls;
 
 namespace NortaRo.App.ViewModels.Properties;

@@ -5,15 +5,11 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using NortaRo.App.Services;
-using NortaRo.App.ViewModels.Tools;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Expressions;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
-using NortaRo.Core.Stage;
 using NortaRo.Core.Responsive;
 using NortaRo.Core.Theming;
-using NortaRo.Wpf.Stage;
 
 namespace NortaRo.App.ViewModels.Properties;
 

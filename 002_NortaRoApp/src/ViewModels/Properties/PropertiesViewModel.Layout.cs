@@ -1,12 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
-using NortaRo.App.Icons;
-using NortaRo.App.ViewModels.Shell;
-using NortaRo.App.Views.Dialogs;
 using NortaRo.Core.Commands;
-using NortaRo.Core.Cue;
 using NortaRo.Core.Model;
-using NortaRo.Core.Model.Animation;
-using NortaRo.Core.Render;
 using NortaRo.Core.Theming;
 using System.Collections.Specialized;
 

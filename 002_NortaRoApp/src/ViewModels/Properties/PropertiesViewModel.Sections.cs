@@ -1,16 +1,10 @@
 using System.Windows.Media;
 using CommunityToolkit.Mvvm.Input;
-using NortaRo.App.Services.Dialogs;
 using NortaRo.App.Services.Imaging;
 using NortaRo.Core.Accessibility;
-using NortaRo.Core.Assets;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
-using NortaRo.Core.Scenes;
-using NortaRo.Core.Scenes.GlTf;
-using NortaRo.Core.Scenes.Stl;
-using NortaRo.Core.Scenes.Usdz;
 
 namespace NortaRo.App.ViewModels.Properties;
 

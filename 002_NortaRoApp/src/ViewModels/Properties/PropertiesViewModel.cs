@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using NortaRo.App.Rendering;
 using NortaRo.App.Services;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Model;

@@ -48,7 +48,7 @@ public sealed class LayoutTypeKeyMigration : IProjectMigration
                 }
                 // Responsive layouts get no name-based key; they can only gain one through their
                 // role.
-                string? key = layout["mode"]?.GetValue<string>() == nameof(LayoutMode.Responsive)
+                string? key = layout["mode"]?.GetValue<string>() == nameof(SlideLayoutMode.Responsive)
                     ? null
                     : LayoutTypeKeys.FromName(name);
                 // The role fallback applies only when name lookup gave nothing and the role parses

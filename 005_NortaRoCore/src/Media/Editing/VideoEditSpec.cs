@@ -131,6 +131,10 @@ public sealed partial record VideoEditSpec
     public (int Width, int Height, double Fps)? ZoomOutput { get; init; }
     /// <summary>Blur regions. Empty = none.</summary>
     public IReadOnlyList<BlurRegion> Blurs { get; init; } = Array.Empty<BlurRegion>();
+    /// <summary>True when any zoom region is set.</summary>
+    public bool HasZooms => Zooms.Count > 0;
+    /// <summary>True when any blur region is set.</summary>
+    public bool HasBlurs => Blurs.Count > 0;
 
     /// <summary>True when any cut is an imported still.</summary>
     public bool HasStills => Cuts.Pieces.Any(p => p.Kind == PieceKind.Still);

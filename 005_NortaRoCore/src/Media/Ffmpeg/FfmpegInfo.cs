@@ -7,6 +7,11 @@ public enum FfmpegSource
     Path,
     AppFolder,
     Repository,
+
+    // The same sources as the settings page names them.
+    UserChosen = UserSetting,
+    Installed = AppFolder,
+    Application = Repository,
 }
 
 // A working ffmpeg. Version is the token after "version" in the -version output; VersionLine keeps the whole

@@ -57,6 +57,9 @@ public sealed record FfmpegRunOptions
 
     /// <summary>10 seconds. After `q` lands on stdin, ffmpeg may need a moment to flush + rewrite moov; this caps the wait.</summary>
     public TimeSpan GracefulStopTimeout { get; init; } = DefaultGracefulStopTimeout;
+
+    /// <summary>What the run is for (e.g. <c>encoder-probe</c>), for diagnostics.</summary>
+    public string? OperationTag { get; init; }
 }
 
 /// <summary>Outcome of one ffmpeg invocation.</summary>
@@ -98,7 +101,7 @@ public sealed class FfmpegRunner : IFfmpegRunner
         // applies from the next run on. A null result means no ffmpeg right now and throws
         // FfmpegNotAvailableException, which the waveform and thumbnail callers turn into a null
         // result.
-        FfmpegBinary bin = await _locator.GetAsync(ct).ConfigureAwait(false)
+        FfmpegInfo bin = await _locator.GetAsync(ct).ConfigureAwait(false)
                            ?? throw new FfmpegNotAvailableException();
         // Null options mean the defaults: 30-minute hard timeout, 10-second graceful stop, 64 KiB
         // stderr cap, no progress sink and no stdout reader. There are two cancellation paths: ct

@@ -185,14 +185,14 @@ public sealed class HardwareEncoderProbe : IHardwareEncoderProbe
         };
         try
         {
-            var make = HardwareEncoderArgs.ProbeCommand(source, encoder);
+            var make = HardwareEncoderArgs.ProbeEncode(encoder, source);
             var made = await _runner.RunAsync(make, options, ct).ConfigureAwait(false);
             // Exit success alone is not trusted; the file must also exist.
             if (!made.Success || !File.Exists(source)) return false;
 
             ct.ThrowIfCancellationRequested();
 
-            var play = HardwareEncoderArgs.PlaybackCommand(source, encoder);
+            var play = HardwareEncoderArgs.ProbeDecode(source);
             var played = await _runner.RunAsync(play, options, ct).ConfigureAwait(false);
             return played.Success;
         }

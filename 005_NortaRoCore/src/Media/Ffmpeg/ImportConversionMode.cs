@@ -12,4 +12,11 @@ public enum ImportConversionMode
     Ask,
     WhenNeeded,
     Always,
+
+    /// <summary>Convert what needs it without asking.</summary>
+    Auto = WhenNeeded,
+
+    /// <summary>Keep the file as chosen.</summary>
+    Original = Never,
+    KeepOriginal = Never,
 }

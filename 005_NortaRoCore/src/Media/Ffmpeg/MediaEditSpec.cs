@@ -1,7 +1,7 @@
 namespace NortaRo.Core.Media.Ffmpeg;
 
 /// <summary>A crop rectangle in source pixels.</summary>
-public readonly record struct CropRect(int X, int Y, int Width, int Height)
+public record struct CropRect(int X, int Y, int Width, int Height)
 {
     /// <summary>
     /// Only the origin and size are checked here; a rectangle extending past the source frame still

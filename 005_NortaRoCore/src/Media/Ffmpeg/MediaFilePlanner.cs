@@ -1,4 +1,5 @@
 using System;
+using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Media.Ffmpeg;
 
@@ -30,5 +31,36 @@ public static class MediaFilePlanner
         // Audio keeps ".mp3", ".m4a", ".ogg" or ".wav"; anything else, e.g. ".flac", becomes
         // ".mp3".
         return ext is ".mp3" or ".m4a" or ".ogg" or ".wav" ? ext : ".mp3";
+    }
+
+    /// <summary>
+    /// The quick trim: the object's kept span cut into a new file, with its fades and level baked
+    /// in when <paramref name="bakeFadesAndVolume"/> is set. Null when that changes nothing.
+    /// </summary>
+    public static MediaFilePlan? Trim(MediaObject media, MediaInfo info, string sourceExtension, bool bakeFadesAndVolume)
+    {
+        ArgumentNullException.ThrowIfNull(media);
+        ArgumentNullException.ThrowIfNull(info);
+        double? length = info.Duration?.TotalSeconds;
+        var (start, end) = MediaTrim.Resolve(media.TrimStart, media.TrimEnd, length);
+        // An end at the file's own end (or an unknown length with no end set) leaves the tail open.
+        double? trimEnd = media.TrimEnd is null || (length is > 0 && end >= length.Value - 0.001) ? null : end;
+        bool trimmed = start > 0.001 || trimEnd is not null;
+        bool fades = bakeFadesAndVolume && (media.FadeIn > 0 || media.FadeOut > 0);
+        bool volume = bakeFadesAndVolume && Math.Abs(media.Volume - 1) > 1e-6;
+        if (!trimmed && !fades && !volume) return null;
+
+        var spec = new MediaEditSpec
+        {
+            TrimStart = trimmed ? start : 0,
+            TrimEnd = trimEnd,
+            FadeIn = fades ? media.FadeIn : 0,
+            FadeOut = fades ? media.FadeOut : 0,
+            Volume = volume ? media.Volume : 1.0,
+        };
+        var change = new MediaFileChange(spec.TrimStart, spec.ClipSeconds(length),
+            TrimBaked: trimmed, FadesBaked: fades, VolumeBaked: volume);
+        return new MediaFilePlan(spec, ChooseExtension(sourceExtension, info.HasVideo), change,
+            trimmed ? "Trim" : "Bake Fades and Volume", trimmed ? "-trimmed" : "-edited");
     }
 }

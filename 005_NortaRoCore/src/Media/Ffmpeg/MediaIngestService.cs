@@ -100,6 +100,15 @@ public sealed class MediaIngestService
     }
 
     /// <summary>
+    /// Converts <paramref name="input"/> into <paramref name="output"/> for the web inside a job the
+    /// caller already runs, reporting to its <paramref name="context"/>.
+    /// </summary>
+    public Task ConvertForWebAsync(
+        string input, string output, MediaInfo info, WebTranscodeOptions options, IJobContext context)
+        => _transcoder.TranscodeToWebAsync(
+            input, output, options, info, new Progress<double>(context.Report), context.Token);
+
+    /// <summary>
     /// Converts a recorded narration WAV to MP3 in the given directory.
     /// This exists because narration comes out of an engine
     /// that cannot be told which format to write (Piper WAV-only,

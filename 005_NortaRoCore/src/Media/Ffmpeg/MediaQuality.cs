@@ -1,4 +1,4 @@
 namespace NortaRo.Core.Media.Ffmpeg;
 
-/// <summary>How far a media file should be compressed.</summary>
-public enum MediaQuality { Original, High, Medium, Low }
+/// <summary>How far a media file should be compressed. Balanced and Standard name Medium, Small names Low.</summary>
+public enum MediaQuality { Original, High, Medium, Low, Balanced = Medium, Standard = Medium, Small = Low }

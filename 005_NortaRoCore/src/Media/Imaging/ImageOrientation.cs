@@ -15,4 +15,11 @@ public enum ImageOrientation
     RightTop,
     RightBottom,
     LeftBottom,
+
+    // The same orientations by what they do to the picture.
+    Normal = TopLeft,
+    Rotated90 = RightTop,
+    Rotated90Mirrored = RightBottom,
+    Rotated270 = LeftBottom,
+    Rotated270Mirrored = LeftTop,
 }

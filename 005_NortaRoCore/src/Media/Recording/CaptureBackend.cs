@@ -1,6 +1,6 @@
 namespace NortaRo.Core.Media.Recording;
 
 /// <summary>
-/// Auto is the default value, so an unset backend reads as Auto.
+/// Auto (also called Automatic) is the default value, so an unset backend reads as Auto.
 /// </summary>
-public enum CaptureBackend { Auto, Gdi, DesktopDuplication }
+public enum CaptureBackend { Auto, Gdi, DesktopDuplication, Automatic = Auto }

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Text;
 using NortaRo.Core.Media.Editing;
-using NortaRo.Core.Project;
 
 namespace NortaRo.Core.Media.Recording;
 
@@ -161,7 +160,7 @@ public static class KeystrokeCaptions
                 var (at, text) = g.Snapshots[s];
                 // Each step lasts until the next keystroke of the run; the last step lasts until
                 // shown.
-                double until = s + 1 < g.Snapshots.Count ? g.Snapshots[s + 1].Seconds : shown;
+                double until = s + 1 < g.Snapshots.Count ? g.Snapshots[s + 1].At : shown;
                 // Skips steps with no length (two keys at the same instant) and blank steps.
                 if (until <= at || text.Trim().Length == 0) continue;
                 string shownText = Display(text);

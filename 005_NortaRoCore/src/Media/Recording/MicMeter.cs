@@ -1,7 +1,7 @@
 namespace NortaRo.Core.Media.Recording;
 
 /// <summary>What the microphone check says about the level it heard.</summary>
-public enum MicVerdict { Listening, Silent, Quiet, Good, Loud }
+public enum MicVerdict { Listening, Silent, Quiet, Good, Loud, Waiting = Listening }
 
 /// <summary>
 /// Watches the microphone level while it is being checked, and judges it.

@@ -12,6 +12,7 @@ public enum RecorderState
     Recording,
     Paused,
     Stopping,
+    Saving = Stopping,
     Finished,
     Cancelled,
     Failed,

@@ -1,6 +1,6 @@
 namespace NortaRo.Core.Media.Recording;
 
 /// <summary>
-/// FullScreen is the default value of an unset target.
+/// FullScreen (also called Screen) is the default value of an unset target.
 /// </summary>
-public enum RecordingTarget { FullScreen, Window, Region, Camera }
+public enum RecordingTarget { FullScreen, Window, Region, Camera, Screen = FullScreen }

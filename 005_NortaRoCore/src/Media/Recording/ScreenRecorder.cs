@@ -379,7 +379,7 @@ public sealed partial class ScreenRecorder : IScreenRecorder
 
     private async Task<CaptureBackend> ChooseBackendAsync(RecordingRequest request, CancellationToken ct)
     {
-        if (request.Target != CaptureTarget.Screen || request.Backend == CaptureBackend.Gdi)
+        if (request.Target != RecordingTarget.Screen || request.Backend == CaptureBackend.Gdi)
         {
             return CaptureBackend.Gdi;
         }
@@ -549,7 +549,7 @@ public sealed partial class ScreenRecorder : IScreenRecorder
                     }
 
                     // Keeps the take and says what fell away.
-                    _warning = ScreenRecordingArgs.DescribeMidStall(request, salvaged: true);
+                    _warning = ScreenRecordingArgs.DescribeMidStall(request, kept: true);
                 }
 
                 if (ended)

@@ -1,0 +1,55 @@
+using System.Windows;
+using System.Windows.Controls;
+using NortaRo.App.ViewModels;
+
+namespace NortaRo.App.Views;
+
+/// <summary>
+/// What the three template dialogs (change template, insert from template, save as template)
+/// share: opening one by its kind, their button row and their field labels.
+/// </summary>
+public static class TemplateDialogs
+{
+    /// <summary>Opens the dialog for <paramref name="kind"/> ("Change", "Insert" or "Save") over
+    /// <paramref name="owner"/>; any other kind opens nothing.</summary>
+    public static void Show(Window owner, MainViewModel main, string kind)
+    {
+        Window? dialog = kind switch
+        {
+            "Change" => new ChangeTemplateWindow(main),
+            "Insert" => new InsertFromTemplateWindow(main),
+            "Save" => new SaveAsTemplateWindow(main),
+            _ => null,
+        };
+        if (dialog is null) return;
+        dialog.Owner = owner;
+        dialog.ShowDialog();
+    }
+
+    /// <summary>
+    /// The right-aligned OK/Cancel row: the primary button runs <paramref name="primary"/> and
+    /// closes the dialog when it returns true. The primary button is handed back in the row's
+    /// <see cref="FrameworkElement.Tag"/>.
+    /// </summary>
+    public static FrameworkElement Buttons(Window dialog, string primaryLabel, Func<bool> primary)
+    {
+        var ok = new Button { Content = primaryLabel, IsDefault = true, MinWidth = 80 };
+        ok.Click += (_, _) =>
+        {
+            if (primary()) dialog.DialogResult = true;
+        };
+        var cancel = new Button { Content = "Cancel", IsCancel = true, MinWidth = 80, Margin = new Thickness(8, 0, 0, 0) };
+        return new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            HorizontalAlignment = HorizontalAlignment.Right,
+            Margin = new Thickness(0, 12, 0, 0),
+            Children = { ok, cancel },
+            Tag = ok,
+        };
+    }
+
+    /// <summary>A field caption with <paramref name="top"/> pixels above it.</summary>
+    public static TextBlock Label(string text, double top = 0) =>
+        new() { Text = text, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, top, 0, 4) };
+}

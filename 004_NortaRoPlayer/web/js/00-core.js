@@ -1,0 +1,194 @@
+/* Core state and small helpers every other part uses. Top-level names are the core's bindings;
+   feature modules receive the ones they use through CORE_EXPORTS. */
+
+var FEATURE_FILES = {};
+var CORE_EXPORTS = null;
+var KINDS = {};
+var FEATURES_LOADED = {};
+var P = {
+  story: null, stories: {}, lang: null, root: null, stage: null, viewport: null,
+  slideIndex: -1, slide: null, slideEl: null, layerEls: {}, shownLayers: [], objects: {}, objectEls: {},
+  vars: {}, visited: {}, visitedScenes: {}, states: {}, timers: [], varWatchers: [], history: [],
+  quiz: { results: {}, attempts: 0, startedAt: 0, submitted: false }, lms: null, startedAt: 0, slideStartedAt: 0,
+  navEnabled: { next: true, previous: true }, triggerOff: {}, lightbox: null, partsLoading: {}
+};
+var doc = global.document;
+
+/** Creates an element with an optional class, appended to an optional parent. */
+function el(tag, cls, parent) {
+  var e = doc.createElement(tag);
+  if (cls) e.className = cls;
+  if (parent) parent.appendChild(e);
+  return e;
+}
+
+function px(n) { return (+n || 0) + 'px'; }
+
+function num(v, d) { var n = parseFloat(v); return isNaN(n) ? (d === undefined ? 0 : d) : n; }
+
+function each(list, fn) { if (list) for (var i = 0; i < list.length; i++) fn(list[i], i); }
+
+function find(list, fn) { if (list) for (var i = 0; i < list.length; i++) if (fn(list[i])) return list[i]; return null; }
+
+function later(fn, ms) { var t = setTimeout(fn, ms); P.timers.push(t); return t; }
+
+function clearTimers() { each(P.timers, function (t) { clearTimeout(t); clearInterval(t); }); P.timers = []; }
+
+/** Registers the renderer of an object kind; feature parts call it when they load. */
+function registerKind(kind, render) { KINDS[kind] = render; }
+
+var DECORATORS = [];
+
+/** Registers a function that adds to any object after its kind drew it (chroma key, sign language, ...). */
+function registerDecorator(fn) { DECORATORS.push(fn); }
+
+var QUIZ_HOOKS = {};
+
+/** Registers how a question mode (answer objects, drag and drop) is drawn, read and graded. */
+function registerQuizHook(mode, hook) { QUIZ_HOOKS[mode] = hook; }
+
+/** A theme colour reference ("@accent1") resolved through the story's theme; other values pass through. */
+function color(value) {
+  if (value == null) return null;
+  var v = String(value);
+  if (v.charAt(0) === '@' && P.story && P.story.theme) {
+    var name = v.slice(1), t = P.story.theme;
+    return (t.colors && t.colors[name]) || (t.roles && t.roles[name]) || 'var(--cf-color-' + name.toLowerCase() + ')';
+  }
+  return v;
+}
+
+/** A story fill as CSS background declarations: colours, linear/radial gradients and pictures. */
+function applyFill(style, fill) {
+  if (!fill) return;
+  var f = String(fill), m;
+  if ((m = /^(linear|radial)\((.*)\)$/i.exec(f))) {
+    var parts = m[2].split(','), radial = m[1].toLowerCase() === 'radial', angle = 180, stops = [];
+    if (!radial) angle = num(parts.shift(), 180);
+    each(parts, function (p) {
+      var bits = p.trim().split(/\s+/);
+      stops.push(color(bits[0]) + (bits[1] ? ' ' + num(bits[1]) + '%' : ''));
+    });
+    style.backgroundImage = radial ? 'radial-gradient(' + stops.join(',') + ')' : 'linear-gradient(' + angle + 'deg,' + stops.join(',') + ')';
+  } else if ((m = /^picture\(([^,]*),\s*(tile|stretch)/i.exec(f))) {
+    style.backgroundImage = 'url("' + decodeURIComponent(m[1]) + '")';
+    style.backgroundSize = m[2] === 'tile' ? 'auto' : '100% 100%';
+    style.backgroundRepeat = m[2] === 'tile' ? 'repeat' : 'no-repeat';
+  } else {
+    style.backgroundColor = color(f);
+  }
+}
+
+/** The value of a variable, built-in ones included. */
+function getVar(name) {
+  if (Object.prototype.hasOwnProperty.call(P.vars, name)) return P.vars[name].value;
+  return builtIn(name);
+}
+
+function varType(name) { return P.vars[name] ? P.vars[name].type : (typeof builtIn(name) === 'number' ? 'number' : 'text'); }
+
+/** Sets a variable and tells everything that shows or watches it. */
+function setVar(name, value, quiet) {
+  var v = P.vars[name];
+  if (!v) v = P.vars[name] = { name: name, type: typeof value === 'number' ? 'number' : typeof value === 'boolean' ? 'trueFalse' : 'text', value: value };
+  if (v.access === 'readOnly' && !quiet) return;
+  if (v.type === 'number') value = num(value);
+  else if (v.type === 'trueFalse') value = value === true || value === 'true' || value === 1;
+  else if (v.type === 'list') value = Array.isArray(value) ? value : (value == null || value === '' ? [] : [value]);
+  else value = value == null ? '' : String(value);
+  var changed = JSON.stringify(v.value) !== JSON.stringify(value);
+  v.value = value;
+  if (changed && !quiet) {
+    refreshTexts();
+    each(P.varWatchers, function (w) { w(); });
+    fire('variableChange', function (e) { return e.variableName === name; });
+    saveProgress();
+  }
+}
+
+/** Built-in variables the player computes. */
+function builtIn(name) {
+  var s = P.story, slide = P.slide, q = quizScore(null);
+  var slides = s ? s.slides : [];
+  var now = new Date();
+  switch (name) {
+    case 'Project.Title': return s ? s.title : '';
+    case 'Project.SlideNumber': case 'Menu.SlideNumber': return P.slideIndex + 1;
+    case 'Project.TotalSlides': case 'Menu.TotalSlides': return slides.length;
+    case 'Project.SlidesVisited': return Object.keys(P.visited).length;
+    case 'Project.Progress': return slides.length ? Math.round(100 * Object.keys(P.visited).length / slides.length) : 0;
+    case 'Project.ElapsedTime': return Math.round((Date.now() - P.startedAt) / 1000);
+    case 'Slide.Title': return slide ? slide.name : '';
+    case 'Slide.Elapsed': return Math.round((Date.now() - P.slideStartedAt) / 1000);
+    case 'Scene.Title': var sc = sceneOf(slide); return sc ? sc.name : '';
+    case 'Scene.SlideNumber': var sc2 = sceneOf(slide); return sc2 ? sc2.slideIds.indexOf(slide.id) + 1 : 0;
+    case 'Scene.TotalSlides': var sc3 = sceneOf(slide); return sc3 ? sc3.slideIds.length : 0;
+    case 'Quiz.ScorePoints': case 'Learner.Score': return q.points;
+    case 'Quiz.ScoreMax': return q.max;
+    case 'Quiz.ScorePercent': return q.percent;
+    case 'Quiz.PassPercent': return q.pass;
+    case 'Quiz.Passed': return q.passed;
+    case 'Quiz.Attempts': return P.quiz.attempts;
+    case 'Quiz.QuestionsAnswered': return q.answered;
+    case 'Quiz.QuestionsCorrect': return q.correct;
+    case 'Quiz.TimeUsed': return P.quiz.startedAt ? Math.round((Date.now() - P.quiz.startedAt) / 1000) : 0;
+    case 'Learner.Name': return P.lms && P.lms.learnerName ? P.lms.learnerName() : '';
+    case 'Learner.Id': return P.lms && P.lms.learnerId ? P.lms.learnerId() : '';
+    case 'Player.LanguageCode': return P.lang || (s && s.language) || 'en';
+    case 'DateTime.Date': return now.toLocaleDateString();
+    case 'DateTime.Time': return now.toLocaleTimeString();
+    case 'DateTime.Year': return now.getFullYear();
+    case 'DateTime.Month': return now.getMonth() + 1;
+    case 'DateTime.Day': return now.getDate();
+    case 'DateTime.Hour': return now.getHours();
+    case 'DateTime.Minute': return now.getMinutes();
+  }
+  var m = /^Results\.([^.]+)\.(\w+)$/.exec(name);
+  if (m && s && s.quiz && s.quiz.results) {
+    var entry = find(s.quiz.results, function (r) { return r.key === m[1]; });
+    if (entry) {
+      var r = quizScore(entry);
+      var map = { ScorePoints: r.points, ScoreMax: r.max, ScorePercent: r.percent, PassPercent: r.pass, Passed: r.passed,
+        QuestionsAnswered: r.answered, QuestionsCorrect: r.correct, Attempts: P.quiz.attempts, TimeUsed: 0, TimedOut: false };
+      return map[m[2]];
+    }
+  }
+  return undefined;
+}
+
+/** Expands the %Name% references in a text. */
+function expand(text) {
+  return String(text == null ? '' : text).replace(/%([^%\s]+)%/g, function (all, ref) {
+    var name = ref.split(':')[0];
+    var v = getVar(name);
+    if (v === undefined) return all;
+    if (typeof v === 'number') return String(Math.round(v * 100) / 100);
+    if (Array.isArray(v)) return v.join(', ');
+    return String(v);
+  });
+}
+
+function sceneOf(slide) {
+  if (!slide || !P.story) return null;
+  return find(P.story.scenes, function (s) { return s.id === slide.sceneId; });
+}
+
+/** Loads a script file, calling back when it has run (or failed). */
+function loadScript(src, done) {
+  var s = el('script');
+  s.src = src;
+  s.onload = function () { done && done(true); };
+  s.onerror = function () { done && done(false); };
+  doc.head.appendChild(s);
+}
+
+/** Notes a problem the learner need not see (no LMS found, say) on the console only. */
+function warn(message) {
+  if (global.console) global.console.warn('NortaRo player: ' + message);
+}
+
+function showError(message) {
+  var box = doc.getElementById('cf-errors');
+  if (box) { box.hidden = false; box.textContent += message + '\n'; }
+  if (global.console) global.console.error('NortaRo player: ' + message);
+}

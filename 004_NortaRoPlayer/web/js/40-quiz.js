@@ -1,0 +1,290 @@
+/* Questions: the learner answers, the player checks and scores, and result slides show the score. */
+
+var SURVEY_TYPES = /survey|likert|essay|ranking|semantic/i;
+
+function isSurvey(q) { return !!q.isSurvey || SURVEY_TYPES.test(q.questionType || ''); }
+
+function qType(q) {
+  var t = q.questionType || 'multipleChoice';
+  if ((q.choiceObjects || q.answerObjects) && QUIZ_HOOKS.objects) return 'objects';
+  if (q.spec && q.spec.drag && q.spec.drag.objects && QUIZ_HOOKS.freeform) return 'freeform';
+  if (q.spec && q.spec.drag) return 'drag';
+  if (/multipleResponse|pickMany/i.test(t)) return 'many';
+  if (/fillIn|shortAnswer|essay/i.test(t)) return 'text';
+  if (/numeric/i.test(t)) return 'numeric';
+  if (/match/i.test(t) && q.spec && q.spec.pairs) return 'matching';
+  if (/sequenc|ranking/i.test(t) && q.spec && q.spec.items) return 'sequence';
+  if (/hotspot/i.test(t) && q.spec && q.spec.regions) return 'hotspot';
+  return 'one';
+}
+
+registerKind('quiz', function (q, e) {
+  var form = el('form', 'cf-question', e);
+  form.setAttribute('data-question-type', q.questionType || '');
+  form.onsubmit = function (ev) { ev.preventDefault(); submitQuestion(q); };
+  if (!q.promptOnSlide && q.prompt) { var pr = el('div', 'cf-prompt', form); pr.textContent = expand(q.prompt); pr.id = 'cf-prompt-' + q.id; }
+  var body = el('div', 'cf-answers', form);
+  body.setAttribute('role', 'group');
+  body.setAttribute('aria-labelledby', 'cf-prompt-' + q.id);
+  var kind = qType(q);
+  q._kind = kind;
+  if (QUIZ_HOOKS[kind]) QUIZ_HOOKS[kind].render(q, body);
+  else if (kind === 'one' || kind === 'many') {
+    var choices = (q.choices || []).slice();
+    if (q.shuffle) choices.sort(function (a, b) { return a.anchored || b.anchored ? 0 : Math.random() - 0.5; });
+    each(choices, function (c) {
+      var label = el('label', 'cf-answer', body), input = el('input', null, label);
+      input.type = kind === 'many' ? 'checkbox' : 'radio';
+      input.name = 'q-' + q.id;
+      input.value = c.id;
+      var span = el('span', null, label);
+      span.textContent = expand(c.text);
+      input.onchange = function () { fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+    });
+  } else if (kind === 'text' || kind === 'numeric') {
+    var input = el(/essay/i.test(q.questionType) ? 'textarea' : 'input', 'cf-entry', body);
+    if (input.tagName === 'INPUT') input.type = kind === 'numeric' ? 'number' : 'text';
+    input.name = 'q-' + q.id;
+    input.setAttribute('aria-label', 'Answer');
+    if (q.spec && q.spec.maxLength) input.maxLength = q.spec.maxLength;
+  } else if (kind === 'matching') {
+    var answers = q.spec.pairs.map(function (p) { return p.answer; }).concat((q.spec.distractors || []).map(function (d) { return d.text != null ? d.text : d; }));
+    each(q.spec.pairs, function (p) {
+      var row = el('label', 'cf-match', body), span = el('span', null, row);
+      span.textContent = expand(p.prompt);
+      var sel = el('select', null, row);
+      sel.name = 'q-' + q.id + '-' + p.id;
+      el('option', null, sel).value = '';
+      each(answers, function (a) { var op = el('option', null, sel); op.value = a; op.textContent = a; });
+    });
+  } else if (kind === 'sequence') {
+    var items = q.spec.items;
+    each(items, function (it, i) {
+      var row = el('label', 'cf-match', body), span = el('span', null, row);
+      span.textContent = (i + 1) + '.';
+      var sel = el('select', null, row);
+      sel.name = 'q-' + q.id + '-' + i;
+      el('option', null, sel).value = '';
+      each(items.slice().sort(function (a, b) { return String(a.text).localeCompare(String(b.text)); }), function (x) { var op = el('option', null, sel); op.value = x.text; op.textContent = x.text; });
+    });
+  } else if (kind === 'hotspot') {
+    var area = el('div', 'cf-hotspot-image', body);
+    if (q.spec.imageUrl) { var img = el('img', null, area); img.src = q.spec.imageUrl; img.alt = ''; }
+    each(q.spec.regions, function (r) {
+      var b = el('button', 'cf-region', area);
+      b.type = 'button';
+      b.setAttribute('aria-label', r.label || 'Region');
+      b.style.left = (r.x * 100) + '%'; b.style.top = (r.y * 100) + '%';
+      b.style.width = (r.width * 100) + '%'; b.style.height = (r.height * 100) + '%';
+      b.onclick = function () {
+        each(area.querySelectorAll('.cf-region'), function (x) { x.classList.remove('cf-picked'); });
+        b.classList.add('cf-picked'); q._picked = r;
+        if (q.spec.submitOnClick) submitQuestion(q);
+      };
+    });
+  }
+  var actions = el('div', 'cf-question-actions', form);
+  if (!q.submitWithPlayer) {
+    var submit = el('button', 'cf-submit-answer', actions);
+    submit.type = 'submit';
+    submit.textContent = 'Submit';
+  }
+  q._feedback = el('div', 'cf-feedback', form);
+  q._feedback.setAttribute('role', 'status');
+  q._form = form;
+  var prior = P.quiz.results[q.id];
+  if (prior && prior.locked) lockQuestion(q, prior);
+});
+
+/** The learner's answer as the player reads it off the form. */
+function readAnswer(q) {
+  var form = q._form, kind = q._kind;
+  if (QUIZ_HOOKS[kind]) return QUIZ_HOOKS[kind].read(q);
+  if (kind === 'one' || kind === 'many') {
+    var picked = [];
+    each(form.querySelectorAll('input[name="q-' + q.id + '"]'), function (i) { if (i.checked) picked.push(i.value); });
+    return picked;
+  }
+  if (kind === 'text' || kind === 'numeric') return form.querySelector('[name="q-' + q.id + '"]').value;
+  if (kind === 'matching') return q.spec.pairs.map(function (p) { return form.querySelector('[name="q-' + q.id + '-' + p.id + '"]').value; });
+  if (kind === 'sequence') return q.spec.items.map(function (x, i) { return form.querySelector('[name="q-' + q.id + '-' + i + '"]').value; });
+  if (kind === 'hotspot') return q._picked ? [q._picked.id] : [];
+  return [];
+}
+
+function isEmptyAnswer(a) { return a == null || a === '' || (Array.isArray(a) && (a.length === 0 || a.every(function (x) { return x === ''; }))); }
+
+/** Grades an answer: whether it is correct and the points it earns. */
+function grade(q, answer) {
+  var max = num(q.points, 10), kind = q._kind || qType(q), correct = false, points = 0;
+  if (isSurvey(q)) return { correct: true, points: 0, max: 0 };
+  if (QUIZ_HOOKS[kind]) correct = QUIZ_HOOKS[kind].grade(q, answer);
+  else if (kind === 'one' || kind === 'many') {
+    var want = (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; });
+    correct = want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
+    if (q.scoreMode === 'choice') {
+      each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0) points += num(c.points); });
+      return { correct: correct, points: Math.max(0, points), max: max };
+    }
+    if (!correct && q.partialCredit && kind === 'many' && want.length) {
+      var good = answer.filter(function (id) { return want.indexOf(id) >= 0; }).length;
+      var bad = answer.length - good;
+      points = Math.max(0, (good - bad) / want.length) * max;
+      return { correct: false, points: Math.round(points * 100) / 100, max: max };
+    }
+  } else if (kind === 'text') {
+    var accepted = (q.acceptedAnswers && q.acceptedAnswers.length ? q.acceptedAnswers : (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.text; }));
+    var norm = function (s) { s = String(s == null ? '' : s).trim(); return q.caseSensitive ? s : s.toLowerCase(); };
+    if (!accepted.length) return { correct: true, points: 0, max: 0 };
+    correct = accepted.some(function (x) { return norm(x) === norm(answer); });
+  } else if (kind === 'numeric') {
+    var s = q.spec || {}, v = num(answer, NaN);
+    var test = function (cmp, value, maxV, tol) {
+      var t = num(tol);
+      switch (cmp) {
+        case 'notEqual': return Math.abs(v - value) > t;
+        case 'between': return v >= value - t && v <= (maxV == null ? value : maxV) + t;
+        case 'notBetween': return !(v >= value && v <= maxV);
+        case 'greater': return v > value;
+        case 'greaterOrEqual': return v >= value;
+        case 'less': return v < value;
+        case 'lessOrEqual': return v <= value;
+        default: return Math.abs(v - value) <= t;
+      }
+    };
+    var results = [test(s.comparison, s.value, s.max, s.tolerance)];
+    each(s.conditions, function (c) { results.push(test(c.comparison, c.value, c.max, c.tolerance)); });
+    correct = !isNaN(v) && (s.match === 'all' ? results.every(Boolean) : results.some(Boolean));
+  } else if (kind === 'matching') {
+    correct = q.spec.pairs.every(function (p, i) { return answer[i] === p.answer; });
+  } else if (kind === 'sequence') {
+    correct = q.spec.items.every(function (x, i) { return answer[i] === x.text; });
+  } else if (kind === 'hotspot') {
+    var picked = find(q.spec.regions, function (r) { return r.id === answer[0]; });
+    correct = !!(picked && picked.correct);
+  }
+  points = correct ? max : -num(q.incorrectPoints);
+  return { correct: correct, points: points, max: max };
+}
+
+/** Submits every question on the slide (or the one named). */
+function submitQuestions(objectId) {
+  each(Object.keys(P.objects), function (id) {
+    var q = P.objects[id];
+    if (q.kind === 'quiz' && (!objectId || objectId === id)) submitQuestion(q);
+  });
+}
+
+function submitQuestion(q) {
+  var prior = P.quiz.results[q.id];
+  if (prior && prior.locked) return;
+  var answer = readAnswer(q);
+  if (isEmptyAnswer(answer) && !q.maySkip) {
+    q._feedback.textContent = 'Please answer the question before you submit.';
+    return;
+  }
+  if (!P.quiz.startedAt) P.quiz.startedAt = Date.now();
+  var g = grade(q, answer);
+  var tries = (prior ? prior.attempts : 0) + 1;
+  var allowed = num(q.attempts, 1);
+  var outcome = isSurvey(q) ? 'correct' : g.correct ? 'correct' : (allowed <= 0 || tries < allowed) ? 'tryAgain' : 'incorrect';
+  var result = { id: q.id, slideId: P.slide.id, question: q, answer: answer, correct: g.correct, points: g.points, max: g.max,
+    attempts: tries, survey: isSurvey(q), locked: outcome !== 'tryAgain', outcome: outcome, answered: true };
+  P.quiz.results[q.id] = result;
+  var text = outcome === 'correct' ? (isSurvey(q) ? (q.surveyFeedback ? q.correctFeedback : 'Thank you.') : q.correctFeedback)
+    : outcome === 'tryAgain' ? (q.tryAgainFeedback || 'That is not right. Try again.') : q.incorrectFeedback;
+  q._feedback.textContent = expand(text || '');
+  q._feedback.setAttribute('data-outcome', outcome);
+  if (q._form) q._form.setAttribute('data-outcome', outcome);
+  if (result.locked) lockQuestion(q, result);
+  if (P.lms) { P.lms.interaction(q, result); P.lms.score(quizScore(null)); }
+  refreshTexts();
+  fire('interactionSubmitted', function (ev) { return !ev.objectId || ev.objectId === q.id; });
+  if (q.feedbackLayers && q.feedbackLayers[outcome]) showLayer(q.feedbackLayers[outcome]);
+  var pickedGo = null;
+  if (q._kind === 'one') each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
+  var go = pickedGo || (q.goTo && q.goTo[outcome]);
+  if (go) later(function () { goToSlide(go); }, 1200);
+  saveProgress();
+}
+
+function lockQuestion(q, result) {
+  if (!q._form) return;
+  each(q._form.querySelectorAll('input,select,textarea,button'), function (x) { x.disabled = true; });
+  q._form.classList.add('cf-locked');
+  if (result) q._form.setAttribute('data-outcome', result.outcome || (result.correct ? 'correct' : 'incorrect'));
+}
+
+function resetQuestion(id) {
+  each(Object.keys(P.objects), function (k) {
+    var q = P.objects[k];
+    if (q.kind !== 'quiz' || (id && id !== k)) return;
+    delete P.quiz.results[k];
+    if (q._el) { var holder = q._el; holder.innerHTML = ''; KINDS.quiz(q, holder); }
+  });
+}
+
+/** Every question of the story, with the slide it sits on. */
+function allQuestions() {
+  var out = [];
+  var walk = function (list, slide) { each(list, function (o) { if (o.kind === 'quiz') out.push({ q: o, slide: slide }); if (o.children) walk(o.children, slide); }); };
+  each(P.story.slides, function (s) { each(s.layers, function (l) { walk(l.objects, s); }); });
+  return out;
+}
+
+/** The score of the whole quiz, or of one result slide's questions. */
+function quizScore(entry) {
+  var story = P.story, quiz = (story && story.quiz) || {};
+  var out = { points: 0, max: 0, percent: 0, pass: num(entry && entry.passingPercent != null ? entry.passingPercent : quiz.passingPercent, 80), passed: false, answered: 0, correct: 0 };
+  if (!story) return out;
+  each(allQuestions(), function (x) {
+    if (entry && entry.slides && entry.slides.length && entry.slides.indexOf(x.slide.id) < 0) return;
+    if (quiz.onlyScoreViewed && !P.visited[x.slide.id]) return;
+    var r = P.quiz.results[x.q.id];
+    if (isSurvey(x.q)) { if (r) out.answered++; return; }
+    out.max += num(x.q.points, 10);
+    if (r) { out.answered++; out.points += r.points; if (r.correct) out.correct++; }
+  });
+  out.points = Math.max(0, out.points);
+  var pct = out.max > 0 ? 100 * out.points / out.max : 0;
+  out.percent = quiz.roundUp ? Math.ceil(pct - 1e-9) : Math.round(pct);
+  out.passed = out.max > 0 ? out.percent >= out.pass : out.answered > 0;
+  return out;
+}
+
+function isResultSlide(slide) {
+  var quiz = P.story.quiz || {};
+  return quiz.resultSlideId === slide.id || !!find(quiz.results, function (r) { return r.slideId === slide.id; });
+}
+
+/** Reports the quiz result to the LMS (a result slide does this when it shows). */
+function submitResults(resultSlideId) {
+  var entry = find((P.story.quiz || {}).results, function (r) { return r.slideId === (resultSlideId || (P.slide && P.slide.id)); });
+  var score = quizScore(entry);
+  P.quiz.submitted = true;
+  if (P.lms) P.lms.result(score);
+  fire('courseCompletionChanged', null);
+  refreshTexts();
+  return score;
+}
+
+function retryQuiz(a) {
+  var entry = find((P.story.quiz || {}).results, function (r) { return r.slideId === (a.resultSlideId || P.slide.id); });
+  var first = null;
+  each(allQuestions(), function (x) {
+    if (entry && entry.slides && entry.slides.length && entry.slides.indexOf(x.slide.id) < 0) return;
+    var r = P.quiz.results[x.q.id];
+    if (a.incorrectOnly && r && r.correct) return;
+    delete P.quiz.results[x.q.id];
+    if (!first) first = x.slide.id;
+  });
+  P.quiz.attempts++;
+  P.quiz.submitted = false;
+  if (first) goToSlide(first);
+}
+
+function reviewQuiz() {
+  var first = allQuestions()[0];
+  P.reviewing = true;
+  if (first) goToSlide(first.slide.id);
+}

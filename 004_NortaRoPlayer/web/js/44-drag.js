@@ -1,0 +1,84 @@
+/* Drag-and-drop questions: items (chips in the question, or the slide objects they name) dragged onto targets;
+   graded by where they land. */
+
+function dragPlace(q, item, targetId) {
+  q._placed = q._placed || {};
+  if (targetId) q._placed[item.id] = targetId; else delete q._placed[item.id];
+}
+
+/** Lets an element be dragged; on release it reports the target element under the pointer. */
+function dragEnable(node, targets, onDrop) {
+  var start = null, dx = 0, dy = 0;
+  node.classList.add('cf-draggable');
+  node.style.touchAction = 'none';
+  node.addEventListener('pointerdown', function (ev) {
+    if (node.closest('.cf-locked')) return;
+    ev.preventDefault(); ev.stopPropagation();
+    start = [ev.clientX - dx * (P.scale || 1), ev.clientY - dy * (P.scale || 1)];
+    try { node.setPointerCapture(ev.pointerId); } catch (e) { /* a synthetic pointer */ }
+    node.classList.add('cf-dragging');
+  });
+  node.addEventListener('pointermove', function (ev) {
+    if (!start) return;
+    dx = (ev.clientX - start[0]) / (P.scale || 1); dy = (ev.clientY - start[1]) / (P.scale || 1);
+    node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
+  });
+  node.addEventListener('pointerup', function (ev) {
+    if (!start) return;
+    start = null;
+    node.classList.remove('cf-dragging');
+    var hit = find(targets(), function (t) {
+      var r = t.el.getBoundingClientRect();
+      return ev.clientX >= r.left && ev.clientX <= r.right && ev.clientY >= r.top && ev.clientY <= r.bottom;
+    });
+    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; });
+  });
+}
+
+registerQuizHook('drag', {
+  render: function (q, body, free) {
+    var d = q.spec.drag;
+    q._placed = {};
+    var targetList = function () {
+      return (d.targets || []).map(function (t) { return { id: t.id, el: t.objectId ? P.objectEls[t.objectId] : q._targetEls[t.id] }; }).filter(function (t) { return t.el; });
+    };
+    q._targetEls = {};
+    var stage = null;
+    if (!d.objects) {
+      stage = el('div', 'cf-drag-stage', body);
+      if (d.backgroundUrl) stage.style.backgroundImage = 'url("' + d.backgroundUrl + '")';
+      each(d.targets, function (t) {
+        if (t.objectId) return;
+        var te = el('div', 'cf-drop-target', stage);
+        te.textContent = t.label || '';
+        q._targetEls[t.id] = te;
+      });
+    }
+    later(function () {
+      each(d.items, function (it) {
+        var node = it.objectId ? P.objectEls[it.objectId] : null;
+        if (!node) {
+          node = el('div', 'cf-drag-item', stage || body);
+          if (it.imageUrl) { var im = el('img', null, node); im.src = it.imageUrl; im.alt = it.text || ''; }
+          else node.textContent = it.text || '';
+        }
+        dragEnable(node, targetList, function (hit, back) {
+          dragPlace(q, it, hit ? hit.id : null);
+          fire('drop', function (ev) { return ev.objectId === (it.objectId || it.id) && (!ev.targetIds || !ev.targetIds.length || (hit && ev.targetIds.indexOf(hit.id) >= 0)); });
+          if (!hit && d.returnIfOutside !== false && !free) back();
+          else if (hit && d.snap) {
+            back();
+            if (!it.objectId) hit.el.appendChild(node);
+          }
+        });
+      });
+    }, 0);
+  },
+  read: function (q) { return q._placed || {}; },
+  grade: function (q, placed) {
+    return (q.spec.drag.items || []).every(function (it) {
+      var at = placed[it.id];
+      return it.targets && it.targets.length ? it.targets.indexOf(at) >= 0 : !at;
+    });
+  }
+});

@@ -1,0 +1,52 @@
+/* Starting the player: NortaRoPlayer.boot() reads the story the page carries and shows its first slide. */
+
+function boot() {
+  if (P.booted) return;
+  P.booted = true;
+  loadFeatures(function () {
+    loadStory(function (story) {
+      try { start(story); } catch (e) { showError(e.message); throw e; }
+    });
+  });
+}
+
+function start(story) {
+  P.story = story;
+  P.lang = null;
+  P.startedAt = Date.now();
+  if (story.language) doc.documentElement.lang = story.language;
+  initVariables();
+  buildFrame();
+  var lms = startLms();
+  var resume = null;
+  if (!story.preview) {
+    var saved = lms ? lms.resumeData() : null;
+    if (!lms) try { saved = global.localStorage.getItem('cf-progress-' + story.id); } catch (e) { saved = null; }
+    var mode = story.player && story.player.resume;
+    if (saved && mode !== 'never') resume = restoreProgress(saved);
+  }
+  var first = resume && slideIndexOf(resume) >= 0 ? resume : (story.startSlideId || story.slides[0].id);
+  goToSlide(first);
+  fitStage();
+}
+
+global.NortaRoPlayer = {
+  boot: boot,
+  _feature: featureLoaded,
+  registerKind: registerKind,
+  goToSlide: function (id) { goToSlide(id); },
+  next: function () { next(); },
+  previous: function () { previous(); },
+  getVar: getVar,
+  setVar: function (n, v) { setVar(n, v); },
+  score: function () { return quizScore(null); },
+  state: P
+};
+
+(function () {
+  var me = doc && doc.currentScript;
+  if (me && me.getAttribute('data-cf-boot')) {
+    if (doc.readyState === 'loading') doc.addEventListener('DOMContentLoaded', boot);
+    else setTimeout(boot, 0);
+  }
+})();

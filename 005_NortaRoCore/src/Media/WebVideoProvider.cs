@@ -1,0 +1,8 @@
+namespace NortaRo.Core.Media;
+
+/// <summary>The sites a <see cref="WebVideoLink"/> points to.</summary>
+public enum WebVideoProvider
+{
+    YouTube,
+    Vimeo,
+}
