@@ -67,7 +67,7 @@ public enum AssetKind { Image, Video, Audio, Font, Other, Model }
 
 public enum BackgroundAudioOperation { Play, Pause, Stop, NextTrack, SetTrack, SetVolume }
 
-public enum Breakpoint { Desktop, Tablet, Mobile }
+public enum Breakpoint { Desktop, Tablet, Mobile, Large = Desktop, Medium = Tablet, Small = Mobile, Base = Desktop, Smartphone = Mobile }
 
 public enum ButtonIconPlacement { Left, Right, Top, IconOnly }
 
@@ -424,7 +424,7 @@ public enum SidebarPosition { Left, Right }
 
 public enum SignLanguageCorner { BottomRight, BottomLeft, TopRight, TopLeft }
 
-public enum SizeMode { Fixed, Fill, Hug, Percent }
+public enum SizeMode { Fixed, Fill, Hug, Percent, Manual = Fixed, AutoFitToText = Hug }
 
 public enum SlideAdvance { Automatically, ByUser }
 
@@ -432,7 +432,7 @@ public enum SlideCountSource { AllSlides, MenuSlides }
 
 public enum SlideHeightMode { Viewport, Content }
 
-public enum SlideLayoutMode { Fixed, Responsive }
+public enum SlideLayoutMode { Fixed, Responsive, Absolute = Fixed, FixedCanvas = Fixed, FixedTemplate = Fixed }
 
 public enum StateMatch { Any, All, None }
 
@@ -527,7 +527,7 @@ public enum VariableOperation
     Shuffle,
 }
 
-public enum VariableType { Text, Number, TrueFalse, List }
+public enum VariableType { Text, Number, TrueFalse, List, Boolean = TrueFalse, True_False = TrueFalse }
 
 public enum VerticalTextAlign { Top, Middle, Bottom }
 

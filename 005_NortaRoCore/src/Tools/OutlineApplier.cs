@@ -149,7 +149,7 @@ public static class SlideOutline
                 if (layout is not null) Responsive.LayoutApplier.Apply(project, slide, layout);
                 // The new slide is filled before it is inserted, so the insert alone is the undo step.
                 var fill = new List<IModelCommand>();
-                Write(project, slide, entry, fill);
+                Write(project, slide, entry, fill, isNew: true);
                 foreach (var c in fill) c.Execute();
                 added.Add(slide);
                 cmds.Add(new InsertItemCommand<Slide>(scene.Slides, slide, -1, "Insert Slide"));
@@ -161,11 +161,15 @@ public static class SlideOutline
     }
 
     /// <summary>The commands that give a slide the entry's title and bullets.</summary>
-    private static void Write(Project project, Slide slide, OutlineEntry entry, List<IModelCommand> cmds)
+    /// <remarks>An empty title box is filled only on a new or renamed slide, so an unchanged
+    /// outline changes nothing.</remarks>
+    private static void Write(Project project, Slide slide, OutlineEntry entry, List<IModelCommand> cmds, bool isNew = false)
     {
-        if (slide.Name != entry.Title)
+        var renamed = slide.Name != entry.Title;
+        if (renamed)
             cmds.Add(SetPropertyCommand.Create(slide, nameof(Slide.Name), entry.Title, "Outline"));
-        if (TitleOf(project, slide) is { Text: { } titleText } title && titleText.PlainText != entry.Title)
+        if (TitleOf(project, slide) is { Text: { } titleText } title && titleText.PlainText != entry.Title
+            && (isNew || renamed || titleText.PlainText.Length > 0))
             cmds.Add(SetPropertyCommand.Create(title, nameof(SlideObject.Text), titleText.WithPlainText(entry.Title), "Outline"));
         if (BodyOf(project, slide) is { Text: { } bodyText } body)
         {

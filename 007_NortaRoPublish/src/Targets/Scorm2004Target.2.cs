@@ -6,7 +6,7 @@ using LmsRules = NortaRo.Core.Runtime.LmsRules;
 
 namespace NortaRo.Publish.Targets;
 
-/// <summary>SCORM 2004 3rd/4th edition — the Simple Sequencing package.</summary>
+/// <summary>SCORM 2004 (2nd, 3rd or 4th edition, or dual) — the Simple Sequencing package.</summary>
 internal sealed class Scorm2004Target : IPackageTarget
 {
     public PublishTarget Target => PublishTarget.Scorm2004;

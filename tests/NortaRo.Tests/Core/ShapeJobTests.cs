@@ -3,6 +3,7 @@ using NortaRo.Core.Commands;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Core.Shapes;
+using NortaRo.Core.Shapes.Icons;
 using Xunit;
 
 namespace NortaRo.Tests.Core;
@@ -57,6 +58,17 @@ public sealed class ShapeJobTests : CoreTestFiles
             Assert.Equal(preset.Kind, ShapeLibrary.Get(preset.Kind).Kind);
             Assert.True(s.Width > 0 && s.Height > 0, preset.Key);
         }
+    }
+
+    [Fact]
+    public void EveryCatalogueIconHasAnOutlineAndUnknownIdsFallBack()
+    {
+        var icons = IconLibrary.Default;
+        Assert.True(icons.Icons.Count > 1000);
+        Assert.All(icons.Icons, i => Assert.NotEmpty(IconGeometry.Native(i).Commands));
+        Assert.Contains(icons.Search("arrow left"), i => i.Id == "arrow-left");
+        Assert.Null(icons.Find("no-such-icon"));
+        Assert.Equal(IconLibrary.FallbackId, IconGeometry.Resolve("no-such-icon").Id);
     }
 
     [Fact]

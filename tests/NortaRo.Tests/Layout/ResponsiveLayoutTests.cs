@@ -54,10 +54,10 @@ public class ResponsiveLayoutTests
     [Fact]
     public void A_row_that_wraps_does_not_overflow()
     {
-        var (project, slide, row, boxes) = RowSlide(500, 500, 500);
+        var (project, slide, row, boxes) = RowSlide(300, 300, 300);
         row.WrapMode = WrapMode.Wrap;
 
-        var layout = LayoutEngine.ComputeSlideLayout(slide, 1000, project.Responsive, Breakpoint.Desktop);
+        var layout = LayoutEngine.ComputeSlideLayout(slide, 700, project.Responsive, Breakpoint.Desktop);
 
         Assert.True(layout[boxes[2].Id].Y > layout[boxes[0].Id].Y);
         Assert.DoesNotContain(LayoutLint.Check(project, slide), i => i.ElementId == row.Id && i.Message.Contains("overflows"));

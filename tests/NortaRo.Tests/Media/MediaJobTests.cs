@@ -110,12 +110,13 @@ public sealed class MediaJobTests : MediaTestFiles
     public async Task Job48_StepsTakeTheirPicturesFromTheRecording()
     {
         var video = await MakeVideoAsync("recording.mp4", 2);
-        RecordedStep[] steps = [new(0.5, 10, 20, "Click Start"), new(1.5, 100, 50, "Click OK"), new(9, 0, 0, "After the end")];
+        var steps = RecordingSteps.Build([new RecordedClick(0.5, 10, 20), new RecordedClick(1.5, 100, 50)], duration: 2);
 
-        var made = await RecordingSteps.ExtractAsync(Runner, video, steps, PathOf("steps"));
+        var made = await RecordingSteps.ExtractAsync(Runner, video, [.. steps, new RecordedStep(9, 0, 0, "After the end")], PathOf("steps"));
 
-        // A step past the end of the video has no frame and is left out.
-        Assert.Equal(["Click Start", "Click OK"], made.Select(m => m.Step.Caption));
+        // One picture per click; a step past the end of the video has no frame and is left out.
+        Assert.Equal(2, steps.Count);
+        Assert.Equal(steps, made.Select(m => m.Step));
         Assert.All(made, m => Assert.Equal(0x89, File.ReadAllBytes(m.Png)[0]));
     }
 

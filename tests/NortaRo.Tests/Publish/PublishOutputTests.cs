@@ -78,6 +78,34 @@ public sealed class PublishOutputTests : IDisposable
     }
 
     [Fact]
+    public async Task A_content_security_policy_admits_the_asset_host()
+    {
+        var web = new PublishWebOptions { AssetBaseUrl = "https://media.example.org/course", ContentSecurityPolicy = true };
+        var result = await _course.PublishAsync(_course.Options(PublishTarget.Web) with { Web = web });
+
+        var html = PublishFixture.Read(result, "index.html");
+        Assert.Contains("<meta http-equiv=\"Content-Security-Policy\"", html);
+        Assert.Contains("img-src &#39;self&#39; data: blob: https://media.example.org;", html);
+    }
+
+    [Theory]
+    [InlineData(" https://media.example.org/course ", "https://media.example.org/course/")]
+    [InlineData("", null)]
+    public void The_asset_base_url_is_kept_as_a_folder_address(string input, string? expected)
+    {
+        Assert.Equal(expected, WebDeployment.NormalizeBaseUrl(input));
+    }
+
+    [Theory]
+    [InlineData("media/course")]
+    [InlineData("ftp://media.example.org/")]
+    [InlineData("https://media.example.org/?v=2")]
+    public void An_asset_base_url_that_is_no_web_folder_is_refused(string input)
+    {
+        Assert.Throws<ArgumentException>(() => WebDeployment.NormalizeBaseUrl(input));
+    }
+
+    [Fact]
     public async Task Separate_language_packages_get_a_folder_and_a_course_id_each()
     {
         _course.Project.Localization.Languages.Add(new LanguageInfo { Code = "de" });

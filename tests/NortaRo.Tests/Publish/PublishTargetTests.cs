@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using NortaRo.Publish;
+using NortaRo.Publish.Preview;
 using NortaRo.Publish.Targets;
 using Xunit;
 
@@ -131,5 +132,19 @@ public sealed class PublishTargetTests : IDisposable
         var options = _course.Options(PublishTarget.Web) with { Scope = PublishScope.Slide, ScopeId = "missing" };
 
         await Assert.ThrowsAsync<ArgumentException>(() => _course.PublishAsync(options));
+    }
+
+    [Fact]
+    public async Task The_scorm_test_harness_offers_both_runtimes_to_the_package()
+    {
+        var result = await _course.PublishAsync(_course.Options(PublishTarget.Scorm2004));
+
+        var url = ScormTestHarness.Write(result.EntryFile);
+
+        var page = File.ReadAllText(new Uri(url).LocalPath);
+        Assert.Equal(result.OutputDirectory, Path.GetDirectoryName(new Uri(url).LocalPath));
+        Assert.Contains("window.API = {", page);
+        Assert.Contains("window.API_1484_11 = {", page);
+        Assert.Contains("src = 'index.html'", page);
     }
 }
