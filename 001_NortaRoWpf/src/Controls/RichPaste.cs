@@ -1,11 +1,7 @@
 using System.IO;
-using System.IO;
 using System.Windows;
-using System.IO;
 using System.Windows.Controls;
-using System.IO;
 using System.Windows.Documents;
-using System.IO;
 using System.Windows.Input;
 using NortaRo.Core.Model;
 using NortaRo.Core.Text;

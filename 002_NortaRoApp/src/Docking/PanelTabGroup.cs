@@ -136,7 +136,7 @@ public class PanelTabGroup : TabControl
     }
 
     private void OnLayoutChanged(object? sender, LayoutChangedEventArgs e)
-        => RefreshState(e is { Kind: WorkspaceChangeKind.ModeChanged, PanelId: { } id }
+        => RefreshState(e is { Kind: LayoutChangeKind.Mode, PanelId: { } id }
             && _layout?.ModeOf(id) == PanelMode.Docked ? id : null);
 
     private void RefreshState(string? selectDocked = null)

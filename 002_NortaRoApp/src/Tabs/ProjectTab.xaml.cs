@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using NortaRo.App.ViewModels;
 using NortaRo.Core.Accessibility;
-using NortaRo.Core.Diagnostics;
 using NortaRo.Core.Model;
 using NortaRo.Imaging;
 using NortaRo.Imaging.Magick;

@@ -1,3 +1,4 @@
+using System.Windows;
 using Fluent;
 
 namespace NortaRo.App.Tabs;

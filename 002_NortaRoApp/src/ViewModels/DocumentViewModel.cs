@@ -179,6 +179,9 @@ public sealed partial class DocumentViewModel : ObservableObject, IDisposable
     public ProjectDocument Document { get; }
     public IDialogService Dialogs { get; }
     public Project Project => Document.Project;
+
+    /// <summary>The file of an asset in the document's store.</summary>
+    public string AssetPath(Asset asset) => Document.Assets.GetFilePath(asset);
     public UndoManager Undo => Document.Undo;
     public string Caption => Document.DisplayName + (Document.IsDirty ? "*" : string.Empty);
 

@@ -15,8 +15,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using NortaRo.Core.Media;
 using NortaRo.Imaging.Magick;
-using NortaRo.Publish.Html;
-using NortaRo.Publish.Html.Templates;
 using Microsoft.Extensions.Logging;
 
 namespace NortaRo.App.ViewModels;

@@ -13,8 +13,6 @@ using NortaRo.Core.Model;
 using NortaRo.Core.Responsive;
 using NortaRo.Core.Runtime;
 using NortaRo.Layout;
-using NortaRo.Publish.Compatibility;
-using NortaRo.Publish.Package;
 using NortaRo.Wpf.Rendering;
 
 namespace NortaRo.App.ViewModels;

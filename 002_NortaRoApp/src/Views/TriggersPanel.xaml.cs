@@ -2,6 +2,7 @@ using NortaRo.App.Services;
 using NortaRo.App.ViewModels;
 using NortaRo.App.ViewModels.Triggers;
 using NortaRo.Core.Model;
+using Trigger = NortaRo.Core.Model.Trigger;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -226,7 +226,7 @@ function aiccAdapter() {
   });
   var put = function () {
     var data = '[Core]\r\nLesson_Location=' + location + '\r\nLesson_Status=' + status + '\r\nScore=' + (score == null ? '' : score) +
-      '\r\nTime=' + scormTime12(Date.now() - P.startedAt).replace(/^0(\d\d:)/, '$1') + '\r\n[Core_Lesson]\r\n' + lesson + '\r\n';
+      '\r\nTime=' + scormTime12(Date.now() - P.startedAt) + '\r\n[Core_Lesson]\r\n' + lesson + '\r\n';
     post('PutParam', data);
   };
   var a = {

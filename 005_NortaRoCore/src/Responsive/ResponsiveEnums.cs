@@ -3,7 +3,7 @@ namespace NortaRo.Core.Responsive;
 /// <summary>
 /// Phone comes first and is the default value of an unset class.
 /// </summary>
-public enum DeviceClass { Phone, Tablet, Laptop }
+public enum DeviceClass { Phone, Tablet, Laptop, Desktop = Laptop }
 
 public enum PropertyGroup { Geometry, Visual, Layout, Container }
 

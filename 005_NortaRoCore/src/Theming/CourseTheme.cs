@@ -144,8 +144,6 @@ public sealed class ColorMap
     /// <summary>The swapped map of a dark theme.</summary>
     public static ColorMap Dark() => new() { Background1 = "dark1", Text1 = "light1", Background2 = "dark2", Text2 = "light2" };
 
-    public bool IsDark => string.Equals(Background1, "dark1", StringComparison.OrdinalIgnoreCase);
-
     public ColorMap Clone() => (ColorMap)MemberwiseClone();
 }
 

@@ -67,6 +67,39 @@ public sealed class PackagingJobTests : CoreTestFiles
     }
 
     [Fact]
+    public async Task UnpackReportsFilesThatNoLongerMatchTheManifest()
+    {
+        var published = PathOf("published");
+        Directory.CreateDirectory(published);
+        File.WriteAllText(Path.Combine(published, "index.html"), "<html></html>");
+        var zip = PathOf("course.zip");
+        using (var doc = ProjectDocument.CreateNew())
+            await new ProjectPackager().PackageAsync(
+                new PackageRequest(VersionSnapshot.Capture(doc.Project), doc.Assets, zip, "Course", published));
+        using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Update))
+        {
+            archive.GetEntry("published/index.html")!.Delete();
+            using var writer = new StreamWriter(archive.CreateEntry("published/index.html").Open());
+            writer.Write("<html>changed</html>");
+        }
+
+        var result = await new ProjectPackager().UnpackAsync(zip, PathOf("out"));
+
+        Assert.Equal(["published/index.html"], result.CorruptFiles);
+        Assert.True(File.Exists(Path.Combine(result.PublishedFolder, "index.html")));
+    }
+
+    [Fact]
+    public async Task UnpackRefusesAZipThatIsNoPackage()
+    {
+        var zip = PathOf("other.zip");
+        using (var archive = System.IO.Compression.ZipFile.Open(zip, System.IO.Compression.ZipArchiveMode.Create))
+            archive.CreateEntry("readme.txt");
+
+        await Assert.ThrowsAsync<ProjectFormatException>(() => new ProjectPackager().UnpackAsync(zip, PathOf("out")));
+    }
+
+    [Fact]
     public async Task PackageRecordsMediaTheStoreLacks()
     {
         using var doc = ProjectDocument.CreateNew();

@@ -169,6 +169,26 @@ public sealed class ProjectFileJobTests : CoreTestFiles
     }
 
     [Fact]
+    public async Task AnUnreadableProjectOpensFromItsBackupAndIsUnsaved()
+    {
+        var path = PathOf("course.cfproj");
+        using (var doc = ProjectDocument.CreateNew())
+        {
+            AddText(doc, "Kept in the backup");
+            await doc.SaveAsync(path);
+            AddText(doc, "Second save");
+            await doc.SaveAsync(path);
+        }
+        File.WriteAllText(path, "not a zip");
+
+        using var opened = await ProjectDocument.OpenAsync(path);
+
+        Assert.Equal("Kept in the backup", FirstText(opened.Project));
+        Assert.Equal(ProjectFile.BackupPathFor(path), opened.LoadReport.RestoredFromBackup);
+        Assert.True(opened.IsDirty);
+    }
+
+    [Fact]
     public void CheckReportsAFileThatIsNoProject()
     {
         var path = PathOf("broken.cfproj");

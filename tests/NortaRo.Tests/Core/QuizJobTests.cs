@@ -1,5 +1,6 @@
 using NortaRo.Core;
 using NortaRo.Core.Commands;
+using NortaRo.Core.Interactions;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Core.Runtime;
@@ -36,6 +37,24 @@ public sealed class QuizJobTests : CoreTestFiles
 
         Assert.True(doc.Undo.Undo());
         Assert.DoesNotContain(slide, scene.Slides);
+    }
+
+    [Theory]
+    [InlineData(SlideLayoutMode.Fixed)]
+    [InlineData(SlideLayoutMode.Responsive)]
+    public void RegeneratingPutsBackADeletedAnswerObject(SlideLayoutMode mode)
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var (slide, q, command) = QuestionSlideGenerator.CreateQuestionSlide(doc.Project.Scenes[0], QuestionType.MatchingDropDown, -1, doc.Project, mode);
+        doc.Execute(command);
+        var parts = AnswerObjects.Owned(slide, q).ToList();
+        var dropdown = parts.OfType<DropdownObject>().Last();
+        doc.Execute(new RemoveItemCommand<SlideObject>(ChoiceObjects.FindList(slide, dropdown)!, dropdown, "Delete"));
+
+        doc.Execute(QuestionSlideGenerator.Regenerate(slide, q, doc.Project)!);
+        var again = AnswerObjects.Owned(slide, q).ToList();
+        Assert.Equal(parts.Count, again.Count);
+        Assert.Equal(dropdown.AnswerOf!.ItemId, again.OfType<DropdownObject>().Last().AnswerOf!.ItemId);
     }
 
     [Fact]

@@ -65,10 +65,10 @@ public sealed class ShapeJobTests : CoreTestFiles
     {
         var icons = IconLibrary.Default;
         Assert.True(icons.Icons.Count > 1000);
-        Assert.All(icons.Icons, i => Assert.NotEmpty(IconGeometry.Native(i).Commands));
+        Assert.All(icons.Icons, i => Assert.NotEmpty(IconOutline.Native(i).Commands));
         Assert.Contains(icons.Search("arrow left"), i => i.Id == "arrow-left");
         Assert.Null(icons.Find("no-such-icon"));
-        Assert.Equal(IconLibrary.FallbackId, IconGeometry.Resolve("no-such-icon").Id);
+        Assert.Equal(IconLibrary.FallbackId, IconOutline.Resolve("no-such-icon").Id);
     }
 
     [Fact]

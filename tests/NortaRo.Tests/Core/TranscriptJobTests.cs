@@ -28,6 +28,7 @@ public sealed class TranscriptJobTests : CoreTestFiles
         Assert.Contains("Wear gloves in the workshop.", text);
         Assert.Contains("Say it twice.", text);
         Assert.Single(word.MainDocumentPart.ImageParts);
+        Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator().Validate(word));
     }
 
     [Fact]

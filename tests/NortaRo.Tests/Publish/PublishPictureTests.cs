@@ -55,6 +55,7 @@ public sealed class PublishPictureTests : IDisposable
     private async Task<(string Png, Asset Asset, ImageObject Photo)> AddPhotoAsync()
     {
         var png = Path.Combine(_course.Root, "photo.png");
+        MagickSecurity.EnsureInitialized(); // as the program does before any picture work
         using (var image = new MagickImage(MagickColors.SteelBlue, 1600, 1200))
         {
             image.AddNoise(NoiseType.Gaussian);

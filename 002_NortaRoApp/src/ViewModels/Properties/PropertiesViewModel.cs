@@ -5,7 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using NortaRo.App.Services;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Model;
-using Action = NortaRo.Core.Model.Action;
+using Action = NortaRo.Core.Model.TriggerAction;
 
 namespace NortaRo.App.ViewModels.Properties;
 
