@@ -52,7 +52,7 @@ public sealed class LayoutLintCache
         var alive = new HashSet<string>(StringComparer.Ordinal);
         var stale = new List<Slide>();
         var fingerprinted = 0;
-        foreach (var slide in project.AllSlides().Where(s => s.Mode == SlideLayoutMode.Authored))
+        foreach (var slide in project.AllSlides().Where(s => s.Mode == SlideLayoutMode.Responsive))
         {
             alive.Add(slide.Id);
             var known = _entries.TryGetValue(slide.Id, out var e);

@@ -62,9 +62,9 @@ public static class Model3DService
         obj.AssetId = asset.Id;
         obj.Accessibility.AltText = System.IO.Path.GetFileNameWithoutExtension(modelName);
         // Mobile models size relative to the width with a 1:1 aspect.
-        if (slide.Mode == SlideLayoutMode.Mobile)
+        if (slide.Mode == SlideLayoutMode.Responsive)
         {
-            obj.WidthMode = SizeMode.Relative;
+            obj.WidthMode = SizeMode.Percent;
             obj.AspectRatio = 1.0;
         }
         return obj;
@@ -199,7 +199,7 @@ public static class Model3DService
             if (e is not null) return (e.Direction, e.Intensity, e.Axis);
         }
         // Defaults when no model has a 3D layer, including an empty sequence.
-        return (AnimationDirection.Right, 1, ModelAxis.Vertical);
+        return (AnimationDirection.FromRight, 1, ModelAxis.Y);
     }
 
     /// <summary>Map each model-only 3D layer's entrance / exit / emphasis through an editor — one undo

@@ -73,15 +73,11 @@ public sealed class PreviewService
         {
             snapshot.StartSlideId = startSlideId;
             var player = snapshot.Player;
-            // Starting mid-course drops a cover that was switched off and turns any other
-            // placement into WholeCourse, so playback from this slide still shows it.
-            if (player.CoverPlacement == PlayerCoverPlacement.None)
+            // Starting mid-course turns a cover's placement into Sidebar, so playback from this
+            // slide still shows it.
+            if (player.CoverAssetId is not null)
             {
-                player.CoverAssetId = null;
-            }
-            else
-            {
-                player.CoverPlacement = PlayerCoverPlacement.WholeCourse;
+                player.CoverPlacement = PlayerCoverPlacement.Sidebar;
             }
         }
 

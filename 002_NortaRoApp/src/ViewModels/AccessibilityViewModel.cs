@@ -102,7 +102,7 @@ public sealed partial class AccessibilityViewModel : ObservableObject
         // Selecting a row jumps to the object it is on; a null value, as when Check clears the
         // list, does not move.
         if (value is not null)
-            _main.NavigateToHit(new SearchHit("a11y", SearchField.Title, value.SlideId, value.ObjectId,
+            _main.NavigateToHit(new SearchHit("a11y", SearchField.AltText, value.SlideId, value.ObjectId,
                 null, value.Location, string.Empty, string.Empty));
     }
 }

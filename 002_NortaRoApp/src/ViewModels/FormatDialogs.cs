@@ -249,19 +249,19 @@ public static class FormatDialogs
         {
             new("None", ListStyle.None),
             new("• Filled round", ListStyle.Bullet),
-            new("◦ Hollow round", ListStyle.BulletHollow),
-            new("▪ Filled square", ListStyle.BulletSquare),
-            new("✓ Check mark", ListStyle.BulletCheck),
-            new("➤ Arrow", ListStyle.BulletArrow),
+            new("◦ Hollow round", ListStyle.Circle),
+            new("▪ Filled square", ListStyle.Square),
+            new("✓ Check mark", ListStyle.Check),
+            new("➤ Arrow", ListStyle.Arrow),
         };
         var numbered = new List<ChoiceOption>
         {
             new("None", ListStyle.None),
             new("1. 2. 3.", ListStyle.Number),
-            new("a. b. c.", ListStyle.NumberLetter),
-            new("A. B. C.", ListStyle.NumberLetterUpper),
-            new("i. ii. iii.", ListStyle.NumberRoman),
-            new("I. II. III.", ListStyle.NumberRomanUpper),
+            new("a. b. c.", ListStyle.LowerAlpha),
+            new("A. B. C.", ListStyle.UpperAlpha),
+            new("i. ii. iii.", ListStyle.LowerRoman),
+            new("I. II. III.", ListStyle.UpperRoman),
         };
 
         // A single check decides which page treats the current list as its own.
@@ -334,8 +334,8 @@ public static class FormatDialogs
     private static readonly List<ChoiceOption> NumberFormats = new()
     {
         new ChoiceOption("1.  2.  3.", ListNumberFormat.Default),
-        new ChoiceOption("1)  2)  3)", ListNumberFormat.Parenthesized),
-        new ChoiceOption("(1)  (2)  (3)", ListNumberFormat.Bracketed),
+        new ChoiceOption("1)  2)  3)", ListNumberFormat.Parenthesis),
+        new ChoiceOption("(1)  (2)  (3)", ListNumberFormat.Parentheses),
     };
 
     // ----- objects ----------------------------------------------------------------------------
@@ -539,7 +539,7 @@ public static class FormatDialogs
                         TextReadingDirection.RightToLeft => "Right to left",
                         _ => "Follow the course language",
                     }),
-                    () => new[] { (object?)(FirstText()?.ReadingDirection ?? TextReadingDirection.Inherit) },
+                    () => new[] { (object?)(FirstText()?.ReadingDirection ?? TextReadingDirection.Auto) },
                     v => TextFrame(t => TextBidi.WithReadingDirection(t, (TextReadingDirection)v!, CourseDirection.IsRightToLeft(doc.Project)), "Reading Order")))
                 .Add(new InsetsEditor("Margins", () => new[] { FirstText()?.Padding ?? Insets.Uniform(8) },
                     v => TextFrame(t => RichTextEditing.WithPadding(t, v), "Text Margins")))

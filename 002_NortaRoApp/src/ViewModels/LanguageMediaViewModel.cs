@@ -19,7 +19,7 @@ public sealed record LanguageMediaRow(LanguageMediaItem Item)
     public string KindText => Item.Asset.Kind switch
     {
         AssetKind.Image => "Picture",
-        AssetKind.Model3D => "3D model",
+        AssetKind.Model => "3D model",
         var kind => kind.ToString(),
     };
     /// <summary>

@@ -135,7 +135,7 @@ public static class LayerDialogs
 						Text = "Dim the slide behind a dialog" })
 				.Add(new ChoiceEditor(
 						"Allow seeking",
-						ChoiceEditor.EnumOptions<LayerSeeking>(k => k switch { LayerSeeking.Automatic => "Automatically decide", LayerSeeking.Allowed => "Yes", _ => "No" }),
+						ChoiceEditor.EnumOptions<LayerSeeking>(k => k switch { LayerSeeking.Automatic => "Automatically decide", LayerSeeking.Yes => "Yes", _ => "No" }),
 						() => layers.Select(x => (object)x.AllowSeeking).ToList(),
 						v => Set(nameof(Layer.AllowSeeking), v, "Allow Seeking")
 					)
@@ -186,8 +186,8 @@ public static class LayerDialogs
 						"When revisiting",
 						ChoiceEditor.EnumOptions<LayerRevisit>(r => r switch
 						{
-							LayerRevisit.ResumeState => "Resume saved state",
-							LayerRevisit.ResetToInitial => "Reset to initial state",
+							LayerRevisit.ResumeSavedState => "Resume saved state",
+							LayerRevisit.ResetToInitialState => "Reset to initial state",
 							_ => "Automatically decide",
 						}),
 						() => layers.Select(x => (object)x.Revisit).ToList(),
@@ -342,7 +342,7 @@ public static class LayerDialogs
 			) { Hint = "None = the theme / layout background" })
 			.Add(new ChoiceEditor(
 				"Slide advances",
-				ChoiceEditor.EnumOptions<SlideAdvance>(a => a == SlideAdvance.Manual ? "By user" : "Automatically"),
+				ChoiceEditor.EnumOptions<SlideAdvance>(a => a == SlideAdvance.ByUser ? "By user" : "Automatically"),
 				() => Each2(x => x.Advance),
 				v => Set(nameof(Slide.Advance), v, "Slide Advance")
 			))
@@ -479,7 +479,7 @@ public static class LayerDialogs
 
 	private static readonly IReadOnlyList<ChoiceOption> TransitionDirectionOptions =
 	[
-		new("Automatic", AnimationDirection.Automatic),
+		new("Automatic", AnimationDirection.None),
 		new("From right", AnimationDirection.FromRight),
 		new("From left", AnimationDirection.FromLeft),
 		new("From top", AnimationDirection.FromTop),
@@ -489,16 +489,16 @@ public static class LayerDialogs
 	private static readonly IReadOnlyList<ChoiceOption> RevisitOptions =
 		ChoiceEditor.EnumOptions<LayerRevisit>(r => r switch
 		{
-			LayerRevisit.ResumeState => "Resume saved state",
-			LayerRevisit.ResetToInitial => "Reset to initial state",
+			LayerRevisit.ResumeSavedState => "Resume saved state",
+			LayerRevisit.ResetToInitialState => "Reset to initial state",
 			_ => "Automatically decide",
 		});
 
 	internal static readonly IReadOnlyList<ChoiceOption> NextGateOptions =
 	[
-		new("Right away", NextGate.Immediate),
-		new("After the timeline ends", NextGate.OnDone),
-		new("After the timeline ends and every layer was shown", NextGate.OnDonePlus),
+		new("Right away", NextGate.Always),
+		new("After the timeline ends", NextGate.AfterTimeline),
+		new("After the timeline ends and every layer was shown", NextGate.AfterTimelineAndLayers),
 	];
 
 	// A set option on the selected slides' player options, written as a whole record.

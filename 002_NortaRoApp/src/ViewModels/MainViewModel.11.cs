@@ -133,7 +133,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// anything else: only a snippet gets the Edit HTML Code... command.
     /// </summary>
     public WebObject? SelectedHtmlCode =>
-        Document?.Selection.Primary is WebObject { Source: WebSourceKind.Code } web ? web : null;
+        Document?.Selection.Primary is WebObject { Source: WebSourceKind.Html } web ? web : null;
 
     /// <summary>
     /// Inserts a new HTML code object and opens the editor on it.
@@ -255,11 +255,11 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // ratio, for example 800 pixels wide and 500 high.
             if (slide.Mode == SlideLayoutMode.Fixed)
             {
-                web.WidthMode = SizeMode.Relative;
+                web.WidthMode = SizeMode.Percent;
                 web.AspectRatio = 1.6;
             }
 
-            web.Source = WebSourceKind.Code;
+            web.Source = WebSourceKind.Html;
             web.HtmlAssetId = asset.Id;
             web.Title = title;
 
@@ -280,7 +280,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var commands = new List<IModelCommand>
         {
             ModelCommands.AddAsset(doc.Project, asset),
-            SetPropertyCommand.Create(existing, nameof(WebObject.Source), WebSourceKind.Code, "Edit HTML"),
+            SetPropertyCommand.Create(existing, nameof(WebObject.Source), WebSourceKind.Html, "Edit HTML"),
             SetPropertyCommand.Create(existing, nameof(WebObject.HtmlAssetId), asset.Id, "Edit HTML"),
         };
         // The title is set only when it changed, so an unchanged title adds no command to the undo

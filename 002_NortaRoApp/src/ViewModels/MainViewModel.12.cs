@@ -210,7 +210,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var currentIndex = current is null ? -1 : scene.Slides.IndexOf(current);
             var insert = currentIndex < 0 ? -1 : currentIndex + 1;
             var result = ProjectSlideImporter.Insert(Document.Project, Document.Document.Assets, source.Project, source.Assets, pick.SlideIds,
-                pick.KeepSourceDesign ? InsertDesignMode.KeepSourceDesign : InsertDesignMode.UseCurrentProjectDesign,
+                pick.KeepSourceDesign ? InsertDesignMode.KeepSourceDesign : InsertDesignMode.KeepCurrentDesign,
                 scene, insert);
             if (result.Command is null)
             {

@@ -337,7 +337,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         switch (request.Kind)
         {
-            case LaunchFileKind.Editable:
+            case LaunchFileKind.Project:
                 await OpenPathAsync(request.Path);
                 // Success is judged by whether a document is open afterwards, not by what
                 // OpenPathAsync returns.

@@ -164,7 +164,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public bool MediaThemedControls
     {
-        get => MediaOptionsTarget is { } m && m.ControlsStyle == MediaControlsStyle.Themed;
+        get => MediaOptionsTarget is { } m && m.ControlsStyle == MediaControlsStyle.Custom;
     }
 
     public bool MediaBrowserControls
@@ -218,7 +218,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         // Any value other than "browser", null included, selects the Themed bar.
         bool browser = string.Equals(style, "browser", StringComparison.OrdinalIgnoreCase);
-        var next = browser ? MediaControlsStyle.Browser : MediaControlsStyle.Themed;
+        var next = browser ? MediaControlsStyle.Browser : MediaControlsStyle.Custom;
 
         var batch = new List<Core.Commands.IModelCommand>();
         // Web videos are skipped because their control style cannot be changed.

@@ -442,7 +442,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             var d = FirstEffectOptions().Direction;
             // An unset direction shows as Up, so the picker always shows a value.
-            return d == AnimationDirection.None ? AnimationDirection.Up : d;
+            return d == AnimationDirection.None ? AnimationDirection.FromBottom : d;
         }
         set
         {

@@ -135,7 +135,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 		// The last slide's own master comes first in the list, so its layouts beat equal matches
 		// from the other normal masters, which may repeat them.
 		var candidates = (layouts ?? Enumerable.Empty<SlideLayout>())
-			.Concat(doc.Masters.Where(m => m.Kind == MasterKind.Normal).SelectMany(m => m.Layouts)).ToList();
+			.Concat(doc.Masters.Where(m => m.Kind == MasterKind.Content).SelectMany(m => m.Layouts)).ToList();
 		// Content or section layouts of the last slide's mode win, then title layouts of that
 		// mode, then the project default layout only if its mode matches; otherwise null is passed
 		// on to the outline apply.
@@ -237,10 +237,10 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 		if (slide == null || Document!.IsMasterView) return;
 		if (!Enum.TryParse<PasteMode>(mode, out var paste)) return;
 		// Paste as Text doesn't need objects — system text alone is something to paste.
-		if (paste != PasteMode.PlainText && !Clipboard.HasContent) { StatusText = "Copy objects in NortaRo first"; return; }
+		if (paste != PasteMode.KeepTextOnly && !Clipboard.HasContent) { StatusText = "Copy objects in NortaRo first"; return; }
 		if (paste == PasteMode.Picture) { PasteAsPicture(slide); return; }
-		if (paste == PasteMode.PlainText) { PasteTextOnly(slide); return; }
-		var materialized = Clipboard.Materialize(shift: paste == PasteMode.Shifted);
+		if (paste == PasteMode.KeepTextOnly) { PasteTextOnly(slide); return; }
+		var materialized = Clipboard.Materialize(shift: paste == PasteMode.KeepSourceFormatting);
 		if (materialized == null) return;
 		var (copies, triggers) = materialized.Value;
 		InsertCopies(slide, copies, triggers, Clipboard.NextPasteOffset(slide.Id),
@@ -323,7 +323,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 			var layer = doc.ActiveLayer is { } l && slide.AllLayers().Contains(l) ? l : slide.BaseLayer;
 			// Flow slides place the picture by their own insert path, ignoring the bounds and
 			// layer.
-			if (slide.Mode == SlideLayoutMode.Flow) Insert(slide, picture);
+			if (slide.Mode == SlideLayoutMode.Responsive) Insert(slide, picture);
 			else
 			{
 				// Offset by the paste shift so repeated pastes do not stack exactly on the source.
@@ -462,7 +462,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 		// Falls back to the selected slide's own layout, or null, when no blank fixed layout
 		// exists.
 		return (layouts ?? Enumerable.Empty<SlideLayout>())
-				.Concat(project.Masters.Where(m => m.Kind == MasterKind.Normal).SelectMany(m => m.Layouts))
+				.Concat(project.Masters.Where(m => m.Kind == MasterKind.Content).SelectMany(m => m.Layouts))
 				.FirstOrDefault(l => l.Role == LayoutRole.Blank && l.Mode == SlideLayoutMode.Fixed)
 			?? current;
 	}

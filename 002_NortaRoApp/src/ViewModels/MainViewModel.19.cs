@@ -355,7 +355,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             "survey" => ResultSlideKind.Survey,
             "blended" => ResultSlideKind.Blended,
-            _ => ResultSlideKind.OneQuestion,
+            _ => ResultSlideKind.Graded,
         };
         if (CreateResultSlide(select: true, kind: resultKind) is null)
             return;
@@ -371,7 +371,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// Creates a results slide in the scene of the selected slide and wires up what it scores,
     /// as one undoable step.
     /// </summary>
-    public Slide CreateResultSlide(bool select, ResultSlideKind kind = ResultSlideKind.OneQuestion)
+    public Slide CreateResultSlide(bool select, ResultSlideKind kind = ResultSlideKind.Graded)
     {
         if (Document is null)
             return null;
@@ -422,7 +422,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                     .TakeWhile(s => s != slide).Where(ProjectDialogs.IsQuestionSlide).Select(s => s.Id)
                     .Where(id => !covered.Contains(id)).ToList();
                 Document.Execute(ResultScopeCommands.SetScope(project, slide,
-                    new ResultSlideScope { Calculates = ResultCalculation.Combined, QuestionSlideIds = preceding, Key = ProjectDialogs.NextKey(project) }));
+                    new ResultSlideScope { Calculates = ResultCalculation.ResultSlides, QuestionSlideIds = preceding, Key = ProjectDialogs.NextKey(project) }));
             }
         }
         if (select)

@@ -341,7 +341,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var preset = text ? null : ShapePresets.Find(key);
         if (!text && preset is null) return;
         if (!text) NoteRecentShape(key);
-        if (_shapeDrawCanvas is null || slide.Mode == SlideLayoutMode.Flow)
+        if (_shapeDrawCanvas is null || slide.Mode == SlideLayoutMode.Responsive)
         {   // nothing to drag on (no canvas, or Flow view) - place it at the default size
             if (text) InsertObject(key);
             else InsertShape(key);

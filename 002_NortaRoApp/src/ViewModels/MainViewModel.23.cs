@@ -44,11 +44,11 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     private static string CategoryTitle(ShapeCategory c) => c switch
     {
         ShapeCategory.Basic => "Basic Shapes",
-        ShapeCategory.LinesConnectors => "Lines and Connectors",
+        ShapeCategory.Lines => "Lines and Connectors",
         ShapeCategory.BlockArrows => "Block Arrows",
         ShapeCategory.Flowchart => "Flowchart",
         ShapeCategory.StarsBanners => "Stars and Banners",
-        ShapeCategory.Equations => "Equation Shapes",
+        ShapeCategory.Equation => "Equation Shapes",
         _ => "Callouts",
     };
 
@@ -57,8 +57,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var geometry = ShapeLibrary.Get(preset.Kind);
         // Two adjustments show their default in the gallery, so it reads like what gets drawn: a callout pushes
         // its tail out, an arc rises instead of dipping.
-        double[]? adjustments = preset.Kind is ShapeKind.WedgeRectCallout or ShapeKind.WedgeEllipseCallout
-            or ShapeKind.CloudCallout or ShapeKind.ArcArrow
+        double[]? adjustments = preset.Kind is ShapeKind.CalloutRect or ShapeKind.CalloutOval
+            or ShapeKind.CalloutCloud
             ? [0.25, 1.2]
             : null;
         var path = geometry.Build(GlyphWidth, GlyphHeight, adjustments);

@@ -33,11 +33,11 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void SetTransitionDirection(string dir)
     {
-        // Parsed values beyond Right are rejected, so only Auto and the directional values up to
-        // Right can be stored, whatever string the ribbon passes.
+        // Parsed values beyond FromBottom are rejected, so only None and the four plain directions
+        // can be stored, whatever string the ribbon passes.
         if (Document?.CurrentSlide == null ||
             !Enum.TryParse<AnimationDirection>(dir, out var direction) ||
-            direction > AnimationDirection.Right) return;
+            direction > AnimationDirection.FromBottom) return;
         // Returning null for a slide whose direction already matches skips it, so the status text
         // and refresh run only when WriteSlides reports a change.
         if (WriteSlides("Transition Direction",
@@ -45,7 +45,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 : SetPropertyCommand.Create(s, nameof(Slide.Transition),
                     s.Transition with { Direction = direction }, "Transition Direction")))
         {
-            StatusText = direction == AnimationDirection.Auto
+            StatusText = direction == AnimationDirection.None
                 ? "Transition direction: automatic" : $"Transition direction: {direction}";
             RaiseTransitionContext();
         }
@@ -53,14 +53,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     public bool AdvanceOnClick
     {
-        get => Document?.CurrentSlide?.Advance == SlideAdvance.OnClick;
-        set => SetAdvance(value ? SlideAdvance.OnClick : SlideAdvance.Auto);
+        get => Document?.CurrentSlide?.Advance == SlideAdvance.ByUser;
+        set => SetAdvance(value ? SlideAdvance.ByUser : SlideAdvance.Automatically);
     }
 
     public bool AdvanceAutomatically
     {
-        get => Document?.CurrentSlide?.Advance == SlideAdvance.Auto;
-        set => SetAdvance(value ? SlideAdvance.Auto : SlideAdvance.OnClick);
+        get => Document?.CurrentSlide?.Advance == SlideAdvance.Automatically;
+        set => SetAdvance(value ? SlideAdvance.Automatically : SlideAdvance.ByUser);
     }
 
     /// <summary>
@@ -73,7 +73,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             s => s.Advance == a ? null
                 : SetPropertyCommand.Create(s, nameof(Slide.Advance), a, "Slide Advance")))
         {
-            StatusText = a == SlideAdvance.OnClick
+            StatusText = a == SlideAdvance.ByUser
                 ? "Slide advances when the learner clicks Next"
                 : "Slide advances automatically at the end of its timeline";
         }
@@ -98,7 +98,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// <summary>Friendly name for a transition kind ("RandomBar" → "Random
     /// Bars").</summary>
     public static string TransitionDisplayName(TransitionKind kind) =>
-        kind == TransitionKind.RandomBar ? "Random Bars" : kind.ToString();
+        kind == TransitionKind.RandomBars ? "Random Bars" : kind.ToString();
 
     /// <summary>The slide before <paramref name="slide"/>, or null for the first.</summary>
     public Slide? SlideBefore(Slide slide)

@@ -13,7 +13,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     internal static bool IsTitleLayout(SlideLayout l)
     {
         // Both checks must hold; a title-role layout in any other mode does not count.
-        return l.Role is LayoutRole.Title && l.Mode == SlideLayoutMode.Normal;
+        return l.Role is LayoutRole.Title && l.Mode == SlideLayoutMode.Fixed;
     }
 
     /// <summary>The first paragraph of an object's current text, if it has any text.</summary>

@@ -102,7 +102,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var location = ObjectLocation.Find(slide, image);
             // Height follows width only for top-level objects on an explicitly laid-out slide; at
             // width 400 with ratio 1.7778 the height becomes 225.
-            if (location != null && location.Parent == null && slide.Mode == SlideLayoutMode.Explicit && image.Width > 0)
+            if (location != null && location.Parent == null && slide.Mode == SlideLayoutMode.Fixed && image.Width > 0)
                 doc.Execute(SetPropertyCommand.Create(image, nameof(SlideObject.Height), Math.Round(image.Width / ratio, 2)));
         }
     }
@@ -120,8 +120,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Decides whether the preview holds more than one web-interactive slide: any slide in the
         // project counts unless the scope is a single slide.
         var multi = s != PublishScope.Slide
-            ? project.AllSlides().Any(x => x.Mode == SlideLayoutMode.WebInteractive)
-            : slide.Mode == SlideLayoutMode.WebInteractive;
+            ? project.AllSlides().Any(x => x.Mode == SlideLayoutMode.Responsive)
+            : slide.Mode == SlideLayoutMode.Responsive;
         var start = PreviewService.ResolveStart(scope, slide);
 
         var title = $"Preview — {(s == PublishScope.Slide ? slide.Name : s == PublishScope.Scene ? "scene" : start != null ? $"{project.Title}, from {slide.Name}" : project.Title)}";

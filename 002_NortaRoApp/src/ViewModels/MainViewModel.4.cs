@@ -349,7 +349,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         new Model3DChoice("Play once", ModelClipPlayback.Once),
         new Model3DChoice("Loop", ModelClipPlayback.Loop),
-        new Model3DChoice("When clicked", ModelClipPlayback.OnClick),
+        new Model3DChoice("When clicked", ModelClipPlayback.OnRequest),
     };
     /// <summary>
     /// Each label names the side the object comes from, which is opposite to its direction of
@@ -357,18 +357,18 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// </summary>
     public IReadOnlyList<Model3DChoice> Model3DDirectionChoices { get; } = new[]
     {
-        new Model3DChoice("From Bottom", AnimationDirection.Up),
-        new Model3DChoice("From Top", AnimationDirection.Down),
-        new Model3DChoice("From Left", AnimationDirection.Left),
-        new Model3DChoice("From Right", AnimationDirection.Right),
+        new Model3DChoice("From Bottom", AnimationDirection.FromBottom),
+        new Model3DChoice("From Top", AnimationDirection.FromTop),
+        new Model3DChoice("From Left", AnimationDirection.FromLeft),
+        new Model3DChoice("From Right", AnimationDirection.FromRight),
     };
     public IReadOnlyList<Model3DChoice> Model3DIntensityChoices { get; } =
         Model3DEffects.Intensities.Select(i => new Model3DChoice(i.Item1, i.Item2)).ToList();
     public IReadOnlyList<Model3DChoice> Model3DAxisChoices { get; } = new[]
     {
-        new Model3DChoice("Vertical (Y)", ModelAxis.Vertical),
-        new Model3DChoice("Horizontal (X)", ModelAxis.Horizontal),
-        new Model3DChoice("Facing (Z)", ModelAxis.Facing),
+        new Model3DChoice("Vertical (Y)", ModelAxis.Y),
+        new Model3DChoice("Horizontal (X)", ModelAxis.X),
+        new Model3DChoice("Facing (Z)", ModelAxis.Z),
     };
     /// <summary>
     /// EffectChoices tuples list the value first and the label second, so the two are swapped here.

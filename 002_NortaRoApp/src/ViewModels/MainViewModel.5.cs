@@ -144,7 +144,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             g.X < h.X + h.Width && h.X < g.X + g.Width && g.Y < h.Y + h.Height && h.Y < g.Y + g.Height;
         // Only free-layout objects directly on a layer step past overlaps; a null result falls
         // back to a plain one-position arrange.
-        if (slide.Mode != SlideLayoutMode.Free || ObjectLocation.Find(slide, obj) is not { Parent: null } location)
+        if (slide.Mode != SlideLayoutMode.Fixed || ObjectLocation.Find(slide, obj) is not { Parent: null } location)
             return null;
         ObservableCollection<SlideObject> siblings = location.Owner;
         int? overlapping = null;

@@ -40,7 +40,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var resolved = PropertyCascade.Resolve(parent, breakpoint, null);
             if (resolved.Mode == ContainerMode.Flow)
             {
-                var mainIsX = resolved.Direction == LayoutDirection.Horizontal;
+                var mainIsX = resolved.Direction == LayoutDirection.Row;
                 // When the requested axis is the flow's main axis, the container's justification
                 // is the setting that moves the children, so one write on the parent covers the
                 // whole group.

@@ -665,7 +665,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // clearing the picture leaves the list style as it is.
             if (assetId is not null && (p.List == ListStyle.None || SlideRenderer.IsNumbered(p.List)))
             {
-                p.List = ListStyle.Bulleted;
+                p.List = ListStyle.Bullet;
             }
 
             p.ListPicture = assetId;

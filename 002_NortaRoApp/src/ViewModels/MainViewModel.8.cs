@@ -99,7 +99,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                     TextTarget?.SelectTextMatch(obj, pattern, occurrence);
             }
         }
-        if (hit.Field == NortaRo.Core.Search.SearchField.JavaScript
+        if (hit.Field == NortaRo.Core.Search.SearchField.TriggerScript
             && hit.Key.StartsWith("js:", StringComparison.Ordinal))
         {
             // The trigger list is rebuilt before the lookup so the rows include the trigger being

@@ -78,7 +78,7 @@ partial class MainViewModel
             case "Picture": MasterView.InsertPlaceholder(PlaceholderKind.Picture); break;
             case "Media": MasterView.InsertPlaceholder(PlaceholderKind.Media); break;
             case "Container": MasterView.InsertPlaceholder(PlaceholderKind.Container); break;
-            case "Content": MasterView.InsertPlaceholder(PlaceholderKind.Content); break;
+            case "Content": MasterView.InsertPlaceholder(PlaceholderKind.Body); break;
             case "Quiz": MasterView.InsertPlaceholder(PlaceholderKind.Quiz); break;
             case "RemoveUnused": MasterView.RemoveUnusedLayouts(); break;
             case "MasterLayout":
@@ -239,7 +239,7 @@ partial class MainViewModel
         if (!responsive) return;
 
         d.WidthMode = SizeMode.Fill;
-        d.HeightMode = SizeMode.FitAspect;
+        d.HeightMode = SizeMode.Hug;
         // The height floor of 1 prevents division by zero; a 600 by 240 layout gives a ratio of
         // 2.5, rounded to four decimals.
         d.AspectRatio = Math.Round(lay.Width / Math.Max(1, lay.Height), 4);

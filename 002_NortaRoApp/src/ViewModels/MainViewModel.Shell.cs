@@ -15,6 +15,18 @@ public sealed partial class MainViewModel
     /// <summary>True while the open document shows its slide masters.</summary>
     public bool IsMasterView => Document?.IsMasterView == true;
 
+    /// <summary>True when something on the current slide is selected that can be edited as objects.</summary>
+    private bool HasEditableSelection() => EditableSelection() is not null;
+
+    /// <summary>Stops the lint timer and closes the open document; a second call does nothing.</summary>
+    public void Dispose()
+    {
+        if (_disposed) return;
+        _disposed = true;
+        _issuesTimer.Stop();
+        Document?.Dispose();
+    }
+
     /// <summary>
     /// The common insert path: adds <paramref name="obj"/> to the active layer of
     /// <paramref name="slide"/> (the base layer when the active layer is elsewhere), on the state

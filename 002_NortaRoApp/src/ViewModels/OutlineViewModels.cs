@@ -154,7 +154,7 @@ public sealed partial class SlideItemViewModel : ObservableObject
 
     /// <summary>The timing as a number — what the slide plays FOR, not what happens next.</summary>
     public string TimingText => FormatTiming(Slide.BaseLayer.Duration);
-    public string TimingTip => "Timeline length " + TimingText + (Slide.Advance == SlideAdvance.Auto ? ", then the next slide follows" : ", then the slide waits for Next");
+    public string TimingTip => "Timeline length " + TimingText + (Slide.Advance == SlideAdvance.Automatically ? ", then the next slide follows" : ", then the slide waits for Next");
 
     /// <summary>Timing as a clock: "8 s" under a minute, "1:34" from a minute up.</summary>
     public static string FormatTiming(double seconds)

@@ -63,7 +63,7 @@ public sealed class PlayerSettingsViewModel : ObservableObject
                 .Add(Bool("Buttons", "Previous / Next buttons", () => p.ShowPrevNext, "ShowPrevNext"))
                 .Add(Bool("Seekbar", "Seekbar", () => p.ShowSeekbar, "ShowSeekbar"))
                 .Add(new ChoiceEditor("Size", ChoiceEditor.EnumOptions<PlayerSizeMode>(m =>
-                        m == PlayerSizeMode.Scale ? "Scale to fill browser window" : "Lock at optimal size"),
+                        m == PlayerSizeMode.FillWindow ? "Scale to fill browser window" : "Lock at optimal size"),
                         () => new object?[] { p.PlayerSize }, v => Set(p, "PlayerSize", v, "Player Size"))
                 { Compact = true, Hint = "Fixed-size slides: optimal size never shows a slide larger than it was made (it still shrinks into a small window)" })
                 .Add(Bool("Zoom to fit", "Learner can switch Zoom to fit on or off", () => p.ZoomToFitSwitch, "ZoomToFitSwitch"))
@@ -156,7 +156,7 @@ public sealed class PlayerSettingsViewModel : ObservableObject
             new PropertySection("Browser window", "player.window")
                 .Add(Bool("New window", "Launch the course in a new window", () => p.LaunchInNewWindow, "LaunchInNewWindow"))
                 .Add(new ChoiceEditor("Window size", ChoiceEditor.EnumOptions<LaunchWindowSize>(w =>
-                        w == LaunchWindowSize.Fullscreen ? "Full screen" : w == LaunchWindowSize.Custom ? "Custom size" : "Learner's current browser size"),
+                        w == LaunchWindowSize.FullScreen ? "Full screen" : w == LaunchWindowSize.Custom ? "Custom size" : "Learner's current browser size"),
                         () => new object?[] { p.LaunchWindowSize }, v => Set(p, "LaunchWindowSize", v, "Launch Window Size"))
                 { Compact = true, Hint = "The page the learner opens shows a Launch course button and opens the course window (not in Preview)" })
                 .Add(new NumberEditor("Width", () => new[] { (double)p.LaunchWidth },

@@ -35,9 +35,9 @@ public static class ProjectDialogs
         LmsTracking e = LmsRules.EffectiveTracking(p);
         var rules = new List<string>();
         if (e.HasFlag(LmsTracking.QuizResult)) rules.Add("the quiz result");
-        if (e.HasFlag(LmsTracking.Trigger)) rules.Add("a Complete Course trigger");
+        if (e.HasFlag(LmsTracking.CompleteTrigger)) rules.Add("a Complete Course trigger");
         if (e.HasFlag(LmsTracking.SlidesViewed))
-            rules.Add(p.Lms.SlidesViewedUnit == ThresholdUnit.Slides
+            rules.Add(p.Lms.SlidesViewedUnit == ThresholdUnit.Count
                 ? $"viewing {p.Lms.SlidesViewedThreshold:0} slides"
                 : $"viewing {p.Lms.SlidesViewedThreshold:0}% of slides");
         // If no tracking flag is effective, the summary falls back to "viewing all slides".
@@ -80,7 +80,7 @@ public static class ProjectDialogs
                     v => Set(doc, lms, nameof(LmsSettings.SlidesViewedThreshold), Math.Max(0, v), "Threshold"))
                 { Minimum = 0, Decimals = 0, Hint = "0 = all slides" }).
                 Add(new ChoiceEditor("Unit", ChoiceEditor.EnumOptions<ThresholdUnit>(u =>
-                        u == ThresholdUnit.Slides ? "Number of slides" : "Percent of slides"),
+                        u == ThresholdUnit.Count ? "Number of slides" : "Percent of slides"),
                     () => [lms.SlidesViewedUnit],
                     v => Set(doc, lms, nameof(LmsSettings.SlidesViewedUnit), v, "Threshold Unit"))).
                 Add(new ChoiceEditor("Count", ChoiceEditor.EnumOptions<SlideCountSource>(s =>
@@ -90,8 +90,8 @@ public static class ProjectDialogs
                 Add(new BoolEditor("Quiz result", () => [Tracks(LmsTracking.QuizResult)],
                     v => Track(LmsTracking.QuizResult, v))
                 { Text = "Using the quiz result (results slide)" }).
-                Add(new BoolEditor("Trigger", () => [Tracks(LmsTracking.Trigger)],
-                    v => Track(LmsTracking.Trigger, v))
+                Add(new BoolEditor("Trigger", () => [Tracks(LmsTracking.CompleteTrigger)],
+                    v => Track(LmsTracking.CompleteTrigger, v))
                 { Text = "When a Complete Course trigger runs" }).
                 Add(new ActionEditor("Effective") { ReadInfo = () => TrackingSummary(doc.Project) }),
             new PropertySection("LRS", "lmslrs").
@@ -180,7 +180,7 @@ public static class ProjectDialogs
                 .Add(new ChoiceEditor("Calculates", ChoiceEditor.EnumOptions<ResultCalculation>(c => c switch
                 {
                     ResultCalculation.AllQuestions => "All questions",
-                    ResultCalculation.Questions => "Selected questions",
+                    ResultCalculation.SelectedQuestions => "Selected questions",
                     ResultCalculation.Banks => "Question banks",
                     ResultCalculation.Tags => "Question tags",
                     _ => "Other results slides"
@@ -199,19 +199,19 @@ public static class ProjectDialogs
                     () => slide.ResultScope?.QuestionSlideIds ?? Array.Empty<string>(),
                     v => Apply(Scope() with
                     {
-                        Calculates = ResultCalculation.Questions,
+                        Calculates = ResultCalculation.SelectedQuestions,
                         QuestionSlideIds = v.ToList()
                     }))
-                { DisabledProbe = () => slide.ResultScope?.Calculates == ResultCalculation.Questions ? null
+                { DisabledProbe = () => slide.ResultScope?.Calculates == ResultCalculation.SelectedQuestions ? null
                     : "Used when it calculates Selected questions" })
                 .Add(new NortaRo.App.ViewModels.Triggers.MultiChoiceEditor("Results slides", resultOptions,
                     () => slide.ResultScope?.ResultSlideIds ?? Array.Empty<string>(),
                     v => Apply(Scope() with
                     {
-                        Calculates = ResultCalculation.OtherResults,
+                        Calculates = ResultCalculation.ResultSlides,
                         ResultSlideIds = v.ToList()
                     }))
-                { DisabledProbe = () => slide.ResultScope?.Calculates == ResultCalculation.OtherResults ? null
+                { DisabledProbe = () => slide.ResultScope?.Calculates == ResultCalculation.ResultSlides ? null
                     : "Used when it calculates Other results slides" })
                 .Add(new NortaRo.App.ViewModels.Triggers.MultiChoiceEditor("Banks", bankOptions,
                     () => slide.ResultScope?.BankIds ?? Array.Empty<string>(),
@@ -438,14 +438,14 @@ public static class ProjectDialogs
                 .Add(new ChoiceEditor("Format", ChoiceEditor.EnumOptions<QuizTimerFormat>(f => f switch
                 {
                     QuizTimerFormat.Remaining => "Time remaining",
-                    QuizTimerFormat.Used => "Time used",
+                    QuizTimerFormat.Elapsed => "Time used",
                     QuizTimerFormat.RemainingOfTotal => "Remaining of total",
                     _ => "Used of total"
                 }), () => [q.TimerFormat], v => Set(doc, q, nameof(QuizSettings.TimerFormat), v, "Timer Format"))
                 { Hint = "How the quiz timer and results-slide countdowns read, e.g. 4:30 or 4:30 / 10:00" })
                 .Add(new ChoiceEditor("When time is up", [
-                    new ChoiceOption("Score open questions as wrong", QuestionTimeoutAction.ScoreAsWrong),
-                    new ChoiceOption("Submit the answers picked so far", QuestionTimeoutAction.SubmitPicked)
+                    new ChoiceOption("Score open questions as wrong", QuestionTimeoutAction.MarkIncorrect),
+                    new ChoiceOption("Submit the answers picked so far", QuestionTimeoutAction.SubmitAnswer)
                 ], () => [q.TimeUpAction], v => Set(doc, q, nameof(QuizSettings.TimeUpAction), v, "Time-Up Action"))
                 { Hint = "Quiz timer and results-slide countdowns. Then the results slide shows; Quiz.TimedOut and Results.<name>.TimedOut turn true, Quiz.TimeUsed holds the seconds used. Screen readers hear the time left at 5 min, 1 min, 30 s and 10 s." }),
             new PropertySection("Extra time", "qextratime")

@@ -122,8 +122,8 @@ public static partial class ProjectSettingsPages
             .Add(new ChoiceEditor("Resume",
                 ChoiceEditor.EnumOptions<ResumeBehavior>(v => v switch
                 {
-                    ResumeBehavior.Ask => "Ask",
-                    ResumeBehavior.AutoResume => "Always",
+                    ResumeBehavior.Prompt => "Ask",
+                    ResumeBehavior.Always => "Always",
                     _ => "Never",
                 }),
                 () => [project.Player.Resume],

@@ -64,7 +64,6 @@ public sealed class ShapeStyleItem : System.ComponentModel.INotifyPropertyChange
         {
             StrokeDash.Dash => new DoubleCollection { 3.0, 2.0 },
             StrokeDash.DashDot => new DoubleCollection { 1.0, 1.5 },
-            StrokeDash.LongDashDot => new DoubleCollection { 3.0, 1.5, 1.0, 1.5 },
             StrokeDash.LongDash => new DoubleCollection { 6.0, 2.0 },
             _ => new DoubleCollection(),
         };

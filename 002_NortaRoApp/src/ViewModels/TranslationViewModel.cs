@@ -578,7 +578,7 @@ public sealed partial class TranslationViewModel : ObservableObject
         if (!string.Equals(lang, SourceLanguage, StringComparison.OrdinalIgnoreCase))
             ViewLanguage = lang;
         _main.NavigateToHit(new Core.Search.SearchHit("overflow:" + item.ObjectId,
-            Core.Search.SearchField.ObjectName, item.SlideId, item.ObjectId, null,
+            Core.Search.SearchField.AltText, item.SlideId, item.ObjectId, null,
             item.Summary, "", ""), null);
     }
 }

@@ -25,12 +25,7 @@ public static class DeviceVisibility
     {
         if (IsShown(o, bp) == shown) return [];
         var before = PropertyCascade.Breakpoints.ToDictionary(b => b, b => IsShown(o, b));
-        var cmds = new List<IModelCommand>
-        {
-            bp == Breakpoint.Desktop
-                ? SetPropertyCommand.Create(o, Hidden, !shown, shown ? "Show" : "Hide")
-                : CascadeCommands.Set(o, bp, Hidden, !shown),
-        };
+        var cmds = new List<IModelCommand> { CascadeCommands.Set(o, bp, Hidden, !shown) };
         // The smaller devices that inherit the value are pinned to what they showed.
         foreach (var smaller in PropertyCascade.Breakpoints.Where(b => b > bp))
             if (!PropertyCascade.IsOverridden(o, smaller, Hidden))

@@ -86,6 +86,30 @@ public sealed class TextAndResponsiveJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void HidingOnDesktopKeepsTheObjectOnTabletAndPhone()
+    {
+        var box = new TextBoxObject();
+        var plan = DeviceVisibility.Plan(box, Breakpoint.Desktop, shown: false);
+        foreach (var c in plan) c.Execute();
+        Assert.Equal((false, true, true), DeviceVisibility.Get(box));
+        Assert.Equal("Tablet, Mobile", DeviceVisibility.Describe(false, true, true));
+        Assert.Empty(DeviceVisibility.Plan(box, Breakpoint.Tablet, shown: true));
+        foreach (var c in Enumerable.Reverse(plan)) c.Undo();
+        Assert.Equal((true, true, true), DeviceVisibility.Get(box));
+    }
+
+    [Fact]
+    public void DevicePreviewPicksTheBreakpointByTheViewportWidth()
+    {
+        var settings = new ResponsiveSettings();
+        var ipad = DeviceProfiles.Find("ipad")!;
+        Assert.Equal(Breakpoint.Tablet, ipad.At(false, settings).Breakpoint);
+        Assert.Equal(Breakpoint.Desktop, ipad.At(true, settings).Breakpoint);
+        var phone = DeviceProfiles.Find("iPhone 14")!.At(false, settings);
+        Assert.Equal((390d, Breakpoint.Mobile), (phone.Width, phone.Breakpoint));
+    }
+
+    [Fact]
     public void ContainerPresetsBuildTheColumnsTheSamplesUse()
     {
         Assert.Equal(2, ContainerPresets.Create("2-columns").Children.OfType<ContainerObject>().Count());

@@ -1,11 +1,14 @@
 using DocumentFormat.OpenXml.Packaging;
 using NortaRo.Core;
 using NortaRo.Core.Export;
+using NortaRo.Core.Export.Pdf;
+using NortaRo.Core.Model;
 using Xunit;
 
 namespace NortaRo.Tests.Core;
 
-/// <summary>Job 66: the course transcript written as a Word document.</summary>
+/// <summary>Jobs 65 and 66: the handout page a PDF is printed from, and the course transcript
+/// written as a Word document.</summary>
 public sealed class TranscriptJobTests : CoreTestFiles
 {
     [Fact]
@@ -39,5 +42,22 @@ public sealed class TranscriptJobTests : CoreTestFiles
             new TranscriptExportOptions(PathOf("empty.docx"), new TranscriptContent(SlideIds: [])));
         Assert.Single(result.Warnings);
         Assert.True(File.Exists(PathOf("empty.docx")));
+    }
+
+    [Fact]
+    public void Job65_HandoutPageKeepsCourseNumbersAndEscapesNotes()
+    {
+        var p = Project.CreateNew();
+        var second = Slide.CreateFixed("Tools");
+        second.Notes = "Use <gloves>";
+        p.Scenes[0].Slides.Add(second);
+        var slides = HandoutBuilder.Collect(p, [second.Id], ["s2.png"], notes: true, transcript: false);
+        Assert.Equal((2, "Use <gloves>"), (slides.Single().Number, slides.Single().Notes));
+
+        var html = HandoutBuilder.BuildHtml("Safety", "en", slides, new PdfHandoutOptions([second.Id], "out.pdf", Paper: PdfPaperSize.Letter));
+        Assert.Contains("size: Letter", html);
+        Assert.Contains("s2.png", html);
+        Assert.Contains("Use &lt;gloves&gt;", html);
+        Assert.DoesNotContain("<gloves>", html);
     }
 }

@@ -92,6 +92,22 @@ public sealed class TranslationJobTests : CoreTestFiles
         Assert.Throws<InvalidOperationException>(() => store.AddLanguage("DE"));
     }
 
+    [Theory]
+    [InlineData("xlf")]
+    [InlineData("xliff")]
+    public void ProtectedTermsAndFormattingSurviveXliff(string extension)
+    {
+        var document = new TranslationDocument { TargetLanguage = "de", DoNotTranslate = ["NortaRo"] };
+        document.Units.Add(new TranslationUnit("k", "Use <g id=\"1\">NortaRo</g> daily<br/>now", "", TranslationState.Initial));
+        var format = TranslationFormats.ForFile("x." + extension)!;
+        using var stream = new MemoryStream();
+        format.Write(document, stream);
+        Assert.Contains("NortaRo</mrk>", System.Text.Encoding.UTF8.GetString(stream.ToArray()));
+        stream.Position = 0;
+        Assert.Same(format, TranslationFormats.ForFile("x.xml", stream));
+        Assert.Equal(document.Units[0].Source, format.Read(stream).Units.Single().Source);
+    }
+
     [Fact]
     public void BrokenFilesAreRefusedWithAFormatError()
     {

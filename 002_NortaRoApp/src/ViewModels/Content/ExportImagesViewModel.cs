@@ -276,7 +276,7 @@ public sealed partial class ExportScopeViewModel : ObservableObject
 
     public bool IsAllSlides { get => Scope == ExportScope.AllSlides; set { if (value) Scope = ExportScope.AllSlides; } }
 
-    public bool IsChosenSlides { get => Scope == ExportScope.ChosenSlides; set { if (value) Scope = ExportScope.ChosenSlides; } }
+    public bool IsChosenSlides { get => Scope == ExportScope.SelectedSlides; set { if (value) Scope = ExportScope.SelectedSlides; } }
 
     /// <summary>The slides the current scope selects, in project order (via <see cref="ExportScopes"/>).</summary>
     public IReadOnlyList<Slide> Resolve() => ExportScopes.Resolve(

@@ -36,7 +36,7 @@ public sealed partial class ExportTranscriptViewModel : ObservableObject
         _dialogs = dialogs;
         _exporter = exporter;
         // Defaults to checkpoint slides rather than the whole course.
-        Scope = new ExportScopeViewModel(doc) { Scope = ExportScope.PreviewCheckpoints };
+        Scope = new ExportScopeViewModel(doc) { Scope = ExportScope.AllSlides };
         // Recompute Export's enabled state as slides are checked/cleared. Without
         // this the button stays disabled until the output path changes too.
         Scope.PropertyChanged += (_, _) => ExportCommand.NotifyCanExecuteChanged();

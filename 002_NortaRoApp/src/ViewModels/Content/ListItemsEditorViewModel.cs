@@ -55,7 +55,7 @@ public sealed class ListItemRow : ObservableObject
 
     /// <summary>What this row becomes in the saved menu: its position when the drop-down writes
     /// numbers, otherwise its trimmed text.</summary>
-    public string Value => _owner.Writes == DropdownWrites.Number
+    public string Value => _owner.Writes == DropdownWrites.Position
         ? Number.ToString(System.Globalization.CultureInfo.InvariantCulture)
         : Text.Trim();
 

@@ -26,7 +26,7 @@ namespace NortaRo.App.ViewModels.Content
             new MediaLibraryFilter("Video", AssetKind.Video),
             new MediaLibraryFilter("Audio", AssetKind.Audio),
             new MediaLibraryFilter("Fonts", AssetKind.Font),
-            new MediaLibraryFilter("3D models", AssetKind.Model3d),
+            new MediaLibraryFilter("3D models", AssetKind.Model),
             new MediaLibraryFilter("Other (animations...)", AssetKind.Other),
         };
 
@@ -176,7 +176,7 @@ namespace NortaRo.App.ViewModels.Content
             var keep = Selected?.Asset;
             Items.Clear();
             // A null Sort falls back to date order, the same as the first entry.
-            foreach (var item in AssetLibrary.Sort(AssetLibrary.Filter(_all, Filter.Kind, Search, UnusedOnly), Sort?.Value ?? AssetSort.Date))
+            foreach (var item in AssetLibrary.Sort(AssetLibrary.Filter(_all, Filter.Kind, Search, UnusedOnly), Sort?.Value ?? AssetSort.Added))
                 Items.Add(new MediaLibraryItemViewModel(item, _thumbnail));
             // Items were rebuilt as new wrapper objects, so the selection is found again by the
             // underlying asset's reference; if that asset is filtered out, Selected becomes null

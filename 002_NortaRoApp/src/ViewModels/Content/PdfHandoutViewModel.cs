@@ -33,7 +33,7 @@ public sealed partial class PdfHandoutViewModel : ObservableObject
 
         // The scope starts at every slide, and any change to it re-runs the summary and re-checks
         // whether Export can run.
-        Scope = new ExportScopeViewModel(doc) { Scope = ExportScope.All };
+        Scope = new ExportScopeViewModel(doc) { Scope = ExportScope.AllSlides };
         Scope.PropertyChanged += (_, _) => Refresh();
         Refresh();
     }

@@ -153,7 +153,7 @@ public sealed partial class DesignViewModel : ObservableObject
         // Named color variants persisted on the theme, then the derived Dark /
         // High-contrast variants - derived once here, not once per item.
         var variants = new List<ColorSchemeVariant>();
-        variants.AddRange(theme.Variants.Where(v => v.Kind == VariantKind.ColorScheme));
+        variants.AddRange(theme.Variants.Where(v => v.Kind == VariantKind.Custom));
         // A persisted Dark or High-contrast variant is preferred; otherwise one is derived, so
         // both entries are always present.
         variants.Add(theme.VariantOf(VariantKind.Dark) ?? DesignPresets.DarkVariant(theme));
@@ -324,7 +324,7 @@ public sealed partial class DesignViewModel : ObservableObject
         // A hover preview is shown only when the slide has a layout and its background resolves at
         // the slide-layering or active-layer level; at other levels the preview fill would not
         // match what Apply changes.
-        var applies = slide.LayoutId is not null && NortaRo.Core.Responsive.LayeredCascade.ResolveBackground(NortaRo.Core.Responsive.CascadeContext.For(project, slide)).Level is NortaRo.Core.Responsive.ValueLevel.SlideLayering or NortaRo.Core.Responsive.ValueLevel.ActiveLayer;
+        var applies = slide.LayoutId is not null && NortaRo.Core.Responsive.LayeredCascade.ResolveBackground(NortaRo.Core.Responsive.CascadeContext.For(project, slide)).Level is NortaRo.Core.Responsive.ValueLevel.Layout or NortaRo.Core.Responsive.ValueLevel.Master;
         // A null fill means "Theme Background", which previews as the theme's own background role.
         return applies ? b.Fill ?? "@background" : null;
     }
@@ -375,7 +375,7 @@ public sealed partial class DesignViewModel : ObservableObject
                 // against the library copy's Id, not the passed-in object's.
                 var (themeInLibrary, _) = DesignCommands.EnsureInLibrary(project, theme);
                 var existing = project.Masters.FirstOrDefault(m =>
-                    m.Kind == MasterKind.SlideMaster && m.ThemeId == themeInLibrary.Id);
+                    m.Kind == MasterKind.Content && m.ThemeId == themeInLibrary.Id);
                 var steps = new List<IModelCommand>();
                 if (existing is null)
                 {
@@ -801,7 +801,7 @@ public sealed partial class DesignViewModel : ObservableObject
     {
         if (Doc is not { } doc || Project is not { } project) return;
         var slides = allSlides
-            ? project.AllSlides().Where(s => s.Mode == SlideLayoutMode.Style).ToList()
+            ? project.AllSlides().Where(s => s.Mode == SlideLayoutMode.Responsive).ToList()
             : doc.CurrentSlide is { } cur ? [cur] : [];
         // Each slide's own previous mode is snapshotted, so undo restores mixed modes slide by
         // slide rather than setting one value on all of them.

@@ -327,7 +327,7 @@ public sealed partial class FormatBackgroundViewModel : ObservableObject
         // two nulls, so masters drop their own fill too.
         var (color, asset) = Kind == BackgroundKind.Picture ? ((string?)null, Read().Asset) : (CurrentFill, null);
         var steps = new List<IModelCommand>();
-        foreach (var m in d.Project.Masters.Where(m => m.Kind == MasterKind.Standard))
+        foreach (var m in d.Project.Masters.Where(m => m.Kind == MasterKind.Content))
         {
             steps.Add(SetPropertyCommand.Create(m, nameof(SlideMaster.Background), () => m.Background,
                 v => m.Background = v, color, "Background"));

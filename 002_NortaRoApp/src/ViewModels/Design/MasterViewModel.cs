@@ -172,7 +172,7 @@ public sealed partial class MasterViewModel : ObservableObject
             if(isVisible != null && !isVisible(n)) continue;
             try
             {
-                if(n.Layout is { Mode: SlideLayoutMode.Template } tpl && ThumbnailService is { } ts)
+                if(n.Layout is { Mode: SlideLayoutMode.Fixed } tpl && ThumbnailService is { } ts)
                 {
                     // A template layout is rendered through the thumbnail service; the result is
                     // applied back on the UI thread.
@@ -180,7 +180,7 @@ public sealed partial class MasterViewModel : ObservableObject
                     // The thumbnail appears later. The continuation runs on the calling thread's
                     // context, so this must be called from the UI thread, and a failed or
                     // cancelled render leaves the old thumbnail in place.
-                    ts.PreviewLayoutAsync(d.Project, n.Master, tpl, Breakpoint.Wide, 192, 108)
+                    ts.PreviewLayoutAsync(d.Project, n.Master, tpl, Breakpoint.Desktop, 192, 108)
                       .ContinueWith(t => { if(t.IsCompletedSuccessfully) node.Thumbnail = t.Result; },
                             TaskScheduler.FromCurrentSynchronizationContext());
                     continue;
@@ -236,7 +236,7 @@ public sealed partial class MasterViewModel : ObservableObject
         else
         {
             l = new SlideLayout { Name = "Custom Layout", Role = LayoutRole.Custom };
-            if(m.Kind == MasterKind.Feedback) l.Placeholders.Add(MasterFactory.CreatePlaceholder(PlaceholderKind.CaptionText, 1, "Message", 340, 220, 600, 160));
+            if(m.Kind == MasterKind.Feedback) l.Placeholders.Add(MasterFactory.CreatePlaceholder(PlaceholderKind.Message, 1, "Message", 340, 220, 600, 160));
             else l.Placeholders.Add(MasterFactory.CreatePlaceholder(PlaceholderKind.Title, 1, "Title", 64, 40, 1152, 90));
         }
         d.ExecuteTheme(ThemeCommands.InsertLayout(m, l));
@@ -409,7 +409,7 @@ public sealed partial class MasterViewModel : ObservableObject
 
     /// <summary>The footer boxes are an optional variation, the way PowerPoint layouts can hide
     /// the slide number - offer it on template layouts that include them.</summary>
-    public bool CanChooseFooters => Selected?.Layout is { Mode: SlideLayoutMode.Template } l && l.Placeholders.Any(p => LayoutTools.IsFooterKind(p.Kind));
+    public bool CanChooseFooters => Selected?.Layout is { Mode: SlideLayoutMode.Fixed } l && l.Placeholders.Any(p => LayoutTools.IsFooterKind(p.Kind));
     public bool CanChooseTitle => Doc?.MasterSession?.Placeholders.Any(p => p.Kind == PlaceholderKind.Title) == true;
     public string ModeText => FeedbackOnly ? "Feedback Master" : "Slide Master";
 
@@ -483,8 +483,8 @@ public sealed partial class MasterViewModel : ObservableObject
     /// <summary>Placeholder kinds a master can carry.</summary>
     public static IReadOnlyList<PlaceholderKind> MasterPlaceholderKinds { get; } = new[]
     {
-        PlaceholderKind.Body, PlaceholderKind.Subtitle, PlaceholderKind.Image, PlaceholderKind.Table, PlaceholderKind.Chart,
-        PlaceholderKind.Media, PlaceholderKind.Notes, PlaceholderKind.Quiz, PlaceholderKind.Image3D, PlaceholderKind.Chat, PlaceholderKind.Timeline
+        PlaceholderKind.Body, PlaceholderKind.Text, PlaceholderKind.Picture, PlaceholderKind.Table, PlaceholderKind.Chart,
+        PlaceholderKind.Media, PlaceholderKind.Quiz
     };
 
     public bool MasterHas(PlaceholderKind kind)

@@ -114,7 +114,7 @@ public sealed partial class ThemeColorsDialogViewModel : ObservableObject {
     var doc = _basis.Clone(false);
     doc.Colors = Colors;
     // Color and font variants are dropped from the preview.
-    doc.Variants.RemoveAll(v => v.Kind is VariantKind.Colors or VariantKind.Fonts);
+    doc.Variants.RemoveAll(v => v.Kind is VariantKind.Custom or VariantKind.Custom);
     return doc;
   }
 

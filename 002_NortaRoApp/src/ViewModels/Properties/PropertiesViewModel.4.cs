@@ -162,7 +162,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         // editors that suit any placement.
         if (location == null) return Placement.Mixed;
         if (location.Parent == null)
-            return slide.Mode != SlideLayoutMode.Layout ? Placement.Absolute : Placement.Root;
+            return slide.Mode != SlideLayoutMode.Responsive ? Placement.Absolute : Placement.Root;
         // Children of a container are placed by that container's effective Mode at the current
         // breakpoint, so one object can be Static on one breakpoint and Flow on another. A null
         // mode falls back to the enum default.
@@ -241,7 +241,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 .Add(Num(objs, "Outline width", nameof(SlideObject.StrokeWidth), "px", step: 1, min: 0, decimals: 1));
             // Corner radius is offered only when no selected shape is an ellipse, circle, triangle
             // or line.
-            if (objs.All(o => o is not ShapeObject { Shape: ShapeKind.Ellipse or ShapeKind.Circle or ShapeKind.Triangle or ShapeKind.Line }))
+            if (objs.All(o => o is not ShapeObject { Shape: ShapeKind.Ellipse or ShapeKind.Triangle or ShapeKind.Line }))
                 fill.Add(WithPresets(Num(objs, "Corner radius", nameof(SlideObject.CornerRadius), "px", step: 1, min: 0, decimals: 1), TokenChips.Radius(CurrentCourseTheme)));
         }
         // Opacity arguments in order: unit %, step 5, range 0 to 100, 0 decimals, scale 100, so

@@ -60,7 +60,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             {
                 WrapMode.NoWrap => "No wrap (one line)",
                 WrapMode.Wrap => "Wrap to next line",
-                WrapMode.WrapShrink => "Squeeze, then wrap",
+                WrapMode.Squeeze => "Squeeze, then wrap",
                 _ => "Balanced columns",
             }))
             .Add(WithPresets(Num(objs, "Gap", nameof(ContainerObject.Gap), "px"), TokenChips.Spacing(CurrentCourseTheme)))
@@ -109,7 +109,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 new[]
                 {
                     EditorCommands.Write(container, nameof(ContainerObject.Direction), LayoutDirection.Row, Bp),
-                    EditorCommands.Write(container, nameof(ContainerObject.WrapMode), WrapMode.WrapGrow, Bp),
+                    EditorCommands.Write(container, nameof(ContainerObject.WrapMode), WrapMode.Wrap, Bp),
                 }.Concat(container.Children.Select(k => EditorCommands.Write(k, nameof(SlideObject.MinWidth), minWidth)))));
         }
         // One composite command across all selected containers, so Auto-fit is undone in a single
@@ -217,13 +217,13 @@ public sealed partial class PropertiesViewModel : ObservableObject
             section.Add(Text("Start page", w => w.Entry, nameof(WebObject.Entry), placeholder: "index.html"));
         }
         section.Add(new ChoiceEditor("Show", ChoiceEditor.EnumOptions<WebDisplay>(
-                d => d == WebDisplay.OnScreen ? "In the slide" : "In a new window"),
+                d => d == WebDisplay.InSlide ? "In the slide" : "In a new window"),
             () => webs.Select(w => (object)w.Display).ToList(),
             v => Set(objs, nameof(WebObject.Display), v)));
         section.Add(Text("Title", w => w.Title, nameof(WebObject.Title), placeholder: "Name for screen readers"));
 
         // The load-on-click option only matters for pages shown inside the slide.
-        if (webs.Any(w => w.Display == WebDisplay.OnScreen))
+        if (webs.Any(w => w.Display == WebDisplay.InSlide))
         {
             section.Add(new BoolEditor("Load", () => webs.Select(w => w.LoadOnClick).ToList(),
                     v => Set(objs, nameof(WebObject.LoadOnClick), v))
@@ -237,7 +237,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         if (webs.Any(w => w.Display == WebDisplay.NewWindow || w.LoadOnClick))
         {
             section.Add(Text("Button text", w => w.OpenLabel, nameof(WebObject.OpenLabel),
-                placeholder: webs.All(w => w.Display == WebDisplay.OnScreen) ? "Load + title" : "Open + title"));
+                placeholder: webs.All(w => w.Display == WebDisplay.InSlide) ? "Load + title" : "Open + title"));
         }
         if (webs.Any(w => w.Display == WebDisplay.NewWindow))
         {
@@ -246,18 +246,14 @@ public sealed partial class PropertiesViewModel : ObservableObject
         }
 
         var sandbox = Section("Web security", "websandbox");
-        WebPermission("Run scripts", WebSandbox.RunScripts, "Allow the page to run JavaScript.");
+        WebPermission("Run scripts", WebSandbox.Scripts, "Allow the page to run JavaScript.");
         WebPermission("Own origin", WebSandbox.SameOrigin, "Let the page keep cookies and storage of its own site. Needed by most web apps; with scripts it lets the page behave like its own site, so only enable it for pages you trust.");
         WebPermission("Forms", WebSandbox.Forms, "Allow forms to be submitted.");
         WebPermission("Pop-ups", WebSandbox.Popups, "Allow the page to open new windows.");
         WebPermission("Downloads", WebSandbox.Downloads, "Allow downloads.");
         WebPermission("Dialogs", WebSandbox.Modals, "Allow alert, confirm and print dialogs.");
-        // The value written is the union of every selected object's sandbox flags with Fullscreen
-        // set or cleared, so all selected objects end up with the same combined set.
-        sandbox.Add(new BoolEditor("Full screen", () => webs.Select(w => w.Allows(WebSandbox.Fullscreen)).ToList(),
-                v => Set(objs, nameof(WebObject.Sandbox),
-                    (webs.Aggregate(WebSandbox.None, (acc, w) => acc | w.Sandbox) & ~WebSandbox.Fullscreen
-                     ) | (v ? WebSandbox.Fullscreen : WebSandbox.None)))
+        sandbox.Add(new BoolEditor("Full screen", () => webs.Select(w => w.AllowFullscreen).ToList(),
+                v => Set(objs, nameof(WebObject.AllowFullscreen), v))
             {
                 Text = "Allow full screen",
             });

@@ -56,7 +56,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             // What the controls bar looks like, and which parts it offers.
             .Add(MediaLock<ChoiceEditor>(objs,
                 new ChoiceEditor("Controls style",
-                    ChoiceEditor.EnumOptions<MediaControlsStyle>(c => c == MediaControlsStyle.NortaRo
+                    ChoiceEditor.EnumOptions<MediaControlsStyle>(c => c == MediaControlsStyle.Custom
                         ? "NortaRo bar (themed)"
                         : "Browser"),
                     () => objs.Select(o => (object?)((MediaObject)o).ControlsStyle).ToList(),

@@ -386,7 +386,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
                         () => [(object?)models[0].Clip],
                         v => SetPlain(models, o => o, nameof(Model3DObject.Clip), (string?)v)) { Icon = "Icon.Play" });
                     kind.Add(new ChoiceEditor("Scene plays",
-                        [new ChoiceOption("Once", ModelClipPlayback.Once), new ChoiceOption("Loop", ModelClipPlayback.Loop), new ChoiceOption("When clicked", ModelClipPlayback.OnClick)],
+                        [new ChoiceOption("Once", ModelClipPlayback.Once), new ChoiceOption("Loop", ModelClipPlayback.Loop), new ChoiceOption("When clicked", ModelClipPlayback.OnRequest)],
                         () => [(object)models[0].ClipMode],
                         v => SetPlain(models, o => o, nameof(Model3DObject.ClipMode), (ModelClipPlayback)v)) { Icon = "Icon.Play" });
                 }

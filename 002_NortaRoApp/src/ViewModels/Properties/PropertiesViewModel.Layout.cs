@@ -276,8 +276,8 @@ public sealed partial class PropertiesViewModel
             {
                 Hint = "None = theme background",
             })
-           .Add(new ChoiceEditor("Advance", ChoiceEditor.EnumOptions<SlideAdvance>(a => a == SlideAdvance.Manual ? "By user" : "Automatically",
-                a => a == SlideAdvance.Manual ? "Icon.Pause" : "Icon.Play"), () => [slide.Advance], v => Run(SetPropertyCommand.Create(slide, nameof(Slide.Advance), v, "Change Advance")))
+           .Add(new ChoiceEditor("Advance", ChoiceEditor.EnumOptions<SlideAdvance>(a => a == SlideAdvance.ByUser ? "By user" : "Automatically",
+                a => a == SlideAdvance.ByUser ? "Icon.Pause" : "Icon.Play"), () => [slide.Advance], v => Run(SetPropertyCommand.Create(slide, nameof(Slide.Advance), v, "Change Advance")))
             {
                 Segmented = true,
                 Hint = "By user waits for Next; Automatically moves on when the timeline ends",
@@ -304,7 +304,7 @@ public sealed partial class PropertiesViewModel
         {
             Section("Responsive", "responsive").Add(new ChoiceEditor("Height", new[]
                 {
-                    new ChoiceOption("Grows", SlideHeightMode.Flow),
+                    new ChoiceOption("Grows", SlideHeightMode.Content),
                     new ChoiceOption("Fits viewport", SlideHeightMode.Viewport),
                 }, () => [slide.HeightMode], v => Run(SetPropertyCommand.Create(slide, nameof(Slide.HeightMode), v, "Change Slide Height")))
             {

@@ -23,9 +23,9 @@ public sealed partial class PropertiesViewModel
         var options = new List<ChoiceOption> { new("None (no layout)", null) };
         // Layout names are prefixed with the master name only when more than one slide master
         // exists, so labels stay unambiguous without clutter in the common single-master case.
-        foreach (var master in Project.Masters.Where(m => m.Kind == MasterKind.SlideMaster))
+        foreach (var master in Project.Masters.Where(m => m.Kind == MasterKind.Content))
             options.AddRange(master.Layouts.Select(l => new ChoiceOption(
-                Project.Masters.Count(x => x.Kind == MasterKind.SlideMaster) > 1 ? $"{master.Name}: {l.Name}" : l.Name,
+                Project.Masters.Count(x => x.Kind == MasterKind.Content) > 1 ? $"{master.Name}: {l.Name}" : l.Name,
                 l.Id)));
 
         var section = Section("Layout", "layout");

@@ -214,7 +214,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         var s = Section("Timer", "timer")
             .Add(new ChoiceEditor("Mode",
                 new[] { new ChoiceOption("Countdown", NortaRo.Core.Interactions.TimerMode.Countdown, "Icon.Timer"),
-                    new ChoiceOption("Stopwatch (count up)", NortaRo.Core.Interactions.TimerMode.Stopwatch, "Icon.Stopwatch") },
+                    new ChoiceOption("Stopwatch (count up)", NortaRo.Core.Interactions.TimerMode.CountUp, "Icon.Stopwatch") },
                 () => timers.Select(t => (object?)t.Mode).ToList(),
                 v => SetPlain(objs, o => o, nameof(TimerObject.Mode), (NortaRo.Core.Interactions.TimerMode)v!, "Change Timer Mode")) { Icon = "Icon.Timer" })
             .Add(new NumberEditor("Duration", () => [.. timers.Select(t => t.Duration)],
@@ -227,7 +227,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             .Add(new ChoiceEditor("Display", ChoiceEditor.EnumOptions<NortaRo.Core.Interactions.TimerDisplay>(),
                 () => [.. timers.Select(t => (object?)t.Display)],
                 v => SetPlain(objs, o => o, nameof(TimerObject.Display), (NortaRo.Core.Interactions.TimerDisplay)v!, "Change Timer Display")))
-            .Add(new ChoiceEditor("Format", new[] { new ChoiceOption("1:05", NortaRo.Core.Interactions.TimerFormat.Automatic), new ChoiceOption("65", NortaRo.Core.Interactions.TimerFormat.Seconds), new ChoiceOption("0:01:05", NortaRo.Core.Interactions.TimerFormat.Full) },
+            .Add(new ChoiceEditor("Format", new[] { new ChoiceOption("1:05", NortaRo.Core.Interactions.TimerFormat.MinutesSeconds), new ChoiceOption("65", NortaRo.Core.Interactions.TimerFormat.Seconds), new ChoiceOption("0:01:05", NortaRo.Core.Interactions.TimerFormat.HoursMinutesSeconds) },
                 () => [.. timers.Select(t => (object?)t.Format)],
                 v => SetPlain(objs, o => o, nameof(TimerObject.Format), (NortaRo.Core.Interactions.TimerFormat)v!, "Change Timer Format")))
             .Add(new BoolEditor("Start", () => [.. timers.Select(t => t.AutoStart)],

@@ -277,7 +277,7 @@ public sealed partial class CommentsViewModel : ObservableObject
         {
             return;
         }
-        _main.NavigateToHit(new SearchHit("comment", SearchField.AlternateText, row.Comment.SlideId, row.Comment.ObjectId, null, row.Target, string.Empty, string.Empty));
+        _main.NavigateToHit(new SearchHit("comment", SearchField.AltText, row.Comment.SlideId, row.Comment.ObjectId, null, row.Target, string.Empty, string.Empty));
     }
 
     /// <summary>The comment last stepped to, for "go to next".</summary>
@@ -332,7 +332,7 @@ public sealed partial class CommentsViewModel : ObservableObject
         // This is empty when the stepped-to comment is hidden by the current filters, for example
         // when it is on another slide while ShowAllSlides is off.
         string targetText = Rows.FirstOrDefault(r => ReferenceEquals(r.Comment, target))?.Target ?? string.Empty;
-        _main.NavigateToHit(new SearchHit("comment", SearchField.AlternateText, target.SlideId, target.ObjectId, null, targetText, string.Empty, string.Empty));
+        _main.NavigateToHit(new SearchHit("comment", SearchField.AltText, target.SlideId, target.ObjectId, null, targetText, string.Empty, string.Empty));
         MarkCurrent();
 
         IReadOnlyList<ReviewComment> ordered = CommentNavigation.InOrder(doc.Project, ShowResolved);

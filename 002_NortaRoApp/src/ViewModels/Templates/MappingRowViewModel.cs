@@ -30,10 +30,10 @@ public sealed partial class MappingRowViewModel : ObservableObject
                          : Row.SlideCount == 1 ? "1 slide" : $"{Row.SlideCount} slides";
     public string Method => Row.Method switch
     {
-        MapMethod.SameKind => "same type",
-        MapMethod.SameName => "same name",
-        MapMethod.BestFit => "best fit for its role",
-        MapMethod.Fallback => "default for its role",
+        MapMethod.TypeKey => "same type",
+        MapMethod.Name => "same name",
+        MapMethod.RoleFit => "best fit for its role",
+        MapMethod.RoleDefault => "default for its role",
         MapMethod.Manual => "your choice",
         _ => "no match",
     };

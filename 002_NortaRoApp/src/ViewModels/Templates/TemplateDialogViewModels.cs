@@ -183,7 +183,7 @@ public sealed partial class InsertFromTemplateViewModel : ObservableObject
         var (command, inserted, notes) = TemplateService.InsertSlides(
             doc.Project, Package,
             Samples.Where(s => s.IsSelected).Select(s => s.Index),
-            KeepCurrentDesign ? InsertDesignMode.KeepCurrent : InsertDesignMode.BringCarried,
+            KeepCurrentDesign ? InsertDesignMode.KeepCurrentDesign : InsertDesignMode.KeepSourceDesign,
             scene, at, assets: doc.Document.Assets);
 
         doc.ExecuteTheme(command);

@@ -113,7 +113,7 @@ public sealed partial class TemplateGalleryViewModel : ObservableObject
         GalleryTab.Featured => e.Source == TemplateSource.BuiltIn && e.Featured,
         GalleryTab.BuiltIn => e.Source == TemplateSource.BuiltIn,
         GalleryTab.All => true,
-        GalleryTab.Personal => e.Source == TemplateSource.User,
+        GalleryTab.Personal => e.Source == TemplateSource.Personal,
         _ => e.Source == TemplateSource.Imported
     };
 
@@ -181,7 +181,7 @@ public sealed partial class TemplateGalleryViewModel : ObservableObject
           + $"{Package.Samples.Count} sample slides  ·  {Package.Variants.Count} variants";
     public string Requires => Package is null ? "" : $"Requires NortaRo {Package.Manifest.MinAppVersion}";
     public bool CanCreate => Package is not null && Report is { IsValid: true };
-    public bool IsUserTemplate => Selected?.Entry.Source is TemplateSource.User or TemplateSource.Imported;
+    public bool IsUserTemplate => Selected?.Entry.Source is TemplateSource.Personal or TemplateSource.Imported;
     public string EmptyText => SelectedTab switch
     {
         GalleryTab.Personal => "No personal templates yet. Use Design > Save as Template to make one.",

@@ -16,7 +16,7 @@ public sealed partial class TemplateTileViewModel : ObservableObject
 
     public string Name => Entry.Name;
     public string SourceBadge => Entry.Source switch
-    { TemplateSource.BuiltIn => "Built-in", TemplateSource.User => "Personal", _ => "Imported" };
+    { TemplateSource.BuiltIn => "Built-in", TemplateSource.Personal => "Personal", _ => "Imported" };
     /// <summary>
     /// The accessible name adds "cannot be opened" whenever the entry carries an error, matching
     /// IsBroken.

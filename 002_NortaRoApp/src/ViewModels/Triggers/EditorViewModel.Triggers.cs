@@ -31,11 +31,11 @@ public static class TriggerPresentation
         AdjustVariableAction a => a.Operation switch
         {
             VariableOperation.Toggle => ("Toggle variable", "Icon.Variables"),
-            VariableOperation.RemoveListItem or VariableOperation.RemoveListItemByContent
+            VariableOperation.RemoveAt or VariableOperation.Remove
                 => ("Remove list item", "Icon.ListRemoveItem"),
-            VariableOperation.SetListItem => ("Set list item", "Icon.VariableList"),
-            VariableOperation.ClearList => ("Clear list", "Icon.ListClear"),
-            VariableOperation.ShuffleList => ("Shuffle list", "Icon.Shuffle"),
+            VariableOperation.SetAt => ("Set list item", "Icon.VariableList"),
+            VariableOperation.Clear => ("Clear list", "Icon.ListClear"),
+            VariableOperation.Shuffle => ("Shuffle list", "Icon.Shuffle"),
             _ => ("Adjust variable", "Icon.Variables"),
         },
         ResetVariablesAction => ("Reset variables", "Icon.Variables"),

@@ -100,7 +100,7 @@ public static class TriggerTokens
             tokens.Add(VariableToken(trigger, slide, false, action.GetType().GetProperty("VariableName")!, adjust.VariableName, names, execute));
 
             // A Boolean set by a literal is a choice between two facts, not a box to fill in.
-            if (writable == VariableType.Boolean && adjust.Operation == VariableOperation.Set
+            if (writable == VariableType.Boolean && adjust.Operation == VariableOperation.Assign
                 && adjust.Value is { IsRandom: false, Expression: null, VariableName: null } literal
                 && literal.LiteralValue.Type == VariableType.Boolean)
             {

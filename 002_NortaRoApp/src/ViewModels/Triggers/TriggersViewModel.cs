@@ -385,7 +385,7 @@ public sealed partial class TriggersViewModel : ObservableObject
     }
 
     private static bool IsNavTrigger(TriggerEvent e) =>
-        e is PlayerButtonClickEvent { Button: PlayerNavButton.Back or PlayerNavButton.Next };
+        e is PlayerButtonClickEvent { Button: PlayerNavButton.Previous or PlayerNavButton.Next };
 
     /// <summary>Apply without a row to edit in place: materialise the slide's implied player
     /// triggers into <paramref name="layer"/>, then add or change over the copies. False when
@@ -400,7 +400,7 @@ public sealed partial class TriggersViewModel : ObservableObject
         // implied or is or becomes a Back or Next button. Adding one of those buttons by hand has
         // to write out the implied ones first, or they would vanish alongside the new one.
         if (ImpliedSlide(layer) is not { } slide || existing is not null && _shared.TryGetValue(existing, out _)
-            || !edited && !IsNavTrigger(e) && existing is not { Event: PlayerButtonClickEvent { Button: PlayerNavButton.Back or PlayerNavButton.Next } })
+            || !edited && !IsNavTrigger(e) && existing is not { Event: PlayerButtonClickEvent { Button: PlayerNavButton.Previous or PlayerNavButton.Next } })
             return false;
         Trigger MakeTrigger() => new()
         {
