@@ -226,7 +226,7 @@ public partial class App : Application
         var launch = LaunchArguments.Parse(e.Args, null);
         // Only a project file is opened directly; the other kinds go through OpenLaunchFileAsync
         // below.
-        var path = launch.Kind == LaunchFileKind.ProjectFile ? launch.Path : null;
+        var path = launch.Kind == LaunchFileKind.Project ? launch.Path : null;
         var openedByDialog = false;
 
         if (launch.Path != null)
@@ -412,6 +412,16 @@ public partial class App : Application
         // Wraps the static MediaServices.Current, so the container does not own a separate
         // instance.
         services.AddSingleton<MediaServices>(_ => MediaServices.Current);
+        // The ffmpeg pipeline the media services were built on: its locator, runner and probe.
+        services.AddSingleton(sp => sp.GetRequiredService<MediaServices>().Locator);
+        services.AddSingleton(sp => sp.GetRequiredService<MediaServices>().Runner);
+        services.AddSingleton(sp => sp.GetRequiredService<MediaServices>().Probe);
+        // Export targets: slide images, PDF handout (printed by Chromium), transcript, course video.
+        services.AddSingleton<NortaRo.Core.Export.IExportTarget<NortaRo.Core.Export.SlideImageOptions>, NortaRo.Wpf.Export.SlideImageExporter>();
+        services.AddSingleton<NortaRo.Core.Export.Pdf.IPdfExporter>(_ => new NortaRo.Core.Export.Pdf.ChromiumPdfExporter());
+        services.AddSingleton<NortaRo.Core.Export.IExportTarget<NortaRo.Core.Export.Pdf.PdfHandoutOptions>, NortaRo.Wpf.Export.PdfHandoutExporter>();
+        services.AddSingleton<NortaRo.Core.Export.IExportTarget<NortaRo.Core.Export.TranscriptExportOptions>, NortaRo.Core.Export.TranscriptExporter>();
+        services.AddSingleton<NortaRo.Core.Export.IExportTarget<NortaRo.Core.Export.CourseVideoOptions>, NortaRo.Wpf.Export.CourseVideoExporter>();
         services.AddSingleton<MainViewModel>();
         services.AddSingleton<MainWindow>();
     }

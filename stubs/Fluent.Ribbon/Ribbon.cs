@@ -316,13 +316,33 @@ public class InRibbonGallery : ListBox
     protected override bool IsItemItsOwnContainerOverride(object item) => item is GalleryItem;
 }
 
-/// <summary>Stand-in: the File menu at the ribbon's left; <see cref="IsOpen"/> shows its page.</summary>
+/// <summary>Stand-in: the File menu at the ribbon's left; <see cref="IsOpen"/> shows its page,
+/// the <see cref="Page"/> given as its XAML content.</summary>
+[ContentProperty(nameof(Page))]
 public class Backstage : System.Windows.Controls.Primitives.ToggleButton
 {
+    private readonly System.Windows.Controls.Primitives.Popup _popup = new() { StaysOpen = false };
+
     public Backstage()
     {
         Content = "File";
         SetBinding(IsCheckedProperty, new Binding(nameof(IsOpen)) { Source = this, Mode = BindingMode.TwoWay });
+        _popup.PlacementTarget = this;
+        _popup.SetBinding(System.Windows.Controls.Primitives.Popup.IsOpenProperty,
+            new Binding(nameof(IsOpen)) { Source = this, Mode = BindingMode.TwoWay });
+        _popup.SetBinding(DataContextProperty, new Binding(nameof(DataContext)) { Source = this });
+        // The page belongs to this menu's logical tree, so it finds the window and its names.
+        AddLogicalChild(_popup);
+    }
+
+    protected override System.Collections.IEnumerator LogicalChildren
+        => new object?[] { Content, _popup }.OfType<object>().GetEnumerator();
+
+    /// <summary>What the open menu shows.</summary>
+    public UIElement? Page
+    {
+        get => _popup.Child;
+        set => _popup.Child = value;
     }
 
     public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(Backstage));

@@ -31,8 +31,8 @@ public sealed record EntryGridOptions(
     public bool ShowPin { get; init; }
 
     /// <summary>The per-choice route option list (#231). Null keeps the free-text cell.</summary>
-    public IReadOnlyList<BranchOption>? BranchOptions { get; init; }
+    public IReadOnlyList<BranchOption>? BranchOptions { get; set; }
 
     /// <summary>Whether the grid's cells are spell-checked (#188.5). Off by default.</summary>
-    public bool SpellCheck { get; init; }
+    public bool SpellCheck { get; set; }
 }

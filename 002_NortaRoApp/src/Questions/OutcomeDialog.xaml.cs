@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using NortaRo.Core.Commands;
 
 namespace NortaRo.App.Questions;

@@ -41,7 +41,7 @@ public sealed partial class OutcomeDialogViewModel : ObservableObject
         FeedbackBox = (slide != null && QuestionOutcomes.LayerId(question, outcome) is { } layerId ? slide.FindLayer(layerId) : null)
             ?.AllObjects().OfType<TextBoxObject>().FirstOrDefault(o => o.Name == "Feedback Text");
 
-        BranchOptions = GoToTargets.Options(document.Project).Select(o => new BranchOption(o.label, o.value)).ToList();
+        BranchOptions = GoToTargets.Options(document.Project).Select(o => new BranchOption(o.Label, o.Value)).ToList();
         string current = QuestionOutcomes.GoTo(question, outcome);
         // An unknown stored target falls back to the first option; this needs at least one option
         // or indexing throws.
@@ -65,7 +65,7 @@ public sealed partial class OutcomeDialogViewModel : ObservableObject
     /// <summary>Whether the outcome's branch ("go to slide") is functional.</summary>
     public bool CanBranch => QuestionOutcomes.CanBranch(Outcome);
     /// <summary>Whether the dialog has an audio row at all (rich outcomes only).</summary>
-    public bool CanHaveAudio => IsRich && (CanBranch || Outcome == QuestionOutcome.NoAttempts);
+    public bool CanHaveAudio => IsRich && (CanBranch || Outcome == QuestionOutcome.TimeOut);
 
     [ObservableProperty]
     private string _feedbackText;

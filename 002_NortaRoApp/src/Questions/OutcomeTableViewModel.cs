@@ -42,7 +42,7 @@ public sealed class OutcomeTableViewModel : INotifyPropertyChanged
     public IReadOnlyList<OutcomeRowViewModel> Rows { get; }
 
     /// <summary>Whether any row has editable points — the points column.</summary>
-    public bool ShowPoints => !Question.IsEffectiveSurvey && Question.ScoreMode == ScoreMode.ScoredCorrect;
+    public bool ShowPoints => !Question.IsEffectiveSurvey && Question.ScoreMode == ScoreMode.ByQuestion;
 
     /// <summary>Whether feedback is off — the rows still allow branching points etc.</summary>
     public bool FeedbackOff => Question.FeedbackMode == OutcomeMode.Off;
@@ -99,7 +99,7 @@ public sealed partial class OutcomeRowViewModel : ObservableObject
 
     /// <summary>Whether the points cell is shown for this row — Correct, Incorrect and attempt penalty.</summary>
     public bool PointsEditable => Outcome is QuestionOutcome.Correct or QuestionOutcome.Incorrect
-        or QuestionOutcome.AttemptsUsed;
+        or QuestionOutcome.Hint;
 
     /// <summary>The success/failure points — editable; the others show the dash.</summary>
     public string Points
@@ -110,7 +110,7 @@ public sealed partial class OutcomeRowViewModel : ObservableObject
             {
                 QuestionOutcome.Correct => _table.Question.Points.ToString("0.##", CultureInfo.InvariantCulture),
                 QuestionOutcome.Incorrect => _table.Question.IncorrectPoints.ToString("0.##", CultureInfo.InvariantCulture),
-                QuestionOutcome.AttemptsUsed => (-_table.Question.HintPenalty).ToString("0.##", CultureInfo.InvariantCulture),
+                QuestionOutcome.Hint => (-_table.Question.HintPenalty).ToString("0.##", CultureInfo.InvariantCulture),
                 _ => OutcomeTableViewModel.NoPoints,
             };
         }
@@ -131,7 +131,7 @@ public sealed partial class OutcomeRowViewModel : ObservableObject
             {
                 _table.Execute(QuestionCommands.SetIncorrectPoints(question, points));
             }
-            else if (Outcome == QuestionOutcome.AttemptsUsed && Math.Abs(points) != question.HintPenalty)
+            else if (Outcome == QuestionOutcome.Hint && Math.Abs(points) != question.HintPenalty)
             {
                 _table.Execute(QuestionCommands.SetHintPenalty(question, Math.Abs(points)));
             }
@@ -154,7 +154,7 @@ public sealed partial class OutcomeRowViewModel : ObservableObject
                 return string.Empty;
             }
             string name = GoToTargets.Options(_table.Document.Project)
-                .FirstOrDefault(o => o.value == goTo).label ?? "a deleted slide";
+                .FirstOrDefault(o => o.Value == goTo).Label ?? "a deleted slide";
             return "Branch to: " + name;
         }
     }

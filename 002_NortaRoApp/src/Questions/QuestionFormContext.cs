@@ -78,7 +78,7 @@ public sealed class QuestionFormContext
         // Only filled when the caller left it null; branch targets appear only for per-choice
         // branching on a choice-based type.
         options.BranchOptions ??= q.BranchMode == OutcomeMode.Specific && QuestionTypes.UsesChoices(q.QuestionType)
-            ? GoToTargets.Options(Project).Select(o => new BranchOption(o.Key, o.Name)).ToList() : null;
+            ? GoToTargets.Options(Project).Select(o => new BranchOption(o.Label, o.Value)).ToList() : null;
         options.SpellCheck = SpellCheck;
 
         // Every grid edit is scoped to this slide and question before it runs, so grid edits get

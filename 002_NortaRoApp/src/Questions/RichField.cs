@@ -24,8 +24,8 @@ public sealed class RichField
         _theme = Core.Theming.ThemeView.ForSlide(project, slide);
         Box = new System.Windows.Controls.RichTextBox
         {
-            Document = Wpf.Editing.RichTextFlow.ToFlowDocument(text, scale: FormScale,
-                theme: _theme, keepEditingHistory: false),
+            Document = Wpf.Editing.RichTextFlow.ToFlowDocument(text, fontScale: FormScale,
+                theme: _theme),
             AcceptsReturn = true,
             MinHeight = 70,
             Padding = new System.Windows.Thickness(6, 4, 6, 4),
@@ -45,6 +45,6 @@ public sealed class RichField
         // Reading with the same scale and theme as the constructor turns form-scale sizes back
         // into design sizes, so 12pt text read at 0.6 comes back as 12pt.
         return Wpf.Editing.RichTextFlow.FromFlowDocument(Box.Document, _original,
-            scale: FormScale, theme: _theme);
+            fontScale: FormScale, theme: _theme);
     }
 }

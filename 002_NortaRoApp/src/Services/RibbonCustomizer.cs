@@ -99,6 +99,11 @@ public static partial class RibbonCustomizer
     /// Captures the built-in layout once (before <see cref="Install"/> touches it) so the customize panel
     /// can offer a faithful default to restore. Safe to call repeatedly.
     /// </summary>
+    /// <summary>The items sorted by their place in <paramref name="order"/>; items it does not
+    /// name keep their relative place after the named ones.</summary>
+    private static List<string> Order(IReadOnlyList<string> items, IReadOnlyList<string> order) =>
+        items.OrderBy(i => order.ToList().IndexOf(i) is var at and >= 0 ? at : int.MaxValue).ToList();
+
     public static IReadOnlyList<string> DefaultOrder(Ribbon ribbon) => s_default.GetValue(ribbon, r =>
         MainTabs(r).Select(t => HeaderOf(t.Header)).ToList());
 

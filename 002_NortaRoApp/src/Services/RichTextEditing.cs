@@ -52,6 +52,15 @@ public static class RichTextEditing
     /// <summary>The first run's settings, where a caret has none (the next typing should match it).</summary>
     public static TextRun? FirstRun(RichText? t) => t?.Paragraphs.FirstOrDefault()?.Runs.FirstOrDefault();
 
+    /// <summary>The first paragraph, or null for no text.</summary>
+    public static TextParagraph? FirstParagraph(RichText? t) => t?.Paragraphs.FirstOrDefault();
+
+    /// <summary>Every run of every paragraph, none for no text.</summary>
+    public static IEnumerable<TextRun> Runs(RichText? t) => t?.Paragraphs.SelectMany(p => p.Runs) ?? [];
+
+    /// <summary>The run with the format applied.</summary>
+    public static TextRun WithRunFormat(TextRun r, NortaRo.Wpf.Editing.RunFormat f) => f.Apply(r);
+
     /// <summary>The text a rich-text edit applies to: the object's state text where it has one (stage
     /// and publish editing text per state - otherwise an edit silently changes state 0), else the base
     /// text. <paramref name="state"/> is the rendered state's name, null for the base.</summary>

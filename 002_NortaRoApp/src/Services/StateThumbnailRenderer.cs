@@ -156,7 +156,7 @@ public static class StateThumbnailRenderer
                     // lay out against a zero dimension.
                     return a is null || a.PixelWidth <= 0 || a.PixelHeight <= 0 ? null : (a.PixelWidth, a.PixelHeight);
                 }),
-            }, ref sceneSize);
+            }, out sceneSize);
             var node = arrowNodes.FirstOrDefault(n => ReferenceEquals(n.Object, obj));
             if (node is not null)
             {

@@ -1,5 +1,6 @@
 using System.Windows;
 using Fluent;
+using NortaRo.App.Views;
 
 namespace NortaRo.App.Tabs;
 

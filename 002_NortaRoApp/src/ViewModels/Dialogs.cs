@@ -18,7 +18,7 @@ public sealed record HeaderFooterChoice(HeaderFooterSettings Settings, bool ToAl
 /// or a built-in the same pickers already accept by reference.
 /// </summary>
 public sealed record VariableReferenceChoice(
-    string Name, VariableType Type, bool BuiltIn)
+    string Name, VariableType Type, bool BuiltIn = false)
 {
     /// <summary>The dropdown line: built-ins are marked so a short name
     /// can't be mistaken for a declaration.</summary>
@@ -30,4 +30,4 @@ public sealed record VariableReferenceChoice(
 /// carry over (<see cref="KeepSourceDesign"/>) or they should be restyled to fit
 /// this course.
 /// </summary>
-public sealed record SlidePick(IReadOnlyList<string> SlideIds, bool KeepSourceDesign);
+public sealed record SlidePick(IReadOnlyList<string> SlideIds, bool KeepSourceDesign = false);

@@ -98,7 +98,7 @@ public sealed partial class DocumentViewModel : ObservableObject, IDisposable
         SyncSlides();
         SelectedSlide = Slides.FirstOrDefault();
         Properties = new PropertiesViewModel(this, dialogs);
-        SlideSettings = new PropertiesViewModel(this, dialogs, editingSlide: true);
+        SlideSettings = new PropertiesViewModel(this, dialogs, slideOnly: true);
         PlayerSettings = new PlayerSettingsViewModel(this);
         Triggers = new TriggersViewModel(this);
         Layers = new LayersViewModel(this);

@@ -321,9 +321,9 @@ public static class FormatDialogs
                 v => Apply(p => p.ListStart = (int)Math.Clamp(Math.Round(v), 0, 9999), "Start Number"))
             { Minimum = 0, Maximum = 9999, Decimals = 0 })
             .Add(new ChoiceEditor("Number format", NumberFormats,
-                () => new[] { (object?)P().ListNumberFormat ?? ListNumberFormat.Default },
+                () => new[] { (object?)P().ListNumberFormat ?? ListNumberFormat.Period },
                 v => Apply(
-                    p => p.ListNumberFormat = v is ListNumberFormat f && f != ListNumberFormat.Default ? f : null,
+                    p => p.ListNumberFormat = v is ListNumberFormat f && f != ListNumberFormat.Period ? f : null,
                     "Number Format")));
 
         // The page for the paragraph's current list kind comes first.
@@ -333,7 +333,7 @@ public static class FormatDialogs
     /// <summary>Numbering separators (Word's Numbered Lists "Number format" boxes).</summary>
     private static readonly List<ChoiceOption> NumberFormats = new()
     {
-        new ChoiceOption("1.  2.  3.", ListNumberFormat.Default),
+        new ChoiceOption("1.  2.  3.", ListNumberFormat.Period),
         new ChoiceOption("1)  2)  3)", ListNumberFormat.Parenthesis),
         new ChoiceOption("(1)  (2)  (3)", ListNumberFormat.Parentheses),
     };
@@ -840,11 +840,11 @@ public static class FormatDialogs
             new PropertySection("Accessibility", "sa11y")
                 .Add(new BoolEditor("Visible", () => objs.Select(o => !o.Accessibility.HiddenFromScreenReaders).ToList(),
                     v => doc.Execute(new CompositeCommand("Accessibility",
-                        objs.Select(o => SetPropertyCommand.Create(o.Accessibility, nameof(ObjectAccessibility.HiddenFromScreenReaders), !v)).ToList())))
+                        objs.Select(o => SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), !v)).ToList())))
                     { Text = "Object is visible to accessibility tools" })
                 .Add(new TextEditor("Alt text", () => objs.Select(o => o.Accessibility.AltText).ToList(),
                     v => doc.Execute(new CompositeCommand("Alt Text", objs.Select(o =>
-                        SetPropertyCommand.Create(o.Accessibility, nameof(ObjectAccessibility.AltText), string.IsNullOrWhiteSpace(v) ? null : v)).ToList())))
+                        SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.AltText), string.IsNullOrWhiteSpace(v) ? null : v)).ToList())))
                     { MultiLine = true, Hint = "Tip: keep alt text under 150 characters" }),
         };
         // Crop is Size and Position's own page, as in PowerPoint: four percentages that slide

@@ -139,7 +139,7 @@ public sealed partial class LanguageMediaViewModel : ObservableObject
     /// </summary>
     private static string FilterFor(AssetKind kind) => kind switch
     {
-        AssetKind.Image => "Pictures|" + ImageFormatSniffer.DialogPattern(includeSource: true) + "|All files|*.*",
+        AssetKind.Image => "Pictures|" + ImageFormatSniffer.DialogPattern(includeSvg: true) + "|All files|*.*",
         AssetKind.Audio => "Audio|*.mp3;*.wav;*.m4a;*.aac;*.ogg;*.oga;*.opus|All files|*.*",
         AssetKind.Video => "Videos|*.mp4;*.webm;*.mov;*.m4v|All files|*.*",
         _ => AnyMediaFilter,

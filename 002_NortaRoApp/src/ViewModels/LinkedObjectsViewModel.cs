@@ -28,7 +28,7 @@ public sealed class LinkedObjectsViewModel
             // Groups are keyed by symbol id with ordinal comparison, so ids differing only in case
             // count as separate definitions.
             var uses = SymbolSync.Instances(project)
-                .GroupBy(i => i.Object.SymbolId!, StringComparer.Ordinal)
+                .GroupBy(i => i.Instance.SymbolId!, StringComparer.Ordinal)
                 .ToDictionary(g => g.Key, g => (Uses: g.Count(), Slides: g.Select(i => i.Slide).Distinct().Count()), StringComparer.Ordinal);
             // Every definition gets a row even with no instances, showing zero uses on zero
             // slides; instances whose id has no definition are left out of the rows.
@@ -46,7 +46,7 @@ public sealed class LinkedObjectsViewModel
         {
             var project = Doc?.Project;
             return project is null ? 0 : SymbolSync.Instances(project).Count(i =>
-                SymbolSync.Find(project, i.Object) is not { } d || !SymbolSync.Compatible(d, i.Object));
+                SymbolSync.Find(project, i.Instance) is not { } d || !SymbolSync.Compatible(d, i.Instance));
         }
     }
 
@@ -57,7 +57,7 @@ public sealed class LinkedObjectsViewModel
         get
         {
             var project = Doc?.Project;
-            return project is null ? 0 : SymbolSync.Instances(project).Count(i => SymbolSync.IsOutOfSync(project, i.Object));
+            return project is null ? 0 : SymbolSync.Instances(project).Count(i => SymbolSync.IsOutOfSync(project, i.Instance));
         }
     }
 
@@ -102,7 +102,7 @@ public sealed class LinkedObjectsViewModel
         // example three places with the counter at 4 selects the second.
         var next = places[_nextUse % places.Count];
         _nextUse++;
-        return _shell.GoToAssetPlace(next.Object);
+        return _shell.GoToAssetPlace(next.Instance);
     }
 
     public void Rename(SymbolDefinition def, string name)

@@ -92,7 +92,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     public bool CanGroupSelection => EditableSelection() is var (slide, items) && NortaRo.Core.Commands.GroupCommands.CanGroup(slide, items);
 
     public bool CanUngroupSelection =>
-        EditableSelection() is { } sel && sel.Items.Any(o => NortaRo.Core.Commands.GroupCommands.CanUngroup(sel.Slide, o));
+        EditableSelection() is { } sel && sel.Objects.Any(o => NortaRo.Core.Commands.GroupCommands.CanUngroup(sel.Slide, o));
 
     [RelayCommand(CanExecute = nameof(CanGroupSelection))]
     private void Group()
@@ -122,7 +122,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             return;
         }
         // The Cast is valid only because CanUngroup filters the items down to containers.
-        List<ContainerObject> groups = sel.Items.Where(o => NortaRo.Core.Commands.GroupCommands.CanUngroup(sel.Slide, o))
+        List<ContainerObject> groups = sel.Objects.Where(o => NortaRo.Core.Commands.GroupCommands.CanUngroup(sel.Slide, o))
             .Cast<ContainerObject>().ToList();
         if (groups.Count == 0)
         {
@@ -159,6 +159,13 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
       IReadOnlyList<SlideObject> Children);
 
     public bool CanRegroupSelection => RegroupCandidate() is not null;
+
+    /// <summary>The newest ungroup that released a selected object, while all it released is
+    /// still on its slide; null when there is none.</summary>
+    private UngroupMemory? RegroupCandidate() =>
+        Document is null ? null : _ungrouped.LastOrDefault(u =>
+            Document.Selection.Items.Any(u.Children.Contains)
+            && u.Children.All(c => ObjectLocation.Find(u.Slide, c) is not null));
 
     private void RememberUngroup(Slide slide, string name, IReadOnlyList<SlideObject> children)
     {
@@ -492,7 +499,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // cancels that save, no version is recorded.
         if (Document.Document.FilePath is null)
         {
-            if (!await SaveCoreAsync(true))
+            if (!await SaveDocumentAsync(true))
             {
                 return;
             }

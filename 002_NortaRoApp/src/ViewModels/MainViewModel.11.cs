@@ -833,7 +833,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             FontSize = 44,
         };
         // Editing starts only when a box was actually inserted.
-        if (InsertTextOrBox(WordArtSampleText, "WordArt", box => box.WordArtFormat = format, false) is not null)
+        if (InsertTextOrBox(WordArtSampleText, "WordArt", box => box.Text = RichTextEditing.MapRuns(box.Text, format.Apply), false) is not null)
         {
             /* Edit the text on screen so the reader can type over the sample at once. */
             EditSelectedText();
@@ -865,7 +865,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // The cache key joins the resolved theme colors, so the gallery is rebuilt only when
             // one of them changes; with no theme the key is empty.
             string key = theme is null ? ""
-                : string.Join("|", ThemeColorKeys.Select(k => theme.ResolveColor("@" + k)));
+                : string.Join("|", NortaRo.Core.Theming.ThemeRoles.PaletteSlots.Select(k => theme.ResolveColor("@" + k)));
             if (_insertWordArtItems is null || key != _insertWordArtKey)
             {
                 _insertWordArtKey = key;

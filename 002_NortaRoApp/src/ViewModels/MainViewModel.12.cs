@@ -595,7 +595,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         get
         {
             // Notices do not count toward the number shown in the header.
-            var count = Issues.Count(i => i.Severity != LintSeverity.Notice);
+            var count = Issues.Count(i => i.Severity != IssueSeverity.Info);
             return count > 0 ? $"Warnings ({count})" : "Warnings";
         }
     }
@@ -645,6 +645,21 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // The collection is queued at Background priority rather than run inline, so typing and
         // redrawing stay ahead of the checks; the pass number and the stale list are captured now.
         _issuesTimer!.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => CollectIssuesForPass(pass, project, waiting)));
+    }
+
+    /// <summary>How long one slice of an issues pass may lint before it yields to the user.</summary>
+    private const double IssuesSliceMs = 40;
+
+    /// <summary>One slice of a pass: lints some stale slides, queues the rest behind whatever the
+    /// user does meanwhile, and refreshes the list once none is left. A newer pass ends this one.</summary>
+    private void CollectIssuesForPass(int pass, Project project, List<Slide> waiting)
+    {
+        if (pass != _issuesPass || !ReferenceEquals(Document?.Project, project)) return;
+        var left = _lintCache.LintSome(project, waiting, IssuesSliceMs);
+        if (left.Count > 0)
+            _issuesTimer!.Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => CollectIssuesForPass(pass, project, left)));
+        else
+            UpdateIssues();
     }
 
     /// <summary>Marks the slides a change of the current document touched as stale and schedules the next check.</summary>

@@ -365,7 +365,7 @@ public sealed partial class MainViewModel : ObservableObject
                     { IsStartPageVisible = false; doc.Select(slide); doc.ActiveLayer = slideLayer; doc.Selection.Select(decoration); StatusText = decoration.Name + " on slide " + slide.Name; return true; }
                 foreach (SlideMaster master in doc.Project.Masters)
                     if (master.Decorations.Any(o => ReferenceEquals(o, decoration))) { MasterView.OpenOn(master, null); return true; }
-                    else if (master.Layouts.FirstOrDefault(l => l.Objects.Contains(decoration)) is { } layout) { MasterView.OpenOn(master, layout); return true; }
+                    else if (master.Layouts.FirstOrDefault(l => l.Decorations.Contains(decoration)) is { } layout) { MasterView.OpenOn(master, layout); return true; }
                 return false;
         }
         return false;

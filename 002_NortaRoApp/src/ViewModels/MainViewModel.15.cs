@@ -360,7 +360,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // The first result reuses new ids. Later pieces keep the cloned ids, copied from the
             // first source.
-            var shape = ModelCloner.Clone(first, keepIds: k > 0);
+            var shape = ModelCloner.Clone(first, newIds: k <= 0);
             shape.Name = merged.Count == 1 ? first.Name : $"{first.Name} {k + 1}";
             shape.Shape = ShapeKind.Freeform;
             // The outline has its own box, so rotation and flips are reset. The geometry already

@@ -639,13 +639,21 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             return;
         }
 
+        var doc = Document;
+        // The model's own points, read from its file; null when the file can't be read.
+        Model3DScene? SceneOf(Model3DObject m) => doc.Project.FindAsset(m.AssetId) is { } asset
+            ? Model3DVisuals.PeekScene(doc.AssetPath(asset)) : null;
         if (what != "frame")
         {
-            RunModels(m => Model3DCommands.FitToShown(m));
+            RunModels(ms => Model3DCommands.FitFrame(ms, m => SceneOf(m) is { Points: { } points } scene
+                ? ModelViewMath.FitFrameToModel(m.GetView(), points, scene.Info.Bounds, m.X, m.Y, m.Width, m.Height)
+                : null));
         }
         else
         {
-            RunModels(m => Model3DCommands.FrameDetailedShape(m));
+            RunModels(ms => Model3DCommands.SetView(ms, m => SceneOf(m) is { Points: { } points } scene
+                ? ModelViewMath.FitToFrame(m.GetView(), points, scene.Info.Bounds, m.Width / Math.Max(1, m.Height))
+                : m.GetView(), "Fit 3D Model to Frame"));
         }
     }
 
@@ -680,7 +688,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             return;
         }
 
-        doc.Execute(SetPropertyCommand.Create(model.Accessibility, nameof(ObjectAccessibility.AltText),
+        doc.Execute(SetPropertyCommand.Create(model.Accessibility, nameof(AccessibilityInfo.AltText),
             text.Trim(), "Alt Text"));
         doc.Undo.SealMerge();
     }

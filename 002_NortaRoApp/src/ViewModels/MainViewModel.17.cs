@@ -45,12 +45,12 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 				// The default is a clone with a fresh identity, so it never shares an id with the
 				// object on the slide and later edits to that object do not change the default.
 				doc.Execute(SetPropertyCommand.Create(doc.Project, nameof(Project.DefaultTextBox),
-					ModelCloner.Clone(box, freshIdentity: true), "Set as Default Text Box"));
+					ModelCloner.Clone(box, newIds: true), "Set as Default Text Box"));
 				StatusText = "New text boxes will look like this one";
 				break;
 			case ShapeObject shape when shape.SupportsText:
 				doc.Execute(SetPropertyCommand.Create(doc.Project, nameof(Project.DefaultShape),
-					ModelCloner.Clone(shape, freshIdentity: true), "Set as Default Shape"));
+					ModelCloner.Clone(shape, newIds: true), "Set as Default Shape"));
 				StatusText = "New shapes will look like this one";
 				break;
 		}

@@ -124,7 +124,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             .Select(kind => new ShapeCommandItem(
                 kind.ToString(), NortaRo.Core.Media.Imaging.PictureMask.Name(kind),
                 System.Windows.Media.Geometry.Parse("F1 " + NortaRo.Core.Shapes.ShapeLibrary.Get(kind)
-                    .Build(GlyphHeight, 16.0).D),
+                    .Build(GlyphHeight, 16.0, null).D),
                 true, "Shapes", PictureCropToShapeCommand))
             .Select(item => { item.Glyph.Freeze(); return item; })
             .ToList();
@@ -138,7 +138,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // "None" is the one name allowed through with a null shape, and it clears the crop shape.
         // Any other unsupported name does nothing.
         if (shape == null && kind != "None") return;
-        ApplyCropShape(new NortaRo.App.Views.CropShapeResult(shape, null));
+        ApplyCropShape(new NortaRo.App.Views.CropShapeResult(shape, null, null));
     }
 
     /// <summary>Picture ▸ Format ▸ Colour ▸ Transparent Color ▸ Pick Color on Picture — put the canvas

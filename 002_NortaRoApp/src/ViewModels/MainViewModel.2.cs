@@ -67,12 +67,12 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Only objects whose text actually changes get a command. If nothing changes, no step is
         // added to the undo history.
         var commands = objects.Where(o => o.Accessibility.AltText != alt)
-            .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(ObjectAccessibility.AltText), alt, "Alt Text")).ToList();
+            .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.AltText), alt, "Alt Text")).ToList();
         // Adding a description turns the "decorative" mark off, so the two do
         // not disagree about one object afterwards.
         if (alt is not null)
             commands.AddRange(objects.Where(o => o.Accessibility.HiddenFromScreenReaders)
-                .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(ObjectAccessibility.HiddenFromScreenReaders), false, "Alt Text")));
+                .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), false, "Alt Text")));
         if (commands.Count == 0) return;
 
         doc.Execute(new CompositeCommand("Alt Text", commands));
@@ -93,7 +93,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // to that one value, so a mixed selection ends up uniform.
         var on = !SelDecorative;
         var commands = objects.Where(o => o.Accessibility.HiddenFromScreenReaders != on)
-            .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(ObjectAccessibility.HiddenFromScreenReaders), on, "Mark as Decorative")).ToList();
+            .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), on, "Mark as Decorative")).ToList();
         if (commands.Count == 0) return;
         doc.Execute(new CompositeCommand("Mark as Decorative", commands));
         doc.Undo.SealMerge();
@@ -151,7 +151,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         // A null command means there was nothing to copy. The painter still counts the click and
         // switches off when it is not sticky.
-        var command = AnimationPainting.Apply(source, targets, AnimationPainting.Parts.Animation);
+        var command = AnimationPainting.Apply(source, targets, AnimationPainting.Parts.All);
         if (command is not null)
         {
             Document.Execute(command);

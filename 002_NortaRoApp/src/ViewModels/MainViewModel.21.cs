@@ -63,7 +63,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
         // Save As / Save use DocumentPath — keeping the sample's bundle path would
         // write the project back into Samples\<id>\project.xml.
-        SetDocument(ProjectDocument.FromLoaded(project, assets, null, recovered: false));
+        SetDocument(ProjectDocument.FromLoaded(project, assets, null, unsaved: false));
         // The unchanged sample counts as saved, so closing it without edits does not prompt.
         Document?.Undo.MarkSaved();
         IsStartPageVisible = false;
@@ -532,9 +532,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         IModelCommand? ensure = null;
         foreach (var obj in Document.Selection.Items)
         {
-            // ensure is passed by reference. EffectsToEdit may set it when the object's current
+            // ensure is set anew for each object. EffectsToEdit sets it when the object's current
             // state has no effects of its own yet.
-            var effects = StateLook.EffectsToEdit(obj, Document.StateFor(obj), ref ensure);
+            var effects = StateLook.EffectsToEdit(obj, Document.StateFor(obj), out ensure);
             var before = commands.Count;
             build(effects, commands);
             // Inserted at the index where this object's own commands begin, so the effects exist

@@ -19,7 +19,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 {
     private IReadOnlyList<ShapeGalleryGroup> BuildShapeGallery()
     {
-        var groups = ShapePresets.Categories.Select(c => new ShapeGalleryGroup(CategoryTitle(c), c is ShapeCategory.LinesConnectors
+        var groups = ShapePresets.Categories.Select(c => new ShapeGalleryGroup(CategoryTitle(c), c is ShapeCategory.Lines
             ? [.. ShapePresets.In(c).Select(GlyphFor), .. FreeformToolGlyphs()]
             : [.. ShapePresets.In(c).Select(GlyphFor)])).ToList();
 
@@ -97,7 +97,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         finally
         {
             // After play-through the frames are the editable copies on the slides; the taken screenshots are gone.
-            foreach (var package in request.Steps.Select(s => Path.GetDirectoryName(s.Path)).OfType<string>().Distinct())
+            foreach (var package in request.Steps.Select(s => Path.GetDirectoryName(s.CaptionPath)).OfType<string>().Distinct())
                 try { Directory.Delete(package, true); }
                 catch (Exception e) when (e is IOException or UnauthorizedAccessException) { }
         }

@@ -16,7 +16,7 @@ namespace NortaRo.App.ViewModels
         ObservableObject, IDisposable
     {
         /// <summary>The symbol groups shipped with the app.</summary>
-        public static IReadOnlyList<(string Label, string Chars, string Tooltip)> SymbolGroups { get; } =
+        public static IReadOnlyList<(string Group, string Symbols, string Names)> SymbolGroups { get; } =
         [
             ("Common", "©®™§¶•…–—°±×÷", "Copyright|Registered|Trade mark|Section|Pilcrow|Bullet|Ellipsis|En dash|Em dash|Degree|Plus-minus|Multiply|Divide"),
             ("Arrows", "←→↑↓↔↕⇐⇒⇔↻➜▶", "Left arrow|Right arrow|Up arrow|Down arrow|Left-right arrow|Up-down arrow|Double left arrow|Double right arrow|Double left-right arrow|Clockwise arrow|Heavy arrow|Play"),

@@ -39,8 +39,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             // The import runs off the UI thread; the document and imaging service are captured
             // first, so the continuation does not read them again.
-            asset = await Task.Run(() => Imported.Image(
-                doc.Document, imaging, path, Asset.NewId(ModelObject.ImageAssetPrefix)));
+            asset = await Task.Run(() => NortaRo.App.Services.Imaging.PictureImporter.Import(
+                doc.Document, path, NortaRo.Core.Media.Imaging.ImageImportPurpose.Picture, null, imaging).Asset);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
@@ -141,8 +141,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 s == PublishScope.Slide ? "Building the slide preview…"
                     : s == PublishScope.Scene ? "Building the scene preview…"
                     : "Building the project preview…",
-                async (progress, _) => await Task.Run(
-                    () => PublishService.GeneratePreview(project, slide, Imaging, assets, s, scopeId, start)),
+                (_, ct) => PreviewBuilder.BuildAsync(project, assets, s, scopeId, null, ct, start),
                 new BusyOptions { CanCancel = true });
 
             StatusText = result.Warnings.Count > 0
@@ -159,7 +158,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                     ?? (IReadOnlyList<Slide>)new[] { slide }
                 : new[] { slide })
                 .Select(x => new PreviewSlide(
-                    doc.Resolve(x.BackgroundImageAssetId)?.File ?? "",
+                    x.BackgroundAssetId is { } bg && doc.Project.FindAsset(bg) is { } picture ? doc.AssetPath(picture) : "",
                     x.Name))
                 .ToList();
             PreviewWindow.Show(result.EntryFile, title, multi, Document!.PreviewWidth, true,
@@ -169,7 +168,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                     // current, changes nothing.
                     if (doc.CurrentSlide == null || doc.CurrentSlide.Id == slideId)
                         return;
-                    doc.SelectSlide(slideId);
+                    if (doc.Project.FindSlide(slideId) is { } picked) doc.Select(picked);
                 }, started);
         }
         catch (OperationCanceledException)

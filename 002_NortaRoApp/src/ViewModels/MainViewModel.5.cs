@@ -16,11 +16,11 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         List<Trigger> triggers,
         double offset,
         string description,
-        IReadOnlyList<SlideObject>? afterOriginals,
-        double? offsetY = null,
-        double childOffset = 2)
+        IReadOnlyList<SlideObject>? sourceObjects = null,
+        double? sideStep = null,
+        double offsetPerStep = 2)
     {
-        double offsetV = offsetY ?? offset;
+        double offsetV = sideStep ?? offset;
         if (Document is null || objs.Count == 0) return;
         // The active layer is used only if it belongs to this slide, otherwise the base layer.
         Layer target = Document.ActiveLayer is { } a && slide.AllLayers().Contains(a)
@@ -59,14 +59,14 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 // A copy with a matching original goes right after it in the same owner. Only
                 // top-level copies and copies inside flow containers are offset. Other containers
                 // keep their children's coordinates unchanged.
-                SlideObject? after = afterOriginals is not null && i < afterOriginals.Count ? afterOriginals[i] : null;
+                SlideObject? after = sourceObjects is not null && i < sourceObjects.Count ? sourceObjects[i] : null;
                 ObjectLocation? location = after is null ? null : ObjectLocation.Find(slide, after);
                 if (location is not null)
                 {
                     if (location.Parent is null || location.Parent.Mode == ContainerMode.Flow)
                     {
-                        o.X += location.Parent is null ? offset : childOffset;
-                        o.Y += location.Parent is null ? offsetV : childOffset;
+                        o.X += location.Parent is null ? offset : offsetPerStep;
+                        o.Y += location.Parent is null ? offsetV : offsetPerStep;
                     }
                     Document.Execute(new InsertItemCommand<SlideObject>(location.Owner, o,
                         location.Index + 1, $"{description} {o.Name}"));
@@ -118,13 +118,13 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Forward and SendToBack walk from the top down, so each move doesn't push a not-yet-moved
         // selected object past one already moved.
         List<SlideObject> sequence = selected.OrderBy(o => ObjectLocation.Find(slide, o).Index).ToList();
-        if (choice is ModelCommands.ZOrder.Forward or ModelCommands.ZOrder.SendToBack) sequence.Reverse();
+        if (choice is ModelCommands.ZOrder.BringForward or ModelCommands.ZOrder.SendToBack) sequence.Reverse();
         using (Document.Undo.BeginTransaction(ChoiceName(choice)))
         {
             foreach (SlideObject o in sequence)
             {
-                IModelCommand? stepped = choice is ModelCommands.ZOrder.Forward or ModelCommands.ZOrder.Backward
-                    ? StepPastOverlap(slide, o, choice == ModelCommands.ZOrder.Forward, selected)
+                IModelCommand? stepped = choice is ModelCommands.ZOrder.BringForward or ModelCommands.ZOrder.SendBackward
+                    ? StepPastOverlap(slide, o, choice == ModelCommands.ZOrder.BringForward, selected)
                     : null;
                 Document.Execute(stepped ?? ModelCommands.Arrange(slide, o, choice));
             }

@@ -33,7 +33,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Horizontal commands are true here. This is compared with the flow direction to decide
         // whether the command works on the main axis or the cross axis.
         var axisMatches = how is "Left" or "Center" or "Right" or "DistributeH";
-        foreach (var group in objects.GroupBy(o => o.Parent))
+        foreach (var group in objects.GroupBy(o => ObjectLocation.Find(slide, o)?.Parent))
         {
             var parent = group.Key;
             if (parent is null) { skipped += group.Count(); continue; }
@@ -74,7 +74,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // layer's height where the layer shares it, and place the children
             // within the container's rect.
             var layer = slide.AllLayers().FirstOrDefault(l => l.ResponsiveRoot is not null
-                && ReferenceEquals(l.ResponsiveRoot.Find(parent.Id), parent));
+                && l.ResponsiveRoot.SelfAndDescendants().Any(o => ReferenceEquals(o, parent)));
             if (layer?.ResponsiveRoot is not { } root) { skipped += group.Count(); continue; }
             var w = doc.Project.Responsive.PreviewWidth(breakpoint, doc.Project.SlideWidth);
             var measurer = new WpfContentMeasurer(doc.Project.Theme);
@@ -226,7 +226,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         if (Document is null || Document.Selection.IsEmpty) return;
         var commands = Document.Selection.Items.Select(o =>
-            (IModelCommand)SetPropertyCommand.Create(o.Timeline, nameof(ObjectTimeline.Spans), new ReadOnlyCollection<TimelineSpan>(new[] { TimelineSpan.ToEnd(0) }), "Show Always")).ToList();
+            (IModelCommand)SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Spans), new ReadOnlyCollection<TimelineSpan>(new[] { TimelineSpan.ToEnd(0) }), "Show Always")).ToList();
         Document.Execute(new CompositeCommand("Show Always", commands));
         Document.Undo.SealMerge();
         StatusText = "Shown for the whole slide";
@@ -277,7 +277,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // A null result means the change does not fit for this item, and that item is left
             // unchanged.
             if (spans is null) continue;
-            commands.Add(SetPropertyCommand.Create(item.Timeline, nameof(ObjectTimeline.Spans), spans, description));
+            commands.Add(SetPropertyCommand.Create(item.Timeline, nameof(TimelineInfo.Spans), spans, description));
             length = Math.Max(length, TimelineMath.RequiredLength(spans, layer.Duration));
         }
         // A status message is shown only when every item was refused.

@@ -28,7 +28,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // A state override on the object wins over its base fill. A missing state falls back
             // to obj.Fill.
             string? fill = stateId is null ? obj.Fill : obj.FindState(stateId)?.Props.Fill ?? obj.Fill;
-            if (!PicturePaint.TryParse(fill, ref paint)) continue;
+            if (!PicturePaint.TryParse(fill, out paint)) continue;
             string? next = mode == "tile"
                 ? paint.IsTexture ? fill : PicturePaint.WithTile(fill, true)
                 : paint.IsTexture ? PicturePaint.Picture(paint.Source, false, 100.0) : PicturePaint.WithTile(fill, false);
@@ -169,7 +169,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             .Select(o => EditorCommands.Write(o, prop, value, Document.EditBreakpoint, Document.StateFor(o))).ToList();
         if (writes.Count == 0) return;
         Document.Execute(
-            new PropertyBatchCommand(EditorCommands.DescribeChange(prop, Document.EditBreakpoint), writes));
+            new PropertyBatchCommand(EditorCommands.DescribeChange(prop, Document.EditBreakpoint,
+                Document.Selection.Primary is { } primary ? Document.StateFor(primary) : null), writes));
         // Sealing the merge ends this undo step, so the next edit starts a new entry instead of
         // folding into this one.
         Document.Undo.SealMerge();
@@ -241,7 +242,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     void RotateBy(string? how)
     {
         if (Document is null || Document.Selection.IsEmpty) return;
-        Breakpoint? bp = Document.EditBreakpoint;
+        Breakpoint bp = Document.EditBreakpoint;
         var writes = Document.Selection.Items.Select(o =>
         {
             double cur = Convert.ToDouble(PropertyCascade.GetEffectiveValue(o, bp, "Rotation") ?? 0.0);
@@ -282,7 +283,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     }
 
     [RelayCommand]
-    void NewResultsSlide() => CreateResultSlide(afterAnswer: true);
+    void NewResultsSlide() => CreateResultSlide(select: true);
     [RelayCommand]
     void ApplyWordArt(string? key)
     {
@@ -300,7 +301,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var theme = CurrentTheme;
             // The cache key is the resolved theme colours joined by "|". The previews rebuild only
             // when a theme colour changes, which keeps the item command instances stable.
-            string key = theme is null ? "" : string.Join("|", ThemeColorKeys.Select(k => theme.ResolveColor("@" + k)));
+            string key = theme is null ? "" : string.Join("|", NortaRo.Core.Theming.ThemeRoles.PaletteSlots.Select(k => theme.ResolveColor("@" + k)));
             if (_wordArtItems is null || key != _wordArtKey)
             {
                 _wordArtKey = key;
@@ -324,7 +325,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         dg.Children.Add(new System.Windows.Media.GeometryDrawing(System.Windows.Media.Brushes.Transparent,
             null, new System.Windows.Media.RectangleGeometry(new Rect(0, 0, 40, 40))));     // hit area
         Brush Res(string? c, SolidColorBrush fallback)
-            => (Brush?)new BrushBoxConverter(theme).ConvertFrom(c ?? "") ?? fallback;
+            => NortaRo.Wpf.Rendering.WpfColors.ToBrush(c, theme) ?? fallback;
 
         // Glow: rings painted under everything, fading outward.
         if (s.Glow is { } gl && Res(gl, Brushes.Gold) is SolidColorBrush brush)

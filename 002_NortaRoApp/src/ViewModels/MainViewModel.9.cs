@@ -28,7 +28,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     /// </summary>
     static bool IsChangeable(SlideObject o) => o is ShapeObject { Shape: not ShapeKind.Freeform } s && ShapeLibrary.Get(s.Shape).IsClosed;
 
-    IReadOnlyList<ShapeStyleItem> SwatchItems(Func<Theme, IReadOnlyList<ShapeStyleSwatch>> gallery, Func<ShapeStyleSwatch, string> print, ref IReadOnlyList<ShapeStyleItem>? items, ref string? key)
+    IReadOnlyList<ShapeStyleItem> SwatchItems(Func<NortaRo.Core.Theming.CourseTheme, IReadOnlyList<ShapeStyleSwatch>> gallery, Func<ShapeStyleSwatch, string> print, ref IReadOnlyList<ShapeStyleItem>? items, ref string? key)
     {
         // Without a document the cached list is kept, or an empty list is cached if there is none.
         if (Document is not { } doc) return items ??= [];
@@ -218,7 +218,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
                 break;
             default:
                 if (picks.Count < 2) { StatusText = "Select two or more objects on the slide to make them the answer choices"; return; }
-                q = FreeformQuestion.Create(picks, multiple: kind == "many", w, h, rootSlide0);
+                q = FreeformQuestion.Create(picks, many: kind == "many", w, h, rootSlide0);
                 statusText = $"Freeform question: {picks.Count} objects are the choices ('{picks[0].Name}' is correct; change it in the form)";
                 break;
         }

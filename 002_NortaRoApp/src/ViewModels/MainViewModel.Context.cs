@@ -42,7 +42,7 @@ public sealed partial class MainViewModel
                 // If the last chosen slide is no longer in any scene, this factory yields no
                 // command.
                 if (scene is null) return null;
-                var copy = ModelCloner.CloneSlide(s, includeVariables: true);
+                var copy = ModelCloner.CloneSlide(s, newIds: true);
                 copy.Name = s.Name + " (copy)";
                 // IndexOf of the previous copy is only valid because that copy was inserted by the
                 // command run before this factory. Building all commands up front would give -1 +
@@ -90,7 +90,7 @@ public sealed partial class MainViewModel
         var after = at;
         // Each paste deserializes again and then clones, so pasting the same clipboard twice gives
         // distinct slides each time.
-        var pasted = _slideClipboard.Select(json => ModelCloner.CloneSlide(ProjectSerializer.DeserializeFragment<Slide>(json), includeVariables: true)).ToList();
+        var pasted = _slideClipboard.Select(json => ModelCloner.CloneSlide(ProjectSerializer.DeserializeFragment<Slide>(json), newIds: true)).ToList();
         if (pasted.Count == 1)
         {
             doc.Execute(WithFreshVariables(doc.Project, pasted, ModelCommands.AddSlide(after.Item2, pasted[0], after.Item2.Slides.IndexOf(after.Item1) + 1)));
@@ -197,7 +197,7 @@ public sealed partial class MainViewModel
             // empty.
             if (Document?.Selection.IsEmpty != false) return;
             // The minimum is 0.05: an entry of 0 is stored as 0.05.
-            var commands = Document.Selection.Items.Select(o => SetPropertyCommand.Create(o.Timeline, nameof(ObjectTimeline.Entrance), o.Timeline.Entrance with { Duration = System.Math.Max(0.05, value) }, "Animation Duration")).ToList();
+            var commands = Document.Selection.Items.Select(o => SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Entrance), o.Timeline.Entrance with { Duration = System.Math.Max(0.05, value) }, "Animation Duration")).ToList();
             Document.Execute(new CompositeCommand("Animation Duration", commands));
         }
     }
@@ -247,7 +247,7 @@ public sealed partial class MainViewModel
     private void DuplicateScene()
     {
         if (Document is null || CurrentScene is not { } scene) return;
-        var copy = ModelCloner.Clone<Scene>(scene, includeVariables: true);
+        var copy = ModelCloner.Clone<Scene>(scene, newIds: true);
         copy.Name = scene.Name + " (copy)";
         // Copied slides must not share the source slides' variables (see
         // WithFreshVariables).
@@ -295,7 +295,7 @@ public sealed partial class MainViewModel
         // leave the story empty. This guard runs before anything reaches the clipboard.
         if (Document?.CurrentSlide is null || TargetSlides.Count >= Document.Project.Scenes.Sum(sc => sc.Slides.Count)) return;
         CopySlide();
-        DeleteSlide();
+        DeleteSlides();
     }
 
     /// Follows the selection when concrete slides are targeted (case 20),
@@ -410,7 +410,7 @@ public sealed partial class MainViewModel
     {
         // An unknown effect name shows the same message as an empty selection.
         if (Document is null || Document.Selection.IsEmpty || !System.Enum.TryParse(effect, out AnimationEffect e)) { StatusText = "Select objects to animate"; return; }
-        var name = entrance ? nameof(ObjectTimeline.Entrance) : nameof(ObjectTimeline.Exit);
+        var name = entrance ? nameof(TimelineInfo.Entrance) : nameof(TimelineInfo.Exit);
         var commands = Document.Selection.Items.Select(o => SetPropertyCommand.Create(o.Timeline, name, (entrance ? o.Timeline.Entrance : o.Timeline.Exit) with { Effect = e }, $"{name} {e}")).ToList();
         Document.Execute(new CompositeCommand($"{name} {e}", commands));
         // Sealed like the resize, so picking another effect makes a separate undo step.

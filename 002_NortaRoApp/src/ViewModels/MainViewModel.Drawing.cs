@@ -43,7 +43,7 @@ partial class MainViewModel
         // is open.
         if (slide == null || Document.IsMasterView || slide.LayoutId == null) return;
         Document.ExecuteTheme(new LayoutCommand(
-            Document.Project, slide, null, LayoutCommand.Mode.ReapplyMaster));
+            Document.Project, slide, null, LayoutCommand.Mode.Reapply));
         StatusText = "Layout reapplied";
     }
 

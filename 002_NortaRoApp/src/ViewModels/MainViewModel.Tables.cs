@@ -59,8 +59,8 @@ public sealed partial class MainViewModel
         switch (how)
         {
             // Left inserts before the first selected column; right inserts after the last.
-            case "left": RunTable(TableCommands.InsertColumn(table, range.Col1, after: false)); break;
-            case "right": RunTable(TableCommands.InsertColumn(table, range.Col2, after: true)); break;
+            case "left": RunTable(TableCommands.InsertColumn(table, range.Col1, right: false)); break;
+            case "right": RunTable(TableCommands.InsertColumn(table, range.Col2, right: true)); break;
             case "delete": RunTable(TableCommands.DeleteColumns(table, range)); break;
         }
     }
@@ -150,7 +150,7 @@ public sealed partial class MainViewModel
             var current = TableOps.MarginsOf(cell);
             // With no matching preset, FirstOrDefault yields a default entry whose Name is null,
             // so the label falls back to "Custom".
-            return TableOps.MarginPresets.FirstOrDefault(p => p.Margins == current).Name ?? "Custom";
+            return TableOps.MarginPresets.FirstOrDefault(p => p.Value == current).Name ?? "Custom";
         }
     }
 
@@ -161,7 +161,7 @@ public sealed partial class MainViewModel
         var entry = TableOps.MarginPresets.FirstOrDefault(p => p.Name == preset);
         // An unknown preset name yields the default entry, recognised by its null Name.
         if (entry.Name == null) return;
-        RunTable(TableCommands.Margins(table, SelRange, entry.Margins));
+        RunTable(TableCommands.Margins(table, SelRange, entry.Value));
     }
 
     [RelayCommand]
@@ -248,7 +248,7 @@ public sealed partial class MainViewModel
     {
         get
         {
-            if (SelTable is not { } table) return TextDirection.Horizontal;
+            if (SelTable is not { } table) return NortaRo.Core.Model.TextDirection.Horizontal;
             var range = SelRange.Normalized();
             return TableDrawOps.DirectionOf(table.Grid[
                 Math.Clamp(range.Row1, 0, table.Grid.Rows - 1),

@@ -21,7 +21,7 @@ public sealed partial class MainViewModel
     /// Built without a user folder or a remote source.
     /// </summary>
     public TemplateLibrary TemplateLibrary => _templateLibrary ??=
-        new TemplateLibrary(userFolder: null, remote: null);
+        new TemplateLibrary();
 
     public TemplateThumbnailService TemplateThumbnails => _templateThumbs ??= new TemplateThumbnailService(null);
 
@@ -34,7 +34,7 @@ public sealed partial class MainViewModel
             if (_templateGallery == null)
             {
                 _templateGallery = new TemplateGalleryViewModel(
-                    TemplateLibrary, TemplateThumbnails, _settings, _dialogs, showClose: true, showUseTemplate: true);
+                    TemplateLibrary, TemplateThumbnails, _settings, _dialogs) { ShowClose = true };
                 // Closing only hides the gallery; the instance stays built and is reused.
                 _templateGallery.CloseRequested += (_, _) => IsTemplateGalleryVisible = false;
                 // An async lambda on an event makes this async void, so OpenCreatedProjectAsync's
@@ -54,7 +54,7 @@ public sealed partial class MainViewModel
             if (_startGallery == null)
             {
                 _startGallery = new TemplateGalleryViewModel(
-                    TemplateLibrary, TemplateThumbnails, _settings, _dialogs, showClose: false, showUseTemplate: false);
+                    TemplateLibrary, TemplateThumbnails, _settings, _dialogs);
                 // The start page begins with no template selected.
                 _startGallery.Selected = null;
                 _startGallery.ProjectCreated += async (_, project) =>

@@ -130,7 +130,7 @@ public static partial class ProjectSettingsPages
                 v => Set(doc, project.Player, nameof(PlayerSettings.Resume), v, "Resume"))
             { Segmented = true, Hint = "What happens when a learner returns to a partly finished course" })
             .Add(new ChoiceEditor("Menu side",
-                ChoiceEditor.EnumOptions<SidebarPosition>(iconFor: d => d == SidebarPosition.Left ? "Icon.AlignLeft" : "Icon.AlignRight"),
+                ChoiceEditor.EnumOptions<SidebarPosition>(null, d => d == SidebarPosition.Left ? "Icon.AlignLeft" : "Icon.AlignRight"),
                 () => [project.Player.SidebarPosition],
                 v => Set(doc, project.Player, nameof(PlayerSettings.SidebarPosition), v, "Menu Side"))
             { Segmented = true })
@@ -294,7 +294,7 @@ public static partial class ProjectSettingsPages
         return page;
     }
 
-    private static string LogoFilter => PictureImporter.DialogFilter(forWeb: true, withAnimations: false);
+    private static string LogoFilter => PictureImporter.DialogFilter(includeSvg: true);
     internal static string PlacementName(PanelPlacement v) => v == PanelPlacement.Sidebar ? "Sidebar tab" : "Title bar button";
 
     internal static ChoiceEditor PanelPlaceEditor(DocumentViewModel doc, string id)

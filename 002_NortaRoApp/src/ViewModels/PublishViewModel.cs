@@ -27,6 +27,31 @@ public sealed partial class PublishViewModel : ObservableObject
     private IDialogService _dialogs;
     private SettingsService _settings;
 
+    /// <summary>Starts from the saved choices; they are put in the fields, so the change handlers
+    /// don't write them straight back.</summary>
+    public PublishViewModel(MainViewModel vm, IPublisher publisher, IDialogService dialogs, SettingsService settings)
+    {
+        _vm = vm;
+        _publisher = publisher;
+        _dialogs = dialogs;
+        _settings = settings;
+        Completions = Enum.GetValues<ScormCompletion>();
+        _outputFolder = settings.Current.LastPublishFolder
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "NortaRo");
+        _mediaQuality = QualityOptions.FirstOrDefault(IsCurrentMediaQuality) ?? QualityOptions[0];
+        _imageQuality = ImageQualityOptions.FirstOrDefault(IsCurrentImageQuality) ?? ImageQualityOptions[0];
+        _imageFormat = ImageFormatOptions.FirstOrDefault(IsCurrentImageFormat) ?? ImageFormatOptions[0];
+        _imageCustomQuality = vm.Imaging.Settings.PublishCustomQuality;
+        _imageResizeToDisplay = vm.Imaging.Settings.PublishResizeToDisplay;
+        _imageStripMetadata = vm.Imaging.Settings.PublishStripMetadata;
+        _minify = !settings.Current.PublishUnminified;
+        _singleFile = settings.Current.PublishSingleFile;
+        _assetBaseUrl = settings.Current.PublishAssetBaseUrl ?? string.Empty;
+        _hashFileNames = settings.Current.PublishHashFileNames;
+        _noIndex = settings.Current.PublishNoIndex;
+        _contentSecurityPolicy = settings.Current.PublishContentSecurityPolicy;
+    }
+
     /// <summary>The per-publish media choice, offered on this pane too so a teacher can decide it here
     /// rather than only under File > Media; writes the same machine-wide setting.</summary>
     private static readonly System.Collections.Generic.IReadOnlyList<MediaOption<MediaQuality>> QualityOptions = new[]

@@ -165,7 +165,7 @@ public sealed partial class QuestionEditorViewModel : ObservableObject
             _options = new QuestionOptionsViewModel(Document!, question, Document!.CurrentSlide, null);
             // The handler is attached once per facade; replaced facades are dropped rather than
             // unsubscribed.
-            _options.NewResultsSlideRequested += () => _main.CreateResultSlide();
+            _options.NewResultsSlideRequested += () => _main.CreateResultSlide(select: true);
         }
         else _options.Refresh();
         // A stored text target is cleared only when no question is showing.

@@ -114,7 +114,7 @@ public sealed class SceneChoiceViewModel : ObservableObject
             // its slides are exactly the same kind of thing a bank holds, just reached
             // through the slides that show them rather than through the bank itself.
             var questions = Scene?.Slides
-                .Select(s => s.QuizQuestion)
+                .Select(s => QuestionBank.QuestionOf(s.Slide))
                 .Where(q => q is not null)
                 .Cast<QuizQuestionObject>();
 

@@ -1465,7 +1465,7 @@ public sealed partial class SizeLayoutViewModel : ObservableObject
       {
         // At Desktop the base goes back to 1 answer column, or the default alignment for
         // ParagraphAlign.
-        object baseValue = prop == "AnswerColumns" ? (object)1 : ParagraphAlign.Default;
+        object baseValue = prop == "AnswerColumns" ? (object)1 : ParagraphAlign.AsTyped;
         // Objects already at the default get no command, so the undo step holds only real changes.
         if (!Equals(proto.GetBase(o), baseValue))
           commands.Add(new PropertyBatchCommand($"Reset {Humanize(prop)}",

@@ -146,7 +146,7 @@ public sealed partial class StatesViewModel : ObservableObject
 		if (paths is null || paths.Count == 0) return;
 
 		var commands = new List<IModelCommand>();
-		var names = new List<string>(picture.States.Select(s => s.Name)) { ObjectState.Normal };
+		var names = new List<string>(picture.States.Select(s => s.Name)) { StateNames.Normal };
 		var failed = new List<string>();
 		string? first = null;
 		foreach (var path in paths)
@@ -197,11 +197,11 @@ public sealed partial class StatesViewModel : ObservableObject
 			Rows.Clear();
 			if (o is { })
 			{
-				Rows.Add(new StateRow(ObjectState.Normal, o, null));
+				Rows.Add(new StateRow(StateNames.Normal, o, null));
 				foreach (var s in o.States)
 					Rows.Add(new StateRow(s.Name, o, s));
 				AttachThumbnails(o);
-				var current = !IsEditing ? o.InitialState : _doc.EditingStateName ?? ObjectState.Normal;
+				var current = !IsEditing ? o.InitialState : _doc.EditingStateName ?? StateNames.Normal;
 				Selected = Rows.FirstOrDefault(r => string.Equals(r.Name, current, StringComparison.OrdinalIgnoreCase)) ?? Rows[0];
 			}
 			OnPropertyChanged(nameof(Object));
@@ -265,7 +265,7 @@ public sealed partial class StatesViewModel : ObservableObject
 				h = HashCode.Combine(h, ProjectSerializer.FragmentHash(m));
 		var previewSlide = _doc.CurrentSlide;
 		var t = previewSlide is not null
-			? ThemeView.ForSlide(_doc.Project, previewSlide, null, ThemeScheme.Default)
+			? ThemeView.ForSlide(_doc.Project, previewSlide, null, ThemeScheme.Light)
 			: _doc.Project.Theme;
 		return HashCode.Combine(h, t.Name, t.Colors.Accent1, t.Colors.Text, t.BodyFont);
 	}
@@ -300,7 +300,7 @@ public sealed partial class StatesViewModel : ObservableObject
 		if (o is null) return;
 		if (IsEditing) { Done(); return; }
 		_doc.EditingStateObject = o;
-		_doc.EditingStateName = Selected?.Name ?? ObjectState.Normal;
+		_doc.EditingStateName = Selected?.Name ?? StateNames.Normal;
 	}
 
 	/// <summary>Closes the state editor and returns to normal editing.</summary>
@@ -364,7 +364,7 @@ public sealed partial class StatesViewModel : ObservableObject
 	{
 		if (Object is not { } o || Selected?.State is not { } state) return;
 		if (string.Equals(_doc.EditingStateName, state.Name, StringComparison.OrdinalIgnoreCase))
-			_doc.EditingStateName = ObjectState.Normal;      // the editor must not be left pointed at a state that's gone
+			_doc.EditingStateName = StateNames.Normal;      // the editor must not be left pointed at a state that's gone
 		_doc.Execute(StateObjects.RemoveState(_doc.Project, _doc.CurrentSlide, o, state));
 	}
 

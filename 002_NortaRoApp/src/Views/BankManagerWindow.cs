@@ -68,7 +68,7 @@ public sealed partial class BankManagerWindow : Window
     }
 
     private static readonly (string Label, QuestionDifficulty Value)[] Difficulties =
-    [("Not set", QuestionDifficulty.Unspecified), ("Easy", QuestionDifficulty.Easy),
+    [("Not set", QuestionDifficulty.None), ("Easy", QuestionDifficulty.Easy),
         ("Medium", QuestionDifficulty.Medium), ("Hard", QuestionDifficulty.Hard)];
 
     /// <summary>A Not set / Easy / Medium / Hard picker: <c>commit</c> runs only on a real change.</summary>
@@ -77,7 +77,7 @@ public sealed partial class BankManagerWindow : Window
     {
         var cb = new ComboBox { MinWidth = 110, Padding = new Thickness(6, 3, 6, 3) };
         foreach (var (label, difficulty) in Difficulties)
-            cb.Items.Add(new ComboBoxItem { Content = difficulty == QuestionDifficulty.Unspecified ? noneText : label, Tag = difficulty });
+            cb.Items.Add(new ComboBoxItem { Content = difficulty == QuestionDifficulty.None ? noneText : label, Tag = difficulty });
         // The index cast relies on Difficulties listing the enum values in declaration order
         // starting at zero; reordering either breaks the initial selection.
         cb.SelectedIndex = (int)value;
@@ -98,10 +98,10 @@ public sealed partial class BankManagerWindow : Window
         var q = Question;
         if (q is null) return;
         var tags = Bank?.AllTags() ?? Array.Empty<string>();
-        var tagsBox = FormControls.Text(q.Tags, SetQuestionTags, false, minWidth: 150, name: "Question tags");
+        var tagsBox = FormControls.Text(q.Tags, SetQuestionTags, false, minWidth: 150, automationName: "Question tags");
         tagsBox.ToolTip = "Comma-separated tags, for example: fire, evacuation. Draw slides can draw only questions with given tags."
             + (tags.Count > 0 ? "\nTags in this bank: " + string.Join(", ", tags) : string.Empty);
-        _tagHost.Children.Add(FormControls.Caption("Selected question", bold: true));
+        _tagHost.Children.Add(FormControls.Caption("Selected question", secondary: false));
         _tagHost.Children.Add(FormControls.Wrap(
             FormControls.Field("Tags", tagsBox),
             FormControls.Field("Difficulty", DifficultyCombo(q.Difficulty, "Not set", SetQuestionDifficulty,
@@ -116,14 +116,14 @@ public sealed partial class BankManagerWindow : Window
         var d = DrawSlide?.Draw;
         if (d is null || Bank is not { } bank)
         {
-            _drawHost.Children.Add(FormControls.Caption("No draw slide uses this bank yet: click Insert draw slide.", bold: true));
+            _drawHost.Children.Add(FormControls.Caption("No draw slide uses this bank yet: click Insert draw slide.", secondary: false));
             return;
         }
         // The count is bounded from 1 to 999 and rounded to a whole number, for example 4.6
         // becomes 5.
         var count = FormControls.Number(d.Count, v => SetDraw("Count", (int)Math.Round(v)), 1, 999, width: 60,
             name: "Questions to draw");
-        var tags = FormControls.Text(d.Tags, v => SetDraw("Tags", v), false, minWidth: 140, name: "Draw only tags");
+        var tags = FormControls.Text(d.Tags, v => SetDraw("Tags", v), false, minWidth: 140, automationName: "Draw only tags");
         var bankTags = bank.AllTags();
         tags.ToolTip = "Draw only questions with at least one of these tags (comma-separated); empty = any question."
             + (bankTags.Count > 0 ? "\nTags in this bank: " + string.Join(", ", bankTags)
@@ -143,7 +143,7 @@ public sealed partial class BankManagerWindow : Window
         DrawSummary = $"{eligible} of {bank.AllQuestions().Count} question(s) can be drawn"
             + (d.HasFilter ? " (tag / difficulty filter; locked questions always count)" : string.Empty)
             + (eligible < d.Count ? $". Too few for {d.Count}: the slide draws {eligible}." : ".");
-        var summary = FormControls.Caption(DrawSummary, bold: true);
+        var summary = FormControls.Caption(DrawSummary, secondary: false);
         summary.TextWrapping = TextWrapping.Wrap;
         if (eligible < d.Count) summary.SetResourceReference(TextBlock.ForegroundProperty, "WarningBrush");
         _drawHost.Children.Add(summary);
@@ -179,7 +179,7 @@ public sealed partial class BankManagerWindow : Window
             {
                 var q = bank.AllQuestions()[i];
                 var tag = (q.Tags.Length > 0 ? "  [" + q.Tags + "]" : string.Empty)
-                    + (q.Difficulty != QuestionDifficulty.Unspecified ? "  (" + q.Difficulty.ToString().ToLowerInvariant() + ")" : string.Empty);
+                    + (q.Difficulty != QuestionDifficulty.None ? "  (" + q.Difficulty.ToString().ToLowerInvariant() + ")" : string.Empty);
                 var slide = bank.SlideOf(q) is not null ? "  [slide]" : string.Empty;
                 var item = new ListBoxItem { Tag = q, Content = $"{i + 1}. {QuestionTypes.InfoFor(q).Name}: {Snippet(q.Prompt)}{tag}{slide}" };
                 _questions.Items.Add(item);

@@ -118,7 +118,7 @@ public sealed class ClickBoxOptionsWindow : Window
         _success.Text = o.SuccessText;
         _failure.Text = o.FailureText;
         _successNext.IsChecked = o.SuccessGoesNext;
-        (o.AfterLastTry switch { ClickBoxAfterLastTry.Next => _next, ClickBoxAfterLastTry.Slide => _jump, _ => _stay }).IsChecked = true;
+        (o.AfterLastTry switch { ClickBoxAfterLastTry.NextSlide => _next, ClickBoxAfterLastTry.JumpToSlide => _jump, _ => _stay }).IsChecked = true;
         // A slide id that matches no listed slide leaves the combo box empty.
         _slide.SelectedItem = _slide.Items.OfType<SlideChoice>().FirstOrDefault(s => s.Id == o.LastTrySlideId);
         Refresh();
@@ -130,14 +130,14 @@ public sealed class ClickBoxOptionsWindow : Window
         // With the limit unticked the text is not read and tries stays 0, which means unlimited;
         // with it ticked only 1 to 99 is accepted, and anything else returns null.
         if (_limit.IsChecked == true && (!int.TryParse(_tries.Text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out tries) || tries < 1 || tries > 99)) return null;
-        var mode = _jump.IsChecked == true ? ClickBoxAfterLastTry.Slide : _next.IsChecked == true ? ClickBoxAfterLastTry.Next : ClickBoxAfterLastTry.Stay;
+        var mode = _jump.IsChecked == true ? ClickBoxAfterLastTry.JumpToSlide : _next.IsChecked == true ? ClickBoxAfterLastTry.NextSlide : ClickBoxAfterLastTry.StayOnSlide;
         var slide = (_slide.SelectedItem as SlideChoice)?.Id;
         // A missing jump target only blocks the dialog when tries are limited, because the
         // last-try choice never applies to unlimited tries.
-        if (tries > 0 && mode == ClickBoxAfterLastTry.Slide && slide is null) return null;
+        if (tries > 0 && mode == ClickBoxAfterLastTry.JumpToSlide && slide is null) return null;
         // The slide id is kept only in jump mode, so a selection left over in the combo box is not
         // saved for Stay or Next.
-        return new ClickBoxOptions { Attempts = tries, SuccessText = _success.Text, FailureText = _failure.Text, SuccessGoesNext = _successNext.IsChecked == true, AfterLastTry = mode, LastTrySlideId = mode == ClickBoxAfterLastTry.Slide ? slide : null };
+        return new ClickBoxOptions { Attempts = tries, SuccessText = _success.Text, FailureText = _failure.Text, SuccessGoesNext = _successNext.IsChecked == true, AfterLastTry = mode, LastTrySlideId = mode == ClickBoxAfterLastTry.JumpToSlide ? slide : null };
     }
 
     /// <summary>

@@ -10,15 +10,16 @@ namespace NortaRo.App.Views;
 /// </summary>
 internal static class FormControls
 {
-    public static TextBlock Caption(string text, bool secondary = true)
+    public static TextBlock Caption(string text, bool secondary = true, bool wrap = true, bool small = false)
     {
         var block = new TextBlock
         {
             Text = text,
             FontWeight = secondary ? FontWeights.Normal : FontWeights.SemiBold,
             Margin = new Thickness(0, 10, 0, 3),
-            TextWrapping = TextWrapping.Wrap,
+            TextWrapping = wrap ? TextWrapping.Wrap : TextWrapping.NoWrap,
         };
+        if (small) block.FontSize = 11;
         // A resource reference, not a fixed brush, so the text follows theme changes at runtime.
         block.SetResourceReference(TextBlock.ForegroundProperty, secondary ? "TextSecondaryBrush" : "TextPrimaryBrush");
         return block;

@@ -46,7 +46,9 @@ internal static class LayoutMenus
         }
     }
 
-    public static void Populate(ItemsControl target, MainViewModel vm, bool newSlide)
+    /// <summary>Fills <paramref name="target"/> with the layouts; <paramref name="allowReset"/> false leaves out
+    /// Reset Slide and Reapply Layout (for menus that have their own).</summary>
+    public static void Populate(ItemsControl target, MainViewModel vm, bool newSlide = false, bool allowReset = true)
     {
         // The menu is rebuilt on every open, so earlier items go first.
         target.Items.Clear();
@@ -115,7 +117,7 @@ internal static class LayoutMenus
             }
         }
 
-        if (!newSlide)
+        if (!newSlide && allowReset)
         {
             target.Items.Add(new Separator());
             var reset = new Fluent.MenuItem

@@ -213,7 +213,7 @@ public sealed class QuestionFormView : UserControl
         if (q == null)
         {
             panel.Children.Add(FormControls.Caption("This slide has no question. Use Insert " +
-                "Question (Ctrl+Q) to add one.", muted: true));
+                "Question (Ctrl+Q) to add one.", secondary: true));
             return;
         }
 
@@ -235,7 +235,7 @@ public sealed class QuestionFormView : UserControl
         panel.Children.Add(body.Build(ctx));
         if (AnswerObjects.IsNative(q))
             panel.Children.Add(FormControls.Caption(
-                $"{AnswerObjects.Note(q.QuestionType)}: select one there to move, resize or format it, edit its text in place, or change its looks in the States panel. The lists here stay the content.", muted: true));
+                $"{AnswerObjects.Note(q.QuestionType)}: select one there to move, resize or format it, edit its text in place, or change its looks in the States panel. The lists here stay the content.", secondary: true));
         if (AnswerModeRow(q) is { } mode) panel.Children.Add(mode);
 
         panel.Children.Add(Section("Set feedback and branching"));
@@ -331,7 +331,7 @@ public sealed class QuestionFormView : UserControl
             var types = QuestionTypes.All.Select(i => (i.Category + ": " + i.Name, (object)i));
             ComboBox change = FormControls.Combo(types, info,
                 v => { if (QuestionTypeChange.Create(q, (QuestionTypeInfo)v, SlideOf, _doc?.Project) is { } c) Run(c); },
-                width: 240, ariaName: "Change question type");
+                width: 240, name: "Change question type");
             change.VerticalAlignment = System.Windows.VerticalAlignment.Center;
             DockPanel.SetDock(change, Dock.Right);
             row.Children.Add(change);
@@ -415,26 +415,26 @@ public sealed class QuestionFormView : UserControl
     {
         var vm = new QuestionOptionsViewModel(_doc!, q, SlideOf, c => Run(c));
         ComboBox shuffle = FormControls.Combo(OptionPairs(vm.ShuffleOptions), vm.Shuffle,
-            v => vm.Shuffle = (OptionItem)v!, OptionComboWidth, ariaName: "Shuffle");
+            v => vm.Shuffle = (OptionItem)v!, OptionComboWidth, name: "Shuffle");
         shuffle.IsEnabled = vm.CanShuffle;
         ComboBox score = FormControls.Combo(OptionPairs(vm.ScoreOptions), vm.Score,
-            v => vm.Score = (OptionItem)v!, OptionComboWidth, ariaName: "Score");
+            v => vm.Score = (OptionItem)v!, OptionComboWidth, name: "Score");
         score.IsEnabled = vm.CanScoreByChoice;
 
         // What happens when the feedback is shown, how many tries the learner has, and whether
         // they must answer at all. One row, because a course layout asks for these together.
         WrapPanel responding = FormControls.Wrap(
             FormControls.Field("Feedback", FormControls.Combo(OptionPairs(vm.FeedbackOptions), vm.Feedback,
-                v => vm.Feedback = (OptionItem)v!, OptionComboWidth, ariaName: "Feedback")),
+                v => vm.Feedback = (OptionItem)v!, OptionComboWidth, name: "Feedback")),
             FormControls.Field("Attempts", FormControls.Combo(OptionPairs(vm.AttemptOptions), vm.Attempts,
-                v => vm.Attempts = (OptionItem)v!, OptionComboWidth, ariaName: "Attempts")),
+                v => vm.Attempts = (OptionItem)v!, OptionComboWidth, name: "Attempts")),
             FormControls.Field("Required", RequiredBox(vm)));
 
         var timing = FormControls.Wrap(
             FormControls.Field("Shuffle", shuffle),
             FormControls.Field("Score", score),
             FormControls.Field("Time limit", FormControls.Combo(OptionPairs(vm.TimeLimitOptions), vm.TimeLimit,
-                v => vm.TimeLimit = (OptionItem)v!, OptionComboWidth, ariaName: "Time limit")),
+                v => vm.TimeLimit = (OptionItem)v!, OptionComboWidth, name: "Time limit")),
             FormControls.Field("On time out", TimeoutCombo(vm, OptionPairs(vm.TimeoutOptions))));
 
         // The options stay open if the author opened them earlier, or when any option inside is
@@ -455,7 +455,7 @@ public sealed class QuestionFormView : UserControl
     private static ComboBox TimeoutCombo(QuestionOptionsViewModel vm, IEnumerable<(string, object?)> items)
     {
         ComboBox box = FormControls.Combo(items, vm.Timeout,
-            v => vm.Timeout = (OptionItem)v!, OptionComboWidth, ariaName: "On time out");
+            v => vm.Timeout = (OptionItem)v!, OptionComboWidth, name: "On time out");
         box.IsEnabled = vm.HasTimeLimit;
         box.ToolTip = "When the time runs out: score the question as incorrect, or submit the learner's current answer";
         return box;
@@ -509,7 +509,7 @@ public sealed class QuestionFormView : UserControl
 
         // Each commit goes through Execute, so the text box typed in stays in place.
         TextBox fallback = FormControls.Text(q.Prompt, v => Execute(QuestionCommands.SetPrompt(q, v, SlideOf, _doc?.Project)),
-            multiline: true, ariaName: "Question text");
+            multiLine: true, automationName: "Question text");
         fallback.MinHeight = PromptMinHeight;
         fallback.Tag = "prompt";
         System.Windows.Controls.SpellCheck.SetIsEnabled(fallback, SpellCheckOn);

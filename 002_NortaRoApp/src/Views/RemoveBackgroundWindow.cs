@@ -41,13 +41,12 @@ public sealed partial class RemoveBackgroundWindow : Window
     /// <summary>What the dialog decided: apply a cut, or discard the image's.</summary>
     public RemoveBackgroundResult Result { get; private set; } = new RemoveBackgroundResult((string?)null);
 
-    /// <summary>Shows the dialog and waits. Clearing the image behind it is left to
-    /// the caller.</summary>
-    public static RemoveBackgroundResult Show(Window owner, ImageObject image, BitmapSource picture)
+    /// <summary>Shows the dialog and waits; null when it was cancelled. Clearing the image behind
+    /// it is left to the caller.</summary>
+    public static RemoveBackgroundResult? Show(Window owner, ImageObject image, BitmapSource picture)
     {
         var dialog = new RemoveBackgroundWindow(image, picture) { Owner = owner, _modal = true };
-        dialog.ShowDialog();
-        return dialog.Result;
+        return dialog.ShowDialog() == true ? dialog.Result : null;
     }
 
     public BackgroundTool Tool

@@ -26,11 +26,11 @@ internal static class ResponsiveMenu
 
         Header("Slide height");
         var mode = design.CurrentHeightMode;
-        item("Content: as tall as the content (this slide)", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Content), checkedState: mode == NortaRo.Core.Model.SlideHeightMode.Content, tip: "The slide grows with its content and scrolls");
-        item("Viewport: fits the window (this slide)", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Viewport), checkedState: mode == NortaRo.Core.Model.SlideHeightMode.Viewport, tip: "The slide is at most one screen tall");
+        item("Content: as tall as the content (this slide)", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Content, allSlides: false), checkedState: mode == NortaRo.Core.Model.SlideHeightMode.Content, tip: "The slide grows with its content and scrolls");
+        item("Viewport: fits the window (this slide)", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Viewport, allSlides: false), checkedState: mode == NortaRo.Core.Model.SlideHeightMode.Viewport, tip: "The slide is at most one screen tall");
         // The all-slides entries carry no check mark, since the slides may not all share one mode.
-        item("Content, all responsive slides", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Content, everySlide: true));
-        item("Viewport, all responsive slides", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Viewport, everySlide: true));
+        item("Content, all responsive slides", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Content, allSlides: true));
+        item("Viewport, all responsive slides", () => design.SetHeightMode(NortaRo.Core.Model.SlideHeightMode.Viewport, allSlides: true));
         items.Add(new Separator());
 
         Header("Orientation");

@@ -55,7 +55,7 @@ public static class RibbonComboFit
         // keeps a second group change from stacking duplicate handlers.
         if (Handlers.TryGetValue(combo, out var old))
         {
-            combo.Items.CollectionChanged -= old;
+            ((INotifyCollectionChanged)combo.Items).CollectionChanged -= old;
         }
 
         // Cleared: the control stops tracking its group.
@@ -70,7 +70,7 @@ public static class RibbonComboFit
         // GetValue returns the stored handler when there is one, so every reattach reuses the same
         // delegate that the unhook above removes.
         var handler = Handlers.GetValue(combo, c => (_, _) => Fit(c));
-        combo.Items.CollectionChanged += handler;
+        ((INotifyCollectionChanged)combo.Items).CollectionChanged += handler;
         // A first pass now covers a box that is already loaded, since Loaded will not fire again
         // for it.
         Fit(combo);

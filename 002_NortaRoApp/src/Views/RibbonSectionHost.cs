@@ -365,7 +365,7 @@ public sealed class RibbonSectionHost(RibbonTabItem tab)
                         Icon = Find(glyph),
                         LargeIcon = Find($"{glyph}.Large") ?? Find(glyph),
                         Command = action.Command,
-                        SizeDefinition = action.Large ? "Large" : "Middle",
+                        SizeDefinition = action.Primary ? "Large" : "Middle",
                         ToolTip = actions.Hint ?? action.Text
                     };
                     buttons.Add(button);

@@ -178,7 +178,7 @@ public sealed class SampleGalleryPanel : ScrollViewer
         panel.Children.Add(open);
 
         // A sample from the user's own folder also shows where it lives.
-        string tip = s.Source == SampleSource.Local ? s.Description + "\n(My samples: " + s.Path + ")" : s.Description;
+        string tip = s.Source == SampleSource.Personal ? s.Description + "\n(My samples: " + s.Path + ")" : s.Description;
         return new Border { Child = panel, Margin = new Thickness(0, 0, 20, 20), ToolTip = tip };
     }
 

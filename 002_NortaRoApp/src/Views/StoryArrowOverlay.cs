@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 using NortaRo.App.ViewModels;
 using NortaRo.Core.Model;
@@ -186,8 +187,8 @@ public sealed class StoryArrowOverlay : FrameworkElement
         // Deterministic nudge for non-linear kinds so stacked arcs don't overlap.
         var nudge = e.Kind switch
         {
-            StoryEdgeKind.LowConfidence => 10,
-            StoryEdgeKind.BranchReturn => -10,
+            StoryEdgeKind.Next => 10,
+            StoryEdgeKind.Previous => -10,
             _ => 0,
         };
         if (sameRow)
@@ -244,9 +245,9 @@ public sealed class StoryArrowOverlay : FrameworkElement
 
     private Brush Colour(StoryEdgeKind k, bool strong) => k switch
     {
-        StoryEdgeKind.BranchReturn => TryFindResource("AccentBrush") as Brush ?? Brushes.DodgerBlue,
-        StoryEdgeKind.Conditional => Brushes.SeaGreen,
-        StoryEdgeKind.LowConfidence => Brushes.DarkOrange,
+        StoryEdgeKind.Previous => TryFindResource("AccentBrush") as Brush ?? Brushes.DodgerBlue,
+        StoryEdgeKind.Jump => Brushes.SeaGreen,
+        StoryEdgeKind.Next => Brushes.DarkOrange,
         _ => strong ? Brushes.DimGray : Brushes.Gray,
     };
 
@@ -270,12 +271,12 @@ public sealed class StoryArrowOverlay : FrameworkElement
                 }
                 var dimmed = (_hoverEdge >= 0 || _hoverSlide != null) && !related;
                 var brush = Colour(d.Edge.Kind, related);
-                var thick = d.Edge.Kind == StoryEdgeKind.Linear ? (related ? 2.2 : 1.2) : (related ? 3.2 : 2.0);
+                var thick = d.Edge.Kind == StoryEdgeKind.Flow ? (related ? 2.2 : 1.2) : (related ? 3.2 : 2.0);
                 var pen = new Pen(brush, thick)
                 {
                     StartLineCap = PenLineCap.Round,
                     EndLineCap = PenLineCap.Round,
-                    DashStyle = d.Edge.Kind == StoryEdgeKind.LowConfidence ? DashStyles.Dash : DashStyles.Solid,
+                    DashStyle = d.Edge.Kind == StoryEdgeKind.Next ? DashStyles.Dash : DashStyles.Solid,
                 };
                 var curve = new StreamGeometry();
                 using (var g = curve.Open())
@@ -284,7 +285,7 @@ public sealed class StoryArrowOverlay : FrameworkElement
                     g.BezierTo(d.C1, d.C2, d.To, true, true);
                 }
                 curve.Freeze();
-                dc.PushOpacity(dimmed ? 0.18 : (d.Edge.Kind == StoryEdgeKind.Linear && !related ? 0.55 : 1));
+                dc.PushOpacity(dimmed ? 0.18 : (d.Edge.Kind == StoryEdgeKind.Flow && !related ? 0.55 : 1));
                 dc.DrawGeometry(null, pen, curve);
                 // Arrowhead direction follows the chord from t = 0.92 to the end; under 0.01 px it
                 // is too short to orient and the head is skipped.

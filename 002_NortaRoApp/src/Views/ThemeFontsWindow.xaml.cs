@@ -84,7 +84,7 @@ public sealed class ThemeFontsWindow : Window
         content.Children.Add(pickers);
         content.Children.Add(sample);
 
-        var (nameRow, nameBox) = ThemeSetDialogParts.NameRow(vm);
+        var (nameRow, nameBox) = ThemeSetDialogParts.NameRow(vm, nameof(ThemeFontsDialogViewModel.Name));
         var save = ThemeSetDialogParts.Button("Save", "Save", isDefault: true);
         save.SetBinding(IsEnabledProperty, new System.Windows.Data.Binding(nameof(ThemeFontsDialogViewModel.CanSave)) { Source = vm });
         // Save only closes the dialog when the view model yields a result; a null Result leaves

@@ -133,7 +133,7 @@ public partial class VideoEditorWindow : Window
         // A still marked part: the keep action, right up top.
         var keep = new MenuItem
         {
-            Header = _vm.Marking == VideoEditorViewModel.MarkKind.Pauses
+            Header = _vm.Marking == MarkKind.Pauses
                 ? "Keep this pause (do not cut it)" : "Keep this still part at its speed",
             Icon = new System.Windows.Controls.Image
             {

@@ -237,7 +237,7 @@ public enum OnSlideKind { Enters, Leaves }
 /// </summary>
 public enum OptionOverride { Inherit, On, Off }
 
-public enum OutcomeMode { None, ByQuestion, ByChoice }
+public enum OutcomeMode { None, ByQuestion, ByChoice, Off = None, Inherit = ByQuestion, PerOutcome = ByQuestion, Specific = ByChoice, PerChoice = ByChoice }
 
 public enum PanoramaHotspotIcon { Info, Arrow, Pin, Star }
 

@@ -30,7 +30,7 @@ public sealed class AcceptedAnswersBody : IQuestionFormBody
             FormControls.Check("Case sensitive", q.CaseSensitive,
                 v => ctx.Execute(SetPropertyCommand.Create(q, nameof(QuizQuestionObject.CaseSensitive), v, "Case sensitive"))),
             BodyParts.Grid(ctx, GridSources.Strings(q.AcceptedAnswers, "Edit acceptable answer"),
-                new EntryGridOptions(new[] { "Acceptable answers" }, captionChoicePlaceholder: "Click to enter a choice")),
+                new EntryGridOptions(new[] { "Acceptable answers" }, Placeholder: "Click to enter a choice")),
             FormControls.Caption("Any of these answers is correct. Leading and trailing spaces are ignored.", wrap: true));
         var field = FieldPicker(ctx);
         if (field is not null)
@@ -49,7 +49,7 @@ public sealed class AcceptedAnswersBody : IQuestionFormBody
     static System.Windows.UIElement? FieldPicker(QuestionFormContext ctx)
     {
         QuizQuestionObject q = ctx.Question;
-        if (q.QuestionType != QuestionType.FillInBlank || ctx.Slide is not { } slide)
+        if (q.QuestionType != QuestionType.FillIn || ctx.Slide is not { } slide)
         {
             return null;
         }

@@ -44,8 +44,8 @@ public sealed class ChoiceBody : IQuestionFormBody
         // says no rows are added or removed.
         bool fixedChoices = q.QuestionType == QuestionType.TrueFalse;
         var panel = BodyParts.Stack(
-            BodyParts.Grid(ctx, choices, new EntryGridOptions(new[] { "Choice" }, correct: marker,
-                autoNumberFirst: fixedChoices, captionChoicePlaceholder: "Click to enter a choice")),
+            BodyParts.Grid(ctx, choices, new EntryGridOptions(new[] { "Choice" }, Marker: marker,
+                FixedRows: fixedChoices, Placeholder: "Click to enter a choice")),
             FormControls.Caption(fixedChoices ? "True / false has two fixed answers; mark the correct one."
                 : "Type in the empty row to add a choice. Ctrl+Up / Ctrl+Down or drag the handle to reorder; Ctrl+Delete or right-click to remove.",
                 wrap: true));
@@ -85,7 +85,7 @@ public sealed class ChoiceBody : IQuestionFormBody
         bool attached = slide is not null && !q.ChoiceObjects
             && q.Choices.Any(c => c.ObjectId is not null)
             && q.QuestionType is QuestionType.MultipleChoice or QuestionType.MultipleResponse
-                or QuestionType.FreeformPickOne or QuestionType.FreeformPickMany;
+                or QuestionType.PickOneSurvey or QuestionType.PickManySurvey;
         if (!attached)
         {
             return null;
@@ -134,7 +134,7 @@ public sealed class ChoiceBody : IQuestionFormBody
             {
                 ctx.Run(ctx.Synced(command), null);
             }
-        }, tip: "Add a choice from the chosen slide object");
+        }, tooltip: "Add a choice from the chosen slide object");
         // With every object already used as a choice, both add controls are disabled.
         add.IsEnabled = unused.Count > 0;
         var addBrowse = Centered(DragDropObjectRows.PickButton(ctx, "Pick a new choice on the slide",

@@ -136,7 +136,7 @@ public sealed class DragDropBody : IQuestionFormBody
                 // right part is removed even if the list changed after this row was built. Remove
                 // may return null, and then nothing runs.
                 var cmd = DragDropAreaEdit.Remove(spec, new DragDropAreaEdit.Part(
-                    DragDropAreaEdit.PartKind.DropTarget, spec.DropTargets.IndexOf(target)));
+                    DragDropAreaEdit.PartKind.Target, spec.DropTargets.IndexOf(target)));
                 if (cmd is not null) ctx.Run(cmd);
             }, "Delete drop target " + letter));
             panel.Children.Add(FormControls.Wrap(row.ToArray()));
@@ -196,11 +196,11 @@ public sealed class DragDropBody : IQuestionFormBody
     public static IReadOnlyList<(string Label, bool Snap, DropTiling Tiling)> SnapChoices { get; } =
     [
         ("Snap to center", true, DropTiling.Center),
-        ("Stack offset", true, DropTiling.StackOffset),
+        ("Stack offset", true, DropTiling.Stack),
         ("Stack random (pile up)", true, DropTiling.Random),
-        ("Tile side by side", true, DropTiling.Columns),
-        ("Tile one under the other", true, DropTiling.Rows),
-        ("Free (stays where dropped)", false, DropTiling.StackOffset)
+        ("Tile side by side", true, DropTiling.Horizontal),
+        ("Tile one under the other", true, DropTiling.Vertical),
+        ("Free (stays where dropped)", false, DropTiling.Stack)
     ];
 
     /// <summary>

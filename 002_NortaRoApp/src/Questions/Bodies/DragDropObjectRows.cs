@@ -140,7 +140,7 @@ public static class DragDropObjectRows
             if (more)
             {
                 rowChildren.Add(FormControls.Field("Caption", FormControls.Text(d.Text,
-                    v => ctx.Execute(SetPropertyCommand.Create(d, nameof(DragItem.Text), v, "Edit drag item")), width: CaptionWidth, name: "Drag item " + letter)));
+                    v => ctx.Execute(SetPropertyCommand.Create(d, nameof(DragItem.Text), v, "Edit drag item")), minWidth: CaptionWidth, automationName: "Drag item " + letter)));
             }
 
             // Reordering only matters when items are revealed one by one; the first row has no
@@ -149,12 +149,12 @@ public static class DragDropObjectRows
             {
                 rowChildren.Add(FormControls.SmallButton("↑", () =>
                     ctx.Run(new MoveItemCommand<DragItem>(s.DragItems, d, s.DragItems.IndexOf(d) - 1, "Move drag item up"), null),
-                    name: "Show drag item " + letter + " earlier"));
+                    tooltip: "Show drag item " + letter + " earlier"));
             }
 
             rowChildren.Add(FormControls.SmallButton("✕", () =>
                 ctx.Run(new RemoveItemCommand<DragItem>(s.DragItems, d, "Delete drag item"), null),
-                name: "Delete drag item " + letter));
+                tooltip: "Delete drag item " + letter));
             panel.Children.Add(FormControls.Wrap(rowChildren.ToArray()));
         }
         panel.Children.Add(FormControls.Row(FormControls.SmallButton("Add drag item", () =>
@@ -184,7 +184,7 @@ public static class DragDropObjectRows
 
             // Index -1 is passed to append the item at the end.
             ctx.Run(new InsertItemCommand<DragItem>(s.DragItems, newItem, -1, "Add drag item"), null);
-        }, name: "Add a drag item")));
+        }, tooltip: "Add a drag item")));
 
         panel.Children.Add(BodyParts.SubHeading("Drop targets"));
         for (var i = 0; i < s.DropTargets.Count; i++)
@@ -212,19 +212,19 @@ public static class DragDropObjectRows
             if (more)
             {
                 rowChildren.Add(FormControls.Field("Caption", FormControls.Text(t.Label,
-                    v => ctx.Execute(SetPropertyCommand.Create(t, nameof(DropTarget.Label), v, "Edit target")), width: CaptionWidth, name: "Drop target " + letter)));
+                    v => ctx.Execute(SetPropertyCommand.Create(t, nameof(DropTarget.Label), v, "Edit target")), minWidth: CaptionWidth, automationName: "Drop target " + letter)));
             }
 
             rowChildren.Add(FormControls.SmallButton("✕", () =>
             {
                 // Removal goes through the area editor by index rather than a plain list removal,
                 // and may return null, in which case nothing runs.
-                var command = DragDropAreaEdit.Remove(s, new DragDropAreaEdit.Part(DragDropAreaEdit.PartKind.DropTarget, s.DropTargets.IndexOf(t)));
+                var command = DragDropAreaEdit.Remove(s, new DragDropAreaEdit.Part(DragDropAreaEdit.PartKind.Target, s.DropTargets.IndexOf(t)));
                 if (command != null)
                 {
                     ctx.Run(command, null);
                 }
-            }, name: "Delete drop target " + letter));
+            }, tooltip: "Delete drop target " + letter));
             panel.Children.Add(FormControls.Wrap(rowChildren.ToArray()));
         }
         panel.Children.Add(FormControls.Row(FormControls.SmallButton("Add drop target", () =>
@@ -247,7 +247,7 @@ public static class DragDropObjectRows
             }
 
             ctx.Run(new InsertItemCommand<DropTarget>(s.DropTargets, target, -1, "Add drop target"), null);
-        }, name: "Add a drop target")));
+        }, tooltip: "Add a drop target")));
 
         // The missing-state count is taken once when the form is built; the button is disabled
         // when it is zero.
@@ -351,7 +351,7 @@ public static class DragDropObjectRows
     {
         // The command is built only after the author clicks an object; a null command, such as
         // when there is no slide, runs nothing.
-        return IconButton("Icon.SelectObjects", null, () => ObjectPicker.Begin(ctx, prompt, objects, o =>
+        return IconButton("Icon.SelectObjects", null, () => ObjectPick.Begin(ctx.Document, ctx.Question, prompt, objects.Contains, o =>
         {
             var command = make(o);
             if (command != null)

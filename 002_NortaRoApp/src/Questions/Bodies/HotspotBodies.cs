@@ -35,8 +35,8 @@ public sealed class WordBankBody : IQuestionFormBody
         var sentence = FormControls.Text(
             spec.Template,
             value => ctx.Run(ctx.Synced(SetPropertyCommand.Create(spec, nameof(QuestionSpec.Template), value, "Edit sentence"))),
-            multiline: true,
-            label: "Sentence with blanks");
+            multiLine: true,
+            automationName: "Sentence with blanks");
         sentence.MinHeight = 70;
         SpellCheck.SetIsEnabled(sentence, ctx.SpellCheck);
 
@@ -91,14 +91,14 @@ public sealed class NumericBody : IQuestionFormBody
     /// <summary>The comparisons, in the order shown.</summary>
     public static IReadOnlyList<(string Label, object Value)> Comparisons { get; } = new[]
     {
-        ("equal to", (object)NumericComparison.EqualTo),
-        ("not equal to", NumericComparison.NotEqualTo),
+        ("equal to", (object)NumericComparison.Equal),
+        ("not equal to", NumericComparison.NotEqual),
         ("between", NumericComparison.Between),
         ("not between", NumericComparison.NotBetween),
-        ("greater than", NumericComparison.GreaterThan),
-        ("greater than or equal to", NumericComparison.GreaterThanOrEqualTo),
-        ("less than", NumericComparison.LessThan),
-        ("less than or equal to", NumericComparison.LessThanOrEqualTo),
+        ("greater than", NumericComparison.Greater),
+        ("greater than or equal to", NumericComparison.GreaterOrEqual),
+        ("less than", NumericComparison.Less),
+        ("less than or equal to", NumericComparison.LessOrEqual),
     };
 
     private static readonly (string Label, object Value)[] s_matches =
@@ -154,7 +154,7 @@ public sealed class NumericBody : IQuestionFormBody
         // A new condition starts as "equal to" with the first condition's value, so it begins as a
         // copy of that value and the author then edits it.
         stack.Children.Add(FormControls.Row(FormControls.SmallButton("Add condition", () => ctx.Run(new InsertItemCommand<NumericCondition>(
-            spec.ExtraConditions, new NumericCondition { Comparison = NumericComparison.EqualTo, Value = spec.NumberValue }, -1, "Add condition")), "Add another condition")));
+            spec.ExtraConditions, new NumericCondition { Comparison = NumericComparison.Equal, Value = spec.NumberValue }, -1, "Add condition")), "Add another condition")));
 
         // The any/all choice only matters when there is more than one condition. With no extra
         // conditions it is hidden, and NumericMatch keeps whatever value it already had.
@@ -180,7 +180,7 @@ public sealed class NumericBody : IQuestionFormBody
         // "equal to"/"not equal to" show the value and a tolerance; "between"/"not between" show a minimum and a maximum; the
         // rest show the value only.
         var isBetween = comparison is NumericComparison.Between or NumericComparison.NotBetween;
-        var showsTolerance = comparison is NumericComparison.EqualTo or NumericComparison.NotEqualTo;
+        var showsTolerance = comparison is NumericComparison.Equal or NumericComparison.NotEqual;
         var row = new WrapPanel { Margin = new Thickness(0, 4, 0, 4) };
         row.Children.Add(new TextBlock { Text = letter, FontWeight = FontWeights.SemiBold, Width = 24, VerticalAlignment = VerticalAlignment.Center });
         row.Children.Add(Label("Value is"));

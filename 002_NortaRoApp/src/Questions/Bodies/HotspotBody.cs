@@ -42,7 +42,7 @@ public sealed class HotspotBody : IQuestionFormBody
         ComboBox tool = FormControls.Combo(new[]
         {
             ("Rectangle", (object)HotspotShape.Rectangle),
-            ("Oval", HotspotShape.Oval),
+            ("Oval", HotspotShape.Ellipse),
             ("Freeform", Freeform)
         }, HotspotShape.Rectangle, _ => { }, 120, "Hotspot shape");
         Canvas canvas = PictureParts.Surface(ctx, spec, "Hotspot picture. Drag to draw an area; use the list below with the keyboard.");
@@ -182,7 +182,7 @@ public sealed class HotspotBody : IQuestionFormBody
         Geometry? outline = NortaRo.Wpf.Rendering.HotspotVisual.OutlineOf(r, new Rect(0, 0, w, h));
         Shape shape = outline is not null
             ? new System.Windows.Shapes.Path { Data = outline }
-            : (r.Shape == HotspotShape.Oval ? new Ellipse() : new System.Windows.Shapes.Rectangle());
+            : (r.Shape == HotspotShape.Ellipse ? new Ellipse() : new System.Windows.Shapes.Rectangle());
         shape.Width = w;
         shape.Height = h;
         shape.Stroke = r.IsCorrect ? System.Windows.Media.Brushes.ForestGreen : System.Windows.Media.Brushes.Firebrick;
@@ -239,7 +239,7 @@ public sealed class HotspotBody : IQuestionFormBody
             {
                 // The ghost's shape is fixed when it is first created, so a tool changed in the
                 // middle of a drag does not change it.
-                ghost = tool() is HotspotShape.Oval ? new Ellipse() : new System.Windows.Shapes.Rectangle();
+                ghost = tool() is HotspotShape.Ellipse ? new Ellipse() : new System.Windows.Shapes.Rectangle();
                 ghost.Stroke = System.Windows.Media.Brushes.DodgerBlue;
                 ghost.StrokeDashArray = new System.Windows.Media.DoubleCollection(new[] { 3.0, 2.0 });
                 ghost.IsHitTestVisible = false;

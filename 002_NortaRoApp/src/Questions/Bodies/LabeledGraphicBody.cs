@@ -59,8 +59,8 @@ public sealed class LabeledGraphicBody : IQuestionFormBody
             // Rows are tagged with a letter while the badges show numbers; both follow the same
             // list order.
             var letter = ChoiceLetters.For(i);
-            var label = FormControls.Text(marker.Label, v => ctx.Execute(SetPropertyCommand.Create(marker, nameof(GraphicMarker.Label), v, "Edit marker")), width: LabelWidth, description: "Marker label " + letter);
-            var info = FormControls.Text(marker.Info, v => ctx.Execute(SetPropertyCommand.Create(marker, nameof(GraphicMarker.Info), v, "Edit marker")), width: InfoWidth, description: "Marker information " + letter);
+            var label = FormControls.Text(marker.Label, v => ctx.Execute(SetPropertyCommand.Create(marker, nameof(GraphicMarker.Label), v, "Edit marker")), minWidth: LabelWidth, automationName: "Marker label " + letter);
+            var info = FormControls.Text(marker.Info, v => ctx.Execute(SetPropertyCommand.Create(marker, nameof(GraphicMarker.Info), v, "Edit marker")), minWidth: InfoWidth, automationName: "Marker information " + letter);
             SpellCheck.SetIsEnabled(label, ctx.SpellCheck); SpellCheck.SetIsEnabled(info, ctx.SpellCheck);
             list.Children.Add(FormControls.Wrap(new TextBlock { Text = letter, FontWeight = FontWeights.SemiBold, Width = 24, VerticalAlignment = VerticalAlignment.Center },
                 label, new Border { Width = 6 }, info, new Border { Width = 6 },
@@ -81,6 +81,6 @@ public sealed class LabeledGraphicBody : IQuestionFormBody
         // The input is limited to 0..100.
         UIElement Percent(string name, double v, Action<double> commit) => FormControls.Row(
             new TextBlock { Text = name + " %", Margin = new Thickness(0, 0, 2, 0), VerticalAlignment = VerticalAlignment.Center },
-            FormControls.Number(Math.Round(v * 100, 1), commit, 0, 100, width: PercentWidth, description: name + " percent"));
+            FormControls.Number(Math.Round(v * 100, 1), commit, 0, 100, width: PercentWidth, name: name + " percent"));
     }
 }

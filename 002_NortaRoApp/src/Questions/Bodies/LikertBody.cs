@@ -21,9 +21,9 @@ public sealed class LikertBody : IQuestionFormBody
             return MissingSpec.Note();
         }
 
-        var statements = new EntryGridOptions(new[] { "Statement" }, correctMarker: CorrectMarker.None, alwaysShowNew: false, addPrompt: "Click to enter a statement");
+        var statements = new EntryGridOptions(new[] { "Statement" }, Placeholder: "Click to enter a statement");
         // Scale labels are entered in order, lowest first, as the subheading says.
-        var scale = new EntryGridOptions(new[] { "Scale label" }, correctMarker: CorrectMarker.None, alwaysShowNew: false, addPrompt: "Click to enter a scale label");
+        var scale = new EntryGridOptions(new[] { "Scale label" }, Placeholder: "Click to enter a scale label");
         return BodyParts.Stack(
             BodyParts.Grid(ctx, GridSources.Choices(s.Items), statements),
             BodyParts.SubHeading("Scale (lowest to highest)"),

@@ -1,3 +1,4 @@
+using NortaRo.App.Views;
 using System.Windows;
 using NortaRo.Core.Model;
 
@@ -22,8 +23,8 @@ public sealed class MatchingBody : IQuestionFormBody
         }
 
         // No correct marker: in matching, each row itself is the correct pair.
-        var grid = new EntryGridOptions(new[] { "Choice", "Match" }, correctMarker: CorrectMarker.None, alwaysShowNew: false, addPrompt: "Click to enter a choice");
-        var extra = new EntryGridOptions(new[] { "Extra match" }, correctMarker: CorrectMarker.None, alwaysShowNew: false, addPrompt: "Click to enter a wrong match");
+        var grid = new EntryGridOptions(new[] { "Choice", "Match" }, Placeholder: "Click to enter a choice");
+        var extra = new EntryGridOptions(new[] { "Extra match" }, Placeholder: "Click to enter a wrong match");
         return BodyParts.Stack(
             BodyParts.Grid(ctx, GridSources.Pairs(s.Pairs), grid),
             FormControls.Caption("Each row is a correct pair. Learners see the matches in random order.", wrap: true),

@@ -1,3 +1,4 @@
+using NortaRo.App.Views;
 using System.Windows;
 using NortaRo.Core.Model;
 
@@ -8,7 +9,7 @@ public sealed class OrderedListBody : IQuestionFormBody
 {
     public static OrderedListBody Instance { get; } = new();
 
-    public string Heading(QuizQuestionObject question) => question.QuestionType == QuestionType.Ordering
+    public string Heading(QuizQuestionObject question) => question.QuestionType == QuestionType.Ranking
         ? "Enter the items to rank"
         : "Enter the items in the correct order";
 
@@ -24,8 +25,8 @@ public sealed class OrderedListBody : IQuestionFormBody
         }
 
         // The same item list serves both types; only headings and captions differ.
-        var ranking = ctx.Question.QuestionType == QuestionType.Ordering;
-        var grid = new EntryGridOptions(new[] { ranking ? "Item" : "Correct order" }, correctMarker: CorrectMarker.None, alwaysShowNew: false, addPrompt: "Click to enter an item");
+        var ranking = ctx.Question.QuestionType == QuestionType.Ranking;
+        var grid = new EntryGridOptions(new[] { ranking ? "Item" : "Correct order" }, Placeholder: "Click to enter an item");
         return BodyParts.Stack(
             BodyParts.Grid(ctx, GridSources.Choices(s.Items), grid),
             FormControls.Caption(ranking

@@ -24,7 +24,7 @@ internal static class PictureParts
     /// <summary>Height of an empty surface, a 16:9 frame, used until a picture is chosen.</summary>
     public const double EmptyHeight = 270;
 
-    private static string PictureFilter => PictureImporter.DialogFilter(vector: false, manifest: true);
+    private static string PictureFilter => PictureImporter.DialogFilter(includeSvg: false, withAllFiles: true);
 
     /// <summary>Asset dropdown plus a picture import button.</summary>
     public static System.Windows.UIElement Chooser(QuestionFormContext ctx, QuestionSpec spec, string description)

@@ -1,3 +1,4 @@
+using NortaRo.App.Views;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Automation;

@@ -25,7 +25,7 @@ public sealed class TextResponseBody : IQuestionFormBody
         // Spec may be null, shown as 0, meaning no limit.
         QuestionSpec? spec = q.Spec;
         return BodyParts.Stack(
-            FormControls.Caption(q.QuestionType == QuestionType.LongAnswer
+            FormControls.Caption(q.QuestionType == QuestionType.Essay
                 ? "Learners write a longer text. It is recorded, not scored."
                 : "Learners type a short answer. It is recorded, not scored.", wrap: true),
             FormControls.Row(

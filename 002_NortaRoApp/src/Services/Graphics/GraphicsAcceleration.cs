@@ -76,7 +76,7 @@ public static class GraphicsAcceleration
             {
                 // Only an explicit JSON false turns acceleration off; true, null, numbers or
                 // strings all keep it on.
-                if (string.Equals(setting.Name, nameof(AppSettings.UseHardwareAcceleration), StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(setting.Name, nameof(EditorSettings.UseHardwareAcceleration), StringComparison.OrdinalIgnoreCase))
                     return setting.Value.ValueKind != JsonValueKind.False;
             }
 

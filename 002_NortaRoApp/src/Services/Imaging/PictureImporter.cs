@@ -57,6 +57,41 @@ public static class PictureImporter
         });
     }
 
+    /// <summary>Whether the file is a picture the importer takes: a known picture extension, or
+    /// a file WPF's own decoder reads.</summary>
+    public static bool IsPicture(string? path) =>
+        path is not null && (ImageFormatSniffer.IsImportExtension(path) || File.Exists(path) && WpfCanDecode(path));
+
+    /// <summary>
+    /// Brings a picture into the project: converted where the import plan asks (a format browsers
+    /// don't show, a turned or oversized photo), otherwise the file as it is.
+    /// <paramref name="choosePage"/> picks the frame of a file with several (it gets their count).
+    /// </summary>
+    public static ImportedPicture Import(ProjectDocument document, string path, ImageImportPurpose purpose,
+        Func<int, int?>? choosePage = null, ImagingServices? services = null)
+    {
+        services ??= ImagingServices.Current;
+        var info = services.Processor.Probe(path);
+        var frame = info.FrameCount > 1 ? choosePage?.Invoke(info.FrameCount) ?? 0 : 0;
+        var plan = ImageImportPlanner.Plan(info, purpose, services.Settings.ToImportSettings(), frame: frame);
+        if (!plan.Convert || plan.Encode is not { } encode)
+            return new ImportedPicture(AssetImport.ImportRaw(document, path), string.Empty);
+        // The converted file keeps the picture's own name, in a folder of its own that is removed
+        // once the copy is in the project.
+        var dir = Path.Combine(Path.GetTempPath(), "NortaRo", "import-" + Guid.NewGuid().ToString("N"));
+        var target = Path.Combine(dir, Path.GetFileNameWithoutExtension(path) + ImageFormatSniffer.Extension(encode.Format));
+        try
+        {
+            Directory.CreateDirectory(dir);
+            services.Processor.Convert(path, target, encode);
+            return new ImportedPicture(AssetImport.ImportRaw(document, target), "Picture " + string.Join(", ", plan.Reasons) + ".");
+        }
+        finally
+        {
+            try { Directory.Delete(dir, true); } catch (IOException) { }
+        }
+    }
+
     /// <summary>
     /// Whether WPF's own decoder can read a frame of the file.
     /// </summary>

@@ -24,6 +24,9 @@ public sealed class MediaSettings
 
     /// <summary>The encode the publisher bakes a video script down to.</summary>
     public MediaQuality PublishQuality { get; set; }
+
+    /// <summary>Whether the media settings page opens with its advanced part shown.</summary>
+    public bool ShowAdvancedMediaSettings { get; set; }
 }
 
 /// <summary>
@@ -115,7 +118,11 @@ public sealed class MediaServices
 
         Jobs = new BackgroundJobs();
         Ingest = new MediaIngestService(Probe, Transcoder, Jobs);
+        AssetFolder = Path.Combine(cacheDirectory ?? Path.Combine(App.DataDirectory, "cache"), "media-assets");
     }
+
+    /// <summary>Where the editors save the pictures they make (a video's poster).</summary>
+    public string AssetFolder { get; }
 
     /// <summary>
     /// An instance installed through Use takes priority over the lazy default, so the whole app
@@ -158,6 +165,14 @@ public sealed class MediaServices
     public IWaveformProvider FineWaveform { get; }
     public IBackgroundJobs Jobs { get; }
     public MediaIngestService Ingest { get; }
+
+    /// <summary>The first lookup of the ffmpeg binary.</summary>
+    public Task<FfmpegInfo?> InitializeLookupAsync() => Locator.GetAsync();
+
+    /// <summary>Checks a path as an ffmpeg without saving it or changing the active one.</summary>
+    public Task<FfmpegInfo?> TestFfmpegPathAsync(string? path) =>
+        string.IsNullOrWhiteSpace(path) || Locator is not FfmpegLocator locator
+            ? Task.FromResult<FfmpegInfo?>(null) : locator.TestAsync(path);
 
     public async Task<FfmpegInfo?> SetFfmpegPathAsync(string? path)
     {

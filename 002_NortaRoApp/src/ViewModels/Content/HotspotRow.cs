@@ -61,7 +61,7 @@ public sealed class HotspotRow : ObservableObject
     public double? ShowFrom { get => Draft.ShowFrom; set => Draft.ShowFrom = value; }
     public double? ShowUntil { get => Draft.ShowUntil; set => Draft.ShowUntil = value; }
     public PanoramaHotspotIcon Icon { get => Draft.Icon; set => Draft.Icon = value; }
-    public string? IconKey => Draft.IconKey;
+    public string? IconKey => ((IMarkerContent)Draft).IconKey;
 
     public string? Summary =>
         Draft.Body is { } b && !string.IsNullOrWhiteSpace(b.PlainText)

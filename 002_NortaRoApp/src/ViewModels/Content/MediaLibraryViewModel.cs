@@ -78,4 +78,4 @@ public sealed class MediaLibraryItemViewModel
 }
 
 /// <summary>One filter entry in the Media Library: its label and the asset kind it stands for.</summary>
-public sealed record MediaLibraryFilter(string Label, AssetKind? Kind);
+public sealed record MediaLibraryFilter(string Label, AssetKind? Kind = null);

@@ -49,7 +49,7 @@ public sealed class Model3DHotspotRow : ObservableObject, IHotspotRowLook
     public Model3DHotspot Draft { get; }
     public string Id => Draft.Id;
     public string Label { get => Draft.Label; set => Draft.Label = value; }
-    public string? IconKey => Draft.IconKey;
+    public string? IconKey => ((IMarkerContent)Draft).IconKey;
     public string? IconColor => Draft.IconColor;
     /// <summary>The hotspot's position on the model's surface.</summary>
     public Vec3 Point => new(Draft.X, Draft.Y, Draft.Z);

@@ -108,7 +108,7 @@ public sealed class TextStyleRow
             new EditorRow("Weight", () => style.Weight?.ToString(CultureInfo.InvariantCulture),
                 v => Num(v, d => style.Weight = d is null ? null : (int)Math.Round(d.Value), changed, 100, 900)),
             new EditorRow("Color", () => style.Color,
-                v => { Rgba _ = default; if (!string.IsNullOrWhiteSpace(v) && !ThemeColorRef.IsRef(v) && !Rgba.TryParse(v, ref _)) return "Enter #RRGGBB or @role"; style.Color = string.IsNullOrWhiteSpace(v) ? null : v.Trim(); changed(); return null; }),
+                v => { if (!string.IsNullOrWhiteSpace(v) && !ThemeColorRef.IsRef(v) && !Rgba.TryParse(v, out _)) return "Enter #RRGGBB or @role"; style.Color = string.IsNullOrWhiteSpace(v) ? null : v.Trim(); changed(); return null; }),
             new EditorRow("Line height", () => style.LineHeight?.ToString("0.##", CultureInfo.InvariantCulture),
                 v => Num(v, d => style.LineHeight = d, changed, 0.8, 3.0)),
             new EditorRow("Based on", () => style.BasedOn,

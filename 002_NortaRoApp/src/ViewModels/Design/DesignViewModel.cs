@@ -139,8 +139,8 @@ public sealed partial class DesignViewModel : ObservableObject
     {
         var theme = CurrentTheme ?? BuiltInThemes.CreateDefault();
         return DesignPresets.EffectSchemes()
-            .Select(e => new GalleryItem(e.Name, new EffectPayload(e.Name, e.Formats),
-                Safe(() => ThemePreview.EffectThumbnail(e.Formats, theme)), e.Name)).ToList();
+            .Select(e => new GalleryItem(e.Name, new EffectPayload(e.Name, e.Scheme),
+                Safe(() => ThemePreview.EffectThumbnail(e.Scheme, theme)), e.Name)).ToList();
     }
 
     public IReadOnlyList<GalleryItem> VariantItems()
@@ -271,32 +271,32 @@ public sealed partial class DesignViewModel : ObservableObject
             case ColorPayload c:
                 // Each preview works on a clone with a fresh Id, so the hovered choice never
                 // changes the real theme and is never taken for it.
-                var pc = basis.Clone(keepId: false);
+                var pc = basis.Clone(keepIds: false);
                 pc.Colors = c.Colors.Clone(); pc.Map = c.Map.Clone();
                 PreviewTheme = ThemeView.Build(pc);
                 break;
             case FontPayload f:
-                var pf = basis.Clone(keepId: false);
+                var pf = basis.Clone(keepIds: false);
                 pf.Fonts = f.Fonts.Clone();
                 PreviewTheme = ThemeView.Build(pf);
                 break;
             case CustomColorPayload cc:
-                var pcc = basis.Clone(keepId: false);
+                var pcc = basis.Clone(keepIds: false);
                 pcc.Colors = cc.Set.Colors.Clone();
                 PreviewTheme = ThemeView.Build(pcc);
                 break;
             case CustomFontPayload cf:
-                var pcf = basis.Clone(keepId: false);
+                var pcf = basis.Clone(keepIds: false);
                 pcf.Fonts = cf.Set.ApplyTo(basis.Fonts);
                 PreviewTheme = ThemeView.Build(pcf);
                 break;
             case VariantPayload v:
-                var pv = basis.Clone(keepId: false);
+                var pv = basis.Clone(keepIds: false);
                 pv.Colors = v.Variant.Colors.Clone(); pv.Map = v.Variant.Map.Clone();
                 PreviewTheme = ThemeView.Build(pv);
                 break;
             case EffectPayload e:
-                var pe = basis.Clone(keepId: false);
+                var pe = basis.Clone(keepIds: false);
                 pe.Formats = e.Formats.Clone();
                 PreviewTheme = ThemeView.Build(pe);
                 break;
@@ -324,7 +324,7 @@ public sealed partial class DesignViewModel : ObservableObject
         // A hover preview is shown only when the slide has a layout and its background resolves at
         // the slide-layering or active-layer level; at other levels the preview fill would not
         // match what Apply changes.
-        var applies = slide.LayoutId is not null && NortaRo.Core.Responsive.LayeredCascade.ResolveBackground(NortaRo.Core.Responsive.CascadeContext.For(project, slide)).Level is NortaRo.Core.Responsive.ValueLevel.Layout or NortaRo.Core.Responsive.ValueLevel.Master;
+        var applies = slide.LayoutId is not null && NortaRo.Core.Responsive.LayeredCascade.ResolveBackground(NortaRo.Core.Responsive.CascadeContext.For(project, slide)).Source is NortaRo.Core.Responsive.ValueLevel.Layout or NortaRo.Core.Responsive.ValueLevel.Master;
         // A null fill means "Theme Background", which previews as the theme's own background role.
         return applies ? b.Fill ?? "@background" : null;
     }

@@ -293,7 +293,7 @@ public sealed partial class FormatBackgroundViewModel : ObservableObject
             _status("A layer background is a color or gradient: put a picture on the layer instead");
             return;
         }
-        var source = _dialogs.ShowOpenFile(PictureImporter.DialogFilter(page: true, background: true), "Background Picture");
+        var source = _dialogs.ShowOpenFile(PictureImporter.DialogFilter(includeSvg: true, withAllFiles: true), "Background Picture");
         if (source is null) return;
         try
         {

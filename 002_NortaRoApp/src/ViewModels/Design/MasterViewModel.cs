@@ -95,7 +95,7 @@ public sealed partial class MasterViewModel : ObservableObject
     }
 
     /// <summary>Open straight on <paramref name="master"/> with <paramref name="layout"/> selected.</summary>
-    public void OpenOn(SlideMaster master, SlideLayout? layout)
+    public void OpenOn(SlideMaster master, SlideLayout? layout = null)
     {
         var d = Doc;
         if(d == null) return;
@@ -368,7 +368,7 @@ public sealed partial class MasterViewModel : ObservableObject
     /// </summary>
     public bool ShowMasterDecorations => Selected?.Layout?.ShowMasterDecorations ?? true;
     // PowerPoint's layout types, for the layout type picker.
-    public static IReadOnlyList<(string Key, string Name)> LayoutTypes { get; } = LayoutTypeKeys.All.Where(i => i.Category != LayoutTypeKeys.Category.Defined).Select(i => (i.Key, i.Name)).ToList();
+    public static IReadOnlyList<(string Key, string Name)> LayoutTypes { get; } = LayoutTypeKeys.All.Where(i => i.Role != LayoutRole.Custom).Select(i => (i.Key, i.Name)).ToList();
 
     private void NotifyState()
     {

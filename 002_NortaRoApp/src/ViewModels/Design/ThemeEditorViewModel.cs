@@ -43,7 +43,7 @@ public sealed class ThemeEditorViewModel : ObservableObject
     {
         Project = project;
         Original = theme;
-        Draft = theme.Clone(withIds: false);
+        Draft = theme.Clone(keepIds: false);
         if (theme.LegacyBound)
         {
             // Fold in any still-unmigrated legacy colors before editing, so what
@@ -57,7 +57,7 @@ public sealed class ThemeEditorViewModel : ObservableObject
         {
             // The legacy slots may have just changed this builtin; re-clone from
             // the refreshed theme so Original and Draft agree.
-            Draft = theme.Clone(withIds: false);
+            Draft = theme.Clone(keepIds: false);
             LegacyThemeAdapter.CopyInto(project.Theme, Draft);
         }
 
@@ -117,8 +117,8 @@ public sealed class ThemeEditorViewModel : ObservableObject
         foreach (var slot in ThemeRoles.PaletteSlots)
             Palette.Add(new EditorRow(
                 Title(slot),
-                read: () => slot == "followedhyperlink" ? Draft.Colors.FollowedHyperlink ?? "" : Draft.Colors.GetSlot(slot),
-                write: v =>
+                get: () => slot == "followedhyperlink" ? Draft.Colors.FollowedHyperlink ?? "" : Draft.Colors.GetSlot(slot),
+                set: v =>
                 {
                     // Only followedhyperlink may be blanked. Null means it takes the hyperlink
                     // colour, darkened. Every other slot must be a literal colour, because
@@ -128,7 +128,7 @@ public sealed class ThemeEditorViewModel : ObservableObject
                     Draft.Colors.SetSlot(slot, v!.Trim()); Touch(); return null;
                 },
                 hint: slot == "followedhyperlink" ? "Empty = the hyperlink color, darkened" : null,
-                footer: () => slot switch
+                info: () => slot switch
                 {
                     "dark1" => "On the background: " + Contrast("dark1", "light1", 4.5),
                     "hyperlink" => "On the background: " + Contrast("hyperlink", "background", 4.5),
@@ -144,8 +144,8 @@ public sealed class ThemeEditorViewModel : ObservableObject
 
             Semantic.Add(new EditorRow(
                 Title(role),
-                read: () => Draft.Colors.SemanticOverrides.GetValueOrDefault(role) ?? _resolver.Role(role)?.ToHex() ?? "",
-                write: v =>
+                get: () => Draft.Colors.SemanticOverrides.GetValueOrDefault(role) ?? _resolver.Role(role)?.ToHex() ?? "",
+                set: v =>
                 {
                     // Clearing removes the override rather than storing an empty one, so the role
                     // derives from the palette again.
@@ -154,7 +154,7 @@ public sealed class ThemeEditorViewModel : ObservableObject
                     Draft.Colors.SemanticOverrides[role] = v!.Trim(); Touch(); return null;
                 },
                 hint: "Derived from the palette; type a color or reference to override, clear to derive again",
-                footer: () => onPair.On is null
+                info: () => onPair.On is null
                     ? role == "text" ? "on background: " + Contrast("text", "background", 4.5) : null
                     : $"on {onPair.On}: " + Contrast(role, onPair.On!, 4.5),
                 swatch: v => Swatch(v)));
@@ -267,15 +267,15 @@ public sealed class ThemeEditorViewModel : ObservableObject
 
     private EditorRow PaletteRow(string fullKey) => new(
         fullKey.Replace('-', ' '),
-        read: () => Draft.Chrome.Overrides.GetValueOrDefault(fullKey) ?? "",
-        write: v =>
+        get: () => Draft.Chrome.Overrides.GetValueOrDefault(fullKey) ?? "",
+        set: v =>
         {
             if (string.IsNullOrWhiteSpace(v)) { Draft.Chrome.Overrides.Remove(fullKey); Touch(); return null; }
             if (ColorError(v) is { } e) return e;
             Draft.Chrome.Overrides[fullKey] = v!.Trim(); Touch(); return null;
         },
         hint: "Empty = the default (" + (ChromePalette.Defaults.GetValueOrDefault(fullKey) ?? "derived") + "), which follows light, dark and high contrast",
-        footer: () => _resolver.Chrome().TryGetValue(fullKey, out var w) ? "now " + w : null,
+        info: () => _resolver.Chrome().TryGetValue(fullKey, out var w) ? "now " + w : null,
         swatch: v => Swatch(string.IsNullOrWhiteSpace(v) ? ChromePalette.Defaults.GetValueOrDefault(fullKey) : v));
 
     private string? Dbl(string? text, double min, double max, Action<double> set)
@@ -347,7 +347,7 @@ public sealed class ThemeEditorViewModel : ObservableObject
     {
         // Reset starts from Original, not the current draft, and rebuilds every row, so old rows
         // and their closures over the previous draft are discarded.
-        Draft = Original.Clone(withIds: false);
+        Draft = Original.Clone(keepIds: false);
         if (Original.LegacyBound) LegacyThemeAdapter.CopyInto(Project.Theme, Draft);
         _resolver = new ThemeResolver(Draft);
         Build();
@@ -376,7 +376,7 @@ public sealed class ThemeEditorViewModel : ObservableObject
         if (!IsValid || string.IsNullOrWhiteSpace(name)) return null;
         // The clone for Save as takes new ids so the new theme does not share identity with the
         // original. The ordinary draft is cloned without ids.
-        var theme = Draft.Clone(withIds: true);
+        var theme = Draft.Clone(keepIds: true);
         theme.Name = name.Trim();
         // A Save as copy is never built in, even when it was made from a builtin theme.
         theme.BuiltIn = false;

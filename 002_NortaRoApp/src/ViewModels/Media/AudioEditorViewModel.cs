@@ -61,7 +61,7 @@ public sealed partial class AudioEditorViewModel : ObservableObject, IDisposable
         _dialogs = dialogs;
         Playback = new MediaPlaybackViewModel(
             doc, media, () => Position, Seek, () => _sourceLength,
-            unchanged: () => TimesUnchanged,
+            timesUnchanged: () => TimesUnchanged,
             dialogs,
             _fileTools = new MediaFileToolsViewModel(
                 doc, media, services, dialogs, () => _path, FileReplacedAsync));
@@ -111,7 +111,7 @@ public sealed partial class AudioEditorViewModel : ObservableObject, IDisposable
 
     /// <summary>The names of the Silence levels, for the picker.</summary>
     public static IReadOnlyList<string> PauseLevels { get; } =
-        Pauses.Levels.Select(l => l.Name).ToList();
+        Pauses.Levels.Select(l => l.Label).ToList();
 
     private bool _loadingSettings;
 
@@ -865,7 +865,7 @@ public sealed partial class AudioEditorViewModel : ObservableObject, IDisposable
         Status = "Applying...";
         try
         {
-            var extension = MediaFilePlanner.ChooseExtension(Path.GetExtension(_path), video: false);
+            var extension = MediaFilePlanner.ChooseExtension(Path.GetExtension(_path), isVideo: false);
             // Cue points and captions are remapped only when the edit's times are exact. Silence
             // removal yields no map, so the change carries none.
             var change = spec.HasExactTimes

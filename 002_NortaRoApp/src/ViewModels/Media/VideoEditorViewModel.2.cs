@@ -161,60 +161,32 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
     [RelayCommand(CanExecute = nameof(CanEdit))]
     private async Task SpeedUpStillParts()
     {
-        IsBusy = true;
-        Status = "Finding the parts that stand still...";
-        try
-        {
-            var lengths = await _services.Probe.ProbeAsync(_path!);
-            if (lengths is not { Duration: { } d }) return;
+        // The still parts are read by the same scan that marks them.
+        var stills = await ScanStillsAsync();
+        if (stills is null) return;
+        double old = Spec.ResultLength;
 
-            var level = await MediaEditAnalyzer.ListensQuietAsync(_services.Ffmpeg, _path!, d,
-                onProgress: (_, r) => Status = $"Finding the parts that stand still... {r:0.0} s");
-            var silent = MediaEditAnalyzer.LevelSilence(level ?? [], d);
-
-            var kept = new MediaEditList().Sequence(parts => parts.Without(silent));
-            double factor = Math.Max(1, MediaEditConvert.ListLength(kept) - 30);
-
-            Change(s => s with { Cuts = s.Cuts.SpeedUpStill(silent, 2.0) });
-            SelectionStart = SelectionEnd = null;
-            Status = "The still parts play quickly and the moving ones at the same speed; " +
-                     $"the video fits in {Spec.ResultLength / 60:0.#} minutes " +
-                     $"({((int)(MediaEditConvert.ListLength(new MediaEditList().Sequence(
-                         p => p.Without(MediaEditAnalyzer.LevelSilence(level!, d))))) / factor):0.#}x).";
-        }
-        catch (OperationCanceledException) { Status = "Cancelled."; }
-        catch (Exception ex) when (ex is IOException or FfmpegNotAvailableException) { Status = ex.Message; }
-        finally { IsBusy = false; }
+        var (cuts, _) = StillParts.SpeedUp(Spec.Cuts, stills, 2.0);
+        Change(s => s with { Cuts = cuts });
+        SelectionStart = SelectionEnd = null;
+        Status = "The still parts play quickly and the moving ones at the same speed; " +
+                 $"the video fits in {Spec.ResultLength / 60:0.#} minutes (was {old / 60:0.#}).";
     }
 
     /// <summary>Shortens the pauses between the sentences of a talk.</summary>
     [RelayCommand(CanExecute = nameof(CanEdit))]
     private async Task ShortenPauses()
     {
-        IsBusy = true;
-        Status = "Finding the pauses...";
-        try
-        {
-            var lengths = await _services.Probe.ProbeAsync(_path!);
-            if (lengths is not { Duration: { } d }) return;
+        // Every dropout the pause scan finds; each is kept down to the longest pause.
+        var silent = await ScanPausesAsync();
+        if (silent is null) return;
+        double d = Spec.ResultLength;
 
-            // Every dropout: to judge how long a pause is, take it out and see how long
-            // the words left in its place run.
-            var level = await MediaEditAnalyzer.ListensQuietAsync(_services.Ffmpeg, _path!, d,
-                onProgress: (_, r) => Status = $"Finding the pauses... {r:0.0} s");
-            var silent = MediaEditAnalyzer.LevelSilence(level ?? [], d);
-
-            var kept = new MediaEditList().Sequence(parts => parts.Without(silent));
-            double factor = Math.Max(1, MediaEditConvert.ListLength(kept) - 30);
-
-            Change(s => s with { Cuts = s.Cuts.TrimPauses(silent, Math.Max(10, 30 / factor)) });
-            SelectionStart = SelectionEnd = null;
-            Status = $"The pauses keep only their first 30/{factor:0.#} of a second; " +
-                     $"the video fits in {Spec.ResultLength / 60:0.#} minutes (was {d / 60:0.#}).";
-        }
-        catch (OperationCanceledException) { Status = "Cancelled."; }
-        catch (Exception ex) when (ex is IOException or FfmpegNotAvailableException) { Status = ex.Message; }
-        finally { IsBusy = false; }
+        var (cuts, _, _) = Pauses.Shorten(Spec.Cuts, silent, _sourceLength, Pauses.ClampLongest(PauseLongest));
+        Change(s => s with { Cuts = cuts });
+        SelectionStart = SelectionEnd = null;
+        Status = $"The pauses keep only {Pauses.ClampLongest(PauseLongest):0.#} s; " +
+                 $"the video fits in {Spec.ResultLength / 60:0.#} minutes (was {d / 60:0.#}).";
     }
 
     /// <summary>Freezes the playhead's position for the chosen time.</summary>
@@ -254,8 +226,8 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
     {
         // The picture goes where the playhead is, so the user can stop and click
         // "Insert here" instead of working out where the play head lands.
-        double at = MediaEditConvert.SourceToList(Spec.Cuts, Position);
-        Change(s => s with { Cuts = s.Cuts.InsertPicture(at, 10, file) });
+        double at = SourceToList(Position, SnapDirection.Forward) ?? Spec.Cuts.Length;
+        Change(s => s with { Cuts = s.Cuts.InsertStill(at, file, 10) });
         Status = "A still picture is at the start.";
         return true;
     }
@@ -277,10 +249,16 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
     {
         // The clip goes where the playhead is, so the user can stop and click "Insert here".
         // It shows as the picture it opens on, and plays when the cut gets there.
-        double at = MediaEditConvert.SourceToList(Spec.Cuts, Position);
-        Change(s => s with { Cuts = s.Cuts.InsertClip(at, 0, 0, -1, file) });
+        double at = SourceToList(Position, SnapDirection.Forward) ?? Spec.Cuts.Length;
+        if (await _services.Probe.ProbeAsync(file) is not { Duration: not null } clip)
+        {
+            Status = "That clip could not be read.";
+            return false;
+        }
+        double length = clip.DurationSeconds;
+        Change(s => s with { Cuts = s.Cuts.InsertFile(at, file, length) });
 
-        await LoadClipPosterAsync(file, -1);
+        await LoadClipPosterAsync(file, length);
 
         Status = "The clip is in the video. It plays when the video gets there, and says how long " +
                  "the piece above needs to last.";
@@ -352,8 +330,8 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
         _playback.Position = hold.At;
         Position = hold.At;
         double length = Holds.Where(h => Math.Abs(h.At - hold.At) < 1e-6).Sum(h => h.Length);
-        HoldPicture = Spec.Cuts.Stills.Where(s => Math.Abs(s.AtSource - hold.At) < 1e-6).Select(s => s.File)
-            .Concat(Spec.Cuts.Clips.Where(s => Math.Abs(s.AtSource - hold.At) < 1e-6).Select(s => ClipPoster(s.File) ?? string.Empty))
+        HoldPicture = Spec.Cuts.Stills.Where(s => Math.Abs(s.Anchor - hold.At) < 1e-6).Select(s => s.File)
+            .Concat(Spec.Cuts.Clips.Where(s => Math.Abs(s.Anchor - hold.At) < 1e-6).Select(s => ClipPoster(s.File) ?? string.Empty))
             .FirstOrDefault();
         if (HoldPicture is "") HoldPicture = null;
 

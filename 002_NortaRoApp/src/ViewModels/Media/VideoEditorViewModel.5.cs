@@ -13,7 +13,7 @@ namespace NortaRo.App.ViewModels.Media
         /// instance after altering it raises nothing.
         /// </summary>
         [ObservableProperty]
-        public partial IReadOnlyList<(double From, double To)>? Holds { get; set; }
+        public partial IReadOnlyList<(double At, double Length)>? Holds { get; set; }
         [ObservableProperty]
         public partial IReadOnlyList<double>? MutedHolds { get; set; }
         [ObservableProperty]
@@ -99,9 +99,9 @@ namespace NortaRo.App.ViewModels.Media
         [ObservableProperty]
         public partial MarkKind Marking { get; set; }
         /// <summary>
-        /// Each entry is a From and To pair in the same form as Holds.
+        /// Each entry is a Start and End pair of source time.
         /// </summary>
         [ObservableProperty]
-        public partial IReadOnlyList<(double From, double To)> FoundRanges { get; set; }
+        public partial IReadOnlyList<(double Start, double End)> FoundRanges { get; set; }
     }
 }

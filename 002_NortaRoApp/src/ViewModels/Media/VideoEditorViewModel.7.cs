@@ -15,10 +15,10 @@ namespace NortaRo.App.ViewModels.Media {
     public static IReadOnlyList<string> BlurStyles { get; } = ["Blur", "Pixelate"];
 
     /// <summary>The tolerance levels offered in the picture parts readout.</summary>
-    public static IReadOnlyList<string> StillTolerances { get; } = [.. StillParts.Tolerances.Select(t => t.Level)];
+    public static IReadOnlyList<string> StillTolerances { get; } = [.. StillParts.Tolerances.Select(t => t.Label)];
 
     /// <summary>The levels offered when looking for pauses.</summary>
-    public static IReadOnlyList<string> PauseLevels { get; } = [.. NortaRo.Core.Media.Editing.Pauses.Levels.Select(l => l.Level)];
+    public static IReadOnlyList<string> PauseLevels { get; } = [.. NortaRo.Core.Media.Editing.Pauses.Levels.Select(l => l.Label)];
 
     public static IReadOnlyList<string> CutStyles { get; } = [
         "Dip to black", "Dissolve", "Wipe", "Slide", "Circle"];
@@ -51,10 +51,9 @@ namespace NortaRo.App.ViewModels.Media {
     private VideoEditSpec M(VideoEditSpec s) {
       // A shallow copy: the record "with" leaves reference members shared with the original spec,
       // so only Crop is replaced here.
-      VideoEditSpec copy = s with { };
       // A spec without a crop stays without one; any crop becomes the full frame at the current
       // video size.
-      copy.Crop = s.Crop is null ? null : CropMath.Full(VideoWidth, VideoHeight);
+      VideoEditSpec copy = s with { Crop = s.Crop is null ? null : CropMath.Full(VideoWidth, VideoHeight) };
       return copy;
     }
 

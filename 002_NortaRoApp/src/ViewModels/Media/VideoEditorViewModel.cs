@@ -136,6 +136,10 @@ public sealed partial class VideoEditorViewModel : ObservableObject, IDisposable
 
     public bool HasBlurs => Spec.Blurs.Count > 0;
 
+    /// <summary>True when something in the more-options drawer (brightness, contrast, zooms,
+    /// blurs, music) is off its default.</summary>
+    public bool HasMoreOptionsInUse => Brightness != 0 || Contrast != 1 || HasZooms || HasBlurs || HasMusic;
+
     public IReadOnlyList<string> BlurItems =>
         [.. Spec.Blurs.Select(b =>
             $"{FormatTime(b.Start)} - {FormatTime(b.End)}   {(b.Pixelate ? "Pixelate" : "Blur")}")];

@@ -9,9 +9,9 @@ using NortaRo.Core.Packaging;
 namespace NortaRo.App.ViewModels.Packaging;
 
 /// <summary>An asset the package needs but that no longer exists on disk.</summary>
-public sealed class MissingRow : ObservableObject
+public sealed class MissingMediaRow : ObservableObject
 {
-    public MissingRow(MissingAsset asset) => Asset = asset;
+    public MissingMediaRow(MissingAsset asset) => Asset = asset;
 
     public MissingAsset Asset { get; }
     public string Name => Asset.Name;
@@ -33,11 +33,11 @@ public sealed partial class MissingMediaViewModel : ObservableObject
         Refresh();
     }
 
-    public ObservableCollection<MissingRow> Rows { get; } = [];
+    public ObservableCollection<MissingMediaRow> Rows { get; } = [];
 
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(LocateCommand), nameof(RemoveCommand))]
-    private MissingRow? _selected;
+    private MissingMediaRow? _selected;
 
     [ObservableProperty] private string _status = string.Empty;
 
@@ -54,7 +54,7 @@ public sealed partial class MissingMediaViewModel : ObservableObject
         var missing = ProjectPackager.MissingAssets(_doc.Project, _doc.Document.Assets);
         foreach (var asset in missing)
         {
-            Rows.Add(new MissingRow(asset));
+            Rows.Add(new MissingMediaRow(asset));
         }
 
         Status = Rows.Count == 0 ? "All media files were found." : $"{Rows.Count} media file(s) are missing.";

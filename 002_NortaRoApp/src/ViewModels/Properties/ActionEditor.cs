@@ -31,9 +31,9 @@ public sealed class ActionEditor : PropertyEditor
         => Info = ReadInfo?.Invoke();
 }
 
-/// <summary>A labelled button bound to a command; Large selects the large button form
+/// <summary>A labelled button bound to a command; Primary selects the large button form
 /// over an inline one.</summary>
-public sealed record ActionButton(string Text, ICommand Command, string? Icon = null, bool Large = false): INotifyPropertyChanged
+public sealed record ActionButton(string Text, ICommand Command, string? Icon = null, bool Primary = false): INotifyPropertyChanged
 {
     /// <summary>
     /// Never raises: the record's values are fixed, and the interface only satisfies bindings that

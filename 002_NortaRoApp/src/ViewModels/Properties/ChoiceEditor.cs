@@ -7,7 +7,7 @@ using System.Text;
 namespace NortaRo.App.ViewModels.Properties;
 
 /// <summary>One option of a <see cref="ChoiceEditor"/>.</summary>
-public sealed record ChoiceOption(string Label, object Value, string? Icon = null)
+public sealed record ChoiceOption(string Label, object? Value = null, string? Icon = null)
 {
     public override string ToString() => Label;
 }

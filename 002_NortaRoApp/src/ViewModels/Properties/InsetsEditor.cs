@@ -29,16 +29,16 @@ public sealed class InsetsEditor : PropertyEditor
     /// sides keep their shared values.
     /// </summary>
     public double? Left { get => IsMixed ? null : _value.Left;
-        set { if (value is double v) { var x = _value; x.Left = v; Write(x); } } }
+        set { if (value is double v) Write(_value with { Left = v }); } }
 
     public double? Top { get => IsMixed ? null : _value.Top;
-        set { if (value is double v) { var x = _value; x.Top = v; Write(x); } } }
+        set { if (value is double v) Write(_value with { Top = v }); } }
 
     public double? Right { get => IsMixed ? null : _value.Right;
-        set { if (value is double v) { var x = _value; x.Right = v; Write(x); } } }
+        set { if (value is double v) Write(_value with { Right = v }); } }
 
     public double? Bottom { get => IsMixed ? null : _value.Bottom;
-        set { if (value is double v) { var x = _value; x.Bottom = v; Write(x); } } }
+        set { if (value is double v) Write(_value with { Bottom = v }); } }
 
     /// <summary>The four sides as one Thickness, for bindings that take a whole box.</summary>
     public Thickness Box

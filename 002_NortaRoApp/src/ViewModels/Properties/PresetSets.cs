@@ -23,7 +23,7 @@ public static class PresetSets
         .Select(v => new Chip { Label = $"{v:0}%", Value = v, ToolTip = v >= 100
         ? "Fully opaque" : $"{v:0}% opaque" }).ToList();
 
-    public static IReadOnlyList<ValueTuple<string, double>> DurationValues { get; }
+    public static IReadOnlyList<(string Label, double Seconds)> DurationValues { get; }
         = [("Fast", 0.25), ("Normal", 0.5), ("Slow", 1.0),];
 
     public static IReadOnlyList<Chip> Duration { get; } = DurationValues

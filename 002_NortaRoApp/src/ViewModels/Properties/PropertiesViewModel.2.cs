@@ -37,7 +37,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         {
             ReadInfo = () => single is null ? null : single.Items.Count == 1 ? "1 item" : $"{single.Items.Count} items",
             Icon = "Icon.ListItems",
-            Buttons = new[] { new ActionButton("Edit Items…", new RelayCommand(() => { if (single is not null) OpenListItems?.Invoke(_doc, single); }, () => single is not null && OpenListItems is not null), "Icon.ListItems", IsDefault: true) },
+            Buttons = new[] { new ActionButton("Edit Items…", new RelayCommand(() => { if (single is not null) OpenListItems?.Invoke(_doc, single); }, () => single is not null && OpenListItems is not null), "Icon.ListItems", Primary: true) },
             Hint = "Edit the items in a table: add, rename, delete, reorder, paste lines and pick the item chosen at the start (one undo step).",
         });
         // Items / Writes apply to every selected drop-down; the start item is relative to one item set, so it edits
@@ -136,6 +136,31 @@ public sealed partial class PropertiesViewModel : ObservableObject
         return $"{a.OriginalName} ({size}{dim})";
     }
 
+    /// <summary>Imports a chosen file and points every object's <paramref name="prop"/> at it in one
+    /// undo step; for a <paramref name="picture"/> the pixel size is read as well.</summary>
+    private async Task ChooseAssetAsync(IReadOnlyList<SlideObject> objs, string filter, string prop, bool picture = false)
+    {
+        var path = _dialogs.ShowOpenFile(filter);
+        if (path is null) return;
+        Asset asset;
+        try
+        {
+            var store = _doc.Document.Assets;
+            asset = await Task.Run(() => store.Import(path));
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            _dialogs.ShowError("Could not import the file:\n" + ex.Message);
+            return;
+        }
+        if (picture) TryReadPixelSize(path, asset);
+        using (_doc.Undo.BeginTransaction("Replace File"))
+        {
+            _doc.Execute(ModelCommands.AddAsset(Project, asset));
+            foreach (var o in objs) _doc.Execute(SetPropertyCommand.Create(o, prop, asset.Id, "Replace File"));
+        }
+    }
+
     /// <summary>Reads a file's pixel size from its header, best-effort and without decoding pixels; files WPF
     /// can't read are left unchanged.</summary>
     private static void TryReadPixelSize(string file, Asset a)
@@ -161,7 +186,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         var lib = OpenPeeps.Default;
         if (chars.Count == 1) Section("Character Editor", CharacterEditorSection).Add(new ActionEditor("Editor")
         {
-            Buttons = new[] { new ActionButton("Character Editor", new RelayCommand(() => OpenCharacterEditor?.Invoke(_doc, chars[0])), "Icon.CharacterEditor", IsDefault: true) },
+            Buttons = new[] { new ActionButton("Character Editor", new RelayCommand(() => OpenCharacterEditor?.Invoke(_doc, chars[0])), "Icon.CharacterEditor", Primary: true) },
             Hint = "Pick the character, figure, head, body, face, facial hair, accessory and colours from pictures, with a live preview",
         });
         // A state heading is shown only for a single character, since the state belongs to that
@@ -171,11 +196,11 @@ public sealed partial class PropertiesViewModel : ObservableObject
         if (state is not null) group.Add(new HeadingEditor("State " + state, "Changes apply to this state's look; Normal keeps its own."));
         // The preset list reads and shows the first character's preset even when several are
         // selected.
-        group.Add(new ChoiceEditor("Character", [.. lib.Presets.Select(p => new ChoiceOption(p.Name, p.Id))], () => [chars[0].Look.Preset], Pick)
+        group.Add(new ChoiceEditor("Character", [.. lib.Presets.Select(p => new ChoiceOption(p.Name, p.Id))], () => [chars[0].Preset], Pick)
             { Searchable = true, Hint = "Start from one of the library's people; then mix and match the parts below." });
         group.Add(new ChoiceEditor("Figure", ChoiceEditor.EnumOptions<CharacterFigure>(f => f switch { CharacterFigure.Standing => "Full body, standing", CharacterFigure.Sitting => "Full body, sitting", _ => "Bust" }),
-            () => objs.Cast<CharacterObject>().Select(c => (object)c.Look.Figure).ToList(),
-            v => SetCharacterLooks(objs, o => o with { Figure = (CharacterFigure)v }, Text.UndoCharacterFigure))
+            () => objs.Cast<CharacterObject>().Select(c => (object)OpenPeeps.FigureOf(c.Look)).ToList(),
+            v => SetCharacterLooks(objs, o => lib.WithFigure(o, (CharacterFigure)v), "Change Character Figure"))
             { Hint = "Bust, or the whole person standing or sitting; the head, face and colours are kept. Pick the pose under Body." });
         group.Add(Picker("Expression", CharacterSlot.Face, l => l.Face))
             .Add(Picker("Head", CharacterSlot.Head, l => l.Head))
@@ -187,10 +212,47 @@ public sealed partial class PropertiesViewModel : ObservableObject
             .Add(Swatch("Ink", l => l.Ink, (l, v) => l with { Ink = v }, "#000000", "Outlines and hair"));
         if (chars.Count == 1) group.Add(new ActionEditor("Expressions")
         {
-            ReadInfo = () => chars[0].States.Count(s => s is not NormalState) is 0 ? null : Words.Count(chars[0].States.Count(s => s is not NormalState)),
+            ReadInfo = () => chars[0].States.Count(s => s.Name is not StateNames.Normal) is 0 ? null : Count(chars[0].States.Count(s => s.Name is not StateNames.Normal), "state"),
             Buttons = new[] { new ActionButton("Add expression states", new RelayCommand(AddExpressionStates), "Icon.States", false) },
             Hint = "Adds Happy, Angry, Surprised, ... as states; a trigger's Change state of swaps the expression.",
         });
+
+        // Puts the chosen preset's look on every selected character, in one undo step.
+        void Pick(object v)
+        {
+            if (lib.FindPreset(v as string) is not { } preset) return;
+            var cmds = new List<IModelCommand>();
+            foreach (var c in chars)
+            {
+                if (CharacterCommands.SetBaseLook(c, preset.Look, lib) is { } look) cmds.Add(look);
+                cmds.Add(SetPropertyCommand.Create(c, nameof(CharacterObject.Preset), preset.Id, "Change Character"));
+            }
+            Run(new CompositeCommand("Change Character", cmds));
+        }
+
+        // One part of the look, chosen from the library's parts of that slot.
+        ChoiceEditor Picker(string label, CharacterSlot slot, Func<CharacterLook, string> get, bool optional = false) =>
+            new(label, [.. optional ? [new ChoiceOption("None", string.Empty)] : Array.Empty<ChoiceOption>(),
+                    .. lib.PartsOf(slot).Select(p => new ChoiceOption(p.Name, p.Id))],
+                () => [.. chars.Select(c => (object?)(get(c.LookFor(StateFor(c))) ?? string.Empty))],
+                v => SetCharacterLooks(objs, l => CharacterCommands.WithPart(l, slot, v is string { Length: > 0 } id ? id : null), "Change Character " + label))
+            { Searchable = true };
+
+        // One colour of the look; a theme colour is stored resolved.
+        ColorEditor Swatch(string label, Func<CharacterLook, string> get, Func<CharacterLook, string, CharacterLook> with, string fallback, string hint) =>
+            new(label, Project.Theme, () => [.. chars.Select(c => get(c.LookFor(StateFor(c))))],
+                v => SetCharacterLooks(objs, l => with(l, OpenPeeps.SafeColor(v is null ? null : Resolve(v), fallback)), "Change Character " + label))
+            { AllowNone = false, Hint = hint };
+
+        void AddExpressionStates() => Run(CharacterCommands.AddExpressionStates(chars[0], lib.Expressions));
+    }
+
+    /// <summary>Changes the look each selected character shows in its current state, in one undo step.</summary>
+    private void SetCharacterLooks(IReadOnlyList<SlideObject> objs, Func<CharacterLook, CharacterLook> change, string description)
+    {
+        var cmds = objs.Cast<CharacterObject>().Select(c => CharacterCommands.SetLook(c, StateFor(c), change, description))
+            .OfType<IModelCommand>().ToList();
+        if (cmds.Count > 0) Run(cmds.Count == 1 ? cmds[0] : new CompositeCommand(description, cmds));
     }
 
     /// <summary>Resolves a '@' theme colour reference; any other value passes through unchanged.</summary>

@@ -362,7 +362,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             {
                 // An editor with no probe cannot report an override, so it is dropped along with
                 // the ones whose probe says the value is inherited.
-                if (e.OverrideProbe is not { } probe || !probe().Explicit)
+                if (e.OverrideProbe is not { } probe || !probe().Overridden)
                 {
                     section.Editors.Remove(e);
                 }

@@ -47,7 +47,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         }
         // All rank writes form one batch so a single undo restores the whole previous order.
         Run(new PropertyBatchCommand($"Move {(delta < 0 ? "earlier" : "later")} at {Bp}", writes.Select(w =>
-            EditorCommands.Write(w.Object, "Order", w.NewOrder, Bp))));
+            EditorCommands.Write(w.Child, "Order", w.Index, Bp))));
     }
 
     /// <summary>The container's own properties. Children keep their own sections.</summary>
@@ -189,11 +189,11 @@ public sealed partial class PropertiesViewModel : ObservableObject
             {
                 section.Add(new ActionEditor(HtmlCodeLabel)
                 {
-                    ReadInfo = () => WebHtml.SizeLabel(single.Html),
+                    ReadInfo = () => single.HtmlAssetId is { } id && Project.FindAsset(id) is { } asset ? $"HTML page ({Math.Max(1L, asset.Size / 1024L)} KB)" : "No code yet",
                     Icon = "Icon.HtmlCode",
                     Buttons = [new ActionButton("Edit HTML", new RelayCommand(
                             () => OpenHtmlCode?.Invoke(single),
-                            () => OpenHtmlCode is not null), "Icon.HtmlCode", primary: true)],
+                            () => OpenHtmlCode is not null), "Icon.HtmlCode", Primary: true)],
                 Hint = "Opens the code editor: change the page (a whole document or a fragment). Also: double-click the object or use the button beside it.",
                 });
             }
@@ -257,7 +257,38 @@ public sealed partial class PropertiesViewModel : ObservableObject
             {
                 Text = "Allow full screen",
             });
+
+        // One text row over the selected web objects; blank clears the value.
+        TextEditor Text(string label, Func<WebObject, string?> get, string prop, string? placeholder = null, Func<string, string?>? convert = null) =>
+            new(label, () => [.. webs.Select(get)],
+                v => Set(objs, prop, convert is not null ? convert(v) : string.IsNullOrWhiteSpace(v) ? null : v.Trim()))
+            { Placeholder = placeholder };
+
+        // One sandbox flag, set or cleared on each selected object's own flags.
+        void WebPermission(string label, WebSandbox flag, string hint) => sandbox.Add(new BoolEditor(label,
+                () => [.. webs.Select(w => w.Sandbox.HasFlag(flag))],
+                v => RunAll(webs.Select(w => SetPropertyCommand.Create(w, nameof(WebObject.Sandbox),
+                    v ? w.Sandbox | flag : w.Sandbox & ~flag, "Web " + label)), "Web " + label))
+            { Text = label, Hint = hint });
     }
+
+    /// <summary>Writes one plain property on every selected object.</summary>
+    private void Set(IReadOnlyList<SlideObject> objs, string prop, object? value) => SetPlain(objs, o => o, prop, value);
+
+    /// <summary>The web package's file name and size, or that none is chosen.</summary>
+    private string WebPackageInfo(WebObject web) =>
+        web.PackageAssetId is { } id && Project.FindAsset(id) is { } asset
+            ? $"{asset.OriginalName} ({asset.Size / 1024L} KB)"
+            : "No folder chosen";
+
+    /// <summary>A pop-up window's width or height in pixels; 0 opens a normal browser tab.</summary>
+    private NumberEditor WebSizeProp(IReadOnlyList<WebObject> webs, string label, Func<WebObject, int> get, string prop) =>
+        new(label, () => [.. webs.Select(w => (double)get(w))],
+            v => SetPlain(webs, o => o, prop, (int)Math.Round(Math.Clamp(v, 0d, WebObject.MaxWindowSize)), "Web " + label))
+        {
+            Unit = "px", Step = 50, Minimum = 0, Maximum = WebObject.MaxWindowSize, Decimals = 0,
+            EndGesture = _doc.Undo.SealMerge, Hint = "0 for width or height opens a normal browser tab.",
+        };
 
     private void ChooseWebFolder(WebObject web)
     {
@@ -314,16 +345,16 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 Icon = "Icon.Preview3D",
                 Buttons = [new ActionButton("Open 3D Editor", new RelayCommand(
                         () => OpenPanoramaEditor?.Invoke(_doc, single),
-                        () => OpenPanoramaEditor is not null), "Icon.Preview3D", primary: true)],
+                        () => OpenPanoramaEditor is not null), "Icon.Preview3D", Primary: true)],
  Hint = "Opens the 360° editor: look around, set the start view, place hotspots and write their titles and descriptions.",
             });
         }
 
         section.Add(new AssetEditor("Picture",
-            () => single is not null ? AssetEditor.AssetLabel(_doc.Document, single.ImageAssetId)
-                : $"{panos.Select(p => p.ImageAssetId).Distinct().Count()} pictures",
-            () => single is not null ? AssetEditor.AssetPreview(_doc.Document, single.ImageAssetId) : null,
-            new AsyncRelayCommand(() => ReplaceImage<PanoramaObject>(objs, (p, v) => p.ImageAssetId = v, AssetKind.Image)))
+            () => single is not null ? AssetInfo(single.AssetId)
+                : $"{panos.Select(p => p.AssetId).Distinct().Count()} pictures",
+            () => single is not null ? AssetThumbnail(single.AssetId) : null,
+            new AsyncRelayCommand(() => ChooseAssetAsync(objs, Services.Imaging.PictureImporter.DialogFilter(false, false), nameof(PanoramaObject.AssetId), true)))
         {
             Icon = "Icon.Picture",
             Hint = "An equirectangular (2:1) panorama picture.",
@@ -348,5 +379,17 @@ public sealed partial class PropertiesViewModel : ObservableObject
         }
         BuildPanoramaHotspots(single);
     }
+
+    /// <summary>A panorama angle or speed in whole units.</summary>
+    private NumberEditor AngleProp(IReadOnlyList<SlideObject> objs, string label, string prop, double min, double max, string unit = "°", string? icon = null) =>
+        new(label, () => [.. objs.Select(o => Convert.ToDouble(o.GetType().GetProperty(prop)!.GetValue(o)))],
+            v => SetPlain(objs, o => o, prop, v, "Change " + label))
+        { Unit = unit, Minimum = min, Maximum = max, Decimals = 0, EndGesture = _doc.Undo.SealMerge, Icon = icon };
+
+    /// <summary>A plain (not overridable) checkbox property with its icon and hint.</summary>
+    private BoolEditor BoolProp(IReadOnlyList<SlideObject> objs, string label, string prop, string text, string icon, string hint) =>
+        new(label, () => [.. objs.Select(o => (bool)o.GetType().GetProperty(prop)!.GetValue(o)!)],
+            v => SetPlain(objs, o => o, prop, v, "Change " + label))
+        { Text = text, Icon = icon, Hint = hint };
 
 }

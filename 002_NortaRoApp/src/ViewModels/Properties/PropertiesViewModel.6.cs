@@ -246,7 +246,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         var imgs = objs.Cast<ImageObject>().ToList();
         return new NumberEditor(label,
             () => imgs.Select(o => (double)info!.GetValue(o)! * scale).ToList(),
-            v => SetPicturePlain(imgs, prop, v / scale, description))
+            v => Run(new CompositeCommand(description, StateLook.SetPicture(imgs, o => StateFor(o) ?? StateNames.Normal, prop, v / scale, description))))
         {
             // A single state's edit writes that state's own value, so say which one is being
             // edited.

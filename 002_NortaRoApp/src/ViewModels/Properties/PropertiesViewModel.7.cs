@@ -107,7 +107,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             {
                 // Limited to 1 to 4 columns in whole steps.
                 kind.Add(Num(one, "Answer columns", nameof(QuizQuestionObject.AnswerColumns),
-                    minimum: 1, maximum: 4, step: 1,
+                    min: 1, max: 4, step: 1,
                     hint: IsResponsive
                         ? "Choices side by side, per breakpoint: for example 2 on Desktop and 1 on Mobile. Reset goes back to the breakpoint above."
                         : "Choices side by side in this many columns."));
@@ -229,11 +229,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
 
     public static Func<string?, string, string?>? PickMarkerIcon { get; set; }
 
-    internal static IReadOnlyList<ChoiceOption> OpenOnOptions { get; } = LookLists.Options(
-        ("Click", TriggerEvents.Click),
-        ("Double click", TriggerEvents.DoubleClick),
-        ("Mouse over", TriggerEvents.MouseOver),
-        ("Focus (keyboard)", TriggerEvents.Focus));
+    internal static IReadOnlyList<ChoiceOption> OpenOnOptions { get; }
 
     private void BuildMarker(IReadOnlyList<SlideObject> objs)
     {
@@ -249,10 +245,10 @@ public sealed partial class PropertiesViewModel : ObservableObject
             Hint = "Pick the button's icon from the gallery.",
         });
         s.Add(ColorProp(objs, "Icon color", nameof(SlideObject.Fill)));
-        s.Add(new TextEditor("Title", () => [markers.FirstOrDefault()?.Text ?? ""], v => SetPlain(objs, o => o, nameof(MarkerObject.Text), v))
+        s.Add(new TextEditor("Title", () => [markers.FirstOrDefault()?.Title ?? ""], v => SetPlain(objs, o => o, nameof(MarkerObject.Title), v))
         { Icon = "Icon.TextBox", Placeholder = "Click to add title", Hint = "Bold first line of the label; also the button's name for screen readers. Select the marker to edit the description on the canvas." });
-        s.Add(new ChoiceEditor("Open", OpenOnOptions, () => [markers.FirstOrDefault()?.OpenOn ?? TriggerEvents.Click],
-            v => SetPlain(objs, o => o, nameof(MarkerObject.OpenOn), (string)v)) { Icon = "Icon.Action", Hint = "When the label opens in the published course." });
+        s.Add(new ChoiceEditor("Open", OpenOnOptions, () => [markers.FirstOrDefault()?.OpenOn ?? MarkerOpenOn.Click],
+            v => SetPlain(objs, o => o, nameof(MarkerObject.OpenOn), (MarkerOpenOn)v)) { Icon = "Icon.Action", Hint = "When the label opens in the published course." });
         s.Add(new BoolEditor("Pulse", () => [markers.FirstOrDefault()?.Pulse ?? false],
             v => SetPlain(objs, o => o, nameof(MarkerObject.Pulse), v))
         { Text = "Pulse until opened", Icon = "Icon.AutoRotate", Hint = "A soft ring pulses around the button until the learner opens the label (never with reduced motion)." });
@@ -338,7 +334,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             if (models[0] is { } single)
                 kind.Add(new ActionEditor("Model")
                 {
-                    ReadInfo = () => Models3D.QuestionModel.ModelInfo(Project, single),
+                    ReadInfo = () => Services.Model3DService.Describe(single.AssetId is { } id && Project.FindAsset(id) is { } file ? Model3DVisuals.PeekScene(_doc.AssetPath(file))?.Info : null),
                     Icon = "Icon.Model3D",
                     Hint = "Change the model, the views and Pan & Zoom on the 3D Model tab. Drag the round handle in the middle of the model to turn it.",
                 });
@@ -352,20 +348,20 @@ public sealed partial class PropertiesViewModel : ObservableObject
             () => models.Select(m => (object)m.Lighting).ToList(),
             v => SetPlain(models, o => o, nameof(Model3DObject.Lighting), (string?)v)) { Icon = "Icon.Lighting3D" });
         kind.Add(new ColorEditor("Background", Project.Theme,
-            () => models.Select(m => m.Background).ToList(),
-            v => SetPlain(models, o => o, nameof(Model3DObject.Background), v)) { Icon = "Icon.Colors" });
+            () => models.Select(m => m.Fill).ToList(),
+            v => SetPlain(models, o => o, nameof(Model3DObject.Fill), v)) { Icon = "Icon.Colors" });
         kind.Add(new NumberEditor("Background transparency",
-            () => models.Select(m => BackgroundTransparency(m.Background)).ToList(),
-            v => SetPlain(models, o => o, nameof(Model3DObject.Background), v >= 100 ? null : "#FFFFFF" + ((int)Math.Clamp(255 - Math.Round(v * 2.55), 0, 255)).ToString("X2")))
+            () => models.Select(m => BackgroundTransparency(m.Fill)).ToList(),
+            v => SetPlain(models, o => o, nameof(Model3DObject.Fill), v >= 100 ? null : "#FFFFFF" + ((int)Math.Clamp(255 - Math.Round(v * 2.55), 0, 255)).ToString("X2")))
         { Unit = "%", Minimum = 0, Maximum = 100, Decimals = 0, EndGesture = _doc.Undo.SealMerge,
           Icon = "Icon.Opacity", Hint = "100% shows the slide behind the model (no background)." });
         kind.Add(new BoolEditor("Learner",
-            () => models.Select(m => m.AllowUserRotation).ToList(),
-            v => SetPlain(models, o => o, nameof(Model3DObject.AllowUserRotation), v))
+            () => models.Select(m => m.LearnerRotate).ToList(),
+            v => SetPlain(models, o => o, nameof(Model3DObject.LearnerRotate), v))
         { Text = "Learner can rotate", Icon = "Icon.AutoRotate", Hint = "Drag or arrow keys in the course; Home resets." });
         kind.Add(new BoolEditor("Learner",
-            () => models.Select(m => m.AllowUserPan).ToList(),
-            v => SetPlain(models, o => o, nameof(Model3DObject.AllowUserPan), v))
+            () => models.Select(m => m.LearnerPanZoom).ToList(),
+            v => SetPlain(models, o => o, nameof(Model3DObject.LearnerPanZoom), v))
         { Text = "Learner can pan & zoom", Icon = "Icon.PanZoom",
           Hint = "Wheel, pinch or + and - zoom; Shift+drag or Shift+arrow keys move. Home resets." });
         if (models.Count == 1)
@@ -383,12 +379,12 @@ public sealed partial class PropertiesViewModel : ObservableObject
                     var names = new List<ChoiceOption> { new("None", null) };
                     names.AddRange(clips.Select(c => new ChoiceOption($"{c.Name} ({c.Duration:0.#} s)", c.Name)));
                     kind.Add(new ChoiceEditor("Scene", names,
-                        () => [(object?)models[0].Clip],
-                        v => SetPlain(models, o => o, nameof(Model3DObject.Clip), (string?)v)) { Icon = "Icon.Play" });
+                        () => [(object?)models[0].AnimationClip],
+                        v => SetPlain(models, o => o, nameof(Model3DObject.AnimationClip), (string?)v)) { Icon = "Icon.Play" });
                     kind.Add(new ChoiceEditor("Scene plays",
                         [new ChoiceOption("Once", ModelClipPlayback.Once), new ChoiceOption("Loop", ModelClipPlayback.Loop), new ChoiceOption("When clicked", ModelClipPlayback.OnRequest)],
-                        () => [(object)models[0].ClipMode],
-                        v => SetPlain(models, o => o, nameof(Model3DObject.ClipMode), (ModelClipPlayback)v)) { Icon = "Icon.Play" });
+                        () => [(object)models[0].ClipPlayback],
+                        v => SetPlain(models, o => o, nameof(Model3DObject.ClipPlayback), (ModelClipPlayback)v)) { Icon = "Icon.Play" });
                 }
             }
         }

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.Input;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Model;
+using NortaRo.Core.Responsive;
 using NortaRo.Core.Theming;
 using System.Collections.Specialized;
 
@@ -167,7 +168,7 @@ public sealed partial class PropertiesViewModel
         var single = layers.Count == 1;
         // The inheritance hooks are tied to this layer, so with several layers selected they are
         // swapped for no-ops below and no override marker or reset is offered.
-        var (resolveH, resetH) = LayerDialogs.InheritanceHooks(_doc, layer, () => _doc.SetActiveLayer(layer));
+        var (resolveH, resetH) = LayerDialogs.InheritanceHooks(_doc, layer, Refresh);
 
         var section = Section(single ? "Layer: " + layer.Name : $"Layers: {layers.Count} selected", "layer");
         // Renaming only makes sense for one layer; a null entry adds no editor. The layer tabs are
@@ -221,42 +222,53 @@ public sealed partial class PropertiesViewModel
     private void BuildFeedbackLayerDefaults(SlideLayout layout)
     {
         // A slide without stored defaults shows the values of a newly created layer. Edits are
-        // saved through SaveDefaults instead of being written to this record.
+        // saved on the layout through LayerInheritance.SetDefault instead of being written to this record.
         var d = layout.LayerDefaults ?? LayerDefaults.From(new Layer());
         var section = Section("Feedback layers", "layer")
-            .Add(new ActionEditor("Layers") { ReadInfo = () => Editor.LayerList.ReadInfo(d)})
+            .Add(new ActionEditor("Layers") { ReadInfo = () => LayerDefaultsInfo(layout)})
             .Add(new ChoiceEditor("Present as", ChoiceEditor.EnumOptions<LayerPresentation>(), () => [d.Presentation],
-                v => Editor.LayerList.SaveDefaults(_doc, (LayerPresentation)v!, "Present As")));
+                v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.Presentation), (LayerPresentation)v!))));
         section.Add(new ColorEditor("Background", Project.Theme, () => [d.Background],
-                v => Editor.LayerList.SaveDefaults(_doc, v, "Layer Background"))
+                v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.Background), v)))
             {
                 AllowAlpha = true,
                 Hint = "None = see-through (a dialog shows its default dim)",
             })
-           .Add(new BoolEditor("Other layers", () => [d.HideOtherLayers], v => Editor.LayerList.SaveDefaults(_doc, d with { HideOtherLayers = v }, "Feedback Layer Defaults"))
+           .Add(new BoolEditor("Other layers", () => [d.HideOtherLayers], v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.HideOtherLayers), v)))
             {
                 Text = "Hide other slide layers",
             })
-           .Add(new BoolEditor("Base objects", () => [d.HideBaseObjects], v => Editor.LayerList.SaveDefaults(_doc, d with { HideBaseObjects = v}, "Feedback Layer Defaults"))
+           .Add(new BoolEditor("Base objects", () => [d.HideBaseObjects], v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.HideBaseObjects), v)))
             {
                 Text = "Hide objects on the base layer",
             })
-           .Add(new BoolEditor("Base clicks", () => [d.PreventBaseClicks], v => Editor.LayerList.SaveDefaults(_doc, d with { PreventBaseClicks = v }, "Feedback Layer Defaults"))
+           .Add(new BoolEditor("Base clicks", () => [d.PreventBaseClicks], v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.PreventBaseClicks), v)))
             {
                 Text = "Prevent clicking on the base layer",
             })
-           .Add(new BoolEditor("Base timeline", () => [d.PauseBaseTimeline], v => Editor.LayerList.SaveDefaults(_doc, d with { PauseBaseTimeline = v }, "Feedback Layer Defaults"))
+           .Add(new BoolEditor("Base timeline", () => [d.PauseBaseTimeline], v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.PauseBaseTimeline), v)))
             {
                 Text = "Pause timeline of base layer",
             })
-           .Add(new BoolEditor("At end", () => [d.HideAtTimelineEnd], v => Editor.LayerList.SaveDefaults(_doc, d with { HideAtTimelineEnd = v }, "Feedback Layer Defaults"))
+           .Add(new BoolEditor("At end", () => [d.HideAtEnd], v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.HideAtEnd), v)))
             {
                 Text = "Hide slide layer when timeline finishes",
             })
-           .Add(new BoolEditor("Dim", () => [d.Dim], v => Editor.LayerList.SaveDefaults(_doc, d with { Dim = v }, "Feedback Layer Defaults"))
+           .Add(new BoolEditor("Dim", () => [d.DimBackground], v => Run(LayerInheritance.SetDefault(Project, layout, nameof(LayerDefaults.DimBackground), v)))
             {
                 Text = "Dim the slide behind a dialog",
             });
+    }
+
+    /// <summary>How many feedback layers follow the layout's defaults, or that it has none yet.</summary>
+    private string LayerDefaultsInfo(SlideLayout layout) => layout.LayerDefaults is null
+        ? "Feedback layers keep their own options. Change one below to give it to every layer that follows this layout"
+        : $"{Project.AllSlides().SelectMany(s => s.Layers).Count(l => l.LayoutId == layout.Id)} feedback layers follow these options unless changed on the layer";
+
+    /// <summary>Shows a renamed layer's new name on the layer rows.</summary>
+    private void RefreshLayerTabs()
+    {
+        foreach (var row in _doc.Layers.Rows) row.Refresh();
     }
 
     private void BuildSlide(Slide slide)
@@ -396,34 +408,34 @@ public sealed partial class PropertiesViewModel
         // Links one shape style to all selected objects (or none, to unlink).
         // Describing a link in Properties: the style it ties to and how deep
         // its current effect reaches — so you can see, and undo, what a link is.
-        (string? style, int diverged) LinkInfo(string? id, Func<NortaRo.Core.Model.SlideObject, StyleLink> link)
+        (string? style, int diverged) LinkInfo(string? id)
         {
             // No linked id means no style and nothing diverged.
             if (id is null) return (null, 0);
             // A link to an id the theme no longer has gives a null name; the caller then shows
             // "none".
             var s = theme.Formats.ShapeStyles.FirstOrDefault(t => t.Id == id);
-            int n = LinkEffects.DivergedCount(theme, objs, link);
+            int n = objs.Count(o => o.OverriddenProps is { Count: > 0 });
             return (s?.Name, n);
         }
 
-        section.Add(new ChoiceEditor("Shape style", styles, () => [LinkedStyleId(objs, o => o.ShapeStyle)],
-            v => RunTheme(new LinkCommand(objs, "Shape Style", o => o.ShapeStyle, theme.ApplyShapeFormat, v is string k ? k : null, o => o.DetachedShape)))
+        section.Add(new ChoiceEditor("Shape style", styles, () => [.. objs.Select(o => (object?)o.ShapeStyleId)],
+            v => RunTheme(StyleCommands.SetShapeStyle(Project, slide, objs, v is string k ? k : null, "Shape Style")))
         {
             Hint = "A theme style (fill, line, radius). Changing the theme's colors or effects restyles every object using it; editing a property here keeps it local until reset",
             Searchable = true,
         });
 
         // Text styles are offered only when no group is selected.
-        if (objs.All(o => o is not GroupObject))
+        if (objs.All(o => o is not ContainerObject { IsGroup: true }))
         {
             var textStyles = new List<ChoiceOption>
             {
                 new("None", null),
             };
             textStyles.AddRange(theme.TextStyles.Styles.Select(s => new ChoiceOption(s.Name, s.Id)));
-            section.Add(new ChoiceEditor("Text style", textStyles, () => [LinkedStyleId(objs, o => o.TextStyle)],
-                v => RunTheme(new LinkCommand(objs, "Text Style", o => o.TextStyle, theme.ApplyTextFormat, v is string k ? k : null, o => o.DetachedText)))
+            section.Add(new ChoiceEditor("Text style", textStyles, () => [.. objs.Select(o => (object?)o.TextStyleId)],
+                v => RunTheme(StyleCommands.SetTextStyle(theme, objs, v is string k ? k : null, "Text Style")))
             {
                 Hint = "Applies the theme text style (heading font, size, weight, color) to the text",
                 Searchable = true,
@@ -434,24 +446,25 @@ public sealed partial class PropertiesViewModel
         // or snap the linked attribute back for every object at once.
         var actions = new List<ActionButton>();
         // Reset and Unlink appear only if at least one selected object takes a shape format.
-        if (objs.Any(o => LinkEffects.CanFormat(NortaRo.Core.Theming.StyleLinks.ShapeFormatSet, [o])))
+        if (objs.Any(TakesShapeFormat))
         {
-            actions.Add(new ActionButton("Reset to style", new RelayCommand(() => RunTheme(new ResetLinkCommand(objs, o => o.ShapeStyle, theme.ApplyShapeFormat, o => o.DetachedShape))), null));
-            actions.Add(new ActionButton("Unlink style", new RelayCommand(() => RunTheme(new LinkCommand(objs, "Unlink Shape Style", o => o.ShapeStyle, theme.ApplyShapeFormat, null, o => o.DetachedShape))), null));
+            actions.Add(new ActionButton("Reset to style", new RelayCommand(() => RunTheme(StyleCommands.ResetToShapeStyle(Project, slide, objs))), null));
+            actions.Add(new ActionButton("Unlink style", new RelayCommand(() => RunTheme(StyleCommands.UnlinkShapeStyle(Project, slide, objs))), null));
         }
-        if (objs.All(o => o is not GroupObject))
+        if (objs.All(o => o is not ContainerObject { IsGroup: true }))
         {
-            if (objs.Any(o => LinkEffects.CanFormat(NortaRo.Core.Theming.StyleLinks.TextFormatSet, [o])))
+            if (objs.Any(o => o.SupportsText))
             {
-                actions.Add(new ActionButton("Reset text to style", new RelayCommand(() => RunTheme(new ResetLinkCommand(objs, o => o.TextStyle, theme.ApplyTextFormat, o => o.DetachedText))), null));
-                actions.Add(new ActionButton("Unlink text style", new RelayCommand(() => RunTheme(new LinkCommand(objs, "Unlink Text Style", o => o.TextStyle, theme.ApplyTextFormat, null, o => o.DetachedText))), null));
+                actions.Add(new ActionButton("Reset text to style", new RelayCommand(() => RunTheme(StyleCommands.SetTextStyle(theme,
+                    objs.Where(o => o.TextStyleId is not null).ToList(), objs.FirstOrDefault(o => o.TextStyleId is not null)?.TextStyleId, "Reset Text to Style"))), null));
+                actions.Add(new ActionButton("Unlink text style", new RelayCommand(() => RunTheme(StyleCommands.SetTextStyle(theme, objs, null, "Unlink Text Style"))), null));
             }
         }
         // Reset to layout is offered only when an object is tied to a layout position.
-        if (objs.Any(o => o.LayoutStyle is not null))
+        if (objs.Any(o => o.PlaceholderIdx is not null))
             actions.Add(new ActionButton(
                 "Reset to layout",
-                new RelayCommand(() => RunTheme(new ResetLinkCommand(objs, o => o.LayoutStyle, theme.ApplyLayoutPosition))),
+                new RelayCommand(() => RunTheme(StyleCommands.ResetPlaceholders(Project, slide, objs))),
                 null));
         if (actions.Count > 0)
         {
@@ -460,15 +473,18 @@ public sealed partial class PropertiesViewModel
             {
                 Buttons = actions,
                 ReadInfo = () => string.Join(" · ", objs
-           .Where(o => o.LayoutStyle is not null)
-           .Select(o => $"{o.Name}: {(LinkEffects.DivergedCount(theme, [o], x => x.LayoutStyle) == 0 ? "matches" : "changed")}")
-           .Prepend(objs.Count == 1 && LinkEffects.CanFormat(NortaRo.Core.Theming.StyleLinks.ShapeFormatSet, objs) ? $"Shape style {LinkInfo(LinkedStyleId(objs, o => o.ShapeStyle), o => o.ShapeStyle).style ?? "none"}" : null)
+           .Where(o => o.PlaceholderIdx is not null)
+           .Select(o => $"{o.Name}: {(o.OverriddenProps is not { Count: > 0 } ? "matches" : "changed")}")
+           .Prepend(objs.Count == 1 && TakesShapeFormat(objs[0]) ? $"Shape style {LinkInfo(objs[0].ShapeStyleId).style ?? "none"}" : null)
            .Prepend(layoutName is { } l ? $"{l} layout" : "no layout")
-           .Append(objs is [{ TypeName: "text", TextContent.Length: not 0 }] && LinkEffects.CanFormat(NortaRo.Core.Theming.StyleLinks.TextFormatSet, objs) ? $"Text style {LinkInfo(LinkedStyleId(objs, o => o.TextStyle), o => o.TextStyle).style ?? "none"}" : null)
+           .Append(objs is [{ Kind: "text", Text.PlainText.Length: not 0 }] && objs[0].SupportsText ? $"Text style {theme.TextStyles.Styles.FirstOrDefault(t => t.Id == objs[0].TextStyleId)?.Name ?? "none"}" : null)
            .Where(s => s is not null)),
             });
         }
         // A section left without editors is removed so no empty header is shown.
         if (section.Editors.Count == 0) Sections.Remove(section);
+
+        // An object takes a shape format when the styled fill applies to it.
+        static bool TakesShapeFormat(NortaRo.Core.Model.SlideObject o) => OverridableProperties.Get(nameof(NortaRo.Core.Model.SlideObject.Fill)).AppliesTo(o);
     }
 }

@@ -85,8 +85,8 @@ public sealed partial class PropertiesViewModel
         return s_installed;
     }
 
-    private void FormatText(IReadOnlyList<SlideObject> objs, Func<RichText, RichText> f, string description) =>
-        Run(RichTextEditing.Format(objs, StateFor, f, description));
+    private void FormatText(IReadOnlyList<SlideObject> objs, Func<TextRun, TextRun> f, string description) =>
+        Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.MapRuns(t, f), description));
 
     private IReadOnlyList<TextRun> FirstRuns(IReadOnlyList<SlideObject> objs) =>
         objs.Select(o => RichTextEditing.FirstRun(RichTextEditing.TextOf(o, StateFor(o)))).ToList();
@@ -111,47 +111,47 @@ public sealed partial class PropertiesViewModel
             // Single selection edits the object's own text; multi-selection has no meaningful shared text.
             var o = objs[0];
             section.Add(new TextEditor("Text",
-                () => new[] { RichText.Plain(RichTextEditing.TextOf(o, StateFor(o))) },
-                v => Run(RichTextEditing.SetText(objs[0], v))) { MultiLine = true });
+                () => new[] { RichTextEditing.TextOf(o, StateFor(o))?.PlainText },
+                v => Run(RichTextEditing.Format([o], StateFor, t => t.WithPlainText(v), "Edit Text"))) { MultiLine = true });
         }
         // The displayed value uses the effective format of each object's first run, so inherited
         // theme fonts show even when the run has no override. A null choice is written as an empty
         // font name.
         section.Add(new ChoiceEditor("Font", fontOptions, () => FirstRuns(objs).Select(r =>
-                RichTextEditing.EffectiveFormat(r, Project.Theme).FontName).ToArray(),
-            v => { var name = v as string ?? ""; FormatText(objs, r => r with { FontName = name }, "Change font"); })
+                Project.Theme.ResolveFont(r?.FontFamily)).ToArray(),
+            v => { var name = v as string ?? ""; FormatText(objs, r => r with { FontFamily = name }, "Change font"); })
         { FontPreview = true, Hint = "Each font is shown in its own typeface. Type to search." });
         section.Add(WithPresets(new NumberEditor("Size",
-                () => FirstRuns(objs).Select(r => RichTextEditing.EffectiveFormat(r, Project.Theme).FontSize).ToArray(),
+                () => FirstRuns(objs).Select(r => r?.FontSize ?? 18d).ToArray(),
                 v => FormatText(objs, r => r with { FontSize = v }, "Change font size"))
             { Unit = "px", Minimum = 4d, Maximum = 400d, Decimals = 1 }, TokenChips.Type(CurrentCourseTheme)));
         var style = new ToggleRowEditor("Style");
         style.Items.Add(new ToggleItem("B", "Icon.Bold", "Bold (Ctrl+B)",
-            () => Tri(FirstRuns(objs).Select(r => RichTextEditing.EffectiveFormat(r, Project.Theme).Bold)),
-            v => FormatText(objs, r => r with { Bold = v ? ToggleTri.On : ToggleTri.Off }, v ? "Bold" : "Not bold")));
+            () => Tri(FirstRuns(objs).Select(r => r?.Bold ?? false)),
+            v => FormatText(objs, r => r with { Bold = v }, v ? "Bold" : "Not bold")));
         style.Items.Add(new ToggleItem("I", "Icon.Italic", "Italic (Ctrl+I)",
-            () => Tri(FirstRuns(objs).Select(r => RichTextEditing.EffectiveFormat(r, Project.Theme).Italic)),
-            v => FormatText(objs, r => r with { Italic = v ? ToggleTri.On : ToggleTri.Off }, v ? "Italic" : "Not italic")));
+            () => Tri(FirstRuns(objs).Select(r => r?.Italic ?? false)),
+            v => FormatText(objs, r => r with { Italic = v }, v ? "Italic" : "Not italic")));
         style.Items.Add(new ToggleItem("U", "Icon.Underline", "Underline (Ctrl+U)",
-            () => Tri(FirstRuns(objs).Select(r => RichTextEditing.EffectiveFormat(r, Project.Theme).Underline)),
-            v => FormatText(objs, r => r with { Underline = v ? ToggleTri.On : ToggleTri.Off }, v ? "Underline" : "No underline")));
+            () => Tri(FirstRuns(objs).Select(r => r?.Underline ?? false)),
+            v => FormatText(objs, r => r with { Underline = v }, v ? "Underline" : "No underline")));
         section.Add(style);
         // Unlike the other editors, this reads the run's own override and not the effective
         // format, so a null colour means the theme text colour.
-        section.Add(new ColorEditor("Color", Project.Theme, () => FirstRuns(objs).Select(r => r.FormatOverride?.Color).ToArray(),
+        section.Add(new ColorEditor("Color", Project.Theme, () => FirstRuns(objs).Select(r => r?.Color).ToArray(),
             v => FormatText(objs, r => r with { Color = v }, "Change text color")){ Hint = "None = theme text color" });
         var align = new ToggleRowEditor("Align");
         foreach (var (a, icon) in new (TextAlign A, string I)[] { (TextAlign.Left, "Icon.TextLeft"), (TextAlign.Center, "Icon.TextCenter"), (TextAlign.Right, "Icon.TextRight") })
             align.Items.Add(new ToggleItem(a.ToString(), icon, "Align " + a.ToString().ToLowerInvariant(),
-                () => objs.Select(o => RichTextEditing.ParagraphAlignOf(RichTextEditing.TextOf(o, StateFor(o)))).All(x => x == a),
-                v => Run(RichTextEditing.SetParagraphAlign(objs, v ? a : TextAlign.Left, StateFor, EditorBreakpoint))));
+                () => objs.Select(o => AlignOf(RichTextEditing.TextOf(o, StateFor(o)))).All(x => x == a),
+                v => Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.WithAlign(t, v ? a : TextAlign.Left), "Align Text"))));
         section.Add(align);
         // Only objects that ViewText.CanAlignText accepts get the per-view alignment choice. The
         // section is omitted when none qualify.
         var textObjects = objs.Where(NortaRo.Core.Responsive.ViewText.CanAlignText).ToList();
         if (textObjects.Count > 0)
         {
-            section.Add(EnumChoice(textObjects, "Align in view", "ParagraphAlign",
+            section.Add(EnumChoice<ParagraphAlign>(textObjects, "Align in view", "ParagraphAlign",
                 NortaRo.Core.Responsive.ViewText.Describe,
                 a => a switch
                 {
@@ -169,20 +169,20 @@ public sealed partial class PropertiesViewModel
             VerticalTextAlign.Top => "Icon.AlignTop",
             VerticalTextAlign.Middle => "Icon.AlignMiddle",
             _ => "Icon.AlignBottom"
-        }), () => objs.Select(o => RichTextEditing.VerticalAlignOf(RichTextEditing.TextOf(o, StateFor(o)))).Cast<object?>().ToArray(),
-            v => Run(RichTextEditing.SetVerticalAlign(objs, (VerticalTextAlign)(v as VerticalTextAlign? ?? VerticalTextAlign.Top), StateFor, EditorBreakpoint))){ Segmented = true });
+        }), () => objs.Select(o => VerticalOf(RichTextEditing.TextOf(o, StateFor(o)))).Cast<object?>().ToArray(),
+            v => Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.WithVerticalAlign(t, (VerticalTextAlign)(v as VerticalTextAlign? ?? VerticalTextAlign.Top)), "Vertical Align"))){ Segmented = true });
         section.Add(new AnchorGridEditor("Text anchor", () => objs.Select(o =>
             {
                 var t = RichTextEditing.TextOf(o, StateFor(o));
                 // The anchor grid works with plain integers, and the setter casts them back to
                 // TextAlign and VerticalTextAlign. Both enums must therefore keep numeric values
                 // that match the grid's cells.
-                return ((int)RichTextEditing.ParagraphAlignOf(t), (int)RichTextEditing.VerticalAlignOf(t));
+                return ((int)AlignOf(t), (int)VerticalOf(t));
             }).ToArray(),
-            (h, vr) => Run(RichTextEditing.SetAnchor(objs, (TextAlign)h, (VerticalTextAlign)vr, StateFor, EditorBreakpoint)))
+            (h, vr) => Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.WithVerticalAlign(RichTextEditing.WithAlign(t, (TextAlign)h), (VerticalTextAlign)vr), "Text Anchor")))
         { Hint = "Where the text sits inside the object: horizontal and vertical alignment in one click" });
-        section.Add(new InsetsEditor("Padding", () => objs.Select(RichTextEditing.InsetsOf).ToArray(),
-            v => Run(RichTextEditing.SetInsets(objs, v, StateFor, EditorBreakpoint))));
+        section.Add(new InsetsEditor("Padding", () => objs.Select(o => RichTextEditing.TextOf(o, StateFor(o))?.Padding ?? Insets.Uniform(8)).ToArray(),
+            v => Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.WithPadding(t, v), "Text Padding"))));
         section.Add(Num(objs, "Font scale", "FontScale", "×", 0.05, 0.1, double.NaN, 2, 1d, false, null));
         // Min and Max are sizes at 360 px and 1440 px wide, with 0 meaning off. For example, Min
         // 16 and Max 32 give about 24 px at 900 px wide, halfway between the two widths.
@@ -191,6 +191,12 @@ public sealed partial class PropertiesViewModel
             Num(objs, "Fluid max", "FontMax", "px", 1, 0, double.NaN, 0, 1d, false, null))
         { Hint = "Largest text size in px at 360 px wide (Min) and 1440 px wide (Max); scales smoothly in between. 0 = off. Never below the project minimum font size." });
     }
+
+    /// <summary>The first paragraph's alignment; Left for no text.</summary>
+    private static TextAlign AlignOf(RichText? t) => t?.Paragraphs.FirstOrDefault()?.Align ?? TextAlign.Left;
+
+    /// <summary>The text's vertical alignment; Top for no text.</summary>
+    private static VerticalTextAlign VerticalOf(RichText? t) => t?.VerticalAlign ?? VerticalTextAlign.Top;
 
     private static bool? Tri(IEnumerable<bool> values)
     {

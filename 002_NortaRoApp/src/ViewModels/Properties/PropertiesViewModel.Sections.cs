@@ -102,14 +102,14 @@ public sealed partial class PropertiesViewModel
             });
         section.Add(new ActionEditor("Icon")
         {
-            ReadInfo = () => string.IsNullOrEmpty(hotspot.Icon) ? "Default" : hotspot.Icon,
+            ReadInfo = () => string.IsNullOrEmpty(hotspot.Glyph) ? "Default" : hotspot.Glyph,
             Buttons = [new ActionButton("Choose icon…",
                 new RelayCommand(() =>
                 {
-                    var picked = PickMarkerIcon?.Invoke(hotspot.Icon ?? "", hotspot.IconColor ?? "");
+                    var picked = PickMarkerIcon?.Invoke(hotspot.Glyph ?? "", hotspot.IconColor ?? "");
                     if (picked is not null)
                     {
-                        Run(new ChangePropertyCommand(hotspot, "Icon", hotspot.Icon, picked));
+                        Run(new ChangePropertyCommand(hotspot, "Glyph", hotspot.Glyph, picked));
                     }
                 }, () => PickMarkerIcon is not null),
                 "Icon.Marker", Primary: false)]
@@ -210,19 +210,19 @@ public sealed partial class PropertiesViewModel
         // AllowNone is false on both colours, so a dial always keeps a drawable track and value
         // colour.
         section
-            .Add(new ColorEditor("Track", Project.Theme, () => Colors(objs, o => o.Style.Dial?.TrackColor),
-                v => SetStyle(objs, o => new ShapeStyle { Dial = ToDial(o, d => d with { TrackColor = v }) }, "Dial Track"))
+            .Add(new ColorEditor("Track", Project.Theme, () => objs.Select(o => ((DialObject)o).TrackColor).ToList(),
+                v => SetPlain(objs, o => o, nameof(DialObject.TrackColor), v, "Dial Track"))
             {
                 AllowNone = false
             })
-            .Add(new ColorEditor("Value color", Project.Theme, () => Colors(objs, o => o.Style.Dial?.ValueColor),
-                v => SetStyle(objs, o => new ShapeStyle { Dial = ToDial(o, d => d with { ValueColor = v }) }, "Dial Color"))
+            .Add(new ColorEditor("Value color", Project.Theme, () => objs.Select(o => ((DialObject)o).ValueColor).ToList(),
+                v => SetPlain(objs, o => o, nameof(DialObject.ValueColor), v, "Dial Color"))
             {
                 AllowNone = false
             })
             .Add(new BoolEditor("Show value",
-                () => objs.Select(o => o.Style.Dial?.ShowValue ?? false).ToList(),
-                v => SetStyle(objs, o => new ShapeStyle { Dial = ToDial(o, d => d with { ShowValue = v }) }, "Show Dial Value"))
+                () => objs.Select(o => ((DialObject)o).ShowValue).ToList(),
+                v => SetPlain(objs, o => o, nameof(DialObject.ShowValue), v, "Show Dial Value"))
             {
                 Text = "Print the value on the knob"
             });
@@ -248,19 +248,19 @@ public sealed partial class PropertiesViewModel
     {
         var text = Section("Tooltip", "tooltip");
         text.Add(new TextEditor("Text",
-                () => objs.Select(o => NortaRo.Core.Assets.DocumentText.Plain(o.Tooltip)).ToList(),
-                v => SetAccessibilityText(objs, x => x.Tooltip, (o, t) => o.Tooltip = t, v, "Tooltip"))
+                () => objs.Select(o => o.Tooltip?.Text).ToList(),
+                v => EditTooltips(objs, t => t with { Text = v }, "Tooltip"))
             {
                 MultiLine = true,
                 Placeholder = "Shown when the pointer rests on the object or it has keyboard focus",
                 Hint = "Screen readers read it as the object's description. %Variables% are replaced."
             })
             .Add(new ChoiceEditor("Placement", ChoiceEditor.EnumOptions<TooltipPlacement>(),
-                () => objs.Select(o => (object)o.TooltipPlacement).ToList(),
-                v => SetPlain(objs, o => o, "TooltipPlacement", (TooltipPlacement)v, "Tooltip Placement")));
+                () => objs.Select(o => (object)(o.Tooltip?.Placement ?? default(TooltipPlacement))).ToList(),
+                v => EditTooltips(objs, t => t with { Placement = (TooltipPlacement)v }, "Tooltip Placement")));
         // The delay allows 0 to 5000 ms in steps of 50 ms. Keyboard focus ignores the delay.
-        text.Add(new NumberEditor("Delay", () => Nums(objs, o => o.TooltipDelay),
-                v => SetPlain(objs, o => o, "TooltipDelay", v, "Tooltip Delay"))
+        text.Add(new NumberEditor("Delay", () => objs.Select(o => (double)(o.Tooltip?.DelayMs ?? TooltipSpec.DefaultDelayMs)).ToList(),
+                v => EditTooltips(objs, t => t with { DelayMs = (int)Math.Round(v) }, "Tooltip Delay"))
             {
                 Unit = "ms",
                 Step = 50,
@@ -273,23 +273,33 @@ public sealed partial class PropertiesViewModel
         text.Add(CursorEditor(objs));
     }
 
+    /// <summary>Applies an edit to each object's tooltip; a tooltip left at its defaults is removed.</summary>
+    private void EditTooltips(IReadOnlyList<SlideObject> objs, Func<TooltipSpec, TooltipSpec> edit, string description) =>
+        RunAll(objs.Select(o =>
+        {
+            // An object without a tooltip starts from a fresh default spec, so the first edit creates one.
+            var spec = edit(o.Tooltip ?? new TooltipSpec());
+            return SetPropertyCommand.Create(o, nameof(SlideObject.Tooltip),
+                spec.HasText || spec.Placement != default || spec.DelayMs != TooltipSpec.DefaultDelayMs ? spec : null, description);
+        }), description);
+
     /// <summary>
     /// The pointer for the object, or for its state while one of its states is edited.
     /// </summary>
     private ChoiceEditor CursorEditor(IReadOnlyList<SlideObject> objs)
     {
-        // A per-state pointer applies only when exactly one object is selected and CursorState
-        // returns a state for it. Every other selection edits the objects' own Cursor.
-        var state = objs.Count == 1 ? CursorState(objs[0]) : null;
+        // A per-state pointer applies only when exactly one object is selected and its edited state
+        // is found on it. Every other selection edits the objects' own Cursor.
+        var state = objs.Count == 1 && StateFor(objs[0]) is { } name ? objs[0].FindState(name) : null;
         return state is not null
             ? new ChoiceEditor($"Mouse pointer ({state.Name})", CursorOptions(),
-                () => objs.Select(_ => (object)state.StateCursor).ToList(),
-                v => Run(new ChangePropertyCommand(state, "StateCursor", state.StateCursor, v as string)))
+                () => objs.Select(_ => (object)(state.Cursor?.ToString() ?? AutoCursor)).ToList(),
+                v => Run(new ChangePropertyCommand(state, nameof(ObjectState.Cursor), state.Cursor, ParseCursor(v))))
             {
                 Hint = $"The pointer while the object shows its {state.Name} state. Automatic keeps the object's own pointer."
             }
-            : new ChoiceEditor("Mouse pointer", CursorOptions(), () => Imm<object>("Automatic", objs.Select(o => o.Cursor)),
-                v => SetPlain(objs, o => o, "Cursor", (ObjectCursor)Enum.Parse(typeof(ObjectCursor), (string)v), "Cursor"))
+            : new ChoiceEditor("Mouse pointer", CursorOptions(), () => objs.Select(o => (object)(o.Cursor?.ToString() ?? AutoCursor)).ToList(),
+                v => SetPlain(objs, o => o, "Cursor", ParseCursor(v), "Cursor"))
             {
                 Hint = "The pointer learners see over the object in the course. Automatic shows a hand on clickable objects. Edit a state to give it its own pointer."
             };
@@ -482,11 +492,11 @@ public sealed partial class PropertiesViewModel
             {
                 Text = "Connected area only"
             })
-            .Add(EnumChoice(objs, "Scaling", "Fit", m => m switch
+            .Add(EnumChoice<MediaFit>(objs, "Scaling", "Fit", m => m switch
             {
-                MediaFit.Fill => "Fill (crop)",
-                MediaFit.Fit => "Fit",
-                MediaFit.Stretch => "Stretch",
+                MediaFit.Cover => "Fill (crop)",
+                MediaFit.Contain => "Fit",
+                MediaFit.Fill => "Stretch",
                 _ => "Original size"
             }));
         // The focal point places the crop or letterbox from 0 to 100 % on each axis.

@@ -69,7 +69,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
     public static Action<DocumentViewModel, DropdownObject>? OpenListItems { get; set; }
 
     /// <summary>The sentinel a variable editor offers as its "New variable…" row.</summary>
-    public static readonly object NewVariableChoice = new VariableEditor.NewVariableSentinel();
+    public static readonly object NewVariableChoice;
 
     private const string AutoCursor = "Automatic";
     public const string HtmlCodeLabel = "HTML code";
@@ -87,8 +87,8 @@ public sealed partial class PropertiesViewModel : ObservableObject
 
         var source = Section("Chart", "chart")
             .Add(new ChoiceEditor("Type", ChoiceEditor.EnumOptions<NortaRo.Core.Charts.ChartType>(NortaRo.Core.Charts.ChartFormat.TypeName),
-                () => [.. charts.Select(c => (object)c.ChartType)],
-                v => SetPlain(objs, o => o, nameof(ChartObject.ChartType), (NortaRo.Core.Charts.ChartType)v!, "Change Chart Type")) { Icon = "Icon.ChartColumn" })
+                () => [.. charts.Select(c => (object)c.Type)],
+                v => SetPlain(objs, o => o, nameof(ChartObject.Type), (NortaRo.Core.Charts.ChartType)v!, "Change Chart Type")) { Icon = "Icon.ChartColumn" })
             .Add(new ActionEditor("Data")
             {
                 ReadInfo = () => Count(single!.Data.Categories.Count, "category") + ", "
@@ -130,8 +130,8 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 () => [.. charts.Select(c => c.ValueFormat.Suffix)],
                 v => SetPlain(objs, o => o, nameof(ChartObject.ValueFormat), single!.ValueFormat with { Suffix = v! }, "Change Number Format")) { Placeholder = "e.g. %" })
             .Add(new NumberEditor("Text size",
-                () => [.. charts.Select(c => c.TextSize)],
-                v => SetPlain(objs, o => o, nameof(ChartObject.TextSize), v, "Change Chart Text Size"))
+                () => [.. charts.Select(c => c.FontSize)],
+                v => SetPlain(objs, o => o, nameof(ChartObject.FontSize), v, "Change Chart Text Size"))
             {
                 Unit = "px", Minimum = 6, Maximum = 72, Decimals = 0,
                 EndGesture = _doc.Undo.SealMerge
@@ -156,7 +156,20 @@ public sealed partial class PropertiesViewModel : ObservableObject
                     () => [.. charts.Select(c => (object?)c.BoundCategory)],
                     v => SetPlain(objs, o => o, nameof(ChartObject.BoundCategory), (int)v!, "Bind Chart Variable")));
         }
+
+        // One text, checkbox or optional number row over the selected charts.
+        TextEditor TextRow(string label, Func<ChartObject, string?> get, string prop, string placeholder) =>
+            new(label, () => [.. charts.Select(get)], v => SetPlain(objs, o => o, prop, v, "Change " + label)) { Placeholder = placeholder };
+        BoolEditor BoolRow(string label, Func<ChartObject, bool> get, string prop, string text) =>
+            new(label, () => [.. charts.Select(get)], v => SetPlain(objs, o => o, prop, v, "Change " + label)) { Text = text };
+        NumberEditor DoubleRow(string label, Func<ChartObject, double?> get, string prop) =>
+            new(label, () => [.. charts.Select(c => get(c) ?? double.NaN)],
+                v => SetPlain(objs, o => o, prop, double.IsNaN(v) ? null : (double?)v, "Change " + label)) { EndGesture = _doc.Undo.SealMerge };
     }
+
+    /// <summary>"1 category", "3 categories", "2 series".</summary>
+    private static string Count(int n, string noun) =>
+        n + " " + (n == 1 || noun.EndsWith('s') ? noun : noun.EndsWith('y') ? noun[..^1] + "ies" : noun + "s");
 
     /// <summary>The number format keys, in dropdown order.</summary>
     internal static IReadOnlyList<ChoiceOption> NumberChoices { get; } =
@@ -285,8 +298,8 @@ public sealed partial class PropertiesViewModel : ObservableObject
             .Add(new ChoiceEditor("Label", ChoiceEditor.EnumOptions<NortaRo.Core.Interactions.ProgressLabel>(),
                 () => [.. meters.Select(m => (object?)m.Label)],
                 v => SetPlain(objs, o => o, nameof(ProgressObject.Label), (NortaRo.Core.Interactions.ProgressLabel)v!, "Change Progress Label")))
-            .Add(new NumberEditor("Ring width", () => [.. meters.Select(m => m.RingThickness)],
-                v => SetPlain(objs, o => o, nameof(ProgressObject.RingThickness), v, "Change Ring Width"))
+            .Add(new NumberEditor("Ring width", () => [.. meters.Select(m => m.Thickness)],
+                v => SetPlain(objs, o => o, nameof(ProgressObject.Thickness), v, "Change Ring Width"))
             {
                 // Whole pixels from 1 to 100.
                 Unit = "px", Minimum = 1, Maximum = 100, Decimals = 0, EndGesture = _doc.Undo.SealMerge
@@ -296,7 +309,11 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 v => SetPlain(objs, o => o, nameof(ProgressObject.TrackColor), v ?? "#E4E7EC", "Change Track Color")) { AllowNone = false })
             .Add(new ColorEditor("Value color", Project.Theme,
                 () => [.. meters.Select(m => m.ValueColor)],
-                v => SetPlain(objs, o => o, nameof(ProgressObject.ValueColor), v ?? Project.Theme.Get(NortaRo.Core.Model.PaletteSlot.Accent1), "Change Value Color")) { AllowNone = false });
+                v => SetPlain(objs, o => o, nameof(ProgressObject.ValueColor), v ?? Project.Theme.Colors.Accent1, "Change Value Color")) { AllowNone = false });
+
+        // One number row over the selected meters.
+        NumberEditor Prop(string label, Func<ProgressObject, double> get, string prop) =>
+            new(label, () => [.. meters.Select(get)], v => SetPlain(objs, o => o, prop, v, "Change Progress " + label)) { EndGesture = _doc.Undo.SealMerge };
     }
     private void BuildZoomRegion(IReadOnlyList<SlideObject> objs)
     {

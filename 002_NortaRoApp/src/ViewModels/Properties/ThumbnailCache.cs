@@ -43,6 +43,50 @@ public static class ThumbnailCache
         }
     }
 
+    /// <summary>The thumbnail of the picture at <paramref name="path"/>, decoded once at
+    /// <see cref="DecodeWidth"/>; null when WPF cannot decode the file.</summary>
+    public static ImageSource? Get(string path)
+    {
+        var info = new System.IO.FileInfo(path);
+        var key = new Key(info.FullName, info.LastWriteTimeUtc, info.Length);
+        lock (s_lock)
+        {
+            if (s_map.TryGetValue(key, out var node))
+            {
+                s_order.Remove(node);
+                s_order.AddFirst(node);
+                return node.Value.Image;
+            }
+        }
+        ImageSource? image;
+        try
+        {
+            var bitmap = new System.Windows.Media.Imaging.BitmapImage();
+            bitmap.BeginInit();
+            bitmap.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+            bitmap.DecodePixelWidth = DecodeWidth;
+            bitmap.UriSource = new Uri(info.FullName);
+            bitmap.EndInit();
+            bitmap.Freeze();
+            image = bitmap;
+        }
+        catch (NotSupportedException)
+        {
+            image = null;
+        }
+        lock (s_lock)
+        {
+            Decodes++;
+            if (!s_map.ContainsKey(key)) s_map[key] = s_order.AddFirst((key, image));
+            while (s_order.Count > Capacity)
+            {
+                s_map.Remove(s_order.Last!.Value.Key);
+                s_order.RemoveLast();
+            }
+        }
+        return image;
+    }
+
     /// <summary>The key is the file's own content version (its path, when it was written last
     /// and how many bytes) rather than its name. Saving a file with a new picture whose name
     /// happens to still be what it was must not show the old thumbnail.</summary>

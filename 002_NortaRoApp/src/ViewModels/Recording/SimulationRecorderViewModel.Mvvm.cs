@@ -301,14 +301,14 @@ public sealed partial class SimulationRecorderViewModel : ObservableObject, IRec
 
         Result = new SimulationRequest(images, Modes, new Core.Templates.SimulationOptions(
             ClickBoxSize: ClickBoxSize,
-            Strictness: 4,
-            Nudge: "Not quite. Try again:",
-            Hint: true,
-            AllowWrongClick: false,
+            ShowMeSeconds: 4,
+            TryAgainText: "Not quite. Try again:",
+            AnimatedPointer: true,
+            ClickSound: false,
             Attempts: Attempts,
-            GradeTestMe: GradeTestMe,
-            GradeWeight: 10,
-            GradeTryMeToo: GradeTryMe && TryMe));
+            Graded: GradeTestMe,
+            Points: 10,
+            GradeTryMe: GradeTryMe && TryMe));
 
         Finished?.Invoke(this, EventArgs.Empty);
     }

@@ -51,8 +51,8 @@ public sealed partial class MappingRowViewModel : ObservableObject
         // Clearing the choice marks the row unmapped rather than manual.
         Row.Method = value is null ? MapMethod.Unmapped : MapMethod.Manual;
         OnPropertyChanged(nameof(Method));
-        // updateSelection is false so the recompute does not overwrite the selection the user has
-        // just made.
-        _owner.Recompute(updateSelection: false);
+        // rebuildRows is false so the recompute keeps the rows and does not overwrite the choice
+        // the user has just made.
+        _owner.Recompute(rebuildRows: false);
     }
 }

@@ -184,7 +184,7 @@ public sealed partial class InsertFromTemplateViewModel : ObservableObject
             doc.Project, Package,
             Samples.Where(s => s.IsSelected).Select(s => s.Index),
             KeepCurrentDesign ? InsertDesignMode.KeepCurrentDesign : InsertDesignMode.KeepSourceDesign,
-            scene, at, assets: doc.Document.Assets);
+            scene, at, store: doc.Document.Assets);
 
         doc.ExecuteTheme(command);
         if (inserted.Count > 0) doc.Select(inserted[0]);

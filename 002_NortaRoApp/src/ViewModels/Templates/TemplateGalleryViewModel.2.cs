@@ -294,7 +294,7 @@ public sealed partial class TemplateGalleryViewModel : ObservableObject
             if (pkg.Samples.Count > 0)
                 img = await Thumbnails.SampleAsync(pkg, variant,
                     Math.Clamp(SampleIndex, 0, pkg.Samples.Count - 1), bp, pw, ph,
-                    requestCssWidth: bp == Breakpoint.Desktop ? 960 : null);
+                    viewport: bp == Breakpoint.Desktop ? 960 : null);
             // Re-check after every await, because the selection, variant or breakpoint may have
             // changed while rendering.
             if (version != _previewVersion) return;
@@ -330,7 +330,7 @@ public sealed partial class TemplateGalleryViewModel : ObservableObject
             // by its type key.
             item.Thumbnail = item.Index >= 0
                 ? await Thumbnails.SampleAsync(Package, variant, item.Index, bp, tw, th,
-                    requestCssWidth: bp == Breakpoint.Desktop ? 800 : null)
+                    viewport: bp == Breakpoint.Desktop ? 800 : null)
                 : await Thumbnails.LayoutAsync(Package, variant, item.TypeKey ?? "blank", bp, tw, th);
         }
         catch (Exception ex) when (ex is InvalidOperationException or IOException or ArgumentException) { }

@@ -108,4 +108,4 @@ public sealed class TriggerToken
 /// null for plain text, set for the in-place editable runs of a trigger's sentence.</summary>
 /// <param name="Text">Run text; never empty.</param>
 /// <param name="Token">Owning token, or null for plain text.</param>
-public sealed record TriggerSegment(string Text, TriggerToken? Token);
+public sealed record TriggerSegment(string Text, TriggerToken? Token = null);

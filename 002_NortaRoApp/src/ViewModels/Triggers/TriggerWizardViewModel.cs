@@ -177,7 +177,7 @@ public sealed class RecordPart : ObservableObject
 
             // The object a step watches, or acts on, is the one thing the reader does not want to
             // pick twice for two kinds that both take one.
-            var objectId = Value.GetType().GetProperty(nameof(SlideObjectEvent.ObjectId))?.GetValue(Value) as string;
+            var objectId = Value.GetType().GetProperty(nameof(ClickEvent.ObjectId))?.GetValue(Value) as string;
             var joined = Value as TriggerCondition;
             var logic = joined?.Logic;
 
@@ -193,7 +193,7 @@ public sealed class RecordPart : ObservableObject
             }
             if (objectId is not null)
             {
-                var prop = value.Type.GetProperty(nameof(SlideObjectEvent.ObjectId));
+                var prop = value.Type.GetProperty(nameof(ClickEvent.ObjectId));
                 // Copied only where the new kind has a settable ObjectId; other kinds silently
                 // drop it.
                 if (prop?.CanWrite == true) prop.SetValue(Value, objectId);
@@ -363,4 +363,182 @@ public sealed partial class ElseIfRow : ObservableObject
 
     [RelayCommand]
     private void Remove() => _owner.RemoveElseIf(this);
+}
+
+/// <summary>
+/// The trigger wizard: what happens, when, on which conditions and in which else-if branches,
+/// read back as one sentence. Works on copies; <see cref="Build"/> hands back the edited parts.
+/// </summary>
+public sealed partial class TriggerWizardViewModel : ObservableObject
+{
+    private readonly Project _project;
+    private readonly Slide _slide;
+    private readonly IReadOnlyList<TriggerAction> _elseActions;
+    private string _sentence = string.Empty;
+
+    public TriggerWizardViewModel(Project project, Slide slide, Layer layer, Trigger? existing, SlideObject? source)
+    {
+        _project = project;
+        _slide = slide;
+        Layer = layer;
+        ActionKinds = TypeKind.For(typeof(TriggerAction));
+        EventKinds = TypeKind.For(typeof(TriggerEvent));
+        ConditionKinds = TypeKind.For(typeof(TriggerCondition));
+        // A new trigger on a selected object starts as a click on it; otherwise as the slide's
+        // timeline ending.
+        Action = new RecordPart(this, "Then", ActionKinds, Copy(existing?.Action ?? new NextSlideAction()));
+        Event = new RecordPart(this, "When", EventKinds, Copy(existing?.Event
+            ?? (source is not null ? new ClickEvent { ObjectId = source.Id } : new TimelineEndsEvent())));
+        foreach (var c in existing?.Conditions ?? []) Conditions.Add(new ConditionRow(this, Copy(c)));
+        foreach (var b in existing?.ElseIfs ?? []) ElseIfs.Add(new ElseIfRow(this, b));
+        _elseActions = existing?.ElseActions ?? [];
+        Enabled = existing?.Enabled ?? true;
+        IsNew = existing is null;
+        Conditions.CollectionChanged += (_, _) => UpdateSentence();
+        ElseIfs.CollectionChanged += (_, _) => UpdateSentence();
+        UpdateSentence();
+    }
+
+    public Layer Layer { get; }
+    public bool IsNew { get; }
+    public bool Enabled { get; set; }
+
+    public IReadOnlyList<TypeKind> ActionKinds { get; }
+    public IReadOnlyList<TypeKind> EventKinds { get; }
+    public IReadOnlyList<TypeKind> ConditionKinds { get; }
+
+    public RecordPart Action { get; }
+    public RecordPart Event { get; }
+    public ObservableCollection<ConditionRow> Conditions { get; } = [];
+    public ObservableCollection<ElseIfRow> ElseIfs { get; } = [];
+
+    /// <summary>The trigger as it reads now.</summary>
+    public string Sentence { get => _sentence; private set => SetProperty(ref _sentence, value); }
+
+    /// <summary>A shallow copy of a step record, so the wizard never edits the trigger it was given.</summary>
+    public static object Copy(object value) => MemberwiseCopy.Invoke(value, null)!;
+
+    private static readonly MethodInfo MemberwiseCopy =
+        typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic)!;
+
+    /// <summary>The action, event, conditions and else actions as they stand.</summary>
+    public (TriggerAction, TriggerEvent, IReadOnlyList<TriggerCondition>, IReadOnlyList<TriggerAction>) Build() =>
+        ((TriggerAction)Copy(Action.Value), (TriggerEvent)Copy(Event.Value),
+         Conditions.Select(c => (TriggerCondition)Copy(c.Part.Value)).ToList(), _elseActions);
+
+    public IReadOnlyList<ElseIfBranch> BuildElseIfs() => ElseIfs.Select(b => b.Build()).ToList();
+
+    internal void UpdateSentence()
+    {
+        // Called while the parts are still being made; the constructor reads it once at the end.
+        if (Action is null || Event is null) return;
+        var (a, e, c, el) = Build();
+        Sentence = TriggerDescriber.Describe(new Trigger
+        {
+            Action = a, Event = e, Conditions = c, ElseActions = el, ElseIfs = BuildElseIfs(),
+        }, _project);
+    }
+
+    internal ConditionRow NewConditionRow(ObservableCollection<ConditionRow>? list) =>
+        new(this, Activator.CreateInstance(ConditionKinds[0].Type)!, list);
+
+    internal void RemoveCondition(ConditionRow row) => Conditions.Remove(row);
+
+    internal void RemoveElseIf(ElseIfRow row) => ElseIfs.Remove(row);
+
+    [RelayCommand]
+    private void AddCondition() => Conditions.Add(NewConditionRow(null));
+
+    [RelayCommand]
+    private void AddElseIf() => ElseIfs.Add(new ElseIfRow(this, new ElseIfBranch
+    {
+        Conditions = [(TriggerCondition)Activator.CreateInstance(ConditionKinds[0].Type)!],
+    }));
+
+    /// <summary>One editor per settable field of the part's record. Objects, layers, slides,
+    /// states and variables are picked from what the course has.</summary>
+    internal IEnumerable<PropertyEditor> FieldsFor(RecordPart part)
+    {
+        var value = part.Value;
+        if (value is JumpToSlideAction or NextSlideAction or PreviousSlideAction)
+        {
+            // Next and previous slide are jumps too; picking one swaps the record's kind.
+            var options = new List<ChoiceOption> { new("Next slide", "next"), new("Previous slide", "previous") };
+            options.AddRange(_project.AllSlides().Select(s => new ChoiceOption(s.Name, s.Id)));
+            yield return new ChoiceEditor("Slide", options,
+                () => [part.Value switch { NextSlideAction => "next", PreviousSlideAction => "previous", JumpToSlideAction j => j.SlideId, _ => null }],
+                v => Write(part, v switch
+                {
+                    "next" => new NextSlideAction(),
+                    "previous" => new PreviousSlideAction(),
+                    _ => new JumpToSlideAction { SlideId = (string)v },
+                }, rebuild: false));
+            yield break;
+        }
+        foreach (var p in value.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+        {
+            // The joining word and brackets of a condition have their own controls on the row.
+            if (!p.CanWrite || p.GetIndexParameters().Length > 0
+                || p.Name is nameof(TriggerCondition.Logic) or nameof(TriggerCondition.OpenGroups) or nameof(TriggerCondition.CloseGroups))
+                continue;
+            if (EditorFor(part, p) is { } editor) yield return editor;
+        }
+    }
+
+    private PropertyEditor? EditorFor(RecordPart part, PropertyInfo p)
+    {
+        var label = ChoiceEditor.Humanize(p.Name);
+        object? Read() => p.GetValue(part.Value);
+        // The record is copied, changed and put back; a new object changes which states it has.
+        void Set(object? v) => Write(part, With(part.Value, p, v), rebuild: p.Name.EndsWith("ObjectId", StringComparison.Ordinal));
+        var type = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+
+        if (type == typeof(string) && Picks(part, p.Name) is { } options)
+            return new ChoiceEditor(label, options, () => [Read()], v => Set(v));
+        if (type == typeof(string) && p.Name is "Script" or "Code" or "JavaScript")
+            return new CodeEditor(label, () => (string?)Read() ?? string.Empty, v => Set(v)) { Snippets = ScriptSnippets.For(_project, _slide) };
+        if (type == typeof(string))
+            return new TextEditor(label, () => [(string?)Read()], v => Set(v));
+        if (type == typeof(bool))
+            return new BoolEditor(label, () => [(bool)(Read() ?? false)], v => Set(v));
+        if (type.IsEnum)
+            return new ChoiceEditor(label, Enum.GetValues(type).Cast<object>()
+                .Select(v => new ChoiceOption(ChoiceEditor.Humanize(v.ToString()!), v)).ToList(), () => [Read()], v => Set(v));
+        if (type == typeof(double) || type == typeof(int) || type == typeof(float) || type == typeof(long))
+            return new NumberEditor(label, () => [Convert.ToDouble(Read() ?? 0d)], v => Set(Convert.ChangeType(v, type)))
+            { Decimals = type == typeof(double) || type == typeof(float) ? 2 : 0, Unit = null };
+        return null;
+    }
+
+    /// <summary>The choices for a field that names something in the course, or null for free text.</summary>
+    private IReadOnlyList<ChoiceOption>? Picks(RecordPart part, string name)
+    {
+        if (name.EndsWith("ObjectId", StringComparison.Ordinal))
+            return TriggerTokens.Objects(_slide).Select(o => new ChoiceOption(o.Name, o.Id)).ToList();
+        if (name.EndsWith("LayerId", StringComparison.Ordinal))
+            return _slide.AllLayers().Select(l => new ChoiceOption(l.Name, l.Id)).ToList();
+        if (name.EndsWith("SlideId", StringComparison.Ordinal))
+            return _project.AllSlides().Select(s => new ChoiceOption(s.Name, s.Id)).ToList();
+        if (name.StartsWith("Variable", StringComparison.Ordinal) && name.EndsWith("Name", StringComparison.Ordinal))
+            return _project.Variables.Select(v => new ChoiceOption(v.Name, v.Name)).ToList();
+        if (name == "StateName"
+            && part.Value.GetType().GetProperty(nameof(ClickEvent.ObjectId))?.GetValue(part.Value) is string id
+            && TriggerTokens.FindObject(id, _slide) is { } owner)
+            return TriggerTokens.StateNamesOf(owner).Select(n => new ChoiceOption(n, n)).ToList();
+        return null;
+    }
+
+    private static object With(object record, PropertyInfo p, object? v)
+    {
+        var copy = Copy(record);
+        p.SetValue(copy, v);
+        return copy;
+    }
+
+    private void Write(RecordPart part, object value, bool rebuild)
+    {
+        part.ReplaceValue(value);
+        if (rebuild) part.Changed(rebuild: true);
+        UpdateSentence();
+    }
 }

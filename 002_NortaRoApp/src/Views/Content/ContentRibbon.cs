@@ -26,7 +26,7 @@ public static class ContentRibbon
         ribbon.Resources.MergedDictionaries.Add(ContentIcons.CreateResources());
         var rd = new ResourceDictionary
         {
-            Source = new Uri("/NortaRo;component/Views/Content/ContentRibbon.xaml",
+            Source = new Uri("/NortaRo.App;component/Views/Content/ContentRibbon.xaml",
                 UriKind.Relative),
         };
 

@@ -103,7 +103,7 @@ public static class ContentWindows
         global::NortaRo.Core.Model.EquationObject? selected = shell.SelectedEquation;
         var editor = selected is null
             ? new EquationEditorViewModel(new global::NortaRo.Core.Model.EquationObject().Latex,
-                32, true)
+                32, true, new global::NortaRo.Core.Model.EquationObject().Color)
             : EquationEditorViewModel.For(selected);
         var window = new EquationEditorWindow(editor)
         {

@@ -33,6 +33,6 @@ public partial class DiagramEditorWindow : Window
     private void ShowPreview(DiagramObject preview)
     {
         PreviewHost.Content =
-            ContentVisuals.CreateDiagram(preview, preview.Width, preview.Height, _theme);
+            ContentVisuals.CreateDiagram(preview, preview.Width, preview.Height, _theme, compact: false);
     }
 }

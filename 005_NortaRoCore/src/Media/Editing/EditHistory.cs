@@ -12,16 +12,16 @@ namespace NortaRo.Core.Media.Editing;
 /// <para><b>Keyed coalescing.</b> Pushes that share one non-null key fold into a single undo
 /// step, so a drag does not bury the rest of the history.</para></summary>
 public sealed class EditHistory<T> where T : class {
-    /// <summary>
-    /// Never assigned in the shown code, so while it stays 0 the trim below drops every entry right
-    /// after adding it.
-    /// </summary>
+    /// <summary>Most undo steps kept; the oldest is dropped past it.</summary>
     private int _capacity;
     private readonly List<T> _undo = new();
     private readonly Stack<T> _redo = new();
     private string _lastKey;
 
     public T Current { get; private set; }
+
+    /// <summary>Starts at <paramref name="initial"/>, keeping at most <paramref name="limit"/> undo steps.</summary>
+    public EditHistory(T initial, int limit) { Current = initial; _capacity = limit; }
 
     public bool CanUndo => _undo.Count > 0;
     public bool CanRedo => _redo.Count > 0;

@@ -15,6 +15,8 @@ public sealed partial record VideoEditSpec
     public required MediaEditList Cuts { get; init; }
     /// <summary>Crop rectangle, or null for no crop.</summary>
     public CropRect? Crop { get; init; }
+    /// <summary>The picture file shown before the video plays; null keeps the current one.</summary>
+    public string? Poster { get; init; }
     /// <summary>
     /// Display rotation in degrees clockwise (multiples of 90).
     /// </summary>
