@@ -190,6 +190,9 @@ public partial class App : Application
 
         // Ribbon tabs are built lazily wherever the environment allows it.
         LazyRibbonTabs.Enabled = LazyRibbonTabs.AllowedByEnvironment;
+        // The canvas's edit pencils (diagram, chart data, equation, HTML ...) and the window
+        // binding that runs them.
+        CanvasEditActions.Register();
 
         var window = _host.Services.GetRequiredService<MainWindow>();
         // Assigned before Show so that MessageBox.Show in the error handler has an owner.

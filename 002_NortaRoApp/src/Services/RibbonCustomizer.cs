@@ -101,7 +101,7 @@ public static partial class RibbonCustomizer
     /// </summary>
     /// <summary>The items sorted by their place in <paramref name="order"/>; items it does not
     /// name keep their relative place after the named ones.</summary>
-    private static List<string> Order(IReadOnlyList<string> items, IReadOnlyList<string> order) =>
+    public static List<string> Order(IReadOnlyList<string> items, IReadOnlyList<string> order) =>
         items.OrderBy(i => order.ToList().IndexOf(i) is var at and >= 0 ? at : int.MaxValue).ToList();
 
     public static IReadOnlyList<string> DefaultOrder(Ribbon ribbon) => s_default.GetValue(ribbon, r =>

@@ -634,10 +634,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             return;
         }
         var waiting = _lintCache.Stale(project);
-        // Nothing stale is normally enough to skip straight to the update, but when the SCORM
-        // question limit makes the course's shape depend on the run, the pass goes ahead even with
-        // no stale slides.
-        if (waiting.Count == 0 && !ScormLimits.ShapeDependsOnRun((ScormLimits.ForTarget(project.Scorm.Target) ?? project.ScormLimits).MaxQuestions))
+        // Nothing stale is enough to skip straight to the update.
+        if (waiting.Count == 0)
         {
             UpdateIssues();
             return;

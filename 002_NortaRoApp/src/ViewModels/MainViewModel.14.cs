@@ -234,10 +234,10 @@ public sealed partial class MainViewModel : ObservableObject
         switch (media)
         {
             case AudioObject audio:
-                AudioEditorWindow.Show(window, doc.Document, audio, _dialogs, Media, fileMode: false);
+                AudioEditorWindow.Show(window, doc.Document, audio, _dialogs, Media, everyUse: false);
                 break;
             case VideoObject video:
-                VideoEditorWindow.Show(window, doc.Document, video, _dialogs, Media, fileMode: false);
+                VideoEditorWindow.Show(window, doc.Document, video, _dialogs, Media, everyUse: false);
                 break;
         }
     }
@@ -248,10 +248,10 @@ public sealed partial class MainViewModel : ObservableObject
         switch (NortaRo.Core.Media.MediaFileCommands.EditTarget(doc.Project, asset))
         {
             case AudioObject audio:
-                AudioEditorWindow.Show(window, doc.Document, audio, _dialogs, Media, fileMode: true);
+                AudioEditorWindow.Show(window, doc.Document, audio, _dialogs, Media, everyUse: true);
                 break;
             case VideoObject video:
-                VideoEditorWindow.Show(window, doc.Document, video, _dialogs, Media, fileMode: true);
+                VideoEditorWindow.Show(window, doc.Document, video, _dialogs, Media, everyUse: true);
                 break;
             default:
                 return false;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using NortaRo.App.ViewModels.Content;
 using NortaRo.App.ViewModels.Properties;
 using NortaRo.App.Services;
 using NortaRo.App.Services.Media;

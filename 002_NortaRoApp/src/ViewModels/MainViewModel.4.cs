@@ -262,6 +262,68 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         RaiseContextProperties();
     }
 
+    /// <summary>
+    /// Raises the read-outs computed from the open document when one of its own properties
+    /// changes: the caption, the working context (slide, master view, layer) and the device.
+    /// </summary>
+    private void OnDocumentPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        switch (e.PropertyName)
+        {
+            case nameof(DocumentViewModel.Caption):
+                OnPropertyChanged(nameof(WindowTitle));
+                break;
+            case nameof(DocumentViewModel.IsMasterView):
+                OnPropertyChanged(nameof(IsMasterView));
+                break;
+            case nameof(DocumentViewModel.SelectedSlide):
+            case nameof(DocumentViewModel.CurrentSlide):
+                foreach (var name in new[] { nameof(SlidePositionText), nameof(HasQuestion), nameof(IsStructureAvailable),
+                    nameof(StructureTargetText), nameof(CanEditSteps), nameof(HasHiddenObjects), nameof(HasLockedObjects) })
+                    OnPropertyChanged(name);
+                break;
+            case nameof(DocumentViewModel.ActiveLayer):
+                OnPropertyChanged(nameof(LayerPropertiesCaption));
+                break;
+            case nameof(DocumentViewModel.Device):
+            case nameof(DocumentViewModel.PreviewWidth):
+            case nameof(DocumentViewModel.Breakpoint):
+                RaiseDevicePickers();
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Ties the Design tab to the document just opened: a gallery hover preview begun on the
+    /// previous one is dropped, and each theme step of this one refreshes the theme read-outs.
+    /// </summary>
+    private void HookDesign()
+    {
+        Design.ClearPreview();
+        var doc = Document;
+        doc.PropertyChanged += (_, e) =>
+        {
+            // The document read at event time may already be another one.
+            if (e.PropertyName != nameof(DocumentViewModel.ThemeRevision) || !ReferenceEquals(Document, doc)) return;
+            ThemeFontNameConverter.Theme = doc.Project.Theme;
+            OnPropertyChanged(nameof(CurrentTheme));
+            OnPropertyChanged(nameof(ThemeText));
+        };
+    }
+
+    /// <summary>
+    /// After a notes edit, tells which text to speech narrations on the slide no longer say what
+    /// the notes say; taking the new notes as their words is left to the author.
+    /// </summary>
+    private void OnSlideNotesEdited(object? sender, Slide slide)
+    {
+        var stale = NortaRo.Core.Media.SpeechNotes.StaleOn(slide);
+        if (stale.Count == 0) return;
+        StatusText = stale.Count == 1
+            ? stale[0].Name + " no longer matches the slide notes"
+            : stale.Count + " narrations no longer match the slide notes";
+    }
+
     [RelayCommand(CanExecute = nameof(HasDocument))]
     private async Task CloseProject()
     {

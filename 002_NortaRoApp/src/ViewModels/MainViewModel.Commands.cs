@@ -120,7 +120,7 @@ public sealed partial class MainViewModel
 
     /// <summary>Home ▸ New Slide: a slide after the selected one, on its layout (a blank fixed
     /// layout when it has none).</summary>
-    [RelayCommand(CanExecute = nameof(HasDocument))]
+    [RelayCommand]
     private void NewSlide()
     {
         if (Document is not { IsMasterView: false } doc) return;

@@ -47,6 +47,24 @@ partial class MainViewModel
         StatusText = "Layout reapplied";
     }
 
+    /// <summary>Applies <paramref name="layout"/> to the current slide; null detaches the slide
+    /// from its layout and moves nothing.</summary>
+    [RelayCommand]
+    private void ApplyLayout(SlideLayout? layout)
+    {
+        if (Document is not { IsMasterView: false, CurrentSlide: { } slide } doc) return;
+        doc.Execute(ThemeCommands.ApplyLayout(doc.Project, [slide], layout));
+        StatusText = layout is null ? "Slide detached from its layout" : "Applied layout " + layout.Name;
+    }
+
+    /// <summary>What the layout pickers offer: each content master of the open project with its
+    /// layouts; empty without a document.</summary>
+    public IReadOnlyList<(SlideMaster Master, IReadOnlyList<SlideLayout> Layouts)> LayoutChoices =>
+        Document is { } doc
+            ? doc.Project.Masters.Where(m => m.Kind == MasterKind.Content)
+                .Select(m => (m, (IReadOnlyList<SlideLayout>)m.Layouts)).ToList()
+            : [];
+
     /// <summary>Toggles editing of the presentation's layouts.</summary>
     [RelayCommand]
     private void ToggleMasterView() => MasterView.Toggle();

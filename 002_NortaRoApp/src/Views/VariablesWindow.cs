@@ -1,8 +1,10 @@
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using NortaRo.App.ViewModels;
 using NortaRo.Core.Commands;
+using NortaRo.Core.Import;
 using NortaRo.Core.Integrity;
 using NortaRo.Core.Model;
 
@@ -63,13 +65,17 @@ public static class VariablesWindow
         };
         var delete = new Button { Content = "Delete", Padding = new Thickness(10, 2, 10, 2) };
         delete.Click += (_, _) => { if (Selected() is { Count: > 0 } v) Run(VariableCommands.DeleteMany(project, v)); };
+        var import = new Button { Content = "Import CSV...", Padding = new Thickness(10, 2, 10, 2), Margin = new Thickness(6, 0, 0, 0) };
+        import.Click += (_, _) => ImportCsv(doc, Run);
+        var export = new Button { Content = "Export CSV...", Padding = new Thickness(10, 2, 10, 2), Margin = new Thickness(6, 0, 0, 0) };
+        export.Click += (_, _) => ExportCsv(doc);
 
         var editors = new StackPanel
         {
             Margin = new Thickness(0, 8, 0, 0),
             Children =
             {
-                new StackPanel { Orientation = Orientation.Horizontal, Children = { add, delete } },
+                new StackPanel { Orientation = Orientation.Horizontal, Children = { add, delete, import, export } },
                 DialogShell.Row("Name", name), DialogShell.Row("Type", type), DialogShell.Row("Default value", value), DialogShell.Row("Folder", folder),
             },
         };
@@ -84,5 +90,59 @@ public static class VariablesWindow
         };
         window.SetResourceReference(Control.BackgroundProperty, "PaneBackgroundBrush");
         window.ShowDialog();
+    }
+
+    /// <summary>Reads a variable CSV and adds its variables (updating same-named ones when the
+    /// author agrees) as one undoable step.</summary>
+    private static void ImportCsv(DocumentViewModel doc, Action<IModelCommand?> run)
+    {
+        var path = doc.Dialogs.ShowOpenFile("CSV files (*.csv)|*.csv", "Import Variables");
+        if (path is null) return;
+        VariableImportResult result;
+        try
+        {
+            using var stream = File.OpenRead(path);
+            result = VariableCsv.Read(stream);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            doc.Dialogs.ShowError("The file could not be read: " + ex.Message, "Import Variables");
+            return;
+        }
+        if (result.FatalError is { } fatal)
+        {
+            doc.Dialogs.ShowError(fatal, "Import Variables");
+            return;
+        }
+        var mode = result.Rows.Any(r => doc.Project.FindVariable(r.Name) is not null)
+            ? doc.Dialogs.AskYesNoCancel("Some variables already exist. Update them from the file?", "Import Variables") switch
+            {
+                true => VariableMergeMode.AddAndUpdate,
+                false => VariableMergeMode.AddOnly,
+                null => (VariableMergeMode?)null,
+            }
+            : VariableMergeMode.AddOnly;
+        if (mode is null) return;
+        run(VariableCsv.CreateImportCommand(doc.Project, result.Rows, mode.Value, out var added, out var updated));
+        var message = $"{added} variable(s) added, {updated} updated.";
+        if (result.Errors.Count > 0)
+            message += Environment.NewLine + string.Join(Environment.NewLine, result.Errors.Select(e => $"Row {e.Row}: {e.Message}"));
+        doc.Dialogs.ShowMessage(message, "Import Variables");
+    }
+
+    /// <summary>Writes every variable of the project to a CSV file.</summary>
+    private static void ExportCsv(DocumentViewModel doc)
+    {
+        var path = doc.Dialogs.ShowSaveFile("CSV files (*.csv)|*.csv", "Variables.csv", "Export Variables");
+        if (path is null) return;
+        try
+        {
+            using var stream = File.Create(path);
+            VariableCsv.Write(doc.Project.Variables, stream);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            doc.Dialogs.ShowError("The file could not be saved: " + ex.Message, "Export Variables");
+        }
     }
 }
