@@ -44,6 +44,17 @@ public partial class MainWindow
             case "CustomizeRibbon":
                 CustomizeRibbonWindow.Show(this, Ribbon, _vm.Settings);
                 break;
+            case "GraphicsSettings":
+                new Window
+                {
+                    Title = "Graphics Settings", Owner = this, Width = 460, SizeToContent = SizeToContent.Height,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner, ShowInTaskbar = false,
+                    Content = new GraphicsSettingsPanel { Settings = _vm.Settings, Media = _vm.Media },
+                }.ShowDialog();
+                break;
+            case "MediaSettings":
+                MediaSettingsWindow.Show(this, _vm.Media, new NortaRo.App.Services.DialogService());
+                break;
             case "History":
             {
                 var vm = _vm.CreateVersionHistory();
@@ -72,7 +83,10 @@ public partial class MainWindow
             }
             case "AddTrigger":
             {
-                NortaRo.App.Views.TriggersPanel.RequestAdd?.Invoke();
+                // The panel hands on its add once its tab is shown and loaded.
+                ShowTab("triggers");
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded,
+                    () => NortaRo.App.Views.TriggersPanel.RequestAdd?.Invoke());
                 break;
             }
             case "States":

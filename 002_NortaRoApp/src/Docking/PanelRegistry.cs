@@ -60,6 +60,8 @@ public static class StandardPanels
             new PanelDescriptor("notes", "Notes", "Icon.Notes", "notes"),
             new PanelDescriptor("timeline", "Timeline", "Icon.Timeline", "bottom"),
             new PanelDescriptor("states", "States", "Icon.States", "bottom"),
+            new PanelDescriptor("triggers", "Triggers", "Icon.Trigger", "bottom"),
+            new PanelDescriptor("layers", "Layers", "Icon.Layers", "bottom"),
             new PanelDescriptor("issues", "Issues", "Icon.Issues", "bottom"),
             new PanelDescriptor("comments", "Comments", "Icon.Comment", "bottom"),
             new PanelDescriptor("translation", "Translation", "Icon.Translation", "bottom"),

@@ -476,6 +476,18 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [RelayCommand]
     private void ShowDiagnostics() => ShowDiagnosticsWindow?.Invoke();
 
+    /// <summary>Opens the ribbon customisation window.</summary>
+    [RelayCommand]
+    private void CustomizeRibbon() => ViewRequested?.Invoke(this, CustomizeRibbonView);
+
+    /// <summary>Opens the graphics settings page.</summary>
+    [RelayCommand]
+    private void ShowGraphicsSettings() => ViewRequested?.Invoke(this, "GraphicsSettings");
+
+    /// <summary>Opens the media settings page (FFmpeg, import conversion, narration format).</summary>
+    [RelayCommand]
+    private void ShowMediaSettings() => ViewRequested?.Invoke(this, "MediaSettings");
+
     /// <summary>The notices file shipped next to the executable; <see langword="null"/> when missing.</summary>
     public static string? ThirdPartyNoticesPath()
     {

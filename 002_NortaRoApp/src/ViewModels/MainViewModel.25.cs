@@ -7,8 +7,9 @@ namespace NortaRo.App.ViewModels;
 public sealed partial class MainViewModel : ObservableObject, IDisposable
 {
 
+    /// <summary>True while the in-document template gallery (Project > Templates) covers the editor.</summary>
     [ObservableProperty]
-    private bool _isTemplateGalleryVisible = true;
+    private bool _isTemplateGalleryVisible;
 
     /// <summary>
     /// Changing the pane also raises change notifications for the three pane flags derived from it.
@@ -17,7 +18,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [NotifyPropertyChangedFor(nameof(IsFormatBackgroundOpen))]
     [NotifyPropertyChangedFor(nameof(IsAnimationPaneOpen))]
     [NotifyPropertyChangedFor(nameof(IsSidePaneOpen))]
-    private string _sidePane;
+    private string _sidePane = "";
 
     partial void OnDocumentChanged(DocumentViewModel? value)
     {
@@ -28,6 +29,15 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         CloseProjectCommand.NotifyCanExecuteChanged();
         SaveCommand.NotifyCanExecuteChanged();
         SaveAsCommand.NotifyCanExecuteChanged();
+        foreach (var command in new IRelayCommand[]
+        {
+            SaveVersionCommand, ShowVersionHistoryCommand, InsertSlidesFromProjectCommand, PackageProjectCommand,
+            FindMissingMediaCommand, ExportPdfHandoutCommand, InsertPhotoAlbumCommand, CheckAndRepairProjectCommand,
+            AddCommentCommand, ExportReviewPackageCommand, ImportReviewCommentsCommand, InsertSimulationCommand
+        })
+        {
+            command.NotifyCanExecuteChanged();
+        }
     }
 
     partial void OnGridSpacingChanged(double value)

@@ -41,6 +41,11 @@ public sealed partial class BankManagerWindow
                 IconButton("Icon.Add", "New", "Create a question bank", NewBank),
                 IconButton("Icon.Rename", "Rename", "Rename the selected bank", RenameBank),
                 IconButton("Icon.Delete", "Delete", "Delete the selected bank and its questions", DeleteBank),
+                IconButton("Icon.Export", "Export", "Export the bank's questions as GIFT, Aiken or a QTI 2.1 package", () =>
+                {
+                    if (Bank is { } bank && ExportBank(_doc, bank) is { } message)
+                        MessageBox.Show(this, message, "Export questions", MessageBoxButton.OK, MessageBoxImage.Information);
+                }),
             },
         };
         var left = new DockPanel { Width = 220, Margin = new Thickness(0, 0, 10, 0) };

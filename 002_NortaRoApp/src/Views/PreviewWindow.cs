@@ -95,7 +95,7 @@ public sealed class PreviewWindow : Window
 
     private async Task OpenAsync(string entry, long started)
     {
-        var file = Directory.Exists(entry) ? Path.Combine(entry, "index.html") : entry;
+        var file = Directory.Exists(entry) ? Path.Combine(entry, "index.html") : new Uri(entry).LocalPath;
         try
         {
             await _web.EnsureCoreWebView2Async(await PreviewWebHost.GetEnvironmentAsync());
@@ -117,6 +117,13 @@ public sealed class PreviewWindow : Window
                 if (ids is not null) _slideIds = JsonSerializer.Deserialize<string[]>(ids) ?? [];
             }
         };
-        _web.Source = new Uri(file);
+        // Served from a host name rather than file:, so a package in the SCORM test harness's frame can
+        // reach the harness's runtime (file: pages are each their own origin to the browser).
+        _web.CoreWebView2.SetVirtualHostNameToFolderMapping(PreviewHost, Path.GetDirectoryName(file)!,
+            CoreWebView2HostResourceAccessKind.Allow);
+        _web.Source = new Uri($"https://{PreviewHost}/{Uri.EscapeDataString(Path.GetFileName(file))}");
     }
+
+    /// <summary>The host name the built folder is served under.</summary>
+    private const string PreviewHost = "nortaro-preview.example";
 }

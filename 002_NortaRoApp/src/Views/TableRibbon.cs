@@ -20,6 +20,14 @@ public static class TableRibbon
         tab.Groups.Add(Group("Merge", ("Merge Cells", "MergeCellsCommand", null), ("Split Cells", "SplitCellsCommand", null)));
         tab.Groups.Add(Group("Cell Size", ("Distribute Rows", "TableDistributeCommand", "rows"), ("Distribute Columns", "TableDistributeCommand", "columns")));
         tab.Groups.Add(Group("Select", ("Select Table", "TableSelectCommand", "table"), ("Select Row", "TableSelectCommand", "row"), ("Select Column", "TableSelectCommand", "column")));
+        tab.Groups.Add(Group("Table Styles", ("Blue", "ApplyTableStyleCommand", "blue"), ("Dark", "ApplyTableStyleCommand", "black"), ("Green", "ApplyTableStyleCommand", "green"),
+            ("Shading", "TableShadingCommand", "@accent1"), ("No Shading", "TableShadingCommand", "")));
+        tab.Groups.Add(Group("Borders", ("All Borders", "TableBordersCommand", "All"), ("No Border", "TableBordersCommand", "None"), ("Outside Borders", "TableBordersCommand", "Outside"),
+            ("Inside Borders", "TableBordersCommand", "Inside"), ("Pen Color", "SetTableBorderColorCommand", "@text"), ("Pen Weight 2 pt", "SetTableBorderWeightCommand", "2")));
+        tab.Groups.Add(Group("Alignment", ("Align Left", "TableAlignCommand", "left"), ("Center", "TableAlignCommand", "center"), ("Align Right", "TableAlignCommand", "right"),
+            ("Align Top", "TableAlignCommand", "top"), ("Center Vertically", "TableAlignCommand", "middle"), ("Align Bottom", "TableAlignCommand", "bottom"),
+            ("Text Direction", "TableTextDirectionCommand", "Rotate90"), ("Narrow Margins", "TableMarginsCommand", "Narrow"), ("Normal Margins", "TableMarginsCommand", "Normal"),
+            ("Custom Margins...", "TableCustomMarginsCommand", null)));
         ribbon.Tabs.Add(tab);
 
         // The view model re-reads the table state on every table selection change; the tab shows

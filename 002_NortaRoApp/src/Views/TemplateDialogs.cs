@@ -14,6 +14,11 @@ public static class TemplateDialogs
     /// <paramref name="owner"/>; any other kind opens nothing.</summary>
     public static void Show(Window owner, MainViewModel main, string kind)
     {
+        if (kind == "MasterLayout")
+        {
+            ShowMasterLayout(owner, main.MasterView);
+            return;
+        }
         Window? dialog = kind switch
         {
             "Change" => new ChangeTemplateWindow(main),
@@ -47,6 +52,20 @@ public static class TemplateDialogs
             Children = { ok, cancel },
             Tag = ok,
         };
+    }
+
+    /// <summary>The Master Layout dialog: which placeholders the selected master shows, applied
+    /// as one step on OK.</summary>
+    private static void ShowMasterLayout(Window owner, NortaRo.App.ViewModels.Design.MasterViewModel view)
+    {
+        if (!view.CanMasterLayout) return;
+        var boxes = NortaRo.App.ViewModels.Design.MasterViewModel.MasterPlaceholderKinds
+            .Select(k => new CheckBox { Content = k.ToString(), Tag = k, IsChecked = view.MasterHas(k), Margin = new Thickness(0, 2, 0, 2) })
+            .ToList();
+        var body = new StackPanel();
+        foreach (var box in boxes) body.Children.Add(box);
+        if (DialogShell.Run(owner, "Master Layout", body, 320, 340))
+            view.SetMasterPlaceholders(boxes.ToDictionary(b => (NortaRo.Core.Model.PlaceholderKind)b.Tag, b => b.IsChecked == true));
     }
 
     /// <summary>A field caption with <paramref name="top"/> pixels above it.</summary>

@@ -37,6 +37,8 @@ public partial class TriggersPanel : UserControl
             }
             AutomationPeerCaches.RefreshItemPeersWhenIdle(List);
         };
+        // Shown again, the panel takes the hand-off entry back.
+        Loaded += (_, _) => { if (_requestAdd is not null) RequestAdd = _requestAdd; };
         // Unhooked, the panel must stop owning the hand-off entry.
         Unloaded += (_, _) =>
         {

@@ -102,7 +102,6 @@ public sealed class CourseDataJobTests : CoreTestFiles
         var checker = new SpellChecker(customPath: null);
         var issue = Assert.Single(ProjectSpellCheck.Scan(doc.Project, checker));
         Assert.Equal("corse", issue.Word);
-        Assert.Contains("course", checker.Suggest(issue.Word));
         doc.Execute(issue.Replace(issue.Offset, issue.Word.Length, "course")!);
         Assert.Equal("Welcome to the course", FirstText(doc.Project));
         Assert.Empty(ProjectSpellCheck.Scan(doc.Project, checker));

@@ -22,7 +22,11 @@ public static class RecordingServices
         var screen = new Win32Screen();
         return new RecordScreenViewModel(new ScreenRecorder(media.Runner), new RegionPicker(screen),
             new GdiScreenCapture(screen), new FfmpegAudioInputCatalog(media.Runner), screen,
-            new Win32GlobalHotkey(), media.Locator, cameras: new FfmpegVideoInputCatalog(media.Runner));
+            new Win32GlobalHotkey(), media.Locator, cameras: new FfmpegVideoInputCatalog(media.Runner))
+        {
+            MicLevelSource = new WaveInMicLevelSource(),
+            ClickHook = new NortaRo.App.Views.Win32ClickHook(),
+        };
     }
 }
 

@@ -112,6 +112,7 @@ public sealed partial class VideoEditorViewModel
             new VideoEditSpec { Cuts = MediaEditList.FromLength(_sourceLength) }, limit: 200);
         await _playback.OpenAsync(_path);
         IsAvailable = true;
+        await _fileTools.InitializeAsync();
         OnPropertyChanged(nameof(HasAudio));
         Refresh();
         Status = "Drag on the time line to select, then cut, silence or speed it up.";
@@ -145,6 +146,7 @@ public sealed partial class VideoEditorViewModel
         RefreshZooms();
         RefreshMarks();
         RefreshMusic();
+        RefreshHolds();
         Playback.Refresh();
         OnPropertyChanged(nameof(CanUndo));
         OnPropertyChanged(nameof(CanRedo));
@@ -201,7 +203,12 @@ public sealed partial class VideoEditorViewModel
         _services.Store.Save();
     }
 
-    private void OnPlaybackMoved(object? sender, EventArgs e) => Position = _playback.Position;
+    private void OnPlaybackMoved(object? sender, EventArgs e)
+    {
+        var from = Position;
+        Position = _playback.Position;
+        if (_playback.IsPlaying && HoldCrossed(from, Position) is { } hold) StartHold(hold);
+    }
 
     private void OnPlaybackState(object? sender, EventArgs e) => IsPlaying = _playback.IsPlaying;
 

@@ -1,0 +1,97 @@
+using System.IO;
+using CommunityToolkit.Mvvm.Input;
+using NortaRo.Core.Commands;
+using NortaRo.Core.Media;
+using NortaRo.Core.Media.Editing;
+using NortaRo.Core.Media.Ffmpeg;
+using NortaRo.Core.Model;
+
+namespace NortaRo.App.ViewModels.Media;
+
+// The video editor's apply: the edit rendered by FFmpeg through the applier, and the poster kept.
+public sealed partial class VideoEditorViewModel
+{
+    /// <summary>Renders the edit into a new file that replaces the video's (one undo step), and
+    /// sets the chosen poster picture; then closes the editor.</summary>
+    [RelayCommand(CanExecute = nameof(CanEdit))]
+    private async Task ApplyAsync()
+    {
+        var spec = Spec;
+        bool edits = !spec.IsNoOp(_sourceLength);
+        if (_path.Length == 0 || (!edits && spec.Poster is null))
+        {
+            Status = "Nothing to apply yet.";
+            return;
+        }
+
+        _playback.Pause();
+        StopHold();
+        IsBusy = true;
+        Status = "Applying...";
+        try
+        {
+            if (edits)
+            {
+                string path = _path;
+                bool hasAudio = _info.HasAudio;
+                var extension = MediaFilePlanner.ChooseExtension(Path.GetExtension(path), isVideo: true);
+                await _applier.ReplaceAsync(
+                    _doc, Media, "Edit Video", extension,
+                    output => VideoEditArgs.Build(path, output, spec, _sourceLength, hasAudio),
+                    spec.ResultLength,
+                    new MediaFileChange(0, null, TimeMap: spec.TimeMap));
+            }
+
+            if (spec.Poster is { } poster && File.Exists(poster))
+            {
+                Asset asset = await Task.Run(() => _doc.Assets.Import(poster));
+                _doc.Undo.Execute(new CompositeCommand("Set Poster Frame",
+                [
+                    ModelCommands.AddAsset(_doc.Project, asset),
+                    SetPropertyCommand.Create(Media, nameof(VideoObject.PosterAssetId), asset.Id),
+                ]));
+            }
+
+            Status = "Applied. Undo restores the previous file.";
+            CloseRequested?.Invoke(this, EventArgs.Empty);
+        }
+        catch (OperationCanceledException)
+        {
+            Status = "Cancelled.";
+        }
+        catch (Exception ex) when (ex is IOException or FfmpegNotAvailableException or UnauthorizedAccessException)
+        {
+            Status = ex.Message;
+        }
+        finally
+        {
+            IsBusy = false;
+        }
+    }
+
+    partial void OnIsAvailableChanged(bool value) => NotifyEditCommands();
+
+    partial void OnIsBusyChanged(bool value) => NotifyEditCommands();
+
+    /// <summary>Re-reads the commands the window's buttons bind, which depend on the editor being
+    /// ready and not busy.</summary>
+    private void NotifyEditCommands()
+    {
+        ApplyCommand.NotifyCanExecuteChanged();
+        AddZoomCommand.NotifyCanExecuteChanged();
+        AddBlurCommand.NotifyCanExecuteChanged();
+        ChooseMusicCommand.NotifyCanExecuteChanged();
+        RemoveMusicCommand.NotifyCanExecuteChanged();
+        ExtractAudioCommand.NotifyCanExecuteChanged();
+        SetPosterCommand.NotifyCanExecuteChanged();
+    }
+
+    /// <summary>The stills and inserted clips the video stands on, at their anchors in the source,
+    /// and which of them play silent.</summary>
+    private void RefreshHolds()
+    {
+        var cuts = Spec.Cuts;
+        Holds = [.. cuts.Stills.Select(s => (s.Anchor, s.Length)).Concat(cuts.Clips.Select(c => (c.Anchor, c.Length)))];
+        MutedHolds = [.. cuts.MutedClips.Select(m => m.Anchor)];
+    }
+}
