@@ -28,6 +28,15 @@ public static class TableRibbon
             ("Align Top", "TableAlignCommand", "top"), ("Center Vertically", "TableAlignCommand", "middle"), ("Align Bottom", "TableAlignCommand", "bottom"),
             ("Text Direction", "TableTextDirectionCommand", "Rotate90"), ("Narrow Margins", "TableMarginsCommand", "Narrow"), ("Normal Margins", "TableMarginsCommand", "Normal"),
             ("Custom Margins...", "TableCustomMarginsCommand", null)));
+        var pens = new RibbonGroupBox { Header = "Draw Borders" };
+        foreach (var (text, mode) in new[] { ("Draw Table", nameof(MainViewModel.TableDrawMode)), ("Eraser", nameof(MainViewModel.TableEraseMode)) })
+        {
+            var toggle = new Fluent.ToggleButton { Header = text, SizeDefinition = "Middle" };
+            toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty,
+                new System.Windows.Data.Binding(mode) { Mode = System.Windows.Data.BindingMode.TwoWay });
+            pens.Items.Add(toggle);
+        }
+        tab.Groups.Add(pens);
         ribbon.Tabs.Add(tab);
 
         // The view model re-reads the table state on every table selection change; the tab shows

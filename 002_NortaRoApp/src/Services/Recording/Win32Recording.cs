@@ -26,6 +26,8 @@ public static class RecordingServices
         {
             MicLevelSource = new WaveInMicLevelSource(),
             ClickHook = new NortaRo.App.Views.Win32ClickHook(),
+            KeyHook = new Win32KeyHook(),
+            KeystrokeFont = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Fonts), "segoeui.ttf"),
         };
     }
 }

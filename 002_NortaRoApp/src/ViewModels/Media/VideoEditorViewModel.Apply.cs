@@ -1,5 +1,6 @@
 using System.IO;
 using CommunityToolkit.Mvvm.Input;
+using NortaRo.App.Services.Media;
 using NortaRo.Core.Commands;
 using NortaRo.Core.Media;
 using NortaRo.Core.Media.Editing;
@@ -8,7 +9,8 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.App.ViewModels.Media;
 
-// The video editor's apply: the edit rendered by FFmpeg through the applier, and the poster kept.
+// The video editor's apply (the edit rendered by FFmpeg through the applier, and the poster kept)
+// and the film strip and waveform its time line shows.
 public sealed partial class VideoEditorViewModel
 {
     /// <summary>Renders the edit into a new file that replaces the video's (one undo step), and
@@ -93,5 +95,31 @@ public sealed partial class VideoEditorViewModel
         var cuts = Spec.Cuts;
         Holds = [.. cuts.Stills.Select(s => (s.Anchor, s.Length)).Concat(cuts.Clips.Select(c => (c.Anchor, c.Length)))];
         MutedHolds = [.. cuts.MutedClips.Select(m => m.Anchor)];
+    }
+
+    /// <summary>Reads the film strip (up to <see cref="MaxFrames"/> pictures) and the sound's
+    /// waveform for the time line, in the background.</summary>
+    private async Task LoadFilmAsync()
+    {
+        _filmCts?.Cancel();
+        var cts = _filmCts = new CancellationTokenSource();
+        try
+        {
+            if (_info.HasAudio)
+            {
+                Peaks = await _services.Waveform.GetPeaksAsync(_path, 4_000, cts.Token);
+            }
+
+            var frames = new List<System.Windows.Media.ImageSource>();
+            int count = (int)Math.Clamp(Math.Ceiling(_sourceLength), 1, MaxFrames);
+            for (int i = 0; i < count && !cts.IsCancellationRequested; i++)
+            {
+                var png = await _services.Thumbnails.ExtractPngAsync(_path, (i + 0.5) * _sourceLength / count, FrameWidth, cts.Token);
+                if (png is { Length: > 0 } && MediaThumbnails.Decode(png) is { } frame) frames.Add(frame);
+            }
+
+            if (!cts.IsCancellationRequested) Frames = frames;
+        }
+        catch (Exception ex) when (ex is OperationCanceledException or IOException or FfmpegNotAvailableException) { }
     }
 }

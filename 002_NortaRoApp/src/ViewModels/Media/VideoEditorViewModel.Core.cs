@@ -113,6 +113,7 @@ public sealed partial class VideoEditorViewModel
         await _playback.OpenAsync(_path);
         IsAvailable = true;
         await _fileTools.InitializeAsync();
+        _ = LoadFilmAsync();
         OnPropertyChanged(nameof(HasAudio));
         Refresh();
         Status = "Drag on the time line to select, then cut, silence or speed it up.";
