@@ -44,6 +44,7 @@ public partial class VideoEditorWindow : Window
         Strip.MarkerSelected += (_, m) => _vm.Playback.SelectedMarker = m;
         Strip.MarkerMoved += (_, e) => _vm.Playback.MoveMarker(e.Marker, e.Time);
         Strip.SelectionDragged += (_, e) => _vm.SetSelection(e?.Start, e?.End);
+        Strip.FadeEdited += (_, e) => _vm.SetFade(e.Edge == FadeEdge.In, e.Seconds);
         // Preview editing surface.
         Crop.CropEdited += (_, rect) => _vm.SetCrop(rect);
         ZoomFrame.RegionEdited += (_, region) => _vm.SetZoomWindow(region);

@@ -98,6 +98,25 @@ public static class ContentWindows
     /// Opens the equation editor with the slide's selected equation, or a blank
     /// one to insert at the middle of the slide.
     /// </summary>
+    /// <summary>Edit Data: the chart's values in a grid, committed as one undoable step on OK.</summary>
+    public static void EditChartData(Window owner, DocumentViewModel doc, ChartObject chart)
+    {
+        var editor = new ChartDataEditorViewModel(chart);
+        var grid = new System.Windows.Controls.DataGrid { ItemsSource = editor.Table.DefaultView, CanUserAddRows = false };
+        editor.TableReplaced += (_, _) => grid.ItemsSource = editor.Table.DefaultView;
+        var tools = new System.Windows.Controls.StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal, Margin = new Thickness(0, 0, 0, 8) };
+        foreach (var (text, command) in new (string, System.Windows.Input.ICommand)[]
+        {
+            ("Add Category", editor.AddCategoryCommand), ("Remove Category", editor.RemoveCategoryCommand),
+            ("Add Series", editor.AddSeriesCommand), ("Remove Series", editor.RemoveSeriesCommand),
+            ("Switch Row/Column", editor.SwitchRowColumnCommand),
+        })
+            tools.Children.Add(new System.Windows.Controls.Button { Content = text, Command = command, Margin = new Thickness(0, 0, 6, 0) });
+        System.Windows.Controls.DockPanel.SetDock(tools, System.Windows.Controls.Dock.Top);
+        if (DialogShell.Run(owner, "Edit Chart Data · " + chart.Name, new System.Windows.Controls.DockPanel { Children = { tools, grid } }))
+            editor.Apply(doc);
+    }
+
     private static void ShowEquation(Window owner, MainViewModel shell)
     {
         global::NortaRo.Core.Model.EquationObject? selected = shell.SelectedEquation;
