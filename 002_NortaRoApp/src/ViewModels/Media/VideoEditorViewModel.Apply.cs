@@ -86,6 +86,11 @@ public sealed partial class VideoEditorViewModel
         RemoveMusicCommand.NotifyCanExecuteChanged();
         ExtractAudioCommand.NotifyCanExecuteChanged();
         SetPosterCommand.NotifyCanExecuteChanged();
+        RotateRightCommand.NotifyCanExecuteChanged();
+        ShowStillPartsCommand.NotifyCanExecuteChanged();
+        SpeedUpStillPartsCommand.NotifyCanExecuteChanged();
+        ShowPausesCommand.NotifyCanExecuteChanged();
+        ShortenPausesCommand.NotifyCanExecuteChanged();
     }
 
     /// <summary>The stills and inserted clips the video stands on, at their anchors in the source,

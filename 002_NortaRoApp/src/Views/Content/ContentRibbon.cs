@@ -75,6 +75,6 @@ public static class ContentRibbon
         // owned by the main window.
         shell.ContentWindowRequested += (_, kind) => ContentWindows.Show(owner, shell, kind);
         shell.ConfirmNewDiagram = editor => ContentWindows.ConfirmNewDiagram(owner, shell, editor);
-        PropertiesViewModel.OpenChartData = (doc, chart) => ContentWindows.EditChartData(owner, doc, chart);
+        NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenChartData = (doc, chart) => ContentWindows.EditChartData(owner, doc, chart);
     }
 }
