@@ -183,6 +183,7 @@ public partial class MainWindow : RibbonWindow
 
         viewModel.TextTarget = Canvas;
         NortaRo.App.Views.EmbedEditorHost.Register();
+        MainViewModel.ShowHyperlinkDialog = NortaRo.App.Views.HyperlinkWindow.Show;
 
         viewModel.TableTarget = Canvas;
         viewModel.AnimationTarget = Canvas;

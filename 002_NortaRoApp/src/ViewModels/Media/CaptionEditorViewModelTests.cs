@@ -292,6 +292,10 @@ public sealed partial class CaptionEditorViewModel : ObservableObject, IDisposab
         DeleteAllCommand.NotifyCanExecuteChanged();
         DetectSpeechCommand.NotifyCanExecuteChanged();
         ApplyDetectionCommand.NotifyCanExecuteChanged();
+        ImportCommand.NotifyCanExecuteChanged();
+        ExportCommand.NotifyCanExecuteChanged();
+        BuildTranscriptCommand.NotifyCanExecuteChanged();
+        SyncCaptionsCommand.NotifyCanExecuteChanged();
     }
 
     [RelayCommand]

@@ -76,5 +76,7 @@ public static class ContentRibbon
         shell.ContentWindowRequested += (_, kind) => ContentWindows.Show(owner, shell, kind);
         shell.ConfirmNewDiagram = editor => ContentWindows.ConfirmNewDiagram(owner, shell, editor);
         NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenChartData = (doc, chart) => ContentWindows.EditChartData(owner, doc, chart);
+        MainViewModel.ShowEquationDialog = ContentWindows.ShowEquationEditor;
+        NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenEquationEditor = equation => shell.EditEquationCommand.Execute(equation);
     }
 }

@@ -94,10 +94,6 @@ public static class ContentWindows
         else if (applied && kind == ContentWindow.ReplaceFonts) shell.StatusText = "Fonts replaced";
     }
 
-    /// <summary>
-    /// Opens the equation editor with the slide's selected equation, or a blank
-    /// one to insert at the middle of the slide.
-    /// </summary>
     /// <summary>Edit Data: the chart's values in a grid, committed as one undoable step on OK.</summary>
     public static void EditChartData(Window owner, DocumentViewModel doc, ChartObject chart)
     {
@@ -117,6 +113,10 @@ public static class ContentWindows
             editor.Apply(doc);
     }
 
+    /// <summary>
+    /// Opens the equation editor with the slide's selected equation, or a blank
+    /// one to insert at the middle of the slide.
+    /// </summary>
     private static void ShowEquation(Window owner, MainViewModel shell)
     {
         global::NortaRo.Core.Model.EquationObject? selected = shell.SelectedEquation;
