@@ -184,8 +184,10 @@ public partial class MainWindow : RibbonWindow
         viewModel.TextTarget = Canvas;
         NortaRo.App.Views.EmbedEditorHost.Register();
         MainViewModel.ShowHyperlinkDialog = NortaRo.App.Views.HyperlinkWindow.Show;
+        NortaRo.App.ViewModels.Properties.PropertiesViewModel.PickMarkerIcon = NortaRo.App.Views.MarkerIconPicker.Pick;
 
         viewModel.TableTarget = Canvas;
+        NortaRo.App.Services.RichTextEditing.TableRange = t => ReferenceEquals(Canvas.Table, t) ? Canvas.CellSelection : null;
         viewModel.AnimationTarget = Canvas;
         // Animation badges show only while the Animations tab is selected.
         Ribbon.SelectedTabChanged += (_, _) =>
