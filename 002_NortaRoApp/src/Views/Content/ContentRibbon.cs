@@ -76,7 +76,11 @@ public static class ContentRibbon
         shell.ContentWindowRequested += (_, kind) => ContentWindows.Show(owner, shell, kind);
         shell.ConfirmNewDiagram = editor => ContentWindows.ConfirmNewDiagram(owner, shell, editor);
         NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenChartData = (doc, chart) => ContentWindows.EditChartData(owner, doc, chart);
+        NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenCharacterEditor = (doc, character) => CharacterEditorWindow.Show(owner, doc, character);
+        NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenListItems = (doc, dropdown) => ListItemsWindow.Show(owner, doc, dropdown);
         MainViewModel.ShowEquationDialog = ContentWindows.ShowEquationEditor;
+        MainViewModel.OpenModel3DHotspotEditor = (doc, model) => HotspotEditorWindows.EditModel3DHotspots(owner, doc, model);
+        NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenPanoramaEditor = (doc, pano) => HotspotEditorWindows.EditPanorama(owner, doc, pano);
         NortaRo.App.ViewModels.Properties.PropertiesViewModel.OpenEquationEditor = equation => shell.EditEquationCommand.Execute(equation);
     }
 }
