@@ -18,7 +18,15 @@ public sealed partial class VideoEditorViewModel
     [RelayCommand(CanExecute = nameof(CanEdit))]
     private async Task ApplyAsync()
     {
-        var spec = Spec;
+        // The text and picture overlays the preview shows go into the edit; drawtext reads the text from a file.
+        string? font = string.IsNullOrWhiteSpace(OverlayText) ? null : FindFont();
+        string? textFile = font is null ? null : Path.Combine(Path.GetTempPath(), "NortaRo-text-" + Guid.NewGuid().ToString("N") + ".txt");
+        var spec = Spec with
+        {
+            Texts = textFile is null ? [] : [new TextOverlay(textFile, font!, OverlayTextX, OverlayTextY, OverlayTextSize, OverlayTextColor,
+                OverlayTextFrom, OverlayTextTo > OverlayTextFrom ? OverlayTextTo : null)],
+            Images = string.IsNullOrEmpty(OverlayImage) ? [] : [new ImageOverlay(OverlayImage, OverlayImageX, OverlayImageY, OverlayImageWidth)],
+        };
         bool edits = !spec.IsNoOp(_sourceLength);
         if (_path.Length == 0 || (!edits && spec.Poster is null))
         {
@@ -34,6 +42,7 @@ public sealed partial class VideoEditorViewModel
         {
             if (edits)
             {
+                if (textFile is not null) await File.WriteAllTextAsync(textFile, OverlayText);
                 string path = _path;
                 bool hasAudio = _info.HasAudio;
                 var extension = MediaFilePlanner.ChooseExtension(Path.GetExtension(path), isVideo: true);
@@ -68,6 +77,7 @@ public sealed partial class VideoEditorViewModel
         finally
         {
             IsBusy = false;
+            if (textFile is not null) File.Delete(textFile);
         }
     }
 
