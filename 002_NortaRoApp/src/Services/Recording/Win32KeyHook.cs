@@ -13,22 +13,15 @@ internal sealed class Win32KeyHook : IKeyHook
     private const int WmKeyDown = 0x0100;
     private const int WmSysKeyDown = 0x0104;
 
-    public IDisposable? Start(Action<string, bool> typed)
-    {
-        HookProc proc = (code, message, data) =>
+    public IDisposable? Start(Action<string, bool> typed) =>
+        LowLevelHook.Install(WhKeyboardLl, (message, data) =>
         {
-            if (code >= 0 && ((int)message == WmKeyDown || (int)message == WmSysKeyDown))
+            if ((int)message == WmKeyDown || (int)message == WmSysKeyDown)
             {
                 var info = Marshal.PtrToStructure<KeyInfo>(data);
                 if (Describe(info.VkCode, info.ScanCode) is { } key) typed(key.Text, key.IsChar);
             }
-            return CallNextHookEx(IntPtr.Zero, code, message, data);
-        };
-        IntPtr handle;
-        try { handle = SetWindowsHookEx(WhKeyboardLl, proc, GetModuleHandle(null), 0); }
-        catch (Exception e) when (e is DllNotFoundException or EntryPointNotFoundException) { return null; }
-        return handle == IntPtr.Zero ? null : new Session(handle, proc);
-    }
+        });
 
     private static (string Text, bool IsChar)? Describe(int vk, int scan)
     {
@@ -57,33 +50,8 @@ internal sealed class Win32KeyHook : IKeyHook
 
     private static bool Down(int vk) => (GetAsyncKeyState(vk) & 0x8000) != 0;
 
-    /// <summary>Keeps the callback alive while the hook is installed.</summary>
-    private sealed class Session(IntPtr handle, HookProc proc) : IDisposable
-    {
-        private IntPtr _handle = handle;
-        private HookProc? _proc = proc;
-
-        public void Dispose()
-        {
-            if (_handle != IntPtr.Zero) UnhookWindowsHookEx(_handle);
-            _handle = IntPtr.Zero;
-            _proc = null;
-        }
-    }
-
     [StructLayout(LayoutKind.Sequential)]
     private struct KeyInfo { public int VkCode, ScanCode, Flags, Time; public IntPtr ExtraInfo; }
-
-    private delegate IntPtr HookProc(int code, IntPtr message, IntPtr data);
-
-    [DllImport("user32.dll", SetLastError = true)]
-    private static extern IntPtr SetWindowsHookEx(int id, HookProc proc, IntPtr module, uint thread);
-
-    [DllImport("user32.dll")]
-    private static extern bool UnhookWindowsHookEx(IntPtr hook);
-
-    [DllImport("user32.dll")]
-    private static extern IntPtr CallNextHookEx(IntPtr hook, int code, IntPtr message, IntPtr data);
 
     [DllImport("user32.dll")]
     private static extern short GetAsyncKeyState(int vk);
@@ -93,7 +61,4 @@ internal sealed class Win32KeyHook : IKeyHook
 
     [DllImport("user32.dll", CharSet = CharSet.Unicode)]
     private static extern int ToUnicode(uint vk, uint scan, byte[] state, StringBuilder text, int size, uint flags);
-
-    [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
-    private static extern IntPtr GetModuleHandle(string? name);
 }
