@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Publish;
 using NortaRo.Publish.Targets;
@@ -33,80 +31,41 @@ public sealed class WebPlayerTests : IDisposable
         return project;
     }
 
-    private string Publish(Project project, PublishTarget target)
-    {
-        var output = Path.Combine(_dir, target.ToString());
-        using var store = new FileAssetStore(Path.Combine(_dir, "assets-" + target));
-        new HtmlPublisher().PublishAsync(project, store, new PublishOptions { OutputDirectory = output, Target = target }).GetAwaiter().GetResult();
-        Assert.True(File.Exists(Path.Combine(output, "index.html")));
-        return output;
-    }
+    private string Publish(Project project, PublishTarget target) => PlayerBrowser.Publish(project, _dir, target);
 
-    /// <summary>The DOM after the page's scripts ran.</summary>
-    private static string DumpDom(string file)
-    {
-        var start = new ProcessStartInfo("chromium")
-        {
-            RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+    /// <summary>Clicks through the course in a frame and logs what it saw.</summary>
+    private static string Play(string folder, bool withScormApi) => PlayerBrowser.Run(folder, """
+          log('first: ' + d().querySelector('.cf-slide').getAttribute('aria-label'));
+          d().querySelector('[data-kind="button"]').click();
+          return after(500, function () {
+            log('second: ' + d().querySelector('.cf-slide').getAttribute('aria-label'));
+            var four = Array.prototype.find.call(d().querySelectorAll('.cf-answer'), function (l) { return l.textContent.trim() === '4'; });
+            four.querySelector('input').click();
+            d().querySelector('.cf-submit-answer').click();
+          }).then(function () { return after(500, function () {
+            log('outcome: ' + d().querySelector('.cf-question').getAttribute('data-outcome'));
+            log('score: ' + w().NortaRoPlayer.score().percent);
+            log('lms: ' + calls.join(' | '));
+          }); });
+        """, withScormApi ? ScormApi : "var calls = [];");
+
+    private const string ScormApi = """
+        var calls = [];
+        window.API = {
+          LMSInitialize: function () { calls.push('LMSInitialize'); return 'true'; },
+          LMSGetValue: function () { return ''; },
+          LMSSetValue: function (k, v) { calls.push(k + '=' + v); return 'true'; },
+          LMSCommit: function () { return 'true'; }, LMSFinish: function () { return 'true'; },
+          LMSGetLastError: function () { return '0'; }, LMSGetErrorString: function () { return ''; }, LMSGetDiagnostic: function () { return ''; }
         };
-        foreach (var arg in new[] { "--headless", "--no-sandbox", "--disable-gpu", "--allow-file-access-from-files", "--virtual-time-budget=10000", "--dump-dom", new Uri(file).AbsoluteUri })
-            start.ArgumentList.Add(arg);
-        using var chromium = Process.Start(start)!;
-        chromium.ErrorDataReceived += (_, _) => { };
-        chromium.BeginErrorReadLine();
-        var dom = chromium.StandardOutput.ReadToEnd();
-        Assert.True(chromium.WaitForExit(60_000), "Chromium did not finish.");
-        return dom;
-    }
-
-    /// <summary>A page beside the course that opens it in a frame, clicks through it and writes what it saw into its own DOM.</summary>
-    private static string Harness(string folder, bool withScormApi)
-    {
-        var page = Path.Combine(folder, "harness.html");
-        File.WriteAllText(page, """
-            <!DOCTYPE html><html><head><meta charset="utf-8"></head><body><pre id="log"></pre>
-            <script>
-            var calls = [];
-            if (WITH_API) window.API = {
-              LMSInitialize: function () { calls.push('LMSInitialize'); return 'true'; },
-              LMSGetValue: function () { return ''; },
-              LMSSetValue: function (k, v) { calls.push(k + '=' + v); return 'true'; },
-              LMSCommit: function () { return 'true'; }, LMSFinish: function () { return 'true'; },
-              LMSGetLastError: function () { return '0'; }, LMSGetErrorString: function () { return ''; }, LMSGetDiagnostic: function () { return ''; }
-            };
-            function log(s) { document.getElementById('log').textContent += s + '\n'; }
-            function after(ms, fn) { return new Promise(function (r) { setTimeout(function () { fn(); r(); }, ms); }); }
-            var frame = document.createElement('iframe');
-            frame.style.width = '1280px'; frame.style.height = '800px';
-            frame.src = 'index.html';
-            document.body.appendChild(frame);
-            frame.onload = function () {
-              var d = function () { return frame.contentDocument; };
-              var slideName = function () { return d().querySelector('.cf-slide').getAttribute('aria-label'); };
-              after(500, function () { log('first: ' + slideName()); d().querySelector('[data-kind="button"]').click(); })
-              .then(function () { return after(500, function () {
-                log('second: ' + slideName());
-                var four = Array.prototype.find.call(d().querySelectorAll('.cf-answer'), function (l) { return l.textContent.trim() === '4'; });
-                four.querySelector('input').click();
-                d().querySelector('.cf-submit-answer').click();
-              }); })
-              .then(function () { return after(500, function () {
-                log('outcome: ' + d().querySelector('.cf-question').getAttribute('data-outcome'));
-                log('score: ' + frame.contentWindow.NortaRoPlayer.score().percent);
-                log('lms: ' + calls.join(' | '));
-              }); });
-            };
-            </script></body></html>
-            """.Replace("WITH_API", withScormApi ? "true" : "false"));
-        return page;
-    }
+        """;
 
     [Fact]
     public void A_published_course_shows_its_first_slide()
     {
         var output = Publish(Course(), PublishTarget.Web);
 
-        var dom = DumpDom(Path.Combine(output, "index.html"));
+        var dom = PlayerBrowser.DumpDom(Path.Combine(output, "index.html"));
 
         Assert.Contains("Welcome to the NortaRo course", dom);
         Assert.Contains("class=\"cf-slide\"", dom);
@@ -118,7 +77,7 @@ public sealed class WebPlayerTests : IDisposable
     {
         var output = Publish(Course(), PublishTarget.Web);
 
-        var dom = DumpDom(Harness(output, withScormApi: false));
+        var dom = Play(output, withScormApi: false);
 
         Assert.Contains("first: Slide 1", dom);
         Assert.Contains("second: Question", dom);
@@ -131,7 +90,7 @@ public sealed class WebPlayerTests : IDisposable
     {
         var output = Publish(Course(), PublishTarget.Scorm12);
 
-        var dom = DumpDom(Harness(output, withScormApi: true));
+        var dom = Play(output, withScormApi: true);
 
         Assert.Contains("LMSInitialize", dom);
         Assert.Contains("cmi.core.score.raw=100", dom);
