@@ -1,5 +1,5 @@
-// Stand-in for AssimpNet: imports OBJ (with its MTL), STL (ASCII and binary) and PLY (ASCII and
-// binary) in managed code, and runs the post-process steps its callers ask for.
+// Stand-in for AssimpNet: imports OBJ (with its MTL), STL (ASCII and binary), PLY (ASCII and
+// binary) and 3MF in managed code, and runs the post-process steps its callers ask for.
 namespace Assimp;
 
 /// <summary>Imports model files into a <see cref="Scene"/>.</summary>
@@ -21,10 +21,11 @@ public sealed class AssimpContext : IDisposable
                 ".obj" => ObjFormat.Read(file),
                 ".stl" => StlFormat.Read(file),
                 ".ply" => PlyFormat.Read(file),
+                ".3mf" => ThreeMfFormat.Read(file),
                 var ext => throw new AssimpException($"No suitable reader found for the file format of file \"{file}\" ({ext})."),
             };
         }
-        catch (Exception e) when (e is FormatException or InvalidDataException or EndOfStreamException or OverflowException or IndexOutOfRangeException)
+        catch (Exception e) when (e is FormatException or InvalidDataException or EndOfStreamException or OverflowException or IndexOutOfRangeException or System.Xml.XmlException)
         {
             throw new AssimpException($"The file \"{Path.GetFileName(file)}\" is damaged: {e.Message}", e);
         }

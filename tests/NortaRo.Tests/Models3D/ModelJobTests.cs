@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Models3D;
 
-/// <summary>Job 20: 3D models imported from OBJ/STL/PLY (through the Assimp stand-in) and kept as GLB.</summary>
+/// <summary>Job 20: 3D models imported from OBJ/STL/PLY/3MF (through the Assimp stand-in) and kept as GLB.</summary>
 public sealed class ModelJobTests : IDisposable
 {
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "nortaro-tests", Guid.NewGuid().ToString("N"));
@@ -62,6 +62,32 @@ public sealed class ModelJobTests : IDisposable
         }
 
         Assert.Equal(1, ModelImporter.Import(PathOf("b.stl")).Info.Triangles);
+    }
+
+    [Fact]
+    public void Job20_ThreeMfCubeIsImportedWithItsColourAndPlacement()
+    {
+        using (var zip = System.IO.Compression.ZipFile.Open(PathOf("cube.3mf"), System.IO.Compression.ZipArchiveMode.Create))
+        {
+            void Write(string name, string text)
+            {
+                using var w = new StreamWriter(zip.CreateEntry(name).Open());
+                w.Write(text);
+            }
+            Write("_rels/.rels", """<Relationships xmlns="http://schemas.openxmlformats.org/package/2006/relationships"><Relationship Id="r0" Target="/3D/cube.model" Type="http://schemas.microsoft.com/3dmanufacturing/2013/01/3dmodel"/></Relationships>""");
+            var corners = string.Concat(new[] { (0, 0, 0), (1, 0, 0), (1, 1, 0), (0, 1, 0), (0, 0, 1), (1, 0, 1), (1, 1, 1), (0, 1, 1) }.Select(v => $"<vertex x=\"{v.Item1}\" y=\"{v.Item2}\" z=\"{v.Item3}\"/>"));
+            var faces = string.Concat(new[] { (0, 2, 1), (0, 3, 2), (4, 5, 6), (4, 6, 7), (0, 1, 5), (0, 5, 4), (1, 2, 6), (1, 6, 5), (2, 3, 7), (2, 7, 6), (3, 0, 4), (3, 4, 7) }.Select(t => $"<triangle v1=\"{t.Item1}\" v2=\"{t.Item2}\" v3=\"{t.Item3}\"/>"));
+            Write("3D/cube.model", $"""<model unit="millimeter" xmlns="http://schemas.microsoft.com/3dmanufacturing/core/2015/02"><resources><basematerials id="1"><base name="Red" displaycolor="#FF0000"/></basematerials><object id="2" type="model" pid="1" pindex="0"><mesh><vertices>{corners}</vertices><triangles>{faces}</triangles></mesh></object></resources><build><item objectid="2" transform="1 0 0 0 1 0 0 0 1 2 0 0"/></build></model>""");
+        }
+
+        var result = ModelImporter.Import(PathOf("cube.3mf"));
+
+        // Twelve triangles, moved two units along x by the build item, in the base material's colour.
+        Assert.Equal(12, result.Info.Triangles);
+        Assert.Equal(new Vec3(2, 0, 0), result.Info.Bounds.Min);
+        Assert.Equal(new Vec3(3, 1, 1), result.Info.Bounds.Max);
+        var material = Assert.Single(GlbReader.Read(result.Glb).Materials);
+        Assert.Equal(new Vector4(1, 0, 0, 1), material.BaseColor);
     }
 
     [Fact]
