@@ -116,6 +116,8 @@ public partial class MainWindow
         // These entries need an empty selection, a current slide and normal (not master) view.
         resetItem.Visibility = propertiesItem.Visibility = layoutItem.Visibility =
             Show(!any && _vm.Document is { IsMasterView: false, CurrentSlide: not null });
+        // Layer Properties joins them while a layer other than the base one is being edited.
+        CanvasLayerPropertiesMenuItem.Visibility = Show(!any && _vm.Document is { IsMasterView: false, ActiveLayer.IsBase: false });
 
         EditTextMenuItem.Visibility = Show(primary?.SupportsText == true);
         RenameMenuItem.Visibility = Show(primary is not null);

@@ -638,6 +638,17 @@ public partial class MainWindow : RibbonWindow
         e.Handled = true;
     }
 
+    /// <summary>
+    /// Right-clicking a Shapes item arms it in Lock Drawing Mode: it keeps drawing until Esc.
+    /// </summary>
+    private void OnShapeItemRightClick(object sender, MouseButtonEventArgs e)
+    {
+        if ((sender as FrameworkElement)?.DataContext is not ShapeCommandItem item) return;
+        HomeShapes.IsDropDownOpen = false;
+        _vm.DrawShapeLockedCommand.Execute(item.Key);
+        e.Handled = true;
+    }
+
     private void OnIssueDoubleClick(object sender, MouseButtonEventArgs e)
     {
         // When nothing is selected, or the selection is not an IssueRow, null is passed to the

@@ -27,6 +27,12 @@ namespace NortaRo.App.Tabs
             ContentLoaded?.Invoke(this, EventArgs.Empty);
         }
 
+        private void OnBreakpointsOpened(object? sender, EventArgs e)
+        {
+            // Built on every open, so the check marks show the current breakpoints and settings.
+            if (DataContext is ViewModels.MainViewModel vm) Views.ResponsiveMenu.Populate(BreakpointsButton, vm);
+        }
+
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
             base.OnPropertyChanged(e);

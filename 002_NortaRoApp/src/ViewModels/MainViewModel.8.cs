@@ -433,7 +433,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
     // The Shapes gallery item set — the same keys/glyphs/filled flags as
     // ShapeGallery's items — built once since each item needs a stable ICommand.
+    // A pick arms Draw Shape (drag to draw, click to place).
     public IReadOnlyList<ShapeCommandItem> InsertShapeItems => _insertShapeItems ??=
         ShapeGallery.SelectMany(g => g.Items.Select(i =>
-            new ShapeCommandItem(i.Key, i.Name, i.Glyph, i.Filled, g.Name, InsertShapeCommand))).ToList();
+            new ShapeCommandItem(i.Key, i.Name, i.Glyph, i.Filled, g.Name, DrawShapeCommand))).ToList();
 }
