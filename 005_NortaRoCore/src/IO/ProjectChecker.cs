@@ -185,7 +185,8 @@ public sealed record ProjectOpenResult<TStore>(
 public static class ProjectChecker
 {
     /// <summary>
-    /// Examines the project at <paramref name="path"/> without modifying anything: checks the
+    /// Examines the project at <paramref name="path"/>, modifying nothing but an interrupted save,
+    /// which it undoes first as opening does: checks the
     /// zip structure, both table-of-contents copies, every part, and every media file's digest
     /// plus its zip checksum.
     /// </summary>
@@ -200,7 +201,13 @@ public static class ProjectChecker
             return report;
         }
         if (File.Exists(PackageJournal.PathFor(full)))
-            report.Note("A save was interrupted; NortaRo finishes or undoes it the next time the file is opened.");
+        {
+            // An interrupted save is undone before the package is read, as opening does.
+            PackageJournal.Recover(full);
+            report.Note(File.Exists(PackageJournal.PathFor(full))
+                ? "A save was interrupted; NortaRo undoes it the next time the file is opened."
+                : "A save was interrupted; it was undone, so the file is checked as its last complete save.");
+        }
 
         ZipArchive zip;
         try

@@ -189,7 +189,7 @@ public static class ProjectFile
             Verify(temp, content, content.Assets.Owners.Select(o => o.Entry));
 
             // Any interrupted-save journal for this path is settled before the swap.
-            PackageJournal.Complete(full);
+            PackageJournal.Recover(full);
             ReplaceKeepingBackup(temp, full, keepBackup);
             // State is recorded only once the save has landed, so a failed save never leaves it
             // believing a write that did not happen.
@@ -221,9 +221,16 @@ public static class ProjectFile
 
     internal static void Verify(string path, PackageContent content, IEnumerable<string> assetEntries)
     {
+        using var fs = File.OpenRead(path);
+        Verify(fs, content, assetEntries);
+    }
+
+    /// <summary>Checks the package in <paramref name="package"/>, which is left open.</summary>
+    internal static void Verify(Stream package, PackageContent content, IEnumerable<string> assetEntries)
+    {
         try
         {
-            using var zip = ZipFile.OpenRead(path);
+            using var zip = new ZipArchive(package, ZipArchiveMode.Read, leaveOpen: true);
             var limits = PackageLimits.Default;
             // The manifest must match byte for byte. Split parts are compared by SHA-256, and
             // asset entries are only checked for being present.
