@@ -16,7 +16,7 @@ public sealed record IncrementalSaveOptions
     public bool Enabled { get; init; } = true;
 
     /// <summary>
-    /// A save that would reuse fewer bytes of the package than this rewrites it whole instead.
+    /// Below this many abandoned bytes the store is never compacted.
     /// </summary>
     public long MinReusedBytes { get; init; } = 2L * 1024 * 1024;
 

@@ -77,9 +77,10 @@ internal static class PackageAppender
                 var reusedBytes = kept.Sum(s => s.Kept!.Span);
                 stale = start - reusedBytes;
                 var options = state.Options;
-                if (kept.Count == 0 || kept.Count < options.MinReusedParts || reusedBytes < options.MinReusedBytes)
+                if (kept.Count == 0 || kept.Count < options.MinReusedParts)
                     return null;
-                if (stale > options.CompactWhenStaleBytes || stale > options.CompactWhenStaleRatio * fs.Length)
+                // Below MinReusedBytes of stale bytes the package is never compacted.
+                if (stale >= options.MinReusedBytes && (stale > options.CompactWhenStaleBytes || stale > options.CompactWhenStaleRatio * fs.Length))
                     return null;
 
                 PackageJournal.Begin(fullPath, fs, start);
