@@ -112,6 +112,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // The path joins the recent list only after a successful open, never on failure or
             // cancel.
             _settings.AddRecent(path);
+            OnPropertyChanged(nameof(RecentFiles));
             // Repair reporting comes first, then the prompts for missing media and missing fonts,
             // so the user sees the repair summary before the follow-up dialogs.
             ReportRepairs(doc);

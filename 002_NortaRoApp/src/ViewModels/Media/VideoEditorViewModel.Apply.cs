@@ -18,15 +18,16 @@ public sealed partial class VideoEditorViewModel
     [RelayCommand(CanExecute = nameof(CanEdit))]
     private async Task ApplyAsync()
     {
-        // The text and picture overlays the preview shows go into the edit; drawtext reads the text from a file.
+        // The text and picture overlays the preview shows go into the edit, with the zoom stage's output
+        // size that zooms, blurs and inserted media need; drawtext reads the text from a file.
         string? font = string.IsNullOrWhiteSpace(OverlayText) ? null : FindFont();
         string? textFile = font is null ? null : Path.Combine(Path.GetTempPath(), "NortaRo-text-" + Guid.NewGuid().ToString("N") + ".txt");
-        var spec = Spec with
+        var spec = WithZoomOutput(Spec with
         {
             Texts = textFile is null ? [] : [new TextOverlay(textFile, font!, OverlayTextX, OverlayTextY, OverlayTextSize, OverlayTextColor,
                 OverlayTextFrom, OverlayTextTo > OverlayTextFrom ? OverlayTextTo : null)],
             Images = string.IsNullOrEmpty(OverlayImage) ? [] : [new ImageOverlay(OverlayImage, OverlayImageX, OverlayImageY, OverlayImageWidth)],
-        };
+        });
         bool edits = !spec.IsNoOp(_sourceLength);
         if (_path.Length == 0 || (!edits && spec.Poster is null))
         {

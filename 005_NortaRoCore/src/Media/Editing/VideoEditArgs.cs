@@ -224,9 +224,12 @@ public static class VideoEditArgs
         var imported = spec.Cuts.ImportedFiles.ToList();
         int stills = spec.Cuts.Pieces.Count(p => p.Kind is PieceKind.Still && p.File is not null);
         var geometry = Geometry(spec);
-        // With inserted media the geometry is inlined per kept piece before concat; otherwise it
-        // runs once on the joined picture (below).
+        // With inserted media the geometry is inlined per kept piece before concat, and the kept
+        // footage is fit to the size the inserted media is fit to; otherwise it runs once on the
+        // joined picture (below).
+        var (fitWidth, fitHeight) = StillSize(spec);
         string reencode = tuned ? (geometry.Count > 0 ? "," + string.Join(',', geometry) : string.Empty)
+                              + FormattableString.Invariant($",scale={fitWidth}:{fitHeight}:force_original_aspect_ratio=decrease,pad={fitWidth}:{fitHeight}:(ow-iw)/2:(oh-ih)/2:color=black")
                               + ",setsar=1,format=yuv420p"
                               : string.Empty;
 
