@@ -208,7 +208,8 @@ public static class QuestionTextFormats
                 rows.Add(cells.ToArray());
             }
         }
-        catch (Exception ex) when (ex is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException or InvalidDataException or System.Xml.XmlException)
+        catch (Exception ex) when (ex is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException or InvalidDataException or System.Xml.XmlException
+                                       or FileFormatException)
         {
             throw new ImportException("The file is not a valid Excel workbook.", ex);
         }

@@ -161,7 +161,7 @@ public static class SlideOutline
     }
 
     /// <summary>The commands that give a slide the entry's title and bullets.</summary>
-    /// <remarks>An empty title box is filled only on a new or renamed slide, so an unchanged
+    /// <remarks>The title box is written only on a new or renamed slide, so an unchanged
     /// outline changes nothing.</remarks>
     private static void Write(Project project, Slide slide, OutlineEntry entry, List<IModelCommand> cmds, bool isNew = false)
     {
@@ -169,7 +169,7 @@ public static class SlideOutline
         if (renamed)
             cmds.Add(SetPropertyCommand.Create(slide, nameof(Slide.Name), entry.Title, "Outline"));
         if (TitleOf(project, slide) is { Text: { } titleText } title && titleText.PlainText != entry.Title
-            && (isNew || renamed || titleText.PlainText.Length > 0))
+            && (isNew || renamed))
             cmds.Add(SetPropertyCommand.Create(title, nameof(SlideObject.Text), titleText.WithPlainText(entry.Title), "Outline"));
         if (BodyOf(project, slide) is { Text: { } bodyText } body)
         {
