@@ -179,7 +179,7 @@ public partial class MainWindow
                         VariablesWindow.Show(this, doc);
                         break;
                     case "Player":
-                        PlayerWindow.Show(this, doc, 0);
+                        PlayerWindow.Show(this, doc, 0, _vm.PreviewBuilder);
                         break;
                     case "Quiz":
                         PropertySheetWindow.Show(this, "Quiz Settings",

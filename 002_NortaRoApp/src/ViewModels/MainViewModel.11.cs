@@ -736,7 +736,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
             SvgImportResult result =
                 SvgPictureImport.Import(doc.Document.Assets, path, doc.Project.SlideWidth,
-                    doc.Project.SlideHeight, slide.Mode == SlideLayoutMode.Fixed);
+                    doc.Project.SlideHeight, slide.Mode == SlideLayoutMode.Responsive);
             using (doc.Undo.BeginTransaction("Insert SVG"))
             {
                 doc.Execute(ModelCommands.AddAsset(doc.Project, result.Asset));

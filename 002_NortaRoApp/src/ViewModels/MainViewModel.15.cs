@@ -359,9 +359,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var swap = new List<ShapeObject>();
         foreach (var (outline, k) in merged.Select((o, i) => (o, i)))
         {
-            // The first result reuses new ids. Later pieces keep the cloned ids, copied from the
-            // first source.
-            var shape = ModelCloner.Clone(first, newIds: k <= 0);
+            // Every result gets new ids of its own, so no two pieces share the first source's ids.
+            var shape = ModelCloner.Clone(first, newIds: true);
             shape.Name = merged.Count == 1 ? first.Name : $"{first.Name} {k + 1}";
             shape.Shape = ShapeKind.Freeform;
             // The outline has its own box, so rotation and flips are reset. The geometry already

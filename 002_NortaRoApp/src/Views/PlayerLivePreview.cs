@@ -137,6 +137,41 @@ public sealed class PlayerLivePreview : Grid
     /// <summary>Raised when the live player takes first spot over the mock-up.</summary>
     public event EventHandler? Shown;
 
+    /// <summary>
+    /// The preview of <paramref name="doc"/> with the menu being edited in <paramref name="menu"/>;
+    /// without <paramref name="build"/> only the mock-up shows. <paramref name="environment"/>
+    /// replaces the shared preview host's WebView2 environment.
+    /// </summary>
+    public PlayerLivePreview(DocumentViewModel doc, MenuEditorViewModel menu, BuildPreview? build,
+        Func<Task<CoreWebView2Environment>>? environment = null)
+    {
+        _doc = doc;
+        _menu = menu;
+        _build = build;
+        _environment = environment;
+        _timer = new DispatcherTimer(DispatcherPriority.Normal, Dispatcher) { Interval = Debounce };
+        _timer.Tick += OnTimerTick;
+
+        // The live player: a frame of the viewport's proportions, centred in the area and holding
+        // the browser with the picture that stands in for it during a swap.
+        _shot = new Image { Stretch = Stretch.Fill, Visibility = Visibility.Collapsed };
+        _screen = new Grid { Children = { _shot } };
+        _frame = new Border { BorderThickness = new Thickness(1), Child = _screen, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
+        _frame.SetResourceReference(Border.BorderBrushProperty, "PaneBorderBrush");
+        _area = new Border { Child = _frame };
+        _area.SizeChanged += OnSizeChanged;
+        _live = new DockPanel { Visibility = Visibility.Collapsed, Children = { _area } };
+        Mock = new PlayerPreviewMock { DataContext = menu };
+        Children.Add(_live);
+        Children.Add(Mock);
+
+        _doc.ModelChanged += OnModelChanged;
+        _menu.PropertyChanged += OnMenuChanged;
+        Loaded += OnLoaded;
+        // The first build starts at once; the browser shows it when it is ready.
+        RequestRefresh();
+    }
+
     private void OnModelChanged(object? sender, EventArgs e)
     {
         _changes++;

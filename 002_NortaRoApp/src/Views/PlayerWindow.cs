@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using NortaRo.App.Services;
 using NortaRo.App.ViewModels;
 
 namespace NortaRo.App.Views;
@@ -8,9 +9,39 @@ namespace NortaRo.App.Views;
 /// <summary>The player settings dialog, and the editor of the player's course menu.</summary>
 public static class PlayerWindow
 {
-    /// <summary>Shows the player settings, opening at page <paramref name="startAt"/>.</summary>
-    public static void Show(Window owner, DocumentViewModel doc, int startAt)
-        => PropertySheetWindow.Show(owner, "Player", doc.PlayerSettings.Sections, doc, startAt);
+    /// <summary>Shows the player settings beside the course running live in the player, opening
+    /// at page <paramref name="startAt"/>; <paramref name="preview"/> builds the live course.</summary>
+    public static void Show(Window owner, DocumentViewModel doc, int startAt, PreviewService preview)
+    {
+        var settings = new PlayerSettingsPanel { Width = 520 };
+        var live = new PlayerLivePreview(doc, new MenuEditorViewModel(doc), PlayerLivePreview.FromService(preview, doc))
+        {
+            Margin = new Thickness(12, 0, 0, 0),
+        };
+        var close = new Button { Content = "Close", IsCancel = true, IsDefault = true, MinWidth = 80, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 12, 0, 0) };
+        var root = new DockPanel { Margin = new Thickness(12) };
+        DockPanel.SetDock(close, Dock.Bottom);
+        DockPanel.SetDock(settings, Dock.Left);
+        root.Children.Add(close);
+        root.Children.Add(settings);
+        root.Children.Add(live);
+        var window = new Window
+        {
+            Title = "Player",
+            Width = 1280, Height = 720, MinWidth = 800, MinHeight = 400,
+            ShowInTaskbar = false,
+            WindowStartupLocation = WindowStartupLocation.CenterOwner,
+            Owner = owner,
+            DataContext = doc,
+            Content = root,
+        };
+        window.SetResourceReference(Control.BackgroundProperty, "PaneBackgroundBrush");
+        // A start page outside the list opens the first page.
+        var pages = doc.PlayerSettings.Sections.Count;
+        window.Loaded += (_, _) => settings.Pages.SelectedIndex = pages == 0 ? -1 : startAt >= 0 && startAt < pages ? startAt : 0;
+        window.Closed += (_, _) => live.Shutdown();
+        window.ShowDialog();
+    }
 
     /// <summary>Edits the course menu: order, levels, titles and hidden slides, applied on OK.</summary>
     public static void EditMenu(DocumentViewModel doc)

@@ -8,7 +8,8 @@ using System.Windows.Media.Imaging;
 namespace NortaRo.App.Services.Imaging;
 
 /// <summary>One picture that was brought into the project.</summary>
-public sealed record ImportedPicture(Asset Asset, string Message);
+/// <param name="Message">What the import did to the picture; null when it came in as it was.</param>
+public sealed record ImportedPicture(Asset Asset, string? Message);
 
 /// <summary>
 /// Brings any picture into the project, whatever its encoding.
@@ -71,11 +72,12 @@ public static class PictureImporter
         Func<int, int?>? choosePage = null, ImagingServices? services = null)
     {
         services ??= ImagingServices.Current;
-        var info = services.Processor.Probe(path);
+        // Probe answers null for a file it does not recognise as a picture.
+        var info = services.Processor.Probe(path) ?? throw new ImageRejectedException("The file is not a picture.");
         var frame = info.FrameCount > 1 ? choosePage?.Invoke(info.FrameCount) ?? 0 : 0;
         var plan = ImageImportPlanner.Plan(info, purpose, services.Settings.ToImportSettings(), frame: frame);
         if (!plan.Convert || plan.Encode is not { } encode)
-            return new ImportedPicture(AssetImport.ImportRaw(document, path), string.Empty);
+            return new ImportedPicture(AssetImport.ImportRaw(document, path), null);
         // The converted file keeps the picture's own name, in a folder of its own that is removed
         // once the copy is in the project.
         var dir = Path.Combine(Path.GetTempPath(), "NortaRo", "import-" + Guid.NewGuid().ToString("N"));
