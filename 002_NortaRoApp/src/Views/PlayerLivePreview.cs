@@ -160,7 +160,8 @@ public sealed class PlayerLivePreview : Grid
         _frame.SetResourceReference(Border.BorderBrushProperty, "PaneBorderBrush");
         _area = new Border { Child = _frame };
         _area.SizeChanged += OnSizeChanged;
-        _live = new DockPanel { Visibility = Visibility.Collapsed, Children = { _area } };
+        // Hidden rather than collapsed, so the frame is fitted before the browser is made.
+        _live = new DockPanel { Visibility = Visibility.Hidden, Children = { _area } };
         Mock = new PlayerPreviewMock { DataContext = menu };
         Children.Add(_live);
         Children.Add(Mock);
