@@ -102,6 +102,7 @@ public static class PlayerFeatureScan
         ["chroma"] = "videofx",
         ["sign"] = "videofx",
         ["answerObjects"] = "answerobjects",
+        ["choiceObjects"] = "answerobjects",
     };
 
     /// <summary>The features <paramref name="story"/> uses, sorted; they are also written into the story as

@@ -366,7 +366,7 @@ public sealed partial class StoryBuilder
             ["text"] = c.Text,
             ["correct"] = c.IsCorrect,
         }).ToArray());
-        if (q.QuestionType == QuestionType.FillIn || q.QuestionType == QuestionType.ShortAnswer)
+        if (q.QuestionType == QuestionType.FillIn || q.QuestionType == QuestionType.ShortAnswer || q.QuestionType == QuestionType.ShortcutKeys)
         {
             j["acceptedAnswers"] = new JsonArray(q.AcceptedAnswers.Select(a => (JsonNode)a).ToArray());
             j["caseSensitive"] = q.CaseSensitive;

@@ -143,13 +143,14 @@ function builtIn(name) {
     case 'DateTime.Hour': return now.getHours();
     case 'DateTime.Minute': return now.getMinutes();
   }
+  if (/^Results\.[^.]+\.(Bank|Tag)\./.test(name)) return quizRowVar(name);
   var m = /^Results\.([^.]+)\.(\w+)$/.exec(name);
   if (m && s && s.quiz && s.quiz.results) {
     var entry = find(s.quiz.results, function (r) { return r.key === m[1]; });
     if (entry) {
       var r = quizScore(entry);
       var map = { ScorePoints: r.points, ScoreMax: r.max, ScorePercent: r.percent, PassPercent: r.pass, Passed: r.passed,
-        QuestionsAnswered: r.answered, QuestionsCorrect: r.correct, Attempts: P.quiz.attempts, TimeUsed: 0, TimedOut: false };
+        QuestionsAnswered: r.answered, QuestionsCorrect: r.correct, Attempts: P.quiz.attempts, TimeUsed: builtIn('Quiz.TimeUsed'), TimedOut: !!P.quiz.timedOut };
       return map[m[2]];
     }
   }

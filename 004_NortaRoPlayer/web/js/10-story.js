@@ -100,6 +100,6 @@ function indexObjects(slide) {
 function slideById(id) { return find(P.story.slides, function (s) { return s.id === id; }); }
 
 function slideIndexOf(id) {
-  for (var i = 0; i < P.story.slides.length; i++) if (P.story.slides[i].id === id) return i;
+  for (var i = 0; i < P.story.slides.length; i++) if (P.story.slides[i].id === id || P.story.slides[i].drawOf === id) return i;
   return -1;
 }

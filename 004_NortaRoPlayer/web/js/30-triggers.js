@@ -92,7 +92,7 @@ function condition(c) {
     case 'objectState': r = (P.states[c.objectId] || 'Normal') === c.stateName; break;
     case 'slideVisited': r = !!P.visited[c.slideId]; break;
     case 'sceneVisited': r = !!P.visitedScenes[c.sceneId]; break;
-    case 'attempts': var res = P.quiz.results[c.objectId] || {}; r = compare(res.attempts || 0, c.operator, c.count); break;
+    case 'attempts': var res = c.objectId ? P.quiz.results[c.objectId] || {} : { attempts: P.quiz.attempts }; r = compare(res.attempts || 0, c.operator, c.count); break;
     case 'breakpoint': r = currentBreakpoint() === c.breakpoint; break;
     case 'timeOnSlide': r = compare((Date.now() - P.slideStartedAt) / 1000, c.operator, c.seconds); break;
   }
@@ -152,7 +152,7 @@ function runAction(a, layer) {
     case 'executeJavaScript': try { Function(a.script).call(global); } catch (e) { showError('Script: ' + e.message); } break;
     case 'setFocus': var f = P.objectEls[a.objectId]; if (f) { if (!f.hasAttribute('tabindex')) f.tabIndex = -1; f.focus(); } break;
     case 'retryQuiz': retryQuiz(a); break;
-    case 'reviewQuiz': reviewQuiz(); break;
+    case 'reviewQuiz': reviewQuiz(a); break;
     case 'restartCourse': restartCourse(); break;
     case 'exitCourse': exitCourse(); break;
     case 'submitResults': submitResults(a.resultSlideId); break;

@@ -9,6 +9,7 @@ function qType(q) {
   if ((q.choiceObjects || q.answerObjects) && QUIZ_HOOKS.objects) return 'objects';
   if (q.spec && q.spec.drag && q.spec.drag.objects && QUIZ_HOOKS.freeform) return 'freeform';
   if (q.spec && q.spec.drag) return 'drag';
+  if (QUIZ_HOOKS[quizTypeKind(t, q)]) return quizTypeKind(t, q);
   if (/multipleResponse|pickMany/i.test(t)) return 'many';
   if (/fillIn|shortAnswer|essay/i.test(t)) return 'text';
   if (/numeric/i.test(t)) return 'numeric';
@@ -84,7 +85,7 @@ registerKind('quiz', function (q, e) {
     });
   }
   var actions = el('div', 'cf-question-actions', form);
-  if (!q.submitWithPlayer) {
+  if (!q.submitWithPlayer && kind !== 'objects' && !q.drawnOnSlide) {
     var submit = el('button', 'cf-submit-answer', actions);
     submit.type = 'submit';
     submit.textContent = 'Submit';
@@ -116,54 +117,36 @@ function isEmptyAnswer(a) { return a == null || a === '' || (Array.isArray(a) &&
 
 /** Grades an answer: whether it is correct and the points it earns. */
 function grade(q, answer) {
-  var max = num(q.points, 10), kind = q._kind || qType(q), correct = false, points = 0;
+  var max = num(q.points, 10), kind = q._kind || qType(q), correct = false, points = 0, fraction = 0;
   if (isSurvey(q)) return { correct: true, points: 0, max: 0 };
-  if (QUIZ_HOOKS[kind]) correct = QUIZ_HOOKS[kind].grade(q, answer);
+  if (QUIZ_HOOKS[kind]) { var ev = QUIZ_HOOKS[kind].grade(q, answer); correct = typeof ev === 'object' ? ev.correct : ev; fraction = typeof ev === 'object' ? ev.fraction : 0; }
   else if (kind === 'one' || kind === 'many') {
     var want = (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; });
     correct = want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
     if (q.scoreMode === 'choice') {
       each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0) points += num(c.points); });
-      return { correct: correct, points: Math.max(0, points), max: max };
+      return { correct: correct, points: Math.min(max, Math.max(0, points)), max: max };
     }
-    if (!correct && q.partialCredit && kind === 'many' && want.length) {
-      var good = answer.filter(function (id) { return want.indexOf(id) >= 0; }).length;
-      var bad = answer.length - good;
-      points = Math.max(0, (good - bad) / want.length) * max;
-      return { correct: false, points: Math.round(points * 100) / 100, max: max };
-    }
+    if (kind === 'many') fraction = quizSetFraction(want, answer);
   } else if (kind === 'text') {
     var accepted = (q.acceptedAnswers && q.acceptedAnswers.length ? q.acceptedAnswers : (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.text; }));
     var norm = function (s) { s = String(s == null ? '' : s).trim(); return q.caseSensitive ? s : s.toLowerCase(); };
     if (!accepted.length) return { correct: true, points: 0, max: 0 };
     correct = accepted.some(function (x) { return norm(x) === norm(answer); });
   } else if (kind === 'numeric') {
-    var s = q.spec || {}, v = num(answer, NaN);
-    var test = function (cmp, value, maxV, tol) {
-      var t = num(tol);
-      switch (cmp) {
-        case 'notEqual': return Math.abs(v - value) > t;
-        case 'between': return v >= value - t && v <= (maxV == null ? value : maxV) + t;
-        case 'notBetween': return !(v >= value && v <= maxV);
-        case 'greater': return v > value;
-        case 'greaterOrEqual': return v >= value;
-        case 'less': return v < value;
-        case 'lessOrEqual': return v <= value;
-        default: return Math.abs(v - value) <= t;
-      }
-    };
-    var results = [test(s.comparison, s.value, s.max, s.tolerance)];
-    each(s.conditions, function (c) { results.push(test(c.comparison, c.value, c.max, c.tolerance)); });
-    correct = !isNaN(v) && (s.match === 'all' ? results.every(Boolean) : results.some(Boolean));
+    correct = quizNumeric(q, answer);
   } else if (kind === 'matching') {
-    correct = q.spec.pairs.every(function (p, i) { return answer[i] === p.answer; });
+    fraction = quizRatio(q.spec.pairs, function (p, i) { return answer[i] === p.answer; });
+    correct = fraction === 1;
   } else if (kind === 'sequence') {
-    correct = q.spec.items.every(function (x, i) { return answer[i] === x.text; });
+    fraction = quizRatio(q.spec.items, function (x, i) { return answer[i] === x.text; });
+    correct = fraction === 1;
   } else if (kind === 'hotspot') {
-    var picked = find(q.spec.regions, function (r) { return r.id === answer[0]; });
-    correct = !!(picked && picked.correct);
+    fraction = quizSetFraction(q.spec.regions.filter(function (r) { return r.correct; }).map(function (r) { return r.id; }), answer);
+    correct = fraction === 1;
   }
-  points = correct ? max : -num(q.incorrectPoints);
+  points = correct ? max : q.partialCredit ? max * fraction : 0;
+  if (!correct && points === 0) points = num(q.incorrectPoints);
   return { correct: correct, points: points, max: max };
 }
 
@@ -238,16 +221,15 @@ function quizScore(entry) {
   var out = { points: 0, max: 0, percent: 0, pass: num(entry && entry.passingPercent != null ? entry.passingPercent : quiz.passingPercent, 80), passed: false, answered: 0, correct: 0 };
   if (!story) return out;
   each(allQuestions(), function (x) {
-    if (entry && entry.slides && entry.slides.length && entry.slides.indexOf(x.slide.id) < 0) return;
+    if (!quizCounts(entry, x)) return;
     if (quiz.onlyScoreViewed && !P.visited[x.slide.id]) return;
     var r = P.quiz.results[x.q.id];
     if (isSurvey(x.q)) { if (r) out.answered++; return; }
     out.max += num(x.q.points, 10);
     if (r) { out.answered++; out.points += r.points; if (r.correct) out.correct++; }
   });
-  out.points = Math.max(0, out.points);
   var pct = out.max > 0 ? 100 * out.points / out.max : 0;
-  out.percent = quiz.roundUp ? Math.ceil(pct - 1e-9) : Math.round(pct);
+  out.percent = quiz.roundUp ? Math.ceil(pct - 1e-9) : (pct < 0 ? -1 : 1) * Math.round(Math.abs(pct) * 100) / 100;
   out.passed = out.max > 0 ? out.percent >= out.pass : out.answered > 0;
   return out;
 }
@@ -269,22 +251,21 @@ function submitResults(resultSlideId) {
 }
 
 function retryQuiz(a) {
-  var entry = find((P.story.quiz || {}).results, function (r) { return r.slideId === (a.resultSlideId || P.slide.id); });
-  var first = null;
-  each(allQuestions(), function (x) {
-    if (entry && entry.slides && entry.slides.length && entry.slides.indexOf(x.slide.id) < 0) return;
+  var quiz = P.story.quiz || {}, entry = find(quiz.results, function (r) { return r.slideId === (a.resultSlideId || P.slide.id); });
+  var first = null, allowed = num(entry && entry.attempts != null ? entry.attempts : quiz.attempts);
+  if (allowed > 0 && P.quiz.attempts + 1 >= allowed) return;
+  each(quizScope(a), function (x) {
     var r = P.quiz.results[x.q.id];
-    if (a.incorrectOnly && r && r.correct) return;
+    if ((a.incorrectOnly != null ? a.incorrectOnly : quiz.resetMode === 'incorrectOnly') && r && r.correct) return;
     delete P.quiz.results[x.q.id];
     if (!first) first = x.slide.id;
   });
   P.quiz.attempts++;
   P.quiz.submitted = false;
+  P.reviewing = false;
   if (first) goToSlide(first);
 }
 
-function reviewQuiz() {
-  var first = allQuestions()[0];
-  P.reviewing = true;
-  if (first) goToSlide(first.slide.id);
+function reviewQuiz(a) {
+  quizReview(a || {});
 }

@@ -7,6 +7,26 @@ function answerObjectIds(q) {
   return out;
 }
 
+/** The objects of a question's answer roles that start with prefix. */
+function quizRoleIds(q, prefix) { return answerObjectIds(q).filter(function (x) { return x.role.indexOf(prefix) === 0; }); }
+
+/** The value picked in the drop-down object of a role. */
+function quizSelectOf(q, role) {
+  var id = (q.answerObjects || {})[role], sel = id && P.objectEls[id] && P.objectEls[id].querySelector('select');
+  return sel ? sel.value : '';
+}
+
+/** A likert grid made of radio objects (roles cell:item:scale): the scale point picked per statement, once all are. */
+function quizLikertCells(q) {
+  var map = {}, items = {};
+  each(quizRoleIds(q, 'cell:'), function (x) {
+    var parts = x.role.split(':'), input = P.objectEls[x.id] && P.objectEls[x.id].querySelector('input');
+    items[parts[1]] = true;
+    if (input && input.checked) map[parts[1]] = parts[2];
+  });
+  return Object.keys(items).every(function (k) { return map[k]; }) ? map : '';
+}
+
 registerQuizHook('objects', {
   render: function (q, body) {
     q._picked = [];
@@ -18,8 +38,9 @@ registerQuizHook('objects', {
         node.classList.add('cf-answer-object');
         node.setAttribute('role', single ? 'radio' : 'checkbox');
         node.tabIndex = 0;
-        node.addEventListener('click', function () {
-          if (q._form && q._form.classList.contains('cf-locked')) return;
+        node.addEventListener('click', function (ev) {
+          var label = ev.target.closest && ev.target.closest('label');
+          if ((label && label.control && ev.target !== label.control) || (q._form && q._form.classList.contains('cf-locked'))) return;
           var i = q._picked.indexOf(c.id);
           if (single) {
             each(q.choices, function (x) { if (x.objectId && P.objectEls[x.objectId]) { P.objectEls[x.objectId].classList.remove('cf-picked'); P.objectEls[x.objectId].setAttribute('aria-checked', 'false'); } });
@@ -35,12 +56,14 @@ registerQuizHook('objects', {
       });
       if (q.spec && q.spec.regions) each(q.spec.regions, function (r) {
         var n = r.objectId && P.objectEls[r.objectId];
-        if (n) n.addEventListener('click', function () { q._picked = [r.id]; });
+        if (n) n.addEventListener('click', function () { if (!(q._form && q._form.classList.contains('cf-locked'))) q._picked = [r.id]; });
       });
-      if (q.spec && q.spec.drag && QUIZ_HOOKS.drag) QUIZ_HOOKS.drag.render(q, body);
+      if (q.spec && q.spec.drag && QUIZ_HOOKS.drag && !quizRoleIds(q, 'seqChoice:').length) QUIZ_HOOKS.drag.render(q, body);
     }, 0);
   },
   read: function (q) {
+    if (quizRoleIds(q, 'cell:').length) return quizLikertCells(q);
+    if (quizRoleIds(q, 'seqChoice:').length) return q.spec.items.map(function (it) { return quizSelectOf(q, 'seqChoice:' + it.id); });
     if (q.spec && q.spec.drag && QUIZ_HOOKS.drag) return QUIZ_HOOKS.drag.read(q);
     var inputId = q.inputObjectId || (find(answerObjectIds(q), function (x) { var o = P.objects[x.id]; return o && o.kind === 'textEntry'; }) || {}).id;
     if (inputId && P.objects[inputId] && P.objects[inputId]._input) return P.objects[inputId]._input.value;
@@ -52,16 +75,17 @@ registerQuizHook('objects', {
     return q._picked || [];
   },
   grade: function (q, answer) {
+    if (quizRoleIds(q, 'seqChoice:').length) { var sf = quizRatio(q.spec.items, function (it, i) { return answer[i] === it.text; }); return { correct: sf === 1, fraction: sf }; }
     if (q.spec && q.spec.drag && QUIZ_HOOKS.drag) return QUIZ_HOOKS.drag.grade(q, answer);
     if (typeof answer === 'string') {
       var accepted = q.acceptedAnswers || [];
       var norm = function (s) { s = String(s).trim(); return q.caseSensitive ? s : s.toLowerCase(); };
-      if (q.spec && q.spec.value != null) return Math.abs(num(answer, NaN) - q.spec.value) <= num(q.spec.tolerance);
+      if (q.spec && q.spec.value != null) return quizNumeric(q, answer);
       return accepted.some(function (a) { return norm(a) === norm(answer); });
     }
-    if (q.spec && q.spec.pairs) return q.spec.pairs.every(function (p, i) { return answer[i] === p.answer; });
-    if (q.spec && q.spec.regions && answer.length) { var r = find(q.spec.regions, function (x) { return x.id === answer[0]; }); return !!(r && r.correct); }
-    var want = (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; });
-    return want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
+    var f = q.spec && q.spec.pairs ? quizRatio(q.spec.pairs, function (p, i) { return answer[i] === p.answer; })
+      : q.spec && q.spec.regions ? quizSetFraction(q.spec.regions.filter(function (x) { return x.correct; }).map(function (x) { return x.id; }), answer)
+      : quizSetFraction((q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; }), answer);
+    return { correct: f === 1, fraction: /multipleResponse/i.test(q.questionType || '') || !q.choices || !q.choices.length ? f : 0 };
   }
 });

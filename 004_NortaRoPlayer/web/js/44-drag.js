@@ -76,9 +76,15 @@ registerQuizHook('drag', {
   },
   read: function (q) { return q._placed || {}; },
   grade: function (q, placed) {
-    return (q.spec.drag.items || []).every(function (it) {
+    var d = q.spec.drag, items = d.items || [], f;
+    // Matching, sequence and word bank count their slots filled right (Core's pairs, positions, blanks); freeform its items.
+    if (/match|sequenc|wordBank/i.test(q.questionType || '')) f = quizRatio(d.targets, function (t) {
+      return !!find(items, function (it) { return placed[it.id] === t.id && (it.targets || []).indexOf(t.id) >= 0; });
+    });
+    else f = quizRatio(items, function (it) {
       var at = placed[it.id];
       return it.targets && it.targets.length ? it.targets.indexOf(at) >= 0 : !at;
     });
+    return { correct: f === 1, fraction: f };
   }
 });

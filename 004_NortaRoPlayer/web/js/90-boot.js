@@ -12,6 +12,7 @@ function boot() {
 
 function start(story) {
   P.story = story;
+  quizExpandDraws(story);
   P.lang = null;
   P.startedAt = Date.now();
   if (story.language) doc.documentElement.lang = story.language;

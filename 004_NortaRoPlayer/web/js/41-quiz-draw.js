@@ -1,0 +1,70 @@
+/* Question banks: a slide with a draw becomes the questions drawn for it, by the rules of Core's QuestionDrawing
+   (locked questions always in, excluded ones never, the count, shuffled or in bank order) and BankDraws (each drawn
+   question is a slide "draw~n" named "draw (n)" in the draw's scene, its question marked with the bank). */
+
+function quizShuffle(list) {
+  for (var i = list.length - 1; i > 0; i--) { var j = Math.floor(Math.random() * (i + 1)), t = list[i]; list[i] = list[j]; list[j] = t; }
+  return list;
+}
+
+/** The question ids one draw picks from a bank's ids. */
+function quizDraw(ids, d, already) {
+  var locked = d.locked || [], excluded = d.excluded || [], count = Math.max(1, num(d.count, 1));
+  var chosen = ids.filter(function (id) { return locked.indexOf(id) >= 0 && excluded.indexOf(id) < 0; }).slice(0, count);
+  var pool = quizShuffle(ids.filter(function (id) {
+    return chosen.indexOf(id) < 0 && excluded.indexOf(id) < 0 && !(d.excludeAlreadyDrawn !== false && already.indexOf(id) >= 0);
+  }));
+  each(pool, function (id) { if (chosen.length < count) chosen.push(id); });
+  return d.shuffle === false ? ids.filter(function (id) { return chosen.indexOf(id) >= 0; }) : quizShuffle(chosen);
+}
+
+function quizMarkBank(list, bankId) {
+  each(list, function (o) { if (o.kind === 'quiz') o.bankId = bankId; if (o.children) quizMarkBank(o.children, bankId); });
+}
+
+/** One drawn slide: the bank question's own slide, or the draw slide with the question placed at the draw's spot. */
+function quizDrawnSlide(drawSlide, q, n, bankId) {
+  var slide;
+  if (q.slide) slide = JSON.parse(JSON.stringify(q.slide));
+  else {
+    slide = JSON.parse(JSON.stringify(drawSlide));
+    var o = JSON.parse(JSON.stringify(q)), base = find(slide.layers, function (l) { return l.isBase; }) || slide.layers[0];
+    o.x = num(drawSlide.draw.x, o.x); o.y = num(drawSlide.draw.y, o.y);
+    o.drawnOnSlide = true;
+    if (base) base.objects.push(o);
+  }
+  delete slide.draw;
+  slide.id = drawSlide.id + '~' + (n + 1);
+  slide.name = (drawSlide.name || '') + ' (' + (n + 1) + ')';
+  slide.sceneId = drawSlide.sceneId;
+  slide.drawOf = drawSlide.id;
+  each(slide.layers, function (l) { quizMarkBank(l.objects, bankId); });
+  return slide;
+}
+
+/** Replaces every draw slide of the story by the slides of its drawn questions. */
+function quizExpandDraws(story) {
+  if (!story.banks || !story.banks.length) return;
+  var out = [], drawn = {}, map = {};
+  each(story.slides, function (slide) {
+    var d = slide.draw, bank = d && find(story.banks, function (b) { return b.id === d.bankId; });
+    if (!bank) { out.push(slide); return; }
+    var already = drawn[bank.id] = drawn[bank.id] || [];
+    var picked = quizDraw(bank.questions.map(function (q) { return q.id; }), d, already);
+    map[slide.id] = [];
+    each(picked, function (id, n) {
+      already.push(id);
+      var s = quizDrawnSlide(slide, find(bank.questions, function (q) { return q.id === id; }), n, bank.id);
+      map[slide.id].push(s.id);
+      out.push(s);
+    });
+  });
+  story.slides = out;
+  each(story.scenes, function (sc) {
+    var ids = [];
+    each(sc.slideIds, function (id) { ids = ids.concat(map[id] || [id]); });
+    sc.slideIds = ids;
+    if (map[sc.startSlideId] && map[sc.startSlideId].length) sc.startSlideId = map[sc.startSlideId][0];
+  });
+  if (map[story.startSlideId] && map[story.startSlideId].length) story.startSlideId = map[story.startSlideId][0];
+}

@@ -1,0 +1,261 @@
+/* Question types drawn inside the question (likert, labeled graphic, shortcut keys, word bank) and the grading rules
+   they share with the other types, after Core's InteractionScoring: the share of a set answered right, the share of
+   slots filled right, the numeric comparisons, and which questions a result slide counts. */
+
+/** The question kind of a type drawn by this part, or ''. */
+function quizTypeKind(t, q) {
+  var s = q.spec || {};
+  if (/likert/i.test(t) && s.items && s.scale) return 'likert';
+  if (/labeledGraphic/i.test(t) && s.markers) return 'labeled';
+  if (/shortcutKeys/i.test(t)) return 'shortcut';
+  if (/wordBank/i.test(t) && s.template != null) return 'wordbank';
+  return '';
+}
+
+/** A set answer (multiple response, hotspot): 1 when exactly the good ids are picked, else (hits - mistakes) / good. */
+function quizSetFraction(good, picked) {
+  var sel = [];
+  each(picked, function (id) { if (sel.indexOf(id) < 0) sel.push(id); });
+  var hits = sel.filter(function (id) { return good.indexOf(id) >= 0; }).length;
+  if (!good.length) return 0;
+  if (hits === good.length && sel.length === hits) return 1;
+  return Math.max(0, hits - (sel.length - hits)) / good.length;
+}
+
+/** The share of a list's slots that pass a test. */
+function quizRatio(list, test) {
+  var hits = 0;
+  each(list, function (x, i) { if (test(x, i)) hits++; });
+  return list && list.length ? hits / list.length : 0;
+}
+
+/** One numeric comparison as Core makes it: between accepts its bounds in either order. */
+function quizNumericTest(cmp, value, max, tol, v) {
+  var eps = 1e-9, lo = Math.min(value, num(max)), hi = Math.max(value, num(max));
+  switch (cmp) {
+    case 'notEqual': return Math.abs(v - value) > num(tol) + eps;
+    case 'between': return v >= lo - eps && v <= hi + eps;
+    case 'notBetween': return v < lo - eps || v > hi + eps;
+    case 'greater': return v > value + eps;
+    case 'greaterOrEqual': return v >= value - eps;
+    case 'less': return v < value - eps;
+    case 'lessOrEqual': return v <= value + eps;
+    default: return Math.abs(v - value) <= num(tol) + eps;
+  }
+}
+
+/** A typed number (a lone comma is a decimal point) against the spec's target and extra conditions. */
+function quizNumeric(q, answer) {
+  var s = q.spec || {}, text = String(answer == null ? '' : answer).trim().replace(/ /g, '');
+  if (text.indexOf(',') >= 0 && text.indexOf('.') < 0 && text.split(',').length === 2) text = text.replace(',', '.');
+  if (!/^[+-]?(\d+\.?\d*|\.\d+)([eE][+-]?\d+)?$/.test(text)) return false;
+  var v = parseFloat(text), first = quizNumericTest(s.comparison, s.value, s.max, s.tolerance, v);
+  if (!s.conditions || !s.conditions.length) return first;
+  var rest = s.conditions.map(function (c) { return quizNumericTest(c.comparison, c.value, c.max, c.tolerance, v); });
+  return s.match === 'all' ? first && rest.every(Boolean) : first || rest.some(Boolean);
+}
+
+/** Whether a slide is one of a list of slide ids; a drawn slide counts as its draw slide. */
+function quizSlideIn(list, slide) {
+  return !!list && (list.indexOf(slide.id) >= 0 || (!!slide.drawOf && list.indexOf(slide.drawOf) >= 0));
+}
+
+function quizHasTag(q, tag) {
+  return !!find(q.tags, function (t) { return String(t).toLowerCase() === String(tag).toLowerCase(); });
+}
+
+/** Whether a result slide's entry counts a question ({q, slide}): by its calc, as Core's ResultSets resolve it. */
+function quizCounts(entry, x, seen) {
+  if (!entry) return true;
+  if (entry.row && !(entry.row.kind === 'bank' ? x.q.bankId === entry.row.id : quizHasTag(x.q, entry.row.id))) return false;
+  var calc = entry.calc || (entry.slides && entry.slides.length ? 'selectedQuestions' : 'allQuestions');
+  if (calc === 'selectedQuestions') return quizSlideIn(entry.slides, x.slide);
+  if (calc === 'banks') return !!x.q.bankId && (entry.banks || []).indexOf(x.q.bankId) >= 0;
+  if (calc === 'tags') return !!find(entry.tags, function (t) { return quizHasTag(x.q, t); });
+  if (calc === 'resultSlides') {
+    seen = (seen || []).concat([entry.slideId]);
+    return !!find(entry.results, function (id) {
+      var sub = seen.indexOf(id) < 0 && find((P.story.quiz || {}).results, function (r) { return r.slideId === id; });
+      return sub ? quizCounts(sub, x, seen) : false;
+    });
+  }
+  return true;
+}
+
+/* Likert: a row of radio buttons per statement, one per point of the scale. */
+registerQuizHook('likert', {
+  render: function (q, body) {
+    var table = el('table', 'cf-likert', body), head = el('tr', null, el('thead', null, table));
+    el('th', null, head);
+    each(q.spec.scale, function (s) { el('th', null, head).textContent = expand(s.text); });
+    var tb = el('tbody', null, table);
+    each(q.spec.items, function (it) {
+      var tr = el('tr', null, tb);
+      el('th', null, tr).textContent = expand(it.text);
+      each(q.spec.scale, function (s) {
+        var input = el('input', null, el('td', null, tr));
+        input.type = 'radio'; input.name = 'q-' + q.id + '-' + it.id; input.value = s.id;
+        input.setAttribute('aria-label', it.text + ': ' + s.text);
+      });
+    });
+  },
+  read: function (q) {
+    var map = {}, all = true;
+    each(q.spec.items, function (it) {
+      var on = q._form.querySelector('input[name="q-' + q.id + '-' + it.id + '"]:checked');
+      if (on) map[it.id] = on.value; else all = false;
+    });
+    return all ? map : '';
+  },
+  grade: function () { return { correct: false, fraction: 0 }; }
+});
+
+/* Labeled graphic: markers over a picture; each opens its label and information. Scored by the share opened. */
+registerQuizHook('labeled', {
+  render: function (q, body) {
+    var area = el('div', 'cf-labeled', body), info = el('div', 'cf-labeled-info', body);
+    info.setAttribute('role', 'status');
+    q._opened = [];
+    if (q.spec.imageUrl) { var img = el('img', null, area); img.src = q.spec.imageUrl; img.alt = ''; }
+    each(q.spec.markers, function (m, i) {
+      var b = el('button', 'cf-labeled-marker', area);
+      b.type = 'button'; b.textContent = String(i + 1);
+      b.setAttribute('aria-label', m.label || 'Marker');
+      b.style.left = (m.x * 100) + '%'; b.style.top = (m.y * 100) + '%';
+      b.onclick = function () {
+        if (q._opened.indexOf(m.id) < 0) q._opened.push(m.id);
+        b.classList.add('cf-picked');
+        info.textContent = expand((m.label ? m.label + ': ' : '') + (m.info || ''));
+      };
+    });
+  },
+  read: function (q) { return (q._opened || []).slice(); },
+  grade: function (q, opened) {
+    var f = quizRatio(q.spec.markers, function (m) { return opened.indexOf(m.id) >= 0; });
+    return { correct: f === 1, fraction: f };
+  }
+});
+
+/* Shortcut keys: the learner presses the shortcut in a key box; compared with the accepted ones as Core's
+   ShortcutKeys normalises them (Ctrl+Alt+Shift+Meta order, "ctrl+s" = "Control + S"). */
+var QUIZ_KEY_MODS = { ctrl: 'Ctrl', control: 'Ctrl', alt: 'Alt', option: 'Alt', opt: 'Alt', shift: 'Shift',
+  meta: 'Meta', cmd: 'Meta', command: 'Meta', win: 'Meta', windows: 'Meta', 'super': 'Meta' };
+var QUIZ_KEY_NAMES = { esc: 'Escape', escape: 'Escape', del: 'Delete', 'delete': 'Delete', ins: 'Insert', insert: 'Insert',
+  'return': 'Enter', enter: 'Enter', space: 'Space', spacebar: 'Space', ' ': 'Space', tab: 'Tab', backspace: 'Backspace',
+  bksp: 'Backspace', up: 'ArrowUp', arrowup: 'ArrowUp', down: 'ArrowDown', arrowdown: 'ArrowDown', left: 'ArrowLeft',
+  arrowleft: 'ArrowLeft', right: 'ArrowRight', arrowright: 'ArrowRight', home: 'Home', end: 'End', pageup: 'PageUp',
+  pgup: 'PageUp', pagedown: 'PageDown', pgdn: 'PageDown', plus: '+', minus: '-', comma: ',', period: '.', dot: '.' };
+
+function quizKeyName(raw) {
+  var named = QUIZ_KEY_NAMES[raw.toLowerCase()] || (raw === ' ' ? 'Space' : null);
+  if (named) return named;
+  if (raw.length === 1) return raw.toUpperCase();
+  if (/^[Ff]([1-9]|1\d|2[0-4])$/.test(raw)) return 'F' + parseInt(raw.slice(1), 10);
+  return raw.charAt(0).toUpperCase() + raw.slice(1);
+}
+
+function quizKeyJoin(mods, key) {
+  return ['Ctrl', 'Alt', 'Shift', 'Meta'].filter(function (m) { return mods.indexOf(m) >= 0; }).concat([key]).join('+');
+}
+
+function quizShortcut(text) {
+  var t = String(text == null ? '' : text).trim(), key, mods, chosen = [];
+  if (!t) return '';
+  if (t === '+') { key = '+'; mods = []; }
+  else if (/\+\+$/.test(t)) { key = '+'; mods = t.slice(0, -2).split('+'); }
+  else { var parts = t.split('+'); key = parts.pop().trim(); mods = parts; }
+  for (var i = 0; i < mods.length; i++) {
+    var m = QUIZ_KEY_MODS[mods[i].trim().toLowerCase()];
+    if (!m) return '';
+    chosen.push(m);
+  }
+  if (!key || QUIZ_KEY_MODS[key.toLowerCase()]) return '';
+  return quizKeyJoin(chosen, quizKeyName(key));
+}
+
+registerQuizHook('shortcut', {
+  render: function (q, body) {
+    var box = el('div', 'cf-shortcut', body);
+    box.tabIndex = 0;
+    box.setAttribute('role', 'textbox');
+    box.setAttribute('aria-label', 'Press the shortcut');
+    box.textContent = 'Press the shortcut here';
+    q._keys = '';
+    box.addEventListener('keydown', function (e) {
+      if (/^(Control|NumLock|Shift|Alt|Meta|AltGraph|CapsLock|OS)$/.test(e.key) || box.closest('.cf-locked')) return;
+      e.preventDefault(); e.stopPropagation();
+      var m = /^Key([A-Z])$/.exec(e.code || '') || /^Digit(\d)$/.exec(e.code || '');
+      var mods = [];
+      if (e.ctrlKey) mods.push('Ctrl'); if (e.altKey) mods.push('Alt'); if (e.shiftKey) mods.push('Shift'); if (e.metaKey) mods.push('Meta');
+      q._keys = quizKeyJoin(mods, m ? m[1] : quizKeyName(e.key));
+      box.textContent = q._keys;
+    });
+  },
+  read: function (q) { return q._keys || ''; },
+  grade: function (q, keys) {
+    var k = quizShortcut(keys);
+    return !!k && !!find(q.acceptedAnswers, function (a) { var n = quizShortcut(a); return !!n && n === k; });
+  }
+});
+
+/* Word bank: the sentence with a list of the bank's words in each blank ([[word|alternative]] in the template). */
+function quizTemplate(template) {
+  var parts = [], t = String(template || ''), i = 0;
+  while (i < t.length) {
+    var open = t.indexOf('[[', i), close = open < 0 ? -1 : t.indexOf(']]', open + 2);
+    if (open < 0 || close < 0) { parts.push({ text: t.slice(i) }); break; }
+    if (open > i) parts.push({ text: t.slice(i, open) });
+    var words = t.slice(open + 2, close).split('|').map(function (w) { return w.trim(); }).filter(function (w) { return w.length; });
+    parts.push(words.length ? { text: words[0], blank: words } : { text: t.slice(open, close + 2) });
+    i = close + 2;
+  }
+  return parts;
+}
+
+registerQuizHook('wordbank', {
+  render: function (q, body) {
+    var parts = quizTemplate(q.spec.template), line = el('p', 'cf-wordbank', body), n = 0;
+    var words = parts.filter(function (p) { return p.blank; }).map(function (p) { return p.text; })
+      .concat((q.spec.distractors || []).map(function (d) { return d.text; })).sort();
+    each(parts, function (p) {
+      if (!p.blank) { line.appendChild(doc.createTextNode(p.text)); return; }
+      var sel = el('select', null, line);
+      sel.name = 'q-' + q.id + '-' + (n++);
+      sel.setAttribute('aria-label', 'Blank ' + n);
+      el('option', null, sel).value = '';
+      each(words, function (w) { var op = el('option', null, sel); op.value = w; op.textContent = w; });
+    });
+  },
+  read: function (q) {
+    return quizTemplate(q.spec.template).filter(function (p) { return p.blank; })
+      .map(function (p, i) { return q._form.querySelector('[name="q-' + q.id + '-' + i + '"]').value; });
+  },
+  grade: function (q, words) {
+    var cs = q.spec.caseSensitive, blanks = quizTemplate(q.spec.template).filter(function (p) { return p.blank; });
+    var f = quizRatio(blanks, function (b, i) {
+      var w = String(words[i] || '').trim();
+      return !!find(b.blank, function (x) { return cs ? x === w : x.toLowerCase() === w.toLowerCase(); });
+    });
+    return { correct: f === 1, fraction: f };
+  }
+});
+
+/** A result slide's breakdown row variable (Results.Key.Bank.Row.Part, Results.Key.Tag.Row.Part), scored as Core's
+   ResultBreakdowns.Score scores a row; undefined for any other name. */
+function quizRowVar(name) {
+  var quiz = (P.story && P.story.quiz) || {}, out;
+  each(quiz.results, function (entry) {
+    each(entry.rows, function (row) {
+      if (out !== undefined || name.indexOf(row['var']) !== 0) return;
+      var part = name.slice(row['var'].length), e = {}, total = 0;
+      each(Object.keys(entry), function (k) { e[k] = entry[k]; });
+      e.row = row;
+      var r = quizScore(e);
+      each(allQuestions(), function (x) { if (quizCounts(e, x) && !(quiz.onlyScoreViewed && !P.visited[x.slide.id])) total++; });
+      var status = r.answered === 0 ? 'not attempted' : r.answered < total ? 'incomplete' : r.passed ? 'passed' : 'failed';
+      out = { ScorePoints: r.points, ScoreMax: r.max, ScorePercent: r.percent, Passed: r.passed, Status: status,
+        QuestionsAnswered: r.answered, QuestionsCorrect: r.correct }[part];
+    });
+  });
+  return out;
+}
