@@ -146,7 +146,7 @@ function runAction(a, layer) {
     case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; } break;
     case 'lightboxSlide': lightbox(a.slideId); break;
     case 'closeLightbox': closeLightbox(); break;
-    case 'submitInteraction': case 'gradeQuestion': submitQuestions(a.objectId); break;
+    case 'submitInteraction': case 'gradeQuestion': submitQuestions(a.objectId, a.type === 'gradeQuestion' && !a.feedback); break;
     case 'resetQuestion': resetQuestion(a.objectId); break;
     case 'jumpToUrl': if (a.url) { if (a.newWindow) global.open(a.url, '_blank'); else global.location.href = a.url; } break;
     case 'executeJavaScript': try { Function(a.script).call(global); } catch (e) { showError('Script: ' + e.message); } break;
@@ -156,7 +156,8 @@ function runAction(a, layer) {
     case 'restartCourse': restartCourse(); break;
     case 'exitCourse': exitCourse(); break;
     case 'submitResults': submitResults(a.resultSlideId); break;
-    case 'printSlide': case 'printResults': case 'printCertificate': global.print(); break;
+    case 'printSlide': global.print(); break;
+    case 'printResults': case 'printCertificate': quizPrint(a); break;
     case 'wait': break;
     case 'setLanguage': setLanguage(a.language); break;
     case 'completeCourse': if (P.lms) P.lms.complete(a.status || 'completed'); break;

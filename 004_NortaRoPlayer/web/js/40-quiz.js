@@ -24,7 +24,8 @@ registerKind('quiz', function (q, e) {
   form.setAttribute('data-question-type', q.questionType || '');
   form.onsubmit = function (ev) { ev.preventDefault(); submitQuestion(q); };
   if (!q.promptOnSlide && q.prompt) { var pr = el('div', 'cf-prompt', form); pr.textContent = expand(q.prompt); pr.id = 'cf-prompt-' + q.id; }
-  var body = el('div', 'cf-answers', form);
+  var body = el('div', 'cf-answers' + (q.answerCols > 1 ? ' cf-cols' : ''), form);
+  if (q.answerCols > 1) body.style.gridTemplateColumns = 'repeat(' + q.answerCols + ', 1fr)';
   body.setAttribute('role', 'group');
   body.setAttribute('aria-labelledby', 'cf-prompt-' + q.id);
   var kind = qType(q);
@@ -50,6 +51,7 @@ registerKind('quiz', function (q, e) {
     if (q.spec && q.spec.maxLength) input.maxLength = q.spec.maxLength;
   } else if (kind === 'matching') {
     var answers = q.spec.pairs.map(function (p) { return p.answer; }).concat((q.spec.distractors || []).map(function (d) { return d.text != null ? d.text : d; }));
+    if (q.spec.shuffleItems) quizShuffle(answers);
     each(q.spec.pairs, function (p) {
       var row = el('label', 'cf-match', body), span = el('span', null, row);
       span.textContent = expand(p.prompt);
@@ -66,7 +68,7 @@ registerKind('quiz', function (q, e) {
       var sel = el('select', null, row);
       sel.name = 'q-' + q.id + '-' + i;
       el('option', null, sel).value = '';
-      each(items.slice().sort(function (a, b) { return String(a.text).localeCompare(String(b.text)); }), function (x) { var op = el('option', null, sel); op.value = x.text; op.textContent = x.text; });
+      each(q.spec.shuffleItems ? quizShuffle(items.slice()) : items.slice().sort(function (a, b) { return String(a.text).localeCompare(String(b.text)); }), function (x) { var op = el('option', null, sel); op.value = x.text; op.textContent = x.text; });
     });
   } else if (kind === 'hotspot') {
     var area = el('div', 'cf-hotspot-image', body);
@@ -85,6 +87,7 @@ registerKind('quiz', function (q, e) {
     });
   }
   var actions = el('div', 'cf-question-actions', form);
+  quizHintButton(q, actions);
   if (!q.submitWithPlayer && kind !== 'objects' && !q.drawnOnSlide) {
     var submit = el('button', 'cf-submit-answer', actions);
     submit.type = 'submit';
@@ -147,18 +150,18 @@ function grade(q, answer) {
   }
   points = correct ? max : q.partialCredit ? max * fraction : 0;
   if (!correct && points === 0) points = num(q.incorrectPoints);
-  return { correct: correct, points: points, max: max };
+  return { correct: correct, points: quizWithHint(q, points), max: max };
 }
 
-/** Submits every question on the slide (or the one named). */
-function submitQuestions(objectId) {
+/** Submits every question on the slide (or the one named); quiet grades without feedback. */
+function submitQuestions(objectId, quiet) {
   each(Object.keys(P.objects), function (id) {
     var q = P.objects[id];
-    if (q.kind === 'quiz' && (!objectId || objectId === id)) submitQuestion(q);
+    if (q.kind === 'quiz' && (!objectId || objectId === id)) submitQuestion(q, quiet);
   });
 }
 
-function submitQuestion(q) {
+function submitQuestion(q, quiet) {
   var prior = P.quiz.results[q.id];
   if (prior && prior.locked) return;
   var answer = readAnswer(q);
@@ -176,16 +179,17 @@ function submitQuestion(q) {
   P.quiz.results[q.id] = result;
   var text = outcome === 'correct' ? (isSurvey(q) ? (q.surveyFeedback ? q.correctFeedback : 'Thank you.') : q.correctFeedback)
     : outcome === 'tryAgain' ? (q.tryAgainFeedback || 'That is not right. Try again.') : q.incorrectFeedback;
-  q._feedback.textContent = expand(text || '');
+  q._feedback.textContent = quiet || q.feedbackMode === 'none' ? '' : expand(text || '');
   q._feedback.setAttribute('data-outcome', outcome);
   if (q._form) q._form.setAttribute('data-outcome', outcome);
   if (result.locked) lockQuestion(q, result);
   if (P.lms) { P.lms.interaction(q, result); P.lms.score(quizScore(null)); }
   refreshTexts();
   fire('interactionSubmitted', function (ev) { return !ev.objectId || ev.objectId === q.id; });
-  if (q.feedbackLayers && q.feedbackLayers[outcome]) showLayer(q.feedbackLayers[outcome]);
+  var layer = quiet || q.feedbackMode === 'none' ? null : quizChoiceLayer(q, answer) || (q.feedbackLayers && q.feedbackLayers[outcome]);
+  if (layer) showLayer(layer);
   var pickedGo = null;
-  if (q._kind === 'one') each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
+  if (Array.isArray(answer)) each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
   var go = pickedGo || (q.goTo && q.goTo[outcome]);
   if (go) later(function () { goToSlide(go); }, 1200);
   saveProgress();

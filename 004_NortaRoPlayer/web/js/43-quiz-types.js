@@ -259,3 +259,36 @@ function quizRowVar(name) {
   });
   return out;
 }
+
+/** A Hint button for a question with a hint: it shows the hint, and the question then earns its hint penalty less
+   (Core's Scoring.WithHintPenalty). */
+function quizHintButton(q, actions) {
+  if (!q.hint) return;
+  var b = el('button', 'cf-hint', actions);
+  b.type = 'button';
+  b.textContent = 'Hint';
+  b.onclick = function () { q._hintUsed = true; q._feedback.textContent = expand(q.hint); q._feedback.setAttribute('data-outcome', 'hint'); };
+}
+
+function quizWithHint(q, points) {
+  return q._hintUsed && num(q.hintPenalty) > 0 && points > 0 && !isSurvey(q) ? Math.max(0, points - num(q.hintPenalty)) : points;
+}
+
+/** The feedback layer of the picked choice, when the question gives feedback by choice. */
+function quizChoiceLayer(q, answer) {
+  if (q.feedbackMode !== 'byChoice' || !Array.isArray(answer)) return null;
+  var c = find(q.choices, function (x) { return answer.indexOf(x.id) >= 0 && x.feedback; });
+  return c ? c.feedback : null;
+}
+
+/** Whether a required question on the slide is still unanswered, which keeps the learner from going on. */
+function quizHoldsNext() {
+  var held = false;
+  each(Object.keys(P.objects), function (id) {
+    var q = P.objects[id];
+    if (q.kind !== 'quiz' || !q.required || P.quiz.results[id] || P.reviewing) return;
+    held = true;
+    if (q._feedback) q._feedback.textContent = 'Please answer the question before you continue.';
+  });
+  return held;
+}

@@ -90,3 +90,32 @@ registerDecorator(function (o) {
   if (P.quizReviewSlides && P.quizReviewSlides.indexOf(P.slide.id) < 0) return;
   later(function () { quizShowReview(o); }, 0);
 });
+
+/** Print Results and Print Certificate: a page of its own (shown only in print) with the score, and the questions
+   with the learner's answers (and the key) or the certificate's learner and message. */
+function quizPrint(a) {
+  var s = quizScore(null);
+  if (a.type === 'printCertificate' && a.onlyPassed && !s.passed) return;
+  var old = doc.querySelector('.cf-print');
+  if (old) old.parentNode.removeChild(old);
+  var page = el('div', 'cf-print', doc.body), line = function (tag, text) { el(tag, null, page).textContent = text; };
+  if (a.type === 'printCertificate') {
+    line('h1', expand(a.title || 'Certificate of completion'));
+    line('p', expand(a.learner || getVar('Learner.Name') || ''));
+    if (a.message) line('p', expand(a.message));
+    if (a.score) line('p', 'Score: ' + s.percent + '%');
+    line('p', new Date().toLocaleDateString());
+  } else {
+    line('h1', expand(a.title || 'Quiz results'));
+    line('p', 'Score: ' + s.points + ' / ' + s.max + ' (' + s.percent + '%), ' + (s.passed ? 'passed' : 'not passed'));
+    if (a.questions) each(allQuestions(), function (x) {
+      var r = P.quiz.results[x.q.id] || {};
+      line('h2', expand(x.q.prompt || x.q.name || ''));
+      line('p', 'Your answer: ' + (quizAnswerText(x.q, r.answer, false) || '-') + (r.outcome ? ' (' + (r.survey ? 'answered' : r.correct ? 'correct' : 'incorrect') + ')' : ''));
+      if (a.correctAnswers && !isSurvey(x.q)) line('p', 'Correct answer: ' + quizAnswerText(x.q, null, true));
+    });
+  }
+  doc.body.classList.add('cf-printing');
+  global.print();
+  doc.body.classList.remove('cf-printing');
+}

@@ -13,7 +13,7 @@ function leaveSlide() {
 }
 
 function next() {
-  if (!P.story) return;
+  if (!P.story || quizHoldsNext()) return;
   if (P.slideIndex + 1 < P.story.slides.length) goToSlide(P.story.slides[P.slideIndex + 1].id);
 }
 

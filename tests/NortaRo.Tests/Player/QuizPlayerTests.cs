@@ -85,7 +85,7 @@ public sealed class QuizPlayerTests : IDisposable
     }
 
     [Fact]
-    public void The_player_scores_a_quiz_with_partial_credit_and_a_penalty_as_core_does()
+    public void The_player_scores_a_quiz_with_partial_credit_a_penalty_and_a_hint_as_core_does()
     {
         var project = Project.CreateNew("Scoring");
         var (mcSlide, mc) = AddQuestion(project, QuestionType.MultipleChoice);
@@ -105,6 +105,10 @@ public sealed class QuizPlayerTests : IDisposable
         project.Scenes[0].Slides.Add(mrSlide);
         var (matchSlide, match) = AddQuestion(project, QuestionType.MatchingDropDown);
         var pairs = match.Spec!.Pairs;
+        var (hintSlide, hinted) = AddQuestion(project, QuestionType.TrueFalse);
+        hinted.HintText = "Think of the sun.";
+        hinted.HintPenalty = 3;
+        var hintedRight = hinted.Choices.First(c => c.IsCorrect);
 
         var wrong = mc.Choices.First(c => !c.IsCorrect);
         var mrPicked = new[] { mr.Choices[0], mr.Choices[1], mr.Choices[3] };
@@ -113,6 +117,7 @@ public sealed class QuizPlayerTests : IDisposable
             Scoring.ScoreQuestion(mc, new QuestionAnswer([wrong.Id])),
             Scoring.ScoreQuestion(mr, new QuestionAnswer(mrPicked.Select(c => c.Id).ToList())),
             Scoring.ScoreQuestion(match, new QuestionAnswer([], Map: new Dictionary<string, string> { [pairs[0].Id] = pairs[0].Id, [pairs[1].Id] = pairs[1].Id, [pairs[2].Id] = pairs[0].Id })),
+            Scoring.ScoreQuestion(hinted, new QuestionAnswer([hintedRight.Id])) is var h ? h with { Points = Scoring.WithHintPenalty(hinted, h.Points, hintUsed: true) } : null!,
         ], project.Quiz);
 
         var log = Play(project, $$"""
@@ -125,13 +130,21 @@ public sealed class QuizPlayerTests : IDisposable
               choose(ao['matchChoice:{{pairs[1].Id}}'], '{{pairs[1].Answer}}');
               choose(ao['matchChoice:{{pairs[2].Id}}'], '{{pairs[0].Answer}}');
               submit();
+              go('{{hintSlide.Id}}');
+            }); })
+            .then(function () { return after(300, function () {
+              d().querySelector('.cf-hint').click();
+              log('hint: ' + d().querySelector('.cf-feedback').textContent);
+              pick('{{hintedRight.ObjectId}}');
+              submit();
               var s = w().NortaRoPlayer.score();
               log('player: ' + s.points.toFixed(6) + ' of ' + s.max + ' = ' + s.percent + '% passed ' + s.passed);
             }); });
             """);
 
         Assert.Contains(FormattableString.Invariant($"player: {core.ScorePoints:F6} of {core.MaxPoints} = {core.ScorePercent}% passed {core.Passed.ToString().ToLowerInvariant()}"), log);
-        Assert.Equal(16.67, core.ScorePercent);
+        Assert.Contains("hint: Think of the sun.", log);
+        Assert.Equal(30, core.ScorePercent);
     }
 
     [Fact]
@@ -152,6 +165,11 @@ public sealed class QuizPlayerTests : IDisposable
         insert.Execute();
         draw.Draw!.LockedQuestionIds.Add(questions[0].Id);
         draw.Draw.ExcludedQuestionIds.Add(questions[1].Id);
+        var results = Slide.CreateFixed("Results");
+        results.ResultScope = new ResultSlideScope { Key = "Final", Calculates = ResultCalculation.Banks, BankIds = [bank.Id], Breakdown = ResultBreakdown.ByBank };
+        results.BaseLayer.Objects.Add(new TextBoxObject { Name = "Score", X = 80, Y = 80, Width = 900, Height = 80,
+            Text = RichText.FromPlain("Capitals %Results.Final.Bank.Capitals.ScorePercent%% %Results.Final.Bank.Capitals.Status%, all %Results.Final.ScoreMax%", 28) });
+        project.Scenes[0].Slides.Add(results);
 
         var log = Play(project, $$"""
             go('{{draw.Id}}');
@@ -166,6 +184,8 @@ public sealed class QuizPlayerTests : IDisposable
               submit();
               var s = w().NortaRoPlayer.score();
               log('score: ' + s.points + ' of ' + s.max);
+              go('{{results.Id}}');
+              log('results: ' + d().querySelector('.cf-slide').textContent.trim());
             });
             """);
 
@@ -174,6 +194,7 @@ public sealed class QuizPlayerTests : IDisposable
         Assert.Matches("prompts: Q (four|three), Q one|prompts: Q one, Q (four|three)", log);
         Assert.DoesNotContain("Q two", log);
         Assert.Contains("score: 10 of 20", log);
+        Assert.Contains("results: Capitals 50% incomplete, all 20", log);
     }
 
     [Fact]
@@ -183,6 +204,17 @@ public sealed class QuizPlayerTests : IDisposable
         var types = Enum.GetValues<QuestionType>();
         foreach (var type in types)
             AddQuestion(project, type);
+        foreach (var type in new[] { QuestionType.Likert, QuestionType.WordBank })
+        {
+            var plain = Slide.CreateFixed("Plain " + type);
+            var q = QuestionTypes.CreateDefault(type);
+            q.X = 80; q.Y = 60; q.Width = 1000; q.Height = 500;
+            plain.BaseLayer.Objects.Add(q);
+            var button = QuestionBankCommands.SubmitButton(980, 600);
+            plain.BaseLayer.Objects.Add(button);
+            plain.BaseLayer.Triggers.Add(Trigger.Create(new SubmitInteractionAction { ObjectId = q.Id }, new ClickEvent { ObjectId = button.Id }));
+            project.Scenes[0].Slides.Add(plain);
+        }
 
         var log = Play(project, """
             var slides = P().story.slides.slice(1), chain = Promise.resolve();
@@ -196,6 +228,9 @@ public sealed class QuizPlayerTests : IDisposable
               else if (t === 'matchingDropDown') s.pairs.forEach(function (p) { choose(ao['matchChoice:' + p.id], p.answer); });
               else if (t === 'sequenceDropDown') s.items.forEach(function (it) { choose(ao['seqChoice:' + it.id], it.text); });
               else if (t === 'hotspot') s.regions.forEach(function (r) { if (r.correct) obj(r.objectId).click(); });
+              else if (t === 'likert' && !q.answerObjects) [].forEach.call(d().querySelectorAll('.cf-likert tbody tr'), function (tr) { tr.querySelector('input').click(); });
+              else if (t === 'wordBank' && !q.answerObjects) [].forEach.call(d().querySelectorAll('.cf-wordbank select'), function (sel, i) {
+                sel.value = s.template.split('[[')[i + 1].split(']]')[0]; });
               else if (t === 'likert') Object.keys(ao).filter(function (k) { return /^cell:/.test(k); }).forEach(function (k) { obj(ao[k]).querySelector('input').click(); });
               else if (t === 'labeledGraphic') [].forEach.call(d().querySelectorAll('.cf-labeled-marker'), function (b) { b.click(); });
               else if (t === 'shortcutKeys') d().querySelector('.cf-shortcut').dispatchEvent(new KeyboardEvent('keydown', { key: 's', code: 'KeyS', ctrlKey: true, bubbles: true }));
@@ -214,7 +249,7 @@ public sealed class QuizPlayerTests : IDisposable
                 answer(q);
                 submit();
                 var r = P().quiz.results[q.id] || {};
-                log(q.questionType + ': ' + (r.outcome || 'not graded') + ' ' + r.points + '/' + r.max);
+                log((q.answerObjects || q.choiceObjects || !/likert|wordBank/.test(q.questionType) ? '' : 'plain ') + q.questionType + ': ' + (r.outcome || 'not graded') + ' ' + r.points + '/' + r.max);
               }); });
             });
             return chain;
@@ -226,6 +261,8 @@ public sealed class QuizPlayerTests : IDisposable
             var name = JsonNamingPolicyCamel(type);
             Assert.Contains(q.IsEffectiveSurvey ? $"{name}: correct 0/0" : FormattableString.Invariant($"{name}: correct {q.Points}/{q.Points}"), log);
         }
+        Assert.Contains("plain likert: correct 0/0", log);
+        Assert.Contains("plain wordBank: correct 10/10", log);
     }
 
     private static string JsonNamingPolicyCamel(QuestionType type)
@@ -268,13 +305,20 @@ public sealed class QuizPlayerTests : IDisposable
         var review = new ButtonObject { Name = "Review", X = 80, Y = 300, Width = 220, Height = 60, Text = RichText.FromPlain("Review", 20) };
         results.BaseLayer.Objects.Add(review);
         results.BaseLayer.Triggers.Add(Trigger.Create(new ReviewQuizAction(), new ClickEvent { ObjectId = review.Id }));
+        var print = new ButtonObject { Name = "Print", X = 380, Y = 300, Width = 220, Height = 60, Text = RichText.FromPlain("Print", 20) };
+        results.BaseLayer.Objects.Add(print);
+        results.BaseLayer.Triggers.Add(Trigger.Create(new PrintResultsAction { Title = "My results", IncludeQuestions = true, ShowCorrectAnswers = true }, new ClickEvent { ObjectId = print.Id }));
         var right = q.Choices.First(c => c.IsCorrect);
         var wrong = q.Choices.First(c => !c.IsCorrect);
 
         var log = Play(project, $$"""
             go('{{slide.Id}}');
             return after(300, function () { pick('{{wrong.ObjectId}}'); submit(); go('{{results.Id}}'); })
-            .then(function () { return after(300, function () { obj('{{review.Id}}').click(); }); })
+            .then(function () { return after(300, function () {
+              obj('{{print.Id}}').click();
+              log('printed: ' + [].map.call(d().querySelectorAll('.cf-print > *'), function (p) { return p.textContent; }).join(' | '));
+              obj('{{review.Id}}').click();
+            }); })
             .then(function () { return after(300, function () {
               log('slide: ' + P().slide.name);
               log('note: ' + [].map.call(d().querySelectorAll('.cf-review p'), function (p) { return p.textContent; }).join(' | '));
@@ -283,6 +327,7 @@ public sealed class QuizPlayerTests : IDisposable
             }); });
             """);
 
+        Assert.Contains($"printed: My results | Score: 0 / 10 (0%), not passed | {q.Prompt} | Your answer: {wrong.Text} (incorrect) | Correct answer: {right.Text}", log);
         Assert.Contains("slide: Multiple choice", log);
         Assert.Contains($"note: Incorrect | Your answer: {wrong.Text} | Correct answer: {right.Text} | Attempts: 1", log);
         Assert.Contains("picked: true true, key: true, locked: true", log);
