@@ -131,6 +131,7 @@ function builtIn(name) {
     case 'Quiz.Attempts': return P.quiz.attempts;
     case 'Quiz.QuestionsAnswered': return q.answered;
     case 'Quiz.QuestionsCorrect': return q.correct;
+    case 'Quiz.TimedOut': return !!P.quiz.timedOut;
     case 'Quiz.TimeUsed': return P.quiz.startedAt ? Math.round((Date.now() - P.quiz.startedAt) / 1000) : 0;
     case 'Learner.Name': return P.lms && P.lms.learnerName ? P.lms.learnerName() : '';
     case 'Learner.Id': return P.lms && P.lms.learnerId ? P.lms.learnerId() : '';
@@ -150,7 +151,7 @@ function builtIn(name) {
     if (entry) {
       var r = quizScore(entry);
       var map = { ScorePoints: r.points, ScoreMax: r.max, ScorePercent: r.percent, PassPercent: r.pass, Passed: r.passed,
-        QuestionsAnswered: r.answered, QuestionsCorrect: r.correct, Attempts: P.quiz.attempts, TimeUsed: builtIn('Quiz.TimeUsed'), TimedOut: !!P.quiz.timedOut };
+        QuestionsAnswered: r.answered, QuestionsCorrect: r.correct, Attempts: P.quiz.attempts, TimeUsed: builtIn('Quiz.TimeUsed'), TimedOut: !!(P.quiz.timedOut || (P.quiz.timedOutOf || {})[entry.slideId]) };
       return map[m[2]];
     }
   }

@@ -30,6 +30,7 @@ registerKind('quiz', function (q, e) {
   body.setAttribute('aria-labelledby', 'cf-prompt-' + q.id);
   var kind = qType(q);
   q._kind = kind;
+  q._looks = [];
   if (QUIZ_HOOKS[kind]) QUIZ_HOOKS[kind].render(q, body);
   else if (kind === 'one' || kind === 'many') {
     var choices = (q.choices || []).slice();
@@ -41,7 +42,8 @@ registerKind('quiz', function (q, e) {
       input.value = c.id;
       var span = el('span', null, label);
       span.textContent = expand(c.text);
-      input.onchange = function () { fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+      input.onchange = function () { each(q._looks, function (f) { f(); }); fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+      quizChoiceLook(q, c, label, input);
     });
   } else if (kind === 'text' || kind === 'numeric') {
     var input = el(/essay/i.test(q.questionType) ? 'textarea' : 'input', 'cf-entry', body);
@@ -71,7 +73,7 @@ registerKind('quiz', function (q, e) {
       each(q.spec.shuffleItems ? quizShuffle(items.slice()) : items.slice().sort(function (a, b) { return String(a.text).localeCompare(String(b.text)); }), function (x) { var op = el('option', null, sel); op.value = x.text; op.textContent = x.text; });
     });
   } else if (kind === 'hotspot') {
-    var area = el('div', 'cf-hotspot-image', body);
+    var area = el('div', 'cf-hotspot-image' + (q.spec.overSlide ? ' cf-over-slide' : ''), q.spec.overSlide ? P.slideEl : body);
     if (q.spec.imageUrl) { var img = el('img', null, area); img.src = q.spec.imageUrl; img.alt = ''; }
     each(q.spec.regions, function (r) {
       var b = el('button', 'cf-region', area);
@@ -79,7 +81,10 @@ registerKind('quiz', function (q, e) {
       b.setAttribute('aria-label', r.label || 'Region');
       b.style.left = (r.x * 100) + '%'; b.style.top = (r.y * 100) + '%';
       b.style.width = (r.width * 100) + '%'; b.style.height = (r.height * 100) + '%';
+      if (r.shape === 'ellipse') b.style.borderRadius = '50%';
+      if (r.polygon) b.style.clipPath = 'polygon(' + r.polygon.map(function (pt) { return pt[0] * 100 + '% ' + pt[1] * 100 + '%'; }).join(',') + ')';
       b.onclick = function () {
+        if (q._form.classList.contains('cf-locked')) return;
         each(area.querySelectorAll('.cf-region'), function (x) { x.classList.remove('cf-picked'); });
         b.classList.add('cf-picked'); q._picked = r;
         if (q.spec.submitOnClick) submitQuestion(q);
@@ -189,7 +194,7 @@ function submitQuestion(q, quiet) {
   var layer = quiet || q.feedbackMode === 'none' ? null : quizChoiceLayer(q, answer) || (q.feedbackLayers && q.feedbackLayers[outcome]);
   if (layer) showLayer(layer);
   var pickedGo = null;
-  if (Array.isArray(answer)) each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
+  if (Array.isArray(answer) && q.branchMode === 'byChoice') each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
   var go = pickedGo || (q.goTo && q.goTo[outcome]);
   if (go) later(function () { goToSlide(go); }, 1200);
   saveProgress();
@@ -199,6 +204,7 @@ function lockQuestion(q, result) {
   if (!q._form) return;
   each(q._form.querySelectorAll('input,select,textarea,button'), function (x) { x.disabled = true; });
   q._form.classList.add('cf-locked');
+  each(q._looks, function (f) { f(); });
   if (result) q._form.setAttribute('data-outcome', result.outcome || (result.correct ? 'correct' : 'incorrect'));
 }
 

@@ -292,3 +292,80 @@ function quizHoldsNext() {
   });
   return held;
 }
+
+/** A choice row's own looks (choices[].states: normal, hover, selected, disabled): the state's fill, text colour,
+   border and weight over the normal ones, following the row as it is pointed at, picked and locked. */
+function quizChoiceLook(q, c, label, input) {
+  var st = c.states;
+  if (!st) return;
+  var hover = false;
+  var apply = function () {
+    var name = input.disabled ? 'disabled' : input.checked ? 'selected' : hover ? 'hover' : 'normal';
+    var look = {}, put = function (s) { each(Object.keys(s || {}), function (k) { look[k] = s[k]; }); };
+    put(st.normal);
+    if (name !== 'normal') put(st[name]);
+    label.style.background = look.fill ? color(look.fill) : '';
+    label.style.color = look.text ? color(look.text) : '';
+    label.style.border = look.border ? '1px solid ' + color(look.border) : '';
+    label.style.fontWeight = look.bold == null ? '' : look.bold ? 'bold' : 'normal';
+  };
+  label.addEventListener('mouseenter', function () { hover = true; apply(); });
+  label.addEventListener('mouseleave', function () { hover = false; apply(); });
+  q._looks = (q._looks || []).concat([apply]);
+  apply();
+}
+
+/* Drag-and-drop settings (spec.drag): the authored stage size, item and target places, target capacity (one item, or
+   any number when items stack), items returned from a wrong target, right/wrong marks on drop, the tiling of the items
+   a target holds, and items revealed one at a time. */
+function quizDragStage(q, stage) {
+  var d = q.spec.drag;
+  if (!stage || !d.width) return;
+  stage.classList.add('cf-drag-placed');
+  stage.style.width = px(d.width); stage.style.height = px(d.height);
+  each(d.targets, function (t) {
+    var te = q._targetEls[t.id];
+    if (!te || t.x == null) return;
+    te.style.left = px(t.x); te.style.top = px(t.y); te.style.width = px(t.width); te.style.height = px(t.height);
+    te.classList.add('cf-tiling-' + (d.tiling || 'stack'));
+  });
+}
+
+function quizDragItem(q, it, node) {
+  var d = q.spec.drag;
+  if (d.width && it.x != null && !it.objectId) {
+    node.classList.add('cf-drag-at');
+    node.style.left = px(it.x); node.style.top = px(it.y);
+    if (d.itemWidth) node.style.width = px(d.itemWidth);
+    if (d.itemHeight) node.style.height = px(d.itemHeight);
+  }
+  (q._dragNodes = q._dragNodes || {})[it.id] = node;
+  quizRevealNext(q);
+}
+
+/** The target a drop lands on, or null when the target is full or (returnIfIncorrect) wrong; marks the item. */
+function quizDropCheck(q, it, node, hit, back) {
+  var d = q.spec.drag;
+  if (!hit) return null;
+  var t = find(d.targets, function (x) { return x.id === hit.id; }) || {};
+  var cap = t.capacity > 0 ? t.capacity : d.stack ? Infinity : 1;
+  var held = Object.keys(q._placed || {}).filter(function (k) { return k !== it.id && q._placed[k] === hit.id; }).length;
+  var right = (it.targets || []).indexOf(hit.id) >= 0;
+  if (held >= cap || (d.returnIfIncorrect && !right)) { back(); return null; }
+  if (d.markOnDrop) { node.classList.toggle('cf-drop-correct', right); node.classList.toggle('cf-drop-incorrect', !right); }
+  return hit;
+}
+
+/** With revealOne, only the first item not yet placed shows. */
+function quizRevealNext(q) {
+  var d = q.spec.drag;
+  if (!d.revealOne || !q._dragNodes) return;
+  var shown = false;
+  each(d.items, function (it) {
+    var n = q._dragNodes[it.id];
+    if (!n) return;
+    var placed = !!(q._placed && q._placed[it.id]);
+    n.hidden = !placed && shown;
+    if (!placed) shown = true;
+  });
+}

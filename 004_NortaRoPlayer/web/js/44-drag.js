@@ -53,6 +53,7 @@ registerQuizHook('drag', {
         te.textContent = t.label || '';
         q._targetEls[t.id] = te;
       });
+      quizDragStage(q, stage);
     }
     later(function () {
       each(d.items, function (it) {
@@ -62,13 +63,16 @@ registerQuizHook('drag', {
           if (it.imageUrl) { var im = el('img', null, node); im.src = it.imageUrl; im.alt = it.text || ''; }
           else node.textContent = it.text || '';
         }
+        quizDragItem(q, it, node);
         dragEnable(node, targetList, function (hit, back) {
+          hit = quizDropCheck(q, it, node, hit, back);
           dragPlace(q, it, hit ? hit.id : null);
+          quizRevealNext(q);
           fire('drop', function (ev) { return ev.objectId === (it.objectId || it.id) && (!ev.targetIds || !ev.targetIds.length || (hit && ev.targetIds.indexOf(hit.id) >= 0)); });
           if (!hit && d.returnIfOutside !== false && !free) back();
           else if (hit && d.snap) {
             back();
-            if (!it.objectId) hit.el.appendChild(node);
+            if (!it.objectId) { hit.el.appendChild(node); node.classList.remove('cf-drag-at'); }
           }
         });
       });

@@ -1,7 +1,8 @@
-/* The quiz timer (story.quiz.timer) and question time limits. The quiz timer starts at the first question (or with
-   the course), shows its time in the title bar as Core's QuizTimerText formats it, and when it runs out submits the
-   answers on the slide (time-up "submit") or marks them incorrect, then goes to the result slide. A question with a
-   time limit does the same for itself alone when its time runs out. */
+/* The quiz timer (story.quiz.timer), result-slide countdowns (results[].timeLimit) and question time limits. A
+   countdown starts at the first question it counts (the quiz timer may start with the course), shows its time in the
+   title bar as Core's QuizTimerText formats it, and when it runs out submits the answers on the slide (time-up
+   "submit") or marks them incorrect, then goes to its result slide. Near the end it warns and offers extra time
+   (quiz.timeExt). A question with a time limit does the same for itself alone when its time runs out. */
 
 /** M:SS of a number of seconds, floored and never negative. */
 function quizClock(s) {
@@ -18,42 +19,56 @@ function quizTimerText(left, total, format) {
   return quizClock(left);
 }
 
-/** Starts the quiz timer once (again after a retry), when the story has one. */
-function quizTimerStart() {
-  var t = (P.story && P.story.quiz && P.story.quiz.timer) || {};
-  if (!t.enabled || P.quizTimer || P.quiz.submitted) return;
-  var total = num(t.seconds, 600), started = Date.now();
+/** Starts a countdown once (again after a retry): the quiz timer (key 'quiz') or a result slide's own (its entry). */
+function quizTimerStart(entry) {
+  var quiz = (P.story && P.story.quiz) || {}, t = quiz.timer || {}, key = entry ? entry.slideId : 'quiz';
+  P.quizTimers = P.quizTimers || {};
+  if (P.quizTimers[key] || (entry ? P.slide.id === entry.slideId : P.quiz.submitted)) return;
+  var total = entry ? num(entry.timeLimit) : num(t.seconds, 600), started = Date.now(), ext = quiz.timeExt || {}, extended = 0;
   var bar = P.root && P.root.querySelector('.cf-topbar');
-  var box = bar && (bar.querySelector('.cf-quiz-timer') || el('div', 'cf-quiz-timer', bar));
-  if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', 'Quiz time'); }
-  P.quiz.timedOut = false;
+  var box = bar && el('div', 'cf-quiz-timer', bar), warning = null;
+  if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', 'Quiz time'); box.setAttribute('data-key', key); }
+  if (entry) (P.quiz.timedOutOf = P.quiz.timedOutOf || {})[key] = false; else P.quiz.timedOut = false;
+  var stop = function () {
+    clearInterval(P.quizTimers[key]);
+    P.quizTimers[key] = null;
+    if (box && box.parentNode) box.parentNode.removeChild(box);
+    if (warning && warning.parentNode) warning.parentNode.removeChild(warning);
+  };
+  var add = function (seconds) { total += seconds; extended++; if (warning) { warning.parentNode.removeChild(warning); warning = null; } };
   var tick = function () {
     var left = total - (Date.now() - started) / 1000;
     if (box) box.textContent = quizTimerText(left, total, t.format);
-    if (P.quiz.submitted) { quizTimerStop(); return; }
-    if (left <= 0) { quizTimerStop(); quizTimeUp(t); }
+    if (entry ? P.slide.id === entry.slideId : P.quiz.submitted) { stop(); return; }
+    if (left <= 0) { stop(); quizTimeUp(t, entry); return; }
+    if (!warning && left <= num(ext.warn, 20) && ((ext.extend && extended < num(ext.max, 10)) || ext.learner) && P.root) {
+      warning = el('div', 'cf-time-warning', P.root);
+      warning.setAttribute('role', 'alertdialog');
+      el('p', null, warning).textContent = 'Time is almost up.';
+      var button = function (text, fn) { var b = el('button', null, warning); b.type = 'button'; b.textContent = text; b.onclick = fn; };
+      if (ext.extend && extended < num(ext.max, 10)) button('Extend time', function () { add(num(ext.seconds, 60)); });
+      if (ext.learner) {
+        button('Longer', function () { add(10 * num(ext.seconds, 60)); });
+        button('Turn off', function () { stop(); });
+      }
+    }
   };
-  P.quizTimer = setInterval(tick, 250);
+  P.quizTimers[key] = setInterval(tick, 250);
   tick();
 }
 
-function quizTimerStop() {
-  if (P.quizTimer) clearInterval(P.quizTimer);
-  P.quizTimer = null;
-}
-
-/** The quiz's time ran out: the slide's questions are submitted or marked incorrect, then the results show. */
-function quizTimeUp(t) {
-  P.quiz.timedOut = true;
+/** Time ran out: the questions on the slide are submitted or marked incorrect, then the results show. */
+function quizTimeUp(t, entry) {
+  if (entry) P.quiz.timedOutOf[entry.slideId] = true; else P.quiz.timedOut = true;
   each(Object.keys(P.objects), function (id) {
     var q = P.objects[id], r = P.quiz.results[id];
-    if (q.kind !== 'quiz' || (r && r.locked)) return;
+    if (q.kind !== 'quiz' || (r && r.locked) || (entry && !quizCounts(entry, { q: q, slide: P.slide }))) return;
     if (t.timeUp === 'submit') submitQuestion(q);
     r = P.quiz.results[id];
     if (!r || !r.locked) quizMarkTimedOut(q);
   });
   var quiz = P.story.quiz || {}, first = quiz.results && quiz.results[0];
-  var target = quiz.resultSlideId || (first && first.slideId) || P.story.slides[P.story.slides.length - 1].id;
+  var target = entry ? entry.slideId : quiz.resultSlideId || (first && first.slideId) || P.story.slides[P.story.slides.length - 1].id;
   if (!P.slide || P.slide.id !== target) goToSlide(target);
 }
 
@@ -73,8 +88,9 @@ function quizMarkTimedOut(q) {
 }
 
 registerDecorator(function (o) {
-  var t = (P.story && P.story.quiz && P.story.quiz.timer) || {};
-  if (t.enabled && (o.kind === 'quiz' || t.start === 'courseStart')) quizTimerStart();
+  var quiz = (P.story && P.story.quiz) || {}, t = quiz.timer || {};
+  if (t.enabled && (o.kind === 'quiz' || t.start === 'courseStart')) quizTimerStart(null);
+  if (o.kind === 'quiz') each(quiz.results, function (entry) { if (entry.timeLimit > 0 && quizCounts(entry, { q: o, slide: P.slide })) quizTimerStart(entry); });
   if (o.kind !== 'quiz' || !(o.timeLimit > 0) || P.reviewing || (P.quiz.results[o.id] && P.quiz.results[o.id].locked)) return;
   later(function () {
     var r = P.quiz.results[o.id];

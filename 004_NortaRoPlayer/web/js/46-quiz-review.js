@@ -81,6 +81,7 @@ function quizShowReview(q) {
   line(r.outcome ? (r.survey ? 'Answered' : r.correct ? 'Correct' : 'Incorrect') : 'Not answered');
   line('Your answer: ' + (quizAnswerText(q, answer, false) || '-'));
   if (showKey && !isSurvey(q)) line('Correct answer: ' + quizAnswerText(q, null, true));
+  if (q.reviewFeedback) line(expand(q.reviewFeedback));
   if (quiz.reviewAttempts !== false && r.attempts) line('Attempts: ' + r.attempts);
   note.setAttribute('data-outcome', r.outcome || 'unanswered');
 }
