@@ -203,7 +203,10 @@ public sealed class QuizPlayerTests : IDisposable
         var project = Project.CreateNew("Every type");
         var types = Enum.GetValues<QuestionType>();
         foreach (var type in types)
-            AddQuestion(project, type);
+        {
+            var (_, question) = AddQuestion(project, type);
+            if (type == QuestionType.FreeformDragDrop) { question.Spec!.ReturnIfIncorrect = true; question.Spec.MarkOnDrop = true; }
+        }
         foreach (var type in new[] { QuestionType.Likert, QuestionType.WordBank })
         {
             var plain = Slide.CreateFixed("Plain " + type);
@@ -236,6 +239,8 @@ public sealed class QuizPlayerTests : IDisposable
               else if (t === 'shortcutKeys') d().querySelector('.cf-shortcut').dispatchEvent(new KeyboardEvent('keydown', { key: 's', code: 'KeyS', ctrlKey: true, bubbles: true }));
               else if (t === 'freeformDragDrop') {
                 var chips = d().querySelectorAll('.cf-drag-item'), spots = d().querySelectorAll('.cf-drop-target');
+                drag(chips[0], spots[1]);
+                log('wrong drop kept: ' + !!q._placed[s.drag.items[0].id]);
                 s.drag.items.forEach(function (it, i) { drag(chips[i], spots[s.drag.targets.map(function (x) { return x.id; }).indexOf(it.targets[0])]); });
               } else s.drag.items.forEach(function (it) {
                 if (!it.targets.length) return;
@@ -261,6 +266,7 @@ public sealed class QuizPlayerTests : IDisposable
             var name = JsonNamingPolicyCamel(type);
             Assert.Contains(q.IsEffectiveSurvey ? $"{name}: correct 0/0" : FormattableString.Invariant($"{name}: correct {q.Points}/{q.Points}"), log);
         }
+        Assert.Contains("wrong drop kept: false", log);
         Assert.Contains("plain likert: correct 0/0", log);
         Assert.Contains("plain wordBank: correct 10/10", log);
     }
@@ -272,7 +278,7 @@ public sealed class QuizPlayerTests : IDisposable
     }
 
     [Fact]
-    public void The_quiz_timer_runs_out_submits_the_answer_and_shows_the_results()
+    public void The_quiz_timer_warns_gives_extra_time_then_runs_out_submits_the_answer_and_shows_the_results()
     {
         var project = Project.CreateNew("Timer");
         var (slide, q) = AddQuestion(project, QuestionType.MultipleChoice);
@@ -280,6 +286,8 @@ public sealed class QuizPlayerTests : IDisposable
         project.Quiz.TimerEnabled = true;
         project.Quiz.TimeLimitSeconds = 60;
         project.Quiz.TimeUpAction = QuestionTimeoutAction.SubmitAnswer;
+        project.Quiz.ExtendTimeAllowed = true;
+        project.Quiz.ExtendTimeSeconds = 10;
         var right = q.Choices.First(c => c.IsCorrect);
 
         var log = Play(project, $$"""
@@ -287,13 +295,21 @@ public sealed class QuizPlayerTests : IDisposable
             return after(30000, function () {
               log('at 30s: ' + P().slide.name + ' ' + d().querySelector('.cf-quiz-timer').textContent);
               pick('{{right.ObjectId}}');
-            }).then(function () { return after(31000, function () {
-              log('at 61s: ' + P().slide.name + ', ' + P().quiz.results['{{q.Id}}'].outcome + ', ' + w().NortaRoPlayer.score().percent + '%, timed out ' + P().quiz.timedOut);
+            }).then(function () { return after(15000, function () {
+              var warning = d().querySelector('.cf-time-warning');
+              log('at 45s: ' + warning.textContent);
+              warning.querySelector('button').click();
+            }); }).then(function () { return after(16000, function () {
+              log('at 61s: ' + P().slide.name + ' ' + d().querySelector('.cf-quiz-timer').textContent);
+            }); }).then(function () { return after(10000, function () {
+              log('at 71s: ' + P().slide.name + ', ' + P().quiz.results['{{q.Id}}'].outcome + ', ' + w().NortaRoPlayer.score().percent + '%, timed out ' + P().quiz.timedOut);
             }); });
             """, budgetMs: 90_000);
 
         Assert.Contains("at 30s: Multiple choice 0:3", log);
-        Assert.Contains("at 61s: Results, correct, 100%, timed out true", log);
+        Assert.Contains("at 45s: Time is almost up.Extend time", log);
+        Assert.Contains("at 61s: Multiple choice 0:0", log);
+        Assert.Contains("at 71s: Results, correct, 100%, timed out true", log);
     }
 
     [Fact]
