@@ -130,11 +130,7 @@ function grade(q, answer) {
   if (QUIZ_HOOKS[kind]) { var ev = QUIZ_HOOKS[kind].grade(q, answer); correct = typeof ev === 'object' ? ev.correct : ev; fraction = typeof ev === 'object' ? ev.fraction : 0; }
   else if (kind === 'one' || kind === 'many') {
     var want = (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; });
-    correct = want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
-    if (q.scoreMode === 'choice') {
-      each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0) points += num(c.points); });
-      return { correct: correct, points: Math.min(max, Math.max(0, points)), max: max };
-    }
+    correct = kind === 'one' ? answer.length === 1 && want.indexOf(answer[0]) >= 0 : want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
     if (kind === 'many') fraction = quizSetFraction(want, answer);
   } else if (kind === 'text') {
     var accepted = (q.acceptedAnswers && q.acceptedAnswers.length ? q.acceptedAnswers : (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.text; }));
@@ -152,6 +148,10 @@ function grade(q, answer) {
   } else if (kind === 'hotspot') {
     fraction = quizSetFraction(q.spec.regions.filter(function (r) { return r.correct; }).map(function (r) { return r.id; }), answer);
     correct = fraction === 1;
+  }
+  if (q.scoreMode === 'choice' && Array.isArray(answer)) {
+    each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0) points += num(c.points); });
+    return { correct: correct, points: quizWithHint(q, Math.min(max, Math.max(0, points))), max: max };
   }
   points = correct ? max : q.partialCredit ? max * fraction : 0;
   if (!correct && points === 0) points = num(q.incorrectPoints);

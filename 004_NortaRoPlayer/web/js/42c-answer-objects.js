@@ -83,9 +83,11 @@ registerQuizHook('objects', {
       if (q.spec && q.spec.value != null) return quizNumeric(q, answer);
       return accepted.some(function (a) { return norm(a) === norm(answer); });
     }
+    var want = (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; });
+    if (q.choices && q.choices.length && !/multipleResponse/i.test(q.questionType || '')) return answer.length === 1 && want.indexOf(answer[0]) >= 0;
     var f = q.spec && q.spec.pairs ? quizRatio(q.spec.pairs, function (p, i) { return answer[i] === p.answer; })
       : q.spec && q.spec.regions ? quizSetFraction(q.spec.regions.filter(function (x) { return x.correct; }).map(function (x) { return x.id; }), answer)
-      : quizSetFraction((q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; }), answer);
-    return { correct: f === 1, fraction: /multipleResponse/i.test(q.questionType || '') || !q.choices || !q.choices.length ? f : 0 };
+      : quizSetFraction(want, answer);
+    return { correct: f === 1, fraction: f };
   }
 });

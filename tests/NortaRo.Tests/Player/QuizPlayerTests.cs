@@ -85,7 +85,7 @@ public sealed class QuizPlayerTests : IDisposable
     }
 
     [Fact]
-    public void The_player_scores_a_quiz_with_partial_credit_a_penalty_and_a_hint_as_core_does()
+    public void The_player_scores_a_quiz_with_partial_credit_a_penalty_a_hint_and_points_by_choice_as_core_does()
     {
         var project = Project.CreateNew("Scoring");
         var (mcSlide, mc) = AddQuestion(project, QuestionType.MultipleChoice);
@@ -109,6 +109,11 @@ public sealed class QuizPlayerTests : IDisposable
         hinted.HintText = "Think of the sun.";
         hinted.HintPenalty = 3;
         var hintedRight = hinted.Choices.First(c => c.IsCorrect);
+        var (byChoiceSlide, byChoice) = AddQuestion(project, QuestionType.MultipleChoice);
+        byChoice.ScoreMode = ScoreMode.ByChoice;
+        byChoice.Choices.First(c => c.IsCorrect).Points = 10;
+        var partly = byChoice.Choices.First(c => !c.IsCorrect);
+        partly.Points = 2;
 
         var wrong = mc.Choices.First(c => !c.IsCorrect);
         var mrPicked = new[] { mr.Choices[0], mr.Choices[1], mr.Choices[3] };
@@ -118,6 +123,7 @@ public sealed class QuizPlayerTests : IDisposable
             Scoring.ScoreQuestion(mr, new QuestionAnswer(mrPicked.Select(c => c.Id).ToList())),
             Scoring.ScoreQuestion(match, new QuestionAnswer([], Map: new Dictionary<string, string> { [pairs[0].Id] = pairs[0].Id, [pairs[1].Id] = pairs[1].Id, [pairs[2].Id] = pairs[0].Id })),
             Scoring.ScoreQuestion(hinted, new QuestionAnswer([hintedRight.Id])) is var h ? h with { Points = Scoring.WithHintPenalty(hinted, h.Points, hintUsed: true) } : null!,
+            Scoring.ScoreQuestion(byChoice, new QuestionAnswer([partly.Id])),
         ], project.Quiz);
 
         var log = Play(project, $$"""
@@ -137,6 +143,11 @@ public sealed class QuizPlayerTests : IDisposable
               log('hint: ' + d().querySelector('.cf-feedback').textContent);
               pick('{{hintedRight.ObjectId}}');
               submit();
+              go('{{byChoiceSlide.Id}}');
+            }); })
+            .then(function () { return after(300, function () {
+              pick('{{partly.ObjectId}}');
+              submit();
               var s = w().NortaRoPlayer.score();
               log('player: ' + s.points.toFixed(6) + ' of ' + s.max + ' = ' + s.percent + '% passed ' + s.passed);
             }); });
@@ -144,7 +155,7 @@ public sealed class QuizPlayerTests : IDisposable
 
         Assert.Contains(FormattableString.Invariant($"player: {core.ScorePoints:F6} of {core.MaxPoints} = {core.ScorePercent}% passed {core.Passed.ToString().ToLowerInvariant()}"), log);
         Assert.Contains("hint: Think of the sun.", log);
-        Assert.Equal(30, core.ScorePercent);
+        Assert.Equal(28, core.ScorePercent);
     }
 
     [Fact]
