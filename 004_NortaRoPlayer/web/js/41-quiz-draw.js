@@ -22,13 +22,15 @@ function quizMarkBank(list, bankId) {
   each(list, function (o) { if (o.kind === 'quiz') o.bankId = bankId; if (o.children) quizMarkBank(o.children, bankId); });
 }
 
-/** One drawn slide: the bank question's own slide, or the draw slide with the question placed at the draw's spot. */
-function quizDrawnSlide(drawSlide, q, n, bankId) {
-  var slide;
-  if (q.slide) slide = JSON.parse(JSON.stringify(q.slide));
+/** One drawn slide: the bank question's own slide, or the draw slide with the question placed at the draw's spot (the
+   draw slide's own Submit button submits it). A question drawn a second time gets the id quizId. */
+function quizDrawnSlide(drawSlide, q, n, bankId, quizId) {
+  var slide, json = JSON.stringify(q.slide || q);
+  if (quizId !== q.id) json = json.split('"' + q.id + '"').join('"' + quizId + '"');
+  if (q.slide) slide = JSON.parse(json);
   else {
     slide = JSON.parse(JSON.stringify(drawSlide));
-    var o = JSON.parse(JSON.stringify(q)), base = find(slide.layers, function (l) { return l.isBase; }) || slide.layers[0];
+    var o = JSON.parse(json), base = find(slide.layers, function (l) { return l.isBase; }) || slide.layers[0];
     o.x = num(drawSlide.draw.x, o.x); o.y = num(drawSlide.draw.y, o.y);
     o.drawnOnSlide = true;
     if (base) base.objects.push(o);
@@ -45,7 +47,7 @@ function quizDrawnSlide(drawSlide, q, n, bankId) {
 /** Replaces every draw slide of the story by the slides of its drawn questions. */
 function quizExpandDraws(story) {
   if (!story.banks || !story.banks.length) return;
-  var out = [], drawn = {}, map = {};
+  var out = [], drawn = {}, map = {}, used = {};
   each(story.slides, function (slide) {
     var d = slide.draw, bank = d && find(story.banks, function (b) { return b.id === d.bankId; });
     if (!bank) { out.push(slide); return; }
@@ -54,7 +56,8 @@ function quizExpandDraws(story) {
     map[slide.id] = [];
     each(picked, function (id, n) {
       already.push(id);
-      var s = quizDrawnSlide(slide, find(bank.questions, function (q) { return q.id === id; }), n, bank.id);
+      var s = quizDrawnSlide(slide, find(bank.questions, function (q) { return q.id === id; }), n, bank.id, used[id] ? id + '~' + slide.id : id);
+      used[id] = true;
       map[slide.id].push(s.id);
       out.push(s);
     });

@@ -41,20 +41,27 @@ function quizTimerStart(entry) {
     if (box) box.textContent = quizTimerText(left, total, t.format);
     if (entry ? P.slide.id === entry.slideId : P.quiz.submitted) { stop(); return; }
     if (left <= 0) { stop(); quizTimeUp(t, entry); return; }
-    if (!warning && left <= num(ext.warn, 20) && ((ext.extend && extended < num(ext.max, 10)) || ext.learner) && P.root) {
-      warning = el('div', 'cf-time-warning', P.root);
-      warning.setAttribute('role', 'alertdialog');
-      el('p', null, warning).textContent = 'Time is almost up.';
-      var button = function (text, fn) { var b = el('button', null, warning); b.type = 'button'; b.textContent = text; b.onclick = fn; };
-      if (ext.extend && extended < num(ext.max, 10)) button('Extend time', function () { add(num(ext.seconds, 60)); });
-      if (ext.learner) {
-        button('Longer', function () { add(10 * num(ext.seconds, 60)); });
-        button('Turn off', function () { stop(); });
-      }
-    }
+    if (!warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.root);
   };
   P.quizTimers[key] = setInterval(tick, 250);
   tick();
+}
+
+/** Near the end of a limit: "Time is almost up" with Extend time (while extensions are left) and, when the learner
+   may choose, Longer (ten extensions at once) and Turn off. Null when none of them is offered. */
+function quizTimeWarning(ext, extended, add, stop, parent) {
+  var more = ext.extend && extended < num(ext.max, 10);
+  if ((!more && !ext.learner) || !parent) return null;
+  var warning = el('div', 'cf-time-warning', parent);
+  warning.setAttribute('role', 'alertdialog');
+  el('p', null, warning).textContent = 'Time is almost up.';
+  var button = function (text, fn) { var b = el('button', null, warning); b.type = 'button'; b.textContent = text; b.onclick = fn; };
+  if (more) button('Extend time', function () { add(num(ext.seconds, 60)); });
+  if (ext.learner) {
+    button('Longer', function () { add(10 * num(ext.seconds, 60)); });
+    button('Turn off', function () { stop(); });
+  }
+  return warning;
 }
 
 /** Time ran out: the questions on the slide are submitted or marked incorrect, then the results show. */
@@ -92,11 +99,23 @@ registerDecorator(function (o) {
   if (t.enabled && (o.kind === 'quiz' || t.start === 'courseStart')) quizTimerStart(null);
   if (o.kind === 'quiz') each(quiz.results, function (entry) { if (entry.timeLimit > 0 && quizCounts(entry, { q: o, slide: P.slide })) quizTimerStart(entry); });
   if (o.kind !== 'quiz' || !(o.timeLimit > 0) || P.reviewing || (P.quiz.results[o.id] && P.quiz.results[o.id].locked)) return;
-  later(function () {
-    var r = P.quiz.results[o.id];
-    if (r && r.locked) return;
-    if (o.timeoutAction === 'submit' && !isEmptyAnswer(readAnswer(o))) submitQuestion(o);
-    r = P.quiz.results[o.id];
-    if (!r || !r.locked) quizMarkTimedOut(o);
-  }, o.timeLimit * 1000);
+  var ext = quiz.timeExt || {}, total = o.timeLimit, started = Date.now(), extended = 0, warning = null, iv;
+  var stop = function () {
+    clearInterval(iv);
+    if (warning && warning.parentNode) warning.parentNode.removeChild(warning);
+    warning = null;
+  };
+  var add = function (seconds) { total += seconds; extended++; stop(); iv = setInterval(tick, 250); P.timers.push(iv); };
+  var tick = function () {
+    var r = P.quiz.results[o.id], left = total - (Date.now() - started) / 1000;
+    if ((r && r.locked) || !o._el || !o._el.isConnected) { stop(); return; }
+    if (left <= 0) {
+      stop();
+      if (o.timeoutAction === 'submit' && !isEmptyAnswer(readAnswer(o))) submitQuestion(o);
+      r = P.quiz.results[o.id];
+      if (!r || !r.locked) quizMarkTimedOut(o);
+    } else if (ext.limits && !warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.slideEl);
+  };
+  iv = setInterval(tick, 250);
+  P.timers.push(iv);
 });

@@ -289,11 +289,14 @@ public sealed class QuizPlayerTests : IDisposable
     }
 
     [Fact]
-    public void The_quiz_timer_warns_gives_extra_time_then_runs_out_submits_the_answer_and_shows_the_results()
+    public void A_question_times_out_and_the_quiz_timer_warns_gives_extra_time_then_runs_out_submits_the_answer_and_shows_the_results()
     {
         var project = Project.CreateNew("Timer");
         var (slide, q) = AddQuestion(project, QuestionType.MultipleChoice);
-        AddResults(project, "Score %Quiz.ScorePercent%%, timed out %Results.Results1.TimedOut%");
+        var (limitedSlide, limited) = AddQuestion(project, QuestionType.TrueFalse);
+        limited.TimeLimitSeconds = 10;
+        limited.TimeoutFeedback = "Out of time.";
+        AddResults(project, "Score %Quiz.ScorePercent%%");
         project.Quiz.TimerEnabled = true;
         project.Quiz.TimeLimitSeconds = 60;
         project.Quiz.TimeUpAction = QuestionTimeoutAction.SubmitAnswer;
@@ -302,11 +305,14 @@ public sealed class QuizPlayerTests : IDisposable
         var right = q.Choices.First(c => c.IsCorrect);
 
         var log = Play(project, $$"""
-            go('{{slide.Id}}');
-            return after(30000, function () {
+            go('{{limitedSlide.Id}}');
+            return after(11000, function () {
+              log('at 11s: ' + P().quiz.results['{{limited.Id}}'].outcome + ', ' + d().querySelector('.cf-feedback').textContent + ', layer ' + P().shownLayers.length);
+              go('{{slide.Id}}');
+            }).then(function () { return after(19000, function () {
               log('at 30s: ' + P().slide.name + ' ' + d().querySelector('.cf-quiz-timer').textContent);
               pick('{{right.ObjectId}}');
-            }).then(function () { return after(15000, function () {
+            }); }).then(function () { return after(15000, function () {
               var warning = d().querySelector('.cf-time-warning');
               log('at 45s: ' + warning.textContent);
               warning.querySelector('button').click();
@@ -320,7 +326,8 @@ public sealed class QuizPlayerTests : IDisposable
         Assert.Contains("at 30s: Multiple choice 0:3", log);
         Assert.Contains("at 45s: Time is almost up.Extend time", log);
         Assert.Contains("at 61s: Multiple choice 0:0", log);
-        Assert.Contains("at 71s: Results, correct, 100%, timed out true", log);
+        Assert.Contains("at 11s: timeout, Out of time., layer 1", log);
+        Assert.Contains("at 71s: Results, correct, 50%, timed out true", log);
     }
 
     [Fact]
