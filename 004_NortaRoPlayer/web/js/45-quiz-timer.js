@@ -119,3 +119,11 @@ registerDecorator(function (o) {
   iv = setInterval(tick, 250);
   P.timers.push(iv);
 });
+
+/** A restarted course: the countdowns and the review end. */
+function quizRestart() {
+  each(Object.keys(P.quizTimers || {}), function (k) { clearInterval(P.quizTimers[k]); });
+  P.quizTimers = {};
+  each(doc.querySelectorAll('.cf-quiz-timer, .cf-time-warning'), function (x) { x.parentNode.removeChild(x); });
+  P.reviewing = false;
+}

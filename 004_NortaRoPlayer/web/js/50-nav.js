@@ -115,6 +115,7 @@ function closeLightbox() {
 
 function restartCourse() {
   P.quiz = { results: {}, attempts: 0, startedAt: 0, submitted: false };
+  quizRestart();
   P.visited = {}; P.visitedScenes = {}; P.history = [];
   resetVariables(null);
   goToSlide(P.story.startSlideId || P.story.slides[0].id);
