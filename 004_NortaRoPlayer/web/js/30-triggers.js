@@ -92,7 +92,7 @@ function condition(c) {
     case 'objectState': r = (P.states[c.objectId] || 'Normal') === c.stateName; break;
     case 'slideVisited': r = !!P.visited[c.slideId]; break;
     case 'sceneVisited': r = !!P.visitedScenes[c.sceneId]; break;
-    case 'attempts': var res = P.quiz.results[c.objectId] || {}; r = compare(res.attempts || 0, c.operator, c.count); break;
+    case 'attempts': var res = c.objectId ? P.quiz.results[c.objectId] || {} : { attempts: P.quiz.attempts }; r = compare(res.attempts || 0, c.operator, c.count); break;
     case 'breakpoint': r = currentBreakpoint() === c.breakpoint; break;
     case 'timeOnSlide': r = compare((Date.now() - P.slideStartedAt) / 1000, c.operator, c.seconds); break;
   }
@@ -146,17 +146,18 @@ function runAction(a, layer) {
     case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; } break;
     case 'lightboxSlide': lightbox(a.slideId); break;
     case 'closeLightbox': closeLightbox(); break;
-    case 'submitInteraction': case 'gradeQuestion': submitQuestions(a.objectId); break;
+    case 'submitInteraction': case 'gradeQuestion': submitQuestions(a.objectId, a.type === 'gradeQuestion' && !a.feedback); break;
     case 'resetQuestion': resetQuestion(a.objectId); break;
     case 'jumpToUrl': if (a.url) { if (a.newWindow) global.open(a.url, '_blank'); else global.location.href = a.url; } break;
     case 'executeJavaScript': try { Function(a.script).call(global); } catch (e) { showError('Script: ' + e.message); } break;
     case 'setFocus': var f = P.objectEls[a.objectId]; if (f) { if (!f.hasAttribute('tabindex')) f.tabIndex = -1; f.focus(); } break;
     case 'retryQuiz': retryQuiz(a); break;
-    case 'reviewQuiz': reviewQuiz(); break;
+    case 'reviewQuiz': reviewQuiz(a); break;
     case 'restartCourse': restartCourse(); break;
     case 'exitCourse': exitCourse(); break;
     case 'submitResults': submitResults(a.resultSlideId); break;
-    case 'printSlide': case 'printResults': case 'printCertificate': global.print(); break;
+    case 'printSlide': global.print(); break;
+    case 'printResults': case 'printCertificate': quizPrint(a); break;
     case 'wait': break;
     case 'setLanguage': setLanguage(a.language); break;
     case 'completeCourse': if (P.lms) P.lms.complete(a.status || 'completed'); break;

@@ -9,6 +9,7 @@ function qType(q) {
   if ((q.choiceObjects || q.answerObjects) && QUIZ_HOOKS.objects) return 'objects';
   if (q.spec && q.spec.drag && q.spec.drag.objects && QUIZ_HOOKS.freeform) return 'freeform';
   if (q.spec && q.spec.drag) return 'drag';
+  if (QUIZ_HOOKS[quizTypeKind(t, q)]) return quizTypeKind(t, q);
   if (/multipleResponse|pickMany/i.test(t)) return 'many';
   if (/fillIn|shortAnswer|essay/i.test(t)) return 'text';
   if (/numeric/i.test(t)) return 'numeric';
@@ -23,11 +24,13 @@ registerKind('quiz', function (q, e) {
   form.setAttribute('data-question-type', q.questionType || '');
   form.onsubmit = function (ev) { ev.preventDefault(); submitQuestion(q); };
   if (!q.promptOnSlide && q.prompt) { var pr = el('div', 'cf-prompt', form); pr.textContent = expand(q.prompt); pr.id = 'cf-prompt-' + q.id; }
-  var body = el('div', 'cf-answers', form);
+  var body = el('div', 'cf-answers' + (q.answerCols > 1 ? ' cf-cols' : ''), form);
+  if (q.answerCols > 1) body.style.gridTemplateColumns = 'repeat(' + q.answerCols + ', 1fr)';
   body.setAttribute('role', 'group');
   body.setAttribute('aria-labelledby', 'cf-prompt-' + q.id);
   var kind = qType(q);
   q._kind = kind;
+  q._looks = [];
   if (QUIZ_HOOKS[kind]) QUIZ_HOOKS[kind].render(q, body);
   else if (kind === 'one' || kind === 'many') {
     var choices = (q.choices || []).slice();
@@ -39,7 +42,8 @@ registerKind('quiz', function (q, e) {
       input.value = c.id;
       var span = el('span', null, label);
       span.textContent = expand(c.text);
-      input.onchange = function () { fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+      input.onchange = function () { each(q._looks, function (f) { f(); }); fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+      quizChoiceLook(q, c, label, input);
     });
   } else if (kind === 'text' || kind === 'numeric') {
     var input = el(/essay/i.test(q.questionType) ? 'textarea' : 'input', 'cf-entry', body);
@@ -49,6 +53,7 @@ registerKind('quiz', function (q, e) {
     if (q.spec && q.spec.maxLength) input.maxLength = q.spec.maxLength;
   } else if (kind === 'matching') {
     var answers = q.spec.pairs.map(function (p) { return p.answer; }).concat((q.spec.distractors || []).map(function (d) { return d.text != null ? d.text : d; }));
+    if (q.spec.shuffleItems) quizShuffle(answers);
     each(q.spec.pairs, function (p) {
       var row = el('label', 'cf-match', body), span = el('span', null, row);
       span.textContent = expand(p.prompt);
@@ -65,10 +70,10 @@ registerKind('quiz', function (q, e) {
       var sel = el('select', null, row);
       sel.name = 'q-' + q.id + '-' + i;
       el('option', null, sel).value = '';
-      each(items.slice().sort(function (a, b) { return String(a.text).localeCompare(String(b.text)); }), function (x) { var op = el('option', null, sel); op.value = x.text; op.textContent = x.text; });
+      each(q.spec.shuffleItems ? quizShuffle(items.slice()) : items.slice().sort(function (a, b) { return String(a.text).localeCompare(String(b.text)); }), function (x) { var op = el('option', null, sel); op.value = x.text; op.textContent = x.text; });
     });
   } else if (kind === 'hotspot') {
-    var area = el('div', 'cf-hotspot-image', body);
+    var area = el('div', 'cf-hotspot-image' + (q.spec.overSlide ? ' cf-over-slide' : ''), q.spec.overSlide ? P.slideEl : body);
     if (q.spec.imageUrl) { var img = el('img', null, area); img.src = q.spec.imageUrl; img.alt = ''; }
     each(q.spec.regions, function (r) {
       var b = el('button', 'cf-region', area);
@@ -76,7 +81,10 @@ registerKind('quiz', function (q, e) {
       b.setAttribute('aria-label', r.label || 'Region');
       b.style.left = (r.x * 100) + '%'; b.style.top = (r.y * 100) + '%';
       b.style.width = (r.width * 100) + '%'; b.style.height = (r.height * 100) + '%';
+      if (r.shape === 'ellipse') b.style.borderRadius = '50%';
+      if (r.polygon) b.style.clipPath = 'polygon(' + r.polygon.map(function (pt) { return pt[0] * 100 + '% ' + pt[1] * 100 + '%'; }).join(',') + ')';
       b.onclick = function () {
+        if (q._form.classList.contains('cf-locked')) return;
         each(area.querySelectorAll('.cf-region'), function (x) { x.classList.remove('cf-picked'); });
         b.classList.add('cf-picked'); q._picked = r;
         if (q.spec.submitOnClick) submitQuestion(q);
@@ -84,7 +92,8 @@ registerKind('quiz', function (q, e) {
     });
   }
   var actions = el('div', 'cf-question-actions', form);
-  if (!q.submitWithPlayer) {
+  quizHintButton(q, actions);
+  if (!q.submitWithPlayer && kind !== 'objects' && !q.drawnOnSlide) {
     var submit = el('button', 'cf-submit-answer', actions);
     submit.type = 'submit';
     submit.textContent = 'Submit';
@@ -116,66 +125,48 @@ function isEmptyAnswer(a) { return a == null || a === '' || (Array.isArray(a) &&
 
 /** Grades an answer: whether it is correct and the points it earns. */
 function grade(q, answer) {
-  var max = num(q.points, 10), kind = q._kind || qType(q), correct = false, points = 0;
+  var max = num(q.points, 10), kind = q._kind || qType(q), correct = false, points = 0, fraction = 0;
   if (isSurvey(q)) return { correct: true, points: 0, max: 0 };
-  if (QUIZ_HOOKS[kind]) correct = QUIZ_HOOKS[kind].grade(q, answer);
+  if (QUIZ_HOOKS[kind]) { var ev = QUIZ_HOOKS[kind].grade(q, answer); correct = typeof ev === 'object' ? ev.correct : ev; fraction = typeof ev === 'object' ? ev.fraction : 0; }
   else if (kind === 'one' || kind === 'many') {
     var want = (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.id; });
-    correct = want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
-    if (q.scoreMode === 'choice') {
-      each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0) points += num(c.points); });
-      return { correct: correct, points: Math.max(0, points), max: max };
-    }
-    if (!correct && q.partialCredit && kind === 'many' && want.length) {
-      var good = answer.filter(function (id) { return want.indexOf(id) >= 0; }).length;
-      var bad = answer.length - good;
-      points = Math.max(0, (good - bad) / want.length) * max;
-      return { correct: false, points: Math.round(points * 100) / 100, max: max };
-    }
+    correct = kind === 'one' ? answer.length === 1 && want.indexOf(answer[0]) >= 0 : want.length === answer.length && want.every(function (id) { return answer.indexOf(id) >= 0; });
+    if (kind === 'many') fraction = quizSetFraction(want, answer);
   } else if (kind === 'text') {
     var accepted = (q.acceptedAnswers && q.acceptedAnswers.length ? q.acceptedAnswers : (q.choices || []).filter(function (c) { return c.correct; }).map(function (c) { return c.text; }));
     var norm = function (s) { s = String(s == null ? '' : s).trim(); return q.caseSensitive ? s : s.toLowerCase(); };
     if (!accepted.length) return { correct: true, points: 0, max: 0 };
     correct = accepted.some(function (x) { return norm(x) === norm(answer); });
   } else if (kind === 'numeric') {
-    var s = q.spec || {}, v = num(answer, NaN);
-    var test = function (cmp, value, maxV, tol) {
-      var t = num(tol);
-      switch (cmp) {
-        case 'notEqual': return Math.abs(v - value) > t;
-        case 'between': return v >= value - t && v <= (maxV == null ? value : maxV) + t;
-        case 'notBetween': return !(v >= value && v <= maxV);
-        case 'greater': return v > value;
-        case 'greaterOrEqual': return v >= value;
-        case 'less': return v < value;
-        case 'lessOrEqual': return v <= value;
-        default: return Math.abs(v - value) <= t;
-      }
-    };
-    var results = [test(s.comparison, s.value, s.max, s.tolerance)];
-    each(s.conditions, function (c) { results.push(test(c.comparison, c.value, c.max, c.tolerance)); });
-    correct = !isNaN(v) && (s.match === 'all' ? results.every(Boolean) : results.some(Boolean));
+    correct = quizNumeric(q, answer);
   } else if (kind === 'matching') {
-    correct = q.spec.pairs.every(function (p, i) { return answer[i] === p.answer; });
+    fraction = quizRatio(q.spec.pairs, function (p, i) { return answer[i] === p.answer; });
+    correct = fraction === 1;
   } else if (kind === 'sequence') {
-    correct = q.spec.items.every(function (x, i) { return answer[i] === x.text; });
+    fraction = quizRatio(q.spec.items, function (x, i) { return answer[i] === x.text; });
+    correct = fraction === 1;
   } else if (kind === 'hotspot') {
-    var picked = find(q.spec.regions, function (r) { return r.id === answer[0]; });
-    correct = !!(picked && picked.correct);
+    fraction = quizSetFraction(q.spec.regions.filter(function (r) { return r.correct; }).map(function (r) { return r.id; }), answer);
+    correct = fraction === 1;
   }
-  points = correct ? max : -num(q.incorrectPoints);
-  return { correct: correct, points: points, max: max };
+  if (q.scoreMode === 'choice' && Array.isArray(answer)) {
+    each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0) points += num(c.points); });
+    return { correct: correct, points: quizWithHint(q, Math.min(max, Math.max(0, points))), max: max };
+  }
+  points = correct ? max : q.partialCredit ? max * fraction : 0;
+  if (!correct && points === 0) points = num(q.incorrectPoints);
+  return { correct: correct, points: quizWithHint(q, points), max: max };
 }
 
-/** Submits every question on the slide (or the one named). */
-function submitQuestions(objectId) {
+/** Submits every question on the slide (or the one named); quiet grades without feedback. */
+function submitQuestions(objectId, quiet) {
   each(Object.keys(P.objects), function (id) {
     var q = P.objects[id];
-    if (q.kind === 'quiz' && (!objectId || objectId === id)) submitQuestion(q);
+    if (q.kind === 'quiz' && (!objectId || objectId === id)) submitQuestion(q, quiet);
   });
 }
 
-function submitQuestion(q) {
+function submitQuestion(q, quiet) {
   var prior = P.quiz.results[q.id];
   if (prior && prior.locked) return;
   var answer = readAnswer(q);
@@ -193,16 +184,17 @@ function submitQuestion(q) {
   P.quiz.results[q.id] = result;
   var text = outcome === 'correct' ? (isSurvey(q) ? (q.surveyFeedback ? q.correctFeedback : 'Thank you.') : q.correctFeedback)
     : outcome === 'tryAgain' ? (q.tryAgainFeedback || 'That is not right. Try again.') : q.incorrectFeedback;
-  q._feedback.textContent = expand(text || '');
+  q._feedback.textContent = quiet || q.feedbackMode === 'none' ? '' : expand(text || '');
   q._feedback.setAttribute('data-outcome', outcome);
   if (q._form) q._form.setAttribute('data-outcome', outcome);
   if (result.locked) lockQuestion(q, result);
   if (P.lms) { P.lms.interaction(q, result); P.lms.score(quizScore(null)); }
   refreshTexts();
   fire('interactionSubmitted', function (ev) { return !ev.objectId || ev.objectId === q.id; });
-  if (q.feedbackLayers && q.feedbackLayers[outcome]) showLayer(q.feedbackLayers[outcome]);
+  var layer = quiet || q.feedbackMode === 'none' ? null : quizChoiceLayer(q, answer) || (q.feedbackLayers && q.feedbackLayers[outcome]);
+  if (layer) showLayer(layer);
   var pickedGo = null;
-  if (q._kind === 'one') each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
+  if (Array.isArray(answer) && q.branchMode === 'byChoice') each(q.choices, function (c) { if (answer.indexOf(c.id) >= 0 && c.goTo) pickedGo = c.goTo; });
   var go = pickedGo || (q.goTo && q.goTo[outcome]);
   if (go) later(function () { goToSlide(go); }, 1200);
   saveProgress();
@@ -212,6 +204,7 @@ function lockQuestion(q, result) {
   if (!q._form) return;
   each(q._form.querySelectorAll('input,select,textarea,button'), function (x) { x.disabled = true; });
   q._form.classList.add('cf-locked');
+  each(q._looks, function (f) { f(); });
   if (result) q._form.setAttribute('data-outcome', result.outcome || (result.correct ? 'correct' : 'incorrect'));
 }
 
@@ -238,16 +231,15 @@ function quizScore(entry) {
   var out = { points: 0, max: 0, percent: 0, pass: num(entry && entry.passingPercent != null ? entry.passingPercent : quiz.passingPercent, 80), passed: false, answered: 0, correct: 0 };
   if (!story) return out;
   each(allQuestions(), function (x) {
-    if (entry && entry.slides && entry.slides.length && entry.slides.indexOf(x.slide.id) < 0) return;
+    if (!quizCounts(entry, x)) return;
     if (quiz.onlyScoreViewed && !P.visited[x.slide.id]) return;
     var r = P.quiz.results[x.q.id];
     if (isSurvey(x.q)) { if (r) out.answered++; return; }
     out.max += num(x.q.points, 10);
     if (r) { out.answered++; out.points += r.points; if (r.correct) out.correct++; }
   });
-  out.points = Math.max(0, out.points);
   var pct = out.max > 0 ? 100 * out.points / out.max : 0;
-  out.percent = quiz.roundUp ? Math.ceil(pct - 1e-9) : Math.round(pct);
+  out.percent = quiz.roundUp ? Math.ceil(pct - 1e-9) : (pct < 0 ? -1 : 1) * Math.round(Math.abs(pct) * 100) / 100;
   out.passed = out.max > 0 ? out.percent >= out.pass : out.answered > 0;
   return out;
 }
@@ -269,22 +261,21 @@ function submitResults(resultSlideId) {
 }
 
 function retryQuiz(a) {
-  var entry = find((P.story.quiz || {}).results, function (r) { return r.slideId === (a.resultSlideId || P.slide.id); });
-  var first = null;
-  each(allQuestions(), function (x) {
-    if (entry && entry.slides && entry.slides.length && entry.slides.indexOf(x.slide.id) < 0) return;
+  var quiz = P.story.quiz || {}, entry = find(quiz.results, function (r) { return r.slideId === (a.resultSlideId || P.slide.id); });
+  var first = null, allowed = num(entry && entry.attempts != null ? entry.attempts : quiz.attempts);
+  if (allowed > 0 && P.quiz.attempts + 1 >= allowed) return;
+  each(quizScope(a), function (x) {
     var r = P.quiz.results[x.q.id];
-    if (a.incorrectOnly && r && r.correct) return;
+    if ((a.incorrectOnly != null ? a.incorrectOnly : quiz.resetMode === 'incorrectOnly') && r && r.correct) return;
     delete P.quiz.results[x.q.id];
     if (!first) first = x.slide.id;
   });
   P.quiz.attempts++;
   P.quiz.submitted = false;
+  P.reviewing = false;
   if (first) goToSlide(first);
 }
 
-function reviewQuiz() {
-  var first = allQuestions()[0];
-  P.reviewing = true;
-  if (first) goToSlide(first.slide.id);
+function reviewQuiz(a) {
+  quizReview(a || {});
 }

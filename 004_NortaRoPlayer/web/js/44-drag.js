@@ -53,6 +53,7 @@ registerQuizHook('drag', {
         te.textContent = t.label || '';
         q._targetEls[t.id] = te;
       });
+      quizDragStage(q, stage);
     }
     later(function () {
       each(d.items, function (it) {
@@ -62,13 +63,16 @@ registerQuizHook('drag', {
           if (it.imageUrl) { var im = el('img', null, node); im.src = it.imageUrl; im.alt = it.text || ''; }
           else node.textContent = it.text || '';
         }
+        quizDragItem(q, it, node);
         dragEnable(node, targetList, function (hit, back) {
+          hit = quizDropCheck(q, it, node, hit, back);
           dragPlace(q, it, hit ? hit.id : null);
+          quizRevealNext(q);
           fire('drop', function (ev) { return ev.objectId === (it.objectId || it.id) && (!ev.targetIds || !ev.targetIds.length || (hit && ev.targetIds.indexOf(hit.id) >= 0)); });
           if (!hit && d.returnIfOutside !== false && !free) back();
           else if (hit && d.snap) {
             back();
-            if (!it.objectId) hit.el.appendChild(node);
+            if (!it.objectId) { hit.el.appendChild(node); node.classList.remove('cf-drag-at'); }
           }
         });
       });
@@ -76,9 +80,15 @@ registerQuizHook('drag', {
   },
   read: function (q) { return q._placed || {}; },
   grade: function (q, placed) {
-    return (q.spec.drag.items || []).every(function (it) {
+    var d = q.spec.drag, items = d.items || [], f;
+    // Matching, sequence and word bank count their slots filled right (Core's pairs, positions, blanks); freeform its items.
+    if (/match|sequenc|wordBank/i.test(q.questionType || '')) f = quizRatio(d.targets, function (t) {
+      return !!find(items, function (it) { return placed[it.id] === t.id && (it.targets || []).indexOf(t.id) >= 0; });
+    });
+    else f = quizRatio(items, function (it) {
       var at = placed[it.id];
       return it.targets && it.targets.length ? it.targets.indexOf(at) >= 0 : !at;
     });
+    return { correct: f === 1, fraction: f };
   }
 });

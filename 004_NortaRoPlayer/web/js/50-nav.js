@@ -13,7 +13,7 @@ function leaveSlide() {
 }
 
 function next() {
-  if (!P.story) return;
+  if (!P.story || quizHoldsNext()) return;
   if (P.slideIndex + 1 < P.story.slides.length) goToSlide(P.story.slides[P.slideIndex + 1].id);
 }
 
@@ -115,6 +115,7 @@ function closeLightbox() {
 
 function restartCourse() {
   P.quiz = { results: {}, attempts: 0, startedAt: 0, submitted: false };
+  quizRestart();
   P.visited = {}; P.visitedScenes = {}; P.history = [];
   resetVariables(null);
   goToSlide(P.story.startSlideId || P.story.slides[0].id);
