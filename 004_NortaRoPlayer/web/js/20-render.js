@@ -92,6 +92,7 @@ function renderSlide(i) {
   P.shownLayers = [];
   P.states = {};
   P.varWatchers = [];
+  var leaving = transitDetach();
   P.stage.innerHTML = '';
   var se = P.slideEl = el('section', 'cf-slide', P.stage);
   se.setAttribute('data-slide-id', slide.id);
@@ -114,6 +115,7 @@ function renderSlide(i) {
     });
   });
   fitStage();
+  transitPlay(leaving, slide);
   P.visited[slide.id] = true;
   P.visitedScenes[slide.sceneId] = true;
   updateNav();

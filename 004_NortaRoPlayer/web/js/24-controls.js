@@ -123,6 +123,7 @@ function setState(id, name, quiet) {
     }
     if (name === 'Disabled') e.classList.add('cf-disabled'); else e.classList.remove('cf-disabled');
   }
+  stateAfter(o, e, prev, name, quiet);
   if (!quiet && prev !== name) fire('stateChange', function (ev) {
     var ids = [ev.objectId].concat(ev.otherObjectIds || []);
     if (ids.indexOf(id) < 0) return false;
@@ -164,21 +165,7 @@ function bindObjectEvents(o, e) {
   });
 }
 
-/** When the object shows and leaves on its layer's timeline, with a plain fade for its entrance and exit. */
+/** The object's look at the start of its layer's timeline; its layer's clock (25-anim.js) plays the rest. */
 function scheduleObject(o, e) {
-  var t = o.timeline;
-  if (!t) return;
-  var span = t.spans && t.spans[0];
-  if (span && span.start > 0) { e.hidden = true; o._startAt = span.start; }
-  if (span && !span.untilEnd && span.duration != null) o._endAt = (span.start || 0) + span.duration;
-  if (t.entrance) { e.style.animationDuration = (t.entrance.duration || 0.5) + 's'; e.classList.add('cf-enter'); }
-}
-
-/** Runs an object's timeline when its layer starts. */
-function startObjectTimeline(o) {
-  var e = P.objectEls[o.id];
-  if (!e) return;
-  if (o._startAt) later(function () { if (!o.hidden) e.hidden = false; }, o._startAt * 1000);
-  if (o._endAt) later(function () { e.hidden = true; }, o._endAt * 1000);
-  if (o.children) each(o.children, startObjectTimeline);
+  if (o.timeline) animApply(o, e, animFrame(o, 0, num(o._layer && o._layer.duration)));
 }

@@ -24,7 +24,6 @@ function renderMedia(o, e, tag) {
   m.addEventListener('ended', function () { fire('mediaCompletes', function (ev) { return ev.objectId === o.id; }); });
   o._media = m;
   MEDIA.push(m);
-  if (o.autoPlay) later(function () { var p = m.play(); if (p && p.catch) p.catch(function () {}); }, 0);
 }
 
 registerKind('video', function (o, e) { renderMedia(o, e, 'video'); });

@@ -36,7 +36,14 @@ function runTrigger(t, layer) {
     var branch = find(t.elseIfs, function (b) { return conditionsHold(b.conditions); });
     actions = branch ? branch.actions : (t.elseActions || []);
   }
-  each(actions, function (a) { if (a && P.slide === slideBefore) runAction(a, layer); });
+  var i = 0, step = function () {
+    while (i < actions.length) {
+      var a = actions[i++];
+      if (a && P.slide === slideBefore) runAction(a, layer);
+      if (a && a.type === 'wait' && a.seconds > 0) { later(step, a.seconds * 1000); return; }
+    }
+  };
+  step();
 }
 
 /** Evaluates conditions joined by and/or (and binds tighter), with open/close groups. */
@@ -142,7 +149,7 @@ function runAction(a, layer) {
     case 'playMedia': var m1 = mediaOf(a.objectId); if (m1) { var pr = m1.play(); if (pr && pr.catch) pr.catch(function () {}); } break;
     case 'pauseMedia': var m2 = mediaOf(a.objectId); if (m2) m2.pause(); break;
     case 'stopMedia': var m3 = mediaOf(a.objectId); if (m3) { m3.pause(); m3.currentTime = 0; } break;
-    case 'seekMedia': var m4 = mediaOf(a.objectId); if (m4) m4.currentTime = a.time || 0; break;
+    case 'seekMedia': timingSeek(a); break;
     case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; } break;
     case 'lightboxSlide': lightbox(a.slideId); break;
     case 'closeLightbox': closeLightbox(); break;
@@ -170,8 +177,7 @@ function runAction(a, layer) {
     case 'playerPanel': if (a.panel === 'menu') toggleMenu(a.op === 'open' ? true : a.op === 'close' ? false : undefined); break;
     case 'playerButton': P.navEnabled[a.control] = !!a.enabled; updateNav(); break;
     case 'controlTimer': var tm = P.objects[a.objectId] && P.objects[a.objectId]._timer; if (tm) { if (a.op === 'pause' || a.op === 'stop') tm.pause(); else if (a.op === 'reset' || a.op === 'restart') { tm.reset(); if (a.op === 'restart') tm.start(); } else tm.start(); } break;
-    case 'pauseTimeline': case 'resumeTimeline': case 'seekTimeline': case 'cancelJump': break;
-    default: runFeatureAction(a); break;
+    default: runFeatureAction(a, layer); break;
   }
 }
 
@@ -180,7 +186,7 @@ var ACTIONS = {};
 
 function registerAction(type, run) { ACTIONS[type] = run; }
 
-function runFeatureAction(a) { if (ACTIONS[a.type]) ACTIONS[a.type](a); }
+function runFeatureAction(a, layer) { if (ACTIONS[a.type]) ACTIONS[a.type](a, layer); }
 
 function adjustVariable(a) {
   var name = a.variableName, cur = getVar(name), v = operand(a.value), type = varType(name);
@@ -217,11 +223,11 @@ function resetVariables(name) {
 
 /** Starts a layer's timeline: its objects' timing, its timeline-start and time triggers, and the end. */
 function startLayer(layer) {
-  each(layer.objects, startObjectTimeline);
+  if (animStartLayer(layer)) return;
   var key = function (ev) { return !ev.targetId || ev.targetId === layer.id || (layer.isBase && ev.targetId === P.slide.id); };
   fire('timelineStarts', function (ev, owner) { return ev.targetId ? key(ev) : owner === layer; });
   each(slideTriggers(), function (x) {
-    if (x.layer === layer && x.t.event.type === 'timeReached') later(function () { if (layerShown(layer)) runTrigger(x.t, layer); }, (x.t.event.time || 0) * 1000);
+    if (x.layer === layer && x.t.event.type === 'timeReached') animAt(layer, x.t.event.time || 0, function () { if (layerShown(layer)) runTrigger(x.t, layer); });
     if (x.layer === layer && x.t.event.type === 'repeatTimer') {
       var n = 0, iv = setInterval(function () {
         if (x.t.event.repeat && ++n > x.t.event.repeat) { clearInterval(iv); return; }
@@ -231,12 +237,12 @@ function startLayer(layer) {
     }
   });
   var slide = P.slide;
-  later(function () {
+  animAt(layer, layer.duration || 0, function () {
     if (P.slide !== slide) return;
     fire('timelineEnds', function (ev, owner) { return ev.targetId ? key(ev) : owner === layer; });
     if (layer.isBase && slide.advance === 'automatically' && P.shownLayers.length === 0) next();
     if (!layer.isBase && layer.hideAtEnd) hideLayer(layer.id);
-  }, (layer.duration || 0) * 1000);
+  });
 }
 
 function showLayer(id) {

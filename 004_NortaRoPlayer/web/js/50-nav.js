@@ -3,7 +3,9 @@
 function goToSlide(id) {
   var i = slideIndexOf(id);
   if (i < 0) return;
+  ANIM.cancel = false;
   leaveSlide();
+  if (ANIM.cancel) return;
   renderSlide(i);
   if (isResultSlide(P.slide)) submitResults(P.slide.id);
 }
