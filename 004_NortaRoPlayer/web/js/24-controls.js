@@ -96,7 +96,8 @@ registerKind('timer', function (o, e) {
 function setState(id, name, quiet) {
   var o = P.objects[id], e = P.objectEls[id];
   if (!o || !e) return;
-  var prev = P.states[id];
+  var prev = P.states[id], named = stateFind(o, name);
+  name = named ? named.name : stateBuiltIn(name);
   if (name === 'Hidden') { e.hidden = true; P.states[id] = name; }
   else {
     var st = find(o.states, function (s) { return s.name === name; });

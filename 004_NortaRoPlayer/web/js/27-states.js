@@ -6,6 +6,11 @@ function stateName(s) { return String(s || 'Normal').toLowerCase(); }
 
 function stateFind(o, name) { return find(o.states, function (s) { return stateName(s.name) === stateName(name); }); }
 
+/** A built-in state's own name, whatever its case (Core matches state names ignoring case). */
+function stateBuiltIn(name) {
+  return find(['Normal', 'Hover', 'Down', 'Selected', 'Visited', 'Disabled', 'Hidden'], function (b) { return stateName(b) === stateName(name); }) || name;
+}
+
 /** Shows a state member only while its owner is in the member's state. */
 function stateMemberSync(m) {
   var e = P.objectEls[m.id], owner = m.stateOf && P.objects[m.stateOf.id];

@@ -23,7 +23,12 @@ function timingMedia(o, live, running) {
   else if (!want && o._timingOn) { o._timingOn = false; m.pause(); }
   var t = m.currentTime;
   if (!m.paused && t < r[0] - 0.05) { m.currentTime = t = r[0]; }
-  if (t >= r[1] && o.loop && (o.trimStart > 0 || o.trimEnd != null)) m.currentTime = t = r[0];
+  var last = o._timingLast == null ? -1 : o._timingLast;
+  if (!m.paused && t > last) each(o.cuePoints, function (cp) {
+    if (cp.time > last && cp.time <= t) fire('mediaCuePointReached', function (ev) { return ev.objectId === o.id && ev.cuePointId === cp.id; });
+  });
+  o._timingLast = t;
+  if (t >= r[1] && o.loop && (o.trimStart > 0 || o.trimEnd != null)) { m.currentTime = t = r[0]; o._timingLast = -1; }
   else if (t >= r[1] && o.trimEnd != null && !m.paused) {
     m.pause(); o._timingEnded = true;
     fire('mediaCompletes', function (ev) { return ev.objectId === o.id; });
@@ -34,11 +39,6 @@ function timingMedia(o, live, running) {
     if (o.fadeOut > 0 && isFinite(r[1])) g = Math.min(g, Math.max(0, Math.min(1, (r[1] - t) / o.fadeOut)));
     m.volume = Math.max(0, Math.min(1, (o.volume != null ? o.volume : 1) * g));
   }
-  var last = o._timingLast == null ? -1 : o._timingLast;
-  if (!m.paused && t > last) each(o.cuePoints, function (cp) {
-    if (cp.time > last && cp.time <= t) fire('mediaCuePointReached', function (ev) { return ev.objectId === o.id && ev.cuePointId === cp.id; });
-  });
-  o._timingLast = t;
   if (o._timingAd) timingSyncAd(o, m);
 }
 

@@ -24,8 +24,8 @@ public sealed class AnimationPlayerTests : IDisposable
     private static ShapeObject Box(string name, double x, double y) =>
         new() { Name = name, X = x, Y = y, Width = 100, Height = 100, Fill = "#3366cc" };
 
-    private string Play(Project project, string scenario, int budgetMs = 10_000) =>
-        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario, budgetMs: budgetMs);
+    private string Play(Project project, string scenario) =>
+        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario);
 
     [Fact]
     public void Entrance_exit_emphasis_and_motion_path_play_at_their_times()
@@ -76,5 +76,171 @@ public sealed class AnimationPlayerTests : IDisposable
         Assert.Contains("walk moved: 300", log);
         Assert.Contains("leave gone: true", log);
         Assert.Matches(@"walk moved: (1[0-9]{2}|[4-9]\d)\n", log);
+    }
+
+    [Fact]
+    public void A_slide_change_plays_the_incoming_slides_transition()
+    {
+        var project = Project.CreateNew("Transitions");
+        project.Scenes[0].Slides[0].BaseLayer.Objects.Add(Box("First", 100, 100));
+        var second = Slide.CreateFixed("Second");
+        second.Transition = new SlideTransition { Kind = TransitionKind.Push, Direction = AnimationDirection.FromRight, Duration = 2 };
+        second.BaseLayer.Objects.Add(Box("Second", 100, 100));
+        project.Scenes[0].Slides.Add(second);
+
+        var log = Play(project, """
+            var stage = function () { return d().querySelector('.cf-stage').getBoundingClientRect(); };
+            var slides = function () { return Array.prototype.map.call(d().querySelectorAll('.cf-slide'), function (s) {
+              return s.getAttribute('aria-label') + '@' + Math.round((s.getBoundingClientRect().left - stage().left) / stage().width * 100); }).join(' '); };
+            w().NortaRoPlayer.next();
+            return after(700, function () { log('during: ' + slides()); })
+              .then(function () { return after(2000, function () { log('after: ' + slides()); }); });
+            """);
+
+        Assert.Matches(@"during: Second@([1-9]\d) .+@-([1-9]\d)\n", log);
+        Assert.Contains("after: Second@0\n", log);
+    }
+
+    [Fact]
+    public void An_object_with_two_spans_shows_in_each()
+    {
+        var project = Project.CreateNew("Spans");
+        var box = Box("Twice", 100, 100);
+        box.Timeline.Spans = [TimelineSpan.Of(1.5, 1), TimelineSpan.Of(3.5, 1)];
+        project.Scenes[0].Slides[0].BaseLayer.Objects.Add(box);
+
+        var log = Play(project, """
+            var seen = [];
+            return [1, 2, 3, 4, 5].reduce(function (p, s) {
+              return p.then(function () { return at(s, function () { seen.push(s + (shown(el('Twice')) ? ' on' : ' off')); }); });
+            }, Promise.resolve()).then(function () { log(seen.join(', ')); });
+            """);
+
+        Assert.Contains("1 off, 2 on, 3 off, 4 on, 5 off", log);
+    }
+
+    [Fact]
+    public void A_cue_point_fires_its_trigger_and_timeline_actions_move_the_clock()
+    {
+        var project = Project.CreateNew("Cue points");
+        var slide = project.Scenes[0].Slides[0];
+        slide.BaseLayer.Duration = 10;
+        var cue = new CuePoint { Name = "Half", Time = 1.5 };
+        slide.BaseLayer.CuePoints.Add(cue);
+        var box = Box("Box", 100, 100);
+        var late = Box("Late", 300, 100);
+        late.Timeline.Spans = [TimelineSpan.ToEnd(6)];
+        slide.BaseLayer.Objects.Add(box);
+        slide.BaseLayer.Objects.Add(late);
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new ChangeStateAction { ObjectId = box.Id, StateName = "Hidden" }, new CuePointReachedEvent { CuePointId = cue.Id }));
+        var seek = new ButtonObject { Name = "Seek", X = 100, Y = 300, Width = 100, Height = 40 };
+        slide.BaseLayer.Objects.Add(seek);
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new SeekTimelineAction { Mode = SeekMode.Time, Time = 7, Then = SeekPlayback.Pause }, new ClickEvent { ObjectId = seek.Id }));
+
+        var log = Play(project, """
+            return at(1, function () { log('before cue: ' + shown(el('Box'))); })
+              .then(function () { return at(2, function () { log('after cue: ' + shown(el('Box'))); el('Seek').click(); }); })
+              .then(function () { return after(300, function () { log('seeked: ' + shown(el('Late'))); }); });
+            """);
+
+        Assert.Contains("before cue: true", log);
+        Assert.Contains("after cue: false", log);
+        Assert.Contains("seeked: true", log);
+    }
+
+    /// <summary>A tone of <paramref name="seconds"/> as a WAV file, imported into the store the publisher reads.</summary>
+    private Asset Tone(Project project, string name, double seconds)
+    {
+        const int rate = 8000;
+        var samples = (int)(rate * seconds);
+        var file = Path.Combine(_dir, name + ".wav");
+        using (var w = new BinaryWriter(File.Create(file)))
+        {
+            w.Write("RIFF"u8); w.Write(36 + samples * 2); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+            w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(samples * 2);
+            for (var i = 0; i < samples; i++) w.Write((short)(8000 * Math.Sin(i * 2 * Math.PI * 440 / rate)));
+        }
+        using var store = new NortaRo.Core.IO.FileAssetStore(Path.Combine(_dir, "assets-Web"));
+        var asset = store.Import(file);
+        project.Assets.Add(asset);
+        return asset;
+    }
+
+    [Fact]
+    public void A_medium_starts_at_its_span_plays_its_trim_and_fires_its_cue_points()
+    {
+        var project = Project.CreateNew("Media timing");
+        var slide = project.Scenes[0].Slides[0];
+        slide.BaseLayer.Duration = 10;
+        var audio = new AudioObject { Name = "Sound", X = 100, Y = 100, Width = 300, Height = 40, AutoPlay = true, AssetId = Tone(project, "tone", 8).Id, TrimStart = 2, TrimEnd = 4 };
+        audio.Timeline.Spans = [TimelineSpan.ToEnd(1)];
+        var cue = new CuePoint { Name = "Three", Time = 3 };
+        audio.CuePoints.Add(cue);
+        var box = Box("Box", 100, 300);
+        slide.BaseLayer.Objects.Add(audio);
+        slide.BaseLayer.Objects.Add(box);
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new ChangeStateAction { ObjectId = box.Id, StateName = "Hidden" }, new MediaCuePointReachedEvent { ObjectId = audio.Id, CuePointId = cue.Id }));
+
+        var log = Play(project, """
+            var m = function () { return el('Sound').querySelector('audio'); };
+            var state = function () { return (m().paused ? 'paused' : 'playing') + ' at ' + m().currentTime.toFixed(1); };
+            return at(0.7, function () { log('before its span: ' + state()); })
+              .then(function () { return at(2, function () { log('in its span: ' + state() + ' cue ' + !shown(el('Box'))); m().currentTime = 4.1; }); })
+              .then(function () { return after(300, function () { log('past its trim: ' + state() + ' cue ' + !shown(el('Box'))); }); });
+            """);
+
+        // Headless Chromium's virtual time does not move a playing medium on, so the test moves it past the trim.
+        Assert.Contains("before its span: paused at 0.0", log);
+        Assert.Contains("in its span: playing at 2.0 cue false", log);
+        Assert.Contains("past its trim: paused at 4.1 cue true", log);
+    }
+
+    [Fact]
+    public void Audio_description_plays_only_when_turned_on()
+    {
+        var project = Project.CreateNew("Audio description");
+        var slide = project.Scenes[0].Slides[0];
+        var described = new AudioObject { Name = "Description", X = 100, Y = 100, Width = 300, Height = 40, AutoPlay = true, DescriptionOnly = true, AssetId = Tone(project, "description", 6).Id };
+        var video = new VideoObject { Name = "Film", X = 100, Y = 200, Width = 320, Height = 180, AutoPlay = true, AssetId = Tone(project, "film", 6).Id, DescriptionAudioAssetId = Tone(project, "track", 6).Id };
+        slide.BaseLayer.Objects.Add(described);
+        slide.BaseLayer.Objects.Add(video);
+
+        var log = Play(project, """
+            var playing = function (name) { var ms = el(name).querySelectorAll('audio, video'); return Array.prototype.map.call(ms, function (m) { return m.paused ? 'off' : 'on'; }).join('+'); };
+            return at(1, function () { log('off: ' + playing('Description') + ' ' + playing('Film')); d().querySelector('.cf-ad-toggle').click(); })
+              .then(function () { return after(800, function () { log('on: ' + playing('Description') + ' ' + playing('Film') + ' ' + d().querySelector('.cf-ad-toggle').getAttribute('aria-pressed')); }); });
+            """);
+
+        Assert.Contains("off: off on", log);
+        Assert.Contains("on: on on+on true", log);
+    }
+
+    [Fact]
+    public void A_state_shows_its_own_members_alt_text_cursor_and_transition()
+    {
+        var project = Project.CreateNew("States");
+        var slide = project.Scenes[0].Slides[0];
+        var card = Box("Card", 100, 100);
+        card.States.Add(new ObjectState { Name = "Hover" });
+        card.States.Add(new ObjectState { Name = "Back", AltText = "The back of the card", Cursor = ObjectCursor.Help, Transition = StateTransition.Create(StateTransitionKind.Fade, 1) });
+        var hoverPart = Box("Hover part", 300, 100);
+        hoverPart.StateOf = new StateMembership { ObjectId = card.Id, State = "Hover" };
+        var backPart = Box("Back part", 500, 100);
+        backPart.StateOf = new StateMembership { ObjectId = card.Id, State = "Back" };
+        var turn = new ButtonObject { Name = "Turn", X = 100, Y = 400, Width = 100, Height = 40 };
+        foreach (var o in new SlideObject[] { card, hoverPart, backPart, turn }) slide.BaseLayer.Objects.Add(o);
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new ChangeStateAction { ObjectId = card.Id, StateName = "Back" }, new ClickEvent { ObjectId = turn.Id }));
+
+        var log = Play(project, """
+            var parts = function () { return 'hover ' + shown(el('Hover part')) + ', back ' + shown(el('Back part')); };
+            log('normal: ' + parts());
+            el('Turn').click();
+            return after(200, function () {
+              log('back: ' + parts() + ', alt ' + el('Card').getAttribute('aria-label') + ', cursor ' + cs(el('Card')).cursor + ', fading ' + el('Card').getAnimations().length);
+            });
+            """);
+
+        Assert.Contains("normal: hover false, back false", log);
+        Assert.Contains("back: hover false, back true, alt The back of the card, cursor help, fading 1", log);
     }
 }
