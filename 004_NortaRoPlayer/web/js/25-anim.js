@@ -200,9 +200,18 @@ function animStartLayer(layer) {
   each(layer.cuePoints, function (cp) {
     animAt(layer, num(cp.time), function () { fire('cuePointReached', function (ev) { return ev.cuePointId === cp.id; }); });
   });
-  animAt(layer, num(layer.duration), function () { c.ended = true; });
+  animAt(layer, num(layer.duration), function () { c.ended = true; if (P.slide.nextGate) updateNav(); });
   animObjects(c, 0);
+  if (P.slide.nextGate === 'layers') updateNav();
   return false;
+}
+
+/** Whether the slide's nextGate still holds Next: until its base timeline ended (and, for "layers", every layer showed). */
+function animGated() {
+  var s = P.slide, base = s && find(s.layers, function (l) { return l.isBase; });
+  if (!s || !s.nextGate || !base) return false;
+  if (ANIM.slide !== s || !ANIM.clocks[base.id] || !ANIM.clocks[base.id].ended) return true;
+  return s.nextGate === 'layers' && !!find(s.layers, function (l) { return !ANIM.clocks[l.id]; });
 }
 
 /** Runs fn when the layer's clock reaches t seconds (again after a seek back). */

@@ -29,7 +29,7 @@ function playerButton(name) {
   var ran = fire('playerButtonClick', function (ev) { return ev.button === name; });
   var replaced = P.slide && P.slide.noDefaultNav && P.slide.noDefaultNav.indexOf(name) >= 0;
   if (ran || replaced) return;
-  if (name === 'next') next();
+  if (name === 'next') { if (!animGated()) next(); }
   else if (name === 'previous') previous();
   else if (name === 'submit') submitQuestions(null);
 }
@@ -40,7 +40,7 @@ function updateNav() {
   var hasQuestion = !!find(Object.keys(P.objects), function (k) { return P.objects[k].kind === 'quiz' && P.objects[k].submitWithPlayer; });
   P.submitBtn.hidden = !hasQuestion;
   P.prevBtn.disabled = !P.navEnabled.previous || (i <= 0 && P.history.length < 2);
-  P.nextBtn.disabled = !P.navEnabled.next || (i >= s.slides.length - 1 && !(P.slide.noDefaultNav && P.slide.noDefaultNav.indexOf('next') >= 0));
+  P.nextBtn.disabled = !P.navEnabled.next || animGated() || (i >= s.slides.length - 1 && !(P.slide.noDefaultNav && P.slide.noDefaultNav.indexOf('next') >= 0));
   if (P.history[P.history.length - 1] !== P.slide.id) P.history.push(P.slide.id);
   each(P.menu.querySelectorAll('[data-slide-id]'), function (b) {
     var id = b.getAttribute('data-slide-id');

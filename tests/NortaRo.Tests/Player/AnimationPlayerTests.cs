@@ -79,10 +79,13 @@ public sealed class AnimationPlayerTests : IDisposable
     }
 
     [Fact]
-    public void A_slide_change_plays_the_incoming_slides_transition()
+    public void Next_waits_for_the_timeline_and_the_slide_change_plays_the_incoming_slides_transition()
     {
         var project = Project.CreateNew("Transitions");
-        project.Scenes[0].Slides[0].BaseLayer.Objects.Add(Box("First", 100, 100));
+        var first = project.Scenes[0].Slides[0];
+        first.BaseLayer.Duration = 1.5;
+        first.PlayerOptions = SlidePlayerOptions.Default with { NextEnabled = NextGate.AfterTimeline };
+        first.BaseLayer.Objects.Add(Box("First", 100, 100));
         var second = Slide.CreateFixed("Second");
         second.Transition = new SlideTransition { Kind = TransitionKind.Push, Direction = AnimationDirection.FromRight, Duration = 2 };
         second.BaseLayer.Objects.Add(Box("Second", 100, 100));
@@ -92,11 +95,15 @@ public sealed class AnimationPlayerTests : IDisposable
             var stage = function () { return d().querySelector('.cf-stage').getBoundingClientRect(); };
             var slides = function () { return Array.prototype.map.call(d().querySelectorAll('.cf-slide'), function (s) {
               return s.getAttribute('aria-label') + '@' + Math.round((s.getBoundingClientRect().left - stage().left) / stage().width * 100); }).join(' '); };
-            w().NortaRoPlayer.next();
-            return after(700, function () { log('during: ' + slides()); })
+            var next = d().querySelector('.cf-next');
+            log('next at first: ' + next.disabled);
+            return at(2, function () { log('next after the timeline: ' + next.disabled); next.click(); })
+              .then(function () { return after(700, function () { log('during: ' + slides()); }); })
               .then(function () { return after(2000, function () { log('after: ' + slides()); }); });
             """);
 
+        Assert.Contains("next at first: true", log);
+        Assert.Contains("next after the timeline: false", log);
         Assert.Matches(@"during: Second@([1-9]\d) .+@-([1-9]\d)\n", log);
         Assert.Contains("after: Second@0\n", log);
     }
