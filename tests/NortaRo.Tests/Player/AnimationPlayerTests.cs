@@ -250,4 +250,50 @@ public sealed class AnimationPlayerTests : IDisposable
         Assert.Contains("normal: hover false, back false", log);
         Assert.Contains("back: hover false, back true, alt The back of the card, cursor help, fading 1", log);
     }
+
+    [Fact]
+    public void Layers_pause_the_base_timeline_resume_where_they_stopped_and_triggers_play_animations()
+    {
+        var project = Project.CreateNew("Layers");
+        var slide = project.Scenes[0].Slides[0];
+        slide.BaseLayer.Duration = 10;
+        var late = Box("Late", 100, 100);
+        late.Timeline.Spans = [TimelineSpan.ToEnd(3)];
+        var spin = new EmphasisSpec { Kind = EmphasisKind.Spin, Duration = 0.5, AutoPlay = false };
+        var pulse = Box("Pulse", 300, 100);
+        pulse.Timeline.Emphasis = [spin];
+        var done = Box("Done", 500, 100);
+        var play = new ButtonObject { Name = "Play", X = 100, Y = 400, Width = 100, Height = 40 };
+        var open = new ButtonObject { Name = "Open", X = 300, Y = 400, Width = 100, Height = 40 };
+        foreach (var o in new SlideObject[] { late, pulse, done, play, open }) slide.BaseLayer.Objects.Add(o);
+        var popup = new Layer { Name = "Popup", Duration = 6, PauseBaseTimeline = true, Revisit = LayerRevisit.ResumeSavedState };
+        var note = Box("Note", 700, 300);
+        note.Timeline.Spans = [TimelineSpan.ToEnd(1)];
+        var close = new ButtonObject { Name = "Close", X = 700, Y = 450, Width = 100, Height = 40 };
+        popup.Objects.Add(note);
+        popup.Objects.Add(close);
+        popup.Triggers.Add(Trigger.Create(new HideLayerAction { LayerId = popup.Id }, new ClickEvent { ObjectId = close.Id }));
+        slide.Layers.Add(popup);
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new PlayAnimationAction { ObjectId = pulse.Id, AnimationId = spin.Id }, new ClickEvent { ObjectId = play.Id }));
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new ChangeStateAction { ObjectId = done.Id, StateName = "Hidden" }, new AnimationCompletedEvent { ObjectId = pulse.Id, AnimationId = spin.Id }));
+        slide.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = popup.Id }, new ClickEvent { ObjectId = open.Id }));
+
+        var log = Play(project, """
+            return at(0.7, function () { log('spin waits: ' + cs(el('Pulse')).rotate); el('Play').click(); })
+              .then(function () { return at(0.9, function () { log('spinning: ' + cs(el('Pulse')).rotate + ', done ' + shown(el('Done'))); }); })
+              .then(function () { return at(1.5, function () { log('spun: ' + shown(el('Done'))); el('Open').click(); }); })
+              .then(function () { return at(3, function () { log('late while paused: ' + shown(el('Late')) + ', note ' + shown(el('Note'))); el('Close').click(); }); })
+              .then(function () { return at(3.2, function () { el('Open').click(); log('note on reopening: ' + shown(el('Note'))); el('Close').click(); }); })
+              .then(function () { return at(4, function () { log('late at 4: ' + shown(el('Late'))); }); })
+              .then(function () { return at(5.2, function () { log('late at 5.2: ' + shown(el('Late'))); }); });
+            """);
+
+        Assert.Contains("spin waits: none", log);
+        Assert.Matches(@"spinning: -?[1-9]\d*(\.\d+)?deg, done true", log);
+        Assert.Contains("spun: false", log);
+        Assert.Contains("late while paused: false, note true", log);
+        Assert.Contains("note on reopening: true", log);
+        Assert.Contains("late at 4: false", log);
+        Assert.Contains("late at 5.2: true", log);
+    }
 }
