@@ -170,6 +170,9 @@ function animDone(o, a, at, t) {
 
 /** Puts a frame on the object's element: off hides it; offsets, turn and scale as transforms; fades as a filter. */
 function animApply(o, e, f) {
+  var key = f ? [f.op, f.sx, f.sy, f.rot, f.x, f.y, f.hue, f.sat, JSON.stringify(f.clip)].join() : 'off';
+  if (o._animKey === key) return;
+  o._animKey = key;
   e.classList.toggle('cf-anim-off', !f);
   if (!f) return;
   var s = e.style, fl = [];
@@ -187,7 +190,7 @@ function animApply(o, e, f) {
 
 /** Starts (or, as its revisit setting says, resumes) a layer's clock; true when it resumed where it stopped. */
 function animStartLayer(layer) {
-  if (ANIM.slide !== P.slide) {
+  if (layer.isBase || ANIM.slide !== P.slide) {
     ANIM.slide = P.slide; ANIM.clocks = {};
     ANIM.tick = setInterval(animTick, 20);
     P.timers.push(ANIM.tick);

@@ -1,6 +1,6 @@
 /* What a state brings beyond its look (24-controls.js setState): the objects that are members of one state show
    only while their owner is in it (Core's StateObjects), the state's entrance transition (StateTransition.For),
-   its alt text, cursor, picture adjustments and crop. */
+   its alt text, cursor, text size, picture adjustments and crop. */
 
 function stateName(s) { return String(s || 'Normal').toLowerCase(); }
 
@@ -38,10 +38,13 @@ function stateCrop(c) { return c ? 'inset(' + c[1] + '% ' + c[2] + '% ' + c[3] +
 /** After an object changed from state `prev` to `name`: members, alt, cursor, picture, crop and the transition. */
 function stateAfter(o, e, prev, name, quiet) {
   var st = stateFind(o, name), props = (st && st.props) || {};
+  o._animKey = null;
   each(Object.keys(P.objects), function (k) { var m = P.objects[k]; if (m.stateOf && m.stateOf.id === o.id) stateMemberSync(m); });
   var alt = (st && st.alt) || (o.a11y && o.a11y.alt);
   if (alt) e.setAttribute('aria-label', alt); else e.removeAttribute('aria-label');
   e.style.cursor = (st && st.cursor) || o.cursor || '';
+  var scale = props.fontScale || o.fontScale;
+  if (o._textBox) o._textBox.style.fontSize = scale ? (scale * 100) + '%' : '';
   if (o._img) {
     o._img.alt = alt || '';
     o._img.style.filter = stateImgFilter(props.picture || o);

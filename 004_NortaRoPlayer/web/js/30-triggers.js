@@ -223,9 +223,10 @@ function resetVariables(name) {
 
 /** Starts a layer's timeline: its objects' timing, its timeline-start and time triggers, and the end. */
 function startLayer(layer) {
-  if (animStartLayer(layer)) return;
+  var resumed = animStartLayer(layer);
   var key = function (ev) { return !ev.targetId || ev.targetId === layer.id || (layer.isBase && ev.targetId === P.slide.id); };
   fire('timelineStarts', function (ev, owner) { return ev.targetId ? key(ev) : owner === layer; });
+  if (resumed) return;
   each(slideTriggers(), function (x) {
     if (x.layer === layer && x.t.event.type === 'timeReached') animAt(layer, x.t.event.time || 0, function () { if (layerShown(layer)) runTrigger(x.t, layer); });
     if (x.layer === layer && x.t.event.type === 'repeatTimer') {
