@@ -168,5 +168,5 @@ function bindObjectEvents(o, e) {
 
 /** The object's look at the start of its layer's timeline; its layer's clock (25-anim.js) plays the rest. */
 function scheduleObject(o, e) {
-  if (o.timeline) animApply(o, e, animFrame(o, 0, num(o._layer && o._layer.duration)));
+  if (o.timeline && P.objects[o.id] === o) animApply(o, e, animFrame(o, 0, num(o._layer.duration)));
 }

@@ -236,7 +236,7 @@ function animTick() {
   each(Object.keys(ANIM.clocks), function (id) {
     var c = ANIM.clocks[id], shown = layerShown(c.layer);
     if (c.user || !shown || (c.layer.isBase && pausing)) animHold(c); else animRun(c);
-    if (!shown) return;
+    if (!shown) { animObjects(c, animTime(c), true); return; }
     var t = animTime(c), due = c.at.filter(function (x) { return !x.done && x.t <= t; });
     due.sort(function (a, b) { return a.t - b.t; });
     each(due, function (x) { x.done = true; if (ANIM.slide === P.slide && c === ANIM.clocks[id]) x.fn(); });
@@ -244,12 +244,13 @@ function animTick() {
   });
 }
 
-/** Every timed object of a clock's layer takes its frame at t. */
-function animObjects(c, t) {
+/** Every timed object of a clock's layer takes its frame at t; the media of a hidden layer stop. */
+function animObjects(c, t, hidden) {
   var walk = function (list) {
     each(list, function (o) {
       var e = P.objectEls[o.id];
-      if (e && (o.timeline || o._media)) {
+      if (hidden) { if (o._media) timingMedia(o, false, false); }
+      else if (e && (o.timeline || o._media)) {
         var f = animFrame(o, t, num(c.layer.duration));
         animApply(o, e, f);
         if (o._media) timingMedia(o, !!f, c.paused == null);
