@@ -168,5 +168,6 @@ function bindObjectEvents(o, e) {
 
 /** The object's look at the start of its layer's timeline; its layer's clock (25-anim.js) plays the rest. */
 function scheduleObject(o, e) {
+  o._animKey = o._animPlays = o._animDone = null;
   if (o.timeline && P.objects[o.id] === o) animApply(o, e, animFrame(o, 0, num(o._layer.duration)));
 }

@@ -85,9 +85,11 @@ function timingAdSetup(o, e) {
   }
 }
 
-/** The media decorator: the audio description button, once a medium with a description is on a slide. */
+/** The media decorator: a fresh start on the timeline, and the audio description button once a medium with a description is on a slide. */
 registerDecorator(function (o, e) {
   if (!o._media) return;
+  o._timingOn = o._timingEnded = false;
+  o._timingLast = o._timingAd = null;
   o._media.addEventListener('ended', function () { o._timingEnded = true; });
   if (!(o.ad || o.adOnly)) return;
   if (o.ad) timingAdSetup(o, e);
