@@ -40,13 +40,13 @@ function stateAfter(o, e, prev, name, quiet) {
   var st = stateFind(o, name), props = (st && st.props) || {};
   o._animKey = null;
   each(Object.keys(P.objects), function (k) { var m = P.objects[k]; if (m.stateOf && m.stateOf.id === o.id) stateMemberSync(m); });
-  var alt = (st && st.alt) || (o.a11y && o.a11y.alt);
-  if (alt) e.setAttribute('aria-label', alt); else e.removeAttribute('aria-label');
+  var alt = (st && st.alt) || (o.a11y && o.a11y.alt), hasAlt = !!find(o.states, function (x) { return x.alt; });
+  if (hasAlt) { if (alt) e.setAttribute('aria-label', alt); else e.removeAttribute('aria-label'); }
   e.style.cursor = (st && st.cursor) || o.cursor || '';
   var scale = props.fontScale || o.fontScale;
   if (o._textBox) o._textBox.style.fontSize = scale ? (scale * 100) + '%' : '';
   if (o._img) {
-    o._img.alt = alt || '';
+    if (hasAlt) o._img.alt = alt || '';
     o._img.style.filter = stateImgFilter(props.picture || o);
     o._img.style.clipPath = stateCrop(props.crop || o.crop);
   }
