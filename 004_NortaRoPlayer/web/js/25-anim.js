@@ -232,9 +232,10 @@ function animRun(c) { if (c.paused != null) { c.start += Date.now() - c.paused; 
 /** Every clock moves on: what is due runs, and every timed object of the layer takes its frame. */
 function animTick() {
   if (ANIM.slide !== P.slide) return;
-  var pausing = find(P.slide.layers, function (l) { return !l.isBase && layerShown(l) && l.pauseBaseTimeline; });
+  var pausing = find(P.slide.layers, function (l) { return !l.isBase && layerShown(l) && l.pauseBaseTimeline; }), slide = P.slide;
   each(Object.keys(ANIM.clocks), function (id) {
-    var c = ANIM.clocks[id], shown = layerShown(c.layer);
+    var c = ANIM.clocks[id], shown = c && layerShown(c.layer);
+    if (!c || ANIM.slide !== slide) return;
     if (c.user || !shown || (c.layer.isBase && pausing)) animHold(c); else animRun(c);
     if (!shown) { animObjects(c, animTime(c), true); return; }
     var t = animTime(c), due = c.at.filter(function (x) { return !x.done && x.t <= t; });
