@@ -34,10 +34,11 @@ public sealed partial class StoryBuilder {
             case ChangeStateAction s:
                 // A state that belongs to a choice is sent by its camelCased name, together with the
                 // choice it belongs to; any other state name ships unchanged.
-                d["type"] = "changeState"; d["objectId"] = s.ObjectId; Set(d, "choiceId", s.ChoiceId);
+                // The model's "no choice" is an empty id, so an empty id ships as no choice.
+                d["type"] = "changeState"; d["objectId"] = s.ObjectId; Set(d, "choiceId", string.IsNullOrEmpty(s.ChoiceId) ? null : s.ChoiceId);
                 // The choice id decides how the state name is written: without a choice it ships
                 // verbatim, and with one it is camelCased.
-                d["stateName"] = s.ChoiceId == null ? s.StateName : JsonNamingPolicy.CamelCase.ConvertName(s.StateName);
+                d["stateName"] = string.IsNullOrEmpty(s.ChoiceId) ? s.StateName : JsonNamingPolicy.CamelCase.ConvertName(s.StateName);
                 break;
             case AdjustVariableAction s:
                 d["type"] = "adjustVariable"; d["variableName"] = s.VariableName;

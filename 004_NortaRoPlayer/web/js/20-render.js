@@ -58,6 +58,8 @@ function buildFrame() {
 
 function sameKey(ev, e) {
   if (!ev.key) return false;
+  if (ev.objectId && !(P.objectEls[ev.objectId] && P.objectEls[ev.objectId].contains(e.target))) return false;
+  if (ev.key === 'Any') return !e.ctrlKey && !e.altKey && trigAnyKey(e.key);
   if (!!ev.shift !== e.shiftKey || !!ev.ctrl !== e.ctrlKey || !!ev.alt !== e.altKey) return false;
   return String(ev.key).toLowerCase() === String(e.key).toLowerCase() || String(ev.key).toLowerCase() === String(e.code).toLowerCase();
 }

@@ -34,8 +34,8 @@ registerKind('textEntry', function (o, e) {
   input.placeholder = o.placeholder || '';
   input.setAttribute('aria-label', o.name || 'Text entry');
   if (o.variableName) input.value = getVar(o.variableName) || '';
-  input.oninput = function () { if (o.variableName) setVar(o.variableName, input.value); };
-  input.onchange = function () { fire('textEntered', function (ev) { return ev.objectId === o.id; }); };
+  input.oninput = function () { if (o.variableName) setVar(o.variableName, input.value); trigTyped(o); };
+  input.onchange = function () { fire('textEntered', function (ev) { return ev.objectId === o.id && ev.timing !== 'onInput'; }); };
   o._input = input;
 });
 
@@ -123,12 +123,7 @@ function setState(id, name, quiet) {
     }
     if (name === 'Disabled') e.classList.add('cf-disabled'); else e.classList.remove('cf-disabled');
   }
-  if (!quiet && prev !== name) fire('stateChange', function (ev) {
-    var ids = [ev.objectId].concat(ev.otherObjectIds || []);
-    if (ids.indexOf(id) < 0) return false;
-    var now = P.states[id] === ev.stateName;
-    return ev.becomes === false ? !now : now;
-  });
+  if (!quiet && prev !== name) fire('stateChange', function (ev) { return trigStateFires(ev, id, prev); });
 }
 
 /** Clicks, hovers and focus of an object reach the triggers. */
@@ -149,9 +144,9 @@ function bindObjectEvents(o, e) {
   });
   e.addEventListener('mouseenter', function () {
     if (hasState('Hover') && P.states[o.id] === 'Normal') setState(o.id, 'Hover');
-    fire('hover', function (t) { return t.objectId === o.id; });
+    trigHoverEnter(o.id);
   });
-  e.addEventListener('mouseleave', function () { if (P.states[o.id] === 'Hover' || P.states[o.id] === 'Down') setState(o.id, 'Normal'); });
+  e.addEventListener('mouseleave', function () { if (P.states[o.id] === 'Hover' || P.states[o.id] === 'Down') setState(o.id, 'Normal'); trigHoverLeave(o.id); });
   e.addEventListener('mousedown', function () {
     if (hasState('Down')) setState(o.id, 'Down');
     fire('mouseDown', function (t) { return t.objectId === o.id; });

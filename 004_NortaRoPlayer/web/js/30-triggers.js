@@ -28,7 +28,7 @@ function fire(type, match) {
   return run.length;
 }
 
-function runTrigger(t, layer) {
+function runTrigger(t, layer, before) {
   var slideBefore = P.slide;
   var actions;
   if (!t.conditions || t.conditions.length === 0 || conditionsHold(t.conditions)) actions = [t.action];
@@ -36,7 +36,7 @@ function runTrigger(t, layer) {
     var branch = find(t.elseIfs, function (b) { return conditionsHold(b.conditions); });
     actions = branch ? branch.actions : (t.elseActions || []);
   }
-  each(actions, function (a) { if (a && P.slide === slideBefore) runAction(a, layer); });
+  each(actions, function (a) { if (a && P.slide === slideBefore) { if (before) before(a, layer); runAction(a, layer); } });
 }
 
 /** Evaluates conditions joined by and/or (and binds tighter), with open/close groups. */
@@ -88,7 +88,7 @@ function evalExpr(text) {
 function condition(c) {
   var r = false;
   switch (c.type) {
-    case 'variable': r = compare(getVar(c.variableName), c.operator, operand(c.value), operand(c.value2), c.matchCase); break;
+    case 'variable': r = compare(trigVarLeft(c), c.operator, operand(c.value), operand(c.value2), c.matchCase); break;
     case 'objectState': r = (P.states[c.objectId] || 'Normal') === c.stateName; break;
     case 'slideVisited': r = !!P.visited[c.slideId]; break;
     case 'sceneVisited': r = !!P.visitedScenes[c.sceneId]; break;
@@ -136,14 +136,14 @@ function runAction(a, layer) {
     case 'previousSlide': previous(); break;
     case 'showLayer': showLayer(a.layerId); break;
     case 'hideLayer': hideLayer(a.layerId || (layer && !layer.isBase ? layer.id : null)); break;
-    case 'changeState': setState(a.objectId, a.stateName); break;
+    case 'changeState': if (a.choiceId) trigChoiceState(a); else setState(a.objectId, a.stateName); break;
     case 'adjustVariable': adjustVariable(a); break;
     case 'resetVariables': resetVariables(a.variableName); break;
     case 'playMedia': var m1 = mediaOf(a.objectId); if (m1) { var pr = m1.play(); if (pr && pr.catch) pr.catch(function () {}); } break;
     case 'pauseMedia': var m2 = mediaOf(a.objectId); if (m2) m2.pause(); break;
     case 'stopMedia': var m3 = mediaOf(a.objectId); if (m3) { m3.pause(); m3.currentTime = 0; } break;
     case 'seekMedia': var m4 = mediaOf(a.objectId); if (m4) m4.currentTime = a.time || 0; break;
-    case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; } break;
+    case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; if (a.adjust === 'toggleMute') m5.muted = !m5.muted; } break;
     case 'lightboxSlide': lightbox(a.slideId); break;
     case 'closeLightbox': closeLightbox(); break;
     case 'submitInteraction': case 'gradeQuestion': submitQuestions(a.objectId); break;
@@ -159,7 +159,7 @@ function runAction(a, layer) {
     case 'printSlide': case 'printResults': case 'printCertificate': global.print(); break;
     case 'wait': break;
     case 'setLanguage': setLanguage(a.language); break;
-    case 'completeCourse': if (P.lms) P.lms.complete(a.status || 'completed'); break;
+    case 'completeCourse': if (P.lms) P.lms.complete(a.status || 'completed'); trigCourseStatus(a.status || 'completed'); break;
     case 'sendEmail': global.location.href = 'mailto:' + encodeURIComponent(a.to || '') + '?subject=' + encodeURIComponent(expand(a.subject || '')) + '&body=' + encodeURIComponent(expand(a.body || '')); break;
     case 'showTooltip': var te = P.objectEls[a.objectId]; if (te) { te.classList.add('cf-tip-shown'); later(function () { te.classList.remove('cf-tip-shown'); }, a.duration || 2000); } break;
     case 'highlightObject': var he = P.objectEls[a.objectId]; if (he) { he.style.outline = '3px solid ' + (color(a.color) || '#f59e0b'); later(function () { he.style.outline = ''; }, a.duration || 2000); } break;

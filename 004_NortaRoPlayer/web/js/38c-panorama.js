@@ -56,7 +56,9 @@ registerKind('panorama', function (o, e) {
 registerAction('setPanoramaView', function (a) {
   var s = PANORAMAS[a.objectId];
   if (!s) return;
-  s.yaw = num(a.yaw); s.pitch = num(a.pitch);
-  if (a.fov) s.fov = a.fov;
-  s.place();
+  var y0 = s.yaw, p0 = s.pitch, f0 = s.fov, f1 = a.fov ? num(a.fov) : f0, turn = ((num(a.yaw) - y0) % 360 + 540) % 360 - 180;
+  trigTween(s, a.duration, function (k) {
+    s.yaw = k < 1 ? y0 + turn * k : num(a.yaw); s.pitch = p0 + (num(a.pitch) - p0) * k; s.fov = f0 + (f1 - f0) * k;
+    s.place();
+  });
 });

@@ -39,7 +39,7 @@ registerKind('quiz', function (q, e) {
       input.value = c.id;
       var span = el('span', null, label);
       span.textContent = expand(c.text);
-      input.onchange = function () { fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+      input.onchange = function () { trigChoicesChanged(q, body, trigChecked(body)); };
     });
   } else if (kind === 'text' || kind === 'numeric') {
     var input = el(/essay/i.test(q.questionType) ? 'textarea' : 'input', 'cf-entry', body);
@@ -263,7 +263,7 @@ function submitResults(resultSlideId) {
   var score = quizScore(entry);
   P.quiz.submitted = true;
   if (P.lms) P.lms.result(score);
-  fire('courseCompletionChanged', null);
+  trigCourseStatus(score.passed ? 'passed' : 'failed');
   refreshTexts();
   return score;
 }

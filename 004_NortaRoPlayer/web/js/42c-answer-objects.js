@@ -30,7 +30,7 @@ registerQuizHook('objects', {
             var n = x.objectId && P.objectEls[x.objectId];
             if (n && q._picked.indexOf(x.id) >= 0) { n.classList.add('cf-picked'); n.setAttribute('aria-checked', 'true'); }
           });
-          fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); });
+          trigChoicesChanged(q, body, q._picked);
         });
       });
       if (q.spec && q.spec.regions) each(q.spec.regions, function (r) {

@@ -7,7 +7,7 @@ function dragPlace(q, item, targetId) {
 }
 
 /** Lets an element be dragged; on release it reports the target element under the pointer. */
-function dragEnable(node, targets, onDrop) {
+function dragEnable(node, targets, onDrop, hooks) {
   var start = null, dx = 0, dy = 0;
   node.classList.add('cf-draggable');
   node.style.touchAction = 'none';
@@ -22,6 +22,7 @@ function dragEnable(node, targets, onDrop) {
     if (!start) return;
     dx = (ev.clientX - start[0]) / (P.scale || 1); dy = (ev.clientY - start[1]) / (P.scale || 1);
     node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
+    if (hooks) hooks.move(ev);
   });
   node.addEventListener('pointerup', function (ev) {
     if (!start) return;
@@ -31,6 +32,7 @@ function dragEnable(node, targets, onDrop) {
       var r = t.el.getBoundingClientRect();
       return ev.clientX >= r.left && ev.clientX <= r.right && ev.clientY >= r.top && ev.clientY <= r.bottom;
     });
+    if (hooks) hooks.end(ev);
     onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; });
   });
 }
@@ -64,13 +66,12 @@ registerQuizHook('drag', {
         }
         dragEnable(node, targetList, function (hit, back) {
           dragPlace(q, it, hit ? hit.id : null);
-          fire('drop', function (ev) { return ev.objectId === (it.objectId || it.id) && (!ev.targetIds || !ev.targetIds.length || (hit && ev.targetIds.indexOf(hit.id) >= 0)); });
           if (!hit && d.returnIfOutside !== false && !free) back();
           else if (hit && d.snap) {
             back();
             if (!it.objectId) hit.el.appendChild(node);
           }
-        });
+        }, trigDragHooks(it.objectId || it.id, targetList));
       });
     }, 0);
   },

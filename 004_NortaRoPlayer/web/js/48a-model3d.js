@@ -28,12 +28,12 @@ registerKind('model3d', function (o, e) {
       scene.add(model);
       var bounds = new THREE.Box3().setFromObject(model), size = bounds.getSize(new THREE.Vector3()), center = bounds.getCenter(new THREE.Vector3());
       model.position.sub(center);
-      var state = { rx: num(view.rx), ry: num(view.ry), zoom: num(view.zoom, 1), fov: view.fov, panX: view.panX, panY: view.panY };
+      var state = { rx: num(view.rx), ry: num(view.ry), rz: num(view.rz), zoom: num(view.zoom, 1), fov: view.fov, panX: view.panX, panY: view.panY };
       var radius = size.length() / 2;
       var draw = function () {
         var c = model3dCamera(state, radius);
         camera.position.set(c.x, c.y, c.z); camera.near = c.near; camera.far = c.far;
-        camera.updateProjectionMatrix(); camera.lookAt(0, 0, 0);
+        camera.updateProjectionMatrix(); camera.lookAt(0, 0, 0); camera.rotateZ(model3dRadians(state.rz));
         renderer.render(scene, camera);
       };
       box.innerHTML = '';
@@ -57,8 +57,10 @@ registerKind('model3d', function (o, e) {
 registerAction('rotateModel', function (a) {
   var o = P.objects[a.objectId], m = o && o._model3d;
   if (!m) return;
-  if (a.rx != null) m.state.rx = num(a.rx);
-  if (a.ry != null) m.state.ry = num(a.ry);
+  var from = { rx: m.state.rx, ry: m.state.ry, rz: num(m.state.rz) };
   if (a.zoom != null) m.state.zoom = num(a.zoom, 1);
-  m.draw();
+  trigTween(m, a.duration, function (k) {
+    each(['rx', 'ry', 'rz'], function (n) { if (a[n] != null) m.state[n] = from[n] + (num(a[n]) - from[n]) * k; });
+    m.draw();
+  });
 });

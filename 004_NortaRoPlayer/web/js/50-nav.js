@@ -93,6 +93,7 @@ function lightbox(id) {
   closeLightbox();
   var box = P.lightbox = el('div', 'cf-lightbox', P.root);
   box.setAttribute('role', 'dialog');
+  box.setAttribute('data-slide-id', id);
   var close = el('button', 'cf-lightbox-close', box);
   close.type = 'button'; close.textContent = 'Close';
   close.onclick = closeLightbox;
@@ -108,9 +109,10 @@ function lightbox(id) {
 
 function closeLightbox() {
   if (!P.lightbox) return;
+  var shut = P.lightbox.getAttribute('data-slide-id');
   P.lightbox.parentNode.removeChild(P.lightbox);
   P.lightbox = null;
-  fire('lightboxClosed', null);
+  fire('lightboxClosed', function (ev) { return !ev.slideId || ev.slideId === shut; });
 }
 
 function restartCourse() {
