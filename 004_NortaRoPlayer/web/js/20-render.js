@@ -122,6 +122,7 @@ function renderSlide(i) {
   refreshTexts();
   var base = find(slide.layers, function (l) { return l.isBase; }) || slide.layers[0];
   if (base) startLayer(base);
+  trigSlideShown();
   doc.title = (P.story.title || '') + (slide.name ? ' - ' + slide.name : '');
   if (P.lms) P.lms.slideViewed(slide);
   saveProgress();

@@ -102,4 +102,11 @@ function trigWatch() {
   });
 }
 
-setInterval(function () { trigWindowChanged(); trigWatch(); }, 100);
+/** A new slide: the window's breakpoint and orientation as they are now, and a watch on objects meeting or entering
+   while its triggers ask for one. */
+function trigSlideShown() {
+  trigWindowChanged();
+  if (!find(slideTriggers(), function (x) { return x.t.event.type === 'intersect' || x.t.event.type === 'objectOnSlide'; })) return;
+  trigWatch();
+  P.timers.push(setInterval(trigWatch, 100));
+}

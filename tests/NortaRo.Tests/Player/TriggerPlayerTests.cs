@@ -1,4 +1,5 @@
 using NortaRo.Core.IO;
+using NortaRo.Core.Models3D;
 using NortaRo.Core.Model;
 using Xunit;
 
@@ -13,7 +14,8 @@ public sealed class TriggerPlayerTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
     /// <summary>Scenario helpers: el(id) finds an object, mid(e) its centre, ptr/touch/key dispatch input events,
-    /// v(name) reads a variable and shown(id) tells whether a layer shows.</summary>
+    /// v(name) reads a variable, shown(id) tells whether a layer shows and until(test) waits for a file to load
+    /// (a model, a sound): it waits on file reads rather than timers, as virtual time stands still only for those.</summary>
     private const string Helpers = """
           function el(id) { return d().querySelector('[data-id="' + id + '"]'); }
           function mid(e) { var r = e.getBoundingClientRect(); return [r.left + r.width / 2, r.top + r.height / 2]; }
@@ -22,6 +24,8 @@ public sealed class TriggerPlayerTests : IDisposable
           function key(target, k) { target.dispatchEvent(new (w().KeyboardEvent)('keydown', { bubbles: true, key: k })); }
           function v(name) { return w().NortaRoPlayer.getVar(name); }
           function shown(id) { return !d().querySelector('[data-layer-id="' + id + '"]').hidden; }
+          function read() { return new Promise(function (r) { var x = new XMLHttpRequest(); x.open('GET', 'index.html'); x.onloadend = r; x.send(); }); }
+          function until(test, n) { n = n == null ? 3000 : n; return test() || n <= 0 ? Promise.resolve() : read().then(function () { return until(test, n - 1); }); }
         """;
 
     private static Project Course(params string[] textVariables)
@@ -245,13 +249,16 @@ public sealed class TriggerPlayerTests : IDisposable
         On(slide.BaseLayer, new BreakpointChangedEvent(), new AdjustVariableAction { VariableName = "changes", Operation = VariableOperation.Add, Value = ValueOperand.Literal(VarValue.FromNumber(1)) });
         On(slide.BaseLayer, new OrientationChangedEvent { Orientation = ScreenOrientation.Portrait }, Set("portrait", "portrait"));
 
+        // The frame is resized as a window would be; the resize event the browser sends then is sent here too, as
+        // headless Chromium's virtual time does not always run the rendering step that sends it.
         var log = Play(project, """
+              function resize(width, height) { frame.style.width = width + 'px'; frame.style.height = height + 'px'; if (w().innerWidth === width) w().dispatchEvent(new (w().Event)('resize')); }
               return after(300).then(function () {
                 log('wide: ' + v('tablet') + '|' + v('phone') + '|' + v('changes') + '|' + v('portrait'));
-                frame.style.width = '800px';
+                resize(800, 800);
                 return after(300, function () { log('800: ' + v('tablet') + '|' + v('phone') + '|' + v('changes') + '|' + v('portrait')); });
               }).then(function () {
-                frame.style.width = '500px'; frame.style.height = '900px';
+                resize(500, 900);
                 return after(300, function () { log('500: ' + v('phone') + '|' + v('changes') + '|' + v('portrait')); });
               });
             """);
@@ -280,8 +287,10 @@ public sealed class TriggerPlayerTests : IDisposable
             var log = Play(project, $$"""
                   var m = el('{{audio.Id}}').querySelector('audio, video');
                   log('at start: ' + v('speed') + '|' + v('volume') + '|' + v('seek'));
-                  m.playbackRate = 1.5;
-                  return after(200).then(function () {
+                  return until(function () { return m.readyState >= 1; }).then(function () {
+                    m.playbackRate = 1.5;
+                    return after(200);
+                  }).then(function () {
                     log('rate: ' + v('speed') + '|' + v('volume'));
                     m.currentTime = 1;
                     return after(400, function () { log('seek: ' + v('seek')); });
@@ -434,5 +443,33 @@ public sealed class TriggerPlayerTests : IDisposable
 
         Assert.Contains("midway: true", log);
         Assert.Contains("end: 25", log);
+    }
+
+    [Fact]
+    public void A_3d_model_turns_to_its_target_angles_over_the_duration()
+    {
+        var project = Course();
+        var slide = First(project);
+        var obj = Path.Combine(_dir, "cube.obj");
+        File.WriteAllText(obj, "v 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0\nv 0 0 1\nv 1 0 1\nv 1 1 1\nv 0 1 1\n" +
+            "f 1 2 3 4\nf 5 6 7 8\nf 1 2 6 5\nf 2 3 7 6\nf 3 4 8 7\nf 4 1 5 8\n");
+        using (var store = new FileAssetStore(Path.Combine(_dir, "assets-Web")))
+            project.Assets.Add(ModelImporter.StoreGlb(store, ModelImporter.Import(obj), "cube.obj"));
+        var model = Add(slide, new Model3DObject { AssetId = project.Assets[0].Id }, 100, 100, 400, 300);
+        var go = Add(slide, new ButtonObject(), 600, 100, 100, 40);
+        On(slide.BaseLayer, new ClickEvent { ObjectId = go.Id }, new RotateModelAction { ObjectId = model.Id, RotationX = 30, RotationY = 60, RotationZ = 90, Duration = 1 });
+
+        var log = Play(project, $$"""
+              function view() { var m = w().NortaRoPlayer.state.objects['{{model.Id}}']._model3d; return m ? m.state : null; }
+              return until(view).then(function () {
+                log('loaded: ' + !!view());
+                el('{{go.Id}}').click();
+                return after(500, function () { var s = view(); log('midway: ' + (s.rz > 0 && s.rz < 90 && s.ry > 0 && s.ry < 60)); });
+              }).then(function () { return after(800, function () { var s = view(); log('end: ' + [s.rx, s.ry, s.rz].join(' ')); }); });
+            """);
+
+        Assert.Contains("loaded: true", log);
+        Assert.Contains("midway: true", log);
+        Assert.Contains("end: 30 60 90", log);
     }
 }
