@@ -19,8 +19,11 @@ doc.addEventListener('click', function (ev) {
   fire('clickOutside', function (t) { return !find(t.objectIds || [], function (id) { return trigObjectHas(id, ev.target); }); });
 }, true);
 
+/** A drag that a control or a dragged object handles itself is no swipe. */
+var TRIG_OWN_DRAGS = 'input, select, textarea, .cf-draggable, .cf-panorama-view, .cf-model3d-box';
+
 function trigSwipeStart(x, y, target) {
-  var on = P.slideEl && P.slideEl.contains(target) && !(target.closest && target.closest('.cf-draggable'));
+  var on = P.slideEl && P.slideEl.contains(target) && !(target.closest && target.closest(TRIG_OWN_DRAGS));
   TRIG.swipe = on ? { x: x, y: y, target: target } : null;
 }
 

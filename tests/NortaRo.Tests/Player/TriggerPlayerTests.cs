@@ -293,7 +293,7 @@ public sealed class TriggerPlayerTests : IDisposable
                   }).then(function () {
                     log('rate: ' + v('speed') + '|' + v('volume'));
                     m.currentTime = 1;
-                    return after(400, function () { log('seek: ' + v('seek')); });
+                    return until(function () { return !m.seeking && v('seek'); }).then(function () { log('seek: ' + v('seek')); });
                   }).then(function () {
                     el('{{mute.Id}}').click(); log('muted: ' + m.muted);
                     return after(200, function () { log('volume: ' + v('volume')); el('{{mute.Id}}').click(); log('unmuted: ' + !m.muted); });
