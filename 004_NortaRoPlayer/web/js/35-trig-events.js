@@ -1,5 +1,5 @@
 /* Trigger events the learner's gestures and the window raise: clicks outside objects, swipes, hovers undone on
-   leave, typing pauses, media changes, key presses, breakpoint and orientation changes and the course status. */
+   leave, typing pauses, media changes, keys on an object, breakpoint and orientation changes and the course status. */
 
 var TRIG = { slide: null, bp: null, orient: null, course: null, swipe: null };
 
@@ -126,11 +126,6 @@ function trigTyped(o) {
 function trigAnyKey(key) {
   return !!key && !/^(Tab|Alt|Shift|Control|Meta|Dead|AltGraph|CapsLock|Unidentified)$/.test(key) && !/^F\d\d?$/.test(key);
 }
-
-/** Key presses reach the triggers even where the player's own keyboard navigation is off. */
-doc.addEventListener('keydown', function (e) {
-  if (P.story && P.story.player && P.story.player.enableKeyboardNav === false) fire('keyPress', function (ev) { return sameKey(ev, e); });
-});
 
 /** Media objects: the learner seeks or changes the speed or volume. */
 registerDecorator(function (o, e) {

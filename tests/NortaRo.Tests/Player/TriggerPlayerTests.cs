@@ -103,7 +103,6 @@ public sealed class TriggerPlayerTests : IDisposable
     public void A_hover_undoes_itself_on_leave_and_a_key_press_is_narrowed_to_its_object()
     {
         var project = Course("pressed", "any");
-        project.Player.EnableKeyboardNav = false;
         var slide = First(project);
         var tipped = Box(slide, 100, 100);
         var noted = Box(slide, 300, 100);
