@@ -6,7 +6,8 @@ function dragPlace(q, item, targetId) {
   if (targetId) q._placed[item.id] = targetId; else delete q._placed[item.id];
 }
 
-/** Lets an element be dragged; on release it reports the target element under the pointer. */
+/** Lets an element be dragged; on release it reports the target element under the pointer. Optional hooks hear each
+   move and the release (the drag triggers, trigDragHooks). */
 function dragEnable(node, targets, onDrop, hooks) {
   var start = null, dx = 0, dy = 0;
   node.classList.add('cf-draggable');
