@@ -42,7 +42,7 @@ registerKind('quiz', function (q, e) {
       input.value = c.id;
       var span = el('span', null, label);
       span.textContent = expand(c.text);
-      input.onchange = function () { each(q._looks, function (f) { f(); }); fire('choiceSelection', function (ev) { return ev.objectId === q.id && (!ev.choiceId || ev.choiceId === c.id); }); };
+      input.onchange = function () { each(q._looks, function (f) { f(); }); trigChoicesChanged(q, body, trigChecked(body)); };
       quizChoiceLook(q, c, label, input);
     });
   } else if (kind === 'text' || kind === 'numeric') {
@@ -255,7 +255,7 @@ function submitResults(resultSlideId) {
   var score = quizScore(entry);
   P.quiz.submitted = true;
   if (P.lms) P.lms.result(score);
-  fire('courseCompletionChanged', null);
+  trigCourseStatus(score.passed ? 'passed' : 'failed');
   refreshTexts();
   return score;
 }
