@@ -280,6 +280,8 @@ public sealed partial class PublishViewModel : ObservableObject
                 ThemeCss = new ThemeCssOptions { Mode = ColorScheme, IncludeHighContrast = IncludeHighContrast },
                 Scorm2004Edition = Scorm2004Edition,
                 OneScoPerScene = OneScoPerScene,
+                UseProjectLms = false,
+                Completion = Completion,
                 Media = await BuildMediaOptionsAsync(),
                 Images = BuildImageOptions(),
                 Minify = Minify,
