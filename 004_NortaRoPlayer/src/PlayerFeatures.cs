@@ -47,7 +47,8 @@ public static class PlayerFeatures
         new("model3d", "3D models", ["js/48-model3d-math.js", "js/48a-model3d.js"]),
         new("videofx", "Video chroma key and sign language", ["js/56d-chroma-key.js", "js/56e-sign-language.js"]),
         new("freeform", "Freeform drag and drop with slide objects", ["js/42b-freeform-objects.js"]),
-        new("answerobjects", "Question answers made of slide objects (fields, rating buttons, drop-downs, drag items)", ["js/42c-answer-objects.js"])
+        new("answerobjects", "Question answers made of slide objects (fields, rating buttons, drop-downs, drag items)", ["js/42c-answer-objects.js"]),
+        new("review", "Review comments (review packages only)", ["js/66-review.js"])
     ];
 
     /// <summary>The catalogue's ids, in declaration order.</summary>

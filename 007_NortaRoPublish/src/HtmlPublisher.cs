@@ -403,6 +403,11 @@ public sealed class HtmlPublisher : IPublisher
             {
                 featureScan.UnionWith(PlayerFeatureScan.Stamp(variant.Item2.Story));
             }
+
+            if (options.Review)
+            {
+                featureScan.Add("review");
+            }
         }
 
         var rootJson = build.Story.ToJsonString(JsonFormats.CompactRelaxed);

@@ -85,6 +85,9 @@ public sealed record PublishOptions
     /// </summary>
     public bool VerifyPackage { get; init; } = true;
 
+    /// <summary>A review copy (<see cref="Review.ReviewExchange"/>): the player's review feature ships with it.</summary>
+    internal bool Review { get; init; }
+
     /// <summary>The languages the produced package will actually carry, resolved before basic publishing begins.</summary>
     internal IReadOnlyList<string> PackageLanguages { get; init; } = Array.Empty<string>();
 }

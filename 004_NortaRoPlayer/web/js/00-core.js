@@ -30,7 +30,8 @@ function each(list, fn) { if (list) for (var i = 0; i < list.length; i++) fn(lis
 
 function find(list, fn) { if (list) for (var i = 0; i < list.length; i++) if (fn(list[i])) return list[i]; return null; }
 
-function later(fn, ms) { var t = setTimeout(fn, ms); P.timers.push(t); return t; }
+/** Runs fn after ms; while the seekbar replays a slide from a point (P.seekOffset), that much sooner. */
+function later(fn, ms) { var t = setTimeout(fn, Math.max(0, (ms || 0) - (P.seekOffset || 0))); P.timers.push(t); return t; }
 
 function clearTimers() { each(P.timers, function (t) { clearTimeout(t); clearInterval(t); }); P.timers = []; }
 

@@ -41,19 +41,18 @@ function buildFrame() {
   P.nextBtn.onclick = function () { playerButton('next'); };
   if (pl.showPrevNext === false) { P.prevBtn.hidden = true; P.nextBtn.hidden = true; }
   buildMenu();
+  buildFrameExtras(top, body, bar);
   if (P.listening) return;
   P.listening = true;
   global.addEventListener('resize', fitStage);
-  if (pl.enableKeyboardNav !== false) {
-    doc.addEventListener('keydown', function (e) {
-      var tag = e.target && e.target.tagName;
-      if (tag !== 'INPUT' && tag !== 'TEXTAREA' && tag !== 'SELECT') {
-        if (e.key === 'ArrowRight' && e.altKey) playerButton('next');
-        if (e.key === 'ArrowLeft' && e.altKey) playerButton('previous');
-      }
-      fire('keyPress', function (ev) { return sameKey(ev, e); });
-    });
-  }
+  doc.addEventListener('keydown', function (e) {
+    var tag = e.target && e.target.tagName;
+    if ((P.story.player || {}).enableKeyboardNav !== false && tag !== 'INPUT' && tag !== 'TEXTAREA' && tag !== 'SELECT') {
+      if (e.key === 'ArrowRight' && e.altKey) playerButton('next');
+      if (e.key === 'ArrowLeft' && e.altKey) playerButton('previous');
+    }
+    fire('keyPress', function (ev) { return sameKey(ev, e); });
+  });
 }
 
 function sameKey(ev, e) {

@@ -78,7 +78,7 @@ function drawRich(entry) {
 function refreshTexts() {
   TEXTS = TEXTS.filter(function (t) { return doc.body.contains(t.box); });
   each(TEXTS, function (t) { if (hasRefs(t.text)) drawRich(t); });
-  if (P.counter && P.story) P.counter.textContent = (P.slideIndex + 1) + ' / ' + P.story.slides.length;
+  if (P.counter && P.story) P.counter.textContent = frameFormat('progress', '{0} / {1}', [P.slideIndex + 1, P.story.slides.length]);
 }
 
 function hasRefs(t) {

@@ -165,10 +165,10 @@ function runAction(a, layer) {
     case 'highlightObject': var he = P.objectEls[a.objectId]; if (he) { he.style.outline = '3px solid ' + (color(a.color) || '#f59e0b'); later(function () { he.style.outline = ''; }, a.duration || 2000); } break;
     case 'copyToClipboard': if (global.navigator.clipboard) global.navigator.clipboard.writeText(expand(a.text || '')); break;
     case 'xapiStatement': if (P.lms && P.lms.statement) P.lms.statement(a); break;
-    case 'lmsSetValue': if (P.lms && P.lms.setValue) P.lms.setValue(a.element || a.field, expand(a.value == null ? '' : String(a.value))); break;
+    case 'lmsSetValue': lmsSetField(a); break;
     case 'toggleTrigger': P.triggerOff[a.triggerId] = a.op === 'disable' ? true : a.op === 'enable' ? false : !P.triggerOff[a.triggerId]; break;
-    case 'playerPanel': if (a.panel === 'menu') toggleMenu(a.op === 'open' ? true : a.op === 'close' ? false : undefined); break;
-    case 'playerButton': P.navEnabled[a.control] = !!a.enabled; updateNav(); break;
+    case 'playerPanel': framePanelAction(a); break;
+    case 'playerButton': frameButtonAction(a); break;
     case 'controlTimer': var tm = P.objects[a.objectId] && P.objects[a.objectId]._timer; if (tm) { if (a.op === 'pause' || a.op === 'stop') tm.pause(); else if (a.op === 'reset' || a.op === 'restart') { tm.reset(); if (a.op === 'restart') tm.start(); } else tm.start(); } break;
     case 'pauseTimeline': case 'resumeTimeline': case 'seekTimeline': case 'cancelJump': break;
     default: runFeatureAction(a); break;

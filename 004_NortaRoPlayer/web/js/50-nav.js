@@ -46,6 +46,7 @@ function updateNav() {
     b.classList.toggle('cf-visited', !!P.visited[id]);
     if (id === P.slide.id) b.setAttribute('aria-current', 'page'); else b.removeAttribute('aria-current');
   });
+  frameSlideShown();
   refreshTexts();
 }
 
@@ -64,17 +65,14 @@ function buildMenu() {
     return li;
   };
   if (s.menu && s.menu.length) {
-    var walk = function (entries, parent) {
-      each(entries, function (m) {
-        var li = m.slideId ? add(parent, m.slideId, m.title || m.name || '') : el('li', 'cf-menu-heading', parent);
-        if (!m.slideId) li.textContent = m.title || m.name || '';
-        if (m.children && m.children.length) walk(m.children, el('ol', null, li));
-      });
-    };
-    walk(s.menu, list);
+    each(s.menu, function (m) {
+      var parent = list;
+      if (m.heading != null) { var h = el('li', 'cf-menu-heading', list); el('span', null, h).textContent = m.heading; parent = el('ol', null, h); }
+      each(m.slideIds, function (id) { var sl = slideById(id); if (sl) add(parent, id, sl.menuTitle || sl.name || ''); });
+    });
     return;
   }
-  each(s.slides, function (slide) { if (slide.showInMenu !== false && !slide.hidden) add(list, slide.id, slide.name || ''); });
+  each(s.slides, function (slide) { if (slide.showInMenu !== false && !slide.hidden) add(list, slide.id, slide.menuTitle || slide.name || ''); });
 }
 
 function toggleMenu(open) {

@@ -167,7 +167,8 @@ function xapiAdapter(cmi5) {
       global.fetch(lp.fetch, { method: 'POST' }).then(function (r) { return r.json(); })
         .then(function (j) { ready('Basic ' + j['auth-token']); })['catch'](function () { showError('The cmi5 launch token could not be fetched.'); });
     } catch (e) { showError('The cmi5 launch token could not be fetched.'); }
-  } else ready(lp.auth || lrs.auth || '');
+  } else if (!lp.actor && lrs.learner === 'askNameAndEmail') lmsAskLearner(function (who) { actor = who; ready(lp.auth || lrs.auth || ''); });
+  else ready(lp.auth || lrs.auth || '');
   send(cmi5 ? 'initialized' : 'launched');
   var scoreOf = function (s) { return { score: { scaled: Math.round(s.percent) / 100, raw: s.points, min: 0, max: s.max } }; };
   var last = null;
@@ -246,12 +247,12 @@ function startLms() {
   var type = (P.story.lms && P.story.lms.type) || 'none';
   var a = null;
   if (type === 'scorm12') a = scorm12();
-  else if (type === 'scorm2004') a = scorm2004();
+  else if (type === 'scorm2004') a = findApi('API_1484_11') || !P.story.lms.dualScorm ? scorm2004() : scorm12();
   else if (type === 'xapi' || type === 'tincan') a = xapiAdapter(false);
   else if (type === 'cmi5') a = xapiAdapter(true);
   else if (type === 'aicc') a = aiccAdapter();
   else if (P.story.lms && P.story.lms.lrs) a = xapiAdapter(false);
-  P.lms = a;
+  P.lms = a = lmsExtend(a);
   if (a) {
     var leave = function () { if (!P.finished) { P.finished = true; saveProgress(); a.finish(); } };
     global.addEventListener('pagehide', leave);

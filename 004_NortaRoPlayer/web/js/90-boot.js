@@ -11,6 +11,7 @@ function boot() {
 }
 
 function start(story) {
+  lmsScoScene(story);
   P.story = story;
   P.lang = null;
   P.startedAt = Date.now();
@@ -23,6 +24,11 @@ function start(story) {
     var saved = lms ? lms.resumeData() : null;
     if (!lms) try { saved = global.localStorage.getItem('cf-progress-' + story.id); } catch (e) { saved = null; }
     var mode = story.player && story.player.resume;
+    if (saved && mode === 'prompt') {
+      frameAskResume(function (yes) { var r = yes ? restoreProgress(saved) : null; goToSlide(r && slideIndexOf(r) >= 0 ? r : (story.startSlideId || story.slides[0].id)); });
+      fitStage();
+      return;
+    }
     if (saved && mode !== 'never') resume = restoreProgress(saved);
   }
   var first = resume && slideIndexOf(resume) >= 0 ? resume : (story.startSlideId || story.slides[0].id);

@@ -54,6 +54,7 @@ public sealed class ReviewExchange(IPublisher publisher) : IReviewExchange
             OutputDirectory = options.OutputDirectory,
             Target = PublishTarget.Web,
             CreateZip = false,
+            Review = true,
         }, progress, cancellationToken).ConfigureAwait(false);
 
         var outDir = result.OutputDirectory;

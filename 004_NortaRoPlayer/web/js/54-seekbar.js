@@ -1,0 +1,120 @@
+/* The frame's seekbar over the slide's timeline, the resume question, and the course's background audio. */
+
+/** The seekbar (player.showSeekbar): follows the base layer's timeline; with allowSeeking the learner drags it,
+    only up to the furthest point seen on the slide when seekViewedOnly is set. */
+function frameBuildSeekbar(bar) {
+  var pl = P.story.player || {};
+  P.frameSeek = null;
+  if (!pl.showSeekbar) return;
+  var r = P.frameSeek = el('input', 'cf-seekbar');
+  bar.insertBefore(r, P.counter.nextSibling);
+  r.type = 'range'; r.min = '0'; r.step = '0.1'; r.value = '0';
+  r.setAttribute('aria-label', frameLabel('seek', 'Slide timeline'));
+  r.disabled = !pl.allowSeeking;
+  P.frameSeen = P.frameSeen || {};
+  r.onpointerdown = function () { P.frameSeeking = true; };
+  r.onchange = function () { P.frameSeeking = false; frameSeekTo(num(r.value)); };
+  if (!P.frameSeekTimer) P.frameSeekTimer = setInterval(frameSeekTick, 250);
+}
+
+function frameSeekDuration() {
+  var base = P.slide && find(P.slide.layers, function (l) { return l.isBase; });
+  return base ? num(base.duration) : 0;
+}
+
+/** Moves the seekbar with the slide's time and remembers how far the learner has seen. */
+function frameSeekTick() {
+  var r = P.frameSeek;
+  if (!r || !P.slide || P.frameSeeking) return;
+  var d = frameSeekDuration(), t = Math.min(d, (Date.now() - P.slideStartedAt) / 1000);
+  P.frameSeen[P.slide.id] = Math.max(P.frameSeen[P.slide.id] || 0, t);
+  r.max = String(d);
+  r.value = String(t);
+  r.setAttribute('aria-valuetext', frameFormat('seekPosition', '{0} of {1}', [Math.round(t) + 's', Math.round(d) + 's']));
+}
+
+function frameSeekReset() { if (P.frameSeek && !P.frameSeekShowing) { P.frameSeek.max = String(frameSeekDuration()); P.frameSeek.value = '0'; } }
+
+/** Plays the slide again from t seconds: what its timeline does before t happens at once. */
+function frameSeekTo(t) {
+  var pl = P.story.player || {};
+  if (!P.slide || !pl.allowSeeking) return;
+  if (pl.seekViewedOnly) t = Math.min(t, P.frameSeen[P.slide.id] || 0);
+  t = Math.max(0, Math.min(t, frameSeekDuration()));
+  P.seekOffset = t * 1000;
+  P.frameSeekShowing = true;
+  try { renderSlide(P.slideIndex); } finally { P.seekOffset = 0; P.frameSeekShowing = false; }
+  P.slideStartedAt = Date.now() - t * 1000;
+  each(P.slideEl.querySelectorAll('video, audio'), function (m) { try { m.currentTime = t; } catch (e) { /* not seekable yet */ } });
+  frameSeekTick();
+}
+
+/** Asks whether to go on where the learner left off (player.resume "prompt"); done(true) resumes. */
+function frameAskResume(done) {
+  var box = el('div', 'cf-resume', P.root);
+  box.setAttribute('role', 'dialog'); box.setAttribute('aria-modal', 'true');
+  var inner = el('div', 'cf-resume-box', box);
+  var h = el('h2', null, inner);
+  h.textContent = frameLabel('resumeTitle', 'Resume');
+  box.setAttribute('aria-label', h.textContent);
+  el('p', null, inner).textContent = frameLabel('resumeText', 'Do you want to resume where you left off?');
+  var answer = function (yes) { if (box.parentNode) box.parentNode.removeChild(box); done(yes); };
+  var yes = el('button', 'cf-resume-yes', inner);
+  yes.type = 'button'; yes.textContent = frameLabel('resume', 'Resume'); yes.onclick = function () { answer(true); };
+  var no = el('button', 'cf-resume-no', inner);
+  no.type = 'button'; no.textContent = frameLabel('startOver', 'Start over'); no.onclick = function () { answer(false); };
+  yes.focus();
+}
+
+/** The course's background audio (story.backgroundAudio): its tracks in turn, paused on slides that turn it off. */
+function frameBuildBackgroundAudio(top) {
+  var bg = P.story.backgroundAudio;
+  if (!bg || !bg.tracks || !bg.tracks.length) return;
+  if (!P.frameAudio) {
+    var au = P.frameAudio = new global.Audio();
+    P.frameTrack = 0;
+    au.src = bg.tracks[0];
+    au.volume = bg.volume != null ? Math.max(0, Math.min(1, bg.volume)) : 1;
+    au.onended = function () {
+      if (P.frameTrack + 1 < bg.tracks.length || bg.loop) frameAudioTrack((P.frameTrack + 1) % bg.tracks.length, true);
+    };
+  }
+  if (bg.toggle) {
+    var b = el('button', 'cf-bg-audio', top);
+    b.type = 'button'; b.textContent = frameLabel('courseMute', 'Mute');
+    b.setAttribute('aria-pressed', P.frameAudio.muted ? 'true' : 'false');
+    b.onclick = function () { P.frameAudio.muted = !P.frameAudio.muted; b.setAttribute('aria-pressed', P.frameAudio.muted ? 'true' : 'false'); };
+  }
+}
+
+function frameAudioTrack(i, play) {
+  var bg = P.story.backgroundAudio, au = P.frameAudio;
+  if (!au || !bg.tracks[i]) return;
+  P.frameTrack = i;
+  au.src = bg.tracks[i];
+  if (play) frameAudioPlay();
+}
+
+function frameAudioPlay() {
+  if (!P.frameAudio || P.frameAudioStopped) return;
+  var pr = P.frameAudio.play();
+  if (pr && pr.catch) pr.catch(function () {});
+}
+
+/** Plays or pauses the background audio as the slide asks (slide.bgAudio false pauses it). */
+function frameSlideAudio() {
+  if (!P.frameAudio) return;
+  if (P.slide.bgAudio === false) P.frameAudio.pause();
+  else frameAudioPlay();
+}
+
+registerAction('backgroundAudio', function (a) {
+  var au = P.frameAudio;
+  if (!au) return;
+  if (a.op === 'play') { P.frameAudioStopped = false; frameAudioPlay(); }
+  else if (a.op === 'pause') au.pause();
+  else if (a.op === 'stop') { P.frameAudioStopped = true; au.pause(); au.currentTime = 0; }
+  else if (a.op === 'nextTrack') frameAudioTrack((P.frameTrack + 1) % P.story.backgroundAudio.tracks.length, !au.paused);
+  else if (a.op === 'setTrack') frameAudioTrack(num(a.track, 1) - 1, !au.paused);
+  else if (a.op === 'setVolume' && a.volume != null) au.volume = Math.max(0, Math.min(1, a.volume));
+});
