@@ -163,7 +163,7 @@ function expand(text) {
     var name = ref.split(':')[0];
     var v = getVar(name);
     if (v === undefined) return all;
-    if (typeof v === 'number') return String(Math.round(v * 100) / 100);
+    if (typeof v === 'number') return v === 0 && P.vars[name] && P.vars[name].emptyIfZero ? '' : String(Math.round(v * 100) / 100);
     if (Array.isArray(v)) return v.join(', ');
     return String(v);
   });

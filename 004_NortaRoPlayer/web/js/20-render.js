@@ -47,7 +47,7 @@ function buildFrame() {
   global.addEventListener('resize', fitStage);
   doc.addEventListener('keydown', function (e) {
     var tag = e.target && e.target.tagName;
-    if ((P.story.player || {}).enableKeyboardNav !== false && tag !== 'INPUT' && tag !== 'TEXTAREA' && tag !== 'SELECT') {
+    if ((P.story.player || {}).enableKeyboardNav !== false && tag !== 'INPUT' && tag !== 'TEXTAREA' && tag !== 'SELECT' && !frameBarLocked()) {
       if (e.key === 'ArrowRight' && e.altKey) playerButton('next');
       if (e.key === 'ArrowLeft' && e.altKey) playerButton('previous');
     }
@@ -73,6 +73,7 @@ function fitStage() {
   var w = P.viewport.clientWidth || s.slideWidth, h = P.viewport.clientHeight || s.slideHeight;
   var scale = Math.min(w / s.slideWidth, h / s.slideHeight);
   if (!(scale > 0) || !isFinite(scale)) scale = 1;
+  scale = frameScale(scale);
   P.stage.style.transform = 'scale(' + scale + ')';
   P.scale = scale;
 }

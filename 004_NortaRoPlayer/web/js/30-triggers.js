@@ -206,7 +206,7 @@ function initVariables() {
   each(P.story.variables, function (v) {
     var value = v.value;
     if (v.randomMin != null) value = Math.round(v.randomMin + Math.random() * (v.randomMax - v.randomMin));
-    P.vars[v.name] = { name: v.name, type: v.type, value: value, initial: value, access: v.access, persist: v.persist !== false };
+    P.vars[v.name] = { name: v.name, type: v.type, value: value, initial: value, access: v.access, persist: v.persist !== false, emptyIfZero: !!v.emptyIfZero };
   });
 }
 

@@ -92,7 +92,7 @@ function lightbox(id) {
   var box = P.lightbox = el('div', 'cf-lightbox', P.root);
   box.setAttribute('role', 'dialog');
   var close = el('button', 'cf-lightbox-close', box);
-  close.type = 'button'; close.textContent = 'Close';
+  close.type = 'button'; close.textContent = frameLabel('close', 'Close');
   close.onclick = closeLightbox;
   var inner = el('div', 'cf-lightbox-slide', box);
   inner.style.width = px(P.story.slideWidth); inner.style.height = px(P.story.slideHeight);

@@ -23,6 +23,7 @@ function frameFormat(key, fallback, args) {
 /** What the frame adds once buildFrame has made the bars, the menu and the stage. */
 function buildFrameExtras(top, body, bar) {
   var s = P.story, pl = s.player || {}, root = P.root;
+  if (s.dir) doc.documentElement.dir = s.dir;
   var mb = top.querySelector('.cf-menu-toggle');
   if (mb) { mb.textContent = frameLabel('menuTab', mb.textContent); mb.setAttribute('aria-label', frameLabel('menuToggle', 'Toggle menu')); }
   P.prevBtn.textContent = frameLabel('previous', P.prevBtn.textContent);
@@ -34,6 +35,7 @@ function buildFrameExtras(top, body, bar) {
   if (pl.chrome && pl.chrome.background) root.style.setProperty('--cf-chrome', color(pl.chrome.background));
   if (pl.chrome && pl.chrome.text) root.style.setProperty('--cf-ink', color(pl.chrome.text));
   if (pl.accentText) root.style.setProperty('--cf-accent-text', color(pl.accentText));
+  if (pl.focusRing) { root.style.setProperty('--cf-focus', color(pl.focusRing)); root.classList.add('cf-focus-ring'); }
   if (pl.font) root.style.fontFamily = pl.font;
   var title = top.querySelector('.cf-title');
   if (title && pl.titleText) title.textContent = pl.titleText;
@@ -51,6 +53,7 @@ function buildFrameExtras(top, body, bar) {
   frameBuildPanels(top, body);
   frameBuildSeekbar(bar);
   frameBuildBackgroundAudio(top);
+  frameBuildOptions(top, body, bar);
   each(FRAME_HOOKS.build, function (fn) { fn(top, body, bar); });
 }
 
@@ -115,6 +118,7 @@ function frameSlideShown() {
     each(v.textTracks, function (t) { each(t.cues, function (c) { c.line = 0; }); });
   });
   frameUpdatePanels();
+  frameApplyOptions(slide);
   frameSeekReset();
   frameSlideAudio();
   each(FRAME_HOOKS.slide, function (fn) { fn(slide); });

@@ -5,7 +5,7 @@
 function frameBuildSeekbar(bar) {
   var pl = P.story.player || {};
   P.frameSeek = null;
-  if (!pl.showSeekbar) return;
+  if (!pl.showSeekbar && !find(P.story.slides, function (x) { return x.ui && x.ui.seekbar; })) return;
   var r = P.frameSeek = el('input', 'cf-seekbar');
   bar.insertBefore(r, P.counter.nextSibling);
   r.type = 'range'; r.min = '0'; r.step = '0.1'; r.value = '0';
@@ -38,7 +38,7 @@ function frameSeekReset() { if (P.frameSeek && !P.frameSeekShowing) { P.frameSee
 /** Plays the slide again from t seconds: what its timeline does before t happens at once. */
 function frameSeekTo(t) {
   var pl = P.story.player || {};
-  if (!P.slide || !pl.allowSeeking) return;
+  if (!P.slide || !frameUi('allowSeeking', !!pl.allowSeeking)) return;
   if (pl.seekViewedOnly) t = Math.min(t, P.frameSeen[P.slide.id] || 0);
   t = Math.max(0, Math.min(t, frameSeekDuration()));
   P.seekOffset = t * 1000;

@@ -18,7 +18,7 @@ function findApi(name) {
     try { if (w[name]) return w[name]; } catch (e) { /* another origin */ }
     if (w.parent && w.parent !== w) w = w.parent; else break;
   }
-  try { if (global.opener && global.opener[name]) return global.opener[name]; } catch (e) { /* closed */ }
+  try { for (w = global.opener, tries = 0; w && tries++ < 12; w = w.parent !== w ? w.parent : null) if (w[name]) return w[name]; } catch (e) { /* closed */ }
   return null;
 }
 
@@ -191,6 +191,8 @@ function xapiAdapter(cmi5) {
       var extra = {};
       if (x.activityId) extra.object = { id: x.activityId, objectType: 'Activity', definition: { name: { 'en-US': x.activityName || x.activityId } } };
       if (x.score || x.success != null || x.completion || x.response) extra.result = { success: x.success, completion: x.completion, response: x.response, score: x.score ? { raw: num(expand(x.score)) } : undefined };
+      if (x.verbDisplay) extra.verb = { id: x.verb.indexOf(':') > 0 ? x.verb : 'http://adlnet.gov/expapi/verbs/' + x.verb, display: { 'en-US': x.verbDisplay } };
+      if (x.extensions) try { (extra.result = extra.result || {}).extensions = JSON.parse(expand(x.extensions)); } catch (e) { warn('The xAPI extensions are not JSON.'); }
       send(x.verb, extra);
     },
     finish: function () { send(cmi5 ? 'terminated' : 'exited', { result: { duration: isoDuration(Date.now() - P.startedAt) } }); }

@@ -16,6 +16,7 @@ function start(story) {
   P.lang = null;
   P.startedAt = Date.now();
   if (story.language) doc.documentElement.lang = story.language;
+  if (frameLaunch(story)) return;
   initVariables();
   buildFrame();
   var lms = startLms();
