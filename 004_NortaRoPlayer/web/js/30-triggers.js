@@ -4,6 +4,7 @@
 function slideTriggers() {
   var out = [];
   if (P.slide) each(P.slide.layers, function (layer) { each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
+  if (P.lightboxSlide) each(P.lightboxSlide.layers, function (layer) { if (layer.isBase) each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
   return out;
 }
 

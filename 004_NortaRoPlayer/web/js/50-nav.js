@@ -90,6 +90,7 @@ function lightbox(id) {
   if (!slide) return;
   closeLightbox();
   var box = P.lightbox = el('div', 'cf-lightbox', P.root);
+  P.lightboxSlide = slide;
   box.setAttribute('role', 'dialog');
   var close = el('button', 'cf-lightbox-close', box);
   close.type = 'button'; close.textContent = frameLabel('close', 'Close');
@@ -108,6 +109,7 @@ function closeLightbox() {
   if (!P.lightbox) return;
   P.lightbox.parentNode.removeChild(P.lightbox);
   P.lightbox = null;
+  P.lightboxSlide = null;
   fire('lightboxClosed', null);
 }
 

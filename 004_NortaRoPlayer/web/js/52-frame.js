@@ -54,6 +54,7 @@ function buildFrameExtras(top, body, bar) {
   frameBuildSeekbar(bar);
   frameBuildBackgroundAudio(top);
   frameBuildOptions(top, body, bar);
+  frameImageVariants();
   each(FRAME_HOOKS.build, function (fn) { fn(top, body, bar); });
 }
 
@@ -110,6 +111,7 @@ function frameSlideShown() {
   if (!slide || !P.slideEl) return;
   var theme = slide.themeId ? String(slide.themeId).replace(/[^A-Za-z0-9_-]/g, '') : '';
   if (theme) P.slideEl.setAttribute('data-cf-theme', theme);
+  if (P.slideEl.style.backgroundImage) frameSwapImages(P.slideEl);
   if (slide.mode === 'responsive' && slide.heightMode) P.slideEl.setAttribute('data-height-mode', slide.heightMode);
   var mb = P.root.querySelector('.cf-menu-toggle');
   if (mb) mb.disabled = P.navEnabled.menu === false;
@@ -132,3 +134,36 @@ function frameButtonAction(a) {
   if (g) g.disabled = P.navEnabled.glossary === false;
   updateNav();
 }
+
+/** story.imageVariants: a picture's mobile copy on a phone, else its AVIF copy where the browser decodes AVIF. */
+function frameImageVariants() {
+  var iv = P.story.imageVariants;
+  P.frameImages = null;
+  if (!iv || !iv.images || !iv.images.length) return;
+  var phone = Math.min(global.screen.width, global.screen.height) < 600;
+  var pick = function (avif) {
+    var map = {};
+    each(iv.images, function (v) { var to = phone && v.mobile ? v.mobile : avif && v.avif ? v.avif : null; if (to) map[v.src] = to; });
+    P.frameImages = map;
+  };
+  pick(!!P.frameAvif);
+  if (iv.probe && iv.probe.avif && P.frameAvif == null) {
+    var probe = new global.Image();
+    probe.onload = function () { P.frameAvif = probe.width > 0; pick(P.frameAvif); };
+    probe.onerror = function () { P.frameAvif = false; };
+    probe.src = iv.probe.avif;
+  }
+}
+
+/** Points an element's pictures (img sources and background images) at their chosen copies. */
+function frameSwapImages(e) {
+  var map = P.frameImages;
+  if (!map || !e) return;
+  each([e].concat(Array.prototype.slice.call(e.querySelectorAll('img, [style*="url("]'))), function (x) {
+    if (x.tagName === 'IMG' && map[x.getAttribute('src')]) x.setAttribute('src', map[x.getAttribute('src')]);
+    var m = x.style && x.style.backgroundImage && /url\("?([^")]*)"?\)/.exec(x.style.backgroundImage);
+    if (m && map[m[1]]) x.style.backgroundImage = 'url("' + map[m[1]] + '")';
+  });
+}
+
+registerDecorator(function (o, e) { frameSwapImages(e); });
