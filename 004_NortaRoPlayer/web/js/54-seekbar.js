@@ -13,6 +13,7 @@ function frameBuildSeekbar(bar) {
   r.disabled = !pl.allowSeeking;
   P.frameSeen = P.frameSeen || {};
   r.onpointerdown = function () { P.frameSeeking = true; };
+  r.onpointerup = function () { P.frameSeeking = false; };
   r.onchange = function () { P.frameSeeking = false; frameSeekTo(num(r.value)); };
   if (!P.frameSeekTimer) P.frameSeekTimer = setInterval(frameSeekTick, 250);
 }

@@ -48,7 +48,7 @@ public sealed class FramePlayerTests : IDisposable
         var output = PlayerBrowser.Publish(project, _dir);
 
         var log = PlayerBrowser.Run(output, $$"""
-              d().querySelector('.cf-menu-toggle').click();
+              log('menu open: ' + !d().querySelector('.cf-menu').hidden);
               var items = Array.prototype.map.call(d().querySelectorAll('.cf-menu-heading'), function (h) {
                 return h.firstChild.textContent + ': ' + Array.prototype.map.call(h.querySelectorAll('[data-slide-id]'), function (b) { return b.textContent; }).join(', ');
               });
@@ -57,6 +57,7 @@ public sealed class FramePlayerTests : IDisposable
               return after(300, function () { log('shown: ' + {{Shown}}); });
             """);
 
+        Assert.Contains("menu open: true", log);
         Assert.Contains("menu: Start here: Intro | Going further: The very end, Details", log);
         Assert.Contains("shown: End", log);
     }
@@ -159,7 +160,7 @@ public sealed class FramePlayerTests : IDisposable
         """;
 
     [Fact]
-    public void A_dual_scorm_package_reports_to_a_scorm_12_lms_as_the_publish_dialog_chose()
+    public void A_dual_scorm_package_reports_to_a_scorm_12_lms_and_its_lrs_as_the_publish_dialog_chose()
     {
         var project = Course();
         var slides = project.Scenes[0].Slides;
@@ -170,6 +171,12 @@ public sealed class FramePlayerTests : IDisposable
             Choices = { new QuizChoice { Text = "3" }, new QuizChoice { Text = "4", IsCorrect = true } },
         });
         project.Quiz.ResultSlideId = slides[2].Id;
+        project.Lms.LrsEnabled = true;
+        project.Lms.LrsEndpoint = "https://lrs.example.com/xapi";
+        project.Lms.LrsKey = "key";
+        project.Lms.LrsSecret = "secret";
+        project.Lms.LrsLearner = LrsLearnerMode.AskNameAndEmail;
+        project.Lms.LrsWithLms = true;
         slides[0].BaseLayer.Triggers.Add(Trigger.Create(new LmsSetValueAction { Field = LmsField.Location, Value = "intro-done" }, new TimelineStartsEvent()));
         // The publish dialog's Completion choice (passed/failed) replaces the project's completed/incomplete.
         var output = Publish(project, new PublishOptions
@@ -179,19 +186,29 @@ public sealed class FramePlayerTests : IDisposable
         });
 
         var log = PlayerBrowser.Run(output, """
+              var sent = [];
+              w().fetch = function (url, o) { var s = JSON.parse(o.body); sent.push(s.verb.id.split('/').pop() + ' by ' + s.actor.name + ' ' + s.actor.mbox + ' to ' + url); return Promise.resolve({}); };
+              var form = d().querySelector('.cf-signin');
+              log('asked: ' + !!form);
+              form.querySelectorAll('input')[0].value = 'Ada';
+              form.querySelectorAll('input')[1].value = 'ada@example.com';
+              form.querySelector('button').click();
               w().NortaRoPlayer.next();
               return after(300, function () {
                 var wrong = Array.prototype.find.call(d().querySelectorAll('.cf-answer'), function (l) { return l.textContent.trim() === '3'; });
                 wrong.querySelector('input').click();
                 d().querySelector('.cf-submit-answer').click();
               }).then(function () { return after(300, function () { w().NortaRoPlayer.next(); }); })
-                .then(function () { return after(300, function () { log('lms: ' + calls.join(' | ')); }); });
+                .then(function () { return after(300, function () { log('lms: ' + calls.join(' | ')); log('lrs: ' + sent.join(' | ')); }); });
             """, Scorm12Only);
 
         Assert.Contains("LMSInitialize", log);
         Assert.Contains("cmi.core.lesson_location=intro-done", log);
         Assert.Contains("cmi.core.score.raw=0", log);
         Assert.Contains("cmi.core.lesson_status=failed", log);
+        Assert.Contains("asked: true", log);
+        Assert.Contains("launched by Ada mailto:ada@example.com to https://lrs.example.com/xapi/statements", log);
+        Assert.Contains("failed by Ada", log);
     }
 
     private string Publish(Project project, PublishOptions options)
@@ -245,6 +262,8 @@ public sealed class FramePlayerTests : IDisposable
         var exchange = new ReviewExchange();
         using (var store = new FileAssetStore(Path.Combine(_dir, "assets")))
             exchange.ExportAsync(project, store, new ReviewExportOptions(Path.Combine(_dir, "review"), CreateZip: false)).GetAwaiter().GetResult();
+        Assert.True(File.Exists(Path.Combine(_dir, "review", PlayerPackaging.ModulesFolder, "review.js")));
+        Assert.False(File.Exists(Path.Combine(PlayerBrowser.Publish(project, _dir), PlayerPackaging.ModulesFolder, "review.js")));
 
         var log = PlayerBrowser.Run(Path.Combine(_dir, "review"), """
               d().querySelector('.cf-review-toggle').click();
