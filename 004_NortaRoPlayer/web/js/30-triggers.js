@@ -124,7 +124,8 @@ function compare(a, op, b, b2, matchCase) {
 }
 
 function currentBreakpoint() {
-  var r = (P.story && P.story.responsive) || {}, w = global.innerWidth;
+  var r = (P.story && P.story.responsive) || {}, w = global.innerWidth, h = global.innerHeight;
+  if (r.shortLandscapeMax && w > h && h < r.shortLandscapeMax) return 'mobile';
   return w >= (r.desktopMin || 1024) ? 'desktop' : w >= (r.tabletMin || 600) ? 'tablet' : 'mobile';
 }
 

@@ -195,7 +195,10 @@ function frameDisplayOptions(top, body) {
   var schemeLabel = el('label', null, box);
   el('span', null, schemeLabel).textContent = frameLabel('colorScheme', 'Color scheme');
   var scheme = el('select', 'cf-display-scheme', schemeLabel);
+  // A light-only course has no dark scheme to offer (theme.scheme); the others have both.
+  var only = P.story.theme && P.story.theme.scheme === 'lightonly';
   each([['', 'schemeSystem', 'Device setting'], ['light', 'schemeLight', 'Light'], ['dark', 'schemeDark', 'Dark'], ['hc', 'highContrast', 'High contrast']], function (o) {
+    if (only && o[0] === 'dark') return;
     var op = el('option', null, scheme); op.value = o[0]; op.textContent = frameLabel(o[1], o[2]);
   });
   scheme.value = d.scheme || '';
