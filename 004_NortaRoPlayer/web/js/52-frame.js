@@ -105,22 +105,24 @@ function frameCaptionStyle(c) {
   P.frameCaptionTop = c.position === 'top';
 }
 
-/** What the frame does each time a slide shows (updateNav calls it). */
+/** What the frame does each time the navigation updates (updateNav calls it), and once for each slide shown. */
 function frameSlideShown() {
   var slide = P.slide;
   if (!slide || !P.slideEl) return;
+  var mb = P.root.querySelector('.cf-menu-toggle');
+  if (mb) mb.disabled = P.navEnabled.menu === false;
+  P.submitBtn.disabled = P.navEnabled.submit === false;
+  frameApplyOptions(slide);
+  if (P.frameSlideEl === P.slideEl) return;
+  P.frameSlideEl = P.slideEl;
   var theme = slide.themeId ? String(slide.themeId).replace(/[^A-Za-z0-9_-]/g, '') : '';
   if (theme) P.slideEl.setAttribute('data-cf-theme', theme);
   if (P.slideEl.style.backgroundImage) frameSwapImages(P.slideEl);
   if (slide.mode === 'responsive' && slide.heightMode) P.slideEl.setAttribute('data-height-mode', slide.heightMode);
-  var mb = P.root.querySelector('.cf-menu-toggle');
-  if (mb) mb.disabled = P.navEnabled.menu === false;
-  P.submitBtn.disabled = P.navEnabled.submit === false;
   if (P.frameCaptionTop) each(P.slideEl.querySelectorAll('video'), function (v) {
     each(v.textTracks, function (t) { each(t.cues, function (c) { c.line = 0; }); });
   });
   frameUpdatePanels();
-  frameApplyOptions(slide);
   frameSeekReset();
   frameSlideAudio();
   each(FRAME_HOOKS.slide, function (fn) { fn(slide); });

@@ -67,7 +67,8 @@ function frameAskResume(done) {
   yes.focus();
 }
 
-/** The course's background audio (story.backgroundAudio): its tracks in turn, paused on slides that turn it off. */
+/** The course's background audio (story.backgroundAudio): its tracks in turn, faded in, quieter while the slide's
+    own media plays (duck), paused on slides that turn it off. */
 function frameBuildBackgroundAudio(top) {
   var bg = P.story.backgroundAudio;
   if (!bg || !bg.tracks || !bg.tracks.length) return;
@@ -75,7 +76,8 @@ function frameBuildBackgroundAudio(top) {
     var au = P.frameAudio = new global.Audio();
     P.frameTrack = 0;
     au.src = bg.tracks[0];
-    au.volume = bg.volume != null ? Math.max(0, Math.min(1, bg.volume)) : 1;
+    P.frameAudioLevel = bg.volume != null ? Math.max(0, Math.min(1, bg.volume)) : 1;
+    frameAudioVolume();
     au.onended = function () {
       if (P.frameTrack + 1 < bg.tracks.length || bg.loop) frameAudioTrack((P.frameTrack + 1) % bg.tracks.length, true);
     };
@@ -96,8 +98,27 @@ function frameAudioTrack(i, play) {
   if (play) frameAudioPlay();
 }
 
+/** The background audio's volume: its level, the learner's volume, the duck while media plays and the fade-in. */
+function frameAudioVolume() {
+  var au = P.frameAudio, bg = P.story.backgroundAudio;
+  if (!au) return;
+  var v = P.frameAudioLevel * (P.frameVolume == null ? 1 : P.frameVolume) * (P.frameDucked ? num(bg.duckLevel, 0.3) : 1) * (P.frameFade == null ? 1 : P.frameFade);
+  au.volume = Math.max(0, Math.min(1, v));
+}
+
 function frameAudioPlay() {
   if (!P.frameAudio || P.frameAudioStopped) return;
+  var fade = num(P.story.backgroundAudio.fade);
+  if (P.frameAudio.paused && fade > 0) {
+    P.frameFade = 0;
+    clearInterval(P.frameFadeTimer);
+    P.frameFadeTimer = setInterval(function () {
+      P.frameFade = Math.min(1, P.frameFade + 0.1);
+      frameAudioVolume();
+      if (P.frameFade >= 1) clearInterval(P.frameFadeTimer);
+    }, fade * 100);
+  }
+  frameAudioVolume();
   var pr = P.frameAudio.play();
   if (pr && pr.catch) pr.catch(function () {});
 }
@@ -105,6 +126,13 @@ function frameAudioPlay() {
 /** Plays or pauses the background audio as the slide asks (slide.bgAudio false pauses it). */
 function frameSlideAudio() {
   if (!P.frameAudio) return;
+  P.frameDucked = false;
+  if (P.story.backgroundAudio.duck) each(P.slideEl.querySelectorAll('video, audio'), function (m) {
+    var duck = function (on) { return function () { P.frameDucked = on; frameAudioVolume(); }; };
+    m.addEventListener('play', duck(true));
+    m.addEventListener('pause', duck(false));
+    m.addEventListener('ended', duck(false));
+  });
   if (P.slide.bgAudio === false) P.frameAudio.pause();
   else frameAudioPlay();
 }
@@ -117,5 +145,5 @@ registerAction('backgroundAudio', function (a) {
   else if (a.op === 'stop') { P.frameAudioStopped = true; au.pause(); au.currentTime = 0; }
   else if (a.op === 'nextTrack') frameAudioTrack((P.frameTrack + 1) % P.story.backgroundAudio.tracks.length, !au.paused);
   else if (a.op === 'setTrack') frameAudioTrack(num(a.track, 1) - 1, !au.paused);
-  else if (a.op === 'setVolume' && a.volume != null) au.volume = Math.max(0, Math.min(1, a.volume));
+  else if (a.op === 'setVolume' && a.volume != null) { P.frameAudioLevel = Math.max(0, Math.min(1, a.volume)); frameAudioVolume(); }
 });

@@ -125,7 +125,7 @@ function frameApplyOptions(slide) {
 function frameApplyVolume() {
   if (P.frameVolume == null) return;
   if (P.slideEl) each(P.slideEl.querySelectorAll('video, audio'), function (m) { m.volume = P.frameVolume; });
-  if (P.frameAudio) P.frameAudio.volume = P.frameVolume * num(P.story.backgroundAudio.volume, 1);
+  frameAudioVolume();
 }
 
 /** Play/pause: pauses the slide's media and the background audio, and plays them again. */
