@@ -41,19 +41,18 @@ function buildFrame() {
   P.nextBtn.onclick = function () { playerButton('next'); };
   if (pl.showPrevNext === false) { P.prevBtn.hidden = true; P.nextBtn.hidden = true; }
   buildMenu();
+  buildFrameExtras(top, body, bar);
   if (P.listening) return;
   P.listening = true;
   global.addEventListener('resize', fitStage);
-  if (pl.enableKeyboardNav !== false) {
-    doc.addEventListener('keydown', function (e) {
-      var tag = e.target && e.target.tagName;
-      if (tag !== 'INPUT' && tag !== 'TEXTAREA' && tag !== 'SELECT') {
-        if (e.key === 'ArrowRight' && e.altKey) playerButton('next');
-        if (e.key === 'ArrowLeft' && e.altKey) playerButton('previous');
-      }
-      fire('keyPress', function (ev) { return sameKey(ev, e); });
-    });
-  }
+  doc.addEventListener('keydown', function (e) {
+    var tag = e.target && e.target.tagName;
+    if ((P.story.player || {}).enableKeyboardNav !== false && tag !== 'INPUT' && tag !== 'TEXTAREA' && tag !== 'SELECT' && !frameBarLocked()) {
+      if (e.key === 'ArrowRight' && e.altKey) playerButton('next');
+      if (e.key === 'ArrowLeft' && e.altKey) playerButton('previous');
+    }
+    fire('keyPress', function (ev) { return sameKey(ev, e); });
+  });
 }
 
 function sameKey(ev, e) {
@@ -76,6 +75,7 @@ function fitStage() {
   var w = P.viewport.clientWidth || s.slideWidth, h = P.viewport.clientHeight || s.slideHeight;
   var scale = Math.min(w / s.slideWidth, h / s.slideHeight);
   if (!(scale > 0) || !isFinite(scale)) scale = 1;
+  scale = frameScale(scale);
   P.stage.style.transform = 'scale(' + scale + ')';
   P.scale = scale;
 }

@@ -4,6 +4,7 @@
 function slideTriggers() {
   var out = [];
   if (P.slide) each(P.slide.layers, function (layer) { each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
+  if (P.lightboxSlide) each(P.lightboxSlide.layers, function (layer) { if (layer.isBase) each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
   return out;
 }
 
@@ -130,7 +131,8 @@ function compare(a, op, b, b2, matchCase) {
 }
 
 function currentBreakpoint() {
-  var r = (P.story && P.story.responsive) || {}, w = global.innerWidth;
+  var r = (P.story && P.story.responsive) || {}, w = global.innerWidth, h = global.innerHeight;
+  if (r.shortLandscapeMax && w > h && h < r.shortLandscapeMax) return 'mobile';
   return w >= (r.desktopMin || 1024) ? 'desktop' : w >= (r.tabletMin || 600) ? 'tablet' : 'mobile';
 }
 
@@ -173,10 +175,10 @@ function runAction(a, layer) {
     case 'highlightObject': var he = P.objectEls[a.objectId]; if (he) { he.style.outline = '3px solid ' + (color(a.color) || '#f59e0b'); later(function () { he.style.outline = ''; }, a.duration || 2000); } break;
     case 'copyToClipboard': if (global.navigator.clipboard) global.navigator.clipboard.writeText(expand(a.text || '')); break;
     case 'xapiStatement': if (P.lms && P.lms.statement) P.lms.statement(a); break;
-    case 'lmsSetValue': if (P.lms && P.lms.setValue) P.lms.setValue(a.element || a.field, expand(a.value == null ? '' : String(a.value))); break;
+    case 'lmsSetValue': lmsSetField(a); break;
     case 'toggleTrigger': P.triggerOff[a.triggerId] = a.op === 'disable' ? true : a.op === 'enable' ? false : !P.triggerOff[a.triggerId]; break;
-    case 'playerPanel': if (a.panel === 'menu') toggleMenu(a.op === 'open' ? true : a.op === 'close' ? false : undefined); break;
-    case 'playerButton': P.navEnabled[a.control] = !!a.enabled; updateNav(); break;
+    case 'playerPanel': framePanelAction(a); break;
+    case 'playerButton': frameButtonAction(a); break;
     case 'controlTimer': var tm = P.objects[a.objectId] && P.objects[a.objectId]._timer; if (tm) { if (a.op === 'pause' || a.op === 'stop') tm.pause(); else if (a.op === 'reset' || a.op === 'restart') { tm.reset(); if (a.op === 'restart') tm.start(); } else tm.start(); } break;
     default: runFeatureAction(a, layer); break;
   }
@@ -213,7 +215,7 @@ function initVariables() {
   each(P.story.variables, function (v) {
     var value = v.value;
     if (v.randomMin != null) value = Math.round(v.randomMin + Math.random() * (v.randomMax - v.randomMin));
-    P.vars[v.name] = { name: v.name, type: v.type, value: value, initial: value, access: v.access, persist: v.persist !== false };
+    P.vars[v.name] = { name: v.name, type: v.type, value: value, initial: value, access: v.access, persist: v.persist !== false, emptyIfZero: !!v.emptyIfZero };
   });
 }
 

@@ -48,6 +48,7 @@ function updateNav() {
     b.classList.toggle('cf-visited', !!P.visited[id]);
     if (id === P.slide.id) b.setAttribute('aria-current', 'page'); else b.removeAttribute('aria-current');
   });
+  frameSlideShown();
   refreshTexts();
 }
 
@@ -66,17 +67,14 @@ function buildMenu() {
     return li;
   };
   if (s.menu && s.menu.length) {
-    var walk = function (entries, parent) {
-      each(entries, function (m) {
-        var li = m.slideId ? add(parent, m.slideId, m.title || m.name || '') : el('li', 'cf-menu-heading', parent);
-        if (!m.slideId) li.textContent = m.title || m.name || '';
-        if (m.children && m.children.length) walk(m.children, el('ol', null, li));
-      });
-    };
-    walk(s.menu, list);
+    each(s.menu, function (m) {
+      var parent = list;
+      if (m.heading != null) { var h = el('li', 'cf-menu-heading', list); el('span', null, h).textContent = m.heading; parent = el('ol', null, h); }
+      each(m.slideIds, function (id) { var sl = slideById(id); if (sl) add(parent, id, sl.menuTitle || sl.name || ''); });
+    });
     return;
   }
-  each(s.slides, function (slide) { if (slide.showInMenu !== false && !slide.hidden) add(list, slide.id, slide.name || ''); });
+  each(s.slides, function (slide) { if (slide.showInMenu !== false && !slide.hidden) add(list, slide.id, slide.menuTitle || slide.name || ''); });
 }
 
 function toggleMenu(open) {
@@ -94,10 +92,11 @@ function lightbox(id) {
   if (!slide) return;
   closeLightbox();
   var box = P.lightbox = el('div', 'cf-lightbox', P.root);
+  P.lightboxSlide = slide;
   box.setAttribute('role', 'dialog');
   box.setAttribute('data-slide-id', id);
   var close = el('button', 'cf-lightbox-close', box);
-  close.type = 'button'; close.textContent = 'Close';
+  close.type = 'button'; close.textContent = frameLabel('close', 'Close');
   close.onclick = closeLightbox;
   var inner = el('div', 'cf-lightbox-slide', box);
   inner.style.width = px(P.story.slideWidth); inner.style.height = px(P.story.slideHeight);
@@ -114,6 +113,7 @@ function closeLightbox() {
   var shut = P.lightbox.getAttribute('data-slide-id');
   P.lightbox.parentNode.removeChild(P.lightbox);
   P.lightbox = null;
+  P.lightboxSlide = null;
   fire('lightboxClosed', function (ev) { return !ev.slideId || ev.slideId === shut; });
 }
 

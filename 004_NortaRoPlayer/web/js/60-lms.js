@@ -18,7 +18,7 @@ function findApi(name) {
     try { if (w[name]) return w[name]; } catch (e) { /* another origin */ }
     if (w.parent && w.parent !== w) w = w.parent; else break;
   }
-  try { if (global.opener && global.opener[name]) return global.opener[name]; } catch (e) { /* closed */ }
+  try { for (w = global.opener, tries = 0; w && tries++ < 12; w = w.parent !== w ? w.parent : null) if (w[name]) return w[name]; } catch (e) { /* closed */ }
   return null;
 }
 
@@ -167,7 +167,8 @@ function xapiAdapter(cmi5) {
       global.fetch(lp.fetch, { method: 'POST' }).then(function (r) { return r.json(); })
         .then(function (j) { ready('Basic ' + j['auth-token']); })['catch'](function () { showError('The cmi5 launch token could not be fetched.'); });
     } catch (e) { showError('The cmi5 launch token could not be fetched.'); }
-  } else ready(lp.auth || lrs.auth || '');
+  } else if (!lp.actor && lrs.learner === 'askNameAndEmail') lmsAskLearner(function (who) { actor = who; ready(lp.auth || lrs.auth || ''); });
+  else ready(lp.auth || lrs.auth || '');
   send(cmi5 ? 'initialized' : 'launched');
   var scoreOf = function (s) { return { score: { scaled: Math.round(s.percent) / 100, raw: s.points, min: 0, max: s.max } }; };
   var last = null;
@@ -190,6 +191,8 @@ function xapiAdapter(cmi5) {
       var extra = {};
       if (x.activityId) extra.object = { id: x.activityId, objectType: 'Activity', definition: { name: { 'en-US': x.activityName || x.activityId } } };
       if (x.score || x.success != null || x.completion || x.response) extra.result = { success: x.success, completion: x.completion, response: x.response, score: x.score ? { raw: num(expand(x.score)) } : undefined };
+      if (x.verbDisplay) extra.verb = { id: x.verb.indexOf(':') > 0 ? x.verb : 'http://adlnet.gov/expapi/verbs/' + x.verb, display: { 'en-US': x.verbDisplay } };
+      if (x.extensions) try { (extra.result = extra.result || {}).extensions = JSON.parse(expand(x.extensions)); } catch (e) { warn('The xAPI extensions are not JSON.'); }
       send(x.verb, extra);
     },
     finish: function () { send(cmi5 ? 'terminated' : 'exited', { result: { duration: isoDuration(Date.now() - P.startedAt) } }); }
@@ -246,12 +249,12 @@ function startLms() {
   var type = (P.story.lms && P.story.lms.type) || 'none';
   var a = null;
   if (type === 'scorm12') a = scorm12();
-  else if (type === 'scorm2004') a = scorm2004();
+  else if (type === 'scorm2004') a = findApi('API_1484_11') || !P.story.lms.dualScorm ? scorm2004() : scorm12();
   else if (type === 'xapi' || type === 'tincan') a = xapiAdapter(false);
   else if (type === 'cmi5') a = xapiAdapter(true);
   else if (type === 'aicc') a = aiccAdapter();
   else if (P.story.lms && P.story.lms.lrs) a = xapiAdapter(false);
-  P.lms = a;
+  P.lms = a = lmsExtend(a);
   if (a) {
     var leave = function () { if (!P.finished) { P.finished = true; saveProgress(); a.finish(); } };
     global.addEventListener('pagehide', leave);
