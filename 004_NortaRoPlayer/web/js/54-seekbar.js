@@ -23,11 +23,17 @@ function frameSeekDuration() {
   return base ? num(base.duration) : 0;
 }
 
+/** The base layer's clock (25-anim.js), which the slide's timeline runs on. */
+function frameSeekClock() {
+  var base = P.slide && find(P.slide.layers, function (l) { return l.isBase; });
+  return base && ANIM.slide === P.slide ? ANIM.clocks[base.id] : null;
+}
+
 /** Moves the seekbar with the slide's time and remembers how far the learner has seen. */
 function frameSeekTick() {
   var r = P.frameSeek;
   if (!r || !P.slide || P.frameSeeking) return;
-  var d = frameSeekDuration(), t = Math.min(d, (Date.now() - P.slideStartedAt) / 1000);
+  var c = frameSeekClock(), d = frameSeekDuration(), t = Math.min(d, c ? animTime(c) : (Date.now() - P.slideStartedAt) / 1000);
   P.frameSeen[P.slide.id] = Math.max(P.frameSeen[P.slide.id] || 0, t);
   r.max = String(d);
   r.value = String(t);
@@ -46,6 +52,8 @@ function frameSeekTo(t) {
   P.frameSeekShowing = true;
   try { renderSlide(P.slideIndex); } finally { P.seekOffset = 0; P.frameSeekShowing = false; }
   P.slideStartedAt = Date.now() - t * 1000;
+  var c = frameSeekClock();
+  if (c) { c.start = Date.now() - t * 1000; animTick(); }
   each(P.slideEl.querySelectorAll('video, audio'), function (m) { try { m.currentTime = t; } catch (e) { /* not seekable yet */ } });
   frameSeekTick();
 }

@@ -85,6 +85,7 @@ public sealed class FramePlayerTests : IDisposable
         var log = PlayerBrowser.Run(output, $$"""
               var top = d().querySelector('.cf-topbar');
               var lateText = function () { return Array.prototype.find.call(d().querySelectorAll('.cf-obj'), function (e) { return e.textContent.indexOf('twenty') >= 0; }); };
+              var lateHidden = function () { return w().getComputedStyle(lateText()).display === 'none'; };
               top.querySelector('.cf-panel-toggle[data-panel="glossary"]').click();
               var terms = function () { return Array.prototype.map.call(d().querySelectorAll('.cf-panel-glossary dt'), function (t) { return t.textContent; }).join(', '); };
               log('glossary open: ' + !d().querySelector('.cf-panel-glossary').hidden + ' ' + terms());
@@ -96,10 +97,10 @@ public sealed class FramePlayerTests : IDisposable
               log('resources open: ' + !d().querySelector('.cf-panel-resources').hidden + ' glossary open: ' + !d().querySelector('.cf-panel-glossary').hidden);
               log('resource: ' + r.textContent + ' ' + r.href);
               var seek = d().querySelector('.cf-seekbar');
-              log('seekbar: ' + seek.max + ' late hidden: ' + lateText().hidden);
+              log('seekbar: ' + seek.max + ' late hidden: ' + lateHidden());
               seek.value = '25'; seek.dispatchEvent(new Event('change'));
               return after(300, function () {
-                log('after seek: ' + Math.round(+seek.value) + ' late hidden: ' + lateText().hidden);
+                log('after seek: ' + Math.round(+seek.value) + ' late hidden: ' + lateHidden());
                 top.querySelector('.cf-link').click();
               }).then(function () { return after(300, function () { log('link: ' + {{Shown}}); }); });
             """);
