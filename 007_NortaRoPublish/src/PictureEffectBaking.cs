@@ -25,7 +25,7 @@ public static class PictureEffectBaking
     /// replaces them.
     /// </summary>
     public static readonly IReadOnlyList<string> BakedStoryKeys =
-        ["brightness", "contrast", "recolor"];
+        ["brightness", "contrast", "recolor", "tintColor"];
 
     /// <summary>
     /// Returns baked files per image id and slot, where the empty slot is the base picture.

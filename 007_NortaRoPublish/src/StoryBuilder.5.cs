@@ -244,6 +244,8 @@ public sealed partial class StoryBuilder
         if (i.Brightness != 0) j["brightness"] = R(i.Brightness);
         if (i.Contrast != 0) j["contrast"] = R(i.Contrast);
         if (i.Recolor != Core.Model.ImageRecolor.None) j["recolor"] = E(i.Recolor);
+        // A tint's colour goes with it, for the player to draw where the picture was not baked.
+        if (i.Recolor == Core.Model.ImageRecolor.Tint) Set(j, "tintColor", i.RecolorColor);
         // Blur is written only when positive, so zero or negative values leave the field out.
         if (i.Blur > 0) j["blur"] = R(i.Blur);
 

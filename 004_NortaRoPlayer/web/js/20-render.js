@@ -172,10 +172,7 @@ function applyLook(o, e, look) {
   if (o.flipH) tf.push('scaleX(-1)');
   if (o.flipV) tf.push('scaleY(-1)');
   if (tf.length) st.transform = tf.join(' ');
-  if (look.effects && look.effects.shadow) {
-    var sh = look.effects.shadow, a = (sh.angle || 45) * Math.PI / 180, d = sh.distance || 0;
-    st.boxShadow = px(Math.round(Math.cos(a) * d)) + ' ' + px(Math.round(Math.sin(a) * d)) + ' ' + px(sh.blur) + ' ' + color(sh.color || '#000');
-  }
+  fmtEffects(st, look.effects);
   if (look.cursor) st.cursor = look.cursor;
 }
 
@@ -190,16 +187,18 @@ registerKind('shape', function (o, e) {
     var path = doc.createElementNS(ns, 'path');
     path.setAttribute('d', o.geom.d);
     var solid = o.fill && !/^(linear|radial|picture)\(/i.test(o.fill) ? color(o.fill) : null;
-    path.setAttribute('fill', o.geom.filled === false ? 'none' : (solid || 'transparent'));
+    path.setAttribute('fill', o.geom.closed === false ? 'none' : (solid || 'transparent'));
     if (o.stroke) { path.setAttribute('stroke', color(o.stroke)); path.setAttribute('stroke-width', o.strokeWidth || 1); }
     path.setAttribute('vector-effect', 'non-scaling-stroke');
     svg.appendChild(path);
+    fmtShape(o, svg, path);
     e.appendChild(svg);
     o._path = path;
   } else {
     if (o.fill) applyFill(e.style, o.fill);
     if (o.stroke) e.style.border = px(o.strokeWidth || 1) + ' solid ' + color(o.stroke);
     if (o.shape === 'ellipse' || o.shape === 'oval') e.style.borderRadius = '50%';
+    fmtBoxShape(o, e);
   }
   if (o.text) renderText(o, e);
 });
@@ -214,11 +213,14 @@ registerKind('image', function (o, e) {
   var filters = [];
   if (o.brightness) filters.push('brightness(' + (1 + o.brightness / 100) + ')');
   if (o.contrast) filters.push('contrast(' + (1 + o.contrast / 100) + ')');
-  if (o.recolor === 'grayscale' || o.recolor === 'blackAndWhite') filters.push('grayscale(1)');
+  if (o.recolor === 'grayscale') filters.push('grayscale(1)');
   if (o.recolor === 'sepia') filters.push('sepia(1)');
+  var recolor = fmtRecolor(o, e);
+  if (recolor) filters.push(recolor);
   if (o.blur) filters.push('blur(' + o.blur + 'px)');
   if (filters.length) img.style.filter = filters.join(' ');
   if (o.crop) img.style.clipPath = 'inset(' + o.crop[1] + '% ' + o.crop[2] + '% ' + o.crop[3] + '% ' + o.crop[0] + '%)';
+  fmtImage(o, img);
   o._img = img;
   if (o.text) renderText(o, e);
 });
@@ -266,10 +268,12 @@ registerKind('table', function (o, e) {
       if (c.colspan) td.colSpan = c.colspan;
       if (c.rowspan) td.rowSpan = c.rowspan;
       if (c.fill) applyFill(td.style, c.fill);
+      fmtCell(td, c);
       if (c.text && c.text.paras) { var holder = el('div', 'cf-cell', td); renderRich(c.text, holder); }
       else td.textContent = c.text || '';
     });
   });
+  fmtTable(t, tb);
 });
 
 registerKind('web', function (o, e) {
@@ -285,7 +289,7 @@ registerKind('web', function (o, e) {
     var b = el('button', 'cf-web-open', e);
     b.type = 'button'; b.textContent = w.openLabel || 'Open';
     b.onclick = function () {
-      if (w.display === 'newWindow') global.open(w.src, '_blank');
+      if (w.display === 'newWindow') global.open(w.src, '_blank', w.window ? 'width=' + w.window.w + ',height=' + w.window.h : undefined);
       else { e.removeChild(b); open(); }
     };
   } else open();

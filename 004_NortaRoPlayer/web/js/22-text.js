@@ -14,6 +14,7 @@ function renderText(o, e) {
   if (o.fontScale) box.style.fontSize = (o.fontScale * 100) + '%';
   if (o.wordWrap === false) box.style.whiteSpace = 'nowrap';
   renderRich(t, box, t.talign);
+  fmtTextBox(t, box);
   o._textBox = box;
   return box;
 }
@@ -28,29 +29,30 @@ function renderRich(t, box, talign) {
 function drawRich(entry) {
   var box = entry.box, t = entry.text;
   box.innerHTML = '';
-  var list = null, listTag = null;
+  var list = null, listTag = null, counts = { n: {} };
   each(t.paras, function (p) {
     var parent = box;
     if (p.list && p.list !== 'none') {
-      var tag = /bullet|symbol|picture|disc|dash|check|arrow/i.test(p.list) ? 'ul' : 'ol';
+      var tag = /number|alpha|roman/i.test(p.list) ? 'ol' : 'ul';
       if (!list || listTag !== tag) { list = el(tag, 'cf-list', box); listTag = tag; if (p.listStart != null && tag === 'ol') list.start = p.listStart; }
       parent = list;
     } else { list = null; }
     var para = el(parent === box ? 'p' : 'li', 'cf-para', parent);
+    fmtPara(para, p, counts);
     var align = p.align || entry.talign;
     if (align) para.style.textAlign = align === 'justify' ? 'justify' : align;
     if (p.lineExact) para.style.lineHeight = px(p.lineExact);
     else if (p.lineHeight) para.style.lineHeight = p.lineHeight;
     if (p.spaceBefore) para.style.marginTop = px(p.spaceBefore);
     if (p.spaceAfter) para.style.marginBottom = px(p.spaceAfter);
-    if (p.indent) para.style.marginLeft = px(p.indent);
+    if (p.indent && !p.level) para.style.marginLeft = px(p.indent);
     if (p.firstIndent) para.style.textIndent = px(p.firstIndent);
     var any = false;
     each(p.runs, function (r) {
       var text = expand(r.text);
       if (!text) return;
       any = true;
-      var span = el(r.link ? 'a' : 'span', 'cf-run', para);
+      var span = el(r.link || r.linkSlide ? 'a' : 'span', 'cf-run', para);
       if (r.link) { span.href = r.link.url || r.link; if (/^https?:/i.test(span.href)) span.target = '_blank'; }
       span.textContent = r.caps ? text.toUpperCase() : text;
       var s = span.style;
@@ -69,6 +71,7 @@ function drawRich(entry) {
       if (r.spacing) s.letterSpacing = px(r.spacing);
       if (r.shadow) s.textShadow = '1px 1px 2px rgba(0,0,0,.5)';
       if (r.lang) span.lang = r.lang;
+      fmtRun(span, r);
     });
     if (!any) para.innerHTML = '&nbsp;';
   });

@@ -57,6 +57,7 @@ registerKind('dropdown', function (o, e) {
   each(items, function (it) { var op = el('option', null, sel); op.textContent = it; op.value = it; });
   if (d.selected != null && d.selected >= 0) sel.selectedIndex = d.selected;
   sel.onchange = function () { if (o.variableName || d.variableName) setVar(o.variableName || d.variableName, sel.value); };
+  fmtDropdown(o, d, sel);
 });
 
 registerKind('progress', function (o, e) {
@@ -68,6 +69,7 @@ registerKind('progress', function (o, e) {
     var max = m.maximum != null ? m.maximum - num(m.minimum) : 100;
     v -= num(m.minimum);
     bar.style.width = Math.max(0, Math.min(100, 100 * v / max)) + '%';
+    fmtMeter(e, m.shape || 'bar', v / max, fmtMeterLabel(m, v + num(m.minimum), v / max), m.thickness, m.trackColor, m.valueColor);
   };
   update();
   P.varWatchers.push(update);
@@ -77,9 +79,10 @@ registerKind('timer', function (o, e) {
   var t = o.timer || {}, span = el('span', 'cf-timer-text', e), total = num(t.duration, 60), used = 0, from = null, iv = null;
   var up = /up/i.test(t.mode || '');
   var show = function () {
-    var spent = used + (from ? (Date.now() - from) / 1000 : 0), left = Math.max(0, total - spent), v = up ? Math.min(total, spent) : left;
-    var m = Math.floor(v / 60), s = Math.floor(v % 60);
-    span.textContent = m + ':' + (s < 10 ? '0' : '') + s;
+    var spent = used + (from ? (Date.now() - from) / 1000 : 0), left = Math.max(0, total - spent), v = up ? Math.floor(Math.min(total, spent) + 1e-9) : Math.ceil(left - 1e-9);
+    span.textContent = fmtTime(v, t.format);
+    fmtMeter(e, t.display === 'text' ? null : t.display === 'progressBar' ? 'bar' : 'ring', total > 0 ? (up ? Math.min(1, spent / total) : left / total) : 0, null,
+      Math.max(4, Math.min(o.width || 100, o.height || 100) * 0.08), t.trackColor, t.valueColor);
     if (o.variableName) setVar(o.variableName, Math.round(v), true);
     if (left <= 0 && iv) { clearInterval(iv); iv = null; from = null; used = total; fire('timerEnds', function (ev) { return ev.objectId === o.id; }); }
   };
@@ -104,7 +107,7 @@ function setState(id, name, quiet) {
     P.states[id] = name;
     e.hidden = !!(st && st.props && st.props.hidden);
     e.setAttribute('data-state', name);
-    e.style.cssText = e.style.cssText.replace(/(background[^;]*|border[^;]*|opacity[^;]*|box-shadow[^;]*);/g, '');
+    e.style.cssText = e.style.cssText.replace(/(background[^;]*|border[^;]*|opacity[^;]*|box-shadow[^;]*|filter[^;]*|mask[^;]*|-webkit-box-reflect[^;]*);/g, '');
     applyLook(o, e, o);
     if (st && st.props) {
       var p = st.props;
@@ -113,8 +116,8 @@ function setState(id, name, quiet) {
       if (p.y != null && !e.classList.contains('cf-node')) e.style.top = px(p.y);
       if (p.width != null && !e.classList.contains('cf-node')) e.style.width = px(p.width);
       if (p.height != null && !e.classList.contains('cf-node')) e.style.height = px(p.height);
-      if (o._path && p.fill) o._path.setAttribute('fill', color(p.fill));
-    } else if (o._path) { o._path.setAttribute('fill', o.fill ? color(o.fill) : 'transparent'); }
+      if (o._path && p.fill && o.geom.closed !== false) o._path.setAttribute('fill', color(p.fill));
+    } else if (o._path && o.geom.closed !== false) { o._path.setAttribute('fill', o.fill ? color(o.fill) : 'transparent'); }
     if (o._img) o._img.src = (st && st.imageUrl) || o.imageUrl || '';
     if (o._textBox) {
       var t = (st && st.text) || o.text;

@@ -17,8 +17,8 @@ function renderMedia(o, e, tag) {
   m.preload = 'metadata';
   if (o.volume != null) m.volume = o.volume;
   m.setAttribute('playsinline', '');
-  each(o.captions, function (c) {
-    if (!c.src && !c.url) return;
+  each(o.captions, function (c, i) {
+    if (!c.src && !c.url) return fmtCaptions(m, c, i);
     var tr = el('track', null, m); tr.kind = 'captions'; tr.src = c.src || c.url; tr.srclang = c.lang || ''; tr.label = c.label || c.lang || '';
   });
   m.addEventListener('ended', function () { fire('mediaCompletes', function (ev) { return ev.objectId === o.id; }); });

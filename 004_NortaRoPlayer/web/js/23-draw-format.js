@@ -1,0 +1,138 @@
+/* Drawing formats the editor shows: shadow, glow, soft edges and reflection; open paths, arrowheads, icons and
+   dashes of path shapes; picture washout, tint, black and white, focus and mask; focus order and headings. */
+
+var FMT_SVG = 'http://www.w3.org/2000/svg';
+var FMT_DASH = { dash: [4, 2], dot: [1, 1.5], dashDot: [4, 2, 1, 2], longDash: [8, 3] };
+var FMT_IDS = 0;
+
+/** A colour at an opacity. */
+function fmtAlpha(c, a) { return a >= 1 ? c : 'color-mix(in srgb, ' + c + ' ' + Math.round(a * 100) + '%, transparent)'; }
+
+/** Shadow (or else glow, as the editor draws at most one of the two), soft edges and reflection. The blur radii are
+    the editor's: sigma is a third of the shadow blur and of twice the glow size. */
+function fmtEffects(st, fx) {
+  if (!fx) return;
+  if (fx.shadow) {
+    var sh = fx.shadow, a = (sh.angle != null ? sh.angle : 45) * Math.PI / 180, d = sh.distance || 0;
+    st.filter = 'drop-shadow(' + px(Math.round(Math.cos(a) * d)) + ' ' + px(Math.round(Math.sin(a) * d)) + ' ' + px(2 * (sh.blur || 0) / 3) + ' '
+      + fmtAlpha(color(sh.color || '#000'), sh.opacity != null ? sh.opacity : 1) + ')';
+  } else if (fx.glow) {
+    st.filter = 'drop-shadow(0 0 ' + px(4 * (fx.glow.size || 0) / 3) + ' ' + fmtAlpha(color(fx.glow.color), 0.9) + ')';
+  }
+  if (fx.softEdges > 0) {
+    var w = parseFloat(st.width) || 0, h = parseFloat(st.height) || 0;
+    var s = px(w > 0 && h > 0 ? Math.min(fx.softEdges, Math.min(w, h) / 2) : fx.softEdges);
+    var ramp = function (to) { return 'linear-gradient(to ' + to + ', transparent, #000 ' + s + ', #000 calc(100% - ' + s + '), transparent)'; };
+    st.maskImage = ramp('right') + ', ' + ramp('bottom');
+    st.maskComposite = 'intersect';
+  }
+  if (fx.reflection) st.webkitBoxReflect = 'below 2px linear-gradient(to bottom, rgba(0,0,0,.35), transparent 45%)';
+}
+
+/** A path shape as the editor draws it: an open path (line, arc, connector, icon) unfilled and stroked in its
+    stroke or else its fill colour, with its arrowheads; dashes; an icon in its 24-unit box with a stroke that
+    scales with it. */
+function fmtShape(o, svg, path) {
+  var g = o.geom, open = g.closed === false, sw = o.strokeWidth || 0;
+  var stroke = o.stroke ? color(o.stroke) : open && o.fill && !/^(linear|radial|picture)\(/i.test(o.fill) ? color(o.fill) : null;
+  path.setAttribute('stroke-linejoin', 'round');
+  if (open && stroke) { path.setAttribute('stroke', stroke); path.setAttribute('stroke-width', Math.max(1, sw)); }
+  if (FMT_DASH[o.strokeDash]) path.setAttribute('stroke-dasharray', FMT_DASH[o.strokeDash].map(function (v) { return v * Math.max(1, sw); }).join(' '));
+  if (g.icon) {
+    svg.setAttribute('preserveAspectRatio', 'xMidYMid meet');
+    path.removeAttribute('vector-effect');
+    path.setAttribute('stroke-width', sw * (g.swScale || 0.375));
+    path.setAttribute('stroke-linecap', 'round');
+  }
+  var heads = g.heads || [];
+  if (o.shape === 'arrow') {
+    var k = Math.max(8, Math.max(1, sw) * 4), w = g.w || o.width, mid = (g.h || o.height) / 2;
+    heads = [{ d: 'M' + w + ',' + mid + 'L' + (w - k) + ',' + (mid - k / 2) + 'L' + (w - k) + ',' + (mid + k / 2) + 'Z', filled: true }];
+  }
+  each(heads, function (hd) {
+    if (!stroke) return;
+    var head = doc.createElementNS(FMT_SVG, 'path');
+    head.setAttribute('d', hd.d);
+    head.setAttribute('class', 'cf-arrowhead');
+    head.setAttribute('fill', hd.filled ? stroke : 'none');
+    head.setAttribute('stroke', stroke);
+    head.setAttribute('stroke-width', Math.max(1, sw));
+    head.setAttribute('stroke-linejoin', 'round');
+    head.setAttribute('vector-effect', 'non-scaling-stroke');
+    svg.appendChild(head);
+  });
+}
+
+/** Shapes the editor draws without an outline path: a line across the middle, in its stroke or else its fill
+    colour, and a rounded rectangle with a corner of at least 15% of its shorter side. */
+function fmtBoxShape(o, e) {
+  if (o.shape === 'line') {
+    e.style.background = 'none'; e.style.border = '0';
+    var svg = doc.createElementNS(FMT_SVG, 'svg'), line = doc.createElementNS(FMT_SVG, 'path');
+    svg.setAttribute('class', 'cf-shape-svg');
+    svg.setAttribute('viewBox', '0 0 ' + (o.width || 100) + ' ' + (o.height || 10));
+    svg.setAttribute('preserveAspectRatio', 'none');
+    line.setAttribute('d', 'M0,' + (o.height || 10) / 2 + 'L' + (o.width || 100) + ',' + (o.height || 10) / 2);
+    line.setAttribute('fill', 'none');
+    line.setAttribute('stroke', color(o.stroke || o.fill) || '#000');
+    line.setAttribute('stroke-width', Math.max(1, o.strokeWidth || 0));
+    line.setAttribute('vector-effect', 'non-scaling-stroke');
+    if (FMT_DASH[o.strokeDash]) line.setAttribute('stroke-dasharray', FMT_DASH[o.strokeDash].map(function (v) { return v * Math.max(1, o.strokeWidth || 0); }).join(' '));
+    svg.appendChild(line);
+    e.appendChild(svg);
+  }
+  if (o.shape === 'roundedRectangle') e.style.borderRadius = px(Math.max(o.cornerRadius || 0, Math.min(o.width || 0, o.height || 0) * 0.15));
+  if (FMT_DASH[o.strokeDash] && o.stroke && o.shape !== 'line') e.style.borderStyle = o.strokeDash === 'dot' ? 'dotted' : 'dashed';
+}
+
+function fmtHex(c) {
+  var m = /^#(?:[0-9a-f]{2})?([0-9a-f]{2})([0-9a-f]{2})([0-9a-f]{2})$/i.exec(String(color(c) || ''));
+  return m ? [parseInt(m[1], 16) / 255, parseInt(m[2], 16) / 255, parseInt(m[3], 16) / 255] : null;
+}
+
+/** Tint and black and white, when the publisher did not bake them into the picture: the picture's luma mapped
+    through black, the tint colour and white, or cut at one half. Returns the CSS filter that draws it. */
+function fmtRecolor(o, e) {
+  if (o.recolor !== 'tint' && o.recolor !== 'blackAndWhite') return null;
+  var id = 'cf-recolor-' + (++FMT_IDS), t = fmtHex(o.tintColor) || fmtHex('#4472C4');
+  var svg = doc.createElementNS(FMT_SVG, 'svg');
+  svg.setAttribute('class', 'cf-filter-defs');
+  var f = doc.createElementNS(FMT_SVG, 'filter');
+  f.setAttribute('id', id);
+  f.setAttribute('color-interpolation-filters', 'sRGB');
+  var luma = doc.createElementNS(FMT_SVG, 'feColorMatrix'), row = '.2126 .7152 .0722 0 0 ';
+  luma.setAttribute('type', 'matrix');
+  luma.setAttribute('values', row + row + row + '0 0 0 1 0');
+  f.appendChild(luma);
+  var ct = doc.createElementNS(FMT_SVG, 'feComponentTransfer');
+  each(['R', 'G', 'B'], function (ch, i) {
+    var fn = doc.createElementNS(FMT_SVG, 'feFunc' + ch);
+    fn.setAttribute('type', o.recolor === 'tint' ? 'table' : 'discrete');
+    fn.setAttribute('tableValues', o.recolor === 'tint' ? '0 ' + t[i] + ' 1' : '0 1');
+    ct.appendChild(fn);
+  });
+  f.appendChild(ct);
+  svg.appendChild(f);
+  e.appendChild(svg);
+  return 'url(#' + id + ')';
+}
+
+/** Washout (the picture at 45% opacity), the focal point that stays in view, and the outline mask. */
+function fmtImage(o, img) {
+  if (o.recolor === 'washout') img.style.opacity = 0.45;
+  if (o.focus) img.style.objectPosition = o.focus[0] + '% ' + o.focus[1] + '%';
+  if (o.mask && o.mask.d) {
+    var m = '<svg xmlns="' + FMT_SVG + '" viewBox="0 0 ' + o.mask.w + ' ' + o.mask.h + '" preserveAspectRatio="none"><path d="' + o.mask.d + '"/></svg>';
+    img.style.maskImage = 'url("data:image/svg+xml,' + encodeURIComponent(m) + '")';
+    img.style.maskSize = '100% 100%';
+    img.style.maskRepeat = 'no-repeat';
+  }
+}
+
+/** The author's focus order (positive tab indexes come first, in order) and heading levels. */
+registerDecorator(function (o, e) {
+  var a = o.a11y;
+  if (!a) return;
+  if (a.tabIndex > 0) e.tabIndex = a.tabIndex;
+  if (a.heading > 0) { e.setAttribute('role', 'heading'); e.setAttribute('aria-level', a.heading); }
+});

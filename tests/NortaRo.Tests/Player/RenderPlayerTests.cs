@@ -1,0 +1,326 @@
+using ImageMagick;
+using TextDirection = NortaRo.Core.Model.TextDirection;
+using NortaRo.Core.Charts;
+using NortaRo.Core.Interactions;
+using NortaRo.Core.IO;
+using NortaRo.Core.Model;
+using NortaRo.Imaging.Magick;
+using NortaRo.Publish;
+using Xunit;
+
+namespace NortaRo.Tests.Player;
+
+/// <summary>Formats and object kinds as the editor draws them, in a course published to the web folder and played in
+/// headless Chromium.</summary>
+public sealed class RenderPlayerTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-render-").FullName;
+
+    public void Dispose() => Directory.Delete(_dir, recursive: true);
+
+    private static (Project Project, Slide First) NewCourse()
+    {
+        var project = Project.CreateNew("Render test");
+        return (project, project.Scenes[0].Slides[0]);
+    }
+
+    private static TextRun Run(string text) => new() { Text = text, FontSize = 20 };
+
+    private static TextParagraph Para(ListStyle list, string text, int level = 0) =>
+        new() { List = list, ListLevel = level, Runs = { Run(text) } };
+
+    /// <summary>Evaluates each expression in the course's frame and logs it as "name=value".</summary>
+    private string Play(Project project, string scenario, int budgetMs = 10_000) =>
+        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), """
+              var q = function (s) { return d().querySelector(s); };
+              var cs = function (s, p) { return w().getComputedStyle(q(s)).getPropertyValue(p); };
+              var obj = function (name) { return '[data-id="' + ids[name] + '"]'; };
+            """ + scenario, parentScript: "var ids = " + IdsOf(project) + ";", budgetMs: budgetMs);
+
+    private static string IdsOf(Project project) => System.Text.Json.JsonSerializer.Serialize(
+        project.Scenes.SelectMany(s => s.Slides).SelectMany(s => s.AllObjects()).GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Id));
+
+    [Fact]
+    public void Text_shows_list_markers_by_style_and_level_outline_glow_direction_and_a_link_to_a_slide()
+    {
+        var (project, first) = NewCourse();
+        var target = Slide.CreateFixed("Target");
+        project.Scenes[0].Slides.Add(target);
+        var lists = new RichText();
+        lists.Paragraphs.Add(Para(ListStyle.Circle, "circle"));
+        lists.Paragraphs.Add(Para(ListStyle.Square, "square", level: 1));
+        lists.Paragraphs.Add(Para(ListStyle.LowerAlpha, "alpha one"));
+        var second = Para(ListStyle.LowerAlpha, "alpha two");
+        second.ListNumberFormat = ListNumberFormat.Parentheses;
+        lists.Paragraphs.Add(second);
+        var roman = Para(ListStyle.UpperRoman, "roman");
+        roman.ListStart = 4;
+        lists.Paragraphs.Add(roman);
+        first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Lists", X = 20, Y = 20, Width = 400, Height = 300, Text = lists });
+        var styled = new RichText();
+        styled.Paragraphs.Add(new TextParagraph { Runs =
+        {
+            new TextRun { Text = "Outlined", FontSize = 20, OutlineColor = "#FF0000", OutlineWidth = 2 },
+            new TextRun { Text = "Glowing", FontSize = 20, GlowColor = "#00FF00", GlowSize = 6 },
+            new TextRun { Text = "Go on", FontSize = 20, Link = "slide:" + target.Id, LinkTooltip = "To the target" },
+        } });
+        first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Styled", X = 450, Y = 20, Width = 400, Height = 100, Text = styled });
+        var rotated = RichText.FromPlain("Up the side");
+        rotated.Direction = TextDirection.Rotate270;
+        first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Rotated", X = 450, Y = 150, Width = 60, Height = 200, Text = rotated });
+        var stacked = RichText.FromPlain("ABC");
+        stacked.Direction = TextDirection.Stacked;
+        first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Stacked", X = 550, Y = 150, Width = 60, Height = 200, Text = stacked });
+
+        var log = Play(project, """
+              var items = d().querySelectorAll(obj('Lists') + ' li');
+              Array.prototype.forEach.call(items, function (li, i) { log('marker' + i + '=' + w().getComputedStyle(li).listStyleType); });
+              log('indent=' + (parseFloat(w().getComputedStyle(items[1]).marginLeft) - parseFloat(w().getComputedStyle(items[0]).marginLeft)));
+              var runs = d().querySelectorAll(obj('Styled') + ' .cf-run');
+              log('stroke=' + w().getComputedStyle(runs[0]).webkitTextStroke);
+              log('glow=' + w().getComputedStyle(runs[1]).textShadow);
+              log('tip=' + runs[2].title);
+              log('rotated=' + cs(obj('Rotated') + ' .cf-textbox', 'writing-mode') + ' ' + cs(obj('Rotated') + ' .cf-textbox', 'transform'));
+              log('stacked=' + cs(obj('Stacked') + ' .cf-textbox', 'writing-mode') + ' ' + cs(obj('Stacked') + ' .cf-textbox', 'text-orientation'));
+              runs[2].click();
+              return after(300, function () { log('slide=' + q('.cf-slide').getAttribute('aria-label')); });
+            """);
+
+        Assert.Contains("marker0=\"◦ \"", log);
+        Assert.Contains("marker1=\"▪ \"", log);
+        Assert.Contains("marker2=\"a. \"", log);
+        Assert.Contains("marker3=\"(b) \"", log);
+        Assert.Contains("marker4=\"IV. \"", log);
+        Assert.Contains("indent=24", log);
+        Assert.Contains("stroke=2px rgb(255, 0, 0)", log);
+        Assert.Contains("glow=rgb(0, 255, 0) 0px 0px 12px", log);
+        Assert.Contains("tip=To the target", log);
+        Assert.Contains("rotated=vertical-rl matrix(-1", log);
+        Assert.Contains("stacked=vertical-rl upright", log);
+        Assert.Contains("slide=Target", log);
+    }
+
+    [Fact]
+    public void Shapes_draw_open_paths_unfilled_with_arrowheads_and_effects_with_their_colour_glow_soft_edges_and_reflection()
+    {
+        var (project, first) = NewCourse();
+        var objects = first.BaseLayer.Objects;
+        objects.Add(new ShapeObject { Name = "Connector", Shape = ShapeKind.StraightConnector, X = 20, Y = 20, Width = 200, Height = 100, Fill = "#3366CC", Stroke = "#112233", StrokeWidth = 2, ArrowEnd = ArrowheadKind.Triangle });
+        objects.Add(new ShapeObject { Name = "Arc", Shape = ShapeKind.LeftBracket, X = 250, Y = 20, Width = 100, Height = 100, Fill = "#3366CC" });
+        objects.Add(new ShapeObject { Name = "Line", Shape = ShapeKind.Line, X = 400, Y = 20, Width = 200, Height = 12, Fill = "#3366CC", Stroke = "#AA0000" });
+        var shadowed = new ShapeObject { Name = "Shadowed", Shape = ShapeKind.Rectangle, X = 20, Y = 200, Width = 100, Height = 100, Fill = "#FFCC00" };
+        shadowed.Effects.Shadow = true; shadowed.Effects.ShadowColor = "#0000FF"; shadowed.Effects.ShadowOpacity = 0.5;
+        shadowed.Effects.ShadowDistance = 4; shadowed.Effects.ShadowAngle = 90; shadowed.Effects.ShadowBlur = 6;
+        objects.Add(shadowed);
+        var glowing = new ShapeObject { Name = "Glowing", Shape = ShapeKind.Rectangle, X = 200, Y = 200, Width = 100, Height = 100, Fill = "#FFCC00" };
+        glowing.Effects.GlowColor = "#00FF00"; glowing.Effects.GlowSize = 6; glowing.Effects.SoftEdges = 10; glowing.Effects.Reflection = true;
+        objects.Add(glowing);
+
+        var log = Play(project, """
+              log('connector=' + q(obj('Connector') + ' path').getAttribute('fill') + ' heads ' + d().querySelectorAll(obj('Connector') + ' .cf-arrowhead').length + ' ' + q(obj('Connector') + ' .cf-arrowhead').getAttribute('fill'));
+              log('arc=' + q(obj('Arc') + ' path').getAttribute('fill') + ' ' + q(obj('Arc') + ' path').getAttribute('stroke'));
+              log('line=' + cs(obj('Line'), 'background-color') + ' ' + q(obj('Line') + ' path').getAttribute('stroke'));
+              log('shadow=' + cs(obj('Shadowed'), 'filter'));
+              log('glow=' + cs(obj('Glowing'), 'filter'));
+              log('soft=' + cs(obj('Glowing'), 'mask-image'));
+              log('reflect=' + cs(obj('Glowing'), '-webkit-box-reflect'));
+            """);
+
+        Assert.Contains("connector=none heads 1 #112233", log);
+        Assert.Contains("arc=none #3366CC", log);
+        Assert.Contains("line=rgba(0, 0, 0, 0) #AA0000", log);
+        Assert.Contains("shadow=drop-shadow(color(srgb 0 0 1 / 0.5) 0px 4px 4px)", log);
+        Assert.Contains("glow=drop-shadow(color(srgb 0 1 0 / 0.9) 0px 0px 8px)", log);
+        Assert.Contains("soft=linear-gradient(to right, rgba(0, 0, 0, 0), rgb(0, 0, 0) 10px", log);
+        Assert.Contains("reflect=below 2px", log);
+    }
+
+    [Fact]
+    public void Focus_follows_the_authors_tab_order_and_headings_keep_their_level()
+    {
+        var (project, first) = NewCourse();
+        var next = new ButtonObject { Name = "Next", X = 400, Y = 400, Width = 120, Height = 40, Text = RichText.FromPlain("Next") };
+        var back = new ButtonObject { Name = "Back", X = 200, Y = 400, Width = 120, Height = 40, Text = RichText.FromPlain("Back") };
+        next.Accessibility.TabIndex = 2;
+        back.Accessibility.TabIndex = 1;
+        first.BaseLayer.Objects.Add(next);
+        first.BaseLayer.Objects.Add(back);
+        var title = new TextBoxObject { Name = "Title", X = 20, Y = 20, Width = 600, Height = 60, Text = RichText.FromPlain("Chapter one", 32) };
+        title.Accessibility.HeadingLevel = 2;
+        first.BaseLayer.Objects.Add(title);
+
+        var log = Play(project, """
+              var order = Array.prototype.filter.call(d().querySelectorAll('[tabindex]'), function (e) { return e.tabIndex > 0; })
+                .sort(function (a, b) { return a.tabIndex - b.tabIndex; }).map(function (e) { return e.textContent.trim(); });
+              log('order=' + order.join(','));
+              log('heading=' + q(obj('Title')).getAttribute('role') + ' ' + q(obj('Title')).getAttribute('aria-level'));
+            """);
+
+        Assert.Contains("order=Back,Next", log);
+        Assert.Contains("heading=heading 2", log);
+    }
+
+    [Fact]
+    public void Pictures_draw_washout_tint_black_and_white_focus_and_mask_unless_the_publisher_baked_them()
+    {
+        var (project, first) = NewCourse();
+        var png = Path.Combine(_dir, "photo.png");
+        MagickSecurity.EnsureInitialized();
+        using (var image = new MagickImage(MagickColors.SteelBlue, 160, 120)) image.Write(png, MagickFormat.Png);
+        var asset = new FileAssetStore(Path.Combine(_dir, "assets-Web")).Import(png);
+        project.Assets.Add(asset);
+        ImageObject Picture(string name, double x) => new() { Name = name, AssetId = asset.Id, X = x, Y = 20, Width = 160, Height = 120 };
+        var washout = Picture("Washout", 20); washout.Recolor = ImageRecolor.Washout;
+        var tint = Picture("Tint", 200); tint.Recolor = ImageRecolor.Tint; tint.RecolorColor = "#FF0000";
+        var bw = Picture("Bw", 380); bw.Recolor = ImageRecolor.BlackAndWhite;
+        var framed = Picture("Framed", 560); framed.FocusX = 0; framed.FocusY = 100; framed.Stretch = ImageStretch.UniformToFill; framed.MaskShape = ShapeKind.Ellipse;
+        foreach (var p in new[] { washout, tint, bw, framed }) first.BaseLayer.Objects.Add(p);
+
+        var log = Play(project, """
+              log('washout=' + cs(obj('Washout') + ' img', 'opacity'));
+              var tint = q(obj('Tint') + ' img').style.filter, id = /url\("?#([^")]+)/.exec(tint)[1];
+              log('tint=' + Array.prototype.map.call(d().getElementById(id).querySelectorAll('feFuncR, feFuncG, feFuncB'), function (f) { return f.getAttribute('type') + ' ' + f.getAttribute('tableValues'); }).join(' | '));
+              var bw = /url\("?#([^")]+)/.exec(q(obj('Bw') + ' img').style.filter)[1];
+              log('bw=' + d().getElementById(bw).querySelector('feFuncR').getAttribute('type'));
+              log('focus=' + cs(obj('Framed') + ' img', 'object-position'));
+              log('mask=' + (cs(obj('Framed') + ' img', 'mask-image').indexOf('data:image/svg+xml') >= 0));
+            """);
+
+        Assert.Contains("washout=0.45", log);
+        Assert.Contains("tint=table 0 1 1 | table 0 0 1 | table 0 0 1", log);
+        Assert.Contains("bw=discrete", log);
+        Assert.Contains("focus=0% 100%", log);
+        Assert.Contains("mask=true", log);
+
+        // With a picture processor the publisher bakes the tint, as Core's NeedsBaking says, and the player draws none.
+        var output = Path.Combine(_dir, "baked");
+        using (var store = new FileAssetStore(Path.Combine(_dir, "assets-Web")))
+            new HtmlPublisher().PublishAsync(project, store, new PublishOptions
+            {
+                OutputDirectory = output, Target = PublishTarget.Web,
+                Images = new PublishImageOptions { Processor = new MagickImageProcessor(), CacheDirectory = Path.Combine(_dir, "cache") },
+            }).GetAwaiter().GetResult();
+        var baked = PlayerBrowser.Run(output, """
+              var img = frame.contentDocument.querySelector('[data-id="' + ids.Tint + '"] img');
+              log('baked=' + /-fx/.test(img.getAttribute('src')) + ' ' + (img.style.filter.indexOf('url(') >= 0));
+            """, parentScript: "var ids = " + IdsOf(project) + ";");
+        Assert.Contains("baked=true false", baked);
+    }
+
+    [Fact]
+    public void Charts_draw_their_kind_with_legend_and_axis_titles()
+    {
+        var (project, first) = NewCourse();
+        var data = new ChartData
+        {
+            Categories = ["A", "B", "C"],
+            Series = [new ChartSeries { Name = "North", Values = [1, 2, 3] }, new ChartSeries { Name = "South", Values = [3, 2, 1] }],
+        };
+        ChartObject Chart(string name, ChartType type, double x, double y) => new()
+        {
+            Name = name, Type = type, Data = data, X = x, Y = y, Width = 300, Height = 200, ShowLegend = true,
+        };
+        var bar = Chart("Bar", ChartType.Bar, 20, 20);
+        bar.CategoryAxisTitle = "Region"; bar.ValueAxisTitle = "Sales"; bar.LegendPosition = ChartLegendPosition.Right;
+        first.BaseLayer.Objects.Add(bar);
+        first.BaseLayer.Objects.Add(Chart("Stacked", ChartType.StackedColumn, 340, 20));
+        first.BaseLayer.Objects.Add(Chart("Area", ChartType.Area, 660, 20));
+        first.BaseLayer.Objects.Add(Chart("Doughnut", ChartType.Doughnut, 20, 260));
+        first.BaseLayer.Objects.Add(Chart("Scatter", ChartType.Scatter, 340, 260));
+
+        var log = Play(project, """
+              var bars = d().querySelectorAll(obj('Bar') + ' .cf-chart-bar');
+              var b0 = bars[0].getBBox();
+              log('bar=' + (b0.width > b0.height) + ' ' + bars.length);
+              log('legend=' + q(obj('Bar') + ' .cf-chart-legend').getAttribute('data-position') + ' ' + q(obj('Bar') + ' .cf-chart-legend').textContent);
+              log('titles=' + Array.prototype.map.call(d().querySelectorAll(obj('Bar') + ' .cf-chart-axis-title'), function (t) { return t.textContent; }).join(','));
+              var st = d().querySelectorAll(obj('Stacked') + ' .cf-chart-bar');
+              log('stacked=' + (Math.abs(st[0].getBBox().x - st[3].getBBox().x) < 0.01));
+              log('area=' + d().querySelectorAll(obj('Area') + ' .cf-chart-area').length);
+              var slice = q(obj('Doughnut') + ' .cf-chart-slice').getAttribute('d');
+              log('doughnut=' + (slice.split('A').length - 1) + ' ' + q(obj('Doughnut') + ' .cf-chart-legend').textContent);
+              log('scatter=' + d().querySelectorAll(obj('Scatter') + ' .cf-chart-point').length + ' ' + d().querySelectorAll(obj('Scatter') + ' .cf-chart-bar').length);
+            """);
+
+        Assert.Contains("bar=true 6", log);
+        Assert.Contains("legend=right NorthSouth", log);
+        Assert.Contains("titles=Region,Sales", log);
+        Assert.Contains("stacked=true", log);
+        Assert.Contains("area=2", log);
+        Assert.Contains("doughnut=2 ABC", log);
+        Assert.Contains("scatter=6 0", log);
+    }
+
+    [Fact]
+    public void Timers_meters_drop_downs_buttons_hotspots_and_tables_draw_their_styles()
+    {
+        var (project, first) = NewCourse();
+        var objects = first.BaseLayer.Objects;
+        objects.Add(new TimerObject { Name = "Dial", X = 20, Y = 20, Width = 100, Height = 100, Duration = 90, Display = TimerDisplay.Dial, Format = TimerFormat.Seconds, AutoStart = false });
+        objects.Add(new TimerObject { Name = "Clock", X = 140, Y = 20, Width = 200, Height = 40, Duration = 3725, Display = TimerDisplay.Text, Format = TimerFormat.HoursMinutesSeconds, AutoStart = false });
+        objects.Add(new ProgressObject { Name = "Ring", X = 360, Y = 20, Width = 100, Height = 100, Shape = ProgressShape.Ring, Label = ProgressLabel.Percent, Minimum = 0, Maximum = 200, Value = 50, VariableName = "" });
+        var dropdown = new DropdownObject { Name = "Pick", X = 20, Y = 150, Width = 200, Height = 40, Placeholder = "Choose one", Writes = DropdownWrites.Position, VariableName = "Picked" };
+        dropdown.Items = ["Red", "Green"];
+        objects.Add(dropdown);
+        project.Variables.Add(new Variable { Name = "Picked", Type = VariableType.Number });
+        objects.Add(new ButtonObject { Name = "Icon", X = 240, Y = 150, Width = 120, Height = 40, Text = RichText.FromPlain("Save"), IconId = "check", IconPlacement = ButtonIconPlacement.Right });
+        objects.Add(new HotspotObject { Name = "Spot", X = 400, Y = 150, Width = 100, Height = 100, Polygon = [new HotspotPoint(0, 0), new HotspotPoint(1, 0), new HotspotPoint(0.5, 1)] });
+        var table = new TableObject { Name = "Table", X = 20, Y = 300, Width = 300, Height = 80, Grid = TableGrid.Create(2, 2, 300, 80) };
+        table.Grid.ColumnWidths[0] = 200; table.Grid.ColumnWidths[1] = 100;
+        table.Grid[0, 1].HAlign = TextAlign.Right;
+        table.Grid[0, 1].Text = RichText.FromPlain("9");
+        objects.Add(table);
+
+        var log = Play(project, """
+              log('dial=' + q(obj('Dial') + ' .cf-timer-text').textContent + ' ' + !!q(obj('Dial') + ' .cf-meter-svg'));
+              log('clock=' + q(obj('Clock') + ' .cf-timer-text').textContent + ' ' + !q(obj('Clock') + ' .cf-meter-svg'));
+              var arc = q(obj('Ring') + ' .cf-meter-value').getAttribute('stroke-dasharray').split(' ').map(parseFloat);
+              log('ring=' + q(obj('Ring') + ' .cf-meter-label').textContent + ' ' + (Math.round(100 * arc[0] / arc[1]) / 100));
+              var sel = q(obj('Pick') + ' select');
+              log('placeholder=' + sel.options[sel.selectedIndex].textContent);
+              sel.selectedIndex = 2; sel.dispatchEvent(new Event('change'));
+              log('picked=' + w().NortaRoPlayer.getVar('Picked'));
+              log('icon=' + cs(obj('Icon'), 'flex-direction'));
+              log('spot=' + cs(obj('Spot'), 'clip-path'));
+              var cell = d().querySelectorAll(obj('Table') + ' td')[1];
+              log('cell=' + w().getComputedStyle(cell).textAlign + ' ' + cell.offsetWidth);
+            """);
+
+        Assert.Contains("dial=90 true", log);
+        Assert.Contains("clock=1:02:05 true", log);
+        Assert.Contains("ring=25% 0.25", log);
+        Assert.Contains("placeholder=Choose one", log);
+        Assert.Contains("picked=2", log);
+        Assert.Contains("icon=row-reverse", log);
+        Assert.Contains("spot=polygon(0% 0%, 100% 0%, 50% 100%)", log);
+        Assert.Contains("cell=right 100", log);
+    }
+
+    [Fact]
+    public void Inline_captions_show_scroll_panels_scroll_and_zoom_regions_zoom()
+    {
+        var (project, first) = NewCourse();
+        var video = new VideoObject { Name = "Video", X = 20, Y = 20, Width = 320, Height = 180 };
+        var track = new CaptionTrack { Language = "en", Label = "English" };
+        track.Cues.Add(new CaptionCue { Start = 0, End = 2, Text = "Hello there" });
+        track.Cues.Add(new CaptionCue { Start = 2, End = 4, Text = "Goodbye" });
+        video.CaptionTracks.Add(track);
+        first.BaseLayer.Objects.Add(video);
+        var panel = new ContainerObject { Name = "Panel", X = 400, Y = 20, Width = 200, Height = 100, Scroll = new ScrollOptions { ShowScrollbar = true } };
+        panel.Children.Add(new TextBoxObject { Name = "Long", X = 0, Y = 0, Width = 200, Height = 400, Text = RichText.FromPlain("A long text") });
+        first.BaseLayer.Objects.Add(panel);
+        first.BaseLayer.Objects.Add(new ZoomRegionObject { Name = "Zoom", X = 100, Y = 100, Width = 640, Height = 360, ZoomSeconds = 0.5 });
+
+        var log = Play(project, """
+              var tt = q(obj('Video') + ' video').textTracks[0];
+              log('captions=' + tt.mode + ' ' + tt.cues.length + ' ' + tt.cues[0].text + ' ' + tt.label);
+              var p = q(obj('Panel'));
+              log('scroll=' + w().getComputedStyle(p).overflowY + ' ' + (p.scrollHeight > p.clientHeight));
+              return after(1000, function () { log('zoom=' + q('.cf-slide').style.transform + ' ' + cs(obj('Zoom'), 'visibility')); });
+            """);
+
+        Assert.Contains("captions=showing 2 Hello there English", log);
+        Assert.Contains("scroll=auto true", log);
+        Assert.Contains("zoom=translate(-200px, -200px) scale(2) hidden", log);
+    }
+}
