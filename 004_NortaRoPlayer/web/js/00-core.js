@@ -67,13 +67,14 @@ function applyFill(style, fill) {
     if (!radial) angle = num(parts.shift(), 180);
     each(parts, function (p) {
       var bits = p.trim().split(/\s+/);
-      stops.push(color(bits[0]) + (bits[1] ? ' ' + num(bits[1]) + '%' : ''));
+      stops.push(fmtStopColor(bits) + (bits[1] ? ' ' + num(bits[1]) + '%' : ''));
     });
     style.backgroundImage = radial ? 'radial-gradient(' + stops.join(',') + ')' : 'linear-gradient(' + angle + 'deg,' + stops.join(',') + ')';
   } else if ((m = /^picture\(([^,]*),\s*(tile|stretch)/i.exec(f))) {
     style.backgroundImage = 'url("' + decodeURIComponent(m[1]) + '")';
     style.backgroundSize = m[2] === 'tile' ? 'auto' : '100% 100%';
     style.backgroundRepeat = m[2] === 'tile' ? 'repeat' : 'no-repeat';
+    fmtPictureFill(style, f);
   } else {
     style.backgroundColor = color(f);
   }

@@ -1,5 +1,7 @@
-/* Drawing formats the editor shows: shadow, glow, soft edges and reflection; open paths, arrowheads, icons and
-   dashes of path shapes; picture washout, tint, black and white, focus and mask; focus order and headings. */
+/* Drawing formats the editor shows: shadow, glow, soft edges and reflection; gradient stop transparency, picture fill
+   scale and offset, gradient and picture fills of path shapes; open paths, arrowheads, icons and dashes of path shapes;
+   picture washout, tint, black and white, focus and mask; focus order, headings, fit-to-text boxes, button sets and
+   tooltips. */
 
 var FMT_SVG = 'http://www.w3.org/2000/svg';
 var FMT_DASH = { dash: [4, 2], dot: [1, 1.5], dashDot: [4, 2, 1, 2], longDash: [8, 3] };
@@ -34,6 +36,8 @@ function fmtEffects(st, fx) {
     scales with it. */
 function fmtShape(o, svg, path) {
   var g = o.geom, open = g.closed === false, sw = o.strokeWidth || 0;
+  var paint = !open && fmtSvgFill(svg, o.fill);
+  if (paint) path.setAttribute('fill', paint);
   var stroke = o.stroke ? color(o.stroke) : open && o.fill && !/^(linear|radial|picture)\(/i.test(o.fill) ? color(o.fill) : null;
   path.setAttribute('stroke-linejoin', 'round');
   if (open && stroke) { path.setAttribute('stroke', stroke); path.setAttribute('stroke-width', Math.max(1, sw)); }
@@ -83,6 +87,54 @@ function fmtBoxShape(o, e) {
   }
   if (o.shape === 'roundedRectangle') e.style.borderRadius = px(Math.max(o.cornerRadius || 0, Math.min(o.width || 0, o.height || 0) * 0.15));
   if (FMT_DASH[o.strokeDash] && o.stroke && o.shape !== 'line') e.style.borderStyle = o.strokeDash === 'dot' ? 'dotted' : 'dashed';
+}
+
+/** A gradient stop's colour with its transparency ("color offset tNN"). */
+function fmtStopColor(bits) {
+  var t = bits[2] && /^t/i.test(bits[2]) ? num(bits[2].slice(1)) : 0;
+  return fmtAlpha(color(bits[0]), 1 - Math.max(0, Math.min(100, t)) / 100);
+}
+
+/** A picture fill's scale, offset and natural size: a tile repeats at its natural size times the scale, moved by the
+    offset. */
+function fmtPictureFill(style, fill) {
+  var m = /^picture\([^,]*,\s*(tile|stretch),\s*([-\d.]+),\s*([-\d.]+),\s*([-\d.]+),\s*([\d.]+),\s*([\d.]+)\)$/i.exec(fill);
+  if (!m || m[1] !== 'tile') return;
+  var k = num(m[2], 100) / 100;
+  if (num(m[5]) > 0 && num(m[6]) > 0) style.backgroundSize = px(num(m[5]) * k) + ' ' + px(num(m[6]) * k);
+  style.backgroundPosition = px(num(m[3])) + ' ' + px(num(m[4]));
+}
+
+/** A gradient or stretched picture fill of a path shape, as an SVG paint server; null for other fills. */
+function fmtSvgFill(svg, fill) {
+  var f = String(fill || ''), m, id = 'cf-fill-' + (++FMT_IDS), defs = doc.createElementNS(FMT_SVG, 'defs'), paint;
+  if ((m = /^(linear|radial)\((.*)\)$/i.exec(f))) {
+    var parts = m[2].split(','), radial = m[1].toLowerCase() === 'radial';
+    paint = doc.createElementNS(FMT_SVG, radial ? 'radialGradient' : 'linearGradient');
+    if (!radial) {
+      var a = num(parts.shift(), 180) * Math.PI / 180, sx = Math.sin(a) / 2, sy = Math.cos(a) / 2;
+      paint.setAttribute('x1', 0.5 - sx); paint.setAttribute('y1', 0.5 + sy); paint.setAttribute('x2', 0.5 + sx); paint.setAttribute('y2', 0.5 - sy);
+    }
+    each(parts, function (p, i) {
+      var bits = p.trim().split(/\s+/), stop = doc.createElementNS(FMT_SVG, 'stop');
+      stop.setAttribute('offset', (bits[1] ? num(bits[1]) : i * 100 / Math.max(1, parts.length - 1)) + '%');
+      stop.setAttribute('stop-color', color(bits[0]));
+      if (bits[2] && /^t/i.test(bits[2])) stop.setAttribute('stop-opacity', 1 - num(bits[2].slice(1)) / 100);
+      paint.appendChild(stop);
+    });
+  } else if ((m = /^picture\(([^,]*),/i.exec(f))) {
+    paint = doc.createElementNS(FMT_SVG, 'pattern');
+    paint.setAttribute('patternContentUnits', 'objectBoundingBox');
+    paint.setAttribute('width', 1); paint.setAttribute('height', 1);
+    var img = doc.createElementNS(FMT_SVG, 'image');
+    img.setAttribute('href', decodeURIComponent(m[1])); img.setAttribute('width', 1); img.setAttribute('height', 1);
+    img.setAttribute('preserveAspectRatio', 'none');
+    paint.appendChild(img);
+  } else return null;
+  paint.setAttribute('id', id);
+  defs.appendChild(paint);
+  svg.insertBefore(defs, svg.firstChild);
+  return 'url(#' + id + ')';
 }
 
 function fmtHex(c) {
@@ -136,3 +188,41 @@ registerDecorator(function (o, e) {
   if (a.tabIndex > 0) e.tabIndex = a.tabIndex;
   if (a.heading > 0) { e.setAttribute('role', 'heading'); e.setAttribute('aria-level', a.heading); }
 });
+
+/** A box that resizes to fit its text grows with it; a member of a button set stays selected when clicked and
+    deselects the other members; a tooltip shows after its delay on its side of the object. */
+registerDecorator(function (o, e) {
+  if (o.fitText && !e.classList.contains('cf-node')) e.style.height = 'auto';
+  if (o.buttonSet) {
+    e.setAttribute('data-button-set', o.buttonSet);
+    e.addEventListener('click', function () {
+      later(function () {
+        each(P.slideEl.querySelectorAll('[data-button-set]'), function (m) {
+          if (m.getAttribute('data-button-set') !== o.buttonSet) return;
+          var id = m.getAttribute('data-id');
+          setState(id, id === o.id ? 'Selected' : 'Normal');
+        });
+      }, 0);
+    });
+  }
+  if (o.tooltip && o.tooltip.text) fmtTooltip(o.tooltip, e);
+});
+
+function fmtTooltip(tip, e) {
+  var box = null, timer = null;
+  e.addEventListener('mouseenter', function () {
+    e.removeAttribute('title');
+    timer = later(function () {
+      var side = tip.placement && tip.placement !== 'auto' ? tip.placement : (e.offsetTop > 40 ? 'top' : 'bottom');
+      box = el('div', 'cf-tooltip cf-tooltip-' + side, e);
+      box.setAttribute('role', 'tooltip');
+      box.textContent = tip.text;
+    }, tip.delay || 0);
+  });
+  e.addEventListener('mouseleave', function () {
+    clearTimeout(timer);
+    if (box && box.parentNode) box.parentNode.removeChild(box);
+    box = null;
+    e.title = tip.text;
+  });
+}

@@ -1,5 +1,7 @@
-/* What object kinds draw beyond their basics: inline media captions, timer and meter styles, drop-down
-   placeholder and position, button icon placement, hotspot polygons, table cells, scroll panels and zoom regions. */
+/* What object kinds draw beyond their basics: inline media captions, media control bar, play on click, hiding,
+   transcript, new window and audio description; timer and meter styles, drop-down
+   placeholder and position, markers, choice glyphs, button icon placement, hotspot polygons, table cells, scroll panels
+   and zoom regions. */
 
 /** A caption track written inline as cues; the first one shows. */
 function fmtCaptions(m, c, i) {
@@ -114,7 +116,133 @@ function fmtZoom(o, e) {
   later(apply, 0);
 }
 
+/** A marker as the editor draws it: a dot in its colour with its icon in white (and a dashed ring when it pulses), and a
+    label box placed from the dot's centre, in its fill and outline, with its title, body and pointer, opened on click or
+    hover. */
+function fmtMarker(o, e, mk) {
+  var b = e.querySelector('.cf-marker-button'), pop = e.querySelector('.cf-marker-pop');
+  if (!b || !pop) return;
+  var size = Math.max(4, Math.min(o.width || 24, o.height || 24)), cx = (o.width || size) / 2, cy = (o.height || size) / 2;
+  b.textContent = '';
+  e.style.background = 'none';
+  b.style.background = color(mk.color) || '#2B7DE9';
+  b.style.width = b.style.height = px(size);
+  if (mk.pulse) { b.classList.add('cf-marker-pulse'); b.style.outlineColor = b.style.background; }
+  var svg = doc.createElementNS(FMT_SVG, 'svg'), path = doc.createElementNS(FMT_SVG, 'path');
+  svg.setAttribute('viewBox', '-2 -2 28 28'); svg.setAttribute('class', 'cf-marker-icon');
+  path.setAttribute('d', mk.iconPath || ''); path.setAttribute('fill', 'none'); path.setAttribute('stroke', '#fff');
+  path.setAttribute('stroke-width', 2.2); path.setAttribute('stroke-linecap', 'round'); path.setAttribute('stroke-linejoin', 'round');
+  svg.appendChild(path); b.appendChild(svg);
+  var lb = mk.label || [size, -size, 200, 120], ps = pop.style;
+  ps.left = px(cx + lb[0]); ps.top = px(cy + lb[1]); ps.width = px(lb[2]); ps.minHeight = px(lb[3]); ps.minWidth = '0';
+  ps.background = color(mk.fill) || '#fff';
+  ps.border = px(mk.outlineWidth != null ? mk.outlineWidth : 1) + ' solid ' + (color(mk.outline) || '#5B6472');
+  if (mk.textColor) ps.color = color(mk.textColor);
+  var title = pop.querySelector('strong');
+  if (title) {
+    if (mk.titleSize) title.style.fontSize = px(mk.titleSize);
+    if (mk.titleFont) title.style.fontFamily = mk.titleFont;
+    if (mk.titleColor) title.style.color = color(mk.titleColor);
+  }
+  if (mk.body && !o.content) renderRich(mk.body, el('div', null, pop));
+  if (mk.pointer) {
+    var ptr = doc.createElementNS(FMT_SVG, 'svg'), tri = doc.createElementNS(FMT_SVG, 'polygon'), p = mk.pointer;
+    ptr.setAttribute('class', 'cf-marker-pointer');
+    tri.setAttribute('points', [0, 2, 4].map(function (i) { return (p[i] - lb[0]) + ',' + (p[i + 1] - lb[1]); }).join(' '));
+    tri.setAttribute('fill', ps.background);
+    ptr.appendChild(tri); pop.appendChild(ptr);
+  }
+  if (mk.open === 'hover') {
+    e.addEventListener('mouseenter', function () { pop.hidden = false; });
+    e.addEventListener('mouseleave', function () { pop.hidden = true; });
+  }
+}
+
+/** A check box's or radio button's glyph at the editor's size (the label font's, within its box) and label size. */
+function fmtChoice(o, e) {
+  var input = e.querySelector('input'), label = e.querySelector('.cf-choice span');
+  if (!input || !o.glyphFont) return;
+  var side = Math.min(Math.max(10, Math.min(64, o.glyphFont * 20 / 22)), o.glyphBox != null ? o.glyphBox : Infinity);
+  input.style.width = input.style.height = px(side);
+  input.style.margin = '0 0 0 6px';
+  input.style.accentColor = color('@accent1');
+  if (label) label.style.fontSize = px(o.glyphFont);
+}
+
+/** A medium's own control bar (without the parts the author hid), play on click, hiding while it does not play, a
+    transcript, a video that opens in a window of its own, and audio description switched on by the learner. */
+function fmtMedia(o, e) {
+  var m = o._media;
+  if (!m) return;
+  var hide = o.controlsHide || [];
+  if (o.controlsStyle === 'custom') {
+    m.controls = false;
+    var bar = el('div', 'cf-media-bar', e), play = el('button', 'cf-media-play', bar);
+    play.type = 'button'; play.textContent = 'Play';
+    play.onclick = function () { if (m.paused) { var p = m.play(); if (p && p.catch) p.catch(function () {}); } else m.pause(); };
+    m.addEventListener('play', function () { play.textContent = 'Pause'; });
+    m.addEventListener('pause', function () { play.textContent = 'Play'; });
+    var range = function (cls, label, max, step, get, set, evt) {
+      var r = el('input', cls, bar);
+      r.type = 'range'; r.min = 0; r.max = max; r.step = step; r.value = get(); r.setAttribute('aria-label', label);
+      r.oninput = function () { set(num(r.value)); };
+      m.addEventListener(evt, function () { r.value = get(); if (cls === 'cf-media-seek') r.max = m.duration || 0; });
+    };
+    if (hide.indexOf('seek') < 0) range('cf-media-seek', 'Seek', m.duration || 0, 0.1, function () { return m.currentTime; }, function (v) { m.currentTime = v; }, 'timeupdate');
+    if (hide.indexOf('volume') < 0) range('cf-media-volume', 'Volume', 1, 0.05, function () { return m.muted ? 0 : m.volume; }, function (v) { m.volume = v; m.muted = v === 0; }, 'volumechange');
+    if (hide.indexOf('speed') < 0) {
+      var sp = el('select', 'cf-media-speed', bar);
+      sp.setAttribute('aria-label', 'Speed');
+      each([0.5, 1, 1.25, 1.5, 2], function (v) { var op = el('option', null, sp); op.value = v; op.textContent = v + '\u00d7'; });
+      sp.value = '1'; sp.onchange = function () { m.playbackRate = num(sp.value, 1); };
+    }
+    if (hide.indexOf('fullscreen') < 0) {
+      var fs = el('button', 'cf-media-fullscreen', bar);
+      fs.type = 'button'; fs.textContent = 'Full screen';
+      fs.onclick = function () { if (m.requestFullscreen) m.requestFullscreen(); };
+    }
+  }
+  if (o.playOnClick) m.addEventListener('click', function () { if (m.paused) { var p = m.play(); if (p && p.catch) p.catch(function () {}); } else m.pause(); });
+  if (o.hideWhenNotPlaying) {
+    var show = function () { e.style.visibility = m.paused || m.ended ? 'hidden' : ''; };
+    each(['play', 'pause', 'ended'], function (ev) { m.addEventListener(ev, show); });
+    if (!o.autoPlay) e.style.visibility = 'hidden';
+  }
+  if (o.transcript) {
+    var det = el('details', 'cf-transcript', e), sum = el('summary', null, det);
+    sum.textContent = 'Transcript';
+    el('div', 'cf-transcript-text', det).textContent = o.transcript;
+  }
+  if (o.newWindow) {
+    m.style.display = 'none';
+    var open = el('button', 'cf-media-window', e);
+    open.type = 'button'; open.textContent = 'Play video';
+    open.onclick = function () { global.open(o.mediaUrl, '_blank', o.newWindow.w ? 'width=' + o.newWindow.w + ',height=' + o.newWindow.h : undefined); };
+  }
+  if (o.ad && (o.ad.audio || o.ad.video)) {
+    var ad = el('button', 'cf-ad-toggle', e), track = null, plain = m.src;
+    ad.type = 'button'; ad.textContent = 'AD'; ad.setAttribute('aria-pressed', 'false'); ad.setAttribute('aria-label', 'Audio description');
+    ad.onclick = function () {
+      var on = ad.getAttribute('aria-pressed') !== 'true', at = m.currentTime, playing = !m.paused;
+      ad.setAttribute('aria-pressed', on ? 'true' : 'false');
+      if (o.ad.video) {
+        m.src = on ? o.ad.video : plain;
+        m.addEventListener('loadedmetadata', function once() { m.removeEventListener('loadedmetadata', once); m.currentTime = at; if (playing) m.play(); });
+      } else {
+        if (!track) {
+          track = el('audio', 'cf-ad-audio', e); track.src = o.ad.audio; MEDIA.push(track);
+          each(['play', 'pause', 'seeked'], function (ev) { m.addEventListener(ev, function () { if (ad.getAttribute('aria-pressed') !== 'true') return; track.currentTime = m.currentTime; if (m.paused) track.pause(); else track.play(); }); });
+        }
+        if (on && !m.paused) { track.currentTime = m.currentTime; track.play(); } else track.pause();
+      }
+    };
+  }
+}
+
 registerDecorator(function (o, e) {
+  if (o.kind === 'video' || o.kind === 'audio') fmtMedia(o, e);
+  if (o.kind === 'marker' && o.marker) fmtMarker(o, e, o.marker);
+  if (o.kind === 'checkbox' || o.kind === 'radio') fmtChoice(o, e);
   if (o.kind === 'button' && o.icon && o.icon.place) {
     e.classList.add('cf-icon-' + o.icon.place);
     if (o.icon.place === 'iconOnly' && o.text && !e.getAttribute('aria-label')) e.setAttribute('aria-label', plainText(o.text));

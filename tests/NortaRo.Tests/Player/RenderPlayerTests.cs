@@ -115,8 +115,13 @@ public sealed class RenderPlayerTests : IDisposable
         var glowing = new ShapeObject { Name = "Glowing", Shape = ShapeKind.Rectangle, X = 200, Y = 200, Width = 100, Height = 100, Fill = "#FFCC00" };
         glowing.Effects.GlowColor = "#00FF00"; glowing.Effects.GlowSize = 6; glowing.Effects.SoftEdges = 10; glowing.Effects.Reflection = true;
         objects.Add(glowing);
+        objects.Add(new ShapeObject { Name = "Faded", Shape = ShapeKind.Rectangle, X = 400, Y = 200, Width = 100, Height = 100, Fill = "linear(90, #FF0000 0, #0000FF 100 t50)" });
+        objects.Add(new ShapeObject { Name = "Star", Shape = ShapeKind.Hexagon, X = 550, Y = 200, Width = 100, Height = 100, Fill = "linear(90, #FF0000 0, #0000FF 100 t50)" });
 
         var log = Play(project, """
+              log('faded=' + cs(obj('Faded'), 'background-image'));
+              var paint = /url\("?#([^")]+)/.exec(q(obj('Star') + ' path').getAttribute('fill'))[1];
+              log('star=' + d().getElementById(paint).tagName + ' ' + d().getElementById(paint).lastChild.getAttribute('stop-opacity'));
               log('connector=' + q(obj('Connector') + ' path').getAttribute('fill') + ' heads ' + d().querySelectorAll(obj('Connector') + ' .cf-arrowhead').length + ' ' + q(obj('Connector') + ' .cf-arrowhead').getAttribute('fill'));
               log('arc=' + q(obj('Arc') + ' path').getAttribute('fill') + ' ' + q(obj('Arc') + ' path').getAttribute('stroke'));
               log('line=' + cs(obj('Line'), 'background-color') + ' ' + q(obj('Line') + ' path').getAttribute('stroke'));
@@ -133,10 +138,12 @@ public sealed class RenderPlayerTests : IDisposable
         Assert.Contains("glow=drop-shadow(color(srgb 0 1 0 / 0.9) 0px 0px 8px)", log);
         Assert.Contains("soft=linear-gradient(to right, rgba(0, 0, 0, 0), rgb(0, 0, 0) 10px", log);
         Assert.Contains("reflect=below 2px", log);
+        Assert.Contains("faded=linear-gradient(90deg, rgb(255, 0, 0) 0%, color(srgb 0 0 1 / 0.5) 100%)", log);
+        Assert.Contains("star=linearGradient 0.5", log);
     }
 
     [Fact]
-    public void Focus_follows_the_authors_tab_order_and_headings_keep_their_level()
+    public void Focus_order_headings_tooltips_button_sets_and_boxes_that_fit_their_text_follow_the_author()
     {
         var (project, first) = NewCourse();
         var next = new ButtonObject { Name = "Next", X = 400, Y = 400, Width = 120, Height = 40, Text = RichText.FromPlain("Next") };
@@ -148,16 +155,42 @@ public sealed class RenderPlayerTests : IDisposable
         var title = new TextBoxObject { Name = "Title", X = 20, Y = 20, Width = 600, Height = 60, Text = RichText.FromPlain("Chapter one", 32) };
         title.Accessibility.HeadingLevel = 2;
         first.BaseLayer.Objects.Add(title);
+        var tipped = new ShapeObject { Name = "Tipped", Shape = ShapeKind.Rectangle, X = 20, Y = 200, Width = 100, Height = 60, Fill = "#CCCCCC" };
+        tipped.Tooltip = new TooltipSpec { Text = "More here", Placement = TooltipPlacement.Right, DelayMs = 300 };
+        first.BaseLayer.Objects.Add(tipped);
+        foreach (var name in new[] { "One", "Two" })
+        {
+            var member = new ButtonObject { Name = name, X = name == "One" ? 200 : 340, Y = 200, Width = 120, Height = 40, Text = RichText.FromPlain(name), ButtonSet = "Set" };
+            member.States.Add(new ObjectState { Name = "Selected" });
+            first.BaseLayer.Objects.Add(member);
+        }
+        var fitted = new TextBoxObject { Name = "Fitted", X = 600, Y = 200, Width = 200, Height = 30, AutoHeight = true, HeightMode = SizeMode.Hug, Text = RichText.FromPlain("A text that needs more than one line in this narrow box", 20) };
+        first.BaseLayer.Objects.Add(fitted);
 
         var log = Play(project, """
+              var tip = q(obj('Tipped'));
+              tip.dispatchEvent(new MouseEvent('mouseenter'));
+              log('early=' + !!tip.querySelector('.cf-tooltip'));
+              q(obj('One')).click();
+              after(100).then(function () { q(obj('Two')).click(); });
+              log('fitted=' + (q(obj('Fitted')).offsetHeight > 30));
+              return after(600, function () {
+                log('tooltip=' + tip.querySelector('.cf-tooltip').className + ' ' + tip.querySelector('.cf-tooltip').textContent);
+                log('set=' + q(obj('One')).getAttribute('data-state') + ' ' + q(obj('Two')).getAttribute('data-state'));
+              }).then(function () {
               var order = Array.prototype.filter.call(d().querySelectorAll('[tabindex]'), function (e) { return e.tabIndex > 0; })
                 .sort(function (a, b) { return a.tabIndex - b.tabIndex; }).map(function (e) { return e.textContent.trim(); });
               log('order=' + order.join(','));
               log('heading=' + q(obj('Title')).getAttribute('role') + ' ' + q(obj('Title')).getAttribute('aria-level'));
+              });
             """);
 
         Assert.Contains("order=Back,Next", log);
         Assert.Contains("heading=heading 2", log);
+        Assert.Contains("early=false", log);
+        Assert.Contains("tooltip=cf-tooltip cf-tooltip-right More here", log);
+        Assert.Contains("set=Normal Selected", log);
+        Assert.Contains("fitted=true", log);
     }
 
     [Fact]
@@ -252,7 +285,7 @@ public sealed class RenderPlayerTests : IDisposable
     }
 
     [Fact]
-    public void Timers_meters_drop_downs_buttons_hotspots_and_tables_draw_their_styles()
+    public void Timers_meters_drop_downs_buttons_hotspots_tables_markers_and_choices_draw_their_styles()
     {
         var (project, first) = NewCourse();
         var objects = first.BaseLayer.Objects;
@@ -270,8 +303,15 @@ public sealed class RenderPlayerTests : IDisposable
         table.Grid[0, 1].HAlign = TextAlign.Right;
         table.Grid[0, 1].Text = RichText.FromPlain("9");
         objects.Add(table);
+        objects.Add(new MarkerObject { Name = "Marker", X = 600, Y = 300, Width = 40, Height = 40, Title = "Look", Fill = "#FF0000", OpenOn = MarkerOpenOn.Hover, LabelX = 30, LabelY = -20, LabelWidth = 180, LabelHeight = 90, LabelFill = "#FFFFCC" });
+        objects.Add(new CheckboxObject { Name = "Check", X = 600, Y = 450, Width = 200, Height = 40, Text = RichText.FromPlain("Agree", 33) });
 
         var log = Play(project, """
+              var mk = q(obj('Marker')), pop = mk.querySelector('.cf-marker-pop');
+              mk.dispatchEvent(new MouseEvent('mouseenter'));
+              log('marker=' + w().getComputedStyle(mk).backgroundColor + ' ' + w().getComputedStyle(mk.querySelector('.cf-marker-button')).backgroundColor + ' ' + !!mk.querySelector('.cf-marker-icon path') + ' ' + pop.hidden + ' ' + pop.style.left + ' ' + pop.style.top + ' ' + w().getComputedStyle(pop).backgroundColor);
+              var box = q(obj('Check') + ' input');
+              log('glyph=' + box.style.width + ' ' + q(obj('Check') + ' .cf-choice span').style.fontSize);
               log('dial=' + q(obj('Dial') + ' .cf-timer-text').textContent + ' ' + !!q(obj('Dial') + ' .cf-meter-svg'));
               log('clock=' + q(obj('Clock') + ' .cf-timer-text').textContent + ' ' + !q(obj('Clock') + ' .cf-meter-svg'));
               var arc = q(obj('Ring') + ' .cf-meter-value').getAttribute('stroke-dasharray').split(' ').map(parseFloat);
@@ -294,10 +334,12 @@ public sealed class RenderPlayerTests : IDisposable
         Assert.Contains("icon=row-reverse", log);
         Assert.Contains("spot=polygon(0% 0%, 100% 0%, 50% 100%)", log);
         Assert.Contains("cell=right 100", log);
+        Assert.Contains("marker=rgba(0, 0, 0, 0) rgb(255, 0, 0) true false 50px 0px rgb(255, 255, 204)", log);
+        Assert.Contains("glyph=30px 33px", log);
     }
 
     [Fact]
-    public void Inline_captions_show_scroll_panels_scroll_and_zoom_regions_zoom()
+    public void Media_show_captions_own_controls_and_transcript_scroll_panels_scroll_and_zoom_regions_zoom()
     {
         var (project, first) = NewCourse();
         var video = new VideoObject { Name = "Video", X = 20, Y = 20, Width = 320, Height = 180 };
@@ -305,6 +347,10 @@ public sealed class RenderPlayerTests : IDisposable
         track.Cues.Add(new CaptionCue { Start = 0, End = 2, Text = "Hello there" });
         track.Cues.Add(new CaptionCue { Start = 2, End = 4, Text = "Goodbye" });
         video.CaptionTracks.Add(track);
+        video.HideSeekBar = true;
+        video.Transcript = "Hello there. Goodbye.";
+        video.HideWhenNotPlaying = true;
+        video.AutoPlay = false;
         first.BaseLayer.Objects.Add(video);
         var panel = new ContainerObject { Name = "Panel", X = 400, Y = 20, Width = 200, Height = 100, Scroll = new ScrollOptions { ShowScrollbar = true } };
         panel.Children.Add(new TextBoxObject { Name = "Long", X = 0, Y = 0, Width = 200, Height = 400, Text = RichText.FromPlain("A long text") });
@@ -314,12 +360,18 @@ public sealed class RenderPlayerTests : IDisposable
         var log = Play(project, """
               var tt = q(obj('Video') + ' video').textTracks[0];
               log('captions=' + tt.mode + ' ' + tt.cues.length + ' ' + tt.cues[0].text + ' ' + tt.label);
+              log('bar=' + !!q(obj('Video') + ' .cf-media-play') + ' ' + !!q(obj('Video') + ' .cf-media-seek') + ' ' + !!q(obj('Video') + ' .cf-media-volume') + ' ' + q(obj('Video') + ' video').controls);
+              log('transcript=' + q(obj('Video') + ' .cf-transcript').textContent);
+              log('hidden=' + q(obj('Video')).style.visibility);
               var p = q(obj('Panel'));
               log('scroll=' + w().getComputedStyle(p).overflowY + ' ' + (p.scrollHeight > p.clientHeight));
               return after(1000, function () { log('zoom=' + q('.cf-slide').style.transform + ' ' + cs(obj('Zoom'), 'visibility')); });
             """);
 
         Assert.Contains("captions=showing 2 Hello there English", log);
+        Assert.Contains("bar=true false true false", log);
+        Assert.Contains("transcript=TranscriptHello there. Goodbye.", log);
+        Assert.Contains("hidden=hidden", log);
         Assert.Contains("scroll=auto true", log);
         Assert.Contains("zoom=translate(-200px, -200px) scale(2) hidden", log);
     }
