@@ -67,8 +67,8 @@ function fmtShape(o, svg, path) {
   });
 }
 
-/** Shapes the editor draws without an outline path: a line across the middle, in its stroke or else its fill
-    colour, and a rounded rectangle with a corner of at least 15% of its shorter side. */
+/** Shapes the editor draws without an outline path: a line across the middle, in its stroke or else its fill colour;
+    the dashes of a box's outline. */
 function fmtBoxShape(o, e) {
   if (o.shape === 'line') {
     e.style.background = 'none'; e.style.border = '0';
@@ -85,7 +85,6 @@ function fmtBoxShape(o, e) {
     svg.appendChild(line);
     e.appendChild(svg);
   }
-  if (o.shape === 'roundedRectangle') e.style.borderRadius = px(Math.max(o.cornerRadius || 0, Math.min(o.width || 0, o.height || 0) * 0.15));
   if (FMT_DASH[o.strokeDash] && o.stroke && o.shape !== 'line') e.style.borderStyle = o.strokeDash === 'dot' ? 'dotted' : 'dashed';
 }
 

@@ -92,6 +92,7 @@ registerKind('timer', function (o, e) {
     reset: function () { this.pause(); used = 0; show(); }
   };
   if (t.autoStart !== false) o._timer.start();
+  fmtTimerRun(t, o._timer);
   show();
 });
 

@@ -1,6 +1,7 @@
-/* Diagrams: the shapes and lines the publisher laid out, drawn as SVG. */
+/* Diagrams: the shapes and lines the publisher laid out, drawn as SVG, with their text at the diagram's font size and
+   each shape's detail lines below its text. */
 
-function drawDiagramLayout(lay, e) {
+function drawDiagramLayout(lay, e, fontSize) {
   var ns = 'http://www.w3.org/2000/svg';
   var svg = doc.createElementNS(ns, 'svg');
   svg.setAttribute('viewBox', '0 0 ' + lay.w + ' ' + lay.h);
@@ -28,7 +29,15 @@ function drawDiagramLayout(lay, e) {
     div.style.color = color(s.tc) || '#111';
     div.style.textAlign = s.align || 'center';
     if (s.bold) div.style.fontWeight = 'bold';
+    if (fontSize) div.style.fontSize = px(fontSize);
     div.textContent = s.text || '';
+    each(String(s.detail || '').split('\n'), function (line) {
+      if (!line) return;
+      var dl = doc.createElement('div');
+      dl.className = 'cf-diagram-detail';
+      dl.textContent = line;
+      div.appendChild(dl);
+    });
     f.appendChild(div);
     g.appendChild(f);
     svg.appendChild(g);
@@ -40,5 +49,5 @@ registerKind('diagram', function (o, e) {
   var d = o.diagram;
   if (!d) return;
   var useCompact = d.compact && e.clientWidth && e.clientWidth < 480;
-  drawDiagramLayout(useCompact ? d.compact : d.wide, e);
+  drawDiagramLayout(useCompact ? d.compact : d.wide, e, d.fontSize);
 });

@@ -19,6 +19,16 @@ function fmtTime(sec, format) {
   return Math.floor(s / 60) + ':' + two(s % 60);
 }
 
+/** A timer's run variable: true while it runs; setting it starts or pauses the timer. */
+function fmtTimerRun(t, timer) {
+  if (!t.runVariable) return;
+  var start = timer.start, pause = timer.pause;
+  timer.start = function () { start.call(timer); setVar(t.runVariable, true); };
+  timer.pause = function () { pause.call(timer); setVar(t.runVariable, false); };
+  setVar(t.runVariable, t.autoStart !== false, true);
+  P.varWatchers.push(function () { if (getVar(t.runVariable) === true || getVar(t.runVariable) === 'true') timer.start(); else timer.pause(); });
+}
+
 /** Draws a meter as the editor does: a ring (stroke capped at 45% of its diameter) or a pill-shaped bar, with its
     label in the middle. shape null draws no meter (a timer shown as text). */
 function fmtMeter(e, shape, f, label, thickness, track, value) {

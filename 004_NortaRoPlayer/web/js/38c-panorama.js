@@ -40,6 +40,7 @@ function panoramaView(o, e, view, sourceEl) {
   if (view.autoRotate) { var iv = setInterval(function () { if (!last) { state.yaw += num(view.rotateSpeed, 2) / 10; place(); } }, 100); P.timers.push(iv); }
   state.place = place;
   PANORAMAS[o.id] = state;
+  view360Settings(o, state, view);
   place();
   return state;
 }

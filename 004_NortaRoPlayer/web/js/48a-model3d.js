@@ -20,9 +20,8 @@ registerKind('model3d', function (o, e) {
     var renderer = new THREE.WebGLRenderer({ antialias: true, alpha: true });
     renderer.setSize(w, h);
     var scene = new THREE.Scene();
-    scene.add(new THREE.HemisphereLight(0xffffff, 0x444444, view.lighting === 'dark' ? 1 : 2.5));
-    var sun = new THREE.DirectionalLight(0xffffff, 1.5); sun.position.set(1, 2, 3); scene.add(sun);
     var camera = new THREE.PerspectiveCamera(view.fov || 45, w / h, 0.01, 1000);
+    model3dRig(THREE, scene, camera, view.lighting, box);
     new GLTFLoader().load(view.src, function (gltf) {
       var model = gltf.scene;
       scene.add(model);
@@ -30,11 +29,13 @@ registerKind('model3d', function (o, e) {
       model.position.sub(center);
       var state = { rx: num(view.rx), ry: num(view.ry), zoom: num(view.zoom, 1), fov: view.fov, panX: view.panX, panY: view.panY };
       var radius = size.length() / 2;
+      var pins = null;
       var draw = function () {
         var c = model3dCamera(state, radius);
         camera.position.set(c.x, c.y, c.z); camera.near = c.near; camera.far = c.far;
         camera.updateProjectionMatrix(); camera.lookAt(0, 0, 0);
         renderer.render(scene, camera);
+        if (pins) pins();
       };
       box.innerHTML = '';
       box.appendChild(renderer.domElement);
@@ -49,6 +50,7 @@ registerKind('model3d', function (o, e) {
         });
       }
       o._model3d = { state: state, draw: draw };
+      pins = model3dExtras(THREE, o, view, gltf, model, scene, state, draw, renderer.domElement, box, camera);
       draw();
     }, undefined, function (err) { showError('3D model ' + (o.name || '') + ': ' + (err && err.message)); });
   })['catch'](function (err) { showError('3D library: ' + (err && err.message)); });

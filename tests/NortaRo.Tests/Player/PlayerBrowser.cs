@@ -32,7 +32,8 @@ internal static class PlayerBrowser
             RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
         };
         foreach (var arg in new[] { "--headless", "--no-sandbox", "--disable-gpu", "--allow-file-access-from-files",
-                     "--autoplay-policy=no-user-gesture-required", "--virtual-time-budget=" + budgetMs, "--dump-dom", new Uri(file).AbsoluteUri })
+                     "--autoplay-policy=no-user-gesture-required", "--virtual-time-budget=" + budgetMs, "--dump-dom",
+                     file.StartsWith("http://", StringComparison.Ordinal) ? file : new Uri(file).AbsoluteUri })
             start.ArgumentList.Add(arg);
         using var chromium = Process.Start(start)!;
         chromium.ErrorDataReceived += (_, _) => { };
@@ -46,9 +47,10 @@ internal static class PlayerBrowser
     /// <paramref name="scenario"/> there once the course has loaded. The scenario sees <c>d()</c> (the course's
     /// document), <c>w()</c> (its window), <c>log(text)</c> and <c>after(ms, fn)</c> (a promise that runs fn after ms).
     /// <paramref name="parentScript"/> runs first in the harness page (an LMS API object, for one); <paramref name="query"/>
-    /// is added to the course's address. Returns what the scenario logged, a line each.</summary>
+    /// is added to the course's address; <paramref name="server"/>, when given, is the http address the folder is served at
+    /// (ES modules and fetches do not load from file addresses). Returns what the scenario logged, a line each.</summary>
     public static string Run(string folder, string scenario, string parentScript = "", string query = "",
-        int width = 1280, int height = 800, int budgetMs = 10_000)
+        int width = 1280, int height = 800, int budgetMs = 10_000, string? server = null)
     {
         var page = Path.Combine(folder, "harness-" + Guid.NewGuid().ToString("N")[..8] + ".html");
         File.WriteAllText(page, $$"""
@@ -70,7 +72,7 @@ internal static class PlayerBrowser
             };
             </script></body></html>
             """);
-        var dom = DumpDom(page, budgetMs);
+        var dom = DumpDom(server is null ? page : server + Path.GetFileName(page), budgetMs);
         var start = dom.IndexOf("<pre id=\"log\">", StringComparison.Ordinal);
         var end = dom.IndexOf("</pre>", start < 0 ? 0 : start, StringComparison.Ordinal);
         return start < 0 || end < 0 ? "" : System.Net.WebUtility.HtmlDecode(dom[(start + 14)..end]);

@@ -30,12 +30,12 @@ public sealed class RenderPlayerTests : IDisposable
         new() { List = list, ListLevel = level, Runs = { Run(text) } };
 
     /// <summary>Evaluates each expression in the course's frame and logs it as "name=value".</summary>
-    private string Play(Project project, string scenario, int budgetMs = 10_000) =>
+    private string Play(Project project, string scenario, int budgetMs = 10_000, string? server = null) =>
         PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), """
               var q = function (s) { return d().querySelector(s); };
               var cs = function (s, p) { return w().getComputedStyle(q(s)).getPropertyValue(p); };
               var obj = function (name) { return '[data-id="' + ids[name] + '"]'; };
-            """ + scenario, parentScript: "var ids = " + IdsOf(project) + ";", budgetMs: budgetMs);
+            """ + scenario, parentScript: "var ids = " + IdsOf(project) + ";", budgetMs: budgetMs, server: server);
 
     private static string IdsOf(Project project) => System.Text.Json.JsonSerializer.Serialize(
         project.Scenes.SelectMany(s => s.Slides).SelectMany(s => s.AllObjects()).GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Id));
@@ -241,7 +241,35 @@ public sealed class RenderPlayerTests : IDisposable
     }
 
     [Fact]
-    public void Charts_draw_their_kind_with_legend_and_axis_titles()
+    public void A_3d_model_is_lit_by_its_rig_with_its_pins_and_a_360_view_keeps_its_zoom_limits_and_controls()
+    {
+        var (project, first) = NewCourse();
+        var store = new FileAssetStore(Path.Combine(_dir, "assets-Web"));
+        var cube = store.Import(new MemoryStream(NortaRo.Core.Models3D.SampleModels.Create("cube")), "cube.glb");
+        project.Assets.Add(cube);
+        var model = new Model3DObject { Name = "Model", AssetId = cube.Id, X = 20, Y = 20, Width = 400, Height = 300, Lighting = ModelLighting.Warm };
+        model.Hotspots.Add(new Model3DHotspot { Label = "Front", Z = 0.5, NZ = 1 });
+        model.Hotspots.Add(new Model3DHotspot { Label = "Back", Z = -0.5, NZ = -1 });
+        first.BaseLayer.Objects.Add(model);
+        first.BaseLayer.Objects.Add(new PanoramaObject { Name = "Pano", X = 450, Y = 20, Width = 400, Height = 300, InitialFov = 20 });
+
+        using var server = new StaticServer(Path.Combine(_dir, "Web"));
+        var log = Play(project, """
+              return after(3000, function () {
+                log('lighting=' + q(obj('Model') + ' .cf-model3d-box').getAttribute('data-lighting') + ' ' + !!q(obj('Model') + ' canvas'));
+                log('pins=' + Array.prototype.map.call(d().querySelectorAll(obj('Model') + ' .cf-model3d-pin'), function (p) { return p.getAttribute('aria-label') + ':' + p.hidden; }).join(','));
+
+                log('pano=' + q(obj('Pano') + ' .cf-panorama-image').style.backgroundSize + ' ' + d().querySelectorAll(obj('Pano') + ' .cf-view360-controls button').length);
+              });
+            """, budgetMs: 20_000, server: server.Address);
+
+        Assert.Contains("lighting=warm true", log);
+        Assert.Contains("pins=Front:false,Back:true", log);
+        Assert.Contains("pano=1200% 300% 6", log);
+    }
+
+    [Fact]
+    public void Charts_draw_their_kind_with_legend_and_axis_titles_and_diagrams_their_font_size_and_details()
     {
         var (project, first) = NewCourse();
         var data = new ChartData
@@ -260,6 +288,7 @@ public sealed class RenderPlayerTests : IDisposable
         first.BaseLayer.Objects.Add(Chart("Area", ChartType.Area, 660, 20));
         first.BaseLayer.Objects.Add(Chart("Doughnut", ChartType.Doughnut, 20, 260));
         first.BaseLayer.Objects.Add(Chart("Scatter", ChartType.Scatter, 340, 260));
+        first.BaseLayer.Objects.Add(new DiagramObject { Name = "Diagram", X = 660, Y = 260, Width = 500, Height = 200, Outline = "Plan\n\tDraft\nBuild", FontSize = 20 });
 
         var log = Play(project, """
               var bars = d().querySelectorAll(obj('Bar') + ' .cf-chart-bar');
@@ -273,6 +302,8 @@ public sealed class RenderPlayerTests : IDisposable
               var slice = q(obj('Doughnut') + ' .cf-chart-slice').getAttribute('d');
               log('doughnut=' + (slice.split('A').length - 1) + ' ' + q(obj('Doughnut') + ' .cf-chart-legend').textContent);
               log('scatter=' + d().querySelectorAll(obj('Scatter') + ' .cf-chart-point').length + ' ' + d().querySelectorAll(obj('Scatter') + ' .cf-chart-bar').length);
+              var node = q(obj('Diagram') + ' .cf-diagram-text');
+              log('diagram=' + node.style.fontSize + ' ' + Array.prototype.map.call(d().querySelectorAll(obj('Diagram') + ' .cf-diagram-detail'), function (x) { return x.textContent; }).join(','));
             """);
 
         Assert.Contains("bar=true 6", log);
@@ -282,15 +313,17 @@ public sealed class RenderPlayerTests : IDisposable
         Assert.Contains("area=2", log);
         Assert.Contains("doughnut=2 ABC", log);
         Assert.Contains("scatter=6 0", log);
+        Assert.Contains("diagram=20px Draft", log);
     }
 
     [Fact]
-    public void Timers_meters_drop_downs_buttons_hotspots_tables_markers_and_choices_draw_their_styles()
+    public void Timers_meters_drop_downs_buttons_hotspots_tables_markers_and_choices_draw_their_styles_and_run_by_variable()
     {
         var (project, first) = NewCourse();
         var objects = first.BaseLayer.Objects;
         objects.Add(new TimerObject { Name = "Dial", X = 20, Y = 20, Width = 100, Height = 100, Duration = 90, Display = TimerDisplay.Dial, Format = TimerFormat.Seconds, AutoStart = false });
-        objects.Add(new TimerObject { Name = "Clock", X = 140, Y = 20, Width = 200, Height = 40, Duration = 3725, Display = TimerDisplay.Text, Format = TimerFormat.HoursMinutesSeconds, AutoStart = false });
+        objects.Add(new TimerObject { Name = "Clock", X = 140, Y = 20, Width = 200, Height = 40, Duration = 3725, Display = TimerDisplay.Text, Format = TimerFormat.HoursMinutesSeconds, AutoStart = false, RunVariableName = "Running" });
+        project.Variables.Add(new Variable { Name = "Running", Type = VariableType.TrueFalse });
         objects.Add(new ProgressObject { Name = "Ring", X = 360, Y = 20, Width = 100, Height = 100, Shape = ProgressShape.Ring, Label = ProgressLabel.Percent, Minimum = 0, Maximum = 200, Value = 50, VariableName = "" });
         var dropdown = new DropdownObject { Name = "Pick", X = 20, Y = 150, Width = 200, Height = 40, Placeholder = "Choose one", Writes = DropdownWrites.Position, VariableName = "Picked" };
         dropdown.Items = ["Red", "Green"];
@@ -314,6 +347,8 @@ public sealed class RenderPlayerTests : IDisposable
               log('glyph=' + box.style.width + ' ' + q(obj('Check') + ' .cf-choice span').style.fontSize);
               log('dial=' + q(obj('Dial') + ' .cf-timer-text').textContent + ' ' + !!q(obj('Dial') + ' .cf-meter-svg'));
               log('clock=' + q(obj('Clock') + ' .cf-timer-text').textContent + ' ' + !q(obj('Clock') + ' .cf-meter-svg'));
+              log('running=' + w().NortaRoPlayer.getVar('Running'));
+              w().NortaRoPlayer.setVar('Running', true);
               var arc = q(obj('Ring') + ' .cf-meter-value').getAttribute('stroke-dasharray').split(' ').map(parseFloat);
               log('ring=' + q(obj('Ring') + ' .cf-meter-label').textContent + ' ' + (Math.round(100 * arc[0] / arc[1]) / 100));
               var sel = q(obj('Pick') + ' select');
@@ -324,10 +359,13 @@ public sealed class RenderPlayerTests : IDisposable
               log('spot=' + cs(obj('Spot'), 'clip-path'));
               var cell = d().querySelectorAll(obj('Table') + ' td')[1];
               log('cell=' + w().getComputedStyle(cell).textAlign + ' ' + cell.offsetWidth);
+              return after(2500, function () { log('ran=' + q(obj('Clock') + ' .cf-timer-text').textContent); });
             """);
 
         Assert.Contains("dial=90 true", log);
         Assert.Contains("clock=1:02:05 true", log);
+        Assert.Contains("running=false", log);
+        Assert.Contains("ran=1:02:03", log);
         Assert.Contains("ring=25% 0.25", log);
         Assert.Contains("placeholder=Choose one", log);
         Assert.Contains("picked=2", log);
@@ -374,5 +412,49 @@ public sealed class RenderPlayerTests : IDisposable
         Assert.Contains("hidden=hidden", log);
         Assert.Contains("scroll=auto true", log);
         Assert.Contains("zoom=translate(-200px, -200px) scale(2) hidden", log);
+    }
+
+    /// <summary>Serves a published folder over http on a free local port, as a web server would.</summary>
+    private sealed class StaticServer : IDisposable
+    {
+        private readonly System.Net.HttpListener _listener = new();
+        private readonly string _root;
+
+        public StaticServer(string root)
+        {
+            _root = root;
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            Address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            _listener.Prefixes.Add(Address);
+            _listener.Start();
+            _ = Task.Run(Serve);
+        }
+
+        public string Address { get; }
+
+        private async Task Serve()
+        {
+            while (_listener.IsListening)
+            {
+                System.Net.HttpListenerContext context;
+                try { context = await _listener.GetContextAsync(); } catch (Exception) { return; }
+                var file = Path.Combine(_root, Uri.UnescapeDataString(context.Request.Url!.AbsolutePath.TrimStart('/')));
+                if (File.Exists(file))
+                {
+                    context.Response.ContentType = Path.GetExtension(file) switch
+                    {
+                        ".js" => "text/javascript", ".html" => "text/html", ".css" => "text/css", ".json" => "application/json",
+                        ".glb" => "model/gltf-binary", ".png" => "image/png", _ => "application/octet-stream",
+                    };
+                    await using (var data = File.OpenRead(file)) await data.CopyToAsync(context.Response.OutputStream);
+                }
+                else context.Response.StatusCode = 404;
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose() => _listener.Close();
     }
 }
