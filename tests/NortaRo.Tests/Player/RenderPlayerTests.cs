@@ -377,7 +377,7 @@ public sealed class RenderPlayerTests : IDisposable
     }
 
     [Fact]
-    public void Media_show_captions_own_controls_and_transcript_scroll_panels_scroll_and_zoom_regions_zoom()
+    public void Media_show_captions_own_controls_transcript_and_audio_description_scroll_panels_scroll_and_zoom_regions_zoom()
     {
         var (project, first) = NewCourse();
         var video = new VideoObject { Name = "Video", X = 20, Y = 20, Width = 320, Height = 180 };
@@ -390,6 +390,9 @@ public sealed class RenderPlayerTests : IDisposable
         video.HideWhenNotPlaying = true;
         video.AutoPlay = false;
         first.BaseLayer.Objects.Add(video);
+        var described = new FileAssetStore(Path.Combine(_dir, "assets-Web")).Import(new MemoryStream([0, 0, 0, 24]), "described.mp4");
+        project.Assets.Add(described);
+        first.BaseLayer.Objects.Add(new VideoObject { Name = "Described", X = 20, Y = 300, Width = 320, Height = 180, AutoPlay = false, DescribedVideoAssetId = described.Id });
         var panel = new ContainerObject { Name = "Panel", X = 400, Y = 20, Width = 200, Height = 100, Scroll = new ScrollOptions { ShowScrollbar = true } };
         panel.Children.Add(new TextBoxObject { Name = "Long", X = 0, Y = 0, Width = 200, Height = 400, Text = RichText.FromPlain("A long text") });
         first.BaseLayer.Objects.Add(panel);
@@ -401,6 +404,9 @@ public sealed class RenderPlayerTests : IDisposable
               log('bar=' + !!q(obj('Video') + ' .cf-media-play') + ' ' + !!q(obj('Video') + ' .cf-media-seek') + ' ' + !!q(obj('Video') + ' .cf-media-volume') + ' ' + q(obj('Video') + ' video').controls);
               log('transcript=' + q(obj('Video') + ' .cf-transcript').textContent);
               log('hidden=' + q(obj('Video')).style.visibility);
+              var ad = q('.cf-topbar .cf-ad-toggle');
+              ad.click();
+              log('ad=' + ad.getAttribute('aria-pressed') + ' ' + /^assets\//.test(q(obj('Described') + ' video').getAttribute('src')));
               var p = q(obj('Panel'));
               log('scroll=' + w().getComputedStyle(p).overflowY + ' ' + (p.scrollHeight > p.clientHeight));
               return after(1000, function () { log('zoom=' + q('.cf-slide').style.transform + ' ' + cs(obj('Zoom'), 'visibility')); });
@@ -410,6 +416,7 @@ public sealed class RenderPlayerTests : IDisposable
         Assert.Contains("bar=true false true false", log);
         Assert.Contains("transcript=TranscriptHello there. Goodbye.", log);
         Assert.Contains("hidden=hidden", log);
+        Assert.Contains("ad=true true", log);
         Assert.Contains("scroll=auto true", log);
         Assert.Contains("zoom=translate(-200px, -200px) scale(2) hidden", log);
     }
