@@ -1,5 +1,5 @@
-/* Text formats the editor draws: list markers by style and level, run outline, glow and slide links,
-   rotated and stacked text, hyphenation, shrink on overflow and tab stops. */
+/* Text formats the editor draws: list markers by style and level, tab stops, run outline, glow and slide links,
+   rotated and stacked text, hyphenation and shrink on overflow. */
 
 var FMT_BULLETS = { bullet: '\u2022', circle: '\u25E6', square: '\u25AA', check: '\u2713', arrow: '\u27A4' };
 
@@ -22,9 +22,8 @@ function fmtListMarker(p, n) {
 }
 
 /** A paragraph's list marker (counted per style and level, restarting after a plain paragraph or another
-    style, as the editor does), level indent and tab stops. */
+    style, as the editor does) and level indent. */
 function fmtPara(para, p, counts) {
-  if (p.tabs && p.tabs.length) { para.style.whiteSpace = 'pre-wrap'; para.style.tabSize = px(p.tabs[0].pos); }
   if (!p.list || p.list === 'none') { counts.n = {}; counts.prev = null; return; }
   if (counts.prev !== p.list) counts.n = {};
   counts.prev = p.list;
@@ -36,6 +35,41 @@ function fmtPara(para, p, counts) {
   if (p.level) para.style.marginLeft = px((p.indent || 0) + p.level * 24);
   if (p.listColor) para.style.setProperty('--cf-list-color', color(p.listColor));
   if (p.listSize) para.style.setProperty('--cf-list-size', Math.min(400, Math.max(25, p.listSize)) + '%');
+}
+
+/** Lays a paragraph's tabs out against its tab stops as the editor does: each tab becomes a spacer that brings the
+    text after it (up to the next tab) to the next stop, aligned left, centred, right or on its decimal point; past the
+    last stop, tabs go to the next multiple of 48. */
+function fmtTabs(para, p) {
+  if (para.textContent.indexOf('\t') < 0) return;
+  each(para.querySelectorAll('.cf-run'), function (run) {
+    var parts = run.textContent.split('\t');
+    if (parts.length < 2) return;
+    run.textContent = '';
+    each(parts, function (t, i) {
+      if (i > 0) el('span', 'cf-tab', run);
+      if (t) run.appendChild(doc.createTextNode(t));
+    });
+  });
+  var stops = (p.tabs || []).slice().sort(function (a, b) { return a.pos - b.pos; });
+  var pr = para.getBoundingClientRect(), k = para.offsetWidth ? pr.width / para.offsetWidth : 1;
+  var tabs = para.querySelectorAll('.cf-tab');
+  each(tabs, function (tab, i) {
+    var x = (tab.getBoundingClientRect().left - para.getBoundingClientRect().left) / (k || 1);
+    var r = doc.createRange(), next = tabs[i + 1], dot = null;
+    r.setStartAfter(tab);
+    if (next) r.setEndBefore(next); else r.setEndAfter(para.lastChild);
+    var walk = doc.createTreeWalker(para, 4), n;
+    while ((n = walk.nextNode())) {
+      if (!r.intersectsNode(n) || dot) continue;
+      var at = n.data.indexOf('.');
+      if (at >= 0) { dot = doc.createRange(); dot.setStartAfter(tab); dot.setEnd(n, at); }
+    }
+    var following = r.getBoundingClientRect().width / (k || 1), before = dot ? dot.getBoundingClientRect().width / (k || 1) : following;
+    var stop = find(stops, function (s) { return s.pos > x + 0.5; }) || { pos: (Math.floor((x + 0.5) / 48) + 1) * 48, align: 'left' };
+    var target = stop.align === 'right' ? stop.pos - following : stop.align === 'center' ? stop.pos - following / 2 : stop.align === 'decimal' ? stop.pos - before : stop.pos;
+    tab.style.width = px(Math.max(0, target - x));
+  });
 }
 
 /** A run's outline, glow and link to a slide (or link tip and same-window link). */

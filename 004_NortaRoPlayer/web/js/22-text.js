@@ -74,6 +74,7 @@ function drawRich(entry) {
       fmtRun(span, r);
     });
     if (!any) para.innerHTML = '&nbsp;';
+    fmtTabs(para, p);
   });
 }
 

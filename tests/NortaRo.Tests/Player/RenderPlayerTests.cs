@@ -41,7 +41,7 @@ public sealed class RenderPlayerTests : IDisposable
         project.Scenes.SelectMany(s => s.Slides).SelectMany(s => s.AllObjects()).GroupBy(o => o.Name).ToDictionary(g => g.Key, g => g.First().Id));
 
     [Fact]
-    public void Text_shows_list_markers_by_style_and_level_outline_glow_direction_and_a_link_to_a_slide()
+    public void Text_shows_list_markers_by_style_and_level_tab_stops_outline_glow_direction_and_a_link_to_a_slide()
     {
         var (project, first) = NewCourse();
         var target = Slide.CreateFixed("Target");
@@ -65,6 +65,9 @@ public sealed class RenderPlayerTests : IDisposable
             new TextRun { Text = "Go on", FontSize = 20, Link = "slide:" + target.Id, LinkTooltip = "To the target" },
         } });
         first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Styled", X = 450, Y = 20, Width = 400, Height = 100, Text = styled });
+        var tabbed = new RichText();
+        tabbed.Paragraphs.Add(new TextParagraph { TabStops = [new TabStop(150), new TabStop(300, TabAlign.Right)], Runs = { Run("Tea\tcup\t12.50") } });
+        first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Tabbed", X = 20, Y = 400, Width = 400, Height = 60, Text = tabbed });
         var rotated = RichText.FromPlain("Up the side");
         rotated.Direction = TextDirection.Rotate270;
         first.BaseLayer.Objects.Add(new TextBoxObject { Name = "Rotated", X = 450, Y = 150, Width = 60, Height = 200, Text = rotated });
@@ -82,6 +85,9 @@ public sealed class RenderPlayerTests : IDisposable
               log('tip=' + runs[2].title);
               log('rotated=' + cs(obj('Rotated') + ' .cf-textbox', 'writing-mode') + ' ' + cs(obj('Rotated') + ' .cf-textbox', 'transform'));
               log('stacked=' + cs(obj('Stacked') + ' .cf-textbox', 'writing-mode') + ' ' + cs(obj('Stacked') + ' .cf-textbox', 'text-orientation'));
+              var para = q(obj('Tabbed') + ' .cf-para'), k = para.getBoundingClientRect().width / para.offsetWidth, nodes = para.querySelector('.cf-run').childNodes;
+              var edge = function (node, right) { var r = d().createRange(); r.selectNode(node); var b = r.getBoundingClientRect(); return Math.round(((right ? b.right : b.left) - para.getBoundingClientRect().left) / k); };
+              log('tabs=' + edge(nodes[2], false) + ' ' + edge(nodes[4], true));
               runs[2].click();
               return after(300, function () { log('slide=' + q('.cf-slide').getAttribute('aria-label')); });
             """);
@@ -98,6 +104,7 @@ public sealed class RenderPlayerTests : IDisposable
         Assert.Contains("rotated=vertical-rl matrix(-1", log);
         Assert.Contains("stacked=vertical-rl upright", log);
         Assert.Contains("slide=Target", log);
+        Assert.Contains("tabs=150 300", log);
     }
 
     [Fact]
