@@ -230,45 +230,6 @@ function fmtMedia(o, e) {
     open.type = 'button'; open.textContent = 'Play video';
     open.onclick = function () { global.open(o.mediaUrl, '_blank', o.newWindow.w ? 'width=' + o.newWindow.w + ',height=' + o.newWindow.h : undefined); };
   }
-  if (o.ad && (o.ad.audio || o.ad.video)) {
-    var track = null, plain = m.src;
-    fmtAdWatch(e, function (on) {
-      if (o.ad.video) {
-        var at = m.currentTime, playing = !m.paused;
-        m.src = on ? o.ad.video : plain;
-        m.addEventListener('loadedmetadata', function once() { m.removeEventListener('loadedmetadata', once); m.currentTime = at; if (playing) m.play(); });
-        return;
-      }
-      if (!track) {
-        track = el('audio', 'cf-ad-audio', e); track.src = o.ad.audio; MEDIA.push(track);
-        each(['play', 'pause', 'seeked'], function (ev) { m.addEventListener(ev, function () { if (!FMT_AD.on) return; track.currentTime = m.currentTime; if (m.paused) track.pause(); else track.play(); }); });
-      }
-      if (on && !m.paused) { track.currentTime = m.currentTime; track.play(); } else track.pause();
-    });
-  }
-  if (o.adOnly) {
-    m.addEventListener('play', function () { if (!FMT_AD.on) m.pause(); });
-    fmtAdWatch(e, function (on) { if (on && o.autoPlay) { var p = m.play(); if (p && p.catch) p.catch(function () {}); } else m.pause(); });
-  }
-}
-
-/** The learner's audio description switch, in the top bar once a slide has described media: described videos and
-    description-only audio play while it is on. */
-var FMT_AD = { on: false, watchers: [] };
-
-function fmtAdWatch(e, apply) {
-  FMT_AD.watchers.push({ e: e, apply: apply });
-  if (FMT_AD.on) apply(true);
-  var bar = P.root && P.root.querySelector('.cf-topbar');
-  if (!bar || bar.querySelector('.cf-ad-toggle')) return;
-  var b = el('button', 'cf-ad-toggle', bar);
-  b.type = 'button'; b.textContent = 'AD'; b.setAttribute('aria-label', 'Audio description'); b.setAttribute('aria-pressed', 'false');
-  b.onclick = function () {
-    FMT_AD.on = !FMT_AD.on;
-    b.setAttribute('aria-pressed', FMT_AD.on ? 'true' : 'false');
-    FMT_AD.watchers = FMT_AD.watchers.filter(function (w) { return doc.body.contains(w.e); });
-    each(FMT_AD.watchers, function (w) { w.apply(FMT_AD.on); });
-  };
 }
 
 registerDecorator(function (o, e) {

@@ -411,7 +411,7 @@ public sealed class RenderPlayerTests : IDisposable
               log('bar=' + !!q(obj('Video') + ' .cf-media-play') + ' ' + !!q(obj('Video') + ' .cf-media-seek') + ' ' + !!q(obj('Video') + ' .cf-media-volume') + ' ' + q(obj('Video') + ' video').controls);
               log('transcript=' + q(obj('Video') + ' .cf-transcript').textContent);
               log('hidden=' + q(obj('Video')).style.visibility);
-              var ad = q('.cf-topbar .cf-ad-toggle');
+              var ad = q('.cf-ad-toggle');
               ad.click();
               log('ad=' + ad.getAttribute('aria-pressed') + ' ' + /^assets\//.test(q(obj('Described') + ' video').getAttribute('src')));
               var p = q(obj('Panel'));
