@@ -200,6 +200,7 @@ function animStartLayer(layer) {
   var resume = old && !layer.isBase && (layer.revisit === 'resume' || (layer.revisit === 'auto' && !old.ended));
   if (resume) { animRun(old); animObjects(old, animTime(old)); return true; }
   var c = ANIM.clocks[layer.id] = { layer: layer, start: Date.now(), paused: null, user: false, at: [], ended: false };
+  if (P.framePaused) { c.user = c.frameHeld = true; animHold(c); }
   each(layer.cuePoints, function (cp) {
     animAt(layer, num(cp.time), function () { fire('cuePointReached', function (ev) { return ev.cuePointId === cp.id; }); });
   });

@@ -1,10 +1,10 @@
 /* Triggers: events, conditions and actions, with variables, layers and the slide timeline. */
 
-/** Every trigger of the current slide, with the layer it belongs to. */
+/** Every trigger of the current slide and of the lightbox's slide, with the layer it belongs to. */
 function slideTriggers() {
   var out = [];
   if (P.slide) each(P.slide.layers, function (layer) { each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
-  if (P.lightboxSlide) each(P.lightboxSlide.layers, function (layer) { if (layer.isBase) each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
+  if (P.lightboxSlide) each(P.lightboxSlide.layers, function (layer) { each(layer.triggers, function (t) { out.push({ t: t, layer: layer }); }); });
   return out;
 }
 
@@ -250,13 +250,13 @@ function startLayer(layer) {
 }
 
 function showLayer(id) {
-  var layer = find(P.slide.layers, function (l) { return l.id === id; });
+  var layer = find(P.slide.layers.concat(P.lightboxSlide ? P.lightboxSlide.layers : []), function (l) { return l.id === id; });
   if (!layer || layer.isBase) return;
   if (layer.hideOtherLayers) each(P.shownLayers.slice(), function (other) { if (other !== id) hideLayer(other); });
   var le = P.layerEls[id];
   if (P.shownLayers.indexOf(id) < 0) P.shownLayers.push(id);
   le.hidden = false;
-  var base = P.slideEl.querySelector('.cf-base');
+  var base = le.parentNode.querySelector('.cf-base');
   if (base) { base.classList.toggle('cf-base-hidden', !!layer.hideBaseObjects); base.classList.toggle('cf-base-blocked', !!layer.preventBaseClicks); }
   fire('layerVisibility', function (ev) { return (!ev.layerId || ev.layerId === id) && ev.shown !== false; });
   startLayer(layer);
@@ -268,7 +268,7 @@ function hideLayer(id) {
   if (i < 0) return;
   P.shownLayers.splice(i, 1);
   P.layerEls[id].hidden = true;
-  var base = P.slideEl.querySelector('.cf-base');
+  var base = P.layerEls[id].parentNode.querySelector('.cf-base');
   if (base && P.shownLayers.length === 0) { base.classList.remove('cf-base-hidden'); base.classList.remove('cf-base-blocked'); }
   fire('layerVisibility', function (ev) { return (!ev.layerId || ev.layerId === id) && ev.shown === false; });
 }

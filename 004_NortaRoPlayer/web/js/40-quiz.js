@@ -96,7 +96,7 @@ registerKind('quiz', function (q, e) {
   if (!q.submitWithPlayer && kind !== 'objects' && !q.drawnOnSlide) {
     var submit = el('button', 'cf-submit-answer', actions);
     submit.type = 'submit';
-    submit.textContent = 'Submit';
+    submit.textContent = frameLabel('submit', 'Submit');
   }
   q._feedback = el('div', 'cf-feedback', form);
   q._feedback.setAttribute('role', 'status');
@@ -171,7 +171,7 @@ function submitQuestion(q, quiet) {
   if (prior && prior.locked) return;
   var answer = readAnswer(q);
   if (isEmptyAnswer(answer) && !q.maySkip) {
-    q._feedback.textContent = 'Please answer the question before you submit.';
+    q._feedback.textContent = frameLabel(q._kind === 'text' || q._kind === 'numeric' ? 'typeAnswer' : 'selectAnswer', 'Please answer the question before you submit.');
     return;
   }
   if (!P.quiz.startedAt) P.quiz.startedAt = Date.now();
@@ -183,7 +183,7 @@ function submitQuestion(q, quiet) {
     attempts: tries, survey: isSurvey(q), locked: outcome !== 'tryAgain', outcome: outcome, answered: true };
   P.quiz.results[q.id] = result;
   var text = outcome === 'correct' ? (isSurvey(q) ? (q.surveyFeedback ? q.correctFeedback : 'Thank you.') : q.correctFeedback)
-    : outcome === 'tryAgain' ? (q.tryAgainFeedback || 'That is not right. Try again.') : q.incorrectFeedback;
+    : outcome === 'tryAgain' ? (q.tryAgainFeedback || frameLabel('tryAgain', 'That is not right. Try again.')) : q.incorrectFeedback;
   q._feedback.textContent = quiet || q.feedbackMode === 'none' ? '' : expand(text || '');
   q._feedback.setAttribute('data-outcome', outcome);
   if (q._form) q._form.setAttribute('data-outcome', outcome);

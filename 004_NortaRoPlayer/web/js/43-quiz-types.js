@@ -266,7 +266,7 @@ function quizHintButton(q, actions) {
   if (!q.hint) return;
   var b = el('button', 'cf-hint', actions);
   b.type = 'button';
-  b.textContent = 'Hint';
+  b.textContent = frameLabel('hint', 'Hint');
   b.onclick = function () { q._hintUsed = true; q._feedback.textContent = expand(q.hint); q._feedback.setAttribute('data-outcome', 'hint'); };
 }
 
@@ -288,7 +288,7 @@ function quizHoldsNext() {
     var q = P.objects[id];
     if (q.kind !== 'quiz' || !q.required || P.quiz.results[id] || P.reviewing) return;
     held = true;
-    if (q._feedback) q._feedback.textContent = 'Please answer the question before you continue.';
+    if (q._feedback) q._feedback.textContent = frameLabel(q._kind === 'text' || q._kind === 'numeric' ? 'typeAnswer' : 'selectAnswer', 'Please answer the question before you continue.');
   });
   return held;
 }

@@ -19,15 +19,25 @@ function quizTimerText(left, total, format) {
   return quizClock(left);
 }
 
+/** Whether the learner may choose the time limits in the Display panel (quiz.timeExt.learner). */
+function quizTimeOffered() { return !!(((P.story && P.story.quiz) || {}).timeExt || {}).learner; }
+
+/** A limit set at `base` seconds and extended to `total`, as the learner chose there: as set, its set part ten times
+   longer, or none (Infinity). */
+function quizTimeLimit(base, total) {
+  var c = quizTimeOffered() && P.frameDisplay ? P.frameDisplay.timeLimits : '';
+  return c === 'off' ? Infinity : total + (c === 'longer' ? 9 * base : 0);
+}
+
 /** Starts a countdown once (again after a retry): the quiz timer (key 'quiz') or a result slide's own (its entry). */
 function quizTimerStart(entry) {
   var quiz = (P.story && P.story.quiz) || {}, t = quiz.timer || {}, key = entry ? entry.slideId : 'quiz';
   P.quizTimers = P.quizTimers || {};
   if (P.quizTimers[key] || (entry ? P.slide.id === entry.slideId : P.quiz.submitted)) return;
-  var total = entry ? num(entry.timeLimit) : num(t.seconds, 600), started = Date.now(), ext = quiz.timeExt || {}, extended = 0;
+  var total = entry ? num(entry.timeLimit) : num(t.seconds, 600), base = total, started = Date.now(), ext = quiz.timeExt || {}, extended = 0;
   var bar = P.root && P.root.querySelector('.cf-topbar');
   var box = bar && el('div', 'cf-quiz-timer', bar), warning = null;
-  if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', 'Quiz time'); box.setAttribute('data-key', key); }
+  if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', /^elapsed/.test(t.format) ? frameLabel('timeElapsed', 'Quiz time') : frameLabel('timeRemaining', 'Quiz time')); box.setAttribute('data-key', key); }
   if (entry) (P.quiz.timedOutOf = P.quiz.timedOutOf || {})[key] = false; else P.quiz.timedOut = false;
   var stop = function () {
     clearInterval(P.quizTimers[key]);
@@ -37,8 +47,8 @@ function quizTimerStart(entry) {
   };
   var add = function (seconds) { total += seconds; extended++; if (warning) { warning.parentNode.removeChild(warning); warning = null; } };
   var tick = function () {
-    var left = total - (Date.now() - started) / 1000;
-    if (box) box.textContent = quizTimerText(left, total, t.format);
+    var limit = quizTimeLimit(base, total), left = limit - (Date.now() - started) / 1000;
+    if (box) box.textContent = limit === Infinity ? frameLabel('timeLimitsOffHint', 'No time limit') : quizTimerText(left, limit, t.format);
     if (entry ? P.slide.id === entry.slideId : P.quiz.submitted) { stop(); return; }
     if (left <= 0) { stop(); quizTimeUp(t, entry); return; }
     if (!warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.root);
@@ -54,12 +64,12 @@ function quizTimeWarning(ext, extended, add, stop, parent) {
   if ((!more && !ext.learner) || !parent) return null;
   var warning = el('div', 'cf-time-warning', parent);
   warning.setAttribute('role', 'alertdialog');
-  el('p', null, warning).textContent = 'Time is almost up.';
+  el('p', null, warning).textContent = frameLabel('timeWarn', 'Time is almost up.');
   var button = function (text, fn) { var b = el('button', null, warning); b.type = 'button'; b.textContent = text; b.onclick = fn; };
-  if (more) button('Extend time', function () { add(num(ext.seconds, 60)); });
+  if (more) button(frameLabel('timeExtend', 'Extend time'), function () { add(num(ext.seconds, 60)); });
   if (ext.learner) {
-    button('Longer', function () { add(10 * num(ext.seconds, 60)); });
-    button('Turn off', function () { stop(); });
+    button(frameLabel('timeLimitsLonger', 'Longer'), function () { add(10 * num(ext.seconds, 60)); });
+    button(frameLabel('timeLimitsOff', 'Turn off'), function () { stop(); });
   }
   return warning;
 }
@@ -107,7 +117,7 @@ registerDecorator(function (o) {
   };
   var add = function (seconds) { total += seconds; extended++; stop(); iv = setInterval(tick, 250); P.timers.push(iv); };
   var tick = function () {
-    var r = P.quiz.results[o.id], left = total - (Date.now() - started) / 1000;
+    var r = P.quiz.results[o.id], left = quizTimeLimit(o.timeLimit, total) - (Date.now() - started) / 1000;
     if ((r && r.locked) || !o._el || !o._el.isConnected) { stop(); return; }
     if (left <= 0) {
       stop();

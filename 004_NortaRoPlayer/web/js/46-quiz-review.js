@@ -78,11 +78,11 @@ function quizShowReview(q) {
   var note = (q._el && q._el.querySelector('.cf-review')) || el('div', 'cf-review', q._el || P.slideEl);
   note.textContent = '';
   var line = function (text) { el('p', null, note).textContent = text; };
-  line(r.outcome ? (r.survey ? 'Answered' : r.correct ? 'Correct' : 'Incorrect') : 'Not answered');
-  line('Your answer: ' + (quizAnswerText(q, answer, false) || '-'));
-  if (showKey && !isSurvey(q)) line('Correct answer: ' + quizAnswerText(q, null, true));
+  line(r.outcome ? (r.survey ? frameLabel('resultsSurvey', 'Answered') : r.correct ? frameLabel('resultsCorrect', 'Correct') : frameLabel('resultsIncorrect', 'Incorrect')) : frameLabel('resultsUnanswered', 'Not answered'));
+  line(frameLabel('resultsAnswer', 'Your answer') + ': ' + (quizAnswerText(q, answer, false) || '-'));
+  if (showKey && !isSurvey(q)) line(frameLabel('resultsCorrectAnswer', 'Correct answer') + ': ' + quizAnswerText(q, null, true));
   if (q.reviewFeedback) line(expand(q.reviewFeedback));
-  if (quiz.reviewAttempts !== false && r.attempts) line('Attempts: ' + r.attempts);
+  if (quiz.reviewAttempts !== false && r.attempts) line(frameLabel('reviewAttempts', 'Attempts') + ': ' + r.attempts);
   note.setAttribute('data-outcome', r.outcome || 'unanswered');
 }
 
@@ -101,19 +101,19 @@ function quizPrint(a) {
   if (old) old.parentNode.removeChild(old);
   var page = el('div', 'cf-print', doc.body), line = function (tag, text) { el(tag, null, page).textContent = text; };
   if (a.type === 'printCertificate') {
-    line('h1', expand(a.title || 'Certificate of completion'));
+    line('h1', expand(a.title || frameLabel('certificateTitle', 'Certificate of completion')));
     line('p', expand(a.learner || getVar('Learner.Name') || ''));
     if (a.message) line('p', expand(a.message));
-    if (a.score) line('p', 'Score: ' + s.percent + '%');
+    if (a.score) line('p', frameLabel('resultsScore', 'Score') + ': ' + s.percent + '%');
     line('p', new Date().toLocaleDateString());
   } else {
-    line('h1', expand(a.title || 'Quiz results'));
-    line('p', 'Score: ' + s.points + ' / ' + s.max + ' (' + s.percent + '%), ' + (s.passed ? 'passed' : 'not passed'));
+    line('h1', expand(a.title || frameLabel('resultsTitle', 'Quiz results')));
+    line('p', frameLabel('resultsScore', 'Score') + ': ' + s.points + ' / ' + s.max + ' (' + s.percent + '%), ' + (s.passed ? frameLabel('resultsPassed', 'passed') : frameLabel('resultsFailed', 'not passed')));
     if (a.questions) each(allQuestions(), function (x) {
       var r = P.quiz.results[x.q.id] || {};
       line('h2', expand(x.q.prompt || x.q.name || ''));
-      line('p', 'Your answer: ' + (quizAnswerText(x.q, r.answer, false) || '-') + (r.outcome ? ' (' + (r.survey ? 'answered' : r.correct ? 'correct' : 'incorrect') + ')' : ''));
-      if (a.correctAnswers && !isSurvey(x.q)) line('p', 'Correct answer: ' + quizAnswerText(x.q, null, true));
+      line('p', frameLabel('resultsAnswer', 'Your answer') + ': ' + (quizAnswerText(x.q, r.answer, false) || '-') + (r.outcome ? ' (' + (r.survey ? frameLabel('resultsSurvey', 'answered') : r.correct ? frameLabel('resultsCorrect', 'correct') : frameLabel('resultsIncorrect', 'incorrect')) + ')' : ''));
+      if (a.correctAnswers && !isSurvey(x.q)) line('p', frameLabel('resultsCorrectAnswer', 'Correct answer') + ': ' + quizAnswerText(x.q, null, true));
     });
   }
   doc.body.classList.add('cf-printing');

@@ -102,8 +102,14 @@ function lightbox(id) {
   inner.style.width = px(P.story.slideWidth); inner.style.height = px(P.story.slideHeight);
   inner.style.transform = 'scale(' + (P.scale || 1) * 0.8 + ')';
   each(slide.layers, function (layer) {
-    if (!layer.isBase) return;
-    var le = el('div', 'cf-layer cf-base', inner);
+    var le = el('div', 'cf-layer' + (layer.isBase ? ' cf-base' : ''), inner);
+    le.setAttribute('data-layer-id', layer.id);
+    if (!layer.isBase) {
+      le.hidden = true;
+      if (layer.background) applyFill(le.style, layer.background);
+      if (layer.presentation === 'dialog') le.classList.add('cf-dialog');
+      P.layerEls[layer.id] = le;
+    }
     each(layer.objects, function (o) { renderObject(o, le, slide.mode === 'responsive'); });
   });
 }
@@ -111,6 +117,7 @@ function lightbox(id) {
 function closeLightbox() {
   if (!P.lightbox) return;
   var shut = P.lightbox.getAttribute('data-slide-id');
+  each(P.lightboxSlide.layers, function (l) { var i = P.shownLayers.indexOf(l.id); if (i >= 0) P.shownLayers.splice(i, 1); delete P.layerEls[l.id]; });
   P.lightbox.parentNode.removeChild(P.lightbox);
   P.lightbox = null;
   P.lightboxSlide = null;

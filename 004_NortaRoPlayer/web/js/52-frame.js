@@ -119,9 +119,6 @@ function frameSlideShown() {
   if (theme) P.slideEl.setAttribute('data-cf-theme', theme);
   if (P.slideEl.style.backgroundImage) frameSwapImages(P.slideEl);
   if (slide.mode === 'responsive' && slide.heightMode) P.slideEl.setAttribute('data-height-mode', slide.heightMode);
-  if (P.frameCaptionTop) each(P.slideEl.querySelectorAll('video'), function (v) {
-    each(v.textTracks, function (t) { each(t.cues, function (c) { c.line = 0; }); });
-  });
   frameUpdatePanels();
   frameSeekReset();
   frameSlideAudio();
@@ -168,4 +165,16 @@ function frameSwapImages(e) {
   });
 }
 
-registerDecorator(function (o, e) { frameSwapImages(e); });
+/** Captions at the top (captions.position): every cue of a video, on a slide, a layer or a lightbox, and those a
+    caption file or a track added later brings. */
+function frameCaptionsTop(v) {
+  var top = function () { each(v.textTracks, function (t) { each(t.cues, function (c) { c.line = 0; }); }); };
+  top();
+  each(v.querySelectorAll('track'), function (tr) { tr.addEventListener('load', top); });
+  if (v.textTracks.addEventListener) v.textTracks.addEventListener('addtrack', top);
+}
+
+registerDecorator(function (o, e) {
+  frameSwapImages(e);
+  if (P.frameCaptionTop) each(e.querySelectorAll('video'), frameCaptionsTop);
+});

@@ -77,7 +77,7 @@ function frameBuildOptions(top, body, bar) {
     if (!P.frameTurnListening) { P.frameTurnListening = true; global.addEventListener('resize', frameCheckOrientation); }
     frameCheckOrientation();
   }
-  if (pl.showDisplayOptions) frameDisplayOptions(top, body);
+  if (pl.showDisplayOptions || quizTimeOffered()) frameDisplayOptions(top, body);
 }
 
 /** What changes with each slide: the controls it shows, what the menu lets the learner open, the history entry. */
@@ -128,9 +128,15 @@ function frameApplyVolume() {
   frameAudioVolume();
 }
 
-/** Play/pause: pauses the slide's media and the background audio, and plays them again. */
+/** Play/pause: holds the slide's timeline (each layer's clock, as pauseTimeline does), its media and the background
+    audio, and plays them again; a clock that a trigger paused stays paused. */
 function frameSetPaused(paused) {
   P.framePaused = paused;
+  if (ANIM.slide === P.slide) each(Object.keys(ANIM.clocks), function (id) {
+    var c = ANIM.clocks[id];
+    if (paused && !c.user) { c.user = c.frameHeld = true; animHold(c); }
+    else if (!paused && c.frameHeld) { c.user = c.frameHeld = false; animRun(c); }
+  });
   var media = P.slideEl ? Array.prototype.slice.call(P.slideEl.querySelectorAll('video, audio')) : [];
   if (P.frameAudio) media.push(P.frameAudio);
   each(media, function (m) {
@@ -175,7 +181,8 @@ function frameLaunch(story) {
   return true;
 }
 
-/** The learner's display options: colour scheme, wider text spacing, no animations and zoom to fit, kept between visits. */
+/** The learner's display options: colour scheme, wider text spacing, no animations, zoom to fit and, when the learner may
+    choose (quiz.timeExt.learner), the time limits, kept between visits. */
 function frameDisplayOptions(top, body) {
   var d = P.frameDisplay;
   if (!d) { try { d = JSON.parse(global.localStorage.getItem('cf-display') || '{}') || {}; } catch (e) { d = {}; } P.frameDisplay = d; }
@@ -192,6 +199,17 @@ function frameDisplayOptions(top, body) {
   close.type = 'button'; close.textContent = frameLabel('close', 'Close');
   close.onclick = function () { frameShowPanel('display', 'close'); };
   var save = function () { try { global.localStorage.setItem('cf-display', JSON.stringify(d)); } catch (e) { /* storage off */ } frameApplyDisplay(); };
+  if (quizTimeOffered()) {
+    var limitsLabel = el('label', null, box);
+    el('span', null, limitsLabel).textContent = frameLabel('timeLimits', 'Time limits');
+    var limits = el('select', 'cf-display-time', limitsLabel);
+    each([['', 'timeLimitsNormal', 'As set'], ['longer', 'timeLimitsLonger', 'Ten times longer'], ['off', 'timeLimitsOff', 'Off']], function (o) {
+      var op = el('option', null, limits); op.value = o[0]; op.textContent = frameLabel(o[1], o[2]);
+    });
+    limits.value = d.timeLimits || '';
+    limits.onchange = function () { d.timeLimits = limits.value; save(); };
+  }
+  if (!(P.story.player || {}).showDisplayOptions) return;
   var schemeLabel = el('label', null, box);
   el('span', null, schemeLabel).textContent = frameLabel('colorScheme', 'Color scheme');
   var scheme = el('select', 'cf-display-scheme', schemeLabel);
