@@ -108,7 +108,7 @@ function quizPrint(a) {
     line('p', new Date().toLocaleDateString());
   } else {
     line('h1', expand(a.title || frameLabel('resultsTitle', 'Quiz results')));
-    line('p', frameLabel('resultsScore', 'Score') + ': ' + s.points + ' / ' + s.max + ' (' + s.percent + '%), ' + (s.passed ? frameLabel('resultsPassed', 'passed') : frameLabel('resultsFailed', 'not passed')));
+    line('p', frameLabel('resultsScore', 'Score') + ': ' + frameFormat('resultsPoints', '{0} / {1}', [s.points, s.max]) + ' (' + s.percent + '%), ' + (s.passed ? frameLabel('resultsPassed', 'passed') : frameLabel('resultsFailed', 'not passed')));
     if (a.questions) each(allQuestions(), function (x) {
       var r = P.quiz.results[x.q.id] || {};
       line('h2', expand(x.q.prompt || x.q.name || ''));
