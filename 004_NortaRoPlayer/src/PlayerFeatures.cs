@@ -38,7 +38,7 @@ public static class PlayerFeatures
     /// <summary>Every feature, in a stable order.</summary>
     public static readonly IReadOnlyList<PlayerFeature> All =
     [
-        new("chart", "Charts", ["js/31-chart.js"]),
+        new("chart", "Charts", ["js/31-chart.js", "js/39-chart-axis.js"]),
         new("diagram", "Diagrams", ["js/31-diagram.js"]),
         new("equation", "Equations", ["js/31-equation.js"]),
         new("dial", "Dials", ["js/34-dial.js"]),

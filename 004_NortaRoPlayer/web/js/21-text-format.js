@@ -90,14 +90,14 @@ function fmtRun(span, r) {
   }
 }
 
-/** Rotated and stacked text, hyphenation, and text that shrinks until it fits its box. */
+/** Rotated and stacked text and hyphenation (text that shrinks until it fits its box is sized each time drawRich
+    draws it). */
 function fmtTextBox(t, box) {
   if (t.direction === 'rotate90' || t.direction === 'rotate270' || t.direction === 'stacked') {
     box.style.writingMode = 'vertical-rl';
     box.classList.add('cf-text-' + t.direction);
   }
   if (t.hyphens) box.style.hyphens = 'auto';
-  if (t.shrink) fmtShrink(box);
 }
 
 function fmtShrink(box) {

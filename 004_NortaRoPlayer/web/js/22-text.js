@@ -13,8 +13,8 @@ function renderText(o, e) {
   if (t.columns > 1) { box.style.columnCount = t.columns; box.style.columnGap = px(t.columnGap); }
   if (o.fontScale) box.style.fontSize = (o.fontScale * 100) + '%';
   if (o.wordWrap === false) box.style.whiteSpace = 'nowrap';
-  renderRich(t, box, t.talign);
   fmtTextBox(t, box);
+  renderRich(t, box, t.talign);
   o._textBox = box;
   return box;
 }
@@ -76,6 +76,7 @@ function drawRich(entry) {
     if (!any) para.innerHTML = '&nbsp;';
     fmtTabs(para, p);
   });
+  if (t.shrink) fmtShrink(box);
 }
 
 /** Redraws every text that may show a variable. */

@@ -22,13 +22,13 @@ function timingMedia(o, live, running) {
   if (want && !o._timingOn) { o._timingOn = true; timingPlay(o, m); }
   else if (!want && o._timingOn) { o._timingOn = false; m.pause(); }
   var t = m.currentTime;
-  if (!m.paused && t < r[0] - 0.05) { m.currentTime = t = r[0]; }
+  if (!m.paused && t < r[0] - 0.05) { m.currentTime = t = r[0]; trigMediaOwn(m, true); }
   var last = o._timingLast == null ? -1 : o._timingLast;
   if (!m.paused && t > last) each(o.cuePoints, function (cp) {
     if (cp.time > last && cp.time <= t) fire('mediaCuePointReached', function (ev) { return ev.objectId === o.id && ev.cuePointId === cp.id; });
   });
   o._timingLast = t;
-  if (t >= r[1] && o.loop && (o.trimStart > 0 || o.trimEnd != null)) { m.currentTime = t = r[0]; o._timingLast = -1; }
+  if (t >= r[1] && o.loop && (o.trimStart > 0 || o.trimEnd != null)) { m.currentTime = t = r[0]; o._timingLast = -1; trigMediaOwn(m, true); }
   else if (t >= r[1] && o.trimEnd != null && !m.paused) {
     m.pause(); o._timingEnded = true;
     fire('mediaCompletes', function (ev) { return ev.objectId === o.id; });
@@ -38,6 +38,7 @@ function timingMedia(o, live, running) {
     if (o.fadeIn > 0) g = Math.min(g, Math.max(0, Math.min(1, (t - r[0]) / o.fadeIn)));
     if (o.fadeOut > 0 && isFinite(r[1])) g = Math.min(g, Math.max(0, Math.min(1, (r[1] - t) / o.fadeOut)));
     m.volume = Math.max(0, Math.min(1, (o.volume != null ? o.volume : 1) * g));
+    trigMediaOwn(m, false);
   }
   if (o._timingAd) timingSyncAd(o, m);
 }
@@ -45,7 +46,7 @@ function timingMedia(o, live, running) {
 /** Plays a medium from where it stands, moved into its trimmed part first. */
 function timingPlay(o, m) {
   var r = timingRange(o, m);
-  if (m.currentTime < r[0] || m.currentTime >= r[1]) { try { m.currentTime = r[0]; } catch (e) { /* not loaded yet */ } }
+  if (m.currentTime < r[0] || m.currentTime >= r[1]) { try { m.currentTime = r[0]; trigMediaOwn(m, true); } catch (e) { /* not loaded yet */ } }
   var p = m.play();
   if (p && p.catch) p.catch(function () {});
 }
@@ -74,7 +75,7 @@ function timingAdSetup(o, e) {
     m.src = TIMING.ad ? o.ad.video : o.mediaUrl;
     m.addEventListener('loadedmetadata', function go() {
       m.removeEventListener('loadedmetadata', go);
-      try { m.currentTime = at; } catch (err) { /* gone */ }
+      try { m.currentTime = at; trigMediaOwn(m, true); } catch (err) { /* gone */ }
       if (playing) timingPlay(o, m);
     });
   } else if (!o.ad.video && o.ad.audio && TIMING.ad && !o._timingAd) {
@@ -113,6 +114,7 @@ function timingSeek(a) {
   t = Math.max(r[0], Math.min(isFinite(r[1]) ? r[1] : t, t));
   m.currentTime = t;
   o._timingLast = t;
+  trigMediaOwn(m, true);
   if (a.then === 'play') { o._timingEnded = false; var p = m.play(); if (p && p.catch) p.catch(function () {}); }
   if (a.then === 'pause') m.pause();
 }

@@ -150,9 +150,9 @@ function runAction(a, layer) {
     case 'resetVariables': resetVariables(a.variableName); break;
     case 'playMedia': var m1 = mediaOf(a.objectId); if (m1) { var pr = m1.play(); if (pr && pr.catch) pr.catch(function () {}); } break;
     case 'pauseMedia': var m2 = mediaOf(a.objectId); if (m2) m2.pause(); break;
-    case 'stopMedia': var m3 = mediaOf(a.objectId); if (m3) { m3.pause(); m3.currentTime = 0; } break;
+    case 'stopMedia': var m3 = mediaOf(a.objectId); if (m3) { m3.pause(); m3.currentTime = 0; trigMediaOwn(m3, true); } break;
     case 'seekMedia': timingSeek(a); break;
-    case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; if (a.adjust === 'toggleMute') m5.muted = !m5.muted; } break;
+    case 'adjustMedia': var m5 = mediaOf(a.objectId); if (m5) { if (a.volume != null) m5.volume = a.volume; if (a.speed) m5.playbackRate = a.speed; if (a.adjust === 'mute') m5.muted = true; if (a.adjust === 'unmute') m5.muted = false; if (a.adjust === 'toggleMute') m5.muted = !m5.muted; trigMediaOwn(m5, false); } break;
     case 'lightboxSlide': lightbox(a.slideId); break;
     case 'closeLightbox': closeLightbox(); break;
     case 'submitInteraction': case 'gradeQuestion': submitQuestions(a.objectId, a.type === 'gradeQuestion' && !a.feedback); break;

@@ -73,9 +73,14 @@ function drawChart(o, e) {
   }
   var band = (horizontal ? ph : pw) / Math.max(1, cats.length), n = Math.max(1, series.length);
   var sx = cats.map(function (cat, i) { return /^\s*[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?\s*$/.test(cat) ? num(cat) : i + 1; });
-  var sxMin = Math.min.apply(null, sx.concat([0])), sxMax = Math.max.apply(null, sx.concat([1]));
-  var at = function (i) { return scatter ? left + (sx[i] - sxMin) / ((sxMax - sxMin) || 1) * pw : left + band * (i + 0.5); };
-  each(cats, function (cat, i) {
+  var sxAxis = scatter ? chartAxis(sx) : { min: 0, max: 1, ticks: [] }, sxMin = sxAxis.min, sxMax = sxAxis.max;
+  var sxAt = function (v) { return left + (v - sxMin) / ((sxMax - sxMin) || 1) * pw; };
+  var at = function (i) { return scatter ? sxAt(sx[i]) : left + band * (i + 0.5); };
+  each(sxAxis.ticks, function (t) {
+    if (c.gridlines !== false) chartNode('line', { x1: sxAt(t), x2: sxAt(t), y1: top, y2: top + ph, stroke: '#ddd' }, svg);
+    chartNode('text', { 'class': 'cf-chart-tick', x: sxAt(t), y: h - bottom + fs * 1.5, 'text-anchor': 'middle', 'font-size': fs }, svg).textContent = chartFormat(t);
+  });
+  each(scatter ? [] : cats, function (cat, i) {
     if (horizontal) chartNode('text', { x: left - fs * 0.4, y: top + band * (i + 0.5), 'text-anchor': 'end', 'dominant-baseline': 'middle', 'font-size': fs }, svg).textContent = cat;
     else chartNode('text', { x: at(i), y: h - bottom + fs * 1.5, 'text-anchor': 'middle', 'font-size': fs }, svg).textContent = cat;
   });

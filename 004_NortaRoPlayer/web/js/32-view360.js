@@ -48,6 +48,7 @@ function view360Settings(o, state, view) {
         svg.appendChild(p); b.insertBefore(svg, b.firstChild);
       }
     }
+    pinLabel(b, h.marker, h.label);
     if ((h.from != null || h.until != null) && src.tagName === 'VIDEO') {
       var timed = function () {
         var t = src.currentTime, out = (h.from != null && t < h.from) || (h.until != null && t > h.until);

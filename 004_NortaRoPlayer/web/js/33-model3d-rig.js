@@ -68,6 +68,7 @@ function model3dExtras(THREE, o, view, gltf, model, scene, state, draw, canvas, 
     var b = el('button', 'cf-model3d-pin', box);
     b.type = 'button'; b.setAttribute('aria-label', h.label || 'Pin'); b.title = h.label || '';
     if (h.marker) b.style.background = color(h.marker.color) || '';
+    pinLabel(b, h.marker, h.label);
     b.onclick = function (ev) { ev.stopPropagation(); fire('panoramaHotspot', function (t) { return t.objectId === o.id && (!t.hotspotId || t.hotspotId === h.id); }); };
     pins.push({ el: b, p: new THREE.Vector3(num(h.p[0]), num(h.p[1]), num(h.p[2])), n: new THREE.Vector3(num(h.n[0]), num(h.n[1]), num(h.n[2])) });
   });

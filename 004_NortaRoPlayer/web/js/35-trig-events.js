@@ -127,18 +127,28 @@ function trigAnyKey(key) {
   return !!key && !/^(Tab|Alt|Shift|Control|Meta|Dead|AltGraph|CapsLock|Unidentified)$/.test(key) && !/^F\d\d?$/.test(key);
 }
 
-/** Media objects: the learner seeks or changes the speed or volume. */
+/** Media objects: the learner seeks or changes the speed or volume (changes the player makes itself are told by
+    trigMediaOwn and fire nothing). */
 registerDecorator(function (o, e) {
   var m = o._media;
   if (!m || !e.contains(m)) return;
-  var last = { volume: m.volume, muted: m.muted, rate: m.playbackRate };
+  trigMediaOwn(m, false);
+  var last = m._trigLast;
   var changed = function (change) { fire('mediaChanged', function (t) { return t.objectId === o.id && (!t.change || t.change === change); }); };
-  m.addEventListener('seeked', function () { if (!(m.loop && m.currentTime < 0.05)) changed('seek'); });
-  m.addEventListener('ratechange', function () { if (m.playbackRate !== last.rate) { last.rate = m.playbackRate; changed('speed'); } });
+  m.addEventListener('seeked', function () { var own = m._trigOwnSeek; m._trigOwnSeek = false; if (!own && !(m.loop && m.currentTime < 0.05)) changed('seek'); });
+  m.addEventListener('ratechange', function () { last = m._trigLast; if (m.playbackRate !== last.rate) { last.rate = m.playbackRate; changed('speed'); } });
   m.addEventListener('volumechange', function () {
+    last = m._trigLast;
     if (m.volume !== last.volume || m.muted !== last.muted) { last.volume = m.volume; last.muted = m.muted; changed('volume'); }
   });
 });
+
+/** The player itself has just changed medium m (sought it when seek, or set its speed or volume): no mediaChanged.
+    (A seek before the medium has loaded sets where it starts, and no seeked follows.) */
+function trigMediaOwn(m, seek) {
+  if (seek && m.readyState) m._trigOwnSeek = true;
+  m._trigLast = { volume: m.volume, muted: m.muted, rate: m.playbackRate };
+}
 
 /** An object a key press trigger names can take the focus the key press needs. */
 registerDecorator(function (o, e) {

@@ -44,15 +44,22 @@ function quizDrawnSlide(drawSlide, q, n, bankId, quizId) {
   return slide;
 }
 
-/** Replaces every draw slide of the story by the slides of its drawn questions. */
-function quizExpandDraws(story) {
+/** Replaces every draw slide of the story by the slides of its drawn questions: those picks names (draw slide id to
+    question ids, as P.quizDraws keeps them for the saved progress and the other languages), or a fresh draw. A story
+    drawn before is drawn again from its own slides. */
+function quizExpandDraws(story, picks) {
   if (!story.banks || !story.banks.length) return;
+  var src = story._undrawn = story._undrawn || { slides: story.slides, start: story.startSlideId, scenes: (story.scenes || []).map(function (sc) { return [sc.slideIds, sc.startSlideId]; }) };
+  story.slides = src.slides; story.startSlideId = src.start;
+  each(story.scenes, function (sc, i) { sc.slideIds = src.scenes[i][0]; sc.startSlideId = src.scenes[i][1]; });
   var out = [], drawn = {}, map = {}, used = {};
+  P.quizDraws = {};
   each(story.slides, function (slide) {
     var d = slide.draw, bank = d && find(story.banks, function (b) { return b.id === d.bankId; });
     if (!bank) { out.push(slide); return; }
-    var already = drawn[bank.id] = drawn[bank.id] || [];
-    var picked = quizDraw(bank.questions.map(function (q) { return q.id; }), d, already);
+    var already = drawn[bank.id] = drawn[bank.id] || [], ids = bank.questions.map(function (q) { return q.id; });
+    var kept = ((picks && picks[slide.id]) || []).filter(function (id) { return ids.indexOf(id) >= 0; });
+    var picked = P.quizDraws[slide.id] = kept.length ? kept : quizDraw(ids, d, already);
     map[slide.id] = [];
     each(picked, function (id, n) {
       already.push(id);

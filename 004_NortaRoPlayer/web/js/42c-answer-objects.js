@@ -30,11 +30,15 @@ function quizLikertCells(q) {
 registerQuizHook('objects', {
   render: function (q, body) {
     q._picked = [];
+    q._pickBody = body;
     var single = !/multipleResponse|pickMany/i.test(q.questionType || '');
     later(function () {
       each(q.choices, function (c) {
         var node = c.objectId && P.objectEls[c.objectId];
         if (!node) return;
+        node.classList.remove('cf-picked'); node.removeAttribute('aria-checked');
+        if (node._quizPickOf === q) return;
+        node._quizPickOf = q;
         node.classList.add('cf-answer-object');
         node.setAttribute('role', single ? 'radio' : 'checkbox');
         node.tabIndex = 0;
@@ -51,7 +55,7 @@ registerQuizHook('objects', {
             var n = x.objectId && P.objectEls[x.objectId];
             if (n && q._picked.indexOf(x.id) >= 0) { n.classList.add('cf-picked'); n.setAttribute('aria-checked', 'true'); }
           });
-          trigChoicesChanged(q, body, q._picked);
+          trigChoicesChanged(q, q._pickBody, q._picked);
         });
       });
       if (q.spec && q.spec.regions) each(q.spec.regions, function (r) {

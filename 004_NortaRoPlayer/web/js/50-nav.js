@@ -136,6 +136,7 @@ function setLanguage(code) {
   var keep = P.slide ? P.slide.id : null;
   var apply = function (story) {
     if (!story) { showError('The language ' + code + ' is not in this course.'); return; }
+    quizExpandDraws(story, P.quizDraws);
     P.story = story; P.lang = code;
     doc.documentElement.lang = story.language || code;
     doc.documentElement.dir = story.dir || 'ltr';
@@ -153,7 +154,7 @@ function progressData() {
   each(Object.keys(P.vars), function (k) { if (P.vars[k].persist !== false) vars[k] = P.vars[k].value; });
   var answers = {};
   each(Object.keys(P.quiz.results), function (k) { var r = P.quiz.results[k]; answers[k] = { a: r.answer, c: r.correct, p: r.points, m: r.max, t: r.attempts, l: r.locked, o: r.outcome, s: r.slideId, v: r.survey }; });
-  return { s: P.slide ? P.slide.id : null, v: Object.keys(P.visited), x: vars, q: answers, n: P.quiz.attempts };
+  return { s: P.slide ? P.slide.id : null, v: Object.keys(P.visited), x: vars, q: answers, n: P.quiz.attempts, d: P.quizDraws };
 }
 
 function saveProgress() {
@@ -167,6 +168,7 @@ function restoreProgress(text) {
   var d;
   try { d = JSON.parse(text); } catch (e) { return null; }
   if (!d) return null;
+  if (d.d) quizExpandDraws(P.story, d.d);
   each(d.v, function (id) { P.visited[id] = true; });
   each(Object.keys(d.x || {}), function (k) { if (P.vars[k]) P.vars[k].value = d.x[k]; });
   each(Object.keys(d.q || {}), function (k) {

@@ -50,7 +50,7 @@ function lmsBase(adapter) {
     var counted = lms.countedSlideIds && lms.countedSlideIds.length ? lms.countedSlideIds : P.story.slides.map(function (s) { return s.id; });
     var seen = counted.filter(function (id) { return P.visited[id]; }).length;
     var need = lms.slidesViewedUnit === 'percent' ? Math.ceil(counted.length * num(lms.slidesViewedThreshold, 100) / 100) : Math.min(counted.length, num(lms.slidesViewedThreshold, counted.length));
-    if (seen >= need && !done && adapter.state !== 'passed' && adapter.state !== 'failed') { done = true; adapter.report(reportedStatus('complete')); }
+    if (seen >= need && !done && adapter.state !== 'passed' && adapter.state !== 'failed') { done = true; adapter.report(reportedStatus('complete')); trigCourseStatus('completed'); }
   };
   adapter.result = function (score) {
     adapter.score(score);

@@ -429,7 +429,7 @@ public sealed class RenderPlayerTests : IDisposable
     }
 
     /// <summary>Serves a published folder over http on a free local port, as a web server would.</summary>
-    private sealed class StaticServer : IDisposable
+    internal sealed class StaticServer : IDisposable
     {
         private readonly System.Net.HttpListener _listener = new();
         private readonly string _root;

@@ -295,8 +295,8 @@ public sealed class TriggerPlayerTests : IDisposable
                     return until(function () { return !m.seeking && v('seek'); }).then(function () { log('seek: ' + v('seek')); });
                   }).then(function () {
                     el('{{mute.Id}}').click(); log('muted: ' + m.muted);
-                    return after(200, function () { log('volume: ' + v('volume')); el('{{mute.Id}}').click(); log('unmuted: ' + !m.muted); });
-                  });
+                    return after(200, function () { log('by the button: ' + v('volume')); el('{{mute.Id}}').click(); log('unmuted: ' + !m.muted); m.volume = 0.2; });
+                  }).then(function () { return after(200, function () { log('volume: ' + v('volume')); }); });
                 """);
 
             Assert.Contains("at start: ||", log);
@@ -304,6 +304,7 @@ public sealed class TriggerPlayerTests : IDisposable
             Assert.Contains("seek: sought", log);
             Assert.Contains("muted: true", log);
             Assert.Contains("unmuted: true", log);
+            Assert.Contains("by the button: \n", log);
             Assert.Contains("volume: changed", log);
         }
     }
