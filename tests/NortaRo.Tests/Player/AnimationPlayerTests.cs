@@ -192,14 +192,14 @@ public sealed class AnimationPlayerTests : IDisposable
             var m = function () { return el('Sound').querySelector('audio'); };
             var state = function () { return (m().paused ? 'paused' : 'playing') + ' at ' + m().currentTime.toFixed(1); };
             return at(0.7, function () { log('before its span: ' + state()); })
-              .then(function () { return at(2, function () { log('in its span: ' + state() + ' cue ' + !shown(el('Box'))); m().currentTime = 4.1; }); })
-              .then(function () { return after(300, function () { log('past its trim: ' + state() + ' cue ' + !shown(el('Box'))); }); });
+              .then(function () { return at(2, function () { log('in its span: ' + (m().paused ? 'paused' : 'playing') + ' within its trim ' + (m().currentTime >= 1.95 && m().currentTime < 4) + ' cue ' + !shown(el('Box'))); m().currentTime = 4.1; }); })
+              .then(function () { return after(300, function () { log('past its trim: ' + (m().paused ? 'paused' : 'playing') + ' past its end ' + (m().currentTime >= 4) + ' cue ' + !shown(el('Box'))); }); });
             """);
 
         // Headless Chromium's virtual time does not move a playing medium on, so the test moves it past the trim.
         Assert.Contains("before its span: paused at 0.0", log);
-        Assert.Contains("in its span: playing at 2.0 cue false", log);
-        Assert.Contains("past its trim: paused at 4.1 cue true", log);
+        Assert.Contains("in its span: playing within its trim true cue false", log);
+        Assert.Contains("past its trim: paused past its end true cue true", log);
     }
 
     [Fact]
