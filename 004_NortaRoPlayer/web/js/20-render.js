@@ -109,11 +109,20 @@ function renderSlide(i) {
       le.hidden = true;
       if (layer.background) applyFill(le.style, layer.background);
       if (layer.presentation === 'dialog') le.classList.add('cf-dialog');
+      if (layer.dim === false) le.classList.add('cf-no-dim');
+      if (layer.topMost) le.classList.add('cf-topmost');
     }
     P.layerEls[layer.id] = le;
     each(layer.objects, function (o) {
       var oe = renderObject(o, le, responsive);
       if (responsive && oe && layer.objects.length === 1 && o.kind === 'container') oe.classList.add('cf-root');
+    });
+    each([['aria-labelledby', layer.labeledById], ['aria-describedby', layer.describedById]], function (a) {
+      var by = a[1] && P.objectEls[a[1]];
+      if (!by) return;
+      by.id = by.id || 'cf-obj-' + a[1];
+      le.setAttribute(a[0], by.id);
+      if (!le.hasAttribute('role')) le.setAttribute('role', layer.presentation === 'dialog' ? 'dialog' : 'group');
     });
   });
   fitStage();

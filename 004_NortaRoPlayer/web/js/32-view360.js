@@ -15,16 +15,17 @@ function view360Settings(o, state, view) {
   if (zoomable) state.box.addEventListener('wheel', function (ev) { ev.preventDefault(); zoom(state.fov + (ev.deltaY > 0 ? 5 : -5)); });
   if (view.controls !== false) {
     var bar = el('div', 'cf-view360-controls', state.box);
+    bar.setAttribute('role', 'group'); bar.setAttribute('aria-label', frameLabel('viewControls', 'View controls'));
     var add = function (label, text, fn) {
       var b = el('button', null, bar);
       b.type = 'button'; b.textContent = text; b.setAttribute('aria-label', label);
       b.onclick = function (ev) { ev.stopPropagation(); fn(); state.place(); };
     };
-    add('Turn left', '\u2190', function () { state.yaw -= 15; });
-    add('Turn right', '\u2192', function () { state.yaw += 15; });
-    add('Look up', '\u2191', function () { state.pitch = Math.min(85, state.pitch + 10); });
-    add('Look down', '\u2193', function () { state.pitch = Math.max(-85, state.pitch - 10); });
-    if (zoomable) { add('Zoom in', '+', function () { zoom(state.fov - 10); }); add('Zoom out', '\u2212', function () { zoom(state.fov + 10); }); }
+    add(frameLabel('lookLeft', 'Look left'), '\u2190', function () { state.yaw -= 15; });
+    add(frameLabel('lookRight', 'Look right'), '\u2192', function () { state.yaw += 15; });
+    add(frameLabel('lookUp', 'Look up'), '\u2191', function () { state.pitch = Math.min(85, state.pitch + 10); });
+    add(frameLabel('lookDown', 'Look down'), '\u2193', function () { state.pitch = Math.max(-85, state.pitch - 10); });
+    if (zoomable) { add(frameLabel('zoomIn', 'Zoom in'), '+', function () { zoom(state.fov - 10); }); add(frameLabel('zoomOut', 'Zoom out'), '\u2212', function () { zoom(state.fov + 10); }); }
   }
   if (src.tagName === 'VIDEO') {
     if (view.stereo === 'tb') src.classList.add('cf-stereo-tb');

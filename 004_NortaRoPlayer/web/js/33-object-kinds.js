@@ -189,10 +189,10 @@ function fmtMedia(o, e) {
   if (o.controlsStyle === 'custom') {
     m.controls = false;
     var bar = el('div', 'cf-media-bar', e), play = el('button', 'cf-media-play', bar);
-    play.type = 'button'; play.textContent = 'Play';
+    play.type = 'button'; play.textContent = frameLabel('play', 'Play');
     play.onclick = function () { if (m.paused) { var p = m.play(); if (p && p.catch) p.catch(function () {}); } else m.pause(); };
-    m.addEventListener('play', function () { play.textContent = 'Pause'; });
-    m.addEventListener('pause', function () { play.textContent = 'Play'; });
+    m.addEventListener('play', function () { play.textContent = frameLabel('pause', 'Pause'); });
+    m.addEventListener('pause', function () { play.textContent = frameLabel('play', 'Play'); });
     var range = function (cls, label, max, step, get, set, evt) {
       var r = el('input', cls, bar);
       r.type = 'range'; r.min = 0; r.max = max; r.step = step; r.value = get(); r.setAttribute('aria-label', label);
@@ -203,7 +203,7 @@ function fmtMedia(o, e) {
     if (hide.indexOf('volume') < 0) range('cf-media-volume', 'Volume', 1, 0.05, function () { return m.muted ? 0 : m.volume; }, function (v) { m.volume = v; m.muted = v === 0; }, 'volumechange');
     if (hide.indexOf('speed') < 0) {
       var sp = el('select', 'cf-media-speed', bar);
-      sp.setAttribute('aria-label', 'Speed');
+      sp.setAttribute('aria-label', frameLabel('playbackSpeed', 'Playback speed'));
       each([0.5, 1, 1.25, 1.5, 2], function (v) { var op = el('option', null, sp); op.value = v; op.textContent = v + '\u00d7'; });
       sp.value = '1'; sp.onchange = function () { m.playbackRate = num(sp.value, 1); };
     }
@@ -221,7 +221,7 @@ function fmtMedia(o, e) {
   }
   if (o.transcript) {
     var det = el('details', 'cf-transcript', e), sum = el('summary', null, det);
-    sum.textContent = 'Transcript';
+    sum.textContent = frameLabel('transcript', 'Transcript');
     el('div', 'cf-transcript-text', det).textContent = o.transcript;
   }
   if (o.newWindow) {
