@@ -97,7 +97,7 @@ function condition(c) {
   var r = false;
   switch (c.type) {
     case 'variable': r = compare(trigVarLeft(c), c.operator, operand(c.value), operand(c.value2), c.matchCase); break;
-    case 'objectState': r = (P.states[c.objectId] || 'Normal') === c.stateName; break;
+    case 'objectState': r = String(P.states[c.objectId] || 'Normal').toLowerCase() === String(c.stateName).toLowerCase(); break;
     case 'slideVisited': r = !!P.visited[c.slideId]; break;
     case 'sceneVisited': r = !!P.visitedScenes[c.sceneId]; break;
     case 'attempts': var res = c.objectId ? P.quiz.results[c.objectId] || {} : { attempts: P.quiz.attempts }; r = compare(res.attempts || 0, c.operator, c.count); break;

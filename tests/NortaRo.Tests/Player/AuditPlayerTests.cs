@@ -64,4 +64,22 @@ public sealed class AuditPlayerTests : IDisposable
         Assert.Contains("view: Nach links, Look right, Look up, Look down, Vergrößern, Zoom out", log);
         Assert.Contains("media: Abspielen / Tempo", log);
     }
+    [Fact]
+    public void A_condition_on_an_object_state_matches_the_state_name_whatever_its_case()
+    {
+        var project = Project.CreateNew("Audit test");
+        var slide = project.Scenes[0].Slides[0];
+        project.Variables.Add(new Variable { Name = "seen", Type = VariableType.Text, DefaultValue = VarValue.FromText("") });
+        var box = new ShapeObject { Name = "Box", X = 100, Y = 100, Width = 120, Height = 100, Fill = "#3366CC", InitialState = "Selected" };
+        slide.BaseLayer.Objects.Add(box);
+        slide.BaseLayer.Triggers.Add(Trigger.Create(
+            new AdjustVariableAction { VariableName = "seen", Operation = VariableOperation.Assign, Value = ValueOperand.Literal(VarValue.FromText("selected")) },
+            new TimelineStartsEvent(), new ObjectStateCondition { ObjectId = box.Id, StateName = "selected" }));
+
+        var log = PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), """
+              return after(300, function () { log('seen: ' + w().NortaRoPlayer.getVar('seen')); });
+            """);
+
+        Assert.Contains("seen: selected", log);
+    }
 }
