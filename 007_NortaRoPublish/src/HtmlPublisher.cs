@@ -487,6 +487,9 @@ public sealed class HtmlPublisher : IPublisher
         var headMeta = WebDeployment.HeadMeta(web,
             WebDeployment.NeedsEval(rootJson) || storyJsons.Any(v => WebDeployment.NeedsEval(v.Item2)), single,
             !options.IsPreview);
+        // The story's load-error text goes on the page too: when the story itself does not load, the page is all there is.
+        if (build.Story["labels"]?["loadError"]?.GetValue<string>() is { } loadError)
+            headMeta += "<meta name=\"cf-load-error\" content=\"" + WebUtility.HtmlEncode(loadError) + "\">\n";
 
         var sizeEntries = new List<PublishSizeEntry>();
         if (single)

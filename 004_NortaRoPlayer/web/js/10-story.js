@@ -19,7 +19,7 @@ function loadStory(done) {
   }
   fetchJson('story.json', function (json) {
     if (json) done(json);
-    else showError('The course data could not be loaded.');
+    else showError(frameLabel('loadError', frameLoadErrorText()));
   });
 }
 
@@ -45,7 +45,7 @@ function completeParts(story, code, done) {
     var attach = function () {
       var data = global.CF_PARTS && global.CF_PARTS[slide.part];
       if (data) { slide.layers = data.layers; slide.events = data.events; }
-      else showError('Missing course data ' + slide.part);
+      else { slide.layers = []; slide.unavailable = true; showError(((story.labels && story.labels.pageUnavailable) || 'This page is not available.') + ' (' + slide.part + ')'); }
     };
     if (global.CF_PARTS && global.CF_PARTS[slide.part]) { attach(); return; }
     pending++;

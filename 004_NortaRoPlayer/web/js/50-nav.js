@@ -2,7 +2,7 @@
 
 function goToSlide(id) {
   var i = slideIndexOf(id);
-  if (i < 0) return;
+  if (i < 0) { frameSlideMissing(); return; }
   ANIM.cancel = false;
   leaveSlide();
   if (ANIM.cancel) return;
@@ -94,6 +94,7 @@ function lightbox(id) {
   var box = P.lightbox = el('div', 'cf-lightbox', P.root);
   P.lightboxSlide = slide;
   box.setAttribute('role', 'dialog');
+  box.setAttribute('aria-label', frameLabel('lightbox', 'Dialog'));
   box.setAttribute('data-slide-id', id);
   var close = el('button', 'cf-lightbox-close', box);
   close.type = 'button'; close.textContent = frameLabel('close', 'Close');
@@ -135,6 +136,7 @@ function restartCourse() {
 function exitCourse() {
   if (P.lms) P.lms.finish();
   try { global.close(); } catch (e) { /* a window the player did not open */ }
+  frameCourseEnded();
 }
 
 /** Switches to another language of the package, keeping the learner's place. */

@@ -117,6 +117,8 @@ function frameSearch(box) {
       var b = el('button', 'cf-search-hit', el('li', null, list));
       b.type = 'button'; b.textContent = x.menuTitle || x.name || '';
       b.onclick = function () { goToSlide(x.id); };
+      // A slide found by its notes alone says so (labels.searchNotes).
+      if ([x.name, x.menuTitle, x.search].join(' ').toLowerCase().indexOf(q) < 0) el('span', 'cf-search-where', b).textContent = ' (' + frameLabel('searchNotes', 'Notes') + ')';
     });
   };
 }
@@ -158,14 +160,8 @@ function framePanelAction(a) {
   else if (a.panel === 'fullScreen') {
     var on = !!doc.fullscreenElement, want = a.op === 'open' ? true : a.op === 'close' ? false : !on;
     try { if (want && !on) P.root.requestFullscreen(); else if (!want && on) doc.exitFullscreen(); } catch (e) { /* not allowed */ }
-  } else if (a.panel === 'captions') {
-    each(P.slideEl ? P.slideEl.querySelectorAll('video, audio') : [], function (m) {
-      each(m.textTracks, function (t) {
-        var show = a.op === 'open' ? true : a.op === 'close' ? false : t.mode !== 'showing';
-        t.mode = show ? 'showing' : 'hidden';
-      });
-    });
-  } else frameShowPanel(a.panel, a.op);
+  } else if (a.panel === 'captions') frameCcSet(a.op === 'open' ? true : a.op === 'close' ? false : !!frameCcPrefs().off);
+  else frameShowPanel(a.panel, a.op);
 }
 
 registerAction('downloadFile', function (a) {

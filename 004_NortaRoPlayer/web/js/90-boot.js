@@ -5,7 +5,7 @@ function boot() {
   P.booted = true;
   loadFeatures(function () {
     loadStory(function (story) {
-      try { start(story); } catch (e) { showError(e.message); throw e; }
+      try { start(story); } catch (e) { showError(frameLabel('loadError', 'This course could not be loaded.')); throw e; }
     });
   });
 }
@@ -13,6 +13,7 @@ function boot() {
 function start(story) {
   lmsScoScene(story);
   P.story = story;
+  if (!story.slides || !story.slides.length) { showError(frameLabel('noSlides', 'This course has no slides.')); return; }
   quizExpandDraws(story);
   P.lang = null;
   P.startedAt = Date.now();
