@@ -89,7 +89,7 @@ function toggleMenu(open) {
 /** Shows a slide in a box over the current one. */
 function lightbox(id) {
   var slide = slideById(id);
-  if (!slide) return;
+  if (!slide) { frameSlideMissing(); return; }
   closeLightbox();
   var box = P.lightbox = el('div', 'cf-lightbox', P.root);
   P.lightboxSlide = slide;
