@@ -7,6 +7,7 @@ function isSurvey(q) { return !!q.isSurvey || SURVEY_TYPES.test(q.questionType |
 function qType(q) {
   var t = q.questionType || 'multipleChoice';
   if ((q.choiceObjects || q.answerObjects) && QUIZ_HOOKS.objects) return 'objects';
+  quizDragFromSpec(q);
   if (q.spec && q.spec.drag && q.spec.drag.objects && QUIZ_HOOKS.freeform) return 'freeform';
   if (q.spec && q.spec.drag) return 'drag';
   if (QUIZ_HOOKS[quizTypeKind(t, q)]) return quizTypeKind(t, q);
@@ -75,10 +76,10 @@ registerKind('quiz', function (q, e) {
   } else if (kind === 'hotspot') {
     var area = el('div', 'cf-hotspot-image' + (q.spec.overSlide ? ' cf-over-slide' : ''), q.spec.overSlide ? P.slideEl : body);
     if (q.spec.imageUrl) { var img = el('img', null, area); img.src = q.spec.imageUrl; img.alt = ''; }
-    each(q.spec.regions, function (r) {
+    each(q.spec.regions, function (r, i) {
       var b = el('button', 'cf-region', area);
       b.type = 'button';
-      b.setAttribute('aria-label', r.label || 'Region');
+      b.setAttribute('aria-label', r.label || frameFormat('hotspotArea', 'Area {0}', [i + 1]));
       b.style.left = (r.x * 100) + '%'; b.style.top = (r.y * 100) + '%';
       b.style.width = (r.width * 100) + '%'; b.style.height = (r.height * 100) + '%';
       if (r.shape === 'ellipse') b.style.borderRadius = '50%';
@@ -214,6 +215,7 @@ function resetQuestion(id) {
     if (q.kind !== 'quiz' || (id && id !== k)) return;
     delete P.quiz.results[k];
     if (q._el) { var holder = q._el; holder.innerHTML = ''; KINDS.quiz(q, holder); }
+    quizUntick(q);
   });
 }
 

@@ -1,4 +1,4 @@
-/* Question types drawn inside the question (likert, labeled graphic, shortcut keys, word bank) and the grading rules
+/* Question types drawn inside the question (likert, labeled graphic, shortcut keys) and the grading rules
    they share with the other types, after Core's InteractionScoring: the share of a set answered right, the share of
    slots filled right, the numeric comparisons, and which questions a result slide counts. */
 
@@ -8,7 +8,6 @@ function quizTypeKind(t, q) {
   if (/likert/i.test(t) && s.items && s.scale) return 'likert';
   if (/labeledGraphic/i.test(t) && s.markers) return 'labeled';
   if (/shortcutKeys/i.test(t)) return 'shortcut';
-  if (/wordBank/i.test(t) && s.template != null) return 'wordbank';
   return '';
 }
 
@@ -198,7 +197,7 @@ registerQuizHook('shortcut', {
   }
 });
 
-/* Word bank: the sentence with a list of the bank's words in each blank ([[word|alternative]] in the template). */
+/* Word bank: the sentence's parts, each blank with its words ([[word|alternative]] in the template). */
 function quizTemplate(template) {
   var parts = [], t = String(template || ''), i = 0;
   while (i < t.length) {
@@ -211,34 +210,6 @@ function quizTemplate(template) {
   }
   return parts;
 }
-
-registerQuizHook('wordbank', {
-  render: function (q, body) {
-    var parts = quizTemplate(q.spec.template), line = el('p', 'cf-wordbank', body), n = 0;
-    var words = parts.filter(function (p) { return p.blank; }).map(function (p) { return p.text; })
-      .concat((q.spec.distractors || []).map(function (d) { return d.text; })).sort();
-    each(parts, function (p) {
-      if (!p.blank) { line.appendChild(doc.createTextNode(p.text)); return; }
-      var sel = el('select', null, line);
-      sel.name = 'q-' + q.id + '-' + (n++);
-      sel.setAttribute('aria-label', 'Blank ' + n);
-      el('option', null, sel).value = '';
-      each(words, function (w) { var op = el('option', null, sel); op.value = w; op.textContent = w; });
-    });
-  },
-  read: function (q) {
-    return quizTemplate(q.spec.template).filter(function (p) { return p.blank; })
-      .map(function (p, i) { return q._form.querySelector('[name="q-' + q.id + '-' + i + '"]').value; });
-  },
-  grade: function (q, words) {
-    var cs = q.spec.caseSensitive, blanks = quizTemplate(q.spec.template).filter(function (p) { return p.blank; });
-    var f = quizRatio(blanks, function (b, i) {
-      var w = String(words[i] || '').trim();
-      return !!find(b.blank, function (x) { return cs ? x === w : x.toLowerCase() === w.toLowerCase(); });
-    });
-    return { correct: f === 1, fraction: f };
-  }
-});
 
 /** A result slide's breakdown row variable (Results.Key.Bank.Row.Part, Results.Key.Tag.Row.Part), scored as Core's
    ResultBreakdowns.Score scores a row; undefined for any other name. */

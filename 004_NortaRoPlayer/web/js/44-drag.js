@@ -9,13 +9,14 @@ function dragPlace(q, item, targetId) {
 /** Lets an element be dragged; on release it reports the target element under the pointer. Optional hooks hear each
    move and the release (the drag triggers, trigDragHooks). */
 function dragEnable(node, targets, onDrop, hooks) {
-  var start = null, dx = 0, dy = 0;
+  var start = null, dx = 0, dy = 0, down = null;
   node.classList.add('cf-draggable');
   node.style.touchAction = 'none';
   node.addEventListener('pointerdown', function (ev) {
     if (node.closest('.cf-locked')) return;
     ev.preventDefault(); ev.stopPropagation();
     start = [ev.clientX - dx * (P.scale || 1), ev.clientY - dy * (P.scale || 1)];
+    down = [ev.clientX, ev.clientY];
     try { node.setPointerCapture(ev.pointerId); } catch (e) { /* a synthetic pointer */ }
     node.classList.add('cf-dragging');
   });
@@ -29,6 +30,7 @@ function dragEnable(node, targets, onDrop, hooks) {
     if (!start) return;
     start = null;
     node.classList.remove('cf-dragging');
+    if (node._quizTap && Math.abs(ev.clientX - down[0]) < 5 && Math.abs(ev.clientY - down[1]) < 5) { node._quizTap(); return; }
     var hit = find(targets(), function (t) {
       var r = t.el.getBoundingClientRect();
       return ev.clientX >= r.left && ev.clientX <= r.right && ev.clientY >= r.top && ev.clientY <= r.bottom;
@@ -36,6 +38,14 @@ function dragEnable(node, targets, onDrop, hooks) {
     if (hooks) hooks.end(ev);
     onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; });
   });
+  // A drop by keyboard or tap: the node moves onto the target's centre, as if released there.
+  return function (hit) {
+    var a = node.getBoundingClientRect(), b = hit.el.getBoundingClientRect(), ev = { clientX: b.left + b.width / 2, clientY: b.top + b.height / 2 };
+    dx += (ev.clientX - a.left - a.width / 2) / (P.scale || 1); dy += (ev.clientY - a.top - a.height / 2) / (P.scale || 1);
+    node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
+    if (hooks) { hooks.move(ev); hooks.end(ev); }
+    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; });
+  };
 }
 
 registerQuizHook('drag', {
@@ -57,6 +67,7 @@ registerQuizHook('drag', {
         q._targetEls[t.id] = te;
       });
       quizDragStage(q, stage);
+      quizDragSentence(q, stage);
     }
     later(function () {
       each(d.items, function (it) {
@@ -67,7 +78,7 @@ registerQuizHook('drag', {
           else node.textContent = it.text || '';
         }
         quizDragItem(q, it, node);
-        dragEnable(node, targetList, function (hit, back) {
+        var drop = dragEnable(node, targetList, function (hit, back) {
           hit = quizDropCheck(q, it, node, hit, back);
           dragPlace(q, it, hit ? hit.id : null);
           quizRevealNext(q);
@@ -77,6 +88,7 @@ registerQuizHook('drag', {
             if (!it.objectId) { hit.el.appendChild(node); node.classList.remove('cf-drag-at'); }
           }
         }, trigDragHooks(it.objectId || it.id, targetList));
+        quizDragKeys(q, it, node, targetList, drop);
       });
     }, 0);
   },

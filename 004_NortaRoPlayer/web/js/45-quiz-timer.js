@@ -51,26 +51,28 @@ function quizTimerStart(entry) {
     if (box) box.textContent = limit === Infinity ? frameLabel('timeLimitsOffHint', 'No time limit') : quizTimerText(left, limit, t.format);
     if (entry ? P.slide.id === entry.slideId : P.quiz.submitted) { stop(); return; }
     if (left <= 0) { stop(); quizTimeUp(t, entry); return; }
-    if (!warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.root);
+    if (!warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.root, left);
   };
   P.quizTimers[key] = setInterval(tick, 250);
   tick();
 }
 
-/** Near the end of a limit: "Time is almost up" with Extend time (while extensions are left) and, when the learner
-   may choose, Longer (ten extensions at once) and Turn off. Null when none of them is offered. */
-function quizTimeWarning(ext, extended, add, stop, parent) {
+/** Near the end of a limit: "Time is almost up", the time left, with Extend time (while extensions are left) and, when
+   the learner may choose, Longer (ten extensions at once) and Turn off, and Not now. Null when none of them is offered. */
+function quizTimeWarning(ext, extended, add, stop, parent, left) {
   var more = ext.extend && extended < num(ext.max, 10);
   if ((!more && !ext.learner) || !parent) return null;
   var warning = el('div', 'cf-time-warning', parent);
   warning.setAttribute('role', 'alertdialog');
   el('p', null, warning).textContent = frameLabel('timeWarn', 'Time is almost up.');
+  el('p', null, warning).textContent = frameFormat('timeWarnLeft', '{0} left. Do you need more time?', [quizClock(Math.ceil(left))]);
   var button = function (text, fn) { var b = el('button', null, warning); b.type = 'button'; b.textContent = text; b.onclick = fn; };
   if (more) button(frameLabel('timeExtend', 'Extend time'), function () { add(num(ext.seconds, 60)); });
   if (ext.learner) {
     button(frameLabel('timeLimitsLonger', 'Longer'), function () { add(10 * num(ext.seconds, 60)); });
     button(frameLabel('timeLimitsOff', 'Turn off'), function () { stop(); });
   }
+  button(frameLabel('timeDismiss', 'Not now'), function () { warning.parentNode.removeChild(warning); });
   return warning;
 }
 
@@ -95,7 +97,7 @@ function quizMarkTimedOut(q) {
   var result = { id: q.id, slideId: P.slide.id, question: q, answer: q._form ? readAnswer(q) : [], correct: false,
     points: isSurvey(q) ? 0 : num(q.incorrectPoints), max: max, attempts: tries, survey: isSurvey(q), locked: true, outcome: 'timeout', answered: true };
   P.quiz.results[q.id] = result;
-  if (q._feedback) { q._feedback.textContent = expand(q.timeoutFeedback || q.incorrectFeedback || ''); q._feedback.setAttribute('data-outcome', 'timeout'); }
+  if (q._feedback) { q._feedback.textContent = expand(q.timeoutFeedback || q.incorrectFeedback || frameLabel('timeUp', 'Time is up.')); q._feedback.setAttribute('data-outcome', 'timeout'); }
   lockQuestion(q, result);
   if (P.lms) { P.lms.interaction(q, result); P.lms.score(quizScore(null)); }
   refreshTexts();
@@ -110,6 +112,8 @@ registerDecorator(function (o) {
   if (o.kind === 'quiz') each(quiz.results, function (entry) { if (entry.timeLimit > 0 && quizCounts(entry, { q: o, slide: P.slide })) quizTimerStart(entry); });
   if (o.kind !== 'quiz' || !(o.timeLimit > 0) || P.reviewing || (P.quiz.results[o.id] && P.quiz.results[o.id].locked)) return;
   var ext = quiz.timeExt || {}, total = o.timeLimit, started = Date.now(), extended = 0, warning = null, iv;
+  var shown = o._form && el('p', 'cf-time-limit', o._form), clock = shown && el('span', null, shown);
+  if (shown) { shown.insertBefore(doc.createTextNode(frameFormat('timeLimitHint', 'Time limit: {0}', [quizClock(o.timeLimit)]) + ' · '), clock); clock.setAttribute('role', 'timer'); }
   var stop = function () {
     clearInterval(iv);
     if (warning && warning.parentNode) warning.parentNode.removeChild(warning);
@@ -119,12 +123,13 @@ registerDecorator(function (o) {
   var tick = function () {
     var r = P.quiz.results[o.id], left = quizTimeLimit(o.timeLimit, total) - (Date.now() - started) / 1000;
     if ((r && r.locked) || !o._el || !o._el.isConnected) { stop(); return; }
+    if (clock) clock.textContent = left === Infinity ? frameLabel('timeLimitsOffHint', 'No time limit') : frameFormat('secondsLeft', '{0} seconds left', [Math.max(0, Math.ceil(left))]);
     if (left <= 0) {
       stop();
       if (o.timeoutAction === 'submit' && !isEmptyAnswer(readAnswer(o))) submitQuestion(o);
       r = P.quiz.results[o.id];
       if (!r || !r.locked) quizMarkTimedOut(o);
-    } else if (ext.limits && !warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.slideEl);
+    } else if (ext.limits && !warning && left <= num(ext.warn, 20)) warning = quizTimeWarning(ext, extended, add, stop, P.slideEl, left);
   };
   iv = setInterval(tick, 250);
   P.timers.push(iv);

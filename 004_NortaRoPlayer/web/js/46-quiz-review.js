@@ -101,9 +101,10 @@ function quizPrint(a) {
   if (old) old.parentNode.removeChild(old);
   var page = el('div', 'cf-print', doc.body), line = function (tag, text) { el(tag, null, page).textContent = text; };
   if (a.type === 'printCertificate') {
-    line('h1', expand(a.title || frameLabel('certificateTitle', 'Certificate of completion')));
+    line('h1', expand(a.title || frameLabel('certificateTitle', 'Certificate of Completion')));
+    line('p', frameLabel('certificateIntro', 'This certifies that'));
     line('p', expand(a.learner || getVar('Learner.Name') || ''));
-    if (a.message) line('p', expand(a.message));
+    line('p', a.message ? expand(a.message) : frameLabel('certificateMessage', 'has successfully completed') + ' ' + (P.story.title || ''));
     if (a.score) line('p', frameLabel('resultsScore', 'Score') + ': ' + s.percent + '%');
     line('p', new Date().toLocaleDateString());
   } else {

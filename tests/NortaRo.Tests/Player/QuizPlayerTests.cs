@@ -243,8 +243,7 @@ public sealed class QuizPlayerTests : IDisposable
               else if (t === 'sequenceDropDown') s.items.forEach(function (it) { choose(ao['seqChoice:' + it.id], it.text); });
               else if (t === 'hotspot') s.regions.forEach(function (r) { if (r.correct) obj(r.objectId).click(); });
               else if (t === 'likert' && !q.answerObjects) [].forEach.call(d().querySelectorAll('.cf-likert tbody tr'), function (tr) { tr.querySelector('input').click(); });
-              else if (t === 'wordBank' && !q.answerObjects) [].forEach.call(d().querySelectorAll('.cf-wordbank select'), function (sel, i) {
-                sel.value = s.template.split('[[')[i + 1].split(']]')[0]; });
+              else if (t === 'wordBank' && !q.answerObjects) s.drag.items.forEach(function (it) { if (it.targets.length) drag(q._dragNodes[it.id], q._targetEls[it.targets[0]]); });
               else if (t === 'likert') Object.keys(ao).filter(function (k) { return /^cell:/.test(k); }).forEach(function (k) { obj(ao[k]).querySelector('input').click(); });
               else if (t === 'labeledGraphic') [].forEach.call(d().querySelectorAll('.cf-labeled-marker'), function (b) { b.click(); });
               else if (t === 'shortcutKeys') d().querySelector('.cf-shortcut').dispatchEvent(new KeyboardEvent('keydown', { key: 's', code: 'KeyS', ctrlKey: true, bubbles: true }));
@@ -324,7 +323,7 @@ public sealed class QuizPlayerTests : IDisposable
             """, budgetMs: 90_000);
 
         Assert.Contains("at 30s: Multiple choice 0:3", log);
-        Assert.Contains("at 45s: Time is almost up.Extend time", log);
+        Assert.Contains("at 45s: Time is almost up.0:20 left. Do you need more time?Extend timeNot now", log);
         Assert.Contains("at 61s: Multiple choice 0:0", log);
         Assert.Contains("at 11s: timeout, Out of time., layer 1", log);
         Assert.Contains("at 71s: Results, correct, 50%, timed out true", log);
