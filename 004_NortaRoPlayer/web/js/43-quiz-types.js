@@ -322,6 +322,7 @@ function quizDropCheck(q, it, node, hit, back) {
   var cap = t.capacity > 0 ? t.capacity : d.stack ? Infinity : 1;
   var held = Object.keys(q._placed || {}).filter(function (k) { return k !== it.id && q._placed[k] === hit.id; }).length;
   var right = (it.targets || []).indexOf(hit.id) >= 0;
+  if (held >= cap) quizDragSay(q, frameLabel('targetTaken', 'That target is already taken.'));
   if (held >= cap || (d.returnIfIncorrect && !right)) { back(); return null; }
   if (d.markOnDrop) { node.classList.toggle('cf-drop-correct', right); node.classList.toggle('cf-drop-incorrect', !right); }
   return hit;

@@ -10,6 +10,11 @@ function dragPlace(q, item, targetId) {
    move and the release (the drag triggers, trigDragHooks). */
 function dragEnable(node, targets, onDrop, hooks) {
   var start = null, dx = 0, dy = 0, down = null;
+  var centre = function (hit) {
+    var a = node.getBoundingClientRect(), b = hit.el.getBoundingClientRect();
+    dx += (b.left + b.width / 2 - a.left - a.width / 2) / (P.scale || 1); dy += (b.top + b.height / 2 - a.top - a.height / 2) / (P.scale || 1);
+    node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
+  };
   node.classList.add('cf-draggable');
   node.style.touchAction = 'none';
   node.addEventListener('pointerdown', function (ev) {
@@ -36,15 +41,14 @@ function dragEnable(node, targets, onDrop, hooks) {
       return ev.clientX >= r.left && ev.clientX <= r.right && ev.clientY >= r.top && ev.clientY <= r.bottom;
     });
     if (hooks) hooks.end(ev);
-    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; });
+    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; }, centre);
   });
   // A drop by keyboard or tap: the node moves onto the target's centre, as if released there.
   return function (hit) {
-    var a = node.getBoundingClientRect(), b = hit.el.getBoundingClientRect(), ev = { clientX: b.left + b.width / 2, clientY: b.top + b.height / 2 };
-    dx += (ev.clientX - a.left - a.width / 2) / (P.scale || 1); dy += (ev.clientY - a.top - a.height / 2) / (P.scale || 1);
-    node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
+    var b = hit.el.getBoundingClientRect(), ev = { clientX: b.left + b.width / 2, clientY: b.top + b.height / 2 };
+    centre(hit);
     if (hooks) { hooks.move(ev); hooks.end(ev); }
-    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; });
+    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; }, centre);
   };
 }
 
@@ -78,14 +82,14 @@ registerQuizHook('drag', {
           else node.textContent = it.text || '';
         }
         quizDragItem(q, it, node);
-        var drop = dragEnable(node, targetList, function (hit, back) {
+        var drop = dragEnable(node, targetList, function (hit, back, centre) {
           hit = quizDropCheck(q, it, node, hit, back);
           dragPlace(q, it, hit ? hit.id : null);
           quizRevealNext(q);
           if (!hit && d.returnIfOutside !== false && !free) back();
           else if (hit && d.snap) {
-            back();
-            if (!it.objectId) { hit.el.appendChild(node); node.classList.remove('cf-drag-at'); }
+            if (it.objectId) centre(hit);
+            else { back(); hit.el.appendChild(node); node.classList.remove('cf-drag-at'); }
           }
         }, trigDragHooks(it.objectId || it.id, targetList));
         quizDragKeys(q, it, node, targetList, drop);

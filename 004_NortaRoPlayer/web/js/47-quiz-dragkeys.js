@@ -90,10 +90,11 @@ function quizDragKeys(q, it, node, targets, drop) {
     },
     drop: function (hit) {
       held.cancel(true);
+      quizDragSay(q, '');
       drop(hit);
       if (node.isConnected && doc.activeElement !== node) node.focus();
-      var placed = q._placed && q._placed[it.id] === hit.id;
-      quizDragSay(q, placed ? frameLabel('dragDropped', 'Dropped on') + ' ' + quizDragName(q, hit) : frameLabel('dragCancelled', 'Put back') + ': ' + name);
+      if (q._placed && q._placed[it.id] === hit.id) quizDragSay(q, frameLabel('dragDropped', 'Dropped on') + ' ' + quizDragName(q, hit));
+      else if (!q._dragLive.textContent) quizDragSay(q, frameLabel('dragCancelled', 'Put back') + ': ' + name);
     }
   };
   var pick = function (tap) {

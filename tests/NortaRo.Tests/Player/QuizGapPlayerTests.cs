@@ -112,6 +112,11 @@ public sealed class QuizGapPlayerTests : IDisposable
               for (var i = 0; i < steps; i++) key(chip, 'ArrowDown');
               key(chip, 'Enter');
               log('keyboard: ' + status() + ', placed ' + q._placed[item.id] + ', inside ' + q._targetEls['{{first.Id}}'].contains(chip) + ', focused ' + (d().activeElement === chip));
+              var third = q._dragNodes['{{q.Spec.Pairs[2].Id}}'];
+              key(third, ' ');
+              for (var j = 0; j < steps; j++) key(third, 'ArrowDown');
+              key(third, 'Enter');
+              log('taken: ' + status() + ', placed ' + !!q._placed['{{q.Spec.Pairs[2].Id}}']);
               var other = q._dragNodes[q.spec.drag.items.filter(function (it) { return it.id === '{{q.Spec.Pairs[1].Id}}'; })[0].id];
               tap(other);
               log('tap: ' + status());
@@ -128,9 +133,30 @@ public sealed class QuizGapPlayerTests : IDisposable
         Assert.Contains("over: Above ", log);
         Assert.Contains($"escape: Back home: {first.Answer}, placed false", log);
         Assert.Contains($"keyboard: Put on {first.Prompt}, placed {first.Id}, inside true, focused true", log);
+        Assert.Contains("taken: That target is already taken., placed false", log);
         Assert.Contains($"tap: Taken: {q.Spec.Pairs[1].Answer}. Now tap a box.", log);
         Assert.Contains($"tapped: Put on {q.Spec.Pairs[1].Prompt}, placed {q.Spec.Pairs[1].Id}", log);
         Assert.Contains("region: Zone 1", log);
+    }
+
+    [Fact]
+    public void A_drag_answer_object_dropped_on_its_target_snaps_onto_it()
+    {
+        var project = Project.CreateNew("Snap");
+        var (slide, q, command) = QuestionSlideGenerator.CreateQuestionSlide(project.Scenes[0], QuestionType.MatchingDragDrop, -1, project);
+        command.Execute();
+
+        var log = Play(project, $$"""
+            go('{{slide.Id}}');
+            return after(300, function () {
+              var dd = quiz().spec.drag, it = dd.items[0], t = dd.targets.filter(function (x) { return x.id === it.targets[0]; })[0];
+              drag(obj(it.objectId), obj(t.objectId));
+              var a = obj(it.objectId).getBoundingClientRect(), b = obj(t.objectId).getBoundingClientRect();
+              log('off centre: ' + Math.round(Math.abs(a.left + a.width / 2 - b.left - b.width / 2) + Math.abs(a.top + a.height / 2 - b.top - b.height / 2)));
+            });
+            """);
+
+        Assert.Contains("off centre: 0", log);
     }
 
     [Fact]
