@@ -152,3 +152,11 @@ function quizAnswerObjectIds(q) {
   each(Object.keys(q.answerObjects || {}), function (role) { ids.push(q.answerObjects[role]); });
   return ids;
 }
+
+/** An answer as the LMS records it: a list joined by sep, a map (drag item on target, statement on scale point) as
+   its key.value pairs. */
+function quizResponse(answer, sep) {
+  if (Array.isArray(answer)) return answer.join(sep);
+  if (answer && typeof answer === 'object') return Object.keys(answer).map(function (k) { return k + '.' + answer[k]; }).join(sep);
+  return answer;
+}

@@ -86,7 +86,7 @@ function scorm12() {
     interaction: function (q, r) {
       var n = interactions++, p = 'cmi.interactions.' + n + '.';
       set(p + 'id', q.reportId || q.id); set(p + 'type', r.answer && Array.isArray(r.answer) ? 'choice' : 'fill-in');
-      set(p + 'student_response', Array.isArray(r.answer) ? r.answer.join(',') : r.answer);
+      set(p + 'student_response', quizResponse(r.answer, ','));
       set(p + 'result', r.survey ? 'neutral' : r.correct ? 'correct' : 'wrong');
     },
     finish: function () { set('cmi.core.session_time', scormTime12(Date.now() - P.startedAt)); set('cmi.core.exit', a.state === 'passed' || a.state === 'completed' ? '' : 'suspend'); commit(); try { api.LMSFinish(''); } catch (e) { /* gone */ } }
@@ -119,7 +119,7 @@ function scorm2004() {
     interaction: function (q, r) {
       var p = 'cmi.interactions.' + (interactions++) + '.';
       set(p + 'id', q.reportId || q.id); set(p + 'type', 'other');
-      set(p + 'learner_response', Array.isArray(r.answer) ? r.answer.join('[,]') : r.answer);
+      set(p + 'learner_response', quizResponse(r.answer, '[,]'));
       set(p + 'result', r.survey ? 'neutral' : r.correct ? 'correct' : 'incorrect');
     },
     finish: function () { set('cmi.session_time', isoDuration(Date.now() - P.startedAt)); set('cmi.exit', a.state === 'incomplete' ? 'suspend' : 'normal'); commit(); try { api.Terminate(''); } catch (e) { /* gone */ } }
@@ -185,7 +185,7 @@ function xapiAdapter(cmi5) {
     interaction: function (q, r) {
       if (cmi5) return;
       send('answered', { object: { id: activity + '/' + (q.reportId || q.id), objectType: 'Activity', definition: { type: 'http://adlnet.gov/expapi/activities/cmi.interaction', name: { 'en-US': q.prompt || q.name || '' } } },
-        result: { success: !!r.correct, response: Array.isArray(r.answer) ? r.answer.join('[,]') : String(r.answer) } });
+        result: { success: !!r.correct, response: String(quizResponse(r.answer, '[,]')) } });
     },
     statement: function (x) {
       var extra = {};

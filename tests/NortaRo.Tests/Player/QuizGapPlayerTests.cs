@@ -1,6 +1,7 @@
 using NortaRo.Core.Commands;
 using NortaRo.Core.Interactions;
 using NortaRo.Core.Model;
+using NortaRo.Publish;
 using Xunit;
 
 namespace NortaRo.Tests.Player;
@@ -77,6 +78,31 @@ public sealed class QuizGapPlayerTests : IDisposable
         Assert.Contains("matchingDragDrop: correct 10/10", log);
         Assert.Contains("sequenceDragDrop: correct 10/10", log);
         Assert.Contains("wordBank: correct 10/10", log);
+    }
+
+    [Fact]
+    public void A_dragged_answer_is_reported_to_the_lms_as_item_target_pairs()
+    {
+        var project = Project.CreateNew("Drag to LMS");
+        var (slide, q) = AddPlain(project, QuestionType.MatchingDragDrop);
+        const string Lms = """
+            var responses = [];
+            window.API_1484_11 = { Initialize: function () { return 'true'; }, GetValue: function () { return ''; }, Commit: function () { return 'true'; }, Terminate: function () { return 'true'; },
+              SetValue: function (k, v) { if (/learner_response$/.test(k)) responses.push(v); return 'true'; } };
+            """;
+
+        var log = PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir, PublishTarget.Scorm2004), Helpers + $$"""
+            go('{{slide.Id}}');
+            return after(300, function () {
+              var q = quiz();
+              q.spec.pairs.forEach(function (p) { drag(q._dragNodes[p.id], q._targetEls[p.id]); });
+              d().querySelector('.cf-submit-answer').click();
+              log('response: ' + responses.join(' / '));
+            });
+            """, Lms);
+
+        var pairs = q.Spec!.Pairs.Select(p => p.Id + "." + p.Id);
+        Assert.Contains("response: " + string.Join("[,]", pairs), log);
     }
 
     [Fact]
