@@ -119,6 +119,43 @@ function animPathPose(path, since, o) {
   return f;
 }
 
+/** A 3D model's depth frames (published from Core's Model3DEffects) at progress pr, blended as Model3DEffects.Sample does. */
+function animDepthSample(fr, pr) {
+  if (!fr || !fr.length) return null;
+  pr = Math.max(0, Math.min(1, pr));
+  var k = 0;
+  while (k < fr.length - 2 && fr[k + 1].offset < pr) k++;
+  var a = fr[k], b = fr[Math.min(k + 1, fr.length - 1)], sp = b.offset - a.offset;
+  var q = sp <= 1e-9 ? 1 : Math.max(0, Math.min(1, (pr - a.offset) / sp));
+  var mix = function (key, neutral) { var x = a[key] == null ? neutral : a[key], y = b[key] == null ? neutral : b[key]; return x + (y - x) * q; };
+  return { rx: mix('rx', 0), ry: mix('ry', 0), rz: mix('rz', 0), tx: mix('tx', 0), ty: mix('ty', 0), op: mix('opacity', 1), sc: mix('scale', 1) };
+}
+
+/** A 3D model's arrive/leave entrance (or, backwards, exit) at `since` seconds into it, or null outside its window. */
+function animDepthReveal(spec, since, exit) {
+  if (!spec || !spec.frames || since < 0) return null;
+  var dur = spec.duration > 0 ? spec.duration : 0.5;
+  if (since > dur) return null;
+  var p = animEase(ANIM_REVEAL_EASE, since / dur);
+  return animDepthSample(spec.frames, exit ? 1 - p : p);
+}
+
+/** A 3D model's turntable, swing or jump-and-turn at `since` seconds into it, or null outside an active cycle. */
+function animDepthEmphasis(e, since) {
+  var phase = animCycle(since, e.duration, e.repeat, e.loop);
+  return phase === null ? null : animDepthSample(e.depth, animEase(e.easing, phase));
+}
+
+/** Puts a depth frame over f as Core's TimelinePlayback.Depth does: fade, scale and shift on the box, the turn (rx, ry,
+    rz) on the model, later turns after earlier ones. */
+function animDepth(f, d, o) {
+  if (!d) return f;
+  f.op *= d.op; f.sx *= d.sc; f.sy *= d.sc;
+  f.x += d.tx / 100 * num(o.width); f.y += d.ty / 100 * num(o.height);
+  f.turn = (f.turn || []).concat([[d.rx, d.ry, d.rz]]);
+  return f;
+}
+
 function animCombine(f, p) {
   f.op *= p.op; f.sx *= p.sx; f.sy *= p.sy; f.rot += p.rot; f.x += p.x; f.y += p.y; f.hue += p.hue; f.sat *= p.sat;
   return f;
@@ -139,18 +176,23 @@ function animFrame(o, t, hold) {
   if (live) {
     var p = animRevealing(tl.entrance, tc - num(live.start));
     f = p !== null ? animReveal(tl.entrance, p, o) : animNeutral();
+    if (p === null && o.kind === 'model3d') animDepth(f, animDepthReveal(tl.entrance, tc - num(live.start), false), o);
   } else {
     each(spans, function (s) {
       var end = num(s.start) + num(s.duration);
       if (f || s.untilEnd || end >= hold - 1e-9) return;
       var q = animRevealing(tl.exit, tc - end);
       if (q !== null) f = animReveal(tl.exit, 1 - q, o);
+      else if (o.kind === 'model3d' && tc >= end) { var d = animDepthReveal(tl.exit, tc - end, true); if (d) f = animDepth(animNeutral(), d, o); }
     });
   }
   var since = live ? num(live.start) : null;
   each(tl.emphasis, function (e) {
     var at = animStartOf(o, e, since);
-    if (at !== null && t >= at) { if (f) animCombine(f, animEmphasisPose(e, t - at, o)); animDone(o, e, at, t); }
+    if (at === null || t < at) return;
+    if (f && !e.depth) animCombine(f, animEmphasisPose(e, t - at, o));
+    else if (f && o.kind === 'model3d') animDepth(f, animDepthEmphasis(e, t - at), o);
+    animDone(o, e, at, t);
   });
   each(tl.paths, function (path) {
     var at = animStartOf(o, path, since);
@@ -170,7 +212,7 @@ function animDone(o, a, at, t) {
 
 /** Puts a frame on the object's element: off hides it; offsets, turn and scale as transforms; fades as a filter. */
 function animApply(o, e, f) {
-  var key = f ? [f.op, f.sx, f.sy, f.rot, f.x, f.y, f.hue, f.sat, JSON.stringify(f.clip)].join() : 'off';
+  var key = f ? [f.op, f.sx, f.sy, f.rot, f.x, f.y, f.hue, f.sat, JSON.stringify(f.clip), JSON.stringify(f.turn)].join() : 'off';
   if (o._animKey === key) return;
   o._animKey = key;
   e.classList.toggle('cf-anim-off', !f);
@@ -183,6 +225,7 @@ function animApply(o, e, f) {
   if (f.hue) fl.push('hue-rotate(' + f.hue + 'deg)');
   if (f.sat !== 1) fl.push('saturate(' + f.sat + ')');
   s.filter = fl.join(' ');
+  if (o.kind === 'model3d') { o._animTurn = f.turn; if (o._model3d && o._model3d.turn) o._model3d.turn(f.turn); }
   var c = f.clip;
   s.clipPath = !c ? '' : c.circle != null ? 'circle(' + c.circle + '% at 50% 50%)'
     : 'inset(' + c.t * 100 + '% ' + c.r * 100 + '% ' + c.b * 100 + '% ' + c.l * 100 + '%)';
@@ -190,8 +233,8 @@ function animApply(o, e, f) {
 
 /** Starts (or, as its revisit setting says, resumes) a layer's clock; true when it resumed where it stopped. */
 function animStartLayer(layer) {
-  if (layer.isBase || ANIM.slide !== P.slide) {
-    ANIM.slide = P.slide; ANIM.clocks = {};
+  if ((layer.isBase && animSlideOf(layer) === P.slide) || ANIM.slide !== P.slide) {
+    ANIM.slide = P.slide; ANIM.clocks = {}; ANIM.gateHeld = null;
     ANIM.tick = setInterval(animTick, 20);
     P.timers.push(ANIM.tick);
     if (!ACTIONS.playAnimation) animActions();
@@ -204,9 +247,10 @@ function animStartLayer(layer) {
   each(layer.cuePoints, function (cp) {
     animAt(layer, num(cp.time), function () { fire('cuePointReached', function (ev) { return ev.cuePointId === cp.id; }); });
   });
-  animAt(layer, num(layer.duration), function () { c.ended = true; if (P.slide.nextGate) updateNav(); });
+  animAt(layer, num(layer.duration), function () { c.ended = true; if (P.slide.nextGate) { updateNav(); animGateSay(); } });
   animObjects(c, 0);
   if (P.slide.nextGate === 'layers') updateNav();
+  if (P.slide.nextGate || layer.isBase) animGateSay();
   return false;
 }
 
@@ -237,7 +281,7 @@ function animTick() {
   each(Object.keys(ANIM.clocks), function (id) {
     var c = ANIM.clocks[id], shown = c && layerShown(c.layer);
     if (!c || ANIM.slide !== slide) return;
-    if (c.user || !shown || (c.layer.isBase && pausing)) animHold(c); else animRun(c);
+    if (c.user || !shown || (c.layer.isBase && pausing && animSlideOf(c.layer) === slide)) animHold(c); else animRun(c);
     if (!shown) { animObjects(c, animTime(c), true); return; }
     var t = animTime(c), due = c.at.filter(function (x) { return !x.done && x.t <= t; });
     due.sort(function (a, b) { return a.t - b.t; });

@@ -227,7 +227,7 @@ function resetVariables(name) {
 /** Starts a layer's timeline: its objects' timing, its timeline-start and time triggers, and the end. */
 function startLayer(layer) {
   var resumed = animStartLayer(layer);
-  var key = function (ev) { return !ev.targetId || ev.targetId === layer.id || (layer.isBase && ev.targetId === P.slide.id); };
+  var key = function (ev) { return !ev.targetId || ev.targetId === layer.id || (layer.isBase && ev.targetId === animSlideOf(layer).id); };
   fire('timelineStarts', function (ev, owner) { return ev.targetId ? key(ev) : owner === layer; });
   if (resumed) return;
   each(slideTriggers(), function (x) {
@@ -244,7 +244,7 @@ function startLayer(layer) {
   animAt(layer, layer.duration || 0, function () {
     if (P.slide !== slide) return;
     fire('timelineEnds', function (ev, owner) { return ev.targetId ? key(ev) : owner === layer; });
-    if (layer.isBase && slide.advance === 'automatically' && P.shownLayers.length === 0) next();
+    if (layer.isBase && animSlideOf(layer) === slide && slide.advance === 'automatically' && P.shownLayers.length === 0) next();
     if (!layer.isBase && layer.hideAtEnd) hideLayer(layer.id);
   });
 }

@@ -52,6 +52,7 @@ registerKind('model3d', function (o, e) {
       o._model3d = { state: state, draw: draw };
       pins = model3dExtras(THREE, o, view, gltf, model, scene, state, draw, renderer.domElement, box, camera);
       draw();
+      model3dAnimTurn(THREE, o, model, camera, draw);
     }, undefined, function (err) { showError('3D model ' + (o.name || '') + ': ' + (err && err.message)); });
   })['catch'](function (err) { showError('3D library: ' + (err && err.message)); });
 });

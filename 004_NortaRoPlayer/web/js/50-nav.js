@@ -5,7 +5,7 @@ function goToSlide(id) {
   if (i < 0) return;
   ANIM.cancel = false;
   leaveSlide();
-  if (ANIM.cancel) return;
+  if (ANIM.cancel) { animSay(frameLabel('jumpCancelled', 'You cannot leave this slide yet.')); return; }
   renderSlide(i);
   if (isResultSlide(P.slide)) submitResults(P.slide.id);
 }
@@ -29,7 +29,7 @@ function playerButton(name) {
   var ran = fire('playerButtonClick', function (ev) { return ev.button === name; });
   var replaced = P.slide && P.slide.noDefaultNav && P.slide.noDefaultNav.indexOf(name) >= 0;
   if (ran || replaced) return;
-  if (name === 'next') { if (!animGated()) next(); }
+  if (name === 'next') { if (!animGated()) next(); else animSay(frameLabel('nextLater', 'Next is available once this slide has finished.')); }
   else if (name === 'previous') previous();
   else if (name === 'submit') submitQuestions(null);
 }
@@ -112,12 +112,14 @@ function lightbox(id) {
     }
     each(layer.objects, function (o) { renderObject(o, le, slide.mode === 'responsive'); });
   });
+  var base = find(slide.layers, function (l) { return l.isBase; });
+  if (base) startLayer(base);
 }
 
 function closeLightbox() {
   if (!P.lightbox) return;
   var shut = P.lightbox.getAttribute('data-slide-id');
-  each(P.lightboxSlide.layers, function (l) { var i = P.shownLayers.indexOf(l.id); if (i >= 0) P.shownLayers.splice(i, 1); delete P.layerEls[l.id]; });
+  each(P.lightboxSlide.layers, function (l) { var i = P.shownLayers.indexOf(l.id); if (i >= 0) P.shownLayers.splice(i, 1); delete P.layerEls[l.id]; animForget(l); });
   P.lightbox.parentNode.removeChild(P.lightbox);
   P.lightbox = null;
   P.lightboxSlide = null;
