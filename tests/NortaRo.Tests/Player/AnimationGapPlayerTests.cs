@@ -30,9 +30,8 @@ public sealed class AnimationGapPlayerTests : IDisposable
     private Model3DObject Cube(Project project, string name, double x)
     {
         var store = new FileAssetStore(Path.Combine(_dir, "assets-Web"));
-        var cube = project.Assets.FirstOrDefault(a => a.FileName == "cube.glb")
-            ?? store.Import(new MemoryStream(NortaRo.Core.Models3D.SampleModels.Create("cube")), "cube.glb");
-        if (!project.Assets.Contains(cube)) project.Assets.Add(cube);
+        var cube = store.Import(new MemoryStream(NortaRo.Core.Models3D.SampleModels.Create("cube")), "cube.glb");
+        if (!project.Assets.Any(a => a.Id == cube.Id)) project.Assets.Add(cube);
         var model = new Model3DObject { Name = name, AssetId = cube.Id, X = x, Y = 20, Width = 400, Height = 300 };
         model.Hotspots.Add(new Model3DHotspot { Label = "Front", Z = 0.5, NZ = 1 });
         model.Hotspots.Add(new Model3DHotspot { Label = "Back", Z = -0.5, NZ = -1 });
