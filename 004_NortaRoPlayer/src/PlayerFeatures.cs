@@ -42,7 +42,7 @@ public static class PlayerFeatures
         new("diagram", "Diagrams", ["js/31-diagram.js"]),
         new("equation", "Equations", ["js/31-equation.js"]),
         new("dial", "Dials", ["js/34-dial.js"]),
-        new("panorama", "360° images and 360° video", ["js/32-view360.js", "js/38c-panorama.js", "js/48b-video360.js"]),
+        new("panorama", "360° images and 360° video", ["js/32-view360.js", "js/38c-panorama.js", "js/39b-view360-extras.js", "js/48b-video360.js"]),
         new("lottie", "Animated vector pictures (Lottie)", ["js/38f-lottie.js"]),
         new("model3d", "3D models", ["js/33-model3d-rig.js", "js/48-model3d-math.js", "js/48a-model3d.js"]),
         new("videofx", "Video chroma key and sign language", ["js/56d-chroma-key.js", "js/56e-sign-language.js"]),

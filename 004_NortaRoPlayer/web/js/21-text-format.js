@@ -100,7 +100,12 @@ function fmtTextBox(t, box) {
   if (t.hyphens) box.style.hyphens = 'auto';
 }
 
+/** Shrinks the runs until the text fits its box; a box not drawn yet (on a hidden layer) is sized when it shows. */
 function fmtShrink(box) {
+  if (!box.getClientRects().length && global.ResizeObserver) {
+    var seen = new global.ResizeObserver(function () { if (box.getClientRects().length) { seen.disconnect(); fmtShrink(box); } });
+    return seen.observe(box);
+  }
   var runs = box.querySelectorAll('.cf-run');
   for (var scale = 1; scale > 0.3 && box.scrollHeight > box.clientHeight + 1; ) {
     scale -= 0.05;

@@ -11,10 +11,11 @@ function chartNode(tag, attrs, parent) {
 }
 
 function chartFormat(v, f) {
-  if (!f) return String(Math.round(v * 100) / 100);
-  var s = Number(v).toFixed(f.decimals || 0);
-  if (f.thousands) s = s.replace(/\B(?=(\d{3})+(?!\d))/g, ',');
-  return (f.prefix || '') + s + (f.suffix || '');
+  if (!f || (f.decimals == null && !f.thousands && !f.prefix && !f.suffix)) return String(Math.round(v * 100) / 100 || 0);
+  var d = f.decimals != null ? Math.max(0, Math.min(4, f.decimals)) : -1, m = Math.abs(v);
+  var s = d < 0 ? String(Math.round(m * 100) / 100) : (Math.floor(m * Math.pow(10, d) + 0.5) / Math.pow(10, d)).toFixed(d);
+  if (f.thousands) s = s.replace(/^\d+/, function (head) { return head.replace(/\B(?=(\d{3})+$)/g, ','); });
+  return (v < 0 && /[1-9]/.test(s) ? '-' : '') + (f.prefix || '') + s + (f.suffix || '');
 }
 
 function drawChart(o, e) {
@@ -52,9 +53,7 @@ function drawChart(o, e) {
   var all = [], pos = [], neg = [];
   each(series, function (s) { each(s.values, function (v, i) { v = num(v); all.push(v); if (v >= 0) pos[i] = (pos[i] || 0) + v; else neg[i] = (neg[i] || 0) + v; }); });
   if (stacked) all = pos.concat(neg).filter(function (v) { return v != null; });
-  var min = c.axisMin != null ? c.axisMin : Math.min(0, Math.min.apply(null, all.concat([0])));
-  var max = c.axisMax != null ? c.axisMax : Math.max.apply(null, all.concat([1]));
-  if (max === min) max = min + 1;
+  var axis = chartAxis(all, c.axisMin, c.axisMax), min = axis.min, max = axis.max;
   if (c.valueAxisTitle || c.categoryAxisTitle) {
     var valueLeft = !horizontal && c.valueAxisTitle, catLeft = horizontal && c.categoryAxisTitle;
     var leftTitle = valueLeft ? c.valueAxisTitle : catLeft ? c.categoryAxisTitle : null, lowTitle = horizontal ? c.valueAxisTitle : c.categoryAxisTitle;
@@ -62,15 +61,14 @@ function drawChart(o, e) {
     if (lowTitle) { chartNode('text', { 'class': 'cf-chart-axis-title', x: (left + w - right) / 2, y: h - bottom - fs * 0.3, 'text-anchor': 'middle', 'font-size': fs, 'font-weight': 'bold' }, svg).textContent = lowTitle; bottom += fs * 1.4; }
   }
   bottom += fs * 2.5;
+  var tickW = chartTicksWidth(axis.ticks, c.format, fs * 0.85);
+  if (horizontal) right = Math.max(right, tickW / 2); else left += Math.max(0, tickW + fs * 0.9 - fs * 3);
   var pw = w - left - right, ph = h - top - bottom;
   var y = function (v) { return top + ph - (Math.min(max, Math.max(min, num(v))) - min) / (max - min) * ph; };
   var x = function (v) { return left + (Math.min(max, Math.max(min, num(v))) - min) / (max - min) * pw; };
   if (horizontal) chartNode('line', { x1: x(Math.max(min, 0)), y1: top, x2: x(Math.max(min, 0)), y2: top + ph, stroke: '#888' }, svg);
   else chartNode('line', { x1: left, y1: y(Math.max(min, 0)), x2: left + pw, y2: y(Math.max(min, 0)), stroke: '#888' }, svg);
-  if (c.gridlines !== false) for (var g = 1; g <= 4; g++) {
-    if (horizontal) chartNode('line', { x1: left + pw * g / 4, x2: left + pw * g / 4, y1: top, y2: top + ph, stroke: '#ddd' }, svg);
-    else chartNode('line', { x1: left, x2: left + pw, y1: top + ph * (1 - g / 4), y2: top + ph * (1 - g / 4), stroke: '#ddd' }, svg);
-  }
+  chartValueTicks(c, svg, axis.ticks, horizontal, horizontal ? x : y, { left: left, top: top, right: left + pw, bottom: top + ph }, fs);
   var band = (horizontal ? ph : pw) / Math.max(1, cats.length), n = Math.max(1, series.length);
   var sx = cats.map(function (cat, i) { return /^\s*[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?\s*$/.test(cat) ? num(cat) : i + 1; });
   var sxAxis = scatter ? chartAxis(sx) : { min: 0, max: 1, ticks: [] }, sxMin = sxAxis.min, sxMax = sxAxis.max;

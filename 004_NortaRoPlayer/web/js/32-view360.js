@@ -31,7 +31,7 @@ function view360Settings(o, state, view) {
     if (view.stereo === 'tb') src.classList.add('cf-stereo-tb');
     if (view.stereo === 'sbs') src.classList.add('cf-stereo-sbs');
     if (view.gyro !== false && global.DeviceOrientationEvent) global.addEventListener('deviceorientation', function (ev) {
-      if (ev.alpha == null || !doc.body.contains(state.box)) return;
+      if (ev.alpha == null || state.motion === false || !doc.body.contains(state.box)) return;
       state.yaw = -ev.alpha; state.pitch = Math.max(-85, Math.min(85, num(ev.beta) - 90)); state.place();
     });
   }
@@ -59,4 +59,5 @@ function view360Settings(o, state, view) {
       timed();
     }
   });
+  view360Extras(o, state, view, bar, zoomable);
 }

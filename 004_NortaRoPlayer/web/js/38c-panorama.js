@@ -13,13 +13,13 @@ function panoramaView(o, e, view, sourceEl) {
     sourceEl.style.backgroundPosition = x + '% ' + y + '%';
     each(state.hotspots, function (h) {
       var d = ((h.yaw - state.yaw + 540) % 360) - 180;
-      h.el.hidden = Math.abs(d) > state.fov / 2;
+      h.el.hidden = Math.abs(d) > state.fov / 2 || Math.abs(h.pitch - state.pitch) > state.fov / 2;
       h.el.style.left = (50 + d / state.fov * 100) + '%';
       h.el.style.top = (50 - (h.pitch - state.pitch) / state.fov * 100) + '%';
     });
   };
   each(view.hotspots, function (h) {
-    var b = el('button', 'cf-panorama-hotspot', box);
+    var b = el('button', 'cf-panorama-hotspot', e); // beside the view, not in it, so its label pop-up is not clipped
     b.type = 'button'; b.textContent = h.label || ''; b.setAttribute('aria-label', h.label || 'Hotspot');
     b.onclick = function (ev) {
       ev.stopPropagation();
@@ -37,7 +37,7 @@ function panoramaView(o, e, view, sourceEl) {
     place();
   });
   global.addEventListener('pointerup', function () { last = null; });
-  if (view.autoRotate) { var iv = setInterval(function () { if (!last) { state.yaw += num(view.rotateSpeed, 2) / 10; place(); } }, 100); P.timers.push(iv); }
+  if (view.autoRotate) { var iv = setInterval(function () { if (!last && !state.still) { state.yaw += num(view.rotateSpeed, 2) / 10; place(); } }, 100); P.timers.push(iv); }
   state.place = place;
   PANORAMAS[o.id] = state;
   view360Settings(o, state, view);

@@ -1,9 +1,13 @@
 /* The label pop-up of a 3D model pin or a 360° hotspot, as the editor draws a marker's: a box placed from the dot's
    centre (label x, y, width, height), in its fill and outline, with its title, body and pointer, opened on click or
-   hover. */
+   hover; a pulsing marker's dashed ring until the learner opens it. */
 
 /** Adds the marker's pop-up to a pin or hotspot button b; title is the pin's label. */
 function pinLabel(b, mk, title) {
+  if (mk && mk.pulse) {
+    b.classList.add('cf-marker-pulse'); b.style.outlineColor = color(mk.color) || '#2B7DE9';
+    b.addEventListener(mk.open === 'hover' ? 'mouseenter' : 'click', function () { b.classList.remove('cf-marker-pulse'); });
+  }
   if (!mk || !mk.label) return;
   var lb = mk.label, pop = el('div', 'cf-marker-pop cf-pin-pop', b), ps = pop.style;
   pop.hidden = true;
