@@ -167,10 +167,10 @@ public sealed class RenderGapPlayerTests : IDisposable
         slide.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = layer.Id }, new ClickEvent { ObjectId = open.Id }));
 
         var log = Play(project, $$"""
-              var t = el('{{box.Id}}').querySelector('.cf-textbox');
+              var t = el('{{box.Id}}').querySelector('.cf-textbox'), small = function () { return parseFloat(cs(t.querySelector('.cf-run')).fontSize) < 30; };
               el('{{open.Id}}').click();
-              return after(200, function () {
-                log('shown: ' + !el('{{box.Id}}').closest('.cf-layer').hidden + ' ' + (parseFloat(cs(t.querySelector('.cf-run')).fontSize) < 30) + ' ' + (t.scrollHeight <= t.clientHeight + 1));
+              return until(small, 300).then(function () {
+                log('shown: ' + !el('{{box.Id}}').closest('.cf-layer').hidden + ' ' + small() + ' ' + (t.scrollHeight <= t.clientHeight + 1));
               });
             """);
 

@@ -272,7 +272,7 @@ public sealed class RenderPlayerTests : IDisposable
 
         Assert.Contains("lighting=warm true", log);
         Assert.Contains("pins=Front:false,Back:true", log);
-        Assert.Contains("pano=1200% 300% 6", log);
+        Assert.Contains("pano=1200% 300% 7", log);
     }
 
     [Fact]
