@@ -1,5 +1,6 @@
-/* 360° view settings: zoom within the view's field-of-view limits, the view controls, the gyroscope, one eye of a
-   stereo video, hotspot icons in their marker colour, and hotspots of a 360° video shown only in their time span. */
+/* 360° view settings: zoom within the view's field-of-view limits (Ctrl and the mouse wheel), the view controls, the
+   gyroscope, one eye of a stereo video, hotspot icons in their marker colour, and hotspots of a 360° video shown only in
+   their time span. */
 
 /** Applies a 360° object's settings to its pannable view (see panoramaView). */
 function view360Settings(o, state, view) {
@@ -12,7 +13,7 @@ function view360Settings(o, state, view) {
   };
   state.zoom = zoom;
   zoom(state.fov);
-  if (zoomable) state.box.addEventListener('wheel', function (ev) { ev.preventDefault(); zoom(state.fov + (ev.deltaY > 0 ? 5 : -5)); });
+  if (zoomable) state.box.addEventListener('wheel', function (ev) { if (!ev.ctrlKey) return; ev.preventDefault(); zoom(state.fov + (ev.deltaY > 0 ? 5 : -5)); });
   if (view.controls !== false) {
     var bar = el('div', 'cf-view360-controls', state.box);
     bar.setAttribute('role', 'group'); bar.setAttribute('aria-label', frameLabel('viewControls', 'View controls'));

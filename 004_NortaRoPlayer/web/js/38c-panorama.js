@@ -37,7 +37,7 @@ function panoramaView(o, e, view, sourceEl) {
     place();
   });
   global.addEventListener('pointerup', function () { last = null; });
-  if (view.autoRotate) { var iv = setInterval(function () { if (!last && !state.still) { state.yaw += num(view.rotateSpeed, 2) / 10; place(); } }, 100); P.timers.push(iv); }
+  if (view.autoRotate) { var iv = setInterval(function () { if (!last && !state.still && !view360Still()) { state.yaw += num(view.rotateSpeed, 2) / 10; place(); } }, 100); P.timers.push(iv); }
   state.place = place;
   PANORAMAS[o.id] = state;
   view360Settings(o, state, view);

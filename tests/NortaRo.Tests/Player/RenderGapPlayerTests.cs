@@ -54,7 +54,10 @@ public sealed class RenderGapPlayerTests : IDisposable
                 log('turns: ' + (at() !== p0));
                 view.focus(); key(view, 'ArrowRight');
                 var p1 = at(), size = img.style.backgroundSize;
-                key(view, '+'); log('zooms: ' + (img.style.backgroundSize !== size));
+                var wheel = function (ctrl) { view.dispatchEvent(new (w().WheelEvent)('wheel', { deltaY: -100, ctrlKey: ctrl, bubbles: true, cancelable: true })); return img.style.backgroundSize; };
+                log('wheel alone scrolls: ' + (wheel(false) === size));
+                key(view, '+'); var zoomed = img.style.backgroundSize;
+                log('zooms: ' + (zoomed !== size) + ' ' + (wheel(true) !== zoomed));
                 return after(500, function () { log('taken over: ' + (at() === p1) + ' ' + spin.getAttribute('aria-pressed')); });
               }).then(function () {
                 key(view, 'Home'); log('home: ' + at());
@@ -77,7 +80,8 @@ public sealed class RenderGapPlayerTests : IDisposable
         Assert.Contains("hint: 0 Pfeile zum Umsehen, Pos1 setzt zurück", log);
         Assert.Contains("switch: Drehen true", log);
         Assert.Contains("turns: true", log);
-        Assert.Contains("zooms: true", log);
+        Assert.Contains("wheel alone scrolls: true", log);
+        Assert.Contains("zooms: true true", log);
         Assert.Contains("taken over: true false", log);
         Assert.Contains("home: 25% 50%", log);
         Assert.Contains("reset: Zurück 25% 50%", log);
