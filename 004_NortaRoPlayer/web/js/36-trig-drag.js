@@ -73,11 +73,14 @@ function trigQuestionItem(id) {
   });
 }
 
-/** A slide object that a drag trigger names can be dragged, and stays where it is dropped. */
+/** A slide object that a drag trigger names can be dragged, and stays where it is dropped; by keyboard or tap it is
+   placed on the targets its triggers name, as a question's drag items are. */
 registerDecorator(function (o, e) {
   if (!find(slideTriggers(), function (x) { return TRIG_DRAG_EVENTS.indexOf(x.t.event.type) >= 0 && x.t.event.objectId === o.id; })) return;
   if (P.objects[o.id] !== o || trigQuestionItem(o.id)) return;
-  dragEnable(e, function () { return []; }, function () {}, trigDragHooks(o.id, null));
+  var keys = { id: o.id, spec: { drag: { targets: [] } }, _form: P.slideEl, _dragLive: P.frameLive, _placed: {} };
+  var drop = dragEnable(e, function () { return []; }, function (hit) { if (hit) keys._placed[o.id] = hit.id; }, trigDragHooks(o.id, null));
+  quizDragKeys(keys, { id: o.id }, e, function () { return trigDropTargets(o.id, null); }, drop);
 });
 
 /** Checks what no single browser event reports: intersect and objectOnSlide triggers whose test turned. The first

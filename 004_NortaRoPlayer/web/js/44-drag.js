@@ -17,7 +17,10 @@ function dragEnable(node, targets, onDrop, hooks) {
   };
   node.classList.add('cf-draggable');
   node.style.touchAction = 'none';
-  node.addEventListener('pointerdown', function (ev) {
+  // Drawn again (a reset question re-renders over the same slide objects): the old drag lets go first.
+  if (node._dragOff) node._dragOff();
+  var down_, move_, up_;
+  node.addEventListener('pointerdown', down_ = function (ev) {
     if (node.closest('.cf-locked')) return;
     ev.preventDefault(); ev.stopPropagation();
     start = [ev.clientX - dx * (P.scale || 1), ev.clientY - dy * (P.scale || 1)];
@@ -25,13 +28,13 @@ function dragEnable(node, targets, onDrop, hooks) {
     try { node.setPointerCapture(ev.pointerId); } catch (e) { /* a synthetic pointer */ }
     node.classList.add('cf-dragging');
   });
-  node.addEventListener('pointermove', function (ev) {
+  node.addEventListener('pointermove', move_ = function (ev) {
     if (!start) return;
     dx = (ev.clientX - start[0]) / (P.scale || 1); dy = (ev.clientY - start[1]) / (P.scale || 1);
     node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
     if (hooks) hooks.move(ev);
   });
-  node.addEventListener('pointerup', function (ev) {
+  node.addEventListener('pointerup', up_ = function (ev) {
     if (!start) return;
     start = null;
     node.classList.remove('cf-dragging');
@@ -43,11 +46,13 @@ function dragEnable(node, targets, onDrop, hooks) {
     if (hooks) hooks.end(ev);
     onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; }, centre);
   });
-  // A drop by keyboard or tap: the node moves onto the target's centre, as if released there.
-  return function (hit) {
+  node._dragOff = function () { node.removeEventListener('pointerdown', down_); node.removeEventListener('pointermove', move_); node.removeEventListener('pointerup', up_); };
+  // A drop by keyboard or tap: the node moves onto the target's centre, as if released there; quiet (an answer put
+  // back where it was) tells no trigger.
+  return function (hit, quiet) {
     var b = hit.el.getBoundingClientRect(), ev = { clientX: b.left + b.width / 2, clientY: b.top + b.height / 2 };
     centre(hit);
-    if (hooks) { hooks.move(ev); hooks.end(ev); }
+    if (hooks && !quiet) { hooks.move(ev); hooks.end(ev); }
     onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; }, centre);
   };
 }
@@ -74,6 +79,7 @@ registerQuizHook('drag', {
       quizDragSentence(q, stage);
     }
     later(function () {
+      var prior = P.quiz.results[q.id];
       each(d.items, function (it) {
         var node = it.objectId ? P.objectEls[it.objectId] : null;
         if (!node) {
@@ -93,6 +99,9 @@ registerQuizHook('drag', {
           }
         }, trigDragHooks(it.objectId || it.id, targetList));
         quizDragKeys(q, it, node, targetList, drop);
+        // The answer given before (the slide seen again, a resumed course) is on its targets again.
+        var was = prior && prior.answer && prior.answer[it.id], hit = was && find(targetList(), function (t) { return t.id === was; });
+        if (hit) drop(hit, true);
       });
     }, 0);
   },

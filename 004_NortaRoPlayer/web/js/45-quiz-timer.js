@@ -67,9 +67,10 @@ function quizTimeWarning(ext, extended, add, stop, parent, left) {
   el('p', null, warning).textContent = frameLabel('timeWarn', 'Time is almost up.');
   el('p', null, warning).textContent = frameFormat('timeWarnLeft', '{0} left. Do you need more time?', [quizClock(Math.ceil(left))]);
   var button = function (text, fn) { var b = el('button', null, warning); b.type = 'button'; b.textContent = text; b.onclick = fn; };
-  if (more) button(frameLabel('timeExtend', 'Extend time'), function () { add(num(ext.seconds, 60)); });
+  var extend = function (seconds) { add(seconds); frameNotice(frameFormat('timeExtended', 'Time extended by {0}.', [quizClock(seconds)])); };
+  if (more) button(frameLabel('timeExtend', 'Extend time'), function () { extend(num(ext.seconds, 60)); });
   if (ext.learner) {
-    button(frameLabel('timeLimitsLonger', 'Longer'), function () { add(10 * num(ext.seconds, 60)); });
+    button(frameLabel('timeLimitsLonger', 'Longer'), function () { extend(10 * num(ext.seconds, 60)); });
     button(frameLabel('timeLimitsOff', 'Turn off'), function () { stop(); });
   }
   button(frameLabel('timeDismiss', 'Not now'), function () { warning.parentNode.removeChild(warning); });

@@ -96,7 +96,7 @@ registerDecorator(function (o) {
    with the learner's answers (and the key) or the certificate's learner and message. */
 function quizPrint(a) {
   var s = quizScore(null);
-  if (a.type === 'printCertificate' && a.onlyPassed && !s.passed) return;
+  if (a.type === 'printCertificate' && a.onlyPassed && !s.passed) { frameNotice(frameLabel('certificateNeedsPass', 'Pass the quiz to get your certificate.')); return; }
   var old = doc.querySelector('.cf-print');
   if (old) old.parentNode.removeChild(old);
   var page = el('div', 'cf-print', doc.body), line = function (tag, text) { el(tag, null, page).textContent = text; };

@@ -136,11 +136,18 @@ function quizDragKeys(q, it, node, targets, drop) {
   }
 }
 
-/** Radio and check box objects that answer a question are unticked when the question is reset. */
+/** The slide objects that answer a question start again when the question is reset: radio and check box objects
+   unticked, text entry fields emptied, drop-downs back on their first pick, dragged objects back where they started. */
 function quizUntick(q) {
   var ids = quizAnswerObjectIds(q);
+  if (q.inputObjectId) ids.push(q.inputObjectId);
+  each(q.spec && q.spec.drag && q.spec.drag.items, function (it) { if (it.objectId) ids.push(it.objectId); });
   each(ids, function (id) {
-    var input = P.objectEls[id] && P.objectEls[id].querySelector('input[type=radio],input[type=checkbox]');
+    var o = P.objects[id] || {}, e = P.objectEls[id], d = o.dropdown || o, sel = e && e.querySelector('select');
+    if (o._input && o._input.value) { o._input.value = ''; if (o.variableName) setVar(o.variableName, ''); }
+    if (o.kind === 'dropdown' && sel) { sel.selectedIndex = d.selected != null && d.selected >= 0 ? d.selected : 0; if (o.variableName || d.variableName) setVar(o.variableName || d.variableName, sel.value); }
+    if (e && e.classList.contains('cf-draggable')) { e.style.transform = ''; e.classList.remove('cf-drop-correct', 'cf-drop-incorrect'); }
+    var input = e && e.querySelector('input[type=radio],input[type=checkbox]');
     if (!input || !input.checked) return;
     input.checked = false;
     setState(id, 'Normal');
