@@ -100,13 +100,24 @@ function fmtTextBox(t, box) {
   if (t.hyphens) box.style.hyphens = 'auto';
 }
 
-/** Shrinks the runs until the text fits its box; a box not drawn yet (on a hidden layer) is sized when it shows. */
+/** Shrinks the runs until the text fits its box; a box not drawn yet (on a hidden layer) is sized when it shows, and a
+    box whose size changes (a responsive slide laid out again) is sized again from the runs' own sizes. */
 function fmtShrink(box) {
   if (!box.getClientRects().length && global.ResizeObserver) {
     var seen = new global.ResizeObserver(function () { if (box.getClientRects().length) { seen.disconnect(); fmtShrink(box); } });
     return seen.observe(box);
   }
   var runs = box.querySelectorAll('.cf-run');
+  if (!box.fmtFit && global.ResizeObserver) {
+    var w0 = box.clientWidth, h0 = box.clientHeight;
+    box.fmtFit = new global.ResizeObserver(function () {
+      if (!box.getClientRects().length || (box.clientWidth === w0 && box.clientHeight === h0)) return;
+      w0 = box.clientWidth; h0 = box.clientHeight;
+      each(box.querySelectorAll('.cf-run'), function (r) { if (r.dataset.size) r.style.fontSize = px(+r.dataset.size); });
+      fmtShrink(box);
+    });
+    box.fmtFit.observe(box);
+  }
   for (var scale = 1; scale > 0.3 && box.scrollHeight > box.clientHeight + 1; ) {
     scale -= 0.05;
     each(runs, function (r) {

@@ -323,9 +323,9 @@ function animClockFor(a, layer) {
 }
 
 
-/** Plays an object's emphasis or motion path from now. */
+/** Plays an object's emphasis or motion path from now (an object of the slide or of its lightbox). */
 function animPlay(a) {
-  var o = P.objects[a.objectId], c = o && o._layer && ANIM.clocks[o._layer.id];
+  var o = P.objects[a.objectId] || (P.lightboxSlide && indexObjects(P.lightboxSlide)[a.objectId]), c = o && o._layer && ANIM.clocks[o._layer.id];
   if (!c) return;
   o._animPlays = o._animPlays || {};
   var tl = o.timeline || {}, list = (tl.emphasis || []).concat(tl.paths || []);

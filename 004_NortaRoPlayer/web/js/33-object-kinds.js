@@ -126,8 +126,8 @@ function fmtZoom(o, e) {
   later(apply, 0);
 }
 
-/** A marker as the editor draws it: a dot in its colour with its icon in white (and a dashed ring when it pulses), and a
-    label box placed from the dot's centre, in its fill and outline, with its title, body and pointer, opened on click or
+/** A marker as the editor draws it: a dot in its colour with its icon in white (and, when it pulses, a dashed ring until
+    the learner opens it), and a label box placed from the dot's centre, in its fill and outline, with its title, body and pointer, opened on click or
     hover. */
 function fmtMarker(o, e, mk) {
   var b = e.querySelector('.cf-marker-button'), pop = e.querySelector('.cf-marker-pop');
@@ -137,7 +137,10 @@ function fmtMarker(o, e, mk) {
   e.style.background = 'none';
   b.style.background = color(mk.color) || '#2B7DE9';
   b.style.width = b.style.height = px(size);
-  if (mk.pulse) { b.classList.add('cf-marker-pulse'); b.style.outlineColor = b.style.background; }
+  if (mk.pulse) {
+    b.classList.add('cf-marker-pulse'); b.style.outlineColor = b.style.background;
+    (mk.open === 'hover' ? e : b).addEventListener(mk.open === 'hover' ? 'mouseenter' : 'click', function () { b.classList.remove('cf-marker-pulse'); });
+  }
   var svg = doc.createElementNS(FMT_SVG, 'svg'), path = doc.createElementNS(FMT_SVG, 'path');
   svg.setAttribute('viewBox', '-2 -2 28 28'); svg.setAttribute('class', 'cf-marker-icon');
   path.setAttribute('d', mk.iconPath || ''); path.setAttribute('fill', 'none'); path.setAttribute('stroke', '#fff');

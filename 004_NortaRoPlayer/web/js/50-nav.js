@@ -124,6 +124,7 @@ function closeLightbox() {
   P.lightbox.parentNode.removeChild(P.lightbox);
   P.lightbox = null;
   P.lightboxSlide = null;
+  frameCcState();
   fire('lightboxClosed', function (ev) { return !ev.slideId || ev.slideId === shut; });
 }
 

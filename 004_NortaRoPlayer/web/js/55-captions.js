@@ -39,13 +39,19 @@ function frameCcMedia(m) {
   tracks[m.cfCcTrack || 0].mode = 'showing';
 }
 
-/** Turns the captions on or off (the button, or a playerPanel action on the captions). */
+/** Turns the captions on or off (the button, a playerPanel action on the captions, or Player.DisplayCaptions set); what
+    shows or watches Player.DisplayCaptions follows. */
 function frameCcSet(on) {
+  var was = !frameCcPrefs().off;
   frameCcPrefs().off = !on;
   frameCcSave();
   each(P.root ? P.root.querySelectorAll('video, audio') : [], frameCcMedia);
   frameCcState();
   frameAnnounce(on ? frameLabel('captionsOn', 'Captions on') : frameLabel('captionsOff', 'Captions off'));
+  if (was === on) return;
+  refreshTexts();
+  each(P.varWatchers, function (w) { w(); });
+  fire('variableChange', function (e) { return e.variableName === 'Player.DisplayCaptions'; });
 }
 
 /** The button: shown while the slide (or its lightbox) has captioned media, pressed while the captions are on. */
