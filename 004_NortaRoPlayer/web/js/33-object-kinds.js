@@ -127,8 +127,8 @@ function fmtZoom(o, e) {
 }
 
 /** A marker as the editor draws it: a dot in its colour with its icon in white (and, when it pulses, a dashed ring until
-    the learner opens it), and a label box placed from the dot's centre, in its fill and outline, with its title, body and pointer, opened on click or
-    hover. */
+    the learner opens it), and a label box placed from the dot's centre, in its fill and outline, with its title, body
+    and pointer, opened on click or hover. */
 function fmtMarker(o, e, mk) {
   var b = e.querySelector('.cf-marker-button'), pop = e.querySelector('.cf-marker-pop');
   if (!b || !pop) return;
