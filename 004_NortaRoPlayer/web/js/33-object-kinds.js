@@ -158,17 +158,20 @@ function fmtMarker(o, e, mk) {
     if (mk.titleColor) title.style.color = color(mk.titleColor);
   }
   if (mk.body && !o.content) renderRich(mk.body, el('div', null, pop));
-  if (mk.pointer) {
-    var ptr = doc.createElementNS(FMT_SVG, 'svg'), tri = doc.createElementNS(FMT_SVG, 'polygon'), p = mk.pointer;
-    ptr.setAttribute('class', 'cf-marker-pointer');
-    tri.setAttribute('points', [0, 2, 4].map(function (i) { return (p[i] - lb[0]) + ',' + (p[i + 1] - lb[1]); }).join(' '));
-    tri.setAttribute('fill', ps.background);
-    ptr.appendChild(tri); pop.appendChild(ptr);
-  }
+  if (mk.pointer) fmtPointer(pop, mk.pointer, lb, ps.background);
   if (mk.open === 'hover') {
     e.addEventListener('mouseenter', function () { pop.hidden = false; });
     e.addEventListener('mouseleave', function () { pop.hidden = true; });
   }
+}
+
+/** A marker pop-up's pointer: the triangle p (three x, y pairs from the dot's centre) in the box's fill. */
+function fmtPointer(pop, p, lb, fill) {
+  var ptr = doc.createElementNS(FMT_SVG, 'svg'), tri = doc.createElementNS(FMT_SVG, 'polygon');
+  ptr.setAttribute('class', 'cf-marker-pointer');
+  tri.setAttribute('points', [0, 2, 4].map(function (i) { return (p[i] - lb[0]) + ',' + (p[i + 1] - lb[1]); }).join(' '));
+  tri.setAttribute('fill', fill);
+  ptr.appendChild(tri); pop.appendChild(ptr);
 }
 
 /** A check box's or radio button's glyph at the editor's size (the label font's, within its box) and label size. */

@@ -25,13 +25,7 @@ function pinLabel(b, mk, title) {
     if (mk.titleColor) h.style.color = color(mk.titleColor);
   }
   if (mk.body) renderRich(mk.body, el('div', null, pop));
-  if (mk.pointer) {
-    var ptr = doc.createElementNS(FMT_SVG, 'svg'), tri = doc.createElementNS(FMT_SVG, 'polygon'), p = mk.pointer;
-    ptr.setAttribute('class', 'cf-marker-pointer');
-    tri.setAttribute('points', [0, 2, 4].map(function (i) { return (p[i] - lb[0]) + ',' + (p[i + 1] - lb[1]); }).join(' '));
-    tri.setAttribute('fill', ps.background);
-    ptr.appendChild(tri); pop.appendChild(ptr);
-  }
+  if (mk.pointer) fmtPointer(pop, mk.pointer, lb, ps.background);
   pop.addEventListener('click', function (ev) { ev.stopPropagation(); });
   if (mk.open === 'hover') {
     b.addEventListener('mouseenter', function () { pop.hidden = false; });
