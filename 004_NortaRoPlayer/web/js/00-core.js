@@ -93,6 +93,7 @@ function varType(name) { return P.vars[name] ? P.vars[name].type : (typeof built
 function setVar(name, value, quiet) {
   var v = P.vars[name];
   if (name === 'Player.DisplayCaptions' && !v) return frameCcSet(value === true || value === 'true');
+  if (!v && frameVarSet(name, value)) return;
   if (!v) v = P.vars[name] = { name: name, type: typeof value === 'number' ? 'number' : typeof value === 'boolean' ? 'trueFalse' : 'text', value: value };
   if (v.access === 'readOnly' && !quiet) return;
   if (v.type === 'number') value = num(value);
@@ -148,6 +149,8 @@ function builtIn(name) {
     case 'DateTime.Hour': return now.getHours();
     case 'DateTime.Minute': return now.getMinutes();
   }
+  var fv = frameVarValue(name);
+  if (fv !== undefined) return fv;
   if (/^Results\.[^.]+\.(Bank|Tag)\./.test(name)) return quizRowVar(name);
   var m = /^Results\.([^.]+)\.(\w+)$/.exec(name);
   if (m && s && s.quiz && s.quiz.results) {

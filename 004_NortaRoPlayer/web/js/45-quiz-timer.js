@@ -48,6 +48,7 @@ function quizTimerStart(entry) {
   var add = function (seconds) { total += seconds; extended++; if (warning) { warning.parentNode.removeChild(warning); warning = null; } };
   var tick = function () {
     var limit = quizTimeLimit(base, total), left = limit - (Date.now() - started) / 1000;
+    if (!entry) P.quizTimeLeft = isFinite(left) ? left : null;
     if (box) box.textContent = limit === Infinity ? frameLabel('timeLimitsOffHint', 'No time limit') : quizTimerText(left, limit, t.format);
     if (entry ? P.slide.id === entry.slideId : P.quiz.submitted) { stop(); return; }
     if (left <= 0) { stop(); quizTimeUp(t, entry); return; }

@@ -95,7 +95,7 @@ function frameCcSettings(top, body) {
   var size = el('select', 'cf-caption-size', sizeLabel);
   each([0.75, 1, 1.5, 2], function (f) { var op = el('option', null, size); op.value = String(f); op.textContent = Math.round(f * 100) + '%'; });
   size.value = String(p.size || 1);
-  size.onchange = function () { p.size = num(size.value, 1) === 1 ? 0 : num(size.value, 1); frameCcSave(); frameCcStyle(); };
+  size.onchange = function () { p.size = num(size.value, 1) === 1 ? 0 : num(size.value, 1); frameCcSave(); frameCcStyle(); frameVarCheck(); };
   var cl = el('label', null, box), contrast = el('input', 'cf-caption-contrast', cl);
   contrast.type = 'checkbox'; contrast.checked = !!p.contrast;
   el('span', null, cl).textContent = frameLabel('highContrast', 'High contrast');

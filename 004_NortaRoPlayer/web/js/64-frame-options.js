@@ -47,7 +47,7 @@ function frameBuildOptions(top, body, bar) {
     vol.value = String(P.frameVolume == null ? 1 : P.frameVolume);
     vol.setAttribute('aria-label', frameLabel('courseVolume', 'Course volume'));
     bar.insertBefore(vol, P.prevBtn);
-    vol.oninput = function () { P.frameVolume = num(vol.value, 1); frameApplyVolume(); };
+    vol.oninput = function () { P.frameVolume = num(vol.value, 1); frameApplyVolume(); frameVarCheck(); };
   }
   var startX = null;
   P.viewport.addEventListener('touchstart', function (e) { startX = e.touches.length === 1 ? e.touches[0].clientX : null; }, { passive: true });
@@ -123,8 +123,14 @@ function frameApplyOptions(slide) {
 }
 
 function frameApplyVolume() {
-  if (P.frameVolume == null) return;
-  if (P.slideEl) each(P.slideEl.querySelectorAll('video, audio'), function (m) { m.volume = P.frameVolume; });
+  if (P.frameVolume == null && P.frameMuted == null) return;
+  // Player.Muted mutes the slide's media and the background audio; unmuted, only what it muted plays again.
+  if (P.slideEl) each(P.slideEl.querySelectorAll('video, audio'), function (m) {
+    if (P.frameVolume != null) m.volume = P.frameVolume;
+    if (P.frameMuted && !m.muted) { m.muted = true; m.setAttribute('data-cf-muted', '1'); }
+    else if (!P.frameMuted && m.getAttribute('data-cf-muted')) { m.muted = false; m.removeAttribute('data-cf-muted'); }
+  });
+  if (P.frameAudio && P.frameMuted != null) P.frameAudio.muted = P.frameMuted;
   frameAudioVolume();
 }
 
@@ -198,7 +204,7 @@ function frameDisplayOptions(top, body) {
   var close = el('button', 'cf-panel-close', box);
   close.type = 'button'; close.textContent = frameLabel('close', 'Close');
   close.onclick = function () { frameShowPanel('display', 'close'); };
-  var save = function () { try { global.localStorage.setItem('cf-display', JSON.stringify(d)); } catch (e) { /* storage off */ } frameApplyDisplay(); };
+  var save = function () { try { global.localStorage.setItem('cf-display', JSON.stringify(d)); } catch (e) { /* storage off */ } frameApplyDisplay(); frameVarCheck(); };
   if (quizTimeOffered()) {
     var limitsLabel = el('label', null, box);
     el('span', null, limitsLabel).textContent = frameLabel('timeLimits', 'Time limits');
@@ -223,7 +229,7 @@ function frameDisplayOptions(top, body) {
   scheme.onchange = function () { d.scheme = scheme.value; save(); };
   var check = function (key, label, fallback, initial) {
     var l = el('label', null, box), c = el('input', null, l);
-    c.type = 'checkbox'; c.checked = d[key] == null ? initial : !!d[key];
+    c.type = 'checkbox'; c.checked = d[key] == null ? initial : !!d[key]; c.setAttribute('data-cf-key', key);
     el('span', null, l).textContent = frameLabel(label, fallback);
     c.onchange = function () { d[key] = c.checked; save(); };
   };
