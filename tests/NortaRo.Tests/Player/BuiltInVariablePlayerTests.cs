@@ -55,4 +55,36 @@ public sealed class BuiltInVariablePlayerTests : IDisposable
         Assert.Contains("contrast: 1|50|true|false|1|true|incomplete|" + today + " flips 1 hc hc", log);
         Assert.Contains("learner: 1|50|true|true|0.5|true|incomplete|" + today + " flips 2 true", log);
     }
+    [Fact]
+    public void Volume_and_mute_set_by_a_trigger_reach_the_slides_media()
+    {
+        var project = Project.CreateNew("Sound");
+        var first = project.Scenes[0].Slides[0];
+        var shows = new TextBoxObject { Name = "Shows", X = 40, Y = 40, Width = 300, Height = 40, Text = RichText.FromPlain("%Player.Muted%|%Player.Volume%", 16) };
+        first.BaseLayer.Objects.Add(shows);
+        first.BaseLayer.Objects.Add(new VideoObject { Name = "Video", X = 40, Y = 100, Width = 320, Height = 180, AutoPlay = false });
+        var quiet = new ButtonObject { Name = "Quiet", X = 40, Y = 400, Width = 100, Height = 40 };
+        var loud = new ButtonObject { Name = "Loud", X = 200, Y = 400, Width = 100, Height = 40 };
+        first.BaseLayer.Objects.Add(quiet);
+        first.BaseLayer.Objects.Add(loud);
+        var set = (string name, VarValue value, string id) => first.BaseLayer.Triggers.Add(Trigger.Create(
+            new AdjustVariableAction { VariableName = name, Operation = VariableOperation.Assign, Value = ValueOperand.Literal(value) }, new ClickEvent { ObjectId = id }));
+        set(BuiltInVariables.PlayerMuted, VarValue.FromBool(true), quiet.Id);
+        set(BuiltInVariables.PlayerVolume, VarValue.FromNumber(0.3), quiet.Id);
+        set(BuiltInVariables.PlayerMuted, VarValue.FromBool(false), loud.Id);
+
+        var log = PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), $$"""
+            var el = function (id) { return d().querySelector('[data-id="' + id + '"]'); };
+            var state = function () { var v = d().querySelector('video'); return el('{{shows.Id}}').textContent.trim() + ' ' + v.muted + ' ' + v.volume; };
+            log('start: ' + state());
+            el('{{quiet.Id}}').click();
+            log('quiet: ' + state());
+            el('{{loud.Id}}').click();
+            log('loud: ' + state());
+            """, budgetMs: 20_000);
+
+        Assert.Contains("start: false|1 false 1", log);
+        Assert.Contains("quiet: true|0.3 true 0.3", log);
+        Assert.Contains("loud: false|0.3 false 0.3", log);
+    }
 }
