@@ -155,7 +155,7 @@ public sealed class LeftoverPlayerTests : IDisposable
         var project = Course("changes");
         var slide = First(project);
         using var store = new FileAssetStore(Path.Combine(_dir, "assets-Web"));
-        var asset = store.Import(new MemoryStream(Wav(4)), "tone.wav");
+        var asset = store.Import(new MemoryStream(PlayerBrowser.Wav(4)), "tone.wav");
         project.Assets.Add(asset);
         var audio = new AudioObject { Name = "Sound", AssetId = asset.Id, ShowControls = true, X = 20, Y = 20, Width = 300, Height = 60 };
         var button = new ButtonObject { Name = "Go", X = 20, Y = 200, Width = 100, Height = 40 };
@@ -281,18 +281,5 @@ public sealed class LeftoverPlayerTests : IDisposable
         Assert.Contains("answered: true", log);
         Assert.Contains("answered after resume: true", log);
         Assert.Contains("same: true Question", log);
-    }
-
-    /// <summary>A silent mono 8 kHz WAV file of <paramref name="seconds"/>.</summary>
-    private static byte[] Wav(int seconds)
-    {
-        var data = 8000 * 2 * seconds;
-        using var ms = new MemoryStream();
-        using var w = new BinaryWriter(ms);
-        w.Write("RIFF"u8); w.Write(36 + data); w.Write("WAVE"u8);
-        w.Write("fmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-        w.Write("data"u8); w.Write(data); w.Write(new byte[data]);
-        w.Flush();
-        return ms.ToArray();
     }
 }

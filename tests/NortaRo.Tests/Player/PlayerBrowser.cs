@@ -77,4 +77,17 @@ internal static class PlayerBrowser
         var end = dom.IndexOf("</pre>", start < 0 ? 0 : start, StringComparison.Ordinal);
         return start < 0 || end < 0 ? "" : System.Net.WebUtility.HtmlDecode(dom[(start + 14)..end]);
     }
+
+    /// <summary>A silent mono 8 kHz WAV file of <paramref name="seconds"/>.</summary>
+    public static byte[] Wav(int seconds)
+    {
+        var data = 8000 * 2 * seconds;
+        using var ms = new MemoryStream();
+        using var w = new BinaryWriter(ms);
+        w.Write("RIFF"u8); w.Write(36 + data); w.Write("WAVE"u8);
+        w.Write("fmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+        w.Write("data"u8); w.Write(data); w.Write(new byte[data]);
+        w.Flush();
+        return ms.ToArray();
+    }
 }

@@ -14,16 +14,8 @@ public sealed class QuizLastGapPlayerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
-    private const string Helpers = """
-        var P = function () { return w().NortaRoPlayer.state; };
-        var go = function (id) { w().NortaRoPlayer.goToSlide(id); };
-        var obj = function (id) { return d().querySelector('[data-id="' + id + '"]'); };
-        var quiz = function () { var k = Object.keys(P().objects).filter(function (k) { return P().objects[k].kind === 'quiz'; })[0]; return P().objects[k]; };
-        var drag = function (from, to) {
-          var f = from.getBoundingClientRect(), t = to.getBoundingClientRect();
-          from.dispatchEvent(new PointerEvent('pointerdown', { bubbles: true, pointerId: 1, clientX: f.left + 2, clientY: f.top + 2 }));
-          from.dispatchEvent(new PointerEvent('pointerup', { bubbles: true, pointerId: 1, clientX: t.left + t.width / 2, clientY: t.top + t.height / 2 }));
-        };
+    /// <summary>The quiz scenario helpers of <see cref="QuizPlayerTests"/>, and this file's own.</summary>
+    private const string Helpers = QuizPlayerTests.Helpers + """
         var key = function (node, k) { node.dispatchEvent(new KeyboardEvent('keydown', { key: k, bubbles: true })); };
         var notice = function () { var n = d().querySelector('.cf-notice'); return n ? n.textContent : ''; };
         """;

@@ -17,7 +17,7 @@ public sealed class QuizPlayerTests : IDisposable
 
     /// <summary>Scenario helpers: the player's state, slide objects by id, picking a choice object by its label text,
     /// typing, choosing in a drop-down, dragging, and clicking the slide's own Submit button.</summary>
-    private const string Helpers = """
+    internal const string Helpers = """
         var P = function () { return w().NortaRoPlayer.state; };
         var go = function (id) { w().NortaRoPlayer.goToSlide(id); };
         var obj = function (id) { return d().querySelector('[data-id="' + id + '"]'); };

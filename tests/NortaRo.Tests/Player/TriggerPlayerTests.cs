@@ -274,7 +274,7 @@ public sealed class TriggerPlayerTests : IDisposable
         var slide = First(project);
         using (var store = new FileAssetStore(Path.Combine(_dir, "assets-Web")))
         {
-            var asset = store.Import(new MemoryStream(Wav(2)), "tone.wav");
+            var asset = store.Import(new MemoryStream(PlayerBrowser.Wav(2)), "tone.wav");
             project.Assets.Add(asset);
             var audio = Add(slide, new AudioObject { AssetId = asset.Id, ShowControls = true, Volume = 0.5 }, 100, 100, 300, 60);
             var mute = Add(slide, new ButtonObject(), 100, 300, 100, 40);
@@ -307,19 +307,6 @@ public sealed class TriggerPlayerTests : IDisposable
             Assert.Contains("by the button: \n", log);
             Assert.Contains("volume: changed", log);
         }
-    }
-
-    /// <summary>A silent mono 8 kHz WAV file of <paramref name="seconds"/>.</summary>
-    private static byte[] Wav(int seconds)
-    {
-        var data = 8000 * 2 * seconds;
-        using var ms = new MemoryStream();
-        using var w = new BinaryWriter(ms);
-        w.Write("RIFF"u8); w.Write(36 + data); w.Write("WAVE"u8);
-        w.Write("fmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
-        w.Write("data"u8); w.Write(data); w.Write(new byte[data]);
-        w.Flush();
-        return ms.ToArray();
     }
 
     [Fact]
