@@ -162,6 +162,12 @@ function builtIn(name) {
       return map[m[2]];
     }
   }
+  var b = /^Bank\.([^.]+)\.(\w+)$/.exec(name);
+  var ids = b && s ? (s.banks || []).filter(function (k) { return k.key === b[1]; }).map(function (k) { return k.id; }) : [];
+  if (ids.length) {
+    var bs = quizScore({ calc: 'banks', banks: ids });
+    return { ScorePoints: bs.points, ScoreMax: bs.max, ScorePercent: bs.percent, QuestionsAnswered: bs.answered, QuestionsCorrect: bs.correct }[b[2]];
+  }
   return undefined;
 }
 
