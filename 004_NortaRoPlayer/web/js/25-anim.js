@@ -288,6 +288,18 @@ function animTick() {
     each(due, function (x) { x.done = true; if (ANIM.slide === P.slide && c === ANIM.clocks[id]) x.fn(); });
     if (ANIM.slide === P.slide) animObjects(c, t);
   });
+  if (ANIM.slide === slide) animExtendedTime(slide);
+}
+
+/** Hides the base layer's objects while a shown layer with hideBaseDuringExtendedTime runs past the base layer's
+    length, until that layer ends or is hidden. */
+function animExtendedTime(slide) {
+  var base = find(slide.layers, function (l) { return l.isBase; }), be = base && P.layerEls[base.id];
+  if (!be) return;
+  be.classList.toggle('cf-base-extended', !!find(slide.layers, function (l) {
+    var c = l.hideBaseDuringExtendedTime && layerShown(l) && ANIM.clocks[l.id], t = c && animTime(c);
+    return c && t > num(base.duration) && t < num(l.duration);
+  }));
 }
 
 /** Every timed object of a clock's layer takes its frame at t; the media of a hidden layer stop. */

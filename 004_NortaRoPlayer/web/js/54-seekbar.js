@@ -1,7 +1,7 @@
 /* The frame's seekbar over the slide's timeline, the resume question, and the course's background audio. */
 
-/** The seekbar (player.showSeekbar): follows the base layer's timeline; with allowSeeking the learner drags it,
-    only up to the furthest point seen on the slide when seekViewedOnly is set. */
+/** The seekbar (player.showSeekbar): follows the base layer's timeline, or an open layer's that seeks; with
+    allowSeeking the learner drags it, only up to the furthest point seen on that timeline when seekViewedOnly is set. */
 function frameBuildSeekbar(bar) {
   var pl = P.story.player || {};
   P.frameSeek = null;
@@ -18,15 +18,31 @@ function frameBuildSeekbar(bar) {
   if (!P.frameSeekTimer) P.frameSeekTimer = setInterval(frameSeekTick, 250);
 }
 
-function frameSeekDuration() {
-  var base = P.slide && find(P.slide.layers, function (l) { return l.isBase; });
-  return base ? num(base.duration) : 0;
+/** The layer the seekbar follows: the last opened layer that seeks (a layer with seek false leaves it), else the base. */
+function frameSeekLayer() {
+  if (!P.slide) return null;
+  for (var i = P.shownLayers.length - 1; i >= 0; i--) {
+    var id = P.shownLayers[i], l = find(P.slide.layers, function (x) { return x.id === id; });
+    if (l && l.seek !== false) return l;
+  }
+  return find(P.slide.layers, function (l) { return l.isBase; });
 }
 
-/** The base layer's clock (25-anim.js), which the slide's timeline runs on. */
+function frameSeekDuration() {
+  var l = frameSeekLayer();
+  return l ? num(l.duration) : 0;
+}
+
+/** That layer's clock (25-anim.js); the base layer's is the slide's timeline. */
 function frameSeekClock() {
-  var base = P.slide && find(P.slide.layers, function (l) { return l.isBase; });
-  return base && ANIM.slide === P.slide ? ANIM.clocks[base.id] : null;
+  var l = frameSeekLayer();
+  return l && ANIM.slide === P.slide ? ANIM.clocks[l.id] : null;
+}
+
+/** What the furthest point seen is kept under: the slide for its base layer, else the layer. */
+function frameSeenKey() {
+  var l = frameSeekLayer();
+  return l && !l.isBase ? l.id : P.slide.id;
 }
 
 /** Moves the seekbar with the slide's time and remembers how far the learner has seen. */
@@ -34,7 +50,7 @@ function frameSeekTick() {
   var r = P.frameSeek;
   if (!r || !P.slide || P.frameSeeking) return;
   var c = frameSeekClock(), d = frameSeekDuration(), t = Math.min(d, c ? animTime(c) : (Date.now() - P.slideStartedAt) / 1000);
-  P.frameSeen[P.slide.id] = Math.max(P.frameSeen[P.slide.id] || 0, t);
+  P.frameSeen[frameSeenKey()] = Math.max(P.frameSeen[frameSeenKey()] || 0, t);
   r.max = String(d);
   r.value = String(t);
   r.setAttribute('aria-valuetext', frameFormat('seekPosition', '{0} of {1}', [Math.round(t) + 's', Math.round(d) + 's']));
@@ -42,12 +58,20 @@ function frameSeekTick() {
 
 function frameSeekReset() { if (P.frameSeek && !P.frameSeekShowing) { P.frameSeek.max = String(frameSeekDuration()); P.frameSeek.value = '0'; } }
 
-/** Plays the slide again from t seconds: what its timeline does before t happens at once. */
+/** Plays the slide again from t seconds: what its timeline does before t happens at once. An open layer that seeks
+    moves its own clock to t instead, as the seekTimeline action does. */
 function frameSeekTo(t) {
   var pl = P.story.player || {};
   if (!P.slide || !frameUi('allowSeeking', !!pl.allowSeeking)) return;
-  if (pl.seekViewedOnly) t = Math.min(t, P.frameSeen[P.slide.id] || 0);
+  if (pl.seekViewedOnly) t = Math.min(t, P.frameSeen[frameSeenKey()] || 0);
   t = Math.max(0, Math.min(t, frameSeekDuration()));
+  var l = frameSeekLayer();
+  if (l && !l.isBase) {
+    if (frameSeekClock()) animSeek(frameSeekClock(), t);
+    each(P.layerEls[l.id].querySelectorAll('video, audio'), function (m) { try { m.currentTime = t; } catch (e) { /* not seekable yet */ } });
+    frameSeekTick();
+    return;
+  }
   P.seekOffset = t * 1000;
   P.frameSeekShowing = true;
   try { renderSlide(P.slideIndex); } finally { P.seekOffset = 0; P.frameSeekShowing = false; }
