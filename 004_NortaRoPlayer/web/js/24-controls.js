@@ -136,6 +136,7 @@ function setState(id, name, quiet) {
 function bindObjectEvents(o, e) {
   var hasState = function (n) { return !!find(o.states, function (s) { return s.name === n; }); };
   var clickable = hasTrigger(o.id, ['click', 'doubleClick', 'rightClick', 'mouseDown', 'mouseUp']);
+  var back = 'Normal', visit = function (n) { if (P.states[o.id] !== 'Hover' && P.states[o.id] !== 'Down') back = P.states[o.id]; setState(o.id, n); };
   if (clickable) { e.classList.add('cf-clickable'); if (!e.hasAttribute('tabindex')) e.tabIndex = 0; }
   e.addEventListener('click', function (ev) {
     if (P.states[o.id] === 'Disabled') return;
@@ -149,12 +150,12 @@ function bindObjectEvents(o, e) {
     if (hasTrigger(o.id, ['rightClick'])) { ev.preventDefault(); fire('rightClick', function (t) { return t.objectId === o.id; }); }
   });
   e.addEventListener('mouseenter', function () {
-    if (hasState('Hover') && P.states[o.id] === 'Normal') setState(o.id, 'Hover');
+    if (hasState('Hover') && P.states[o.id] === 'Normal') visit('Hover');
     trigHoverEnter(o.id);
   });
-  e.addEventListener('mouseleave', function () { if (P.states[o.id] === 'Hover' || P.states[o.id] === 'Down') setState(o.id, 'Normal'); trigHoverLeave(o.id); });
+  e.addEventListener('mouseleave', function () { if (P.states[o.id] === 'Hover' || P.states[o.id] === 'Down') setState(o.id, back); trigHoverLeave(o.id); });
   e.addEventListener('mousedown', function () {
-    if (hasState('Down')) setState(o.id, 'Down');
+    if (hasState('Down')) visit('Down');
     fire('mouseDown', function (t) { return t.objectId === o.id; });
   });
   e.addEventListener('mouseup', function () { fire('mouseUp', function (t) { return t.objectId === o.id; }); });

@@ -42,8 +42,8 @@ function model3dExtras(THREE, o, view, gltf, model, scene, state, draw, canvas, 
     var mixer = new THREE.AnimationMixer(model), action = mixer.clipAction(clip), clock = new THREE.Clock();
     if (view.clipPlayback === 'once') { action.setLoop(THREE.LoopOnce, 1); action.clampWhenFinished = true; }
     var tick = function () { if (!doc.body.contains(canvas)) return; mixer.update(clock.getDelta()); draw(); global.requestAnimationFrame(tick); };
-    o._model3d.play = function () { action.reset().play(); };
-    if (view.clipPlayback !== 'onRequest') action.play();
+    o._model3d.action = action; o._model3d.play = function () { action.reset().play(); };
+    if (view.clipPlayback !== 'onRequest') action.play(); else canvas.addEventListener('click', o._model3d.play);
     global.requestAnimationFrame(tick);
   }
   if (view.panZoom) {
