@@ -16,9 +16,8 @@ internal static class ThreeMfFormat
         using var zip = ZipFile.OpenRead(path);
         var model = XDocument.Load(ModelPart(zip).Open()).Root ?? throw new InvalidDataException("The model part is empty.");
         var resources = model.Element(Ns + "resources") ?? throw new InvalidDataException("The model has no resources.");
-        var objects = resources.Elements(Ns + "object").ToDictionary(o => (string?)o.Attribute("id") ?? "");
-        var colours = resources.Elements(Ns + "basematerials").ToDictionary(
-            b => (string?)b.Attribute("id") ?? "",
+        var objects = ById(resources.Elements(Ns + "object"), "objects", o => o);
+        var colours = ById(resources.Elements(Ns + "basematerials"), "base material groups",
             b => b.Elements(Ns + "base").Select(m => ((string?)m.Attribute("name"), Colour((string?)m.Attribute("displaycolor")))).ToList());
 
         var scene = new Scene();
@@ -47,7 +46,7 @@ internal static class ThreeMfFormat
                 var byMaterial = new Dictionary<int, Mesh>();
                 foreach (var t in mesh.Element(Ns + "triangles")?.Elements(Ns + "triangle") ?? [])
                 {
-                    int[] corners = [(int)t.Attribute("v1")!, (int)t.Attribute("v2")!, (int)t.Attribute("v3")!];
+                    int[] corners = [Corner(t, "v1"), Corner(t, "v2"), Corner(t, "v3")];
                     if (corners.Any(i => (uint)i >= (uint)vertices.Count))
                         throw new InvalidDataException("A triangle refers to a missing vertex.");
                     var material = (string?)t.Attribute("pid") is { } pid
@@ -80,6 +79,16 @@ internal static class ThreeMfFormat
             Add(obj, Matrix((string?)item.Attribute("transform")), 0);
         }
         return scene;
+    }
+
+    /// <summary>The resources by their id, which no two may share.</summary>
+    private static Dictionary<string, T> ById<T>(IEnumerable<XElement> elements, string kind, Func<XElement, T> value)
+    {
+        var map = new Dictionary<string, T>();
+        foreach (var e in elements)
+            if (!map.TryAdd((string?)e.Attribute("id") ?? "", value(e)))
+                throw new InvalidDataException($"Two {kind} have the id {(string?)e.Attribute("id")}.");
+        return map;
     }
 
     /// <summary>The 3D model part that the package's relationships name as its start part.</summary>
@@ -122,6 +131,9 @@ internal static class ThreeMfFormat
         var value = Convert.FromHexString(text[1..]);
         return new Color4D(value[0] / 255f, value[1] / 255f, value[2] / 255f, value.Length == 4 ? value[3] / 255f : 1f);
     }
+
+    private static int Corner(XElement t, string name) =>
+        (int?)t.Attribute(name) ?? throw new InvalidDataException($"A triangle has no {name}.");
 
     private static float F(XElement e, string name) =>
         float.Parse((string?)e.Attribute(name) ?? throw new InvalidDataException($"A vertex has no {name}."), NumberStyles.Float, CultureInfo.InvariantCulture);

@@ -232,7 +232,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         // The export gets a snapshot of the project rather than the live tree, so an edit made while
         // it runs does not ride along.
-        var snapshot = ModelCloner.Clone(doc.Project);
+        var snapshot = await ModelCloner.SnapshotAsync(doc.Project);
         try
         {
             // The export runs as a background job behind the busy indicator.

@@ -14,6 +14,7 @@ namespace NortaRo.App.Views;
 public sealed class RecentListView : UserControl
 {
     private readonly ListBox _list;
+    private readonly string _group = "RecentFilter" + Guid.NewGuid();
 
     public RecentListView()
     {
@@ -69,9 +70,9 @@ public sealed class RecentListView : UserControl
         if (_list.SelectedItem is RecentEntryViewModel entry) Vm?.OpenEntryCommand.Execute(entry);
     }
 
-    private static RadioButton Filter(string text, string path)
+    private RadioButton Filter(string text, string path)
     {
-        var button = new RadioButton { Content = text, GroupName = "RecentFilter", Margin = new Thickness(0, 0, 12, 0) };
+        var button = new RadioButton { Content = text, GroupName = _group, Margin = new Thickness(0, 0, 12, 0) };
         button.SetBinding(ToggleButtonIsChecked, new Binding(path));
         return button;
     }

@@ -67,7 +67,7 @@ public static class ShapeLibrary
     public static IEnumerable<IShapeGeometry> InCategory(ShapeCategory category) => Map.Values.Where(g => g.Category == category);
 
     /// <summary>False for the old path/outline foundation picks; true for every other shape, which has its own kind.</summary>
-    public static bool IsPathShape(ShapeKind kind) => kind is not (ShapeKind.Rectangle or ShapeKind.Ellipse or ShapeKind.Triangle or ShapeKind.Line);
+    public static bool IsPathShape(ShapeKind kind) => kind is not (ShapeKind.Rectangle or ShapeKind.Ellipse or ShapeKind.Line);
 
     public static bool IsConnector(ShapeKind kind) => kind is ShapeKind.StraightConnector or ShapeKind.ElbowConnector or ShapeKind.CurvedConnector;
 }
