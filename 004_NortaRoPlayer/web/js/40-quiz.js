@@ -183,6 +183,7 @@ function submitQuestion(q, quiet) {
   var result = { id: q.id, slideId: P.slide.id, question: q, answer: answer, correct: g.correct, points: g.points, max: g.max,
     attempts: tries, survey: isSurvey(q), locked: outcome !== 'tryAgain', outcome: outcome, answered: true };
   P.quiz.results[q.id] = result;
+  quizKeepTry(result);
   var text = outcome === 'correct' ? (isSurvey(q) ? (q.surveyFeedback ? q.correctFeedback : 'Thank you.') : q.correctFeedback)
     : outcome === 'tryAgain' ? (q.tryAgainFeedback || frameLabel('tryAgain', 'That is not right. Try again.')) : q.incorrectFeedback;
   q._feedback.textContent = quiet || q.feedbackMode === 'none' ? '' : expand(text || '');
@@ -265,7 +266,7 @@ function submitResults(resultSlideId) {
 function retryQuiz(a) {
   var quiz = P.story.quiz || {}, entry = find(quiz.results, function (r) { return r.slideId === (a.resultSlideId || P.slide.id); });
   var first = null, allowed = num(entry && entry.attempts != null ? entry.attempts : quiz.attempts);
-  if (allowed > 0 && P.quiz.attempts + 1 >= allowed) return;
+  if (allowed > 0 && P.quiz.attempts + 1 >= allowed) { frameNotice(frameLabel('noAttemptsLeft', 'No attempts left.')); return; }
   each(quizScope(a), function (x) {
     var r = P.quiz.results[x.q.id];
     if ((a.incorrectOnly != null ? a.incorrectOnly : quiz.resetMode === 'incorrectOnly') && r && r.correct) return;

@@ -38,6 +38,8 @@ function quizTimerStart(entry) {
   var bar = P.root && P.root.querySelector('.cf-topbar');
   var box = bar && el('div', 'cf-quiz-timer', bar), warning = null;
   if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', /^elapsed/.test(t.format) ? frameLabel('timeElapsed', 'Quiz time') : frameLabel('timeRemaining', 'Quiz time')); box.setAttribute('data-key', key); }
+  // A countdown shows the course's word for the time left beside it (player.css shows data-label).
+  if (box && !/^elapsed/.test(t.format)) box.setAttribute('data-label', frameLabel('timeLeft', 'Time left'));
   if (entry) (P.quiz.timedOutOf = P.quiz.timedOutOf || {})[key] = false; else P.quiz.timedOut = false;
   var stop = function () {
     clearInterval(P.quizTimers[key]);
@@ -99,6 +101,7 @@ function quizMarkTimedOut(q) {
   var result = { id: q.id, slideId: P.slide.id, question: q, answer: q._form ? readAnswer(q) : [], correct: false,
     points: isSurvey(q) ? 0 : num(q.incorrectPoints), max: max, attempts: tries, survey: isSurvey(q), locked: true, outcome: 'timeout', answered: true };
   P.quiz.results[q.id] = result;
+  quizKeepTry(result);
   if (q._feedback) { q._feedback.textContent = expand(q.timeoutFeedback || q.incorrectFeedback || frameLabel('timeUp', 'Time is up.')); q._feedback.setAttribute('data-outcome', 'timeout'); }
   lockQuestion(q, result);
   if (P.lms) { P.lms.interaction(q, result); P.lms.score(quizScore(null)); }

@@ -1,6 +1,6 @@
 /* Reviewing a quiz: reviewQuiz goes through the questions a result slide counts (only the incorrect ones when the
    quiz's review mode says so, or those of one bank or tag), each locked with the learner's answer picked and, when
-   the quiz shows the answer key, the correct answer marked. The note under a question says both, and the attempts. */
+   the quiz shows the answer key, the correct answer marked. The note under a question says both, and each try. */
 
 /** The questions ({q, slide}) a review or retry acts on: those the result slide counts, of the bank and tag named. */
 function quizScope(a) {
@@ -79,11 +79,24 @@ function quizShowReview(q) {
   note.textContent = '';
   var line = function (text) { el('p', null, note).textContent = text; };
   line(r.outcome ? (r.survey ? frameLabel('resultsSurvey', 'Answered') : r.correct ? frameLabel('resultsCorrect', 'Correct') : frameLabel('resultsIncorrect', 'Incorrect')) : frameLabel('resultsUnanswered', 'Not answered'));
-  line(frameLabel('resultsAnswer', 'Your answer') + ': ' + (quizAnswerText(q, answer, false) || '-'));
+  line(frameLabel('resultsAnswer', 'Your answer') + ': ' + (quizAnswerText(q, answer, false) || frameLabel('reviewNoAnswer', '(no answer)')));
   if (showKey && !isSurvey(q)) line(frameLabel('resultsCorrectAnswer', 'Correct answer') + ': ' + quizAnswerText(q, null, true));
   if (q.reviewFeedback) line(expand(q.reviewFeedback));
-  if (quiz.reviewAttempts !== false && r.attempts) line(frameLabel('reviewAttempts', 'Attempts') + ': ' + r.attempts);
+  var tries = (P.quiz.tries || {})[q.id];
+  if (quiz.reviewAttempts !== false && tries) {
+    line(frameLabel('reviewAttempts', 'Your attempts'));
+    each(tries, function (t) {
+      line((P.quiz.attempts ? frameFormat('reviewQuizTry', 'Quiz attempt {0}, try {1}', [t.n + 1, t.t]) : frameFormat('reviewTry', 'Attempt {0}', [t.t]))
+        + ': ' + (quizAnswerText(q, t.a, false) || frameLabel('reviewNoAnswer', '(no answer)')));
+    });
+  }
   note.setAttribute('data-outcome', r.outcome || 'unanswered');
+}
+
+/** Keeps each try's answer for the review of attempts, with the quiz attempt it was in (a retry keeps the earlier ones). */
+function quizKeepTry(r) {
+  var tries = P.quiz.tries = P.quiz.tries || {};
+  (tries[r.id] = tries[r.id] || []).push({ n: P.quiz.attempts, t: r.attempts, a: r.answer });
 }
 
 registerDecorator(function (o) {
@@ -92,8 +105,9 @@ registerDecorator(function (o) {
   later(function () { quizShowReview(o); }, 0);
 });
 
-/** Print Results and Print Certificate: a page of its own (shown only in print) with the score, and the questions
-   with the learner's answers (and the key) or the certificate's learner and message. */
+/** Print Results and Print Certificate: a page of its own (shown only in print) with the learner, date, score,
+   passing score and result, and the questions with the learner's answers (and the key), or the certificate's learner
+   and message. */
 function quizPrint(a) {
   var s = quizScore(null);
   if (a.type === 'printCertificate' && a.onlyPassed && !s.passed) { frameNotice(frameLabel('certificateNeedsPass', 'Pass the quiz to get your certificate.')); return; }
@@ -109,13 +123,28 @@ function quizPrint(a) {
     line('p', new Date().toLocaleDateString());
   } else {
     line('h1', expand(a.title || frameLabel('resultsTitle', 'Quiz results')));
-    line('p', frameLabel('resultsScore', 'Score') + ': ' + frameFormat('resultsPoints', '{0} / {1}', [s.points, s.max]) + ' (' + s.percent + '%), ' + (s.passed ? frameLabel('resultsPassed', 'passed') : frameLabel('resultsFailed', 'not passed')));
-    if (a.questions) each(allQuestions(), function (x) {
-      var r = P.quiz.results[x.q.id] || {};
-      line('h2', expand(x.q.prompt || x.q.name || ''));
-      line('p', frameLabel('resultsAnswer', 'Your answer') + ': ' + (quizAnswerText(x.q, r.answer, false) || '-') + (r.outcome ? ' (' + (r.survey ? frameLabel('resultsSurvey', 'answered') : r.correct ? frameLabel('resultsCorrect', 'correct') : frameLabel('resultsIncorrect', 'incorrect')) + ')' : ''));
-      if (a.correctAnswers && !isSurvey(x.q)) line('p', frameLabel('resultsCorrectAnswer', 'Correct answer') + ': ' + quizAnswerText(x.q, null, true));
-    });
+    if (getVar('Learner.Name')) line('p', frameLabel('resultsLearner', 'Learner') + ': ' + getVar('Learner.Name'));
+    line('p', frameLabel('resultsDate', 'Date') + ': ' + new Date().toLocaleDateString());
+    line('p', frameLabel('resultsScore', 'Score') + ': ' + frameFormat('resultsPoints', '{0} / {1}', [s.points, s.max]) + ' (' + s.percent + '%)');
+    line('p', frameLabel('resultsPassMark', 'Passing score') + ': ' + s.pass + '%');
+    line('p', frameLabel('resultsStatus', 'Result') + ': ' + (!P.quiz.submitted ? frameLabel('resultsInProgress', 'Not finished yet')
+      : s.passed ? frameLabel('resultsPassed', 'Passed') : frameLabel('resultsFailed', 'Not passed')));
+    // The questions as a table: question, the learner's answer, the key when shown, and the result.
+    if (a.questions) {
+      var table = el('table', null, page), row = function (tag, cells) {
+        var tr = el('tr', null, table);
+        each(cells, function (c) { el(tag, null, tr).textContent = c; });
+      };
+      row('th', [frameLabel('resultsQuestion', 'Question'), frameLabel('resultsAnswer', 'Your answer')]
+        .concat(a.correctAnswers ? [frameLabel('resultsCorrectAnswer', 'Correct answer')] : [], [frameLabel('resultsOutcome', 'Result')]));
+      each(allQuestions(), function (x) {
+        var r = P.quiz.results[x.q.id] || {};
+        row('td', [expand(x.q.prompt || x.q.name || ''), quizAnswerText(x.q, r.answer, false) || '-']
+          .concat(a.correctAnswers ? [isSurvey(x.q) ? '' : quizAnswerText(x.q, null, true)] : [],
+            [!r.outcome ? frameLabel('resultsUnanswered', 'Not answered') : r.survey ? frameLabel('resultsSurvey', 'Answered')
+              : r.correct ? frameLabel('resultsCorrect', 'Correct') : frameLabel('resultsIncorrect', 'Incorrect')]));
+      });
+    }
   }
   doc.body.classList.add('cf-printing');
   global.print();

@@ -166,7 +166,7 @@ function progressData() {
   each(Object.keys(P.vars), function (k) { if (P.vars[k].persist !== false) vars[k] = P.vars[k].value; });
   var answers = {};
   each(Object.keys(P.quiz.results), function (k) { var r = P.quiz.results[k]; answers[k] = { a: r.answer, c: r.correct, p: r.points, m: r.max, t: r.attempts, l: r.locked, o: r.outcome, s: r.slideId, v: r.survey }; });
-  return { s: P.slide ? P.slide.id : null, v: Object.keys(P.visited), x: vars, q: answers, n: P.quiz.attempts, d: P.quizDraws };
+  return { s: P.slide ? P.slide.id : null, v: Object.keys(P.visited), x: vars, q: answers, n: P.quiz.attempts, h: P.quiz.tries, d: P.quizDraws };
 }
 
 function saveProgress() {
@@ -188,5 +188,6 @@ function restoreProgress(text) {
     P.quiz.results[k] = { id: k, answer: r.a, correct: r.c, points: r.p, max: r.m, attempts: r.t, locked: r.l, outcome: r.o, slideId: r.s, survey: r.v, answered: true };
   });
   P.quiz.attempts = d.n || 0;
+  P.quiz.tries = d.h;
   return d.s;
 }

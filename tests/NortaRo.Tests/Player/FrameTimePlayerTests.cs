@@ -154,7 +154,7 @@ public sealed class FrameTimePlayerTests : IDisposable
             """);
 
         Assert.Contains("warning: Die Zeit ist fast um.0:20 left. Do you need more time?Mehr ZeitNot now", log);
-        Assert.Contains($"note: Falsch | Ihre Antwort: {wrong.Text} | Richtige Antwort: {right.Text} | Versuche: 1", log);
+        Assert.Contains($"note: Falsch | Ihre Antwort: {wrong.Text} | Richtige Antwort: {right.Text} | Versuche | Attempt 1: {wrong.Text}", log);
     }
 
     [Fact]
