@@ -185,7 +185,7 @@ function submitQuestion(q, quiet) {
   P.quiz.results[q.id] = result;
   quizKeepTry(result);
   var text = outcome === 'correct' ? (isSurvey(q) ? (q.surveyFeedback ? q.correctFeedback : 'Thank you.') : q.correctFeedback)
-    : outcome === 'tryAgain' ? (q.tryAgainFeedback || frameLabel('tryAgain', 'That is not right. Try again.')) : q.incorrectFeedback;
+    : outcome === 'tryAgain' ? (q.tryAgainFeedback || frameLabel('tryAgain', 'Try again.')) : q.incorrectFeedback;
   q._feedback.textContent = quiet || q.feedbackMode === 'none' ? '' : expand(text || '');
   q._feedback.setAttribute('data-outcome', outcome);
   if (q._form) q._form.setAttribute('data-outcome', outcome);

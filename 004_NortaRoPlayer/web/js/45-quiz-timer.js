@@ -37,7 +37,7 @@ function quizTimerStart(entry) {
   var total = entry ? num(entry.timeLimit) : num(t.seconds, 600), base = total, started = Date.now(), ext = quiz.timeExt || {}, extended = 0;
   var bar = P.root && P.root.querySelector('.cf-topbar');
   var box = bar && el('div', 'cf-quiz-timer', bar), warning = null;
-  if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', /^elapsed/.test(t.format) ? frameLabel('timeElapsed', 'Quiz time') : frameLabel('timeRemaining', 'Quiz time')); box.setAttribute('data-key', key); }
+  if (box) { box.setAttribute('role', 'timer'); box.setAttribute('aria-label', /^elapsed/.test(t.format) ? frameLabel('timeElapsed', 'Time used') : frameLabel('timeRemaining', 'Time remaining')); box.setAttribute('data-key', key); }
   // A countdown shows the course's word for the time left beside it (player.css shows data-label).
   if (box && !/^elapsed/.test(t.format)) box.setAttribute('data-label', frameLabel('timeLeft', 'Time left'));
   if (entry) (P.quiz.timedOutOf = P.quiz.timedOutOf || {})[key] = false; else P.quiz.timedOut = false;
@@ -73,8 +73,8 @@ function quizTimeWarning(ext, extended, add, stop, parent, left) {
   var extend = function (seconds) { add(seconds); frameNotice(frameFormat('timeExtended', 'Time extended by {0}.', [quizClock(seconds)])); };
   if (more) button(frameLabel('timeExtend', 'Extend time'), function () { extend(num(ext.seconds, 60)); });
   if (ext.learner) {
-    button(frameLabel('timeLimitsLonger', 'Longer'), function () { extend(10 * num(ext.seconds, 60)); });
-    button(frameLabel('timeLimitsOff', 'Turn off'), function () { stop(); });
+    button(frameLabel('timeLimitsLonger', 'Ten times longer'), function () { extend(10 * num(ext.seconds, 60)); });
+    button(frameLabel('timeLimitsOff', 'Off'), function () { stop(); });
   }
   button(frameLabel('timeDismiss', 'Not now'), function () { warning.parentNode.removeChild(warning); });
   return warning;

@@ -125,7 +125,7 @@ function quizPrint(a) {
     line('h1', expand(a.title || frameLabel('resultsTitle', 'Quiz results')));
     if (getVar('Learner.Name')) line('p', frameLabel('resultsLearner', 'Learner') + ': ' + getVar('Learner.Name'));
     line('p', frameLabel('resultsDate', 'Date') + ': ' + new Date().toLocaleDateString());
-    line('p', frameLabel('resultsScore', 'Score') + ': ' + frameFormat('resultsPoints', '{0} / {1}', [s.points, s.max]) + ' (' + s.percent + '%)');
+    line('p', frameLabel('resultsScore', 'Score') + ': ' + frameFormat('resultsPoints', '{0} of {1} points', [s.points, s.max]) + ' (' + s.percent + '%)');
     line('p', frameLabel('resultsPassMark', 'Passing score') + ': ' + s.pass + '%');
     line('p', frameLabel('resultsStatus', 'Result') + ': ' + (!P.quiz.submitted ? frameLabel('resultsInProgress', 'Not finished yet')
       : s.passed ? frameLabel('resultsPassed', 'Passed') : frameLabel('resultsFailed', 'Not passed')));

@@ -58,7 +58,7 @@ public sealed class LabelPlayerTests : IDisposable
             """, Lms, budgetMs: 20_000);
 
         Assert.Contains("timer: \"<timeLeft> \"", log);
-        Assert.Matches(@"printed: <resultsLearner>: Ada \| <resultsDate>: .+ \| Score: 0 / 10 \(0%\) \| <resultsPassMark>: 80% \| <resultsStatus>: <resultsInProgress> \| <resultsQuestion> \| Your answer \| <resultsOutcome>", log);
+        Assert.Matches(@"printed: <resultsLearner>: Ada \| <resultsDate>: .+ \| Score: 0 of 10 points \(0%\) \| <resultsPassMark>: 80% \| <resultsStatus>: <resultsInProgress> \| <resultsQuestion> \| Your answer \| <resultsOutcome>", log);
         Assert.Contains($"| Your attempts | T1: {wrong.Text}\nsecond: Not answered | Your answer: <reviewNoAnswer> |", log);
         Assert.Contains($"| Your attempts | Q1T1: {wrong.Text}\nretry: <noAttemptsLeft>", log);
     }

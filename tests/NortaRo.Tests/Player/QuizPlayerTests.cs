@@ -360,7 +360,7 @@ public sealed class QuizPlayerTests : IDisposable
             }); });
             """);
 
-        Assert.Contains($"| Score: 0 / 10 (0%) | Passing score: 80% | Result: Not passed | QuestionYour answerCorrect answerResult{q.Prompt}{wrong.Text}{right.Text}Incorrect", log);
+        Assert.Contains($"| Score: 0 of 10 points (0%) | Passing score: 80% | Result: Not passed | QuestionYour answerCorrect answerResult{q.Prompt}{wrong.Text}{right.Text}Incorrect", log);
         Assert.Contains("slide: Multiple choice", log);
         Assert.Contains($"note: Incorrect | Your answer: {wrong.Text} | Correct answer: {right.Text} | Your attempts | Attempt 1: {wrong.Text}", log);
         Assert.Contains("picked: true true, key: true, locked: true", log);
