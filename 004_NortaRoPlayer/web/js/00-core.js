@@ -48,15 +48,61 @@ var QUIZ_HOOKS = {};
 /** Registers how a question mode (answer objects, drag and drop) is drawn, read and graded. */
 function registerQuizHook(mode, hook) { QUIZ_HOOKS[mode] = hook; }
 
-/** A theme colour reference ("@accent1") resolved through the story's theme; other values pass through. */
+/** A theme colour reference ("@accent1", "@accent1/lighter80") resolved through the story's theme; other values pass
+    through. */
 function color(value) {
   if (value == null) return null;
   var v = String(value);
   if (v.charAt(0) === '@' && P.story && P.story.theme) {
-    var name = v.slice(1), t = P.story.theme;
+    var ops = v.slice(1).split('/'), name = ops.shift(), t = P.story.theme;
+    if (ops.length) return themeTransform(name, ops);
     return (t.colors && t.colors[name]) || (t.roles && t.roles[name]) || 'var(--cf-color-' + name.toLowerCase() + ')';
   }
   return v;
+}
+
+/** A theme colour with its transforms (lighter80, darker25, a50, lumMod(0.75), lumOff(0.2), lum(m,o), satMod(1.2),
+    tint(40), shade(60), alpha(50)) applied by Core's rule (ThemeColorMath), starting from the colour the page's theme
+    gives the role (its --cf-color-* variable), so that a theme variant or the dark scheme changes it too. */
+function themeTransform(name, ops) {
+  var t = P.story.theme, base = global.getComputedStyle(P.slideEl || doc.documentElement).getPropertyValue('--cf-color-' + name.toLowerCase()).trim()
+    || (t.colors && t.colors[name]) || (t.roles && t.roles[name]) || '';
+  var m = /^#([0-9a-f]{3}|[0-9a-f]{6}|[0-9a-f]{8})$/i.exec(base), c = [];
+  if (!m) return base || null;
+  var hex = m[1].length === 3 ? m[1].replace(/./g, '$&$&') : m[1];
+  for (var i = 0; i < 8; i += 2) c.push(i < hex.length ? parseInt(hex.substr(i, 2), 16) : 255);
+  each(ops, function (op) {
+    var o = /^([a-z]+)\(?([-\d.,\s]*)\)?$/i.exec(op.trim()) || [], a = String(o[2]).split(',').map(Number), p = Math.min(100, Math.max(0, a[0])) / 100;
+    switch ((o[1] || '').toLowerCase()) {
+      case 'lighter': c = hslScale(hslScale(c, 2, 1 - p, 0), 2, 1, p); break;
+      case 'darker': c = hslScale(c, 2, 1 - p, 0); break;
+      case 'lummod': c = hslScale(c, 2, a[0], 0); break;
+      case 'lumoff': c = hslScale(c, 2, 1, a[0]); break;
+      case 'lum': c = hslScale(hslScale(c, 2, a[0], 0), 2, 1, a[1]); break;
+      case 'satmod': c = hslScale(c, 1, a[0], 0); break;
+      case 'tint': case 'shade':
+        var to = o[1].toLowerCase() === 'tint' ? 255 : 0;
+        c = [0, 1, 2].map(function (j) { return Math.round(c[j] + (to - c[j]) * (1 - p)); }).concat(c[3]); break;
+      case 'a': case 'alpha': c[3] = Math.round(c[3] * p); break;
+    }
+  });
+  return '#' + c.slice(0, c[3] === 255 ? 3 : 4).map(function (v) { return (v < 16 ? '0' : '') + v.toString(16).toUpperCase(); }).join('');
+}
+
+/** An [r, g, b, a] colour with its HSL saturation (k 1) or lightness (k 2) times f plus d, clamped to 0..1, through
+    HSL and back as Core's ColorMath does. */
+function hslScale(c, k, f, d) {
+  if (f === 1 && !d) return c;
+  var r = c[0] / 255, g = c[1] / 255, b = c[2] / 255, max = Math.max(r, g, b), min = Math.min(r, g, b), dd = max - min;
+  var l = (max + min) / 2, hh = dd <= 0 ? 0 : (max === r ? (g - b) / dd % 6 : max === g ? (b - r) / dd + 2 : (r - g) / dd + 4) * 60;
+  var hsl = [hh < 0 ? hh + 360 : hh, dd <= 0 ? 0 : dd / (1 - Math.abs(2 * l - 1)), l];
+  hsl[k] = Math.min(1, Math.max(0, hsl[k] * f + d));
+  var h = (hsl[0] % 360 + 360) % 360, s = hsl[1], L = hsl[2], v = L + s * Math.min(L, 1 - L), ch = v * (v <= 0 ? 0 : 2 * (1 - L / v));
+  var x = ch * (1 - Math.abs(h / 60 % 2 - 1)), rgb = [[ch, x, 0], [x, ch, 0], [0, ch, x], [0, x, ch], [x, 0, ch]][Math.floor(h / 60)] || [ch, 0, x];
+  return rgb.map(function (u) {
+    var n = (u + (v - ch)) * 255, q = Math.round(n);
+    return Math.min(255, Math.max(0, q - n === 0.5 && q % 2 ? q - 1 : q));   // halves to even, as .NET's Math.Round
+  }).concat(c[3]);
 }
 
 /** A story fill as CSS background declarations: colours, linear/radial gradients and pictures. */

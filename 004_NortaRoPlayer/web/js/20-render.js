@@ -99,6 +99,7 @@ function renderSlide(i) {
   var se = P.slideEl = el('section', 'cf-slide', P.stage);
   se.setAttribute('data-slide-id', slide.id);
   se.setAttribute('aria-label', slide.name || '');
+  if (slide.themeId) se.setAttribute('data-cf-theme', String(slide.themeId).replace(/[^A-Za-z0-9_-]/g, ''));   // before its objects: their tints read its theme
   if (slide.background) applyFill(se.style, slide.background);
   if (slide.backgroundUrl) { se.style.backgroundImage = 'url("' + slide.backgroundUrl + '")'; se.style.backgroundSize = 'cover'; }
   var responsive = slide.mode === 'responsive';
@@ -178,6 +179,7 @@ function applyLook(o, e, look) {
   if (look.fill && o.kind !== 'shape') applyFill(st, look.fill);
   if (look.stroke && o.kind !== 'shape') {
     st.border = px(look.strokeWidth || 1) + ' ' + (look.strokeDash && look.strokeDash !== 'solid' ? (look.strokeDash === 'dot' ? 'dotted' : 'dashed') : 'solid') + ' ' + color(look.stroke);
+    fmtBoxDash(o, e, look, false);
   }
   if (look.cornerRadius) st.borderRadius = px(look.cornerRadius);
   if (look.opacity != null) st.opacity = look.opacity;

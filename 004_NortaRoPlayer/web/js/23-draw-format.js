@@ -1,7 +1,7 @@
 /* Drawing formats the editor shows: shadow, glow, soft edges and reflection; gradient stop transparency, picture fill
    scale and offset, gradient and picture fills of path shapes; open paths, arrowheads, icons and dashes of path shapes;
-   picture washout, tint, black and white, focus and mask; focus order, headings, fit-to-text boxes, button sets and
-   tooltips. */
+   dash-dot and long-dash outlines of boxes; picture washout, tint, black and white, focus and mask; focus order,
+   headings, fit-to-text boxes, button sets and tooltips. */
 
 var FMT_SVG = 'http://www.w3.org/2000/svg';
 var FMT_DASH = { dash: [4, 2], dot: [1, 1.5], dashDot: [4, 2, 1, 2], longDash: [8, 3] };
@@ -86,6 +86,33 @@ function fmtBoxShape(o, e) {
     e.appendChild(svg);
   }
   if (FMT_DASH[o.strokeDash] && o.stroke && o.shape !== 'line') e.style.borderStyle = o.strokeDash === 'dot' ? 'dotted' : 'dashed';
+  if (o.shape !== 'line') fmtBoxDash(o, e, o, o.shape === 'ellipse' || o.shape === 'oval');
+}
+
+/** An outline dashed in a pattern CSS borders lack (dash-dot, long dash), drawn as the path shapes' dashes are over the
+    box's border, which turns transparent: a rectangle with the box's corners, or an ellipse. Takes away the one an
+    earlier look drew. */
+function fmtBoxDash(o, e, look, round) {
+  var old = e.querySelector(':scope > .cf-dash-svg');
+  if (old) e.removeChild(old);
+  if (!look.stroke || (look.strokeDash !== 'dashDot' && look.strokeDash !== 'longDash')) return;
+  var sw = look.strokeWidth || 1, svg = doc.createElementNS(FMT_SVG, 'svg'), line = doc.createElementNS(FMT_SVG, round ? 'ellipse' : 'rect');
+  svg.setAttribute('class', 'cf-dash-svg');
+  svg.style.left = svg.style.top = px(-sw / 2);
+  svg.style.width = svg.style.height = 'calc(100% + ' + px(sw) + ')';
+  if (round) each(['cx', 'cy', 'rx', 'ry'], function (a) { line.setAttribute(a, '50%'); });
+  else {
+    line.setAttribute('width', '100%'); line.setAttribute('height', '100%');
+    line.setAttribute('rx', Math.max(0, (look.cornerRadius || o.cornerRadius || 0) - sw / 2));
+  }
+  line.setAttribute('fill', 'none');
+  line.setAttribute('stroke', color(look.stroke));
+  line.setAttribute('stroke-width', sw);
+  line.setAttribute('stroke-dasharray', FMT_DASH[look.strokeDash].map(function (v) { return v * Math.max(1, sw); }).join(' '));
+  svg.appendChild(line);
+  e.appendChild(svg);
+  e.style.borderStyle = 'solid';
+  e.style.borderColor = 'transparent';
 }
 
 /** A gradient stop's colour with its transparency ("color offset tNN"). */

@@ -115,8 +115,6 @@ function frameSlideShown() {
   frameApplyOptions(slide);
   if (P.frameSlideEl === P.slideEl) return;
   P.frameSlideEl = P.slideEl;
-  var theme = slide.themeId ? String(slide.themeId).replace(/[^A-Za-z0-9_-]/g, '') : '';
-  if (theme) P.slideEl.setAttribute('data-cf-theme', theme);
   if (P.slideEl.style.backgroundImage) frameSwapImages(P.slideEl);
   if (slide.mode === 'responsive' && slide.heightMode) P.slideEl.setAttribute('data-height-mode', slide.heightMode);
   frameUpdatePanels();
