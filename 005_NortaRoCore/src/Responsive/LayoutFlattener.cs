@@ -39,7 +39,7 @@ public static class LayoutFlattener
 
         // Flattening mutates the project, so a resolved view works on its own copy. Make it
         // first and flatten that.
-        var resolved = ModelCloner.Clone(project, newIds: true);
+        var resolved = ModelCloner.Clone(project, newIds: false);
         foreach (var slide in resolved.AllSlides())
             FlattenSlide(resolved, slide);
         // The copy is registered so that passing it in again returns it unchanged instead of

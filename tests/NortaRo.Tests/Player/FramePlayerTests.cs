@@ -259,6 +259,8 @@ public sealed class FramePlayerTests : IDisposable
     {
         var project = Course();
         var slides = project.Scenes[0].Slides;
+        // A slide on a layout is published from the resolved copy of the project, which keeps the ids.
+        slides[1].LayoutId = project.Masters.SelectMany(m => m.Layouts).First().Id;
         project.Comments.Add(new NortaRo.Core.Review.ReviewComment { SlideId = slides[0].Id, Author = "Ann", Text = "Shorter title, please." });
         var exchange = new ReviewExchange();
         using (var store = new FileAssetStore(Path.Combine(_dir, "assets")))
