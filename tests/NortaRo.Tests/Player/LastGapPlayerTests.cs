@@ -14,7 +14,7 @@ public sealed class LastGapPlayerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
-    private const string Helpers = """
+    internal const string Helpers = """
         var el = function (id) { return d().querySelector('[data-id="' + id + '"]'); };
         function read() { return new Promise(function (r) { var x = new XMLHttpRequest(); x.open('GET', 'index.html'); x.onloadend = r; x.send(); }); }
         function until(test, n) { n = n == null ? 300 : n; return test() || n <= 0 ? Promise.resolve() : read().then(function () { return until(test, n - 1); }); }

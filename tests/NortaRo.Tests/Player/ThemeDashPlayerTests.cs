@@ -12,14 +12,8 @@ public sealed class ThemeDashPlayerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
-    private const string Helpers = """
-        var el = function (id) { return d().querySelector('[data-id="' + id + '"]'); };
-        function read() { return new Promise(function (r) { var x = new XMLHttpRequest(); x.open('GET', 'index.html'); x.onloadend = r; x.send(); }); }
-        function until(test, n) { n = n == null ? 300 : n; return test() || n <= 0 ? Promise.resolve() : read().then(function () { return until(test, n - 1); }); }
-        """;
-
     private string Play(Project project, string scenario) =>
-        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario, budgetMs: 20_000);
+        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), LastGapPlayerTests.Helpers + scenario, budgetMs: 20_000);
 
     [Fact]
     public void A_light_fill_accent_style_is_tinted_by_cores_rule_from_the_theme_colour_of_the_chosen_scheme()
