@@ -32,7 +32,7 @@ public sealed class FrameGapPlayerTests : IDisposable
         return project;
     }
 
-    private static ButtonObject Button(Layer layer, string name, double x)
+    internal static ButtonObject Button(Layer layer, string name, double x)
     {
         var b = new ButtonObject { Name = name, X = x, Y = 40, Width = 120, Height = 40, Text = RichText.FromPlain(name, 16) };
         layer.Objects.Add(b);

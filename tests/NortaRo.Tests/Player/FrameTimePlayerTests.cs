@@ -22,13 +22,6 @@ public sealed class FrameTimePlayerTests : IDisposable
     private string Play(Project project, string scenario, int budgetMs = 20_000) =>
         PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario, budgetMs: budgetMs);
 
-    private static ButtonObject Button(Layer layer, string name, double x)
-    {
-        var b = new ButtonObject { Name = name, X = x, Y = 40, Width = 120, Height = 40, Text = RichText.FromPlain(name, 16) };
-        layer.Objects.Add(b);
-        return b;
-    }
-
     private static (Slide Slide, QuizQuestionObject Question) AddQuestion(Project project)
     {
         var (slide, question, command) = QuestionSlideGenerator.CreateQuestionSlide(project.Scenes[0], QuestionType.MultipleChoice, -1, project);
@@ -67,12 +60,12 @@ public sealed class FrameTimePlayerTests : IDisposable
         var first = project.Scenes[0].Slides[0];
         var help = Slide.CreateFixed("Help");
         project.Scenes[0].Slides.Add(help);
-        var open = Button(first.BaseLayer, "Open", 40);
+        var open = FrameGapPlayerTests.Button(first.BaseLayer, "Open", 40);
         first.BaseLayer.Triggers.Add(Trigger.Create(new LightboxSlideAction { SlideId = help.Id }, new ClickEvent { ObjectId = open.Id }));
-        var more = Button(help.BaseLayer, "More", 40);
+        var more = FrameGapPlayerTests.Button(help.BaseLayer, "More", 40);
         var detail = new Layer { Name = "Detail" };
         detail.Objects.Add(new TextBoxObject { Name = "Detail text", X = 40, Y = 200, Width = 400, Height = 60, Text = RichText.FromPlain("The details", 20) });
-        var back = Button(detail, "Back", 300);
+        var back = FrameGapPlayerTests.Button(detail, "Back", 300);
         help.Layers.Add(detail);
         help.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = detail.Id }, new ClickEvent { ObjectId = more.Id }));
         detail.Triggers.Add(Trigger.Create(new HideLayerAction(), new ClickEvent { ObjectId = back.Id }));
@@ -100,7 +93,7 @@ public sealed class FrameTimePlayerTests : IDisposable
         var first = project.Scenes[0].Slides[0];
         var clip = Slide.CreateFixed("Clip");
         project.Scenes[0].Slides.Add(clip);
-        var open = Button(first.BaseLayer, "Open", 40);
+        var open = FrameGapPlayerTests.Button(first.BaseLayer, "Open", 40);
         first.BaseLayer.Triggers.Add(Trigger.Create(new LightboxSlideAction { SlideId = clip.Id }, new ClickEvent { ObjectId = open.Id }));
         var video = new VideoObject { Name = "Video", X = 40, Y = 100, Width = 320, Height = 180, AutoPlay = false };
         var track = new CaptionTrack { Language = "en", Label = "English" };
@@ -125,7 +118,7 @@ public sealed class FrameTimePlayerTests : IDisposable
         var results = Slide.CreateFixed("Results");
         project.Scenes[0].Slides.Add(results);
         project.Quiz.ResultSlideId = results.Id;
-        var review = Button(results.BaseLayer, "Review", 40);
+        var review = FrameGapPlayerTests.Button(results.BaseLayer, "Review", 40);
         results.BaseLayer.Triggers.Add(Trigger.Create(new ReviewQuizAction(), new ClickEvent { ObjectId = review.Id }));
         project.Quiz.ExtendTimeAllowed = true;
         q.TimeLimitSeconds = 30;
@@ -161,7 +154,7 @@ public sealed class FrameTimePlayerTests : IDisposable
     public void The_learner_makes_time_limits_longer_or_turns_them_off_in_the_display_panel()
     {
         var project = Project.CreateNew("Time choice");
-        Button(project.Scenes[0].Slides[0].BaseLayer, "Start", 40);
+        FrameGapPlayerTests.Button(project.Scenes[0].Slides[0].BaseLayer, "Start", 40);
         AddQuestion(project);
         project.Quiz.TimerEnabled = true;
         project.Quiz.TimeLimitSeconds = 60;

@@ -23,7 +23,7 @@ public sealed class LastGapPlayerTests : IDisposable
     private string Play(Project project, string scenario) =>
         PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario, budgetMs: 20_000);
 
-    private static ButtonObject Button(Layer layer, string name, double x)
+    internal static ButtonObject Button(Layer layer, string name, double x)
     {
         var b = new ButtonObject { Name = name, X = x, Y = 400, Width = 100, Height = 40 };
         layer.Objects.Add(b);
