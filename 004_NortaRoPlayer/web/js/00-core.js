@@ -67,10 +67,8 @@ function color(value) {
 function themeTransform(name, ops) {
   var t = P.story.theme, base = global.getComputedStyle(P.slideEl || doc.documentElement).getPropertyValue('--cf-color-' + name.toLowerCase()).trim()
     || (t.colors && t.colors[name]) || (t.roles && t.roles[name]) || '';
-  var m = /^#([0-9a-f]{3}|[0-9a-f]{6}|[0-9a-f]{8})$/i.exec(base), c = [];
-  if (!m) return base || null;
-  var hex = m[1].length === 3 ? m[1].replace(/./g, '$&$&') : m[1];
-  for (var i = 0; i < 8; i += 2) c.push(i < hex.length ? parseInt(hex.substr(i, 2), 16) : 255);
+  var c = hexRgba(base);
+  if (!c) return base || null;
   each(ops, function (op) {
     var o = /^([a-z]+)\(?([-\d.,\s]*)\)?$/i.exec(op.trim()) || [], a = String(o[2]).split(',').map(Number), p = Math.min(100, Math.max(0, a[0])) / 100;
     switch ((o[1] || '').toLowerCase()) {
@@ -87,6 +85,15 @@ function themeTransform(name, ops) {
     }
   });
   return '#' + c.slice(0, c[3] === 255 ? 3 : 4).map(function (v) { return (v < 16 ? '0' : '') + v.toString(16).toUpperCase(); }).join('');
+}
+
+/** A "#rgb", "#rrggbb" or "#rrggbbaa" colour (Core's hex forms) as [r, g, b, a], 0-255; null for any other value. */
+function hexRgba(value) {
+  var m = /^#([0-9a-f]{3}|[0-9a-f]{6}|[0-9a-f]{8})$/i.exec(String(value || '').trim()), c = [];
+  if (!m) return null;
+  var hex = m[1].length === 3 ? m[1].replace(/./g, '$&$&') : m[1];
+  for (var i = 0; i < 8; i += 2) c.push(i < hex.length ? parseInt(hex.substr(i, 2), 16) : 255);
+  return c;
 }
 
 /** An [r, g, b, a] colour with its HSL saturation (k 1) or lightness (k 2) times f plus d, clamped to 0..1, through

@@ -164,8 +164,8 @@ function fmtSvgFill(svg, fill) {
 }
 
 function fmtHex(c) {
-  var m = /^#(?:[0-9a-f]{2})?([0-9a-f]{2})([0-9a-f]{2})([0-9a-f]{2})$/i.exec(String(color(c) || ''));
-  return m ? [parseInt(m[1], 16) / 255, parseInt(m[2], 16) / 255, parseInt(m[3], 16) / 255] : null;
+  var rgba = hexRgba(color(c));
+  return rgba ? [rgba[0] / 255, rgba[1] / 255, rgba[2] / 255] : null;
 }
 
 /** Tint and black and white, when the publisher did not bake them into the picture: the picture's luma mapped

@@ -78,7 +78,7 @@ function quizShowReview(q) {
   var note = (q._el && q._el.querySelector('.cf-review')) || el('div', 'cf-review', q._el || P.slideEl);
   note.textContent = '';
   var line = function (text) { el('p', null, note).textContent = text; };
-  line(r.outcome ? (r.survey ? frameLabel('resultsSurvey', 'Answered') : r.correct ? frameLabel('resultsCorrect', 'Correct') : frameLabel('resultsIncorrect', 'Incorrect')) : frameLabel('resultsUnanswered', 'Not answered'));
+  line(quizOutcomeLabel(r));
   line(frameLabel('resultsAnswer', 'Your answer') + ': ' + (quizAnswerText(q, answer, false) || frameLabel('reviewNoAnswer', '(no answer)')));
   if (showKey && !isSurvey(q)) line(frameLabel('resultsCorrectAnswer', 'Correct answer') + ': ' + quizAnswerText(q, null, true));
   if (q.reviewFeedback) line(expand(q.reviewFeedback));
@@ -91,6 +91,12 @@ function quizShowReview(q) {
     });
   }
   note.setAttribute('data-outcome', r.outcome || 'unanswered');
+}
+
+/** The course's word for a question's result: not answered, answered (a survey), correct or incorrect. */
+function quizOutcomeLabel(r) {
+  return !r.outcome ? frameLabel('resultsUnanswered', 'Not answered') : r.survey ? frameLabel('resultsSurvey', 'Answered')
+    : r.correct ? frameLabel('resultsCorrect', 'Correct') : frameLabel('resultsIncorrect', 'Incorrect');
 }
 
 /** Keeps each try's answer for the review of attempts, with the quiz attempt it was in (a retry keeps the earlier ones). */
@@ -141,8 +147,7 @@ function quizPrint(a) {
         var r = P.quiz.results[x.q.id] || {};
         row('td', [expand(x.q.prompt || x.q.name || ''), quizAnswerText(x.q, r.answer, false) || '-']
           .concat(a.correctAnswers ? [isSurvey(x.q) ? '' : quizAnswerText(x.q, null, true)] : [],
-            [!r.outcome ? frameLabel('resultsUnanswered', 'Not answered') : r.survey ? frameLabel('resultsSurvey', 'Answered')
-              : r.correct ? frameLabel('resultsCorrect', 'Correct') : frameLabel('resultsIncorrect', 'Incorrect')]));
+            [quizOutcomeLabel(r)]));
       });
     }
   }

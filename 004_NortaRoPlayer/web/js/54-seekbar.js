@@ -50,7 +50,8 @@ function frameSeekTick() {
   var r = P.frameSeek;
   if (!r || !P.slide || P.frameSeeking) return;
   var c = frameSeekClock(), d = frameSeekDuration(), t = Math.min(d, c ? animTime(c) : (Date.now() - P.slideStartedAt) / 1000);
-  P.frameSeen[frameSeenKey()] = Math.max(P.frameSeen[frameSeenKey()] || 0, t);
+  var key = frameSeenKey();
+  P.frameSeen[key] = Math.max(P.frameSeen[key] || 0, t);
   r.max = String(d);
   r.value = String(t);
   r.setAttribute('aria-valuetext', frameFormat('seekPosition', '{0} of {1}', [Math.round(t) + 's', Math.round(d) + 's']));
