@@ -94,6 +94,7 @@ function renderSlide(i) {
   P.shownLayers = [];
   P.states = {};
   P.varWatchers = [];
+  quizTimerCourseStart();
   var leaving = transitDetach();
   P.stage.innerHTML = '';
   var se = P.slideEl = el('section', 'cf-slide', P.stage);

@@ -136,13 +136,19 @@ function setState(id, name, quiet) {
 function bindObjectEvents(o, e) {
   var hasState = function (n) { return !!find(o.states, function (s) { return s.name === n; }); };
   var clickable = hasTrigger(o.id, ['click', 'doubleClick', 'rightClick', 'mouseDown', 'mouseUp']);
-  var back = 'Normal', visit = function (n) { if (P.states[o.id] !== 'Hover' && P.states[o.id] !== 'Down') back = P.states[o.id]; setState(o.id, n); };
+  // Hover, Down and Selected Hover pass: the object goes back to the state it was in before them.
+  var passing = function () { return P.states[o.id] === 'Hover' || P.states[o.id] === 'Down' || P.states[o.id] === 'Selected Hover'; };
+  var back = 'Normal', visit = function (n) { if (!passing()) back = P.states[o.id]; setState(o.id, n); };
+  var hoverOf = function (s) { var h = s === 'Normal' ? 'Hover' : s === 'Selected' ? 'Selected Hover' : null; return h && hasState(h) ? h : null; };
   if (clickable) { e.classList.add('cf-clickable'); if (!e.hasAttribute('tabindex')) e.tabIndex = 0; }
   e.addEventListener('click', function (ev) {
     if (P.states[o.id] === 'Disabled') return;
     if (clickable) ev.stopPropagation();
+    var label = ev.target.closest && ev.target.closest('label');
+    if (label && label.control && ev.target !== label.control) return;   // the click reaches the object again from the label's input
     if (hasState('Visited')) later(function () { setState(o.id, 'Visited'); }, 0);
-    if (hasState('Selected') && o.kind !== 'checkbox' && o.kind !== 'radio') setState(o.id, P.states[o.id] === 'Selected' ? 'Normal' : 'Selected');
+    var was = passing() ? back : P.states[o.id];
+    if (hasState('Selected') && o.kind !== 'checkbox' && o.kind !== 'radio') setState(o.id, was === 'Selected' ? 'Normal' : 'Selected');
     fire('click', function (t) { return t.objectId === o.id; });
   });
   e.addEventListener('dblclick', function () { fire('doubleClick', function (t) { return t.objectId === o.id; }); });
@@ -150,15 +156,18 @@ function bindObjectEvents(o, e) {
     if (hasTrigger(o.id, ['rightClick'])) { ev.preventDefault(); fire('rightClick', function (t) { return t.objectId === o.id; }); }
   });
   e.addEventListener('mouseenter', function () {
-    if (hasState('Hover') && P.states[o.id] === 'Normal') visit('Hover');
+    if (hoverOf(P.states[o.id])) visit(hoverOf(P.states[o.id]));
     trigHoverEnter(o.id);
   });
-  e.addEventListener('mouseleave', function () { if (P.states[o.id] === 'Hover' || P.states[o.id] === 'Down') setState(o.id, back); trigHoverLeave(o.id); });
+  e.addEventListener('mouseleave', function () { if (passing()) setState(o.id, back); trigHoverLeave(o.id); });
   e.addEventListener('mousedown', function () {
     if (hasState('Down')) visit('Down');
     fire('mouseDown', function (t) { return t.objectId === o.id; });
   });
-  e.addEventListener('mouseup', function () { fire('mouseUp', function (t) { return t.objectId === o.id; }); });
+  e.addEventListener('mouseup', function () {
+    if (P.states[o.id] === 'Down') setState(o.id, hoverOf(back) || back);   // the pointer is still over it
+    fire('mouseUp', function (t) { return t.objectId === o.id; });
+  });
   e.addEventListener('focusin', function () { fire('focusGained', function (t) { return t.objectId === o.id; }); });
   e.addEventListener('focusout', function () { fire('focusLost', function (t) { return t.objectId === o.id; }); });
   e.addEventListener('keydown', function (ev) {

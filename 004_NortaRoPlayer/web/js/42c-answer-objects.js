@@ -46,14 +46,12 @@ registerQuizHook('objects', {
           var label = ev.target.closest && ev.target.closest('label');
           if ((label && label.control && ev.target !== label.control) || (q._form && q._form.classList.contains('cf-locked'))) return;
           var i = q._picked.indexOf(c.id);
-          if (single) {
-            each(q.choices, function (x) { if (x.objectId && P.objectEls[x.objectId]) { P.objectEls[x.objectId].classList.remove('cf-picked'); P.objectEls[x.objectId].setAttribute('aria-checked', 'false'); } });
-            q._picked = i >= 0 ? [] : [c.id];
-          } else if (i >= 0) q._picked.splice(i, 1);
+          if (single) q._picked = i >= 0 && !node.querySelector('input:checked') ? [] : [c.id];
+          else if (i >= 0) q._picked.splice(i, 1);
           else q._picked.push(c.id);
           each(q.choices, function (x) {
-            var n = x.objectId && P.objectEls[x.objectId];
-            if (n && q._picked.indexOf(x.id) >= 0) { n.classList.add('cf-picked'); n.setAttribute('aria-checked', 'true'); }
+            var n = x.objectId && P.objectEls[x.objectId], on = q._picked.indexOf(x.id) >= 0;
+            if (n) { n.classList.toggle('cf-picked', on); n.setAttribute('aria-checked', on ? 'true' : 'false'); }
           });
           trigChoicesChanged(q, q._pickBody, q._picked);
         });

@@ -111,9 +111,15 @@ function quizMarkTimedOut(q) {
   saveProgress();
 }
 
+/** A quiz timer set to start with the course starts as its first slide shows (again after a restart). */
+function quizTimerCourseStart() {
+  var t = ((P.story && P.story.quiz) || {}).timer || {};
+  if (t.enabled && t.start === 'courseStart') quizTimerStart(null);
+}
+
 registerDecorator(function (o) {
   var quiz = (P.story && P.story.quiz) || {}, t = quiz.timer || {};
-  if (t.enabled && (o.kind === 'quiz' || t.start === 'courseStart')) quizTimerStart(null);
+  if (t.enabled && o.kind === 'quiz') quizTimerStart(null);
   if (o.kind === 'quiz') each(quiz.results, function (entry) { if (entry.timeLimit > 0 && quizCounts(entry, { q: o, slide: P.slide })) quizTimerStart(entry); });
   if (o.kind !== 'quiz' || !(o.timeLimit > 0) || P.reviewing || (P.quiz.results[o.id] && P.quiz.results[o.id].locked)) return;
   var ext = quiz.timeExt || {}, total = o.timeLimit, started = Date.now(), extended = 0, warning = null, iv;

@@ -154,7 +154,6 @@ public sealed class FrameTimePlayerTests : IDisposable
     public void The_learner_makes_time_limits_longer_or_turns_them_off_in_the_display_panel()
     {
         var project = Project.CreateNew("Time choice");
-        FrameGapPlayerTests.Button(project.Scenes[0].Slides[0].BaseLayer, "Start", 40);
         AddQuestion(project);
         project.Quiz.TimerEnabled = true;
         project.Quiz.TimeLimitSeconds = 60;

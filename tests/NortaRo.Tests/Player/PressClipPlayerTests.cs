@@ -4,7 +4,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Player;
 
-/// <summary>Issue 26 in courses published to the web folder and played in headless Chromium: a 3D model's clip played
+/// <summary>In courses published to the web folder and played in headless Chromium: a 3D model's clip played
 /// "When clicked", and an object that goes back to its own state after a press or a hover.</summary>
 public sealed class PressClipPlayerTests : IDisposable
 {
@@ -63,16 +63,29 @@ public sealed class PressClipPlayerTests : IDisposable
             foreach (var s in new[] { "Hover", "Down", "Back" }) o.States.Add(new ObjectState { Name = s });
             layer.Objects.Add(o);
         }
+        var picked = new ShapeObject { Name = "Picked", X = 500, Y = 100, Width = 120, Height = 80, InitialState = "Selected" };
+        var toggle = new ShapeObject { Name = "Toggle", X = 700, Y = 100, Width = 120, Height = 80 };
+        foreach (var s in new[] { "Selected", "Selected Hover" }) picked.States.Add(new ObjectState { Name = s });
+        foreach (var s in new[] { "Down", "Selected" }) toggle.States.Add(new ObjectState { Name = s });
+        layer.Objects.Add(picked);
+        layer.Objects.Add(toggle);
+        project.Variables.Add(new Variable { Name = "presses", Type = VariableType.Number, DefaultValue = VarValue.FromNumber(0) });
+        layer.Triggers.Add(Trigger.Create(new AdjustVariableAction { VariableName = "presses", Operation = VariableOperation.Add, Value = ValueOperand.Literal(VarValue.FromNumber(1)) }, new ClickEvent { ObjectId = toggle.Id }));
 
         var log = Play(project, $$"""
             var state = function (id) { return w().NortaRoPlayer.state.states[id]; };
-            var go = function (id, type) { el(id).dispatchEvent(new (w().MouseEvent)(type)); return state(id); };
+            var go = function (id, type) { if (type === 'click') el(id).click(); else el(id).dispatchEvent(new (w().MouseEvent)(type)); return state(id); };
             var steps = function (id) { return [state(id), go(id, 'mouseenter'), go(id, 'mousedown'), go(id, 'mouseup'), go(id, 'mouseleave')].join(' '); };
             log('card: ' + steps('{{card.Id}}'));
             log('box: ' + steps('{{box.Id}}'));
+            log('picked: ' + [go('{{picked.Id}}', 'mouseenter'), go('{{picked.Id}}', 'mouseleave')].join(' '));
+            var press = function (id) { return ['mouseenter', 'mousedown', 'mouseup', 'click', 'mouseleave'].map(function (t) { return go(id, t); }).pop(); };
+            log('toggle: ' + press('{{toggle.Id}}') + ' ' + press('{{toggle.Id}}') + ' ' + w().NortaRoPlayer.getVar('presses'));
             """);
 
-        Assert.Contains("card: Back Back Down Down Back", log);
-        Assert.Contains("box: Normal Hover Down Down Normal", log);
+        Assert.Contains("card: Back Back Down Back Back", log);
+        Assert.Contains("box: Normal Hover Down Hover Normal", log);
+        Assert.Contains("picked: Selected Hover Selected", log);
+        Assert.Contains("toggle: Selected Normal 2", log);
     }
 }
