@@ -347,6 +347,7 @@ public sealed class ColorPickerSurface : Border
         if (_syncing) return;
         int format = _format.SelectedIndex;
         byte r, g, b;
+        bool hexAlpha = false;
         if (format == 1)
         {
             string text = _hex.Text.Trim();
@@ -357,7 +358,12 @@ public sealed class ColorPickerSurface : Border
             if (!ColorValue.TryParse(text, out r, out g, out b, out byte a)) { UpdateEntries(); return; }
             // Only eight-digit and four-digit hex (9 or 5 characters with '#') carry alpha;
             // shorter forms keep the current alpha.
-            if (text.Length is 9 or 5) _a = a / 255.0;
+            if (text.Length is 9 or 5)
+            {
+                // Alpha typed into the hex field takes precedence over the transparency box.
+                hexAlpha = !string.Equals(text, CurrentString(true), StringComparison.OrdinalIgnoreCase);
+                _a = a / 255.0;
+            }
         }
         else if (double.TryParse(_triple[0].Text, System.Globalization.NumberStyles.Float,
                      System.Globalization.CultureInfo.InvariantCulture, out double x) &&
@@ -378,7 +384,7 @@ public sealed class ColorPickerSurface : Border
         }
         else { UpdateEntries(); return; }
 
-        if (AllowAlpha && double.TryParse(_alphaBox.Text.TrimEnd('%'),
+        if (AllowAlpha && !hexAlpha && double.TryParse(_alphaBox.Text.TrimEnd('%'),
                 System.Globalization.NumberStyles.Float,
                 System.Globalization.CultureInfo.InvariantCulture, out double pct))
             _a = 1 - Math.Clamp(pct, 0, 100) / 100.0;
