@@ -584,7 +584,11 @@ public sealed class MarkerLabelEditor : Canvas
     private void TitleLostFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
         CommitTitle();
-        if (!KeepsToolbar(e.NewFocus)) HideToolbar();
+        if (!KeepsToolbar(e.NewFocus))
+        {
+            HideToolbar();
+            CommitBody();
+        }
     }
 
     private void TitleKeyDown(object sender, KeyEventArgs e)
