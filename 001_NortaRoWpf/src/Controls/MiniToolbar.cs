@@ -202,7 +202,7 @@ namespace NortaRo.Wpf.Controls
         {
             // Alignment goes through the paragraph format, and the button's checked state is set
             // by Refresh rather than by the click.
-            var b = Toggle(iconKey, tip, () => _target.ApplyParagraphFormat(p => { p.Align = align; return p; }));
+            var b = Toggle(iconKey, tip, () => { _target.ApplyParagraphFormat(p => { p.Align = align; return p; }); Refresh(); });
             b.Tag = align;
             return b;
         }
