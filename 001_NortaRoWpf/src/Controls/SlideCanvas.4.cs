@@ -533,7 +533,7 @@ public partial class SlideCanvas : System.Windows.Controls.Control, IFreeformCan
                 // both factors.
                 if (node.Layer != active && DimInactiveLayers) element.Opacity *= 0.45;
                 if (dimOthers && o != stateObj && !IsInside(o, stateObj!)
-                    && (o.StateOf is not { } membership || membership.ObjectId != stateObj!.Id)) element.Opacity *= PlayingTolerance;
+                    && (o.StateOf is not { } membership || membership.ObjectId != stateObj!.Id)) element.Opacity *= 0.3;
                 if (o == _textEditObject) HideEditedText(element);
                 order.Add(element);
 
