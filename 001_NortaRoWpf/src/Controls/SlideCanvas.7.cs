@@ -426,7 +426,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 			// Turning the mode on is refused when the selection is not an unlocked freeform shape
 			// with a node. The stored flag then stays false.
 			bool flag = value && EditablePointsShape(ignoreMode: true) != null;
-			if (flag != _editPointsMode)
+			if (flag != _editPointsMode || (flag && EditablePointsShape(ignoreMode: true) != _editPointsShape))
 			{
 				_editPointsMode = flag;
 				_editPointsShape = (flag ? EditablePointsShape(ignoreMode: true) : null);
