@@ -83,6 +83,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         {
             // Multi-select: map every item's rect through the group transform. Flow items keep their
             // position — their container places them. The whole set is one undo batch (§3.1).
+            var connectorRects = new List<(SlideObject, Rect, double)>();
             foreach (var item in g.Items)
             {
                 // Each item keeps its relative place and size within the group box as the box is
@@ -91,7 +92,9 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
                 if (item.Node.Placement == PlacementKind.Root || item.Node.Placement == PlacementKind.Absolute)
                     writes.AddRange(PositionWrites(item.Node, r));
                 writes.AddRange(SizeWrites(item.Node, r, writeLeft, writeTop));
+                connectorRects.Add((item.Node.Object, r, item.Rotation0));
             }
+            writes.AddRange(ConnectorWritesFor(connectorRects));
         }
         Execute(new PropertyBatchCommand("Resize", writes), g);
         _overlay.InvalidateVisual();
