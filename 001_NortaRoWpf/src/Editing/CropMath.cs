@@ -68,30 +68,30 @@ public static class CropMath
         {
             // Inward motion is limited by the frame keeping MinSize and total crop reaching
             // MaxCrop; outward motion only back to zero crop on this side.
-            double d = Math.Clamp(dx, -cLeft / 100 * pictureW,
-                Math.Min(frame.Width - MinSize, (MaxCrop - cLeft - cRight) / 100 * pictureW));
+            double d = Math.Clamp(dx, -cLeft / 100 * pictureW, Math.Max(0,
+                Math.Min(frame.Width - MinSize, (MaxCrop - cLeft - cRight) / 100 * pictureW)));
             left += d;
             cLeft += d / pictureW * 100;
         }
         if (handle is HandleKind.TopRight or HandleKind.BottomRight or HandleKind.Right)
         {
             // dx is negated so a positive d always means cropping inward, as on the left edge.
-            double d = Math.Clamp(-dx, -cRight / 100 * pictureW,
-                Math.Min(frame.Width - MinSize, (MaxCrop - cLeft - cRight) / 100 * pictureW));
+            double d = Math.Clamp(-dx, -cRight / 100 * pictureW, Math.Max(0,
+                Math.Min(frame.Width - MinSize, (MaxCrop - cLeft - cRight) / 100 * pictureW)));
             right -= d;
             cRight += d / pictureW * 100;
         }
         if (handle is HandleKind.TopLeft or HandleKind.TopRight or HandleKind.Top)
         {
-            double d = Math.Clamp(dy, -cTop / 100 * pictureH,
-                Math.Min(frame.Height - MinSize, (MaxCrop - cTop - cBottom) / 100 * pictureH));
+            double d = Math.Clamp(dy, -cTop / 100 * pictureH, Math.Max(0,
+                Math.Min(frame.Height - MinSize, (MaxCrop - cTop - cBottom) / 100 * pictureH)));
             top += d;
             cTop += d / pictureH * 100;
         }
         if (handle is HandleKind.BottomLeft or HandleKind.BottomRight or HandleKind.Bottom)
         {
-            double d = Math.Clamp(-dy, -cBottom / 100 * pictureH,
-                Math.Min(frame.Height - MinSize, (MaxCrop - cTop - cBottom) / 100 * pictureH));
+            double d = Math.Clamp(-dy, -cBottom / 100 * pictureH, Math.Max(0,
+                Math.Min(frame.Height - MinSize, (MaxCrop - cTop - cBottom) / 100 * pictureH)));
             bottom -= d;
             cBottom += d / pictureH * 100;
         }
