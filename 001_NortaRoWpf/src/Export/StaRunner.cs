@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 
 namespace NortaRo.Wpf.Export;
 
@@ -18,6 +19,7 @@ public static class StaRunner
             try { cancellation.ThrowIfCancellationRequested(); tcs.SetResult(work()); }
             catch (OperationCanceledException) { tcs.SetCanceled(cancellation); }
             catch (Exception exception) { tcs.SetException(exception); }
+            finally { Dispatcher.FromThread(Thread.CurrentThread)?.InvokeShutdown(); }
         })
         { IsBackground = true, Name = "NortaRo export" };
         // The apartment state must be set before Start; after the thread starts it can no longer
