@@ -169,9 +169,8 @@ public static class Model3DVisuals
                 // its own dispatcher.
                 root.Dispatcher.BeginInvoke(new Action(delegate
                 {
-                    // Only a null result is handled here; a faulted task makes Result throw inside
-                    // this callback.
-                    Model3DScene? result = t.Result;
+                    // A faulted or cancelled task is handled the same way as a null result.
+                    Model3DScene? result = t.IsCompletedSuccessfully ? t.Result : null;
                     if (result == null)
                     {
                         ((TextBlock)((Panel)root).Children[0]).Text = "3D model file missing";
