@@ -107,6 +107,8 @@ internal static class QuizVisuals
         // Only choice-based types have per-answer rows; others return null so callers treat them
         // as having no targets.
         if (!QuestionTypes.UsesChoices(q.QuestionType)) return null;
+        // Answers that are slide objects draw one summary label, not one row per answer.
+        if (FreeformQuestion.IsFreeform(q) || AnswerObjects.IsNative(q) || ChoiceObjects.IsNative(q)) return null;
         var visual = Create(q, columns: columns);
         visual.Measure(new Size(Math.Max(0, width), Math.Max(0, height)));
         // Arranged at least as tall as desired, so rows keep their measured positions even when
