@@ -21,8 +21,15 @@ public static class VideoFrames
         var provider = Provider;
         if (provider is null || string.IsNullOrEmpty(path)) { return null; }
         var image = new Image();
-        if (provider(path, Ready) is { } source) { image.Source = source; }
-        else { lock (s_waiting) { s_waiting.Add((new(image), path)); } }
+        (WeakReference<Image> Image, string Path) entry = (new(image), path);
+        // The entry is added before the provider is asked, so a decode that completes in between
+        // still finds it through the callback.
+        lock (s_waiting) { s_waiting.Add(entry); }
+        if (provider(path, Ready) is { } source)
+        {
+            image.Source = source;
+            lock (s_waiting) { s_waiting.Remove(entry); }
+        }
         return image;
     }
 
