@@ -484,7 +484,7 @@ public partial class App : Application
         }
     }
 
-    protected override async void OnExit(ExitEventArgs e)
+    protected override void OnExit(ExitEventArgs e)
     {
         try
         {
@@ -496,14 +496,15 @@ public partial class App : Application
                 _host.Services.GetService<AutosaveService>()?.Dispose();
                 _host.Services.GetService<MainViewModel>()?.Dispose();
                 // Waits at most two seconds for the host to stop before disposing it.
-                await _host.StopAsync(TimeSpan.FromSeconds(2));
+                var host = _host;
+                Task.Run(() => host.StopAsync(TimeSpan.FromSeconds(2))).GetAwaiter().GetResult();
                 _host.Dispose();
             }
         }
         finally
         {
             // Runs even when shutdown throws, so the last log entries are written out.
-            await Log.CloseAndFlushAsync();
+            Log.CloseAndFlush();
             base.OnExit(e);
         }
     }
