@@ -49,10 +49,17 @@ public sealed class WordBankBody : IQuestionFormBody
                 return;
             }
 
-            // Trimming drops spaces at the edges of the selection, so selecting "cat " in "the cat
-            // sat" gives "the [[cat]]sat" and the space is lost. A selection of only spaces
-            // becomes an empty blank "[[]]".
-            sentence.SelectedText = "[[" + sentence.SelectedText.Trim() + "]]";
+            // Spaces at the edges of the selection stay outside the brackets, so selecting "cat "
+            // in "the cat sat" gives "the [[cat]] sat". A selection of only spaces does nothing.
+            var selected = sentence.SelectedText;
+            var word = selected.Trim();
+            if (word.Length == 0)
+            {
+                return;
+            }
+            var lead = selected.Substring(0, selected.Length - selected.TrimStart().Length);
+            var trail = selected.Substring(selected.TrimEnd().Length);
+            sentence.SelectedText = lead + "[[" + word + "]]" + trail;
             // The whole edited sentence is stored as a single undoable "Make blank" step, so one
             // undo removes the brackets again.
             ctx.Run(SetPropertyCommand.Create(spec, nameof(QuestionSpec.Template), sentence.Text, "Make blank"));
