@@ -39,7 +39,7 @@ public partial class EntryGridView : UserControl
     {
         // Only Alt alone counts; Ctrl+Alt or Shift+Alt fall through to the TextBox.
         if (RowOf(sender) is not { } row || Keyboard.Modifiers != ModifierKeys.Alt) return;
-        var cmd = e.Key switch
+        var cmd = (e.Key == Key.System ? e.SystemKey : e.Key) switch
         {
             Key.Up => row.MoveUpCommand,
             Key.Down => row.MoveDownCommand,
