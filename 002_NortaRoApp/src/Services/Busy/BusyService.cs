@@ -131,6 +131,13 @@ public sealed class BusyService : IBusyService
                 Log.Warning(ex, "Busy overlay could not be shown");
                 _host = null;
             }
+            catch
+            {
+                _ops.Remove(op);
+                op.Dispose();
+                State.IsBlocking = false;
+                throw;
+            }
         }
 
         Refresh();
