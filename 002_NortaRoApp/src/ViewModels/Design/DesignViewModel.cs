@@ -610,8 +610,7 @@ public sealed partial class DesignViewModel : ObservableObject
         if (result is null) return null;
         // A replaced duplicate name would silently destroy another set; renaming a
         // set onto its own current name is not a conflict with itself.
-        if (editing is null
-            && Personal.Colors.Any(c => Same(c.Name, result.Name))
+        if (Personal.Colors.Any(c => Same(c.Name, result.Name) && (editing is null || !Same(c.Name, editing.Name)))
             && !_dialogs.AskYesNo($"Theme colors named \"{result.Name}\" already exist. Replace them?", "Create New Theme Colors"))
             return null;
         // Passing the old name lets the store rename the edited set rather than add a second one.
@@ -633,8 +632,7 @@ public sealed partial class DesignViewModel : ObservableObject
         var body = editing?.Body ?? basis.Fonts.Minor.Latin;
         var result = _dialogs.EditThemeFonts(basis, heading, body, suggested, editing is not null);
         if (result is null) return null;
-        if (editing is null
-            && Personal.Fonts.Any(f => Same(f.Name, result.Name))
+        if (Personal.Fonts.Any(f => Same(f.Name, result.Name) && (editing is null || !Same(f.Name, editing.Name)))
             && !_dialogs.AskYesNo($"Theme fonts named \"{result.Name}\" already exist. Replace them?", "Create New Theme Fonts"))
             return null;
         CustomFontSet saved;
