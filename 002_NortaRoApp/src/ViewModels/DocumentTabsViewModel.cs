@@ -93,9 +93,9 @@ public sealed partial class DocumentTabsViewModel : ObservableObject
         }
         // Retargeting the focused slide tab makes selection elsewhere browse within one tab rather
         // than opening a new tab each time.
-        var tab = Active is { Slide: not null } active
+        var tab = Active is { Slide: not null } active && SlideTabs.Contains(active)
             ? active
-            // The story tab is active: reuse the most recently focused slide tab that is
+            // The story tab is active, or the active tab is gone: reuse the most recently focused slide tab that is
             // still open instead of re-representing the story tab itself.
             : _history.LastOrDefault(t => t.Slide is not null && SlideTabs.Contains(t));
         if (tab is not null)
