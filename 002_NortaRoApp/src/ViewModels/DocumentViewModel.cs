@@ -940,6 +940,7 @@ public sealed partial class DocumentViewModel : ObservableObject, IDisposable
         EditingStateName = null;
         ActiveLayer = _master.EditSlide.BaseLayer;
         RaiseSlideContext();
+        RaiseBankSlideView();
         return _master;
     }
 
