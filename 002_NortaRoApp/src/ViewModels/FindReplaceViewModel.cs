@@ -122,9 +122,11 @@ public sealed partial class FindReplaceViewModel : ObservableObject
         }
 
         _main.TextTarget?.CommitTextEdit();
-        // The filter matches on Key, so every match in the selected hit's place is replaced, not
-        // only that one instance.
-        var cmd = ProjectSearch.Replace(doc.Project, Options, Replacement, h => h.Key == hit.Key);
+        // The filter counts matches in the selected hit's place, so only that one instance is
+        // replaced.
+        var occurrence = Results.Where(r => r.Key == hit.Key).TakeWhile(r => !ReferenceEquals(r, hit)).Count();
+        var seen = 0;
+        var cmd = ProjectSearch.Replace(doc.Project, Options, Replacement, h => h.Key == hit.Key && seen++ == occurrence);
         if (cmd is null) { Status = "Nothing to replace."; return; }
 
         doc.Execute(cmd);

@@ -36,16 +36,24 @@ public static class ProjectSearch
         Regex? rx = options.Pattern();
         if (rx is null) return null;
         var commands = new List<IModelCommand>();
-        // When a filter is given, selection is per target key, so one chosen hit in a target
-        // rewrites every match in that target, not only the chosen one.
-        HashSet<string>? selected = include is null ? null
-            : Find(project, options).Where(include).Select(h => h.Key).ToHashSet();
+        // When a filter is given, it sees every hit once, in Find's order, and only the chosen
+        // matches are rewritten: each is known by its target, its text and its offset there.
+        HashSet<(string Key, string Text, int Index)>? selected = null;
+        if (include is not null)
+        {
+            selected = [];
+            foreach (Target t in Targets(project, options))
+                foreach (string s in t.Texts())
+                    foreach (Match m in rx.Matches(s))
+                        if (include(new SearchHit(t.Key, t.Field, t.SlideId, t.ObjectId, t.LayerId, t.Where, Context(s, m), m.Value)))
+                            selected.Add((t.Key, s, m.Index));
+        }
         foreach (Target t in Targets(project, options))
         {
-            if (selected is not null && !selected.Contains(t.Key)) continue;
+            if (selected is not null && !selected.Any(x => x.Key == t.Key)) continue;
             // The evaluator lambda returns the replacement literally, so "$1" or "$$" in it are
             // never expanded as group references.
-            IModelCommand? c = t.Rewrite(s => rx.Replace(s, _ => replacement));
+            IModelCommand? c = t.Rewrite(s => rx.Replace(s, m => selected is null || selected.Contains((t.Key, s, m.Index)) ? replacement : m.Value));
             if (c is not null) commands.Add(c);
         }
         // Targets that yield null add nothing, so the undo unit only holds real edits; a single
