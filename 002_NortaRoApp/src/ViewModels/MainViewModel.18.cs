@@ -493,7 +493,9 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     [RelayCommand] private async Task StartNew() => await NewAsync();
     [RelayCommand] private async Task StartResponsive()
     {
+        var previous = Document;
         await NewAsync();
+        if (Document == null || ReferenceEquals(Document, previous)) return;
         Slide? slide = Document?.CurrentSlide;
         // Only a blank fixed slide is converted. If NewAsync was cancelled or left objects, the
         // slide stays as it is.
