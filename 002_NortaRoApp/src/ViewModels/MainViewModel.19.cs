@@ -569,8 +569,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         if (Document is null || profile is null)
             return;
-        // Phone profiles start in landscape. All other device classes start in portrait.
-        bool landscape = profile.Class == NortaRo.Core.Responsive.DeviceClass.Phone;
+        // Desktop profiles start in landscape. Tablets and phones start in portrait.
+        bool landscape = profile.Class == NortaRo.Core.Responsive.DeviceClass.Desktop;
         Document.ApplyDevice(profile, landscape);
         StatusText = $"{Document.Device} ({Document.Breakpoint})";
     }
