@@ -500,8 +500,16 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
 
         // Objects with no outline color get LastOutline first, so a new weight is visible rather
         // than applying to an absent stroke. This is a separate undo step from the weight.
-        if (Document?.Selection.Items.Any(o => o.Stroke == null) == true)
-            ShapeOutline(LastOutline);
+        var unstroked = Document?.Selection.Items.Where(o => o.Stroke == null).ToList();
+        if (unstroked is { Count: > 0 })
+        {
+            var breakpoint = Document!.EditBreakpoint;
+            var color = string.IsNullOrEmpty(LastOutline) ? null : LastOutline;
+            Document.Execute(new PropertyBatchCommand("Shape Outline",
+                unstroked.Select(o => EditorCommands.Write(o, "Stroke", color, breakpoint, Document.StateFor(o)))
+                    .ToList<PropertyWrite>()));
+            Document.Undo.SealMerge();
+        }
         SelWrite("StrokeWidth", weight);
     }
 
