@@ -414,7 +414,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             var line = preset.Kind is ShapeKind.StraightConnector or ShapeKind.ElbowConnector;
             Place(shape, d, line);
             // Flips are set only for a drag, because a click has no direction.
-            if (!d.Clicked && ShapeLibrary.IsConnector(preset.Kind))
+            if (!d.Clicked && !line && ShapeLibrary.IsConnector(preset.Kind))
             {   // A connector drawn right to left or bottom to top is flipped to match
                 // the direction it was drawn in.
                 shape.FlipH = d.End.X < d.Start.X;
