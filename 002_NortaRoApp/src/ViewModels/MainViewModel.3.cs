@@ -108,7 +108,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // The pie sample has one ring, making the doughnut visibly different.
             chart.Data = ChartData.PieSample;
             chart.Title = ChartData.PieSample.Series[0].Name;
-            chart.Width = MaxZoomPercent;
+            chart.Width = chart.Height;
         }
         if (chartType == ChartType.Scatter)
         {
