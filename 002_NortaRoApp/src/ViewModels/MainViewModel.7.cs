@@ -615,7 +615,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             return;
         }
 
-        if (await ImportFillPictureAsync() is not { } asset)
+        var document = Document;
+        if (await ImportFillPictureAsync() is not { } asset || !ReferenceEquals(Document, document))
         {
             return;
         }
@@ -644,7 +645,8 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
 
         // Document is checked again because it may have changed while the import was awaited.
-        if (await ImportFillPictureAsync("Picture Bullet") is not { } asset || Document is null)
+        var document = Document;
+        if (await ImportFillPictureAsync("Picture Bullet") is not { } asset || !ReferenceEquals(Document, document))
         {
             return;
         }
