@@ -923,7 +923,7 @@ public sealed partial class AudioEditorViewModel : ObservableObject, IDisposable
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(PlayPauseCommand), nameof(ApplyCommand), nameof(DeleteSelectionCommand),
         nameof(SilenceSelectionCommand), nameof(InsertSilenceCommand), nameof(SplitCommand),
-        nameof(SetSelectionVolumeCommand), nameof(CopySelectionCommand), nameof(CutSelectionCommand),
+        nameof(SetSelectionVolumeCommand), nameof(SetSelectionSpeedCommand), nameof(CopySelectionCommand), nameof(CutSelectionCommand),
         nameof(PasteCommand), nameof(InsertAudioCommand), nameof(RecordCommand),
         nameof(ShortenPausesCommand), nameof(ShowPausesCommand))]
     private bool _isAvailable;
