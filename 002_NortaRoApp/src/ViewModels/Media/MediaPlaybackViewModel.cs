@@ -289,7 +289,7 @@ public sealed partial class MediaPlaybackViewModel : ObservableObject, IDisposab
 
         // While the length is unknown the upper bound is the time itself, so only negative times
         // are clamped.
-        var end = Length ?? time;
+        var end = Length ?? Math.Max(0, time);
         _doc.Undo.Execute(SetPropertyCommand.Create(cue, nameof(CuePoint.Time), Math.Clamp(Math.Round(time, 2), 0, end), "Move Cue Point"));
     }
 
