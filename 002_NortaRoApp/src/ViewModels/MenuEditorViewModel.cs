@@ -260,7 +260,9 @@ public sealed partial class MenuEditorViewModel : ObservableObject
         int i = Rows.Count;
         if (Selected is { } sel)
         {
-            var block = Block(Rows.IndexOf(sel));
+            int at = Rows.IndexOf(sel);
+            while (at > 0 && !Rows[at].IsHeading && Rows[at].Level > 0) at--;
+            var block = Block(at);
             // On a heading or a sub-slide, the new heading goes after that whole chapter — inserting
             // it elsewhere would leave the chapter's slides nesting under it.
             i = sel.IsHeading || sel.Level > 0 ? block.End : Rows.IndexOf(sel) + 1;
