@@ -37,6 +37,11 @@ public sealed partial class PropertiesViewModel : ObservableObject
         {
             return;
         }
+        if (layers.Count == 0)
+        {
+            layers = new[] { layer };
+            single = true;
+        }
         _section = layer.Role == SlideLayerRoles.Master
             ? new EditorSection("Master", "\uea84") : new EditorSection("Layer", "\uea84");
         // A single layer gets one inheritance command; several are wrapped in one composite so the
@@ -74,7 +79,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
                         ? ("This slide's copy of this layer no longer follows its master.", true)
                         : ("An independent diverge — Reset to follow the master again.", false),
                     () => Run(LayerInheritance.Diverge(Project, layer)),
-                    () => layer.Divergent,
+                    () => !layer.Divergent,
                     () => Run(LayerInheritance.Rebase(Project, layer))));
             }
             // Always shown: a forked root/group master has no underlying
@@ -288,16 +293,15 @@ public sealed partial class PropertiesViewModel : ObservableObject
             () => dds.Select(d => d.Placeholder).ToList(),
             v => SetPlain(objs, o => o, "Placeholder", string.IsNullOrWhiteSpace(v) ? null : v,
                 "Change Drop-down Prompt")));
-        // The getter reads `single` without a null check, so this editor assumes exactly one
-        // drop-down is selected. An index past the end of the list is shown as -1, meaning no
-        // item.
+        // Each selected drop-down reports its own start index. An index past the end of the list
+        // is shown as -1, meaning no item.
         _section!.Fields.Add(new OptionsEditor("Show which item at the start",
-            () => new[] { (object)(single!.SelectedIndex < single.Items.Count ? single.SelectedIndex : -1) },
+            () => dds.Select(d => (object)(d.SelectedIndex < d.Items.Count ? d.SelectedIndex : -1)).ToList(),
             v => SetPlain(objs, o => o, nameof(DropdownObject.SelectedIndex),
                 v is int n ? n : -1, "Drop-down Start Item"),
             () => single == null ? new List<object>() :
                 Enumerable.Range(0, single.Items.Count).Cast<object>().Prepend(-1).ToList(),
-            v => (int)v == -1 ? "(No item is shown at the start)" : single!.Items[(int)v]));
+            v => (int)v == -1 ? "(No item is shown at the start)" : single?.Items[(int)v] ?? string.Empty));
         // The tracking choice is added only while the Dropdown tool is active.
         if (_tool == SlideTool.Dropdown)
         {
@@ -330,11 +334,10 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 v => Run(Model3DCommands.Set(models, prop, v, "3D Model " + label)))
             { Unit = unit, Step = step, Minimum = min, Maximum = max, Decimals = decimals,
               EndGesture = _doc.Undo.SealMerge, Icon = icon };
-        // The summary reads `single` without a null check, so it assumes exactly one model is
-        // selected.
+        // The summary describes a file only when exactly one model is selected.
         _section!.Fields.Add(new CommandField("File", () =>
         {
-            Asset? asset = single!.AssetId == null ? null
+            Asset? asset = single?.AssetId == null ? null
                 : Project.FindAsset(single.AssetId!);
             string? path = asset == null ? null : _doc.AssetPath(asset);
             // A scene already in the cache is described straight away; otherwise a load is
