@@ -73,6 +73,7 @@ public static class EditorReuse
                     parked.RemoveAt(p);
                     if (SameShape(revived, built[i]))
                     {
+                        revived.IsVisible = true;
                         shown.Insert(i, revived);
                         m = i;
                     }
