@@ -34,7 +34,7 @@ public sealed partial class PropertiesViewModel
         if (single?.Scroll is { } options)
         {
             section.Add(new BoolEditor("Show scroll bar",
-                () => [options.ShowScrollbar],
+                () => [single.Scroll?.ShowScrollbar ?? false],
                 v => Run(ScrollCommands.Edit(single, o => o with { ShowScrollbar = v }, "Scroll Bar"))));
             section.Add(new NumberEditor("Preview scroll",
                 () => [single.Scroll?.PreviewOffset ?? 0d],
@@ -235,7 +235,7 @@ public sealed partial class PropertiesViewModel
             "On the tour timeline, when this point is hidden again. Leave it on a value to count time from when this frozen point appeared."));
         section.Add(new ChoiceEditor("Callout Side",
             () => [h.OpenOn],
-            v => { h.OpenOn = (CalloutSide?)v; ForceRead(); },
+            v => { Run(SetPropertyCommand.Create(h, nameof(PanoramaHotspot.OpenOn), (CalloutSide?)v, "Hotspot Callout Side")); ForceRead(); },
             [new ChoiceOption("Left", null), new ChoiceOption("Right", CalloutSide.Right), new ChoiceOption("Below", CalloutSide.Below), new ChoiceOption("Above", CalloutSide.Above)]));
     }
 }
