@@ -91,7 +91,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 v => SetPlain(objs, o => o, nameof(ChartObject.Type), (NortaRo.Core.Charts.ChartType)v!, "Change Chart Type")) { Icon = "Icon.ChartColumn" })
             .Add(new ActionEditor("Data")
             {
-                ReadInfo = () => Count(single!.Data.Categories.Count, "category") + ", "
+                ReadInfo = () => single == null ? null : Count(single.Data.Categories.Count, "category") + ", "
                     + Count(single.Data.Series.Count, "series") + " - "
                     + (single.VariableName != null ? "bound to a variable" : "not bound"),
                 Icon = "Icon.ChartData",
@@ -119,16 +119,16 @@ public sealed partial class PropertiesViewModel : ObservableObject
             .Add(DoubleRow("Axis maximum", c => c.AxisMax, nameof(ChartObject.AxisMax)))
             .Add(new ChoiceEditor("Number", NumberChoices,
                 () => [.. charts.Select(c => (object)NumberKey(c.ValueFormat))],
-                v => SetPlain(objs, o => o, nameof(ChartObject.ValueFormat), FromNumberKey(single!.ValueFormat, (string)v!), "Change Number Format"))
+                v => RunAll(charts.Select(c => SetPropertyCommand.Create(c, nameof(ChartObject.ValueFormat), FromNumberKey(c.ValueFormat, (string)v!), "Change Number Format")), "Change Number Format"))
             {
                 Hint = "Decimals of the value axis and data labels; 1,234 adds a thousands separator"
             })
             .Add(new TextEditor("Prefix",
                 () => [.. charts.Select(c => c.ValueFormat.Prefix)],
-                v => SetPlain(objs, o => o, nameof(ChartObject.ValueFormat), single!.ValueFormat with { Prefix = v! }, "Change Number Format")) { Placeholder = "e.g. $" })
+                v => RunAll(charts.Select(c => SetPropertyCommand.Create(c, nameof(ChartObject.ValueFormat), c.ValueFormat with { Prefix = v! }, "Change Number Format")), "Change Number Format")) { Placeholder = "e.g. $" })
             .Add(new TextEditor("Suffix",
                 () => [.. charts.Select(c => c.ValueFormat.Suffix)],
-                v => SetPlain(objs, o => o, nameof(ChartObject.ValueFormat), single!.ValueFormat with { Suffix = v! }, "Change Number Format")) { Placeholder = "e.g. %" })
+                v => RunAll(charts.Select(c => SetPropertyCommand.Create(c, nameof(ChartObject.ValueFormat), c.ValueFormat with { Suffix = v! }, "Change Number Format")), "Change Number Format")) { Placeholder = "e.g. %" })
             .Add(new NumberEditor("Text size",
                 () => [.. charts.Select(c => c.FontSize)],
                 v => SetPlain(objs, o => o, nameof(ChartObject.FontSize), v, "Change Chart Text Size"))
