@@ -415,7 +415,9 @@ public sealed partial class StatesViewModel : ObservableObject
 		var name = _doc.Dialogs.Prompt("State name:", state.Name, "Rename State")?.Trim();
 		if (string.IsNullOrEmpty(name) || name == state.Name) return;
 		if (o.HasState(name)) { _doc.Dialogs.ShowError($"{o.Name} already has a state named \"{name}\"."); return; }
+		var wasEdited = string.Equals(_doc.EditingStateName, state.Name, StringComparison.OrdinalIgnoreCase);
 		_doc.Execute(StateObjects.RenameState(_doc.CurrentSlide, o, state, name));
+		if (wasEdited) _doc.EditingStateName = name;     // keep the editor on the renamed state
 	}
 
 	/// <summary>
