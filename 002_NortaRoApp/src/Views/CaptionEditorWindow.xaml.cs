@@ -126,17 +126,20 @@ public partial class CaptionEditorWindow : Window
         // Focus in another window, such as the owner, does not count, so text boxes there do not
         // block these keys.
         bool inWindow = focus != null && IsAncestorOf(focus);
+        // Items of an open drop-down live in a popup, outside the window's visual tree.
+        bool inDropDown = focus is ComboBoxItem item
+            && ItemsControl.ItemsControlFromItemContainer(item) is ComboBox box && IsAncestorOf(box);
 
         // Plain Escape closes the window, unless a text box inside it has focus or one of its
         // dropdowns is open.
         if (e.Key == Key.Escape && Keyboard.Modifiers == ModifierKeys.None)
         {
-            if (inWindow && (focus is TextBox || focus is ComboBox { IsDropDownOpen: true })) return;
+            if (inDropDown || (inWindow && (focus is TextBox || focus is ComboBox { IsDropDownOpen: true }))) return;
             e.Handled = true; Close(); return;
         }
         // This matches TextBox or ComboBox, so typing and list navigation in them never trigger
         // timeline verbs.
-        if (inWindow && focus is TextBox or ComboBox) return;
+        if (inDropDown || (inWindow && focus is TextBox or ComboBox)) return;
 
         bool ctrl = Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
         // Arrow steps are 0.1 s, or 1 s with Shift held.
