@@ -104,7 +104,21 @@ public static class ComboSearch
         cb.SelectionChanged -= OnSelectionChanged;
         SelfWatch.Unwatch(cb, ItemsSourceWatch);
 
-        if (e.NewValue is not true) return;
+        if (e.NewValue is not true)
+        {
+            // Undoes what a refresh set up: filter, text box handlers and editability.
+            if (IsSearchable(cb)) Reset(cb);
+            if (cb.Template?.FindName("PART_EditableTextBox", cb) is TextBox tb)
+            {
+                tb.TextChanged -= OnText;
+                tb.GotKeyboardFocus -= OnTextFocus;
+                tb.PreviewTextInput -= OnUserTextInput;
+                tb.PreviewKeyDown -= OnUserEditKey;
+                DataObject.RemovePastingHandler(tb, OnUserPaste);
+            }
+            Refresh(cb);
+            return;
+        }
 
         cb.Loaded += OnLoaded;
         cb.Unloaded += OnUnloaded;
