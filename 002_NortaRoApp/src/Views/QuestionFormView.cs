@@ -38,6 +38,7 @@ public sealed class QuestionFormView : UserControl
     private DocumentViewModel? _doc;
     private QuizQuestionObject? _fixed;
     private Slide? _fixedSlide;
+    private DocumentViewModel? _fixedDoc;
     private bool _busy;
     private string? _pendingFocus;
     private static bool s_optionsOpen;
@@ -66,7 +67,7 @@ public sealed class QuestionFormView : UserControl
         // A form whose document was set before it loaded still attaches to it once it loads.
         Loaded += (_, _) =>
         {
-            if (_doc == null && DataContext is DocumentViewModel dv) Attach(dv);
+            if (_doc == null && (_fixed != null ? _fixedDoc : DataContext as DocumentViewModel) is { } dv) Attach(dv);
         };
 
         // Track the field the cursor is in, so Cut, Copy and Paste from the shell reach it.
@@ -84,6 +85,7 @@ public sealed class QuestionFormView : UserControl
     {
         _fixed = question;
         _fixedSlide = slide;
+        _fixedDoc = doc;
         Attach(doc);
     }
 
