@@ -156,8 +156,8 @@ public sealed class RibbonSectionHost(RibbonTabItem tab)
 
         LazyRibbonTabs.ClearStale(_tab);
         RibbonGroupRelease.Clear(_tab);
-        // Listeners from prepend, append and custom layout belong to the groups just cleared and
-        // are never reused, so they are dropped before the new build subscribes again.
+        // Listeners from prepend, and from a custom layout with its append, belong to the groups
+        // just cleared and are never reused, so they are dropped before the new build subscribes.
         Release(_uncachedListeners);
         // Nothing is rebuilt without a source, but the tab is already emptied above so no stale
         // groups remain.
@@ -200,10 +200,9 @@ public sealed class RibbonSectionHost(RibbonTabItem tab)
         // they stay live while their groups are cached and are released only on eviction or
         // replacement.
         List<Action> listeners = Recording(() => BuildSections(source));
-        // Append runs outside the cached range's listener list and its groups are added before
-        // Store slices the tab, so appended groups are stored with the cached ones while their
-        // listeners are released on the next rebuild.
-        _uncachedListeners.AddRange(Recording(() => Append?.Invoke(_tab, source)));
+        // Append's groups and the buttons it folds into section groups are stored with the cached
+        // ones, so its listeners go with the cache entry too.
+        listeners.AddRange(Recording(() => Append?.Invoke(_tab, source)));
         RibbonPolish.Apply(_tab);
         // Only groups added after the prepend point are cached; prepended groups are rebuilt every
         // time and never stored.
