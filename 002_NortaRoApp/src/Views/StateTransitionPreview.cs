@@ -150,6 +150,9 @@ public static class StateTransitionPreview
 
     private static void Finish(UIElement overlay, Grid host, FrameworkElement target, Action? done)
     {
+        // An overlay that Stop already removed belongs to a move a later Play replaced.
+        if (!host.Children.Contains(overlay))
+            return;
         host.Children.Remove(overlay);
         target.RenderTransform = Transform.Identity;
         done?.Invoke();
