@@ -29,11 +29,16 @@ public partial class TriggersPanel : UserControl
             // opens wizards through this panel.
             if (_vm is not null) _vm.WizardRequested -= OpenWizard;
             _vm = DataContext as TriggersViewModel;
-            if (_vm is not null)
+            if (_vm is { } vm)
             {
                 _vm.WizardRequested += OpenWizard;
-                _requestAdd = () => _vm.AddCommand.Execute(null);
+                _requestAdd = () => vm.AddCommand.Execute(null);
                 RequestAdd = _requestAdd;
+            }
+            else
+            {
+                if (ReferenceEquals(RequestAdd, _requestAdd)) RequestAdd = null;
+                _requestAdd = null;
             }
             AutomationPeerCaches.RefreshItemPeersWhenIdle(List);
         };
