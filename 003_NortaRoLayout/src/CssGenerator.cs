@@ -56,7 +56,7 @@ public static class CssGenerator
         // Each adaptive box's own version rules, keyed by the box's id — they are written out
         // after the slide's media rules, in the box's own @container blocks, so an object inside
         // an adaptive box follows the box's width rather than the viewport's.
-        var boxes = new List<(string Class, StringBuilder Tablet, StringBuilder Mobile)>();
+        var boxes = new List<(string Class, StringBuilder Desktop, StringBuilder Tablet, StringBuilder Mobile)>();
 
         foreach (var slide in slides)
         {
@@ -91,7 +91,10 @@ public static class CssGenerator
                         var entry = boxes.Find(e => e.Class == adaptiveAncestor);
                         // Find returns a default tuple with a null Class when no entry matches,
                         // which is how a box seen for the first time is detected.
-                        if (entry.Class is null) { entry = (adaptiveAncestor, new StringBuilder(), new StringBuilder()); boxes.Add(entry); }
+                        if (entry.Class is null) { entry = (adaptiveAncestor, new StringBuilder(), new StringBuilder(), new StringBuilder()); boxes.Add(entry); }
+                        // A box at desktop width gets the desktop values back in full, whatever
+                        // band the viewport is in.
+                        AppendRule(entry.Desktop, node.Id, Restore(baseDecls, d, m), "  ");
                         // These are the same diffs already written to the media blocks. The
                         // container copies only take over because they come later in the
                         // stylesheet.
@@ -120,8 +123,12 @@ public static class CssGenerator
                  .Append(" {\n").Append(mobile).Append("}\n");
         // Container blocks come after both media blocks. At equal specificity the later rule wins,
         // so inside an adaptive box the box's width overrides the viewport's band.
-        foreach (var (adaptiveClass, boxTabletSb, boxMobileSb) in boxes)
+        foreach (var (adaptiveClass, boxDesktopSb, boxTabletSb, boxMobileSb) in boxes)
         {
+            if (boxDesktopSb.Length > 0)
+                base_.Append("@container ").Append(ContainerName(adaptiveClass))
+                     .Append(" (min-width: ").Append(Num(settings.ContainerDesktopMinWidth)).Append("px) {\n")
+                     .Append(boxDesktopSb).Append("}\n");
             if (boxTabletSb.Length > 0)
                 base_.Append("@container ").Append(ContainerName(adaptiveClass))
                      .Append(" (max-width: ").Append(Num(settings.ContainerDesktopMinWidth - 0.02)).Append("px) {\n")
@@ -193,6 +200,18 @@ public static class CssGenerator
         foreach (var key in prev.Keys)
             if (!cur.ContainsKey(key)) diff.Add(new(key, ResetValue(key)));
         return diff;
+    }
+
+    /// <summary>Every declaration of <paramref name="target"/>, plus the reset value of each key
+    /// the other breakpoints set that the target does not.</summary>
+    private static List<KeyValuePair<string, string>> Restore(
+        IReadOnlyDictionary<string, string> target, params IReadOnlyDictionary<string, string>[] others)
+    {
+        var list = target.ToList();
+        foreach (var other in others)
+            foreach (var key in other.Keys)
+                if (!target.ContainsKey(key) && !list.Exists(kv => kv.Key == key)) list.Add(new(key, ResetValue(key)));
+        return list;
     }
 
     /// <summary>
