@@ -434,6 +434,11 @@ public static class LayoutEngine
 
         private double PlaceFlow(ContainerObject c, ResolvedProps p, double x, double y, double w, double? h, bool record)
         {
+            // With an aspect ratio and no explicit height, the height comes from the width, as in NaturalHeight.
+            if (h is null && p.AspectRatio > 0)
+            {
+                h = LayoutRules.Clamp(w / p.AspectRatio, p.MinHeight, p.MaxHeight);
+            }
             Insets pad = LayoutRules.ContentInset(p);
             double cw = Math.Max(0, w - pad.Horizontal); // border-box width: borders eat into the content box
             double? ch = h is { } hh ? Math.Max(0, hh - pad.Vertical) : null;
