@@ -74,10 +74,10 @@ public static class ThemeCssGenerator
         {
             var dark = Block(new ThemeResolver(primary, ThemeScheme.Dark), refs, full: false);
             mq.Append("@media (prefers-color-scheme: dark) {\n");
-            // Dark applies only when the learner has not explicitly chosen light via
+            // Dark applies only when the learner has not explicitly chosen light or high contrast via
             // data-cf-scheme; the attribute rule on line 74 covers an explicit dark choice
             // regardless of the OS setting.
-            Rule(mq, "  :root:not([data-cf-scheme=\"light\"])", dark, indent: "  ");
+            Rule(mq, "  :root:not([data-cf-scheme=\"light\"]):not([data-cf-scheme=\"hc\"])", dark, indent: "  ");
             mq.Append("}\n");
             Rule(sb, ":root[data-cf-scheme=\"dark\"]", dark);
             Rule(sb, ":root[data-cf-scheme=\"light\"]", Block(new ThemeResolver(primary, ThemeScheme.Light), refs, full: false));
@@ -124,6 +124,10 @@ public static class ThemeCssGenerator
                 Rule(mq, "  :root:not([data-cf-scheme=\"light\"]) " + selector, dark, indent: "  ");
                 mq.Append("}\n");
                 Rule(sb, ":root[data-cf-scheme=\"dark\"] " + selector, dark);
+            }
+            else if (options.Mode == ColorSchemeMode.DarkOnly)
+            {
+                Rule(sb, ":root[data-cf-scheme=\"light\"] " + selector, Block(new ThemeResolver(t, ThemeScheme.Light), refs, full: false));
             }
             if (options.EmitTextStyles)
             {
