@@ -435,9 +435,9 @@ public static class AccessibilityChecker
         return MapText(o, "Fix Text Contrast", r =>
         {
             // Runs the check skipped are left untouched: blank runs, and colours that do not
-            // resolve. A link run without its own colour is measured here as @text, not @hyperlink
-            // as in CheckText.
-            if (r.Text.Trim().Length == 0 || !TryRgb(r.Color ?? "@text", theme, out var fg)) return r;
+            // resolve. A link run without its own colour is measured here as @hyperlink, as in
+            // CheckText.
+            if (r.Text.Trim().Length == 0 || !TryRgb(r.Color ?? (r.Link is not null ? "@hyperlink" : "@text"), theme, out var fg)) return r;
             double size = r.FontSize * o.FontScale;
             // Same large-text rule as CheckText, so the repair targets the ratio the check
             // demanded: a 20 px bold run needs 3:1, a 20 px regular run 4.5:1.
