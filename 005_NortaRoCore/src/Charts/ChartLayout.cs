@@ -423,7 +423,7 @@ public static class ChartLayout
         var series = data.Series;
         // At least one band, so an empty category list does not divide the plot width by zero.
         var n = Math.Max(1, cats.Count);
-        var stacked = spec.Type is ChartType.StackedBar or ChartType.StackedArea;
+        var stacked = spec.Type is ChartType.StackedColumn or ChartType.StackedBar or ChartType.StackedArea;
 
         // Stacked charts scale to each category's summed positive and summed negative extent,
         // since the stacks, not single values, reach furthest from zero.
@@ -528,24 +528,39 @@ public static class ChartLayout
                 : Text(left + titleSize / 2, (plotTop + plotBottom) / 2, valueTitle, fs, "middle", bold: true, color: TextColor) with { Rotate = -90 });
 
         // Line and area charts return early; the code below handles only bar and column types.
-        if (spec.Type is ChartType.Line or ChartType.Area)
+        if (spec.Type is ChartType.Line or ChartType.Area or ChartType.StackedArea)
         {
-            var area = spec.Type == ChartType.Area;
+            var area = spec.Type != ChartType.Line;
+            var stackPos = new double[cats.Count];
+            var stackNeg = new double[cats.Count];
             for (var s = 0; s < series.Count; s++)
             {
                 var color = data.SeriesColor(s);
+                var lows = new double[cats.Count];
+                var highs = new double[cats.Count];
+                for (var c = 0; c < cats.Count; c++)
+                {
+                    var v = series[s].ValueAt(c);
+                    lows[c] = !stacked ? 0 : v >= 0 ? stackPos[c] : stackNeg[c];
+                    highs[c] = stacked ? lows[c] + v : v;
+                    if (stacked && v >= 0) stackPos[c] = highs[c];
+                    else if (stacked) stackNeg[c] = highs[c];
+                }
+
                 var line = new StringBuilder();
                 for (var c = 0; c < cats.Count; c++)
                     line.Append(c == 0 ? "M" : " L").Append(N(plotLeft + band * (c + 0.5)))
-                        .Append(' ').Append(N(Position(series[s].ValueAt(c))));
-                // The area fill closes down to the zero line at the first and last category;
-                // ToString(1, ...) drops the line's leading "M" so it continues the path.
+                        .Append(' ').Append(N(Position(highs[c])));
+                // The area fill closes down to the zero line (or, when stacked, back along the
+                // series beneath); ToString(1, ...) drops the line's leading "M" so it continues the path.
                 if (cats.Count > 0 & area) // an area needs a baseline span to close against
                 {
-                    var fill = new StringBuilder("M").Append(N(plotLeft + band * 0.5)).Append(' ').Append(N(zero))
-                        .Append(" L").Append(line.ToString(1, line.Length - 1))
-                        .Append(" L").Append(N(plotLeft + band * (cats.Count - 0.5))).Append(' ').Append(N(zero))
-                        .Append(" Z");
+                    var fill = new StringBuilder("M").Append(N(plotLeft + band * 0.5)).Append(' ').Append(N(Position(lows[0])))
+                        .Append(" L").Append(line.ToString(1, line.Length - 1));
+                    for (var c = cats.Count - 1; c >= 0; c--)
+                        if (stacked || c == cats.Count - 1)
+                            fill.Append(" L").Append(N(plotLeft + band * (c + 0.5))).Append(' ').Append(N(Position(lows[c])));
+                    fill.Append(" Z");
                     // The fill carries no stroke - only the line strokes.
                     marks.Add(new ChartMark { Kind = ChartMarkKind.Path, D = fill.ToString(), Fill = color,
                         Opacity = AreaOpacity, Series = s });
@@ -558,7 +573,7 @@ public static class ChartLayout
                 {
                     var px = plotLeft + band * (c + 0.5);
                     var v = series[s].ValueAt(c);
-                    var py = Position(v);
+                    var py = Position(highs[c]);
                     // An area's outline stroke is the line's affordance; markers would double
                     // every selectable point.
                     if (!area)
