@@ -310,6 +310,7 @@ public static class QuestionCommands
                 // replaces the width copied from old media.
                 media.Width = 100;
                 var at = root.Children.IndexOf(q);
+                if (at >= 0 && current is not null && root.Children.IndexOf(current) is var ci && ci >= 0 && ci < at) at--;
                 // When the question is not a direct child of the root, the media is appended at
                 // the end of the root.
                 commands.Add(new InsertItemCommand<SlideObject>(root.Children, media, at < 0 ? -1 : at + 1));
@@ -439,6 +440,6 @@ public static class QuestionCommands
         /// back before its layer's layout does; the list is then cleared so a second Undo does
         /// nothing.
         /// </summary>
-        public void Undo() { for (var i = _undo.Count - 1; i >= 0; i--) _undo[i](); _undo.Clear(); }
+        public void Undo() { for (var i = _undo.Count - 1; i >= 0; i--) _undo[i](); _undo.Clear(); FeedbackLayouts.SyncLayers(project); }
     }
 }
