@@ -68,9 +68,14 @@ public static class StyleCommands
 
     /// <summary>Drop local edits and apply the object's current shape style — same as applying it.</summary>
     public static IModelCommand ResetToShapeStyle(Project project, Slide slide,
-                                                  IReadOnlyList<SlideObject> objs) =>
-        SetShapeStyle(project, slide, objs.Where(o => o.ShapeStyleId is not null).ToList(),
-                      objs.FirstOrDefault(o => o.ShapeStyleId is not null)?.ShapeStyleId, "Reset to Style");
+                                                  IReadOnlyList<SlideObject> objs)
+    {
+        var steps = objs.Where(o => o.ShapeStyleId is not null).GroupBy(o => o.ShapeStyleId)
+            .Select(g => SetShapeStyle(project, slide, g.ToList(), g.Key, "Reset to Style")).ToList();
+        return new ThemeStep(new DelegateCommand("Reset to Style",
+            () => { foreach (var c in steps) c.Execute(); },
+            () => { for (var i = steps.Count - 1; i >= 0; i--) steps[i].Undo(); }));
+    }
 
     /// <summary>Detach from the shape style, keeping every property. The override record is cleared,
     /// except on placeholders, which keep theirs.</summary>
