@@ -14,6 +14,7 @@ public sealed class UndoManager : ObservableObject
     private object? _savedMarker;
     private bool _isApplying;
     private Func<IModelCommand?>? _txFollowUp;
+    private readonly Stack<int> _txStarts = new();
 
     private readonly List<IModelCommand> _undo = [];
     private readonly Stack<IModelCommand> _redo = new();
@@ -269,16 +270,25 @@ public sealed class UndoManager : ObservableObject
             _openTransaction = new CompositeCommand(description, []);
             _txFollowUp = BeginFollowUp();
         }
+        _txStarts.Push(_openTransaction!.Commands.Count);
         OnPropertyChanged(nameof(InTransaction));
         return new Transaction(this, _transactionDepth == 1);
     }
 
     private void EndTransaction(bool outermost, bool rollback)
     {
+        var start = _txStarts.Pop();
         if (rollback && _openTransaction is not null)
         {
-            Apply(_openTransaction.Undo);
-            _openTransaction = new CompositeCommand(_openTransaction.Description, []);
+            var tx = _openTransaction;
+            Apply(() =>
+            {
+                for (var i = tx.Commands.Count - 1; i >= start; i--)
+                {
+                    tx.Commands[i].Undo();
+                }
+            });
+            _openTransaction = new CompositeCommand(tx.Description, [.. tx.Commands.Take(start)]);
         }
 
         _transactionDepth--;
