@@ -308,6 +308,10 @@ public static class VariableCommands
 			// Copies met later that were on an already renamed name go straight to the new one, so
 			// several copies sharing one old variable end up sharing one fresh variable, not one
 			// each.
+			if (old == null)
+			{
+				continue;
+			}
 			if (map.TryGetValue(old, out var mapped))
 			{
 				bound.VariableName = mapped;
@@ -319,7 +323,10 @@ public static class VariableCommands
 			{
 				continue;
 			}
-			(string prefix, VariableType type) = ControlVariableKind(obj)!.Value;
+			if (ControlVariableKind(obj) is not (string prefix, VariableType type))
+			{
+				continue;
+			}
 			var existing = project.FindVariable(old);
 			var taken = project.Variables.Select(v => v.Name).Concat(added.Select(a => a.Name));
 			Variable fresh;
