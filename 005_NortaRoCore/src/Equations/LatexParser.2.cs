@@ -181,10 +181,12 @@ public static class LatexParser
                 _depth--;
                 return new MathRow(items);
             }
-            // The loop ends at any stop character whatever the stops argument says, so the caller
-            // decides whether the stop is expected; ParseTop and ParseEnvironment report it when
-            // it is not.
-            while (PeekStop() == Stop.None && _i < _text.Length)
+            // The loop ends at any stop character except a ] that the stops argument does not name,
+            // so the caller decides whether the stop is expected; ParseTop and ParseEnvironment
+            // report it when it is not.
+            while (PeekStop() is var stop
+                   && (stop == Stop.None || (stop == Stop.Bracket && (stops & Stop.Bracket) == 0))
+                   && _i < _text.Length)
             {
                 // A maximal digit run is one number, so "10" and "12.5" read as
                 // written instead of as separate one-digit numbers; scripts still
