@@ -57,14 +57,22 @@ public static class MathMlWriter
                 break;
             case MathFraction f:
                 // A binomial is a fraction with the bar suppressed and is always fenced.
-                if (!f.HasBar) Fence(w, "(", true);
+                if (!f.HasBar)
+                {
+                    w.WriteStartElement("mrow");
+                    Fence(w, "(", true);
+                }
                 w.WriteStartElement("mfrac");
                 if (!f.HasBar)
                     w.WriteAttributeString("linethickness", "0");
                 Group(w, f.Numerator, display);
                 Group(w, f.Denominator, display);
                 w.WriteEndElement();
-                if (!f.HasBar) Fence(w, ")", true);
+                if (!f.HasBar)
+                {
+                    Fence(w, ")", true);
+                    w.WriteEndElement();
+                }
                 break;
             case MathRoot r:
                 // mroot takes the body first and the index second, the reverse of the LaTeX order.
