@@ -100,8 +100,8 @@ public static class TranscriptBuilder
 	private static IEnumerable<SlideObject> Flatten(SlideObject o, bool responsive)
 	{
 		// A hidden container is dropped together with its whole subtree, even when its children
-		// are visible.
-		if (o.EditorHidden)
+		// are visible. A container hidden from screen readers is dropped the same way.
+		if (o.EditorHidden || (o is ContainerObject && o.Accessibility.HiddenFromScreenReaders))
 		{
 			yield break;
 		}
@@ -126,7 +126,7 @@ public static class TranscriptBuilder
 	private static void AddObject(SlideObject o, List<TranscriptBlock> blocks, TranscriptContent c)
 	{
 		// Only leaves reach this point, because Flatten never yields containers. The flag is
-		// therefore checked on each leaf object, not on the group that holds it.
+		// therefore checked here on each leaf object; Flatten already dropped flagged groups.
 		if (o.Accessibility.HiddenFromScreenReaders)
 		{
 			return; // a deliberate omission by the author
