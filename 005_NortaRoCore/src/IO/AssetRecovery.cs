@@ -72,10 +72,14 @@ public sealed class PackageAssetSource : IAssetRecoverySource {
             if (zip.GetEntry(candidate.Item1) is not ZipArchiveEntry entry) continue;
             // Reads the entry straight into the destination file while measuring it, so a mismatch
             // has to be deleted.
-            var (digest, crc) = AssetDigests.Read(entry, destinationPath, true);
-            if (digest.Length == entry.Length && crc == entry.Crc32
-                && (sha256 is null || digest.Sha256 == sha256)
-                && (candidate.Sha256 is null || digest.Sha256 == candidate.Sha256)) return true;
+            try {
+                var (digest, crc) = AssetDigests.Read(entry, destinationPath, true);
+                if (digest.Length == entry.Length && crc == entry.Crc32
+                    && (sha256 is null || digest.Sha256 == sha256)
+                    && (candidate.Sha256 is null || digest.Sha256 == candidate.Sha256)) return true;
+            } catch (Exception ex) when (ex is InvalidDataException or IOException) {
+                // This entry is of no help; the next one may be.
+            }
             File.Delete(destinationPath);
         }
         return false;
