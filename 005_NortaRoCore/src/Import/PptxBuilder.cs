@@ -109,7 +109,8 @@ public static class PptxBuilder
         var slide = Slide.CreateResponsive($"Slide {ps.Number}");
         var title = ps.Items.FirstOrDefault(i => i.Role == PptxRole.Title);
         // Items with role Other are treated as body content.
-        var body = ps.Items.Where(i => i.Role is PptxRole.Body or PptxRole.Other).ToList();
+        var body = ps.Items.Where(i => i.Role is PptxRole.Body or PptxRole.Other
+                                       && i.Kind is not (PptxItemKind.Picture or PptxItemKind.Shape)).ToList();
         var consumed = new HashSet<PptxItem>();
         var root = slide.ResponsiveRoot;
 
@@ -135,7 +136,7 @@ public static class PptxBuilder
             if (body.Count > 0 && Take(PlaceholderKind.Body, PlaceholderKind.Text) is { } bodyObj)
             {
                 var merged = new PptxItem { Kind = PptxItemKind.Text };
-                // All Body and Other items are merged into the one body placeholder in slide
+                // All Body and Other text items are merged into the one body placeholder in slide
                 // order. Each merged item is marked consumed so it is not stacked again below.
                 foreach (var b in body) { merged.Paragraphs.AddRange(b.Paragraphs); consumed.Add(b); }
                 FillPlaceholder(bodyObj, merged);
