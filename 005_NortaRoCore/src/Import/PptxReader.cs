@@ -41,6 +41,7 @@ public static class PptxReader
             return Read(fs, limits);
         }
         catch (ImportException) { throw; }
+        catch (UnauthorizedAccessException ex) { throw new ImportException("The file could not be opened (access denied).", ex); }
         catch (Exception ex) when (ex is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException or FileFormatException
             or InvalidDataException or XmlException or IOException or InvalidOperationException or ArgumentException
             or NotSupportedException)
