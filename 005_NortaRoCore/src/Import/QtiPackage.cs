@@ -200,6 +200,9 @@ public static class QtiPackage
         }
         Fb(q.CorrectFeedback, "correct");
         Fb(q.IncorrectFeedback, "incorrect");
+        // Templates only set SCORE, so with feedback the rules are written out and FEEDBACK is set
+        // from the score.
+        if (feedback.Count > 0 && processing != null) processing = FeedbackProcessing(processing);
 
         var doc = new XElement(Qti + "assessmentItem",
             new XAttribute("identifier", id), new XAttribute("title", string.IsNullOrWhiteSpace(q.Name) ? id : q.Name),
@@ -249,6 +252,29 @@ public static class QtiPackage
                 new XAttribute("matchMax", blanks.Count(b => b.Text == w)), w)),
             text);
         return (declaration, interaction);
+    }
+
+    static XElement FeedbackProcessing(XElement processing)
+    {
+        XElement Set(string id, XElement v) => new(Qti + "setOutcomeValue", new XAttribute("identifier", id), v);
+        XElement Float(string v) => new(Qti + "baseValue", new XAttribute("baseType", "float"), v);
+        XElement Var(string id) => new(Qti + "variable", new XAttribute("identifier", id));
+        var template = (string?)processing.Attribute("template");
+        if (template != null)
+            processing = new XElement(Qti + "responseProcessing", template.EndsWith("map_response", StringComparison.Ordinal)
+                ? new XElement(Qti + "responseCondition",
+                    new XElement(Qti + "responseIf", new XElement(Qti + "isNull", Var("RESPONSE")), Set("SCORE", Float("0"))),
+                    new XElement(Qti + "responseElse", Set("SCORE", new XElement(Qti + "mapResponse", new XAttribute("identifier", "RESPONSE")))))
+                : new XElement(Qti + "responseCondition",
+                    new XElement(Qti + "responseIf", new XElement(Qti + "match", Var("RESPONSE"),
+                        new XElement(Qti + "correct", new XAttribute("identifier", "RESPONSE"))), Set("SCORE", Float("1"))),
+                    new XElement(Qti + "responseElse", Set("SCORE", Float("0")))));
+        processing.Add(new XElement(Qti + "responseCondition",
+            new XElement(Qti + "responseIf", new XElement(Qti + "gt", Var("SCORE"), Float("0")),
+                Set("FEEDBACK", new XElement(Qti + "baseValue", new XAttribute("baseType", "identifier"), "correct"))),
+            new XElement(Qti + "responseElse",
+                Set("FEEDBACK", new XElement(Qti + "baseValue", new XAttribute("baseType", "identifier"), "incorrect")))));
+        return processing;
     }
 
     static XElement ToleranceProcessing(string tolerance) =>
