@@ -32,34 +32,40 @@ public static class IntegrityCommands
     /// </summary>
     public static IModelCommand DeleteObject(Project project, Slide slide, SlideObject obj)
     {
-        var deleted = obj.SelfAndDescendants().Select(o => new IdRef(RefKind.Object, o.Id)).ToList();
-        deleted.AddRange(MediaCues.Of(obj.SelfAndDescendants()).Select(c => new IdRef(RefKind.CuePoint, c.Id)));
-
         var steps = new List<IModelCommand>();
 
         // Members tied to this object that are not already inside it are
-        // deleted along with it, each with its own cleanup.
+        // deleted along with it, sharing one cleanup.
         var inside = obj.SelfAndDescendants().ToHashSet();
-        // Members tied to this object through state membership may live outside its subtree. Each
-        // is deleted by a recursive call, so it gets its own cleanup and its own nested members.
-        foreach (var member in StateObjects.WithMembers(slide, [obj]).Where(m => !inside.Contains(m)))
-            steps.Add(DeleteObject(project, slide, member));
+        // Members tied to this object through state membership may live outside its subtree. They
+        // and their own nested members are gathered first, so a single cleanup covers them all.
+        var members = new List<SlideObject>();
+        for (var i = -1; i < members.Count; i++)
+            foreach (var member in StateObjects.WithMembers(slide, [i < 0 ? obj : members[i]]).Where(m => !inside.Contains(m)))
+            {
+                members.Add(member);
+                inside.UnionWith(member.SelfAndDescendants());
+            }
 
-        // The object and its descendants are skipped as holders because they are about to be
-        // deleted, so stripping their references would only add undo steps for items that are
-        // going away.
+        var deleted = inside.Select(o => new IdRef(RefKind.Object, o.Id)).ToList();
+        deleted.AddRange(MediaCues.Of(inside).Select(c => new IdRef(RefKind.CuePoint, c.Id)));
+
+        // Everything being deleted is skipped as a holder, so stripping its references would
+        // only add undo steps for items that are going away.
         steps.AddRange(CleanupCommands(
             project, deleted,
-            skipHolders: obj.SelfAndDescendants().Cast<object>().ToHashSet()));
+            skipHolders: inside.Cast<object>().ToHashSet()));
 
         var forget = FreeformQuestion.ForgetObjects(project, slide,
-            obj.SelfAndDescendants().Select(o => o.Id).ToHashSet());
+            inside.Select(o => o.Id).ToHashSet());
         // ForgetObjects returns null when there is nothing to forget, so only a real step is
         // added.
         if (forget is not null) steps.Add(forget);
 
         // The deletion comes after every cleanup step, so the composite first fixes referrers
         // while the targets still exist.
+        foreach (var member in Enumerable.Reverse(members))
+            steps.Add(ModelCommands.DeleteObject(slide, member));
         steps.Add(ModelCommands.DeleteObject(slide, obj));
         return new CompositeCommand("Delete " + obj.Name, steps);
     }
