@@ -186,7 +186,9 @@ public static class TriggerReferences
             case ObjectStateCondition os: yield return new IdRef(RefKind.Object, os.ObjectId); break;
             case SlideVisitedCondition sv: yield return new IdRef(RefKind.Slide, sv.SlideId); break;
             case SceneVisitedCondition sv: yield return new IdRef(RefKind.Scene, sv.SceneId); break;
-            case AttemptsCondition:
+            case AttemptsCondition ac:
+                if (ac.ObjectId is { Length: > 0 } attemptsObject) yield return new IdRef(RefKind.Object, attemptsObject);
+                break;
             case BreakpointCondition:
             case TimeOnSlideCondition:
                 // These conditions contribute no ids.
