@@ -77,10 +77,10 @@ public sealed class CsvTranslationFormat : ITranslationFormat
             // The first record must be the header; a file with no rows at all is rejected here.
             if (!csv.Read() || !csv.ReadHeader() || csv.HeaderRecord is null)
                 throw new TranslationFormatException("The CSV file is empty.");
-            // Trimmed, lowercased names make " Target" and "TARGET" both match. A repeated header
-            // name makes ToDictionary throw, and that exception is not converted below.
+            // Trimmed, lowercased names make " Target" and "TARGET" both match. When a header name
+            // repeats, the leftmost column wins.
             var columns = csv.HeaderRecord.Select((h, i) => (name: h.Trim().ToLowerInvariant(), index: i))
-                .ToDictionary(x => x.name, x => x.index);
+                .GroupBy(x => x.name).ToDictionary(g => g.Key, g => g.First().index);
             if (!columns.ContainsKey("id") || !columns.ContainsKey("target"))
                 throw new TranslationFormatException("The CSV file needs at least the columns 'id' and 'target' (found: " + string.Join(", ", csv.HeaderRecord) + ").");
             var seen = new HashSet<string>(StringComparer.Ordinal);
