@@ -30,10 +30,13 @@ public sealed class Xliff20Format : ITranslationFormat
         XElement file = new(Ns + "file", new XAttribute("id", "f1"), new XAttribute("original", "nortaro-project"));
         foreach (TranslationUnit unit in document.Units)
         {
-            // The written id is made safe, but Read keeps ids as they appear, so an id like "a b"
-            // comes back as "a_b". Two ids can also collapse to one: "a b" and "a/b" both become
-            // "a_b", and Read then skips the second as a duplicate.
+            // The written id is made safe; when that changes it, the original id is kept in the
+            // name attribute so Read can restore it, even when two ids collapse to one safe id.
             XElement u = new(Ns + "unit", new XAttribute("id", SafeId(unit.Id)));
+            if (SafeId(unit.Id) != unit.Id)
+            {
+                u.Add(new XAttribute("name", unit.Id));
+            }
             if (unit.State == TranslationState.NotApplicable)
             {
                 u.Add(new XAttribute("translate", "no"));
@@ -108,6 +111,12 @@ public sealed class Xliff20Format : ITranslationFormat
             }
 
             string? id = (string?)xu.Attribute("id");
+            string? name = (string?)xu.Attribute("name");
+            if (id != null && name != null && SafeId(name) == id)
+            {
+                id = name;
+            }
+
             if (string.IsNullOrWhiteSpace(id))
             {
                 result.Warnings.Add("A unit without an id was skipped.");
