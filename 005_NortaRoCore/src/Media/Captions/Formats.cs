@@ -28,7 +28,7 @@ public sealed class WebVttWriter : ICaptionWriter
     }
 
     private static string Escape(string text) =>
-        text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\r\n", "\n").Replace("\n\n", "\n");
+        System.Text.RegularExpressions.Regex.Replace(text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\r\n", "\n"), "\n{2,}", "\n");
 }
 
 /// <summary>SubRip writer. The speaker is kept as a "NAME:" prefix the format can carry.</summary>
@@ -48,7 +48,7 @@ public sealed class SubRipWriter : ICaptionWriter
             builder.Append(CaptionTime.Format(cue.Start, ',')).Append(" --> ").Append(CaptionTime.Format(cue.End, ',')).Append('\n');
             // Blank lines end a SubRip cue, so doubled line breaks are reduced the same way as in
             // WebVTT.
-            var text = cue.Text.Replace("\r\n", "\n").Replace("\n\n", "\n");
+            var text = System.Text.RegularExpressions.Regex.Replace(cue.Text.Replace("\r\n", "\n"), "\n{2,}", "\n");
             var speaker = cue.Speaker;
             builder.Append(speaker is { Length: > 0 } ? speaker + ": " + text : text).Append("\n\n");
         }
@@ -130,6 +130,6 @@ public static partial class CommaTimedCaptions
         var speaker = c.Speaker;
         var prefix = speaker is { Length: > 0 } ? speaker + ": " : string.Empty;
         // The speaker is written as a "NAME:" prefix, as in SubRip.
-        return prefix + c.Text.Replace("\r\n", "\n").Replace("\n\n", "\n");
+        return prefix + System.Text.RegularExpressions.Regex.Replace(c.Text.Replace("\r\n", "\n"), "\n{2,}", "\n");
     }
 }
