@@ -246,15 +246,17 @@ public static class VideoEditArgs
             {
                 // A picture, too, may open or close on a dip at a real cut (Requirement 8.21).
                 string stillFade = CutFades(spec, pieces, i).Video;
-                // Stills are taken in the order they appear, so the n-th still piece uses the n-th
-                // still input.
+                // Stills are taken in the order they appear, so the n-th still piece with a file
+                // uses the n-th still input.
                 int input = stillInputs is not null && nextStill < stillInputs.Count
                     ? stillInputs[nextStill] : top + nextStill;
-                nextStill++;
+                if (piece.File is not null) nextStill++;
                 // Inside a zoom/blur build (Requirement 8.15) the picture is fit, padded and tagged
                 // at the region's size, so it matches the kept footage the geometry now sizes.
                 var (stillWidth, stillHeight) = StillSize(spec);
-                sb.Append($"[{input}:v]{StillChain(stillWidth, stillHeight, StillFps(spec), piece.Length)}{stillFade}[v{i}];");
+                string stillSource = piece.File is not null ? $"[{input}:v]"
+                    : $"color=c=black:s={stillWidth}x{stillHeight}:r={Num(StillFps(spec))}:d={Num(piece.Length + 1)},";
+                sb.Append($"{stillSource}{StillChain(stillWidth, stillHeight, StillFps(spec), piece.Length)}{stillFade}[v{i}];");
                 // Each still carries silence of exactly its own length, so concat's audio track
                 // stays aligned with the video at every cut.
                 if (ownAudio) sb.Append($"anullsrc=r=48000:cl=stereo,atrim=duration={Num(piece.Length)}[a{i}];");
