@@ -71,7 +71,7 @@ public sealed class PeakAccumulator
     private void AddSample(short s)
     {
         // Dividing by 32768 maps the sample magnitude onto 0..1, the range the timeline draws.
-        float normalised = Math.Abs(s) / 32768f;
+        float normalised = Math.Abs((int)s) / 32768f;
         if (normalised > _windowMax) _windowMax = normalised;
         if (++_inWindow >= SamplesPerPeak)
         {
