@@ -82,8 +82,8 @@ public sealed class HardwareEncoderProbe : IHardwareEncoderProbe
             // One probe at a time even when batch workers all ask together, and a failed
             // probe is allowed to be asked again.
             if (_probe is null || _probe.IsCanceled || _probe.IsFaulted)
-                _probe = Task.Run(() => ProbeAsync(ct), CancellationToken.None);
-            return _probe;
+                _probe = Task.Run(() => ProbeAsync(CancellationToken.None), CancellationToken.None);
+            return _probe.WaitAsync(ct);
         }
     }
 
