@@ -8,7 +8,7 @@ namespace NortaRo.Core.Media.Ffmpeg;
 /// </summary>
 public sealed record WebTranscodeOptions
 {
-    public WebVideoFormat VideoFormat { get; init; } = WebVideoFormat.Mp4H264Aac;
+    public WebVideoFormat VideoFormat { get; init; } = WebVideoFormat.Mp4H264;
 
     public WebAudioFormat AudioFormat { get; init; } = WebAudioFormat.Mp3;
 
