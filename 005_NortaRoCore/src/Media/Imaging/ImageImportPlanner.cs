@@ -73,7 +73,7 @@ public static class ImageImportPlanner
         // 0 tells the encoder there is no size bound. It becomes non-zero only when downscaling
         // applies.
         int maxLongEdge = 0;
-        if (purpose == ImageImportPurpose.Asset && settings.DownscaleLargePictures
+        if (purpose == ImageImportPurpose.Picture && settings.DownscaleLargePictures
             && settings.MaxLongEdge > 0 && info.LongEdge > settings.MaxLongEdge)
         {
             convert = true;
