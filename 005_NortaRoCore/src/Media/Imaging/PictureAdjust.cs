@@ -266,9 +266,10 @@ public sealed partial record PictureAdjust
     public void Apply(Span<byte> pixels, int width, int height, PixelOrder order)
     {
         var background = BackgroundRemoval.Parse(Background);
-        // With no seeded or feathered key and no background cut, no frame mask is needed, and the
-        // key runs as the per‑pixel test inside ApplyCore.
-        if (!KeyNeedsMask && background is null)
+        // With no seeded or feathered key, no key under an effect and no background cut, no frame
+        // mask is needed, and the key runs as the per‑pixel test inside ApplyCore.
+        bool keyUnderEffect = TransparentColor is not null && Artistic != Model.ArtisticEffect.None;
+        if (!KeyNeedsMask && !keyUnderEffect && background is null)
         {
             ArtisticEffects.Apply(pixels, width, height, order, Artistic, ArtisticAmount);
             Apply(pixels, order);
@@ -282,7 +283,7 @@ public sealed partial record PictureAdjust
 
         // The mask is of the picture as given — BEFORE the frame is drawn, since an
         // effect that changed the colours would change what counted as background.
-        float[]? mask = KeyNeedsMask ? TransparencyMask(pixels, width, height, order) : null;
+        float[]? mask = KeyNeedsMask || keyUnderEffect ? TransparencyMask(pixels, width, height, order) : null;
 
         // The effect runs after both masks are taken and before the colour pass.
         ArtisticEffects.Apply(pixels, width, height, order, Artistic, ArtisticAmount);
