@@ -338,6 +338,10 @@ public static class LottieFrameRenderer
     {
         var (a, b, t) = Bracket(kfs, frame);
         JsonObject? from = First(a?["s"]) as JsonObject ?? First(a?["e"]) as JsonObject;
+        if (from is null && a is not null && kfs.IndexOf(a) is > 0 and var ai && kfs[ai - 1] is JsonObject prev)
+        {
+            from = First(prev["e"]) as JsonObject ?? First(prev["s"]) as JsonObject;
+        }
         // When the next keyframe has no start shape, the current keyframe's end shape serves as
         // the target.
         JsonObject? to = b is null ? null : First(b["s"]) as JsonObject ?? First(a?["e"]) as JsonObject;
@@ -571,6 +575,11 @@ public static class LottieFrameRenderer
                 if (fromValues.Length == 0)
                 {
                     fromValues = Nums(a?["e"]);
+                }
+
+                if (fromValues.Length == 0 && a is not null && arr.IndexOf(a) is > 0 and var ai && arr[ai - 1] is JsonObject prev)
+                {
+                    fromValues = Nums(prev["e"]) is { Length: > 0 } prevEnd ? prevEnd : Nums(prev["s"]);
                 }
 
                 double[] toValues = b is null ? [] : Nums(b["s"]);
