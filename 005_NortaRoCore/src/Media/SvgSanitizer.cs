@@ -91,6 +91,11 @@ public static class SvgSanitizer
         {
             // A blocked element goes with its whole subtree, so nothing inside it is walked.
             if (BlockedElements.Contains(el.Name.LocalName)) { removed.Add($"<{el.Name.LocalName}> element"); el.Remove(); continue; }
+            if ((el.Name.LocalName.Equals("set", StringComparison.OrdinalIgnoreCase) || el.Name.LocalName.Equals("animate", StringComparison.OrdinalIgnoreCase))
+                && (el.Attribute("attributeName")?.Value.Trim().EndsWith("href", StringComparison.OrdinalIgnoreCase) ?? false)
+                && el.Attributes().Any(a => a.Name.LocalName is "to" or "from" or "by" or "values"
+                    && a.Value.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Any(v => !SafeHref(v))))
+            { removed.Add("animated link"); el.Remove(); continue; }
             if (el.Name.LocalName.Equals("style", StringComparison.OrdinalIgnoreCase))
             {
                 var css = el.Value;
