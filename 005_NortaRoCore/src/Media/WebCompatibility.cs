@@ -57,8 +57,8 @@ public sealed record WebCompatibility(bool IsWebFriendly, IReadOnlyList<string> 
             }
             else if (video.Codec.Equals("h264", StringComparison.OrdinalIgnoreCase) &&
                      video.PixelFormat is not null &&
-                     !video.PixelFormat.StartsWith("yuv420p", StringComparison.OrdinalIgnoreCase) &&
-                     !video.PixelFormat.StartsWith("yuvj420p", StringComparison.OrdinalIgnoreCase))
+                     !IsPixelFormat(video.PixelFormat, "yuv420p") &&
+                     !IsPixelFormat(video.PixelFormat, "yuvj420p"))
             {
                 // High/High10/High 4:2:2/High 4:4:4 are spec-valid but not universally
                 // supported; 4:2:0 8-bit is the only format+codec pair every browser
@@ -95,4 +95,8 @@ public sealed record WebCompatibility(bool IsWebFriendly, IReadOnlyList<string> 
         // The file counts as web friendly only when no check added a warning.
         return new WebCompatibility(warnings.Count == 0, warnings);
     }
+
+    private static bool IsPixelFormat(string pixelFormat, string name) =>
+        pixelFormat.StartsWith(name, StringComparison.OrdinalIgnoreCase) &&
+        (pixelFormat.Length == name.Length || !char.IsLetterOrDigit(pixelFormat[name.Length]));
 }
