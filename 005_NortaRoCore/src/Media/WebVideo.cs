@@ -198,10 +198,10 @@ public static partial class WebVideo
     /// <summary>`90`, `90s`, `1m30s` → seconds; anything unreadable → 0.</summary>
     public static double ParseTime(string? value)
     {
-        // int.Parse can throw OverflowException when a group holds more digits than fit in an int,
-        // for example a very long "t" value.
+        // A group that holds more digits than fit in an int, for example a very long "t" value,
+        // reads as 0.
         static int G(Match m, string n) => m.Groups[n].Success
-            ? int.Parse(m.Groups[n].Value, CultureInfo.InvariantCulture) : 0;
+            && int.TryParse(m.Groups[n].Value, NumberStyles.None, CultureInfo.InvariantCulture, out var v) ? v : 0;
 
         if (string.IsNullOrWhiteSpace(value))
         {
