@@ -176,7 +176,9 @@ public static class PlayerLinkRules
     /// </summary>
     public static bool IsSafeUrl(string? url)
     {
-        var u = (url ?? string.Empty).Trim();
+        // Tabs and line breaks anywhere, and control characters or spaces at either end, are
+        // dropped first, as browsers do before reading the scheme.
+        var u = Regex.Replace(Regex.Replace(url ?? string.Empty, @"[\t\n\r]", string.Empty), @"^[\x00-\x20]+|[\x00-\x20]+$", string.Empty).Trim();
         if (u.Length == 0) return false;
         // Web, mail and phone schemes are let through first, so the general scheme test below does
         // not reject them.
