@@ -26,7 +26,10 @@ public static partial class ExternalReferences
         if (!value.StartsWith(prefix, System.StringComparison.OrdinalIgnoreCase)) return value;
         // Unescaping happens before separators are swapped, and the whole rest is unescaped, so
         // "%20" becomes a space.
-        return Uri.UnescapeDataString(value[prefix.Length..]).Replace('/', System.IO.Path.DirectorySeparatorChar);
+        // The root slash after the scheme is kept; it is dropped only before a drive letter ("/C:/...").
+        var rest = Uri.UnescapeDataString(value[(prefix.Length - 1)..]);
+        if (rest.Length > 2 && rest[2] == ':' && char.IsLetter(rest[1])) rest = rest[1..];
+        return rest.Replace('/', System.IO.Path.DirectorySeparatorChar);
     }
 
     /// <summary>
