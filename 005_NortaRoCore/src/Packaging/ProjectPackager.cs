@@ -276,10 +276,11 @@ public sealed class ProjectPackager : IProjectPackager
             job?.Report(++done / (double)System.Math.Max(1, zip.Entries.Count));
         }
 
-        var project = Path.Combine(root, manifest.ProjectFile);
+        var project = Path.GetFullPath(Path.Combine(root, manifest.ProjectFile));
         // Checked after extraction, so a package without its project still leaves the other files
         // in the target folder.
-        if (!File.Exists(project))
+        if (!project.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)
+            || !File.Exists(project))
             throw new ProjectFormatException("The package has no project file.", null);
 
         // The project's external references are pointed at the unpacked copies.
