@@ -305,14 +305,16 @@ public static class ConditionEvaluator
                     var l = left.ToString();
                     var r = right.ToString();
                     var cmp = matchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+                    // Order ignores case by lower-casing both, as the web player does.
+                    var (lo, ro) = matchCase ? (l, r) : (l.ToLowerInvariant(), r.ToLowerInvariant());
                     return op switch
                     {
                         CompareOperator.Equal => string.Equals(l, r, cmp),
                         CompareOperator.NotEqual => !string.Equals(l, r, cmp),
-                        CompareOperator.LessThan => string.CompareOrdinal(l, r) < 0,
-                        CompareOperator.LessOrEqual => string.CompareOrdinal(l, r) <= 0,
-                        CompareOperator.GreaterThan => string.CompareOrdinal(l, r) > 0,
-                        CompareOperator.GreaterOrEqual => string.CompareOrdinal(l, r) >= 0,
+                        CompareOperator.LessThan => string.CompareOrdinal(lo, ro) < 0,
+                        CompareOperator.LessOrEqual => string.CompareOrdinal(lo, ro) <= 0,
+                        CompareOperator.GreaterThan => string.CompareOrdinal(lo, ro) > 0,
+                        CompareOperator.GreaterOrEqual => string.CompareOrdinal(lo, ro) >= 0,
                         CompareOperator.Contains => l.Contains(r, cmp),
                         CompareOperator.NotContains => !l.Contains(r, cmp),
                         _ => false,
