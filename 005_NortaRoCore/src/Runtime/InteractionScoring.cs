@@ -96,9 +96,9 @@ public static class InteractionScoring
 							// a correct order with surplus entries is not correct;
 							// its credit is scaled by the longer of both lengths
 							var r = Ratio(sel.Count > 0, hits, spec.Items.Count);
-							// Only an otherwise correct order with a different length is rescaled;
-							// any other result keeps its plain hits / items ratio.
-							if (!r.Correct || sel.Count == spec.Items.Count)
+							// Any order with a different length is rescaled; an order of the
+							// right length keeps its plain hits / items ratio.
+							if (sel.Count == spec.Items.Count)
 								return r;
 							var partial = r;
 							partial.Correct = false;
