@@ -52,7 +52,7 @@ public static class StoryGraph
     public static IReadOnlyList<StoryEdge> Edges(Project project)
     {
         var slides = project.AllSlides().ToList();
-        var index = slides.Select((s, i) => (s.Id, i)).ToDictionary(x => x.Id, x => x.i);
+        var index = slides.Select((s, i) => (s.Id, i)).GroupBy(x => x.Id).ToDictionary(g => g.Key, g => g.First().i);
         var edges = new List<StoryEdge>();
         var seen = new HashSet<StoryEdge>();
         var idx = new ProjectIndex(project);
