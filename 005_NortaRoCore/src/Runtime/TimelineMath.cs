@@ -87,6 +87,7 @@ public static class TimelineMath
         double start, double duration, double timelineLength)
     {
         var ordered = spans.OrderBy(s => s.Start).ToList();
+        start = Math.Max(0, start);
         if (ordered.Any(s => start >= s.Start && start < s.GetEnd(timelineLength)))
             return null;                                        // already material there
         var next = ordered.FirstOrDefault(s => s.Start > start);
@@ -94,8 +95,7 @@ public static class TimelineMath
         // length 1.
         double len = next is null ? duration : Math.Min(duration, next.Start - start);
         if (len <= 0) return null;
-        // A negative start is moved to zero but keeps its length.
-        ordered.Add(TimelineSpan.Of(Math.Max(0, start), len));
+        ordered.Add(TimelineSpan.Of(start, len));
         return [.. ordered.OrderBy(s => s.Start)];
     }
 
