@@ -21,7 +21,7 @@ public static partial class VariableFormat
     [GeneratedRegex(@"^(?:(n|f|p)(\d)?|c(\d)?([A-Z]{3})?|d|D)$", RegexOptions.CultureInvariant)]
     private static partial Regex FormatRegex();
 
-    [GeneratedRegex(@"^(\d{4})-(\d{2})-(\d{2})(?:[T ].*)?$", RegexOptions.CultureInvariant)]
+    [GeneratedRegex(@"^([0-9]{4})-([0-9]{2})-([0-9]{2})(?:[T ].*)?$", RegexOptions.CultureInvariant)]
     private static partial Regex IsoDateRegex();
 
     /// <summary>True for a number/amount format or one of count / lines for a list; nothing else.</summary>
