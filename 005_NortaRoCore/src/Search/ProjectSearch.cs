@@ -88,6 +88,8 @@ public static class ProjectSearch
     private static IEnumerable<Target> Targets(Project project, SearchOptions o)
     {
         int slideNo = 0;
+        // New variable names already claimed by renames built from this sweep.
+        var takenNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         // Bank slides get their own "Bank X / name" label and do not advance slideNo, so slide
         // numbers only count slides outside banks.
         Dictionary<Slide, QuestionBank> bankOf = project.Banks
@@ -150,10 +152,12 @@ public static class ProjectSearch
                     {
                         string n = f(v.Name);
                         // A rename is dropped when it leaves the name unchanged, makes it blank or
-                        // whitespace, or clashes case-insensitively with another variable, so a
-                        // replace never produces two variables that differ only by case.
+                        // whitespace, or clashes case-insensitively with another variable or with a
+                        // name another rename in the same replace already took, so a replace never
+                        // produces two variables that differ only by case.
                         return n == v.Name || string.IsNullOrWhiteSpace(n)
-                               || project.Variables.Any(x => !ReferenceEquals(x, v) && string.Equals(x.Name, n, StringComparison.OrdinalIgnoreCase)) ? null
+                               || project.Variables.Any(x => !ReferenceEquals(x, v) && string.Equals(x.Name, n, StringComparison.OrdinalIgnoreCase))
+                               || !takenNames.Add(n) ? null
                             : Integrity.IntegrityCommands.RenameVariable(project, v, n);
                     },
                 };
