@@ -143,9 +143,10 @@ public static class HeaderFooter
                 }
             }
 
-            // A zone whose boxes are all off is left off too; the authored
+            // A zone that holds only these boxes, all off, is left off too; the authored
             // Header/Footer zone stays on when boxes are about to be added to it.
-            foreach (var zone in nodes.Where(n => n.Zone != null).Select(n => n.Zone!).Distinct())
+            foreach (var zone in nodes.Where(n => n.Zone != null).Select(n => n.Zone!).Distinct()
+                         .Where(z => z.Children.All(c => nodes.Any(n => n.Node == c))))
             {
                 // Recomputed from settings rather than from the Hidden changes queued above, since
                 // those commands have not run yet.
