@@ -73,16 +73,17 @@ public static class ProjectSlideImporter
             steps.Add(ModelCommands.AddAsset(target, imported));
         }
 
+        var addedThemes = new HashSet<string>(StringComparer.Ordinal);
         foreach (var source2 in masters)
         {
             // Masters are cloned with the asset map but with false, unlike the slide clone with
             // true, so their own ids carry over from the source.
             var master = ModelCloner.Clone(source2, false, copiedAssets);
             var themeId = source2.ThemeId;
-            if (themeId != null && target.ThemeLibrary.Find(themeId) == null)
+            if (themeId != null && target.ThemeLibrary.Find(themeId) == null && addedThemes.Add(themeId))
             {
                 var theme = source.ThemeLibrary.Find(themeId);
-                if (theme != null) steps.Add(ThemeCommands.AddTheme(target, theme.Clone(false)));
+                if (theme != null) steps.Add(ThemeCommands.AddTheme(target, theme.Clone()));
             }
             steps.Add(ThemeCommands.InsertMaster(target, master));
         }
