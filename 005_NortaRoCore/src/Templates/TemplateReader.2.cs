@@ -124,11 +124,10 @@ public static class TemplateReader
             }
 
         var ordered = new List<(int Order, TemplateSample Sample)>();
-        // ToDictionary throws on a repeated id, so an order file that lists one slide twice fails
-        // the whole read with a plain exception rather than a format error.
+        // A repeated id in the order file keeps the position of its last entry, like its role.
         var positions = roleArray is null ? new Dictionary<string, int>() : roleArray
             .OfType<JsonObject>().Select((o, i) => (Id: Text(o["id"]), i)).Where(x => x.Id is not null)
-            .ToDictionary(x => x.Id!, x => x.i);
+            .GroupBy(x => x.Id!).ToDictionary(g => g.Key, g => g.Last().i);
         foreach (var (path, node) in sample)
         {
             var slide = Deserialize<Slide>(path, node);
@@ -211,9 +210,8 @@ public static class TemplateReader
             }
             index.TryGetValue(name, out var meta);
             var (kind, contentType) = Asset.Classify(name);
-            // GetValue<string> throws when "id" is not a string, unlike Text, which would return
-            // null.
-            var originalId = meta?["id"]?.GetValue<string>();
+            // A non-string "id" reads as null, so the asset then gets a fresh id.
+            var originalId = Text(meta?["id"]);
             var newId = originalId is null ? Ids.New() : Map(originalId);
             if (!options.KeepIds && originalId is null) newId = Ids.New();
             // With new ids the stored file name becomes the id plus extension, for example
@@ -223,7 +221,7 @@ public static class TemplateReader
             {
                 Id = newId,
                 FileName = storedName,
-                OriginalName = Cap(meta?["originalName"]?.GetValue<string>(), 120, name),
+                OriginalName = Cap(Text(meta?["originalName"]), 120, name),
                 Kind = kind,
                 ContentType = contentType,
                 Size = bytes.Length,
