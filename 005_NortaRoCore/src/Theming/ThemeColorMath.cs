@@ -162,9 +162,9 @@ public static class ThemeColorMath
         // A color that already clears is returned unchanged, keeping its exact channels.
         if (Contrast(fg, bg) >= minRatio) return fg;
         var (h, s, l) = ColorMath.ToHsl(fg.R, fg.G, fg.B);
-        // The 0.4 relative-luminance threshold decides the sweep direction; bg alpha is not
-        // considered.
-        var towardDark = ColorMath.Luminance(bg.R, bg.G, bg.B) < 0.4;
+        // Whichever of white or black contrasts more with bg decides the sweep direction; bg
+        // alpha is not considered.
+        var towardDark = Contrast(new Rgba(255, 255, 255), bg) >= Contrast(new Rgba(0, 0, 0), bg);
         // single-percent steps, so the first clearing L is the nearest one
         for (var step = 1; step <= 100; step++)
         {
