@@ -293,7 +293,7 @@ public static class ProjectValidator
                 ValidateResponsive(project, slide, (msg, id) => Warn(msg, id));
             }
 
-            var objects = slide.AllObjects().ToDictionary(o => o.Id);
+            var objects = slide.AllObjects().DistinctBy(o => o.Id).ToDictionary(o => o.Id);
             var cueIds = Media.MediaCues.AllIn(slide).Select(c => c.Id).ToHashSet();
             var choiceIds = slide.AllObjects().OfType<QuizQuestionObject>()
                 .SelectMany(q => q.Choices).Select(c => c.Id).ToHashSet();
