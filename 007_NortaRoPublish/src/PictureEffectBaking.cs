@@ -205,7 +205,8 @@ public static class PictureEffectBaking
                                 }
                             }
 
-                            if (srcPic is not null)
+                            if (srcPic is not null && state["name"] is JsonValue sn
+                                && sn.TryGetValue<string>(out var sName) && slots.ContainsKey(sName))
                             {
                                 foreach (var bakedKey in BakedStoryKeys)
                                 {
@@ -273,9 +274,10 @@ public static class PictureEffectBaking
         // changed settings gives a new file name.
         var name = fileHash[..40] + "-fx" + settingsHash + outExt;
         var path = Path.Combine(cache!, name);
-        // Public name keeps the original base name. Two assets with the same base name and
-        // settings would get the same served name.
-        var served = Path.GetFileNameWithoutExtension(asset.FileName) + "-fx" + settingsHash + outExt;
+        // Public name keeps the original base name and adds part of the content hash, so assets
+        // with the same base name and settings but different content get distinct served names.
+        var served = Path.GetFileNameWithoutExtension(asset.FileName) + "-" + fileHash[..10].ToLowerInvariant()
+                     + "-fx" + settingsHash + outExt;
         if (File.Exists(path))
         {
             return new(asset.Id, path, served);
