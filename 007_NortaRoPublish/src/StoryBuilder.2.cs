@@ -325,7 +325,10 @@ public sealed partial class StoryBuilder
 
         var l = _project.Lms;
         // Completion is scoped by the Completion Criteria, progress included.
-        var counted = NortaRo.Core.Runtime.LmsRules.CountedSlides(_project);
+        var exportedIds = SelectScope(_project, _options).SelectMany(s => s.Slides)
+            .Select(s => s.Id).ToHashSet(StringComparer.Ordinal);
+        var counted = NortaRo.Core.Runtime.LmsRules.CountedSlides(_project)
+            .Where(s => exportedIds.Contains(s.Id)).ToList();
         lms["reporting"] = E(ReportingFor(_project, _options));
         lms["tracking"] = (int)NortaRo.Core.Runtime.LmsRules.EffectiveTracking(_project);
         lms["slidesViewedThreshold"] = R(l.SlidesViewedThreshold);
