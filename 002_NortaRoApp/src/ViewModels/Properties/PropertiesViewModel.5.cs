@@ -146,7 +146,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         {
             return;
         }
-        section.Add(new BoolEditor("Scroll bar", () => [options.ShowScrollbar],
+        section.Add(new BoolEditor("Scroll bar", () => [single.Scroll?.ShowScrollbar ?? false],
             v => Run(ScrollCommands.Edit(single, o => o with { ShowScrollbar = v }, "Scroll Bar")))
         {
             Text = "Show the scroll bar",
