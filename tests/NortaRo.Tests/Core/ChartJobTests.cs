@@ -75,6 +75,16 @@ public sealed class ChartJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void StackedAreaChartsDrawOneAreaForEachSeries()
+    {
+        var spec = new ChartSpec(ChartType.StackedArea, ChartData.FromDelimited("x,A,B\nP,1,2\nQ,3,4"),
+            "", "", "", ShowLegend: false, ShowValues: false, ShowGridlines: false, FontSize: 14);
+        var marks = ChartLayout.Compute(spec, 400, 300).Marks;
+        Assert.DoesNotContain(marks, m => m.Kind == ChartMarkKind.Rect && m.Series >= 0);
+        Assert.Equal(2, marks.Count(m => m.Kind == ChartMarkKind.Path && m.Fill is not null && m.Series >= 0));
+    }
+
+    [Fact]
     public void PieChartsDrawOneSliceForEachCategoryOfTheFirstSeries()
     {
         var spec = new ChartSpec(ChartType.Pie, ChartData.FromDelimited("x,A,B\nP,1,9\nQ,3,9\nR,6,9"),

@@ -69,6 +69,15 @@ public sealed class EquationJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void ClosingBracketsOutsideARootIndexAreOrdinaryText()
+    {
+        var interval = LatexParser.Parse(@"x \in [0, 1]");
+        Assert.True(interval.IsValid);
+        Assert.Contains("<mo stretchy=\"false\">]</mo>", MathMlWriter.Write(interval.Root, false));
+        Assert.True(LatexParser.Parse(@"\frac{[a, b]}{2}").IsValid);
+    }
+
+    [Fact]
     public void BrokenLatexReportsWhereItFails()
     {
         var result = LatexParser.Parse(@"\frac{1}{2");

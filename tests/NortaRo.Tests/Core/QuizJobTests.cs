@@ -58,6 +58,23 @@ public sealed class QuizJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void ReplacingMediaThatSitsBeforeTheQuestionKeepsItsPlace()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var (slide, q, command) = QuestionSlideGenerator.CreateQuestionSlide(doc.Project.Scenes[0], QuestionType.MultipleChoice, -1, doc.Project, SlideLayoutMode.Responsive);
+        doc.Execute(command);
+        var row = slide.ResponsiveRoot!.Children;
+        doc.Execute(QuestionCommands.SetQuestionMedia(slide, q, new Asset { Id = "one", PixelWidth = 400, PixelHeight = 300 }, doc.Project)!);
+        var old = row.Single(o => o.Id == q.MediaObjectId);
+        doc.Execute(new RemoveItemCommand<SlideObject>(row, old, "Move"));
+        doc.Execute(new InsertItemCommand<SlideObject>(row, old, row.IndexOf(q)));
+
+        doc.Execute(QuestionCommands.SetQuestionMedia(slide, q, new Asset { Id = "two", PixelWidth = 400, PixelHeight = 300 }, doc.Project)!);
+
+        Assert.Equal(row.IndexOf(q) + 1, row.IndexOf(row.Single(o => o.Id == q.MediaObjectId)));
+    }
+
+    [Fact]
     public void QuestionsWithoutACorrectAnswerAreReported()
     {
         var q = QuestionTypes.CreateDefault(QuestionTypes.Info(QuestionType.MultipleChoice));

@@ -111,4 +111,16 @@ public sealed class SlideStructureJobTests : CoreTestFiles
         Assert.NotEqual(box.Id, copied.Id);
         Assert.Equal("Slide 1 (copy)", copy.Name);
     }
+
+    [Fact]
+    public void ADuplicatedSlideWithAChartGetsItsVariablesWithoutFailing()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var slide = doc.Project.Scenes[0].Slides[0];
+        doc.Execute(ModelCommands.AddObject(slide.BaseLayer, ObjectKinds.Create<ChartObject>("Chart 1")));
+
+        doc.Execute(ModelCommands.DuplicateSlide(doc.Project, slide, out var copy));
+
+        Assert.Empty(VariableCommands.FreshVariablesForSlides(doc.Project, [copy]));
+    }
 }

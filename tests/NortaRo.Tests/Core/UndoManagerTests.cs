@@ -52,6 +52,22 @@ public sealed class UndoManagerTests
     }
 
     [Fact]
+    public void RollingBackANestedTransactionKeepsTheOuterWork()
+    {
+        var (undo, slide) = Setup();
+        using (undo.BeginTransaction("Outer"))
+        {
+            undo.Execute(SetPropertyCommand.Create(slide, nameof(Slide.Name), "Outer"));
+            var inner = undo.BeginTransaction("Inner");
+            undo.Execute(SetPropertyCommand.Create(slide, nameof(Slide.Hidden), true));
+            inner.Rollback();
+        }
+        Assert.Equal("Outer", slide.Name);
+        Assert.False(slide.Hidden);
+        Assert.Equal(1, undo.UndoCount);
+    }
+
+    [Fact]
     public void NewCommandClearsRedoAndUndoingToTheSavedStepIsClean()
     {
         var (undo, slide) = Setup();
