@@ -1,5 +1,6 @@
 using NortaRo.Core;
 using NortaRo.Core.Commands;
+using NortaRo.Core.Integrity;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Core.Runtime;
@@ -102,6 +103,25 @@ public sealed class TriggerJobTests : CoreTestFiles
 
         Assert.True(doc.Undo.Undo());
         Assert.DoesNotContain(box.States, s => s.Name == "Visited");
+    }
+
+    [Fact]
+    public void Job34_DeletingAStateOwnerLeavesNoConditionOnItsMember()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var slide = doc.Project.Scenes[0].Slides[0];
+        var owner = AddText(doc, "Card");
+        var member = AddText(doc, "Tip");
+        member.StateOf = new StateMembership { ObjectId = owner.Id, State = "Normal" };
+        var trigger = Trigger.Create(new NextSlideAction(), new TimelineEndsEvent(),
+            new ObjectStateCondition { ObjectId = owner.Id, StateName = "Normal" },
+            new ObjectStateCondition { ObjectId = member.Id, StateName = "Normal" });
+        doc.Execute(ModelCommands.AddTrigger(slide.BaseLayer, trigger));
+
+        doc.Execute(IntegrityCommands.DeleteObject(doc.Project, slide, owner));
+
+        Assert.Empty(slide.AllObjects());
+        Assert.Empty(ReferenceIndex.Build(doc.Project).FindDangling(doc.Project));
     }
 
     [Fact]

@@ -79,6 +79,17 @@ public sealed class MagickImageProcessorTests : IDisposable
     }
 
     [Fact]
+    public void A_colour_key_takes_out_the_key_colour_under_an_artistic_effect()
+    {
+        var pixels = Enumerable.Repeat(new byte[] { 0, 255, 0, 255 }, 16).SelectMany(p => p).ToArray();
+
+        new PictureAdjust(0, 0, ImageRecolor.None, null, "#00FF00", 0, 0, ArtisticEffect.GlowEdges, 50)
+            .Apply(pixels, 4, 4, PixelOrder.Rgba);
+
+        Assert.All(pixels.Where((_, i) => i % 4 == 3), a => Assert.Equal(0, a));
+    }
+
+    [Fact]
     public void A_file_that_is_not_a_picture_is_refused_whatever_its_name()
     {
         var fake = Path.Combine(_dir, "fake.png");

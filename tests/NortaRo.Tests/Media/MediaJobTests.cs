@@ -76,6 +76,18 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
+    public void Job43_ClippedAudioPeaksAtFullScale()
+    {
+        var peaks = new PeakAccumulator();
+        var samples = new byte[PeakAccumulator.SamplesPerPeak * 2];
+        for (int i = 1; i < samples.Length; i += 2) samples[i] = 0x80; // -32768, little-endian
+
+        peaks.Add(samples);
+
+        Assert.Equal([1f], peaks.Snapshot());
+    }
+
+    [Fact]
     public async Task Job44_QuickTrimCutsTheFileToTheTrimmedPart()
     {
         var source = await MakeToneGapToneAsync("intro.wav");
@@ -136,5 +148,18 @@ public sealed class MediaJobTests : MediaTestFiles
         Assert.Equal(format, CaptionFormats.Detect(await File.ReadAllTextAsync(file))!.Format);
         Assert.Empty(read.Warnings);
         Assert.Equal(cues.Select(c => (c.Start, c.End, c.Text)), read.Cues.Select(c => (c.Start, c.End, c.Text)));
+    }
+
+    [Theory]
+    [InlineData(CaptionFormat.WebVtt)]
+    [InlineData(CaptionFormat.SubRip)]
+    [InlineData(CaptionFormat.Sbv)]
+    public async Task Job45_BlankLinesInsideACaptionDoNotSplitIt(CaptionFormat format)
+    {
+        var file = PathOf("blank" + CaptionFormats.WriterFor(format).Extension);
+
+        await CaptionFormats.ExportAsync(file, [new(0.5, 2.25, "One\n\n\nTwo")]);
+
+        Assert.Equal("One\nTwo", Assert.Single((await CaptionFormats.ImportAsync(file)).Cues).Text);
     }
 }
