@@ -13,7 +13,7 @@ public static class VideoNavigationPath
     public static IReadOnlyList<(Slide Slide, StoryEdge? Via)> Follow(Project project, Slide? start)
     {
         var slides = project.AllSlides().ToList();
-        var byId = slides.ToDictionary(s => s.Id);
+        var byId = slides.DistinctBy(s => s.Id).ToDictionary(s => s.Id);
         var edges = StoryGraph.Edges(project).Where(e => e.Kind != StoryEdgeKind.Previous).ToLookup(e => e.FromSlideId);
         var path = new List<(Slide, StoryEdge?)>();
         var seen = new HashSet<string>();
