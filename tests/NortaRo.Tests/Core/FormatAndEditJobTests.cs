@@ -85,4 +85,15 @@ public sealed class FormatAndEditJobTests : CoreTestFiles
         Assert.True(doc.Undo.Undo());
         Assert.Equal("Safety first. Safety always.", FirstText(doc.Project));
     }
+
+    [Fact]
+    public void Job28_ReplaceNeverGivesTwoVariablesOneName()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        doc.Project.Variables.Add(Variable.Create("TempScore", VariableType.Number, VarValue.FromNumber(0)));
+        doc.Project.Variables.Add(Variable.Create("ScoreTemp", VariableType.Number, VarValue.FromNumber(0)));
+        doc.Execute(ProjectSearch.Replace(doc.Project, new SearchOptions("Temp", VariableNames: true), "")!);
+        Assert.Equal(doc.Project.Variables.Count,
+            doc.Project.Variables.Select(v => v.Name).Distinct(StringComparer.OrdinalIgnoreCase).Count());
+    }
 }

@@ -1,5 +1,6 @@
 using NortaRo.Core;
 using NortaRo.Core.Commands;
+using NortaRo.Core.IO;
 using NortaRo.Core.Model;
 using NortaRo.Core.Templates;
 using NortaRo.Core.Tools;
@@ -56,6 +57,43 @@ public sealed class SlideDesignJobTests : CoreTestFiles
         HeaderFooter.Apply(p, [slide], on).Execute();
         Assert.Single(HeaderFooter.Find(p, slide), n => n.Kind == PlaceholderKind.Footer);
         apply.Undo();
+    }
+
+    [Fact]
+    public void Job11_FooterSwitchedOffLeavesTheContainerItSitsInShown()
+    {
+        var p = Project.CreateNew();
+        var slide = First(p);
+        var panel = new ContainerObject { Name = "Panel" };
+        panel.Children.Add(new TextBoxObject { Name = "Body", Text = RichText.FromPlain("Keep me", 18) });
+        panel.Children.Add(new TextBoxObject { Name = HeaderFooter.FooterName, Text = RichText.FromPlain("Footer", 14) });
+        slide.BaseLayer.Objects.Add(panel);
+        HeaderFooter.Apply(p, [slide], new HeaderFooterSettings()).Execute();
+        Assert.True(panel.Children[1].Hidden);
+        Assert.False(panel.Hidden);
+    }
+
+    [Fact]
+    public void Job12_SlidesKeepingTheirDesignBringTheSharedThemeOnce()
+    {
+        var source = Project.CreateNew();
+        var master = source.Masters.First(m => m.Kind == MasterKind.Content);
+        var twin = ModelCloner.Clone(master);
+        source.Masters.Add(twin);
+        var theme = source.ThemeLibrary.Themes[0].Clone(keepIds: false);
+        source.ThemeLibrary.Themes.Add(theme);
+        master.ThemeId = twin.ThemeId = theme.Id;
+        First(source).LayoutId = master.Layouts[0].Id;
+        var second = Slide.CreateFixed("Second");
+        second.LayoutId = twin.Layouts[0].Id;
+        source.Scenes[0].Slides.Add(second);
+
+        var target = Project.CreateNew();
+        var themes = target.ThemeLibrary.Themes.Count;
+        ProjectSlideImporter.Insert(target, null, source, null, source.AllSlides().Select(s => s.Id),
+            InsertDesignMode.KeepSourceDesign, target.Scenes[0]).Command!.Execute();
+        Assert.Equal(themes + 1, target.ThemeLibrary.Themes.Count);
+        Assert.All(target.Masters, m => Assert.NotNull(target.ThemeLibrary.Find(m.ThemeId!)));
     }
 
     [Fact]
