@@ -98,7 +98,7 @@ public sealed partial class MenuEditorViewModel : ObservableObject
         // the menu dirty or redraw the preview for every row added.
         _loading = true;
         Rows.Clear();
-        var slides = Project.AllSlides().ToDictionary(s => s.Id, StringComparer.Ordinal);
+        var slides = Project.AllSlides().DistinctBy(s => s.Id, StringComparer.Ordinal).ToDictionary(s => s.Id, StringComparer.Ordinal);
         var scenes = Project.Scenes.ToDictionary(s => s.Id, StringComparer.Ordinal);
         foreach (var e in CourseMenus.Resolve(Project, menu))
         {

@@ -38,9 +38,9 @@ public static class ProjectComparer
                     ChangeTarget.Asset, project, compareContent: false);
         CompareLinkedObjects(older, newer, project);
 
-        var oldSlides = older.AllSlides().ToDictionary(s => s.Id, StringComparer.Ordinal);
+        var oldSlides = older.AllSlides().DistinctBy(s => s.Id, StringComparer.Ordinal).ToDictionary(s => s.Id, StringComparer.Ordinal);
         var oldOwner = older.Scenes.SelectMany(sc => sc.Slides.Select(s => (s.Id, sc.Id)))
-                                    .ToDictionary(x => x.Item1, x => x.Item2, StringComparer.Ordinal);
+                                    .DistinctBy(x => x.Item1, StringComparer.Ordinal).ToDictionary(x => x.Item1, x => x.Item2, StringComparer.Ordinal);
         var newIds = new HashSet<string>(StringComparer.Ordinal);
         var slides = new List<SlideDiff>();
         foreach (var scene in newer.Scenes)
