@@ -85,6 +85,17 @@ public sealed class ChartJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void StackedColumnsSitOnTopOfEachOtherInOneBand()
+    {
+        var spec = new ChartSpec(ChartType.StackedColumn, ChartData.FromDelimited("x,A,B\nP,1,2"),
+            "", "", "", ShowLegend: false, ShowValues: false, ShowGridlines: false, FontSize: 14);
+        var bars = ChartLayout.Compute(spec, 400, 300).Marks.Where(m => m.Kind == ChartMarkKind.Rect && m.Series >= 0).ToList();
+        Assert.Equal(2, bars.Count);
+        Assert.Equal(bars[0].X, bars[1].X);
+        Assert.Equal(bars[0].Y, bars[1].Y + bars[1].H, 3);
+    }
+
+    [Fact]
     public void PieChartsDrawOneSliceForEachCategoryOfTheFirstSeries()
     {
         var spec = new ChartSpec(ChartType.Pie, ChartData.FromDelimited("x,A,B\nP,1,9\nQ,3,9\nR,6,9"),

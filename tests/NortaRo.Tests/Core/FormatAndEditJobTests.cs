@@ -84,6 +84,10 @@ public sealed class FormatAndEditJobTests : CoreTestFiles
         Assert.Null(ProjectSearch.Replace(doc.Project, options, "x"));
         Assert.True(doc.Undo.Undo());
         Assert.Equal("Safety first. Safety always.", FirstText(doc.Project));
+
+        var seen = 0;
+        doc.Execute(ProjectSearch.Replace(doc.Project, options, "Care", _ => seen++ == 1)!);
+        Assert.Equal("Safety first. Care always.", FirstText(doc.Project));
     }
 
     [Fact]
