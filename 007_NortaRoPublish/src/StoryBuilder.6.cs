@@ -58,9 +58,9 @@ public sealed partial class StoryBuilder
                 Set(row, "feedback", c.Feedback);                                           // a per-choice feedback layer
                 Set(row, "goTo", c.GoTo);                                                   // jump target for this choice
                 if (c.Points != 0) row["points"] = R(c.Points);                            // negative = penalty
-                if (c.Anchored) row["anchored"] = true;                                    // exempt from answer shuffling (#67)
-                if (c.ObjectId is { } oid) row["objectId"] = oid;                          // a choice tied to a canvas object (#68)
-                if (ChoiceStatesJson(c) is { } chst) row["states"] = chst;                 // object-driven feedback reactions (#69b)
+                if (c.Anchored) row["anchored"] = true;                                    // exempt from answer shuffling
+                if (c.ObjectId is { } oid) row["objectId"] = oid;                          // a choice tied to a canvas object
+                if (ChoiceStatesJson(c) is { } chst) row["states"] = chst;                 // object-driven feedback reactions
             }
         if (q.TryAgainFeedback is { } tag) j["tryAgainFeedback"] = tag;
         // Feedback LAYERS: an override bag (outcome -> layer id) set only when at least one is overridden.
@@ -107,7 +107,7 @@ public sealed partial class StoryBuilder
                 spec["tolerance"] = s.NumberTolerance;
                 // "match" is written only alongside extra conditions; with a single target there
                 // is nothing to combine.
-                if (s.ExtraConditions.Count > 0)                                        // extra targets + combine logic (#102a)
+                if (s.ExtraConditions.Count > 0)                                        // extra targets + combine logic
                 {
                     spec["match"] = E(s.NumericMatch);
                     spec["conditions"] = new JsonArray(s.ExtraConditions.Select(c => (JsonNode)new JsonObject
@@ -115,8 +115,8 @@ public sealed partial class StoryBuilder
                 }
                 break;
             case QuestionType.Hotspot:                                                  // an authored image with tappable regions
-                if (s.SubmitOnClick) spec["submitOnClick"] = true;     // tap grades instantly (#100)
-                if (s.OverSlide) spec["overSlide"] = true;             // render over the slide's real background (#103)
+                if (s.SubmitOnClick) spec["submitOnClick"] = true;     // tap grades instantly
+                if (s.OverSlide) spec["overSlide"] = true;             // render over the slide's real background
                 else if (AssetUrl(s.ImageAssetId, $"hotspot question '{q.Name}'") is { } hsUrl) spec["imageUrl"] = hsUrl;
                 spec["regions"] = new JsonArray(s.Regions.Select(r =>
                 {
@@ -143,7 +143,7 @@ public sealed partial class StoryBuilder
                 spec["distractors"] = TextItems(s.Distractors);
                 if (native != null) spec["drag"] = NativeWordBankDrag(native, s);
                 break;
-            case QuestionType.FreeformDragDrop:                                                 // an object-drag game screen (#66/#74-#76)
+            case QuestionType.FreeformDragDrop:                                                 // an object-drag game screen
                 JsonObject drag = new()
                 {
                     ["snap"] = s.SnapToTarget, ["stack"] = s.StackItems,
@@ -152,26 +152,26 @@ public sealed partial class StoryBuilder
                     ["width"] = R(s.AreaWidth), ["height"] = R(s.AreaHeight),
                     ["itemWidth"] = R(s.ItemWidth), ["itemHeight"] = R(s.ItemHeight),
                 };
-                // An image backdrop for the question stage (#108).
+                // An image backdrop for the question stage.
                 if (AssetUrl(s.ImageAssetId, $"drag-and-drop question '{q.Name}' background") is { } bgUrl) drag["backgroundUrl"] = bgUrl;
                 drag["items"] = new JsonArray(s.DragItems.Select(d =>
                 {
                     JsonObject di = new() { ["id"] = d.Id, ["text"] = d.Text, ["x"] = R(d.X), ["y"] = R(d.Y),
                         ["targets"] = Ids(d.TargetIds) };
-                    if (AssetUrl(d.ImageAssetId, $"drag item '{d.Text}'") is { } diUrl) di["imageUrl"] = diUrl;   // its authored art (#108)
-                    if (d.ObjectId is { } did) di["objectId"] = did;  // bind the draggable to its canvas object (#66)
+                    if (AssetUrl(d.ImageAssetId, $"drag item '{d.Text}'") is { } diUrl) di["imageUrl"] = diUrl;   // its authored art
+                    if (d.ObjectId is { } did) di["objectId"] = did;  // bind the draggable to its canvas object
                     return (JsonNode)di;
                 }).ToArray());
                 drag["targets"] = new JsonArray(s.DropTargets.Select(t =>
                 {
                     JsonObject dt = new() { ["id"] = t.Id, ["label"] = t.Label,
                         ["x"] = R(t.X), ["y"] = R(t.Y), ["width"] = R(t.Width), ["height"] = R(t.Height) };
-                    if (t.ObjectId is { } oid) dt["objectId"] = oid;                       // bind the drop target to its canvas object (#66)
+                    if (t.ObjectId is { } oid) dt["objectId"] = oid;                       // bind the drop target to its canvas object
                     // A capacity of zero or less is treated as single-receive and left out.
-                    if (t.Capacity > 0) dt["capacity"] = t.Capacity;                       // multi-receive target — omitted when single (#76)
+                    if (t.Capacity > 0) dt["capacity"] = t.Capacity;                       // multi-receive target — omitted when single
                     return (JsonNode)dt;
                 }).ToArray());
-                if (FreeformQuestion.IsObjectDragDrop(q)) drag["objects"] = true;          // designed-object game → free-canvas release (#75)
+                if (FreeformQuestion.IsObjectDragDrop(q)) drag["objects"] = true;          // designed-object game → free-canvas release
                 spec["drag"] = drag;
                 break;
             case QuestionType.ShortAnswer: case QuestionType.Essay:                     // a free-entry text answer: length limit

@@ -7,19 +7,19 @@ namespace NortaRo.Publish;
 /// <summary>
 /// Serialises the shared model (<see cref="BehaviorDefinition"/> /
 /// <see cref="ActionStep"/> / <see cref="TriggerEvent"/> / <see cref="Condition"/>) to the JSON
-/// the runtime's StoryEngine expects — the format designed in sub-project 04
-/// (docs/story-json.md). The same model drives both players and export (sub-project 07 R2.4);
+/// the runtime's StoryEngine expects (docs/story-json.md). The same model drives both players and
+/// export;
 /// there is one authoring vocabulary, so the authored story segment stays as-authored here
 /// rather than being flattened to a timer for playback. All numbers emit with the invariant
 /// culture; enum names are camelCase.
 /// </summary>
 public sealed partial class StoryBuilder
 {
-    /// <summary>Serialize one trigger event to its Genie JSON — the §6.2 vocabulary. The player's NEW enum-driven
-    /// vocabulary (sub-project 08 §6.2) — a completely separate wire; the pre-08 vocabulary and event names are
+    /// <summary>Serialize one trigger event to its story JSON. The player's NEW enum-driven
+    /// vocabulary — a completely separate wire; the older vocabulary and event names are
     /// purged. There is no named action type any more: cross-object actions and the branching control block publish
-    /// alongside the events as their own payload pieces (sub-project 08 §4.3) — as do the typed next-slide navigation
-    /// and the DSL escape hatch (sub-project 11 §7.2).</summary>
+    /// alongside the events as their own payload pieces — as do the typed next-slide navigation
+    /// and the DSL escape hatch.</summary>
     public static JsonObject BuildEvent(TriggerEvent e)
     {
         // Each call builds a fresh object; "type" is always written first by every case, and
@@ -44,7 +44,7 @@ public sealed partial class StoryBuilder
             case HoverEvent t: o["type"] = "hover"; o["objectId"] = t.ObjectId; o["restoreOnLeave"] = t.RestoreOnLeave; break;
             case StateChangeEvent t:
                 o["type"] = "stateChange"; o["objectId"] = t.ObjectId; o["stateName"] = t.StateName; o["becomes"] = t.Becomes;
-                // The combined-target form (sub-project 26): the primary is objectId, the trimmed extras otherObjectIds.
+                // The combined-target form: the primary is objectId, the trimmed extras otherObjectIds.
                 // Like the lifecycle emit, only written when there ARE extras — an un-trimmed project's payload is unchanged.
                 if (t.OtherObjectIds.Count > 0) { o["otherObjectIds"] = Ids(t.OtherObjectIds); }
                 // match is emitted when there are extras OR it is not the default — an un-trimmed single-target
@@ -57,13 +57,13 @@ public sealed partial class StoryBuilder
             case MediaCompletesEvent t: o["type"] = "mediaCompletes"; o["objectId"] = t.ObjectId; break;
             case SliderChangedEvent t: o["type"] = "sliderChanged"; o["objectId"] = t.ObjectId; break;
             case ChoiceSelectionEvent t: o["type"] = "choiceSelection"; o["objectId"] = t.ObjectId; Set(o, "choiceId", t.ChoiceId); o["selected"] = t.Selected; break;
-            // The question-level "answer submitted" event (sub-project 21 §3.1): the owner a Submit button scopes to
+            // The question-level "answer submitted" event: the owner a Submit button scopes to
             // (ObjectId), emitted only when set.
             case InteractionSubmittedEvent t: o["type"] = "interactionSubmitted"; Set(o, "objectId", t.ObjectId); break;
             // Cue points: the CuePointsReached trigger fires once per media cue a media object's
-            // playback passes — the id names the authored cue point (sub-project 15 §5.1).
+            // playback passes — the id names the authored cue point.
             case MediaCuePointReachedEvent t: o["type"] = "mediaCuePointReached"; o["objectId"] = t.ObjectId; o["cuePointId"] = t.CuePointId; break;
-            // Keyboard (ADR-039 §D): an app-wide key press. Key is the canonical name; the
+            // Keyboard: an app-wide key press. Key is the canonical name; the
             // restricting object/modifier filters come along only when set, keeping every
             // payload without them byte-identical to before they existed.
             case KeyPressEvent t:
@@ -135,18 +135,18 @@ public sealed partial class StoryBuilder
                 break;
             // The status goes through E, so it publishes as its camelCase name.
             case CourseCompletionChangedEvent t: o["type"] = "courseCompletionChanged"; o["status"] = E(t.Status); break;
-            // Text-entry submitted (sub-project 17): the typed-answer book-end. Object is the authored text-entry box, Timing
+            // Text-entry submitted: the typed-answer book-end. Object is the authored text-entry box, Timing
             // its commit cadence, DebounceMs the live-typing trailing quiet window; the runtime fires the event on Return/Tab
             // (EnterOrTab), on focus loss (OnExit) or after the quiet window (AfterTyping).
             case TextEnteredEvent t: o["type"] = "textEntered"; o["objectId"] = t.ObjectId; o["timing"] = E(t.Timing); o["debounce"] = Math.Max(0, t.DebounceMs); break;
-            // 3D panorama nav hotspot (sub-project 35 §2.10.8 C1/C2/C6): the panorama object every per-hotspot instance of
+            // 3D panorama nav hotspot: the panorama object every per-hotspot instance of
             // this event is scoped to (ObjectId), and the authored hotspot (HotspotId). Both ride the payload so one trigger
-            // on the single behavior reaches whichever hotspot was clicked (result continuity, sub-project 34 §4.4.1). The
+            // on the single behavior reaches whichever hotspot was clicked (result continuity). The
             // runtime fires it on the Panorama360State viewed transition to "hotspot:<id>".
             case PanoramaHotspotEvent t: o["type"] = "panoramaHotspot"; o["objectId"] = t.ObjectId; Set(o, "hotspotId", t.HotspotId); break;
             // Unlike mediaCuePointReached, this form carries no objectId, only the cue point id.
             case CuePointReachedEvent t: o["type"] = "cuePointReached"; o["cuePointId"] = t.CuePointId; break;
-            // Drag-and-drop gestures (sub-project 13 §5.3): the dragged object (ObjectId) plus the drop
+            // Drag-and-drop gestures: the dragged object (ObjectId) plus the drop
             // targets hit-tested at release (TargetIds); the enums ride as camelCase names.
             case DropEvent t: o["type"] = "drop"; o["objectId"] = t.ObjectId; o["targetIds"] = Ids(t.TargetIds); o["kind"] = E(t.Kind); break;
             // Same payload shape as drop, so the runtime can read both with one field layout.
@@ -156,7 +156,7 @@ public sealed partial class StoryBuilder
             case DragStartEvent t: o["type"] = "dragStart"; o["objectId"] = t.ObjectId; break;
             // Per-object on-slide transition, boolean-tested by the engine's ObjectOnSlide.
             case ObjectOnSlideEvent t: o["type"] = "objectOnSlide"; o["objectId"] = t.ObjectId; o["kind"] = E(t.Kind); break;
-            // Per-object intersect gesture — the drag of ObjectId lands on another instance (sub-project 13 §5.3).
+            // Per-object intersect gesture — the drag of ObjectId lands on another instance.
             case IntersectEvent t: o["type"] = "intersect"; o["objectId"] = t.ObjectId; o["otherObjectIds"] = Ids(t.OtherObjectIds); o["kind"] = E(t.Kind); break;
             // Any TriggerEvent subtype without a case here fails the whole publish instead of
             // emitting a partial or untyped event, so each new trigger kind needs its own case

@@ -213,7 +213,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     public bool RunStructureAction(StructureAction action)
     {
         if (Slide is null || Undo is null || Selection is null) return false;
-        HideBarTip(); // reliable dismissal after an action (document Ao D.4.3, D.8)
+        HideBarTip(); // reliable dismissal after an action
         // materialise any deferred Geometry-action update first, so the structure run sees current
         // layout, then seal it apart (a geometry nudge then a structure action keeps its own undo)
         FlushIfPending();

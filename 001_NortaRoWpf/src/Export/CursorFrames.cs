@@ -7,7 +7,7 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.Wpf.Export;
 
-/// <summary>Renders the slide frames for a follow-the-cursor presentation (docs §38.4).</summary>
+/// <summary>Renders the slide frames for a follow-the-cursor presentation.</summary>
 ///
 /// <remarks>
 /// The tool's rendering engine (<see cref="SlideImageExporter"/>) draws whatever is on the
@@ -20,7 +20,7 @@ namespace NortaRo.Wpf.Export;
 /// </remarks>
 public static class CursorFrames
 {
-    /// <summary>The orange <c>#f97316</c> fill of the click ring (docs §38.8), at its 15% opacity.</summary>
+    /// <summary>The orange <c>#f97316</c> fill of the click ring, at its 15% opacity.</summary>
     private static readonly Brush s_ringFill = Freeze(new SolidColorBrush(Color.FromArgb(0x26, 0xf9, 0x73, 0x16)));
 
     private static readonly Pen s_ringPen = Freeze(new Pen(Freeze(new SolidColorBrush(Color.FromRgb(0xf9, 0x73, 0x16))), 3));

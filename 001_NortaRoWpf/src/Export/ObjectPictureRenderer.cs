@@ -14,7 +14,7 @@ namespace NortaRo.Wpf.Export;
 /// <summary>
 /// Renders one or more slide objects as they appear on the slide into a picture
 /// of their own bounding box (another pixel-perfect adapter over
-/// <see cref="SlideRenderer"/>, §37.10.2).
+/// <see cref="SlideRenderer"/>).
 /// </summary>
 /// <remarks>
 /// Like <see cref="SlideImageExporter"/> this lives in Wpf (renderer-parity) and
@@ -69,7 +69,7 @@ public static class ObjectPictureRenderer
             work.BaseLayer.Objects.Add(clone);
 
         // The picture depicts what the audience sees, so resolve the theme the viewer
-        // resolves (audit 027 P1), from the source slide when there is one.
+        // resolves, from the source slide when there is one.
         var theme = ThemeView.ForSlide(project, sourceSlide ?? work);
         var overlay = SlideRenderer.Render(work, new RenderContext
         {

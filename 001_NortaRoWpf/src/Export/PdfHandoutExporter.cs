@@ -7,7 +7,7 @@ using NortaRo.Core.Model;
 namespace NortaRo.Wpf.Export;
 
 /// <summary>
-/// Exports slides as a PDF handout (docs/07 GRADED item 2): the chosen slides that exist are
+/// Exports slides as a PDF handout: the chosen slides that exist are
 /// rendered static as PNG images through <see cref="SlideImageExporter"/> into a temporary folder,
 /// and the seam's <see cref="IPdfExporter"/> composes the single PDF from them.
 /// </summary>

@@ -52,7 +52,7 @@ public sealed class ListGridSource<T>(
     public QuizChoice? Choice(int row) => list[row] as QuizChoice;
 }
 
-/// <summary>The presets, so each editor is one line (D.11.a).</summary>
+/// <summary>The presets, so each editor is one line.</summary>
 public static class GridSources
 {
     /// <summary>Choices-only: Text, no correctness column — survey and short-answer. Wired to return commands.</summary>
@@ -62,7 +62,7 @@ public static class GridSources
         set: (_, c, _, t) => SetPropertyCommand.Create(c, nameof(QuizChoice.Text), t, "Edit choice"),
         create: (_, t) => new QuizChoice { Text = t })
     {
-        // #200: with a project, remove and reorder go through the question commands. Without a project
+        // With a project, remove and reorder go through the question commands. Without a project
         // the base commands apply.
         RemoveOf = project is null ? null : c => QuestionCommands.RemoveChoice(project, list, c, true),
         MoveOf = project is null || question is null || !ReferenceEquals(list, question.Choices) ? null
@@ -96,7 +96,7 @@ public static class GridSources
             create: (col, t) => col == 0 ? new MatchPair { Prompt = t } : new MatchPair { Answer = t });
 }
 
-/// <summary>Replaces a string-list element in place, undoable — for the blank corpus and feedback lists (D.15).</summary>
+/// <summary>Replaces a string-list element in place, undoable — for the blank corpus and feedback lists.</summary>
 public sealed class SetListItemCommand<T>(IList<T> list, int index, T value, string description) : IModelCommand
 {
     /// <summary>

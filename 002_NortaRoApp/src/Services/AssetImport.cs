@@ -8,7 +8,7 @@ using NortaRo.Core.Model;
 namespace NortaRo.App.Services;
 
 /// <summary>
-/// Brings an image on disk into the package and reports what the editor needs (ADR-0017): the
+/// Brings an image on disk into the package and reports what the editor needs: the
 /// asset to reference, and its decoded pixel size — before any aspect adjustment, so "original
 /// size" is the real size. SVGs report no pixel size here.
 /// </summary>
@@ -18,7 +18,7 @@ public static class AssetImport
     /// verbatim.</summary>
     public static Asset Import(ProjectDocument document, string path)
     {
-        // Pictures go through the import pipeline (Image-Import-UI.md); non-picture assets
+        // Pictures go through the import pipeline; non-picture assets
         // (audio, video, packages) stay verbatim.
         if (PictureImporter.IsPicture(path))
             return PictureImporter.Import(document, path, ImageImportPurpose.Generic).Asset;

@@ -4,9 +4,9 @@ using Fluent;
 namespace NortaRo.App.Tabs;
 
 /// <summary>
-/// The Slides ribbon tab (Ribbon-Design.md §6.1): Slide (layouts + management), Quizzing
-/// (per-page question types, interaction behavior, question-bank authoring — all Course &gt; Quizzes,
-/// §11), and Results (what the viewer shows learners – Course &gt; Results, Features.md §8).
+/// The Slides ribbon tab: Slide (layouts + management), Quizzing
+/// (per-page question types, interaction behavior, question-bank authoring — all Course &gt; Quizzes),
+/// and Results (what the viewer shows learners – Course &gt; Results).
 /// </summary>
 public partial class SlidesTab : RibbonTabItem, ILazyRibbonTab
 {
@@ -28,7 +28,7 @@ public partial class SlidesTab : RibbonTabItem, ILazyRibbonTab
     }
 
     // =====================================================================
-    // Lazy panel — Ribbon-Design-Performance Phase 5 (second wave).
+    // Lazy panel.
 
     public bool IsContentLoaded => _contentLoaded;
 

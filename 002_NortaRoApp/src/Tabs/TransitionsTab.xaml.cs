@@ -5,10 +5,10 @@ using NortaRo.App.Views;
 namespace NortaRo.App.Tabs;
 
 /// <summary>
-/// The Transitions ribbon tab (Ribbon-Design.md §6.3): the entrance/exit gallery on the active
+/// The Transitions ribbon tab: the entrance/exit gallery on the active
 /// slide, its effect options and duration, and advance-on-click / auto-advance (Course &gt;
-/// Transitions, Features.md). The gallery is a <see cref="InRibbonGallery"/> of
-/// <see cref="EffectGalleryItem"/> — Transition-Animation-UI.md §9.3.
+/// Transitions). The gallery is a <see cref="InRibbonGallery"/> of
+/// <see cref="EffectGalleryItem"/>.
 /// </summary>
 public partial class TransitionsTab : RibbonTabItem, ILazyRibbonTab
 {
@@ -19,7 +19,7 @@ public partial class TransitionsTab : RibbonTabItem, ILazyRibbonTab
     /// <summary>Access key (<c>T</c>) — must match the position in <see cref="MainWindow"/>.</summary>
     public const string LazyKeyTip = "T";
 
-    /// <summary>The shared gallery sync (View-ribbon.md §5) — created when the tab is built
+    /// <summary>The shared gallery sync — created when the tab is built
     /// (<see cref="Build"/>) and attached as soon as the view-model arrives.</summary>
     private EffectGallerySync? _sync;
 
@@ -29,14 +29,14 @@ public partial class TransitionsTab : RibbonTabItem, ILazyRibbonTab
     /// </summary>
     public TransitionsTab()
     {
-        // View-ribbon.md §5: the view-model lands late, so the gallery sync attaches then.
+        // The view-model lands late, so the gallery sync attaches then.
         DataContextChanged += (_, _) => _sync?.Attach();
         if (!LazyRibbonTabs.Defer(this, LazyHeader, LazyKeyTip))
             Build();
     }
 
     // =====================================================================
-    // Lazy panel — Ribbon-Design-Performance Phase 5 (second wave).
+    // Lazy panel.
 
     public bool IsContentLoaded => _contentLoaded;
 

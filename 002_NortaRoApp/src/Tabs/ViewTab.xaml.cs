@@ -7,7 +7,7 @@ namespace NortaRo.App.Tabs;
 /// <summary>
 /// The View ribbon tab (Course authoring): View modes (Editor/Slide Sorter/Gallery/Lightbox —
 /// Lightbox needs the viewer), Show (Notes Panel), the proofing language, the Zoom dropdown,
-/// and window-panel commands. Ribbon-Precision-Spec.md §3.
+/// and window-panel commands.
 /// </summary>
 public partial class ViewTab : RibbonTabItem, ILazyRibbonTab
 {
@@ -29,7 +29,7 @@ public partial class ViewTab : RibbonTabItem, ILazyRibbonTab
     }
 
     // =====================================================================
-    // Lazy panel — Ribbon-Design-Performance Phase 5 (second wave).
+    // Lazy panel.
 
     public bool IsContentLoaded => _contentLoaded;
 

@@ -16,7 +16,7 @@ using NortaRo.Wpf.Export;
 
 namespace NortaRo.App.Views;
 
-/// <summary>The Phase 19 F3 Edit ▸ Linked Objects cockpit: every shared object in the open project,
+/// <summary>The Edit ▸ Linked Objects cockpit: every shared object in the open project,
 /// where it appears and which copies exist. Rename, place, find next use, update the copies that
 /// have drifted, repair links and delete are one thin shell over
 /// <see cref="LinkedObjectsViewModel"/> — the designer's checks run the same methods headlessly.

@@ -89,7 +89,7 @@ public static class QuestionBankCommands
         Slide slide;
         if (QuizSettings.QuestionSlideModeFor(project) == SlideLayoutMode.Responsive)
         {
-            // Responsive (I21/Q5e): nested-container construction.
+            // Responsive: nested-container construction.
             slide = ResponsiveQuestionLayout.CreateSlide(name, q, project);
         }
         else

@@ -109,8 +109,8 @@ public static class ResultBreakdownCommands
         }
         else if (rowObjects.Count > 0)
         {
-            // Responsive slides: flow them, never switch the parent back to fixed coordinates
-            // (§7.8). A column flow container holding one visual card per row.
+            // Responsive slides: flow them, never switch the parent back to fixed coordinates.
+            // A column flow container holding one visual card per row.
             ContainerObject container = new()
             {
                 Name = ContainerName,

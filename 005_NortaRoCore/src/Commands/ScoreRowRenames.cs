@@ -4,7 +4,7 @@ using NortaRo.Core.Runtime;
 namespace NortaRo.Core.Commands;
 
 /// <summary>
-/// Renaming a question bank or a tag must carry the score rows along (#72) — they are
+/// Renaming a question bank or a tag must carry the score rows along — they are
 /// written to by name, so a plain rename strands them on the old one. These commands bundle the
 /// rename with the row move and can still back every edit out as one undo step.
 /// </summary>
@@ -28,7 +28,7 @@ public static class ScoreRowRenames
     /// <summary>
     /// Renames one tag everywhere it sits — on the questions, on the draw stages, on the
     /// result scopes, and inside any action that names it — and carries the by-tag rows
-    /// along (#72).
+    /// along.
     /// </summary>
     public static IModelCommand? RenameTag(Project project, string oldTag, string newTag)
     {
@@ -110,7 +110,7 @@ public static class ScoreRowRenames
         };
     }
 
-    /// <summary>Every distinct tag in the project, sorted, for the rename field (#72).</summary>
+    /// <summary>Every distinct tag in the project, sorted, for the rename field.</summary>
     public static IReadOnlyList<string> AllTags(Project project) => AllQuestions(project)
         .SelectMany(q => QuestionTags.Parse(q.Tags))
         .Distinct(StringComparer.OrdinalIgnoreCase)
@@ -126,7 +126,7 @@ public static class ScoreRowRenames
             .ToDictionary(s => s, s => ResultBreakdowns.Rows(project, s));
 
     /// <summary>
-    /// Edits the score rows so the table matches the graded one after a change (#72): a
+    /// Edits the score rows so the table matches the graded one after a change: a
     /// rename carries the row over — and rewrites the name the results scripts read, so the
     /// score failed still counts to that row, not only the rows drawn from it.
     /// </summary>
@@ -219,7 +219,7 @@ public static class ScoreRowRenames
     /// <summary>
     /// Wraps one document change: on its first run it takes the score rows before the
     /// change and works out the edits that carry them over, then replays and undoes those
-    /// edits together with the change (#72).
+    /// edits together with the change.
     /// </summary>
     private sealed class FollowRowsCommand(Project project, string description, IModelCommand change,
         (string From, string To)? tagRename) : IModelCommand

@@ -2,7 +2,7 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Commands;
 
-/// <summary>Undoable scroll settings on a panel or frame (#192): setting the panel makes it one.</summary>
+/// <summary>Undoable scroll settings on a panel or frame: setting the panel makes it one.</summary>
 public static class ScrollCommands
 {
     /// <summary>

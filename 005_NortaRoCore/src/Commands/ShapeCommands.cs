@@ -4,14 +4,14 @@ using NortaRo.Core.Shapes;
 
 namespace NortaRo.Core.Commands;
 
-/// <summary>Undoable shape edits (#127, #130): adjustments, arrowheads, and moving a connector end.</summary>
+/// <summary>Undoable shape edits: adjustments, arrowheads, and moving a connector end.</summary>
 public static class ShapeCommands
 {
     public const string AdjustDescription = "Adjust Shape";
     public const string ConnectorEndDescription = "Move Connector End";
 
     /// <summary>
-    /// A write to a public instance property found by name (#230), read and set through
+    /// A write to a public instance property found by name, read and set through
     /// closures so the prior value can be put back on undo.
     /// </summary>
     public static PropertyWrite PlainWrite(object target, string propertyName, object? value)
@@ -28,7 +28,7 @@ public static class ShapeCommands
     public static IModelCommand SetAdjust(ShapeObject shape, IReadOnlyList<double> adjust) =>
         new PropertyBatchCommand(AdjustDescription, PlainWrite(shape, nameof(ShapeObject.Adjust), adjust.ToArray()));
 
-    /// <summary>One end's arrowhead — they are independent, and read by their own flag (#130).</summary>
+    /// <summary>One end's arrowhead — they are independent, and read by their own flag.</summary>
     public static IModelCommand SetArrowhead(ShapeObject shape, bool start, ArrowheadKind kind) =>
         new PropertyBatchCommand(start ? "Start Arrowhead" : "End Arrowhead",
             PlainWrite(shape, start ? nameof(ShapeObject.ArrowStart) : nameof(ShapeObject.ArrowEnd), kind));
@@ -60,7 +60,7 @@ public static class ShapeCommands
     }
 
     /// <summary>
-    /// The connector boxes that follow a shape set that moved (#182): a connector glued to any
+    /// The connector boxes that follow a shape set that moved: a connector glued to any
     /// of them at either end is rerouted from where those shapes now stand; one that cannot be
     /// rerouted keeps the box it has. Reads the model rather than the live drag.
     /// </summary>

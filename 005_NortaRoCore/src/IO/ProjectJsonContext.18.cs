@@ -30,7 +30,7 @@ namespace NortaRo.Core.IO;
 [JsonSerializable(typeof(CourseTheme))]
 [JsonSerializable(typeof(SlideMaster))]
 [JsonSerializable(typeof(SlideLayout))]
-// Phase 3 — Theme & Brand Mgmt / i18n (unified Theme + QuestionBank)
+// Theme & Brand Mgmt / i18n (unified Theme + QuestionBank)
 [JsonSerializable(typeof(NortaRo.Core.Model.Theme))]
 [JsonSerializable(typeof(NortaRo.Core.Model.QuestionBank))]
 public sealed partial class ProjectJsonContext : JsonSerializerContext;

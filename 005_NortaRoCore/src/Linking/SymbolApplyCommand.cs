@@ -5,10 +5,10 @@ using NortaRo.Core.Model;
 namespace NortaRo.Core.Linking;
 
 /// <summary>
-/// Slice 10e.2 — one slide element's visual properties replaced with a Custom Symbol's
+/// One slide element's visual properties replaced with a Custom Symbol's
 /// library values (or reverted to its pre-link snapshot), recorded as a single undoable
-/// operation. The shared apply mechanism behind manual apply (10e.2) and synced apply
-/// (10e.3) — <see cref="SymbolSync"/>; it owns no project-wide consistency work.
+/// operation. The shared apply mechanism behind manual apply and synced apply
+/// — <see cref="SymbolSync"/>; it owns no project-wide consistency work.
 /// </summary>
 public sealed class SymbolApplyCommand : IPropertyWriteCommand
 {

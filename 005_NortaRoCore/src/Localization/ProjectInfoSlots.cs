@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 namespace NortaRo.Core.Localization;
 
-/// <summary>Project-level slots — the course title and description. One shard of the built-in providers
-/// (§57.8), composed by <see cref="TextSlots.BuiltIn"/>, so no two modules contend for one file (§10.7).</summary>
+/// <summary>Project-level slots — the course title and description. One shard of the built-in providers,
+/// composed by <see cref="TextSlots.BuiltIn"/>, so no two modules contend for one file.</summary>
 internal sealed class ProjectInfoSlots : ITextSlotProvider
 {
     /// <summary>

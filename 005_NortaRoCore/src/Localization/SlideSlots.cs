@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace NortaRo.Core.Localization;
 
 /// <summary>Scene name slots, and slide title / menu-title / notes slots for scene and bank slides. One
-/// shard of the built-in providers (§57.8), composed by <see cref="TextSlots.BuiltIn"/>, so no two modules
-/// contend for one file (§10.7).</summary>
+/// shard of the built-in providers, composed by <see cref="TextSlots.BuiltIn"/>, so no two modules
+/// contend for one file.</summary>
 internal sealed class SlideSlots : ITextSlotProvider
 {
     public IEnumerable<TextSlot> GetSlots(Project p)
@@ -32,7 +32,7 @@ internal sealed class SlideSlots : ITextSlotProvider
             }
         }
         // Question-pool slides are not scenes — they have no authored player number, and they are what the
-        // pool-driven question slides SHOW. Exported like scene slides, without a menu title (§56.4.4): the
+        // pool-driven question slides SHOW. Exported like scene slides, without a menu title: the
         // id keeps their session-attempt identity, so a second locale's keys line up slide for slide.
         foreach (var bank in p.Banks)
             foreach (var s in bank.Slides)

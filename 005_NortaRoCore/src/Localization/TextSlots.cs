@@ -6,8 +6,8 @@ using System.Linq;
 
 // The player-text registry. Every line of on-screen text in a course — the words the learner reads or
 // hears from the authored course itself — is enumerated here as one TextSlot, a stable key plus the
-// source the course ships and an accessor that reads or writes it. MODULE_ARCHITECTURE_BLUEPRINT.md §10.9
-// is the contract the modules implement.
+// source the course ships and an accessor that reads or writes it. This is the
+// contract the modules implement.
 //
 // The hard rule this file exists to enforce: every name is derived IDENTICALLY by the exporter and the
 // importer, from the in-memory project alone. No array index, no file name, nothing that depends on how
@@ -19,7 +19,7 @@ namespace NortaRo.Core.Localization;
 /// <summary>
 /// The single source of truth for "which strings," shared in spirit with the orphan analysis in
 /// NortaRo.Core, which MUST stay the superset — a slide type, interaction object or property that
-/// carries text belongs on both lists or its text exports but never re-imports (§6).
+/// carries text belongs on both lists or its text exports but never re-imports.
 /// </summary>
 public static class TextSlots
 {
@@ -29,8 +29,8 @@ public static class TextSlots
     /// </summary>
     private static readonly List<ITextSlotProvider> s_extra = new();
 
-    /// <summary>The built-in providers — composed from per-area shards (§57.8). One more file per shard, so
-    /// no two modules (or two of one increment's concerns) contend for the same file (§10.7).</summary>
+    /// <summary>The built-in providers — composed from per-area shards. One more file per shard, so
+    /// no two modules (or two of one increment's concerns) contend for the same file.</summary>
     public static IReadOnlyList<ITextSlotProvider> BuiltIn { get; } = new ITextSlotProvider[]
     {
         new ProjectInfoSlots(), new SlideSlots(), new ObjectSlots(),
@@ -41,7 +41,7 @@ public static class TextSlots
 
     /// <summary>
     /// Adds a provider the built-ins don't cover. Idempotent: a module area is one provider however many
-    /// tabs contribute to it (§4.10, the ModuleStore discipline).
+    /// tabs contribute to it (the ModuleStore discipline).
     /// </summary>
     public static void Register(ITextSlotProvider provider)
     {
@@ -56,9 +56,9 @@ public static class TextSlots
         }
     }
 
-    /// <summary>Every translatable slot in the project, in the deterministic authored order §10.9 1 depends
-    /// on. Slots whose markup plain-texts to nothing are filtered here once, so no caller has to: they are
-    /// the positions the caption-splitting pass deleted (§5.4), text with nothing to translate.</summary>
+    /// <summary>Every translatable slot in the project, in the deterministic authored order.
+    /// Slots whose markup plain-texts to nothing are filtered here once, so no caller has to: they are
+    /// the positions the caption-splitting pass deleted, text with nothing to translate.</summary>
     public static IReadOnlyList<TextSlot> Enumerate(Project project)
     {
         // The list is copied under the lock so providers run outside it. A provider that registers
@@ -84,12 +84,12 @@ public static class TextSlots
     }
 
     /// <summary>
-    /// The ANSWER text each native object carries (§57.10) is real authored text and translates as real
+    /// The ANSWER text each native object carries is real authored text and translates as real
     /// text — but it belongs to no shape's slot, because it is an object's property. Named on the SAME
     /// <c>obj:{questionId}:…</c> keys the authored choices use, by the answer METADATA rather than the
-    /// shape id — identical for the template and every control shape it drives (§57.10.1) — so co-driven
-    /// shapes share one slot and no new key scheme is born. NOTHING here ever SHIP-restores to the shape
-    /// (§5.2): a native answer's text lives on the NODE, and portable text is derived from the object.
+    /// shape id — identical for the template and every control shape it drives — so co-driven
+    /// shapes share one slot and no new key scheme is born. NOTHING here ever SHIP-restores to the shape:
+    /// a native answer's text lives on the NODE, and portable text is derived from the object.
     /// </summary>
     public static string? AnswerTextSlot(QuizQuestionObject q, Interactions.AnswerObjects.Key k)
     {
@@ -97,7 +97,7 @@ public static class TextSlots
         var def = q.Spec;
         if (def is null) return null;
         var role = k.Role;
-        // The drag template's TWO text shapes (§57.10.1) — the sentence, and the word-pool piece as the
+        // The drag template's TWO text shapes — the sentence, and the word-pool piece as the
         // translator's preview of one word. The sentence is the INTERACTION's own prose that happens to
         // render as a shape — but it is binary-only, so it gets the answer seam's local key, not an
         // <scene/obj/> key the XML slot would also have to carry.
@@ -127,7 +127,7 @@ public static class TextSlots
                 if (def.Distractors.Any(x => x.Id == itemId)) return "obj:" + q.Id + ":distractor:" + itemId;
                 break;
             case "wbWord":
-                // A drag piece is its own DISTRACTOR (§57.10.1) — one translatable text, often several
+                // A drag piece is its own DISTRACTOR — one translatable text, often several
                 // pieces, addressed the way the authored distractors already are.
                 if (def.Distractors.Any(x => x.Id == itemId)) return "obj:" + q.Id + ":distractor:" + itemId;
                 // Unlike the other roles, a word that is not a distractor never yields null. It
@@ -137,12 +137,12 @@ public static class TextSlots
                 break;
         }
         // Null here means the shape gets no slot, and AnswerTextObjects skips it.
-        return null; // a dangling membership names nothing — it cannot write back (§5.1)
+        return null; // a dangling membership names nothing — it cannot write back
     }
 
     /// <summary>
-    /// A bank's shapes translate through its NATIVE object's slots (§57.10.1), and the shape carries a copy
-    /// of the owning object's answer METADATA to say which one (§57.10.1: the import REFUSES a shape naming
+    /// A bank's shapes translate through its NATIVE object's slots, and the shape carries a copy
+    /// of the owning object's answer METADATA to say which one (the import REFUSES a shape naming
     /// a native object's ROWS — they have no shape to restore to). So the exporter, which keys the slot, asks
     /// the same question on the way out: a shape keys EXACTLY when its answer metadata names an answer a
     /// native object on this slide owns.
@@ -166,7 +166,7 @@ public static class TextSlots
     }
 
     /// <summary>
-    /// A dropdown that IS a native choice list says so by carrying its OWN question and role (§57.10.1) —
+    /// A dropdown that IS a native choice list says so by carrying its OWN question and role —
     /// the same typed test the exporter's <c>_answerChoiceLists</c> applies, so both ends classify by one rule.
     /// </summary>
     internal static bool IsAnswerList(Slide slide, DropdownObject dd)

@@ -12,7 +12,7 @@ public sealed class AudioObject : MediaObject
     protected override string KindCore => "audio";
 
     /// <summary>
-    /// 読み上げる本文 (ADR-0026)。空白だけなら null。
+    /// 読み上げる本文。空白だけなら null。
     /// </summary>
     private string _speechText;
     /// <summary>既定のエンジン名。</summary>

@@ -1,6 +1,6 @@
 namespace NortaRo.Core.Model;
 
-/// <summary>ボタン品目 (ADR-0027 第 2 段)。NortaRo 独自。</summary>
+/// <summary>ボタン品目。NortaRo 独自。</summary>
 public sealed class ButtonObject : SlideObject
 {
     protected override string KindCore => "button";

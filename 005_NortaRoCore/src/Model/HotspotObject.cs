@@ -1,7 +1,7 @@
 namespace NortaRo.Core.Model;
 
 /// <summary>
-/// ホットスポット (Hype の Shape hotspot 相当, ADR-0024)。ラベルを持たない透明な当たり判定。
+/// ホットスポット (Hype の Shape hotspot 相当)。ラベルを持たない透明な当たり判定。
 /// </summary>
 public sealed class HotspotObject : SlideObject
 {

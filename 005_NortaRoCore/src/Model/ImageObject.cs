@@ -159,7 +159,7 @@ public sealed class ImageObject : SlideObject
     public double? TransparentSeedY
     { get => _transparentSeedY; set => SetProperty(ref _transparentSeedY, value is { } v ? Math.Clamp(v, 0, 1) : null, nameof(TransparentSeedY)); }
 
-    /// <summary>背景除去の記録 (“Remove”/“Keep”)。null は OFF。ADR-0039。</summary>
+    /// <summary>背景除去の記録 (“Remove”/“Keep”)。null は OFF。</summary>
     private string _backgroundRemoval;
     public string BackgroundRemoval
     {
@@ -181,7 +181,7 @@ public sealed class ImageObject : SlideObject
     private ShapeKind? _maskShape;
 
     /// <summary>図形マスク。<see cref="NortaRo.Core.Media.Imaging.PictureMask"/> が連続曲線で近似する
-    /// 種別なら受け付け、それ以外は ADR-0010 の注記対象として null (図形マスクなし) に落とす。</summary>
+    /// 種別なら受け付け、それ以外は null (図形マスクなし) に落とす。</summary>
     public ShapeKind? MaskShape
     {
         get => _maskShape;

@@ -1,14 +1,14 @@
 namespace NortaRo.Core.Model;
 
 /// <summary>
-/// いつでも見られる情報 (ADR-0027 第 2 段)。
+/// いつでも見られる情報。
 /// NortaRo 独自。
 /// </summary>
 public sealed class MarkerObject : SlideObject, IMarkerContent
 {
     protected override string KindCore => "marker";
 
-    // アイコン (ADR-0036、docs/design/marker-icon-set.md)。既定は "info"。
+    // アイコン (docs/design/marker-icon-set.md)。既定は "info"。
     private string _icon = "info"; public string Icon { get => _icon; set => SetProperty(ref _icon, value ?? "info"); }
     /// <summary>
     /// Null becomes an empty string, so Title is never null.

@@ -56,7 +56,7 @@ public abstract class MediaObject : SlideObject
     public double FadeOut { get => _fadeOut; set => SetProperty(ref _fadeOut, Math.Max(0, value)); }
 
     /// <summary>
-    /// CUE: トラック上に任意時点で置くイベントマーカー (ADR-0025)。
+    /// CUE: トラック上に任意時点で置くイベントマーカー。
     /// </summary>
     public ObservableCollection<CuePoint> CuePoints { get; set; } = new();
 
@@ -68,7 +68,7 @@ public abstract class MediaObject : SlideObject
     }
 
     /// <summary>
-    /// 外部への参照 (ADR-0001)。
+    /// 外部への参照。
     /// </summary>
     public string Url
     {
@@ -82,10 +82,10 @@ public abstract class MediaObject : SlideObject
     public bool ShowControls { get => _showControls; set => SetProperty(ref _showControls, value); }
     public bool Muted { get => _muted; set => SetProperty(ref _muted, value); }
 
-    /// <summary>プレーヤーの操作板の様式。Hype 相当の選択肢 (ADR-0024)。</summary>
+    /// <summary>プレーヤーの操作板の様式。Hype 相当の選択肢。</summary>
     public MediaControlsStyle ControlsStyle { get => _controlsStyle; set => SetProperty(ref _controlsStyle, value); }
 
-    /// <summary>独自コントローラーの項目ごとの表示制御 (Hype の Controls 相当, ADR-0024)。</summary>
+    /// <summary>独自コントローラーの項目ごとの表示制御 (Hype の Controls 相当)。</summary>
     public bool HideSeekBar { get => _hideSeek; set => SetProperty(ref _hideSeek, value); }
     /// <summary>
     /// The Hide* flags default to false, so every item on the custom controller is shown unless

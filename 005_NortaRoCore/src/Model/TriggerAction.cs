@@ -19,7 +19,7 @@ public sealed record NextSlideAction : TriggerAction;
 /// <summary>Move back to the previous scene in the configured focus order.</summary>
 public sealed record PreviousSlideAction : TriggerAction;
 
-/// <summary>Show a layer instance (per §6.4–§6.6 layer contract).</summary>
+/// <summary>Show a layer instance.</summary>
 public sealed record ShowLayerAction : TriggerAction
 {
     /// <summary>The layer instance ID to make visible.</summary>
@@ -69,7 +69,7 @@ public sealed record AdjustVariableAction : TriggerAction
 /// <summary>
 /// Reset all variables with the given name to their declared default. Phase 3
 /// internally lowers this to a series of ShowLayerAction / HideLayerAction /
-/// AdjustVariableAction primitives (DD.015 §8.3 layer 1); phase 4 never sees
+/// AdjustVariableAction primitives; phase 4 never sees
 /// this action kind.
 /// </summary>
 public sealed record ResetVariablesAction : TriggerAction

@@ -5,7 +5,7 @@ using NortaRo.Core.Interactions;
 namespace NortaRo.Core.Model;
 
 /// <summary>
-/// 動画。キャプションとポスターを媒体の責任として持つ (ADR-0025)。
+/// 動画。キャプションとポスターを媒体の責任として持つ。
 /// </summary>
 public sealed class VideoObject : MediaObject, IPanoramaView
 {
@@ -16,7 +16,7 @@ public sealed class VideoObject : MediaObject, IPanoramaView
 
     protected override string KindCore => "video";
 
-    /// <summary>音声説明の資産 Id (ADR-0026)。</summary>
+    /// <summary>音声説明の資産 Id。</summary>
     private string _descriptionAudioAssetId;
     /// <summary>
     /// Either this Id or DescribedVideoAssetId being non-null makes HasAudioDescription true.
@@ -70,7 +70,7 @@ public sealed class VideoObject : MediaObject, IPanoramaView
     /// </summary>
     public double SignLanguageSize { get => _signLanguageSize; set => SetProperty(ref _signLanguageSize, double.IsFinite(value) ? Math.Clamp(value, 10.0, 50.0) : DefaultSignLanguageSize); }
 
-    /// <summary>ポスター画像の資産参照 (ADR-0025)。</summary>
+    /// <summary>ポスター画像の資産参照。</summary>
     public string PosterAssetId
     {
         get => _posterAssetId;

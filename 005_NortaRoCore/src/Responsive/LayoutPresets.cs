@@ -3,7 +3,7 @@ using NortaRo.Core.Model;
 namespace NortaRo.Core.Responsive;
 
 /// <summary>
-/// Spec §5.9 — one-click recipes composed from containers + breakpoints.
+/// One-click recipes composed from containers + breakpoints.
 /// Each modifies the given container in place.
 /// </summary>
 public static class LayoutPresets

@@ -3,7 +3,7 @@ using NortaRo.Core.Model;
 namespace NortaRo.Core.Responsive;
 
 /// <summary>
-/// Spec §5.8: tools over the typed override registry. "Copy base to this
+/// Tools over the typed override registry. "Copy base to this
 /// breakpoint" is the canonical upgrade path from the full-fidelity editor
 /// to responsive work — it snapshots values the user has been seeing on the
 /// Base canvas onto the current breakpoint so they can then diverge.

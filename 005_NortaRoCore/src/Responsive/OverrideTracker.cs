@@ -3,7 +3,7 @@ using NortaRo.Core.Model;
 namespace NortaRo.Core.Responsive;
 
 /// <summary>
-/// Spec §5.3 wiring: when a layout-bound object has a property edited
+/// When a layout-bound object has a property edited
 /// directly (inspector, ribbon — anything outside the applier's reconcile),
 /// mark it a local override so the next <see cref="LayoutApplier"/> pass
 /// doesn't silently overwrite the user's deliberate change with the

@@ -5,7 +5,7 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Runtime;
 
-/// <summary>An in-process trigger clipboard (S-028; F-021a–e).</summary>
+/// <summary>An in-process trigger clipboard.</summary>
 public sealed class TriggerClipboard
 {
     public static TriggerClipboard Shared { get; } = new();
@@ -33,7 +33,7 @@ public sealed class TriggerClipboard
         // fallback check.
         _project = new WeakReference<Project>(project);
         _projectId = project.Id;
-        // only actual object/layer/variable references are captured.
+        // Only actual object/layer/variable references are captured.
         var refs = items.SelectMany(t => TriggerReferences.Of(t).Select(x => x.Ref)).ToList();
         var ids = refs.Where(r => r.Kind is RefKind.Object or RefKind.Layer).Select(r => r.Id).ToHashSet(StringComparer.Ordinal);
         // Source objects of object-scoped triggers are captured too, so a cross-project paste can
@@ -78,7 +78,7 @@ public sealed class TriggerClipboard
                || (!string.IsNullOrEmpty(_projectId) && project.Id == _projectId);
     }
 
-    /// <summary>True when any copied trigger is object-scoped (F-021a).</summary>
+    /// <summary>True when any copied trigger is object-scoped.</summary>
     public bool HasObjectTriggers => _items.Any(t => t.Event.GetSourceObjectId() != null);
 
     /// <summary>Variables the copies reference that are absent from the target.</summary>
@@ -88,9 +88,9 @@ public sealed class TriggerClipboard
 
     /// <summary>
     /// Build one undoable paste command. In-project copies keep references; a DIFFERENT project
-    /// missing variables gets them created first (F-021c).
+    /// missing variables gets them created first.
     /// </summary>
-    /// <param name="targets">Explicit «Select Objects…» selection (F-021a).</param>
+    /// <param name="targets">Explicit «Select Objects…» selection.</param>
     public IModelCommand? Paste(Project project, Slide slide, Layer layer,
         IReadOnlyList<SlideObject>? targets, out IReadOnlyList<Trigger> pasted)
     {
@@ -137,7 +137,7 @@ public sealed class TriggerClipboard
         return steps.Count == 1 ? steps[0] : new CompositeCommand(results.Count == 1 ? "Paste Trigger" : "Paste Triggers", steps);
     }
 
-    /// <summary>Trigger copy with its source object retargeted to <paramref name="to"/> (F-021a).</summary>
+    /// <summary>Trigger copy with its source object retargeted to <paramref name="to"/>.</summary>
     public static Trigger Retarget(Trigger t, string from, string to)
     {
         var c = ModelCloner.Clone(t, false, new Dictionary<string, string>(StringComparer.Ordinal) { [from] = to });
@@ -149,7 +149,7 @@ public sealed class TriggerClipboard
 
     List<Trigger> ForeignCopies(Slide target)
     {
-        // Remap by captured name + kind to the same-named object/layer in the target (F-021c).
+        // Remap by captured name + kind to the same-named object/layer in the target.
         var map = new Dictionary<string, string>(StringComparer.Ordinal);
         var toObjects = target.AllObjects().ToList();
         var toLayers = target.AllLayers().ToList();
@@ -168,7 +168,7 @@ public sealed class TriggerClipboard
         return _items.Select(t =>
         {
             var c = ModelCloner.Clone(t, false, map);
-            c.Id = Ids.New();   // a new clip gets a NEW trigger id (F-021b)
+            c.Id = Ids.New();   // a new clip gets a NEW trigger id
             return c;
         }).ToList();
     }

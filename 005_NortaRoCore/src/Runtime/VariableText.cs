@@ -4,7 +4,7 @@ using NortaRo.Core.Model;
 namespace NortaRo.Core.Runtime;
 
 /// <summary>
-/// Finds and expands the <c>%Name%</c> references inside text (V11 Phase A).
+/// Finds and expands the <c>%Name%</c> references inside text.
 /// The engine expands these into display text at view build, and authoring uses the
 /// same matches for Rename and for the publish-time checks, so a reference means the
 /// same thing in every surface.
@@ -35,7 +35,7 @@ public static partial class VariableText
 
     /// <summary>
     /// Expands each reference with the lookup receiving the name AND the format, so a
-    /// reference like %Clock:mm% can render in its format (V12).
+    /// reference like %Clock:mm% can render in its format.
     /// </summary>
     public static string SubstituteFormatted(string text, Func<string, string?, string?> lookup) =>
         ReferenceRegex().Replace(text, m =>
@@ -55,7 +55,7 @@ public static partial class VariableText
         ReferenceRegex().Replace(text, m => lookup(m.Groups[1].Value) ?? m.Value);
 
     /// <summary>
-    /// Rewrites a reference to a variable that was renamed. Backs the Tier 2 refactor
+    /// Rewrites a reference to a variable that was renamed. Backs the refactor
     /// rule, so a rename taken from the inspector updates every field that names it
     /// instead of leaving those fields to expand to nothing.
     /// </summary>

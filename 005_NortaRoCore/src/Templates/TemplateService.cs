@@ -10,7 +10,7 @@ using NortaRo.Core.Theming;
 public static class TemplateService
 {
     // ------------------------------------------------------------------
-    // Import (§6.2, §9.4)
+    // Import
     // ------------------------------------------------------------------
     public static TemplateVariant DefaultVariant(TemplatePackage pkg) =>
         pkg.Variants.FirstOrDefault(v => v.Id == pkg.Manifest.DefaultVariantId) ?? pkg.Variants.FirstOrDefault();
@@ -159,7 +159,7 @@ public static class TemplateService
         }
     }
     // ------------------------------------------------------------------
-    // New project from a template (§6.11)
+    // New project from a template
     // ------------------------------------------------------------------
     public static Project CreateProject(TemplatePackage pkg, CreateProjectOptions options = null, IAssetStore store = null)
     {
@@ -227,7 +227,7 @@ public static class TemplateService
     }
 
     // ------------------------------------------------------------------
-    // Insert slides (§6.12)
+    // Insert slides
     // ------------------------------------------------------------------
     /// <returns>The command (undoable as one entry), the inserted slides, and any warnings
     /// about assets that could not be imported.</returns>
@@ -293,7 +293,7 @@ public static class TemplateService
     }
 
     /// <summary>Moves <paramref name="slide"/> onto <paramref name="target"/>, remapping each
-    /// object's placeholder by ROLE and freezing whatever has no counterpart (§6.13). Runs
+    /// object's placeholder by ROLE and freezing whatever has no counterpart. Runs
     /// untracked: this edit is not on the command stack.</summary>
     /// <returns>The reconciliation, so a caller can report what was frozen; the layout is
     /// changed either way.</returns>
@@ -322,10 +322,10 @@ public static class TemplateService
     }
 
     // ------------------------------------------------------------------
-    // Change a project's template (§6.13)
+    // Change a project's template
     // ------------------------------------------------------------------
     /// <summary>Computes the per-slide plan for switching <paramref name="p"/> to
-    /// <paramref name="pkg"/> (§6.13), without changing anything — so the UI can show the plan
+    /// <paramref name="pkg"/>, without changing anything — so the UI can show the plan
     /// and let the author adjust it before committing. <paramref name="variant"/> defaults to
     /// the template's default; it is imported (baked) for the variant colours, then discarded.</summary>
     public static (ImportedDesign Design, RemapPlan Plan) PlanChange(Project p, TemplatePackage pkg, TemplateVariant variant, RemapOptions options = null, IAssetStore store = null)
@@ -348,7 +348,7 @@ public static class TemplateService
         if (design.Feedback != null) cmds.Add(new InsertItemCommand<SlideMaster>(p.Masters, design.Feedback, 1, "Insert Master"));
         foreach (var a in design.NewAssets) cmds.Add(ModelCommands.AddAsset(p, a));
         foreach (var (slide, layout) in plan.Assignments)
-            // Wipe-on-change (§6.13): switching a project's template is a wholesale restructure,
+            // Wipe-on-change: switching a project's template is a wholesale restructure,
             // and mapping content slots by position invents wrong content — prompt text "filling"
             // a content box, or the old template's bullets pasted into a new layout.
             cmds.Add(new LayoutCommand(p, slide, layout, LayoutCommand.Mode.Apply, null));
@@ -386,7 +386,7 @@ public static class TemplateService
         return new ThemeStep(new CompositeCommand($"Change Template to '{design.Package.Manifest.Name}'", cmds));
     }
     // ------------------------------------------------------------------
-    // Save as template (§6.7)
+    // Save as template
     // ------------------------------------------------------------------
     public sealed record SaveOptions
     {

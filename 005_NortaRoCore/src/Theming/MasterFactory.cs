@@ -90,7 +90,7 @@ public static class MasterFactory
         // Blank — fixed, no placeholders.
         Lay("Blank", LayoutRole.Blank, SlideLayoutMode.Fixed);
 
-        // Responsive starters (§7.1). Each is a skeleton of container placeholders.
+        // Responsive starters. Each is a skeleton of container placeholders.
         foreach (var (preset, label, role) in new[]
         {
             ("hero", "Hero", LayoutRole.Title),

@@ -3,7 +3,7 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Tools;
 
-/// <summary>Match size (rule 29.10): one undoable resize of the selection to the key object's size.</summary>
+/// <summary>Match size: one undoable resize of the selection to the key object's size.</summary>
 public enum MatchSizeMode
 {
     Both,

@@ -3,7 +3,7 @@ using NortaRo.Core.Model;
 
 namespace NortaRo.Core.Tools;
 
-/// <summary>What replacing one asset with another will touch, computed without changing anything — the preview the dialog shows first (rule 30.8).</summary>
+/// <summary>What replacing one asset with another will touch, computed without changing anything — the preview the dialog shows first.</summary>
 public sealed record MediaReplacementPlan(string OldId, string NewId, IReadOnlyList<string> Locations, string? Problem)
 {
     /// <summary>True when the replacement can be applied; otherwise <see cref="Problem"/> says why not.</summary>
@@ -16,8 +16,8 @@ public sealed record MediaReplacementPlan(string OldId, string NewId, IReadOnlyL
 }
 
 /// <summary>
-/// Replace one media asset with another everywhere it is referenced (rule 30.8), and report what will be affected before anything changes
-/// (rule 30.10). The application is one composite command, so a single undo restores every reference.
+/// Replace one media asset with another everywhere it is referenced, and report what will be affected before anything changes.
+/// The application is one composite command, so a single undo restores every reference.
 /// </summary>
 public static class MediaReplacement
 {
@@ -42,8 +42,8 @@ public static class MediaReplacement
         return new MediaReplacementPlan(oldId, newId, locations, problem);
     }
 
-    /// <summary>The command that swaps every reference to <paramref name="oldId"/> for <paramref name="newId"/>
-    /// (rules 30.8, 30.9): one retarget per scanned reference, so undo and redo replay the whole set as a unit.</summary>
+    /// <summary>The command that swaps every reference to <paramref name="oldId"/> for <paramref name="newId"/>:
+    /// one retarget per scanned reference, so undo and redo replay the whole set as a unit.</summary>
     /// <param name="removeOld">also delete the old asset from the library (a clean swap rather than a leftover duplicate)</param>
     public static IModelCommand? Replace(Project project, string oldId, string newId, bool removeOld = false)
     {

@@ -3,7 +3,7 @@ using NortaRo.Core.Theming;
 
 namespace NortaRo.Core.Tools;
 
-/// <summary>Whether a named font is available to learners (rule 29.9): installed where the course is authored, or carried with it.</summary>
+/// <summary>Whether a named font is available to learners: installed where the course is authored, or carried with it.</summary>
 public enum FontAvailability
 {
     /// <summary>Installed on this computer.</summary>
@@ -15,7 +15,7 @@ public enum FontAvailability
 }
 
 /// <summary>
-/// The font audit (rule 29.9): which families a project's slides, variants and themes use, and of those which are missing — not installed and not embedded.
+/// The font audit: which families a project's slides, variants and themes use, and of those which are missing — not installed and not embedded.
 /// Missing fonts are the most common authoring surprise: text that looks right here silently falls back on the learner's machine.
 /// </summary>
 public static class MissingFonts
@@ -60,7 +60,7 @@ public static class MissingFonts
         return names.Any(embedded.Contains) ? FontAvailability.Embedded : FontAvailability.Missing;
     }
 
-    /// <summary>The missing families <paramref name="installedFonts"/> cannot resolve, most-used first (rule 29.9).</summary>
+    /// <summary>The missing families <paramref name="installedFonts"/> cannot resolve, most-used first.</summary>
     public static IReadOnlyList<FontUsage> Find(Project project, IEnumerable<string> installedFonts)
     {
         // Installed names compare case-insensitively, like the scan and the embedded set.
@@ -70,7 +70,7 @@ public static class MissingFonts
         return FontReplacement.Scan(project).Where(u => Check(u.Family, installed, embedded) == FontAvailability.Missing).ToList();
     }
 
-    /// <summary>The single warning (rule 29.9): every missing family, counted, in one sentence. Empty when there is nothing missing.</summary>
+    /// <summary>The single warning: every missing family, counted, in one sentence. Empty when there is nothing missing.</summary>
     public static string Message(IReadOnlyList<FontUsage> missing)
     {
         if (missing.Count == 0) return string.Empty;

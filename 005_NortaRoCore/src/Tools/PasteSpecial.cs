@@ -5,16 +5,16 @@ using NortaRo.Core.Theming;
 
 namespace NortaRo.Core.Tools;
 
-/// <summary>Paste Options (rule 29.16).</summary>
+/// <summary>Paste Options.</summary>
 public enum PasteMode
 {
     /// <summary>Neutralize paste: onto the active slide, text unstyled.</summary>
     KeepTextOnly,
-    /// <summary>References re-resolved against the destination project; shortfalls warned (rule 29.14).</summary>
+    /// <summary>References re-resolved against the destination project; shortfalls warned.</summary>
     UseDestinationTheme,
-    /// <summary>Referenced styles copied into the destination project; local formatting kept (rule 29.15).</summary>
+    /// <summary>Referenced styles copied into the destination project; local formatting kept.</summary>
     KeepSourceFormatting,
-    /// <summary>Image at a fixed native size (rule 29.17).</summary>
+    /// <summary>Image at a fixed native size.</summary>
     Picture
 }
 
@@ -29,7 +29,7 @@ public static class PasteSpecial
         _ => "Keep Text Only"
     };
 
-    /// <summary>Source-token -> resolved value map for Keep-Source-Formatting (rule 29.15): theme font roles, theme color
+    /// <summary>Source-token -> resolved value map for Keep-Source-Formatting: theme font roles, theme color
     /// references and gradient fills map to what the source theme resolves them to.</summary>
     public static Dictionary<string, string> KeepSourceMap<T>(T fragment, ThemeResolver source)
     {
@@ -68,7 +68,7 @@ public static class PasteSpecial
         return map;
     }
 
-    /// <summary>Clipboard-export text for a selection (rule 29.11): non-empty text, document order, descendants too.</summary>
+    /// <summary>Clipboard-export text for a selection: non-empty text, document order, descendants too.</summary>
     public static string PlainText(IEnumerable<SlideObject> objects)
     {
         var lines = new List<string>();
@@ -84,7 +84,7 @@ public static class PasteSpecial
         return string.Join('\n', lines);
     }
 
-    /// <summary>Plain clipboard text -> an editable text-box object (rules 29.12, 29.13) via the shared model
+    /// <summary>Plain clipboard text -> an editable text-box object via the shared model
     /// factory, at a workable default size clamped to the destination slide.</summary>
     public static TextBoxObject TextBox(string text, string name, double maxWidth)
     {

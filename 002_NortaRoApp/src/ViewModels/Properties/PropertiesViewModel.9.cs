@@ -11,7 +11,7 @@ namespace NortaRo.App.ViewModels.Properties;
 /// </summary>
 public sealed partial class PropertiesViewModel : ObservableObject
 {
-    // ---- §7 State switching --------------------------------------
+    // ---- State switching -----------------------------------------
 
     private ObjectState? StateTarget(SlideObject o) =>
         StateFor(o) is { } s ? o.FindState(s) : null;
@@ -132,7 +132,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         "Delay", () => objs.Select(o => (double)(o.Tooltip?.DelayMs ?? 400)).ToList(),
         v => EditTooltips(objs, t => t with { DelayMs = (int)Math.Clamp(Math.Round(v), 0d, 5000d) }, "Tooltip Delay"));
 
-    // ---- §9.5 Timer ----------------------------------------------
+    // ---- Timer ---------------------------------------------------
 
     private IEditor TimerModeEditor(List<TimerObject> timers, IReadOnlyList<SlideObject> objs) => new EnumEditor(
         "Mode", () => timers.Select(t => (object)t.Mode).ToList(),

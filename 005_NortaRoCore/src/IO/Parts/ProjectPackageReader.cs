@@ -8,7 +8,7 @@ using System.Text.Json;
 
 namespace NortaRo.Core.IO.Parts;
 
-/// <summary>Reads a part package (PROJECT-DESIGN.md section 11), repairing parts that are damaged or newer.</summary>
+/// <summary>Reads a part package, repairing parts that are damaged or newer.</summary>
 internal static class ProjectPackageReader
 {
     /// <summary>What was read, and which SHA-256 each verified part had: the save path reuses one written by an earlier save. Carries
