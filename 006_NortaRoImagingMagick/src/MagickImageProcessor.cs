@@ -3,7 +3,6 @@ using NortaRo.Core;
 using NortaRo.Core.Media.Imaging;
 using NortaRo.Imaging.Magick;
 using ImageMagick;
-using AlphaAction = ImageMagick.AlphaOption;
 
 namespace NortaRo.Imaging.Magick;
 
@@ -281,7 +280,7 @@ public sealed class MagickImageProcessor : IImageProcessor
         var hadAlpha = image.HasAlpha;
         image.ColorSpace = ColorSpace.sRGB;         // work on gamma-encoded values
         // Make sure an alpha channel exists, so the RGBA export and import round-trip
-        image.Alpha(AlphaAction.Set);
+        image.Alpha(AlphaOption.Set);
         // Measured after the alpha channel is set, so the buffer holds 4 bytes per pixel: 100×50
         // gives 20,000 bytes.
         var width = image.Width;
@@ -297,7 +296,7 @@ public sealed class MagickImageProcessor : IImageProcessor
 
         // A photo that began without alpha gains none unless the adjustment produces it
         if (!hadAlpha && !adjust.ProducesAlpha)
-            image.Alpha(AlphaAction.Off);
+            image.Alpha(AlphaOption.Off);
         // Maps the product's sharpening amount onto the operator's own amount
         if (adjust.Sharpen > 0)
             image.UnsharpMask(0, 1.0, adjust.Sharpen / 50.0, 0.02);
@@ -316,7 +315,7 @@ public sealed class MagickImageProcessor : IImageProcessor
                 if (image.HasAlpha)                      // JPEG cannot represent alpha
                 {
                     image.BackgroundColor = MagickColors.White;
-                    image.Alpha(AlphaAction.Remove);
+                    image.Alpha(AlphaOption.Remove);
                 }
                 image.Format = MagickFormat.Jpeg;
                 image.Quality = quality;
