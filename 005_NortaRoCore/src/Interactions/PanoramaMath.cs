@@ -124,7 +124,7 @@ public static class PanoramaMath
 	/// <summary>The direction a point of an equirectangular picture stands for: the yaw runs from -180
 	/// at the left to +180 at the right, the pitch from +90 at the top to -90 at the bottom.</summary>
 	public static (double Yaw, double Pitch) FromPicture(double u, double v) =>
-		(WrapYaw((u - 0.5) * 360), Math.Clamp((0.5 - v) * 180, -90, MaxPitch));
+		(WrapYaw((u - 0.5) * 360), Math.Clamp((0.5 - v) * 180, -MaxPitch, MaxPitch));
 
 	/// <summary>
 	/// The vertical field a view needs on a picture wider than <see cref="ReferenceAspect"/>: at or

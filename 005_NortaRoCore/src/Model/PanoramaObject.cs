@@ -37,7 +37,7 @@ namespace NortaRo.Core.Model
 
         public bool AutoRotate { get => _autoRotate; set => SetProperty(ref _autoRotate, value); }
         /// <summary>
-        /// Clamped to [1, 45]; the field default of 6 matches DefaultRotateSpeed.
+        /// Clamped to [1, 45]; the field default is DefaultRotateSpeed.
         /// </summary>
         public double RotateSpeed { get => _rotateSpeed; set => SetProperty(ref _rotateSpeed, Math.Clamp(value, 1, 45)); }
         public bool AllowZoom { get => _allowZoom; set => SetProperty(ref _allowZoom, value); }
@@ -57,12 +57,8 @@ namespace NortaRo.Core.Model
         private double _initialYaw;
         private double _initialPitch;
         private bool _autoRotate;
-        /// <summary>
-        /// These defaults repeat DefaultFov and DefaultRotateSpeed as literals, so the two must be
-        /// changed together.
-        /// </summary>
-        private double _initialFov = 75;
-        private double _rotateSpeed = 6;
+        private double _initialFov = DefaultFov;
+        private double _rotateSpeed = DefaultRotateSpeed;
         private bool _allowZoom = true;
         private bool _showControls = true;
     }

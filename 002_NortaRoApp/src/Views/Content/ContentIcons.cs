@@ -98,9 +98,8 @@ public static class ContentIcons
         moved.Children.Add(new GeometryDrawing(Brushes.Transparent, null,
             new RectangleGeometry(new Rect(0, 0, 24, 24))));   // hit target
         moved.Children.Add(glyph);
-        // This maps the 24-unit grid onto Size: 24 × 32/24 = 32 pixels. These literals must change
-        // together with Size.
-        moved.Transform = new ScaleTransform(32.0 / 24.0, 32.0 / 24.0);
+        // This maps the 24-unit grid onto Size: 24 × 32/24 = 32 pixels.
+        moved.Transform = new ScaleTransform(Size / 24.0, Size / 24.0);
 
         // The outer clip at Size cuts off round caps or strokes that overhang the grid edge, so
         // the image never grows past 32x32.

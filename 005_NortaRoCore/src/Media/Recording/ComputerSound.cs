@@ -107,8 +107,8 @@ public sealed class ComputerSoundTrack : IDisposable
             _written = _partStart;
             // The file is cut back and the write position is moved to the new end, so later frames
             // overwrite the discarded ones.
-            _file.SetLength(44 + _written);
-            _file.Position = 44 + _written;
+            _file.SetLength(HeaderBytes + _written);
+            _file.Position = HeaderBytes + _written;
         }
     }
 
@@ -193,7 +193,7 @@ public sealed class ComputerSoundTrack : IDisposable
             _finished = true;
             // The length is set again here because CloseCore may have padded or trimmed the file
             // just before.
-            _file.SetLength(44 + _written);
+            _file.SetLength(HeaderBytes + _written);
             _file.Position = 0;
             _file.Write(Header(Format, _written));
             _file.Flush();
@@ -216,8 +216,8 @@ public sealed class ComputerSoundTrack : IDisposable
             // Trimming only ever removes bytes from this segment, never from earlier ones, since
             // due is measured from _segmentStart.
             _written = _segmentStart + due;
-            _file.SetLength(44 + _written);
-            _file.Position = 44 + _written;
+            _file.SetLength(HeaderBytes + _written);
+            _file.Position = HeaderBytes + _written;
         }
     }
 
