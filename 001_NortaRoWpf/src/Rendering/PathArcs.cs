@@ -42,8 +42,7 @@ public static class PathArcs
 
         static double Angle(double ux, double uy, double vx, double vy)
         {
-            var a = Math.Atan2(ux * vy - uy * vx, ux * vx + uy * vy);
-            return a;
+            return Math.Atan2(ux * vy - uy * vx, ux * vx + uy * vy);
         }
         double theta = Angle(1, 0, (x1 - cx1) / rx, (y1 - cy1) / ry);
         double delta = Angle((x1 - cx1) / rx, (y1 - cy1) / ry, (-x1 - cx1) / rx, (-y1 - cy1) / ry);

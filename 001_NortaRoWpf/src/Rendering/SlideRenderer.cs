@@ -1006,8 +1006,7 @@ public static class SlideRenderer
             {
                 if (o is HotspotObject { Shape: ShapeKind.Ellipse })
                 {
-                    var oval = new Ellipse { Fill = s_hotspotFill, Stroke = Brushes.SeaGreen, StrokeThickness = 1 };
-                    return oval;
+                    return new Ellipse { Fill = s_hotspotFill, Stroke = Brushes.SeaGreen, StrokeThickness = 1 };
                 }
                 return new Border { Background = s_hotspotFill, BorderBrush = Brushes.SeaGreen, BorderThickness = new Thickness(1) };
             }

@@ -468,18 +468,16 @@ public sealed class ProjectSerializer
     /// <exception cref="ProjectFormatException">Thrown when the JSON holds no value.</exception>
     public static T DeserializeFragment<T>(string json)
     {
-        T value = JsonSerializer.Deserialize(json, Info<T>())
+        return JsonSerializer.Deserialize(json, Info<T>())
             ?? throw new ProjectFormatException("Empty " + typeof(T).Name + " JSON.");
-        return value;
     }
 
     /// <summary>As <see cref="DeserializeFragment{T}(string)"/>, reading the UTF-8 bytes directly.</summary>
     /// <param name="utf8">The fragment's UTF-8 JSON bytes.</param>
     public static T DeserializeFragment<T>(ReadOnlySpan<byte> utf8)
     {
-        T value = JsonSerializer.Deserialize(utf8, Info<T>())
+        return JsonSerializer.Deserialize(utf8, Info<T>())
             ?? throw new ProjectFormatException("Empty " + typeof(T).Name + " JSON.");
-        return value;
     }
 
     /// <summary>Gets the built-in migration chain, ordered from v1 upward.</summary>

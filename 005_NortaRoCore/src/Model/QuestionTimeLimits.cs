@@ -70,8 +70,7 @@ namespace NortaRo.Core.Model
             }
             // A value that is not a preset is sorted into place so the list stays in ascending
             // order, e.g. 25 lands between 20 and 30.
-            var offered = Presets.Append(value).Order().ToList();
-            return offered;
+            return Presets.Append(value).Order().ToList();
         }
     }
 

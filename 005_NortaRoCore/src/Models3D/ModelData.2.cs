@@ -86,7 +86,6 @@ public static class ModelColor
         // Only the first six digits are read, so an alpha pair in "rrggbbaa" is ignored and the
         // alpha is always 1. For example, "#FF8000" gives (1, 128/255 ≈ 0.502, 0, 1).
         int rgb = Convert.ToInt32(h[..6], 16);
-        var c = new Vector4((rgb >> 16 & 0xFF) / 255f, (rgb >> 8 & 0xFF) / 255f, (rgb & 0xFF) / 255f, 1f);
-        return c;
+        return new Vector4((rgb >> 16 & 0xFF) / 255f, (rgb >> 8 & 0xFF) / 255f, (rgb & 0xFF) / 255f, 1f);
     }
 }

@@ -317,9 +317,8 @@ public static class ProjectComparer
         {
             // A trigger without a name is labelled by its action type, then its event type, and
             // never by its own type.
-            var action = n["action"]?["$type"]?.GetValue<string>()
+            return n["action"]?["$type"]?.GetValue<string>()
                       ?? n["event"]?["$type"]?.GetValue<string>() ?? "trigger";
-            return action;
         }
         return label ?? target.ToString();
     }

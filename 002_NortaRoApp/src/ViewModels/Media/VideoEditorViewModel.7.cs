@@ -53,8 +53,7 @@ namespace NortaRo.App.ViewModels.Media {
       // so only Crop is replaced here.
       // A spec without a crop stays without one; any crop becomes the full frame at the current
       // video size.
-      VideoEditSpec copy = s with { Crop = s.Crop is null ? null : CropMath.Full(VideoWidth, VideoHeight) };
-      return copy;
+      return s with { Crop = s.Crop is null ? null : CropMath.Full(VideoWidth, VideoHeight) };
     }
 
     private VideoEditSpec Current() => _history.Current;
