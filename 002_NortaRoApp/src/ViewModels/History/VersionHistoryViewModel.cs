@@ -5,7 +5,7 @@ using NortaRo.App.Services;
 using NortaRo.Core.IO;
 using NortaRo.Core.Jobs;
 using NortaRo.Core.Versioning;
-using VirtualProject = NortaRo.Core.Model.Project;
+using Project = NortaRo.Core.Model.Project;
 
 namespace NortaRo.App.ViewModels.History;
 
@@ -17,7 +17,7 @@ public sealed partial class VersionHistoryViewModel : ObservableObject, IDisposa
 {
     private readonly IVersionStore _store;
     private readonly VersionRecorder _recorder;
-    private readonly Func<(VersionSnapshot Snapshot, IAssetStore Assets, VirtualProject Project)?> _current;
+    private readonly Func<(VersionSnapshot Snapshot, IAssetStore Assets, Project Project)?> _current;
     private readonly IDialogService _dialogs;
     private readonly IBackgroundJobs _jobs;
     private readonly Func<VersionInfo, Task> _restore;
@@ -27,7 +27,7 @@ public sealed partial class VersionHistoryViewModel : ObservableObject, IDisposa
     public VersionHistoryViewModel(
         VersionRecorder recorder,
         VersionSettings settings,
-        Func<(VersionSnapshot Snapshot, IAssetStore Assets, VirtualProject Project)?> current,
+        Func<(VersionSnapshot Snapshot, IAssetStore Assets, Project Project)?> current,
         IDialogService dialogs,
         IBackgroundJobs jobs,
         Func<VersionInfo, Task> restore)
@@ -55,7 +55,7 @@ public sealed partial class VersionHistoryViewModel : ObservableObject, IDisposa
 
     [ObservableProperty] private string _diffText = "Select a version and choose Compare, or select two versions to compare them.";
     [ObservableProperty] private ProjectDiff? _diff;
-    [ObservableProperty] private VirtualProject? _previewProject;
+    [ObservableProperty] private Project? _previewProject;
     public Func<Core.Model.Asset, string?>? PreviewAssetPath { get; private set; }
     [ObservableProperty] private string _status = string.Empty;
     [ObservableProperty] private bool _isBusy;

@@ -48,7 +48,7 @@ namespace NortaRo.App.ViewModels.Media {
         .. ZoomLevels.Select(z => z.ToString("0.##", System.Globalization.CultureInfo.CurrentCulture) + "x")];
 
     /// <summary>A copy of a spec with its crop spanning the whole picture.</summary>
-    private VideoEditSpec M(VideoEditSpec s) {
+    private VideoEditSpec WithFullCrop(VideoEditSpec s) {
       // A shallow copy: the record "with" leaves reference members shared with the original spec,
       // so only Crop is replaced here.
       // A spec without a crop stays without one; any crop becomes the full frame at the current
