@@ -574,7 +574,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         {
             return;
         }
-        var box = (HotspotObject)ObjectKinds.Create<HotspotObject>(ObjectKinds.NextName("Hotspot", slide.AllObjects()));
+        var box = ObjectKinds.Create<HotspotObject>(ObjectKinds.NextName("Hotspot", slide.AllObjects()));
         if (string.Equals(shape, "oval", StringComparison.OrdinalIgnoreCase))
         {
             box.Shape = ShapeKind.Ellipse;

@@ -156,7 +156,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
             // The slider value is clamped to 0–100 and stored as 0.0–1.0. For example, 150 is
             // saved as 1.0 and 42 as 0.42.
             var batch = Document.Selection.Items.OfType<MediaObject>()
-                .Select(m => (Core.Commands.IModelCommand)Core.Commands.SetPropertyCommand.Create(m, nameof(MediaObject.Volume), Math.Clamp(value, 0.0, 100.0) / 100.0, "Volume"))
+                .Select(m => Core.Commands.SetPropertyCommand.Create(m, nameof(MediaObject.Volume), Math.Clamp(value, 0.0, 100.0) / 100.0, "Volume"))
                 .ToList();
             if (batch.Count > 0)
                 Document.Execute(batch.Count == 1 ? batch[0] : new Core.Commands.CompositeCommand("Volume", batch));

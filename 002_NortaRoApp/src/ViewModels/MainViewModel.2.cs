@@ -67,12 +67,12 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // Only objects whose text actually changes get a command. If nothing changes, no step is
         // added to the undo history.
         var commands = objects.Where(o => o.Accessibility.AltText != alt)
-            .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.AltText), alt, "Alt Text")).ToList();
+            .Select(o => SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.AltText), alt, "Alt Text")).ToList();
         // Adding a description turns the "decorative" mark off, so the two do
         // not disagree about one object afterwards.
         if (alt is not null)
             commands.AddRange(objects.Where(o => o.Accessibility.HiddenFromScreenReaders)
-                .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), false, "Alt Text")));
+                .Select(o => SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), false, "Alt Text")));
         if (commands.Count == 0) return;
 
         doc.Execute(new CompositeCommand("Alt Text", commands));
@@ -93,7 +93,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         // to that one value, so a mixed selection ends up uniform.
         var on = !SelDecorative;
         var commands = objects.Where(o => o.Accessibility.HiddenFromScreenReaders != on)
-            .Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), on, "Mark as Decorative")).ToList();
+            .Select(o => SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.HiddenFromScreenReaders), on, "Mark as Decorative")).ToList();
         if (commands.Count == 0) return;
         doc.Execute(new CompositeCommand("Mark as Decorative", commands));
         doc.Undo.SealMerge();
@@ -398,7 +398,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         var t = current.Transition;
         var commands = Document!.Project.AllSlides()
             .Where(s => s != current && s.Transition != t)
-            .Select(s => (IModelCommand)SetPropertyCommand.Create(s, nameof(Core.Model.Slide.Transition), t))
+            .Select(s => SetPropertyCommand.Create(s, nameof(Core.Model.Slide.Transition), t))
             .ToList();
         // Closes any open merge window before this command runs, so the change cannot fold into an
         // earlier edit. The seal after it keeps the next edit out of this one, so a single undo

@@ -149,7 +149,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
         }
 
         var bp = Document.Breakpoint;
-        var steps = Document.Selection.Items.Select(o => (IModelCommand)CascadeCommands.ResetAll(o, bp)).ToList();
+        var steps = Document.Selection.Items.Select(o => CascadeCommands.ResetAll(o, bp)).ToList();
         Document.Execute(new CompositeCommand($"Reset {bp} overrides", steps));
         Document.Undo.SealMerge();
         StatusText = $"Reset {bp} overrides";

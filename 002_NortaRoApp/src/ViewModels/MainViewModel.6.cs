@@ -226,7 +226,7 @@ public sealed partial class MainViewModel : ObservableObject, IDisposable
     {
         if (Document is null || Document.Selection.IsEmpty) return;
         var commands = Document.Selection.Items.Select(o =>
-            (IModelCommand)SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Spans), new ReadOnlyCollection<TimelineSpan>(new[] { TimelineSpan.ToEnd(0) }), "Show Always")).ToList();
+            SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Spans), new ReadOnlyCollection<TimelineSpan>(new[] { TimelineSpan.ToEnd(0) }), "Show Always")).ToList();
         Document.Execute(new CompositeCommand("Show Always", commands));
         Document.Undo.SealMerge();
         StatusText = "Shown for the whole slide";

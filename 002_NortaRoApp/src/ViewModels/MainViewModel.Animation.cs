@@ -291,7 +291,7 @@ public sealed partial class MainViewModel
             // The setter writes every selected object although the getter reads only the primary
             // one.
             if (Document is null || Document.Selection.IsEmpty) return;
-            var commands = Document.Selection.Items.Select(o => (IModelCommand)SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Entrance),
+            var commands = Document.Selection.Items.Select(o => SetPropertyCommand.Create(o.Timeline, nameof(TimelineInfo.Entrance),
                 o.Timeline.Entrance with { ByParagraph = value }, "Entrance By Paragraph")).ToList();
             Document.Execute(new CompositeCommand("Entrance By Paragraph", commands));
             Document.Undo.SealMerge();

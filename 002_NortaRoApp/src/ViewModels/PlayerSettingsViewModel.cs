@@ -84,13 +84,13 @@ public sealed class PlayerSettingsViewModel : ObservableObject
                 }),
 
             new PropertySection("Colors", "player.colors")
-                .Add(new ColorEditor("Accent", doc.Project.Theme, () => new[] { (string?)p.AccentColor },
+                .Add(new ColorEditor("Accent", doc.Project.Theme, () => new[] { p.AccentColor },
                         v => Set(p, "AccentColor", v, "Player Accent")) { Hint = "None = theme accent 1" })
                 .Add(Bool("Dark", "Dark player chrome", () => p.DarkChrome, "DarkChrome"))
-                .Add(new ColorEditor("Background", doc.Project.Theme, () => new[] { (string?)p.ChromeBackground },
+                .Add(new ColorEditor("Background", doc.Project.Theme, () => new[] { p.ChromeBackground },
                         v => Set(p, "ChromeBackground", v, "Player Background"))
                 { AllowNone = true, Hint = "Title bar, menu, panels and player bar. None = the light or dark default; the learner's dark scheme and high contrast still win" })
-                .Add(new ColorEditor("Text", doc.Project.Theme, () => new[] { (string?)p.ChromeText },
+                .Add(new ColorEditor("Text", doc.Project.Theme, () => new[] { p.ChromeText },
                         v => Set(p, "ChromeText", v, "Player Text Color"))
                 { AllowNone = true, Hint = "Text and icons of the player chrome. None = the light or dark default" })
                 .Add(new ActionEditor("Contrast") { ReadInfo = () => ChromeContrastInfo(doc.Project) })
@@ -124,7 +124,7 @@ public sealed class PlayerSettingsViewModel : ObservableObject
                   Hint = "Web output keeps the slide in the address (#slide=...), so Back returns to the previous slide and a link can open a slide. LMS packages never change the browser history." }),
 
             new PropertySection("Quiz", "player.quiz")
-                .Add(new NumberEditor("Passing score", () => new[] { (double)q.PassingPercent },
+                .Add(new NumberEditor("Passing score", () => new[] { q.PassingPercent },
                         v => Set(q, "PassingPercent", v, "Passing Score"))
                 { Unit = "%", Minimum = 0, Maximum = 100, Decimals = 0 })
                 .Add(new ChoiceEditor("Results slide", new[] { new ChoiceOption("(none)", null) }.Concat(doc.Project.AllSlides()
@@ -159,10 +159,10 @@ public sealed class PlayerSettingsViewModel : ObservableObject
                         w == LaunchWindowSize.FullScreen ? "Full screen" : w == LaunchWindowSize.Custom ? "Custom size" : "Learner's current browser size"),
                         () => new object?[] { p.LaunchWindowSize }, v => Set(p, "LaunchWindowSize", v, "Launch Window Size"))
                 { Compact = true, Hint = "The page the learner opens shows a Launch course button and opens the course window (not in Preview)" })
-                .Add(new NumberEditor("Width", () => new[] { (double)p.LaunchWidth },
+                .Add(new NumberEditor("Width", () => new[] { p.LaunchWidth },
                         v => Set(p, "LaunchWidth", v, "Launch Window Width"))
                 { Unit = "px", Minimum = 320, Maximum = 7680, Decimals = 0, Hint = "Width and height apply to Custom size" })
-                .Add(new NumberEditor("Height", () => new[] { (double)p.LaunchHeight },
+                .Add(new NumberEditor("Height", () => new[] { p.LaunchHeight },
                         v => Set(p, "LaunchHeight", v, "Launch Window Height"))
                 { Unit = "px", Minimum = 240, Maximum = 4320, Decimals = 0 }),
 

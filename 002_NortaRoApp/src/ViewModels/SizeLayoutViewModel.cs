@@ -700,7 +700,7 @@ public sealed partial class SizeLayoutViewModel : ObservableObject
     {
       if (Doc is null || Objs.Count == 0) return;
       var commands = Objs
-        .Select(o => (IModelCommand)SetPropertyCommand.Create(o, "InitialState", value ? "Hidden" : "Normal",
+        .Select(o => SetPropertyCommand.Create(o, "InitialState", value ? "Hidden" : "Normal",
           value ? "Initially Hidden" : "Initially Visible"))
         .ToList();
       Doc.Execute(new CompositeCommand(value ? "Initially Hidden" : "Initially Visible", commands));

@@ -190,7 +190,7 @@ public static class ModelCommands
     }
 
     public static IModelCommand DeleteObjects(Slide slide, IEnumerable<SlideObject> objects)
-        => new CompositeCommand("Delete", objects.Select(o => (IModelCommand)DeleteObject(slide, o)).ToList());
+        => new CompositeCommand("Delete", objects.Select(o => DeleteObject(slide, o)).ToList());
 
     public static IModelCommand DuplicateObject(Slide slide, SlideObject obj, double dx = 20, double dy = 20)
         => DuplicateObject(slide, obj, out _, dx, dy);

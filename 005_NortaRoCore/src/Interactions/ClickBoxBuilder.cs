@@ -71,7 +71,7 @@ public static class ClickBoxBuilder
             ModelCommands.AddVariable(project, variable),
             ModelCommands.AddLayer(slide, success),
             ModelCommands.AddLayer(slide, failure),
-            .. triggers.Select(t => (IModelCommand)ModelCommands.AddTrigger(layer, t)),
+            .. triggers.Select(t => ModelCommands.AddTrigger(layer, t)),
         ]);
         return new ClickBox(box, success, failure, variable, triggers, cmd);
     }

@@ -300,7 +300,7 @@ public static class FreeformParts
         // Returns null when nothing is missing, so no empty command is recorded.
         if (missing.Count == 0) return null;
         return new CompositeCommand("Add Selected states", [
-            ..missing.Select(o => (IModelCommand)ModelCommands.AddState(o, new ObjectState
+            ..missing.Select(o => ModelCommands.AddState(o, new ObjectState
             {
                 Name = "Selected",
                 Props = { Stroke = SelectedStroke, StrokeWidth = 3 },
@@ -468,7 +468,7 @@ public static class FreeformParts
         var missing = MissingDropStates(slide, q);
         if (missing.Count == 0) return null;
         return new CompositeCommand("Add drag and drop states", [
-            ..missing.Select(m => (IModelCommand)ModelCommands.AddState(m.Obj, new ObjectState
+            ..missing.Select(m => ModelCommands.AddState(m.Obj, new ObjectState
             {
                 Name = m.State,
                 Props = { Stroke = m.State == "DragOver" ? DragOverStroke : m.State == "DropCorrect" ? DropCorrectStroke : DropIncorrectStroke, StrokeWidth = 3 },

@@ -274,7 +274,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
                 Buttons = new[]
                 {
                     new ActionButton($"Reset all {Bp} overrides", new RelayCommand(() => Run(new CompositeCommand(
-                        $"Reset {Bp} overrides", objs.Select(o => (IModelCommand)CascadeCommands.ResetAll(o, Bp)).ToList())))),
+                        $"Reset {Bp} overrides", objs.Select(o => CascadeCommands.ResetAll(o, Bp)).ToList())))),
                 },
             });
         }

@@ -131,7 +131,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             section.Add(new BoolEditor("Correct",
                 () => pairs.Select(p => p.Choice.IsCorrect).ToList(),
                 v => Run(new CompositeCommand("Correct answer", pairs.Select(p =>
-                    (IModelCommand)QuestionCommands.SetCorrect(question, p.Choice, v)).ToList())))
+                    QuestionCommands.SetCorrect(question, p.Choice, v)).ToList())))
             {
                 Text = "Correct answer",
                 Hint = NortaRo.Core.Interactions.ChoiceObjects.IsMulti(question.QuestionType)

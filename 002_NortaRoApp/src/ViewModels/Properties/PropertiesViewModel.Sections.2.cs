@@ -170,7 +170,7 @@ public sealed partial class PropertiesViewModel
             VerticalTextAlign.Middle => "Icon.AlignMiddle",
             _ => "Icon.AlignBottom"
         }), () => objs.Select(o => VerticalOf(RichTextEditing.TextOf(o, StateFor(o)))).Cast<object?>().ToArray(),
-            v => Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.WithVerticalAlign(t, (VerticalTextAlign)(v as VerticalTextAlign? ?? VerticalTextAlign.Top)), "Vertical Align"))){ Segmented = true });
+            v => Run(RichTextEditing.Format(objs, StateFor, t => RichTextEditing.WithVerticalAlign(t, v as VerticalTextAlign? ?? VerticalTextAlign.Top), "Vertical Align"))){ Segmented = true });
         section.Add(new AnchorGridEditor("Text anchor", () => objs.Select(o =>
             {
                 var t = RichTextEditing.TextOf(o, StateFor(o));
