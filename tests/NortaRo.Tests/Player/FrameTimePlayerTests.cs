@@ -60,12 +60,12 @@ public sealed class FrameTimePlayerTests : IDisposable
         var first = project.Scenes[0].Slides[0];
         var help = Slide.CreateFixed("Help");
         project.Scenes[0].Slides.Add(help);
-        var open = FrameGapPlayerTests.Button(first.BaseLayer, "Open", 40);
+        var open = FrameAccessibilityPlayerTests.Button(first.BaseLayer, "Open", 40);
         first.BaseLayer.Triggers.Add(Trigger.Create(new LightboxSlideAction { SlideId = help.Id }, new ClickEvent { ObjectId = open.Id }));
-        var more = FrameGapPlayerTests.Button(help.BaseLayer, "More", 40);
+        var more = FrameAccessibilityPlayerTests.Button(help.BaseLayer, "More", 40);
         var detail = new Layer { Name = "Detail" };
         detail.Objects.Add(new TextBoxObject { Name = "Detail text", X = 40, Y = 200, Width = 400, Height = 60, Text = RichText.FromPlain("The details", 20) });
-        var back = FrameGapPlayerTests.Button(detail, "Back", 300);
+        var back = FrameAccessibilityPlayerTests.Button(detail, "Back", 300);
         help.Layers.Add(detail);
         help.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = detail.Id }, new ClickEvent { ObjectId = more.Id }));
         detail.Triggers.Add(Trigger.Create(new HideLayerAction(), new ClickEvent { ObjectId = back.Id }));
@@ -93,7 +93,7 @@ public sealed class FrameTimePlayerTests : IDisposable
         var first = project.Scenes[0].Slides[0];
         var clip = Slide.CreateFixed("Clip");
         project.Scenes[0].Slides.Add(clip);
-        var open = FrameGapPlayerTests.Button(first.BaseLayer, "Open", 40);
+        var open = FrameAccessibilityPlayerTests.Button(first.BaseLayer, "Open", 40);
         first.BaseLayer.Triggers.Add(Trigger.Create(new LightboxSlideAction { SlideId = clip.Id }, new ClickEvent { ObjectId = open.Id }));
         var video = new VideoObject { Name = "Video", X = 40, Y = 100, Width = 320, Height = 180, AutoPlay = false };
         var track = new CaptionTrack { Language = "en", Label = "English" };
@@ -118,7 +118,7 @@ public sealed class FrameTimePlayerTests : IDisposable
         var results = Slide.CreateFixed("Results");
         project.Scenes[0].Slides.Add(results);
         project.Quiz.ResultSlideId = results.Id;
-        var review = FrameGapPlayerTests.Button(results.BaseLayer, "Review", 40);
+        var review = FrameAccessibilityPlayerTests.Button(results.BaseLayer, "Review", 40);
         results.BaseLayer.Triggers.Add(Trigger.Create(new ReviewQuizAction(), new ClickEvent { ObjectId = review.Id }));
         project.Quiz.ExtendTimeAllowed = true;
         q.TimeLimitSeconds = 30;

@@ -32,13 +32,13 @@ public sealed class LayerTimePlayerTests : IDisposable
         var late = new ShapeObject { Name = "Late", X = 100, Y = 100, Width = 100, Height = 100, Fill = "#3366cc" };
         late.Timeline.Start = 15;
         scrub.Objects.Add(late);
-        var close = LastGapPlayerTests.Button(scrub, "Close", 300);
+        var close = LightboxTextFitAndCaptionPlayerTests.Button(scrub, "Close", 300);
         scrub.Triggers.Add(Trigger.Create(new HideLayerAction(), new ClickEvent { ObjectId = close.Id }));
         var dialog = new Layer { Name = "Dialog", Duration = 8, Presentation = LayerPresentation.Dialog };
         slide.Layers.Add(scrub);
         slide.Layers.Add(dialog);
-        var open = LastGapPlayerTests.Button(slide.BaseLayer, "Open", 40);
-        var ask = LastGapPlayerTests.Button(slide.BaseLayer, "Ask", 160);
+        var open = LightboxTextFitAndCaptionPlayerTests.Button(slide.BaseLayer, "Open", 40);
+        var ask = LightboxTextFitAndCaptionPlayerTests.Button(slide.BaseLayer, "Ask", 160);
         slide.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = scrub.Id }, new ClickEvent { ObjectId = open.Id }));
         slide.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = dialog.Id }, new ClickEvent { ObjectId = ask.Id }));
 
@@ -68,9 +68,9 @@ public sealed class LayerTimePlayerTests : IDisposable
         slide.BaseLayer.Duration = 2;
         var box = new ShapeObject { Name = "Box", X = 100, Y = 100, Width = 100, Height = 100, Fill = "#3366cc" };
         slide.BaseLayer.Objects.Add(box);
-        var open = LastGapPlayerTests.Button(slide.BaseLayer, "Open", 40);
+        var open = LightboxTextFitAndCaptionPlayerTests.Button(slide.BaseLayer, "Open", 40);
         var longer = new Layer { Name = "Longer", Duration = 5, HideBaseDuringExtendedTime = true };
-        var close = LastGapPlayerTests.Button(longer, "Close", 300);
+        var close = LightboxTextFitAndCaptionPlayerTests.Button(longer, "Close", 300);
         longer.Triggers.Add(Trigger.Create(new HideLayerAction(), new ClickEvent { ObjectId = close.Id }));
         slide.Layers.Add(longer);
         slide.BaseLayer.Triggers.Add(Trigger.Create(new ShowLayerAction { LayerId = longer.Id }, new ClickEvent { ObjectId = open.Id }));

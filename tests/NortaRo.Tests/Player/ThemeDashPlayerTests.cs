@@ -13,7 +13,7 @@ public sealed class ThemeDashPlayerTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
     private string Play(Project project, string scenario) =>
-        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), LastGapPlayerTests.Helpers + scenario, budgetMs: 20_000);
+        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), LightboxTextFitAndCaptionPlayerTests.Helpers + scenario, budgetMs: 20_000);
 
     [Fact]
     public void A_light_fill_accent_style_is_tinted_by_cores_rule_from_the_theme_colour_of_the_chosen_scheme()

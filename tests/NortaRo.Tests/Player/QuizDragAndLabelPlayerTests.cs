@@ -9,7 +9,7 @@ namespace NortaRo.Tests.Player;
 /// <summary>Quiz parts published to the web folder and played in headless Chromium: drag questions drawn without
 /// answer objects, drag and drop by keyboard and by tapping, resetting a question answered on radio objects, and the
 /// course's time and certificate labels.</summary>
-public sealed class QuizGapPlayerTests : IDisposable
+public sealed class QuizDragAndLabelPlayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-quizgap-").FullName;
 

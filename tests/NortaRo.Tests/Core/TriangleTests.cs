@@ -8,7 +8,7 @@ using Xunit;
 namespace NortaRo.Tests.Core;
 
 /// <summary>Faults found when the jobs were run again: the gallery triangle and a damaged 3MF file.</summary>
-public sealed class RerunMendTests : CoreTestFiles
+public sealed class TriangleTests : CoreTestFiles
 {
     [Fact]
     public void Triangle_from_the_shape_gallery_plays_as_a_triangle()

@@ -8,7 +8,7 @@ namespace NortaRo.Tests.Player;
 /// <summary>The last small gaps of the web player, in courses published to the web folder and played in headless
 /// Chromium: animations aimed at a lightboxed slide's objects, shrink-to-fit text sized again as its box changes, a
 /// marker's pulse that stops once opened, and Player.DisplayCaptions with the captions button.</summary>
-public sealed class LastGapPlayerTests : IDisposable
+public sealed class LightboxTextFitAndCaptionPlayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-lastgap-").FullName;
 

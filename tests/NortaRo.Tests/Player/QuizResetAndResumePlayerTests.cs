@@ -8,7 +8,7 @@ namespace NortaRo.Tests.Player;
 /// <summary>Quiz parts published to the web folder and played in headless Chromium: resetting questions answered on
 /// slide objects, drag answers shown again on a resumed course, the extra time and certificate notices, and objects
 /// of drag triggers placed by keyboard and by tapping.</summary>
-public sealed class QuizLastGapPlayerTests : IDisposable
+public sealed class QuizResetAndResumePlayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-quizlast-").FullName;
 

@@ -7,7 +7,7 @@ namespace NortaRo.Tests.Player;
 
 /// <summary>A 3D model's arrive/leave and turn emphasis, the player's words on a cancelled jump and a held Next, and a
 /// lightboxed slide's timeline, in a course published to the web folder and played in headless Chromium.</summary>
-public sealed class AnimationGapPlayerTests : IDisposable
+public sealed class Model3DAnimationAndLightboxPlayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-animgap-").FullName;
 

@@ -8,7 +8,7 @@ using Xunit;
 namespace NortaRo.Tests.Core;
 
 /// <summary>Faults found when jobs 12 and 39 were run from the program's start.</summary>
-public sealed class JobMendTests : CoreTestFiles
+public sealed class OutlineAndWorkbookTests : CoreTestFiles
 {
     [Fact]
     public void Job12_UnchangedOutlineKeepsATitleBoxThatDiffersFromTheSlideName()

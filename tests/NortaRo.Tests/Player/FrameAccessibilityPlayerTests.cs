@@ -6,7 +6,7 @@ namespace NortaRo.Tests.Player;
 /// <summary>The frame's skip link, slide announcement, named dialogs and regions, its messages for a course that ended or
 /// cannot be played, and its captions button and settings, in the course's own words (story.labels), published to the
 /// web folder and played in headless Chromium.</summary>
-public sealed class FrameGapPlayerTests : IDisposable
+public sealed class FrameAccessibilityPlayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-framegap-").FullName;
 

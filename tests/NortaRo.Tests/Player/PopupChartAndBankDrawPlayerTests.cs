@@ -13,7 +13,7 @@ namespace NortaRo.Tests.Player;
 /// package) and played in headless Chromium: pin and hotspot label pop-ups, text that shrinks again when a variable
 /// redraws it, a scatter chart's numeric x axis, choices picked again after a reset, media changes by the learner
 /// alone, completion by slides viewed, and bank draws kept across a language switch and a resume.</summary>
-public sealed class LeftoverPlayerTests : IDisposable
+public sealed class PopupChartAndBankDrawPlayerTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("nortaro-leftover-").FullName;
 
