@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Core;
 
-/// <summary>Faults found when jobs 12 and 39 were run from the program's start.</summary>
+/// <summary>An unchanged outline applied back to its slides, and a damaged question workbook.</summary>
 public sealed class OutlineAndWorkbookTests : CoreTestFiles
 {
     [Fact]

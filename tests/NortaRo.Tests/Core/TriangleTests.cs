@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Core;
 
-/// <summary>Faults found when the jobs were run again: the gallery triangle and a damaged 3MF file.</summary>
+/// <summary>The shape gallery's triangle as the player draws it, and a 3MF triangle that lacks a corner.</summary>
 public sealed class TriangleTests : CoreTestFiles
 {
     [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Media;
 
-/// <summary>Job 42 mended: a picture inserted into a video that is not 16:9 and not cropped.</summary>
+/// <summary>A picture inserted into a video that is not 16:9 and not cropped.</summary>
 public sealed class VideoPictureInsertTests : MediaTestFiles
 {
     [Fact]

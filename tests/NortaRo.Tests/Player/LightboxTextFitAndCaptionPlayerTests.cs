@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Player;
 
-/// <summary>The last small gaps of the web player, in courses published to the web folder and played in headless
+/// <summary>The web player, in courses published to the web folder and played in headless
 /// Chromium: animations aimed at a lightboxed slide's objects, shrink-to-fit text sized again as its box changes, a
 /// marker's pulse that stops once opened, and Player.DisplayCaptions with the captions button.</summary>
 public sealed class LightboxTextFitAndCaptionPlayerTests : IDisposable

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Player;
 
-/// <summary>What issue 19 left out of the web player, in courses published to the web folder and played in headless
+/// <summary>The web player, in courses published to the web folder and played in headless
 /// Chromium: the 360° view's keys, hint and switches, chart value-axis labels, the pulse ring of pins and 360° hotspots
 /// and a 360° label past the view, and text shrunk to fit on a layer that shows later.</summary>
 public sealed class PanoramaChartAndPulsePlayerTests : IDisposable

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace NortaRo.Tests.Player;
 
-/// <summary>What the first round of the web player left out, in courses published to the web folder (or a SCORM
+/// <summary>The web player, in courses published to the web folder (or a SCORM
 /// package) and played in headless Chromium: pin and hotspot label pop-ups, text that shrinks again when a variable
 /// redraws it, a scatter chart's numeric x axis, choices picked again after a reset, media changes by the learner
 /// alone, completion by slides viewed, and bank draws kept across a language switch and a resume.</summary>
