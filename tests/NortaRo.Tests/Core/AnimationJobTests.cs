@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Core;
 public sealed class AnimationJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job29_EntranceEmphasisAndMotionPathPlayAndSave()
+    public async Task EntranceEmphasisAndMotionPathPlayAndSave()
     {
         using var doc = ProjectDocument.CreateNew();
         var box = AddText(doc, "Animated");
@@ -81,7 +81,7 @@ public sealed class AnimationJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job30_SlideTransitionSavesAndPlays()
+    public async Task SlideTransitionSavesAndPlays()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];
@@ -108,7 +108,7 @@ public sealed class AnimationJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job31_RehearsedTimingsBecomeStartTimesInOneStep()
+    public void RehearsedTimingsBecomeStartTimesInOneStep()
     {
         using var doc = ProjectDocument.CreateNew();
         var first = AddText(doc, "One");

@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class CharacterJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job19_CharacterFromPresetWithExpressionsSaves()
+    public async Task CharacterFromPresetWithExpressionsSaves()
     {
         using var doc = ProjectDocument.CreateNew();
         var peeps = OpenPeeps.Default;

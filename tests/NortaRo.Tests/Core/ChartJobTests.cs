@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class ChartJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job16_ChartDataAndTypeEditedSaveAndLayOut()
+    public async Task ChartDataAndTypeEditedSaveAndLayOut()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];

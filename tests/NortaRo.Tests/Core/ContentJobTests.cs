@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class ContentJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job15_TableRowsAddedCellsMergedAndSaved()
+    public async Task TableRowsAddedCellsMergedAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var table = TableCommands.Create(2, 3, 600, 120);
@@ -37,7 +37,7 @@ public sealed class ContentJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job23_LinkedObjectReusedOnAnotherSlideAndSaved()
+    public async Task LinkedObjectReusedOnAnotherSlideAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var project = doc.Project;

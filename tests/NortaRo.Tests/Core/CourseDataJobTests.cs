@@ -13,7 +13,7 @@ namespace NortaRo.Tests.Core;
 public sealed class CourseDataJobTests : CoreTestFiles
 {
     [Fact]
-    public void Job33_VariablesWrittenToCsvAndImportedIntoAnotherCourse()
+    public void VariablesWrittenToCsvAndImportedIntoAnotherCourse()
     {
         var source = Project.CreateNew();
         source.Variables.Add(Variable.Create("Score", VariableType.Number, VarValue.FromNumber(5)));
@@ -46,7 +46,7 @@ public sealed class CourseDataJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job56_GlossaryRoundTripsThroughCsvAndMergesWithoutDuplicates()
+    public void GlossaryRoundTripsThroughCsvAndMergesWithoutDuplicates()
     {
         var p = Project.CreateNew();
         p.Glossary.Add(new GlossaryTerm { Term = "SCORM", Definition = "A packaging standard." });
@@ -67,7 +67,7 @@ public sealed class CourseDataJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job60_MissingAltTextIsFoundFixedAndSaved()
+    public async Task MissingAltTextIsFoundFixedAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         AddPicture(doc);
@@ -95,7 +95,7 @@ public sealed class CourseDataJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job61_MisspeltWordIsFoundAndReplacedAsOneStep()
+    public void MisspeltWordIsFoundAndReplacedAsOneStep()
     {
         using var doc = ProjectDocument.CreateNew();
         AddText(doc, "Welcome to the corse");

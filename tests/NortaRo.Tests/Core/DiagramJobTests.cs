@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class DiagramJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job17_DiagramInsertedConvertedToShapesAndSaved()
+    public async Task DiagramInsertedConvertedToShapesAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var layer = doc.Project.Scenes[0].Slides[0].BaseLayer;

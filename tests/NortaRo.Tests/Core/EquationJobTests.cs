@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class EquationJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job18_LatexEquationBecomesMathMlAndSpeech()
+    public async Task LatexEquationBecomesMathMlAndSpeech()
     {
         using var doc = ProjectDocument.CreateNew();
         var eq = ObjectKinds.Create<EquationObject>("Equation 1");

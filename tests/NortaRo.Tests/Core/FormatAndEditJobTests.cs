@@ -20,7 +20,7 @@ public sealed class FormatAndEditJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job25_GradientFillAndShadowPresetSaveAndUndo()
+    public async Task GradientFillAndShadowPresetSaveAndUndo()
     {
         using var doc = ProjectDocument.CreateNew();
         var shape = AddShape(doc, "Rectangle 1", 120, 80);
@@ -44,7 +44,7 @@ public sealed class FormatAndEditJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job27_GroupedObjectsUngroupAndMatchTheKeySize()
+    public void GroupedObjectsUngroupAndMatchTheKeySize()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];
@@ -69,7 +69,7 @@ public sealed class FormatAndEditJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job28_FindListsEveryMatchAndReplaceIsOneUndoStep()
+    public void FindListsEveryMatchAndReplaceIsOneUndoStep()
     {
         using var doc = ProjectDocument.CreateNew();
         var first = AddText(doc, "Safety first. Safety always.");
@@ -91,7 +91,7 @@ public sealed class FormatAndEditJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job28_ReplaceNeverGivesTwoVariablesOneName()
+    public void ReplaceNeverGivesTwoVariablesOneName()
     {
         using var doc = ProjectDocument.CreateNew();
         doc.Project.Variables.Add(Variable.Create("TempScore", VariableType.Number, VarValue.FromNumber(0)));

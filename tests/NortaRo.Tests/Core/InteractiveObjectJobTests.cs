@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class InteractiveObjectJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job22_ClickBoxWithCaptionsTriesAndLimitSaves()
+    public async Task ClickBoxWithCaptionsTriesAndLimitSaves()
     {
         using var doc = ProjectDocument.CreateNew();
         var project = doc.Project;
@@ -65,7 +65,7 @@ public sealed class InteractiveObjectJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job21_WebAddressesHtmlCodeAndZoomRegions()
+    public void WebAddressesHtmlCodeAndZoomRegions()
     {
         Assert.Equal("https://example.org/page", WebObjectModel.NormalizeUrl("example.org/page"));
         Assert.Null(WebObjectModel.NormalizeUrl("javascript:alert(1)"));

@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Core;
 public sealed class IssuesJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job59_BrokenJumpIsReportedFixedAndSaved()
+    public async Task BrokenJumpIsReportedFixedAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var first = doc.Project.Scenes[0].Slides[0];

@@ -9,7 +9,7 @@ namespace NortaRo.Tests.Core;
 public sealed class MediaLibraryJobTests : CoreTestFiles
 {
     [Fact]
-    public void Job49_ReplaceMediaRepointsEveryUseAndUndoBringsTheOldFileBack()
+    public void ReplaceMediaRepointsEveryUseAndUndoBringsTheOldFileBack()
     {
         using var doc = ProjectDocument.CreateNew();
         var old = AddPicture(doc, "old.png");

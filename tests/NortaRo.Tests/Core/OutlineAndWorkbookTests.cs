@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class OutlineAndWorkbookTests : CoreTestFiles
 {
     [Fact]
-    public void Job12_UnchangedOutlineKeepsATitleBoxThatDiffersFromTheSlideName()
+    public void UnchangedOutlineKeepsATitleBoxThatDiffersFromTheSlideName()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];
@@ -28,7 +28,7 @@ public sealed class OutlineAndWorkbookTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job39_DamagedWorkbookIsReportedAsUnreadable()
+    public void DamagedWorkbookIsReportedAsUnreadable()
     {
         var path = PathOf("questions.xlsx");
         QuestionImportTemplate.WriteXlsx(path);

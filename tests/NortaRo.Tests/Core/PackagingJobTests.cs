@@ -10,7 +10,7 @@ namespace NortaRo.Tests.Core;
 public sealed class PackagingJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job7_PackageWithMediaUnpacksToAProjectThatOpensWithItsPicture()
+    public async Task PackageWithMediaUnpacksToAProjectThatOpensWithItsPicture()
     {
         var zip = PathOf("course.zip");
         using (var doc = ProjectDocument.CreateNew("Packed"))

@@ -8,7 +8,7 @@ namespace NortaRo.Tests.Core;
 public sealed class PictureImportJobTests
 {
     [Fact]
-    public void Job14_BitmapIsPlannedAsPngAndSvgLosesItsScript()
+    public void BitmapIsPlannedAsPngAndSvgLosesItsScript()
     {
         var bmp = new ImageInfo(ImageFormatKind.Bmp, 800, 600, 1, false, ImageOrientation.Normal, 1_440_054);
         var plan = ImageImportPlanner.Plan(bmp, ImageImportPurpose.InsertPicture, new ImageImportSettings());

@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Core;
 public sealed class ProjectFileJobTests : CoreTestFiles
 {
     [Fact]
-    public void Job1_NewProjectHasOneSceneAndSlideAndConvertsToResponsive()
+    public void NewProjectHasOneSceneAndSlideAndConvertsToResponsive()
     {
         using var doc = ProjectDocument.CreateNew("Safety Basics");
 
@@ -29,7 +29,7 @@ public sealed class ProjectFileJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job2_OpenFindsWhatWasSavedAndLaunchArgumentsNameTheProject()
+    public async Task OpenFindsWhatWasSavedAndLaunchArgumentsNameTheProject()
     {
         var path = PathOf("course.cfproj");
         using (var doc = ProjectDocument.CreateNew("Course"))
@@ -48,7 +48,7 @@ public sealed class ProjectFileJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job3_SaveMarksCleanAndSaveAsWritesTheEditedProject()
+    public async Task SaveMarksCleanAndSaveAsWritesTheEditedProject()
     {
         var first = PathOf("first.cfproj");
         var second = PathOf("second.cfproj");
@@ -68,7 +68,7 @@ public sealed class ProjectFileJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job4_AutosaveCopyRecoversUnsavedWorkUnderTheOriginalPath()
+    public async Task AutosaveCopyRecoversUnsavedWorkUnderTheOriginalPath()
     {
         var original = PathOf("course.cfproj");
         var autosave = PathOf("autosave.cfproj");
@@ -89,7 +89,7 @@ public sealed class ProjectFileJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job5_CheckFindsDamagedMediaAndRepairRestoresItFromTheBackup()
+    public async Task CheckFindsDamagedMediaAndRepairRestoresItFromTheBackup()
     {
         var path = PathOf("course.cfproj");
         string entryName;
@@ -115,7 +115,7 @@ public sealed class ProjectFileJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job6_OlderFormatIsUpgradedInMemoryAndReported()
+    public void OlderFormatIsUpgradedInMemoryAndReported()
     {
         var path = PathOf("old.cfproj");
         var current = ProjectSerializer.Default.Serialize(Project.CreateNew("Old Course"));

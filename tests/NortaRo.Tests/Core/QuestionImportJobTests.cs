@@ -15,7 +15,7 @@ public sealed class QuestionImportJobTests : CoreTestFiles
     private static ImportReport Import(Table table) => QuestionImporter.Import(table, ColumnMapping.AutoDetect(table.Headers));
 
     [Fact]
-    public async Task Job39_SpreadsheetIntoBankThenGiftAikenAndQtiRoundTrip()
+    public async Task SpreadsheetIntoBankThenGiftAikenAndQtiRoundTrip()
     {
         var path = PathOf("template.csv");
         QuestionImportTemplate.WriteCsv(path);

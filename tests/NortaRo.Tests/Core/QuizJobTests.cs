@@ -13,7 +13,7 @@ namespace NortaRo.Tests.Core;
 public sealed class QuizJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job36_QuestionSlideGeneratedScoredAndSaved()
+    public async Task QuestionSlideGeneratedScoredAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var scene = doc.Project.Scenes[0];
@@ -98,7 +98,7 @@ public sealed class QuizJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job37_ResultSlideLinksAndTheQuizPassesAtItsThreshold()
+    public void ResultSlideLinksAndTheQuizPassesAtItsThreshold()
     {
         using var doc = ProjectDocument.CreateNew();
         var project = doc.Project;
@@ -122,7 +122,7 @@ public sealed class QuizJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job38_BankWithADrawSlideSavesAndIsChecked()
+    public async Task BankWithADrawSlideSavesAndIsChecked()
     {
         using var doc = ProjectDocument.CreateNew();
         var project = doc.Project;

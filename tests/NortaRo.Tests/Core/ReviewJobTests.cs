@@ -9,7 +9,7 @@ namespace NortaRo.Tests.Core;
 public sealed class ReviewJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job58_CommentsAnsweredResolvedAndSaved()
+    public async Task CommentsAnsweredResolvedAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];

@@ -9,7 +9,7 @@ namespace NortaRo.Tests.Core;
 public sealed class SampleProjectJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job1_DemoShowcaseSavesAndOpensWithAllItsSlides()
+    public async Task DemoShowcaseSavesAndOpensWithAllItsSlides()
     {
         var path = PathOf("demo.cfproj");
         var assets = new FileAssetStore((string?)null);

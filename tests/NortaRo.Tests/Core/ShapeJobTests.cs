@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Core;
 public sealed class ShapeJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job13_ShapeConvertedToFreeformAndItsPointEditedSaves()
+    public async Task ShapeConvertedToFreeformAndItsPointEditedSaves()
     {
         using var doc = ProjectDocument.CreateNew();
         var layer = doc.Project.Scenes[0].Slides[0].BaseLayer;

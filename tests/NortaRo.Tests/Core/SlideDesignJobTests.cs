@@ -18,7 +18,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
         p.Masters.First(m => m.Kind == MasterKind.Content).Layouts.First(l => l.Mode == SlideLayoutMode.Fixed && l.Role == LayoutRole.Content);
 
     [Fact]
-    public async Task Job10_SlideSizeChangedAndLayoutAppliedThenSaved()
+    public async Task SlideSizeChangedAndLayoutAppliedThenSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var box = AddText(doc, "Scaled");
@@ -40,7 +40,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job11_FooterAndSlideNumberSwitchedOnReadBackAndOffAgain()
+    public void FooterAndSlideNumberSwitchedOnReadBackAndOffAgain()
     {
         var p = Project.CreateNew();
         var slide = First(p);
@@ -60,7 +60,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job11_FooterSwitchedOffLeavesTheContainerItSitsInShown()
+    public void FooterSwitchedOffLeavesTheContainerItSitsInShown()
     {
         var p = Project.CreateNew();
         var slide = First(p);
@@ -74,7 +74,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job12_SlidesKeepingTheirDesignBringTheSharedThemeOnce()
+    public void SlidesKeepingTheirDesignBringTheSharedThemeOnce()
     {
         var source = Project.CreateNew();
         var master = source.Masters.First(m => m.Kind == MasterKind.Content);
@@ -97,7 +97,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job12_SlidesFromAnotherProjectComeWithTheirMedia()
+    public void SlidesFromAnotherProjectComeWithTheirMedia()
     {
         using var source = ProjectDocument.CreateNew();
         var asset = AddPicture(source);
@@ -115,7 +115,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job12_PhotoAlbumPutsTwoPicturesOnEachSlide()
+    public void PhotoAlbumPutsTwoPicturesOnEachSlide()
     {
         var pictures = Enumerable.Range(1, 3)
             .Select(i => new PhotoAlbumPicture(new Asset { Id = "a" + i, PixelWidth = 400, PixelHeight = 300 }, "Photo " + i)).ToList();
@@ -127,7 +127,7 @@ public sealed class SlideDesignJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job12_TypedOutlineRenamesSlidesAndAddsNewOnesInOneStep()
+    public void TypedOutlineRenamesSlidesAndAddsNewOnesInOneStep()
     {
         using var doc = ProjectDocument.CreateNew();
         var layout = ContentLayout(doc.Project);

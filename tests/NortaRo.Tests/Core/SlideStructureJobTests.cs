@@ -11,7 +11,7 @@ namespace NortaRo.Tests.Core;
 public sealed class SlideStructureJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job9_ScenesAndSlidesEditUndoRedoAndSave()
+    public async Task ScenesAndSlidesEditUndoRedoAndSave()
     {
         using var doc = ProjectDocument.CreateNew();
         var project = doc.Project;

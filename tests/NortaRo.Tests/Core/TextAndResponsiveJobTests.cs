@@ -14,7 +14,7 @@ namespace NortaRo.Tests.Core;
 public sealed class TextAndResponsiveJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job24_TextStyleListAndDirectionSaveAndUndo()
+    public async Task TextStyleListAndDirectionSaveAndUndo()
     {
         using var doc = ProjectDocument.CreateNew();
         var box = AddText(doc, "Heading");
@@ -52,7 +52,7 @@ public sealed class TextAndResponsiveJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job54_ResponsiveSlideGetsThreeColumnsThatStackOnPhones()
+    public async Task ResponsiveSlideGetsThreeColumnsThatStackOnPhones()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];
@@ -73,7 +73,7 @@ public sealed class TextAndResponsiveJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job55_TabletValueOverridesDesktopAndCopiesToMobile()
+    public void TabletValueOverridesDesktopAndCopiesToMobile()
     {
         var box = new TextBoxObject { Width = 400 };
         box.Overrides.For(Breakpoint.Tablet).Width = 300;

@@ -13,7 +13,7 @@ namespace NortaRo.Tests.Core;
 public sealed class ThemeJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job50_ThemeAppliedToEverySlideThenColorsChangedAndSaved()
+    public async Task ThemeAppliedToEverySlideThenColorsChangedAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var ocean = BuiltInThemes.ById("builtin-ocean")!;
@@ -54,7 +54,7 @@ public sealed class ThemeJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job51_ThemeFileRoundTripsWithItsPicturesAsANewTheme()
+    public void ThemeFileRoundTripsWithItsPicturesAsANewTheme()
     {
         var theme = BuiltInThemes.ById("builtin-forest")!;
         var text = ThemeFile.Export(theme, new Dictionary<string, byte[]> { ["leaf.png"] = Png });
@@ -85,7 +85,7 @@ public sealed class ThemeJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job52_LastThemeAndThemesInUseCannotBeRemoved()
+    public void LastThemeAndThemesInUseCannotBeRemoved()
     {
         var p = Project.CreateNew();
         var only = ProjectThemes.Primary(p);
@@ -98,7 +98,7 @@ public sealed class ThemeJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job53_SavedTemplateStartsANewProjectWithFreshIds()
+    public void SavedTemplateStartsANewProjectWithFreshIds()
     {
         var source = Project.CreateNew("Source");
         var saved = TemplateService.SaveAsTemplate(source, new TemplateService.SaveOptions { Name = "House style" });

@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Core;
 public sealed class TranscriptJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job66_TranscriptDocxHoldsTheSlideTextAndItsPictures()
+    public async Task TranscriptDocxHoldsTheSlideTextAndItsPictures()
     {
         using var doc = ProjectDocument.CreateNew();
         AddText(doc, "Wear gloves in the workshop.");
@@ -45,7 +45,7 @@ public sealed class TranscriptJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job65_HandoutPageKeepsCourseNumbersAndEscapesNotes()
+    public void HandoutPageKeepsCourseNumbersAndEscapesNotes()
     {
         var p = Project.CreateNew();
         var second = Slide.CreateFixed("Tools");

@@ -22,7 +22,7 @@ public sealed class TranslationJobTests : CoreTestFiles
 
     [Theory]
     [MemberData(nameof(Files))]
-    public void Job57_ExportTranslateImportAndPublishTheLanguage(string fileName)
+    public void ExportTranslateImportAndPublishTheLanguage(string fileName)
     {
         var (doc, store, slot) = Course();
         using var _ = doc;

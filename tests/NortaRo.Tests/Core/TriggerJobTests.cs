@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Core;
 public sealed class TriggerJobTests : CoreTestFiles
 {
     [Fact]
-    public async Task Job32_TriggerAddedDescribedCopiedToAnotherObjectAndSaved()
+    public async Task TriggerAddedDescribedCopiedToAnotherObjectAndSaved()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];
@@ -87,7 +87,7 @@ public sealed class TriggerJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job34_ObjectStateWithItsTransitionSaves()
+    public async Task ObjectStateWithItsTransitionSaves()
     {
         using var doc = ProjectDocument.CreateNew();
         var box = AddText(doc, "Button");
@@ -106,7 +106,7 @@ public sealed class TriggerJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job34_DeletingAStateOwnerLeavesNoConditionOnItsMember()
+    public void DeletingAStateOwnerLeavesNoConditionOnItsMember()
     {
         using var doc = ProjectDocument.CreateNew();
         var slide = doc.Project.Scenes[0].Slides[0];
@@ -125,7 +125,7 @@ public sealed class TriggerJobTests : CoreTestFiles
     }
 
     [Fact]
-    public void Job35_LayersCopyToAnotherSlideWithFreshIdsAndNames()
+    public void LayersCopyToAnotherSlideWithFreshIdsAndNames()
     {
         using var doc = ProjectDocument.CreateNew();
         var project = doc.Project;

@@ -16,7 +16,7 @@ public sealed class VersionJobTests : CoreTestFiles
     }
 
     [Fact]
-    public async Task Job8_VersionsCompareAndRestoreAsOneUndoStep()
+    public async Task VersionsCompareAndRestoreAsOneUndoStep()
     {
         var recorder = Recorder();
         using var doc = ProjectDocument.CreateNew();

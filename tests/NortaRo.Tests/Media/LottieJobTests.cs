@@ -19,7 +19,7 @@ public sealed class LottieJobTests : IDisposable
     public LottieJobTests() => Directory.CreateDirectory(_folder);
 
     [Fact]
-    public void Job21_LottieIsInsertedAtItsAspectAndDrawn()
+    public void LottieIsInsertedAtItsAspectAndDrawn()
     {
         var file = Path.Combine(_folder, "square.json");
         File.WriteAllText(file, Json);

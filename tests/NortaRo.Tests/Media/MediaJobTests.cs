@@ -12,7 +12,7 @@ namespace NortaRo.Tests.Media;
 public sealed class MediaJobTests : MediaTestFiles
 {
     [Fact]
-    public async Task Job41_ProbeReadsTheMadeVideo()
+    public async Task ProbeReadsTheMadeVideo()
     {
         var info = await Probe.ProbeAsync(await MakeVideoAsync("clip.mp4"));
 
@@ -23,7 +23,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public async Task Job41_VideoThatBrowsersCannotPlayIsConvertedForTheWeb()
+    public async Task VideoThatBrowsersCannotPlayIsConvertedForTheWeb()
     {
         var analysis = await Ingest.AnalyzeAsync(await MakeVideoAsync("clip.avi"));
         Assert.True(analysis.NeedsConversion);
@@ -39,7 +39,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public async Task Job42_VideoEditSpecCutsAndSpeedsUp()
+    public async Task VideoEditSpecCutsAndSpeedsUp()
     {
         var source = await MakeVideoAsync("talk.mp4", 4);
         var spec = new VideoEditSpec { Cuts = MediaEditList.FromLength(4).Delete(1, 2), Speed = 2 };
@@ -56,7 +56,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public async Task Job43_AudioEditCutsAndTheWaveformShowsWhatIsLeft()
+    public async Task AudioEditCutsAndTheWaveformShowsWhatIsLeft()
     {
         var source = await MakeToneGapToneAsync("voice.wav");
         var spec = new AudioEditSpec { Cuts = MediaEditList.FromLength(3).Delete(0, 1) };
@@ -76,7 +76,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public void Job43_ClippedAudioPeaksAtFullScale()
+    public void ClippedAudioPeaksAtFullScale()
     {
         var peaks = new PeakAccumulator();
         var samples = new byte[PeakAccumulator.SamplesPerPeak * 2];
@@ -88,7 +88,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public async Task Job44_QuickTrimCutsTheFileToTheTrimmedPart()
+    public async Task QuickTrimCutsTheFileToTheTrimmedPart()
     {
         var source = await MakeToneGapToneAsync("intro.wav");
         var info = await Probe.ProbeAsync(source);
@@ -105,7 +105,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public async Task Job45_SpeechDetectionFindsTheTwoSpokenParts()
+    public async Task SpeechDetectionFindsTheTwoSpokenParts()
     {
         var source = await MakeToneGapToneAsync("speech.wav", gap: 1.5);
         ISpeechDetector detector = new FfmpegSpeechDetector(Runner);
@@ -119,7 +119,7 @@ public sealed class MediaJobTests : MediaTestFiles
     }
 
     [Fact]
-    public async Task Job48_StepsTakeTheirPicturesFromTheRecording()
+    public async Task StepsTakeTheirPicturesFromTheRecording()
     {
         var video = await MakeVideoAsync("recording.mp4", 2);
         var steps = RecordingSteps.Build([new RecordedClick(0.5, 10, 20), new RecordedClick(1.5, 100, 50)], duration: 2);
@@ -137,7 +137,7 @@ public sealed class MediaJobTests : MediaTestFiles
     [InlineData(CaptionFormat.SubRip)]
     [InlineData(CaptionFormat.Sbv)]
     [InlineData(CaptionFormat.SubViewer)]
-    public async Task Job45_CaptionsRoundTripInEachFormat(CaptionFormat format)
+    public async Task CaptionsRoundTripInEachFormat(CaptionFormat format)
     {
         CaptionCueData[] cues = [new(0.5, 2.25, "Welcome to the course."), new(3, 4.5, "Let's begin.\nTwo lines.")];
         var file = PathOf("captions" + CaptionFormats.WriterFor(format).Extension);
@@ -154,7 +154,7 @@ public sealed class MediaJobTests : MediaTestFiles
     [InlineData(CaptionFormat.WebVtt)]
     [InlineData(CaptionFormat.SubRip)]
     [InlineData(CaptionFormat.Sbv)]
-    public async Task Job45_BlankLinesInsideACaptionDoNotSplitIt(CaptionFormat format)
+    public async Task BlankLinesInsideACaptionDoNotSplitIt(CaptionFormat format)
     {
         var file = PathOf("blank" + CaptionFormats.WriterFor(format).Extension);
 

@@ -13,7 +13,7 @@ public sealed class NarrationJobTests : MediaTestFiles
     private const string Voice = "en_US-test-medium";
 
     [Fact]
-    public async Task Job46_NarrationIsSpokenToWavAndEncodedToMp3()
+    public async Task NarrationIsSpokenToWavAndEncodedToMp3()
     {
         var store = InstallPiper();
 

@@ -7,7 +7,7 @@ namespace NortaRo.Tests.Media;
 public sealed class VideoPictureInsertTests : MediaTestFiles
 {
     [Fact]
-    public async Task Job42_PictureInsertedIntoAVideoWithoutCropIsApplied()
+    public async Task PictureInsertedIntoAVideoWithoutCropIsApplied()
     {
         var source = await MakeVideoAsync("clip.mp4", 2);
         var picture = PathOf("still.png");

@@ -15,7 +15,7 @@ public sealed class ModelJobTests : IDisposable
     private string PathOf(string name) => Path.Combine(_folder, name);
 
     [Fact]
-    public void Job20_ObjIsImportedStoredAsGlbAndReadBack()
+    public void ObjIsImportedStoredAsGlbAndReadBack()
     {
         File.WriteAllText(PathOf("cube.mtl"), "newmtl Red\nKd 1 0 0\nNs 64\n");
         File.WriteAllText(PathOf("cube.obj"), "mtllib cube.mtl\no Cube\n" +
@@ -40,7 +40,7 @@ public sealed class ModelJobTests : IDisposable
     [Theory]
     [InlineData("tri.stl", "solid t\nfacet normal 0 0 1\nouter loop\nvertex 0 0 0\nvertex 2 0 0\nvertex 0 2 0\nendloop\nendfacet\nendsolid t\n", 1)]
     [InlineData("quad.ply", "ply\nformat ascii 1.0\nelement vertex 4\nproperty float x\nproperty float y\nproperty float z\nelement face 1\nproperty list uchar int vertex_indices\nend_header\n0 0 0\n2 0 0\n2 2 0\n0 2 0\n4 0 1 2 3\n", 2)]
-    public void Job20_StlAndPlyAreImported(string name, string text, int triangles)
+    public void StlAndPlyAreImported(string name, string text, int triangles)
     {
         File.WriteAllText(PathOf(name), text);
 
@@ -51,7 +51,7 @@ public sealed class ModelJobTests : IDisposable
     }
 
     [Fact]
-    public void Job20_BinaryStlIsImported()
+    public void BinaryStlIsImported()
     {
         using (var w = new BinaryWriter(File.Create(PathOf("b.stl"))))
         {
@@ -65,7 +65,7 @@ public sealed class ModelJobTests : IDisposable
     }
 
     [Fact]
-    public void Job20_ThreeMfCubeIsImportedWithItsColourAndPlacement()
+    public void ThreeMfCubeIsImportedWithItsColourAndPlacement()
     {
         using (var zip = System.IO.Compression.ZipFile.Open(PathOf("cube.3mf"), System.IO.Compression.ZipArchiveMode.Create))
         {
