@@ -80,7 +80,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             BorderBrush = new SolidColorBrush(Color.FromRgb(37, 99, 235)),
             BorderThickness = new Thickness(1.5),
             Template = PanoramaButtonTemplate(),
-            Effect = new DropShadowEffect { BlurRadius = 6, ShadowDepth = 1, Opacity = PlayingTolerance },
+            Effect = new DropShadowEffect { BlurRadius = 6, ShadowDepth = 1, Opacity = 0.3 },
             Content = image
         };
         AutomationProperties.SetName(button, "Open 3D Editor");

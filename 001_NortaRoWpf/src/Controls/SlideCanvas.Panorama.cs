@@ -86,7 +86,7 @@ public partial class SlideCanvas
             BorderThickness = new Thickness(1.5),
             Template = LookThumbTemplate(icon),
             ToolTip = "Look Around: drag to turn the 360° view right here on the slide; when you let go, that view becomes the start view (Ctrl+Z undoes it)",
-            Effect = new DropShadowEffect { BlurRadius = 6, ShadowDepth = 1, Opacity = PlayingTolerance },
+            Effect = new DropShadowEffect { BlurRadius = 6, ShadowDepth = 1, Opacity = 0.3 },
         };
         AutomationProperties.SetName(thumb, "Look Around");
         AutomationProperties.SetAutomationId(thumb, "PanoramaLookAroundOnCanvas");
