@@ -15,7 +15,7 @@ namespace NortaRo.Layout;
 /// Width/Height/X/Y as a percentage of the inner content box + Align + Pad + MinHeight (see <c>docs/DATA_MODEL.md</c>).
 ///
 /// Containers with <see cref="ContainerObject.Adaptive"/> set recursively place their children
-/// under a container-width query (§12 in the spec). Text leaves size to their natural height for
+/// under a container-width query. Text leaves size to their natural height for
 /// the measured width (<see cref="IContentMeasurer"/>), constrained by min/max. Images carry their
 /// aspect ratio.
 /// </summary>
@@ -59,7 +59,7 @@ public static class LayoutEngine
             return ctx.Result(bp, width, 0);
         }
 
-        // HeightMode (§8 in the spec): View = the shown layer's root is one screen tall
+        // HeightMode: View = the shown layer's root is one screen tall
         // (min — content may grow past it by scrolling); otherwise it is capped at one screen.
         if (options.HeightMode is { } heightMode && options.ViewportHeight is { } viewportHeight && viewportHeight > 0)
         {
@@ -71,7 +71,7 @@ public static class LayoutEngine
                 : rootProps with { MaxHeight = rootProps.MaxHeight > 0 ? Math.Min(rootProps.MaxHeight, viewportHeight) : viewportHeight };
         }
 
-        // MatchHeight (§11 in the spec): an automatic overlay root never ends up shorter than
+        // MatchHeight: an automatic overlay root never ends up shorter than
         // the base layer's natural content height.
         if (options.MatchHeight is > 0 && LayerHeight.IsAutomatic(rootProps))
         {
@@ -118,7 +118,7 @@ public static class LayoutEngine
             width,
             new LayoutOptions
             {
-                // HeightMode (§8 in the spec) applies to a slide's base layer only.
+                // HeightMode applies to a slide's base layer only.
                 HeightMode = (layer ?? slide.BaseLayer).IsBase ? slide.HeightMode : null,
                 Settings = settings,
                 Breakpoint = breakpoint,

@@ -462,8 +462,8 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
             return null;
         if (!double.IsNaN(c.Circle))
         {
-            // When Circle is 100, the radius is half the diagonal, so the circle just reaches the
-            // corners. For a 300×400 element that is 500 / √2 / √2 = 250.
+            // Circle is a CSS circle() percentage, of the diagonal over √2 as the player draws it, so
+            // 71 just reaches the corners. For a 300×400 element that is 0.71 × 500 / √2 ≈ 251.
             double radius = c.Circle / 100.0 * Math.Sqrt(w * w + h * h) / Math.Sqrt(2);
             return new EllipseGeometry(new Point(w / 2, h / 2), radius, radius);   // iris wipe
         }

@@ -82,7 +82,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
         else
         {
             // Multi-select: map every item's rect through the group transform. Flow items keep their
-            // position — their container places them. The whole set is one undo batch (§3.1).
+            // position — their container places them. The whole set is one undo batch.
             var connectorRects = new List<(SlideObject, Rect, double)>();
             foreach (var item in g.Items)
             {
@@ -104,7 +104,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
     private static bool IsStraightLine(SceneNode n)
         => n.Placement == PlacementKind.Absolute && n.Object is ShapeObject { Shape: ShapeKind.Line or ShapeKind.Arrow };
 
-    /// <summary>A straight line resizes by its endpoint (§3.1 "接続線") rather than by its shape box:
+    /// <summary>A straight line resizes by its endpoint ("接続線") rather than by its shape box:
     /// dragging an end handle moves that end, keeping the other fixed, so the line's direction — not
     /// just its length — follows the pointer.</summary>
     private void DoLineEnd(Gesture g, Point p)

@@ -23,7 +23,7 @@ public partial class EntryGridView : UserControl
 
     private EntryGridViewModel? _grid;
 
-    /// <summary>Select on focus: alt+up/down then means "this row" without a mouse (D.14).</summary>
+    /// <summary>Select on focus: alt+up/down then means "this row" without a mouse.</summary>
     private void OnRowFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
         if (RowOf(sender) is { } row) row.IsSelected = true;
@@ -34,7 +34,7 @@ public partial class EntryGridView : UserControl
         if (RowOf(sender) is { } row) row.IsSelected = true;
     }
 
-    /// <summary>Alt+Up/Down/Delete from a cell fires the row command (D.14).</summary>
+    /// <summary>Alt+Up/Down/Delete from a cell fires the row command.</summary>
     private void OnRowKey(object sender, KeyEventArgs e)
     {
         // Only Alt alone counts; Ctrl+Alt or Shift+Alt fall through to the TextBox.
@@ -62,7 +62,7 @@ public partial class EntryGridView : UserControl
             tb.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
     }
 
-    /// <summary>Drag from the handle to reorder; the item is the row (D.14).</summary>
+    /// <summary>Drag from the handle to reorder; the item is the row.</summary>
     private void OnHandleMouseMove(object sender, MouseEventArgs e)
     {
         if (e.LeftButton == MouseButtonState.Pressed && RowOf(sender) is { } row)
@@ -108,7 +108,7 @@ public partial class EntryGridView : UserControl
     }
 
     /// <summary>Typing into the placeholder hands the text to the blank row; the placeholder cell itself
-    /// is cleared (D.14).</summary>
+    /// is cleared.</summary>
     private void OnPlaceholderTyped(object sender, TextChangedEventArgs e)
     {
         // Clearing the cell below raises this handler again with empty text; the length test ends
@@ -128,7 +128,7 @@ public partial class EntryGridView : UserControl
         }), System.Windows.Threading.DispatcherPriority.Input);
     }
 
-    /// <summary>A requested focus lands after the item is generated and laid out (D.14 "new row focus").</summary>
+    /// <summary>A requested focus lands after the item is generated and laid out.</summary>
     private void OnFocusRequested(EntryRowViewModel row, int column)
     {
         // Loaded priority runs after layout, when the container for a row just added has been
@@ -149,7 +149,7 @@ public partial class EntryGridView : UserControl
         }), System.Windows.Threading.DispatcherPriority.Loaded);
     }
 
-    /// <summary>Placeholder visible only while there are no rows, from the one count (D.14).</summary>
+    /// <summary>Placeholder visible only while there are no rows, from the one count.</summary>
     public static IMultiValueConverter AllTrueToVisibility { get; } = new AllTrueConverter();
 
     private sealed class AllTrueConverter : IMultiValueConverter
