@@ -104,7 +104,7 @@ public static class Model3DVisuals
             ModelBounds info = scene.ComputeBounds();
             // The proxy is built only when asked for and the mesh has more than 60000 triangles;
             // it is decimated to 40000. Up to 50000 sample points are taken in any case.
-            var result = new Model3DScene(Model3DBuilder.Build(scene), new ModelInfo(info, scene.TriangleCount, scene.Materials.Count, scene.Materials.Count((ModelMaterialData m) => m.BaseColorImage != null), scene.Clips), (IReadOnlyList<Vec3>)ModelViewMath.SamplePoints(scene, 50000), withProxy && scene.TriangleCount > 60000 ? Model3DBuilder.Build(ModelDecimator.Decimate(scene, 40000)) : null);
+            var result = new Model3DScene(Model3DBuilder.Build(scene), new ModelInfo(info, scene.TriangleCount, scene.Materials.Count, scene.Materials.Count((ModelMaterialData m) => m.BaseColorImage != null), scene.Clips), ModelViewMath.SamplePoints(scene, 50000), withProxy && scene.TriangleCount > 60000 ? Model3DBuilder.Build(ModelDecimator.Decimate(scene, 40000)) : null);
             return result;
         }
         catch (Exception ex) when (ex is ModelImportException || ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException || ex is InvalidOperationException || ex is ArgumentException)
@@ -173,12 +173,12 @@ public static class Model3DVisuals
                     Model3DScene? result = t.IsCompletedSuccessfully ? t.Result : null;
                     if (result == null)
                     {
-                        ((TextBlock)((Panel)root).Children[0]).Text = "3D model file missing";
+                        ((TextBlock)root.Children[0]).Text = "3D model file missing";
                     }
                     else
                     {
-                        ((Panel)root).Children.Clear();
-                        ((Panel)root).Background = fill;
+                        root.Children.Clear();
+                        root.Background = fill;
                         Fill(root, m, result, w, h, ctx, still, onUi);
                     }
                 }));
@@ -193,11 +193,11 @@ public static class Model3DVisuals
 
     private static void ShowMessage(Grid grid, Brush? fill, string text)
     {
-        ((Panel)grid).Background = fill ?? s_emptyFill;
-        ((Panel)grid).Children.Add((UIElement)(object)new TextBlock
+        grid.Background = fill ?? s_emptyFill;
+        grid.Children.Add(new TextBlock
         {
             Text = text,
-            Foreground = (Brush)Brushes.DimGray,
+            Foreground = Brushes.DimGray,
             FontSize = 12.0,
             HorizontalAlignment = HorizontalAlignment.Center,
             VerticalAlignment = VerticalAlignment.Center
@@ -228,7 +228,7 @@ public static class Model3DVisuals
                         BitmapSource? bmp = t.Result;
                         if (bmp != null)
                         {
-                            ((DispatcherObject)image).Dispatcher.BeginInvoke(() => image.Source = bmp);
+                            image.Dispatcher.BeginInvoke(() => image.Source = bmp);
                         }
                     }
                 }, TaskScheduler.Default);
@@ -241,7 +241,7 @@ public static class Model3DVisuals
             // since an async snapshot may still set its source.
             if (image.Source != null || onUi)
             {
-                ((Panel)grid).Children.Add((UIElement)(object)image);
+                grid.Children.Add(image);
             }
         }
         else
@@ -258,16 +258,16 @@ public static class Model3DVisuals
             // the page does not re-render the mesh.
             if (scene.Info.Triangles > 60000)
             {
-                ((UIElement)child).CacheMode = new BitmapCache(2.0)
+                child.CacheMode = new BitmapCache(2.0)
                 {
                     SnapsToDevicePixels = true
                 };
             }
-            ((Panel)grid).Children.Add((UIElement)(object)child);
+            grid.Children.Add(child);
         }
         if (m.Hotspots.Count > 0)
         {
-            ((Panel)grid).Children.Add((UIElement)(object)new HotspotLayer(m, scene.Info.Bounds, ctx.Theme));
+            grid.Children.Add(new HotspotLayer(m, scene.Info.Bounds, ctx.Theme));
         }
     }
 
@@ -430,9 +430,9 @@ public static class Model3DVisuals
     public static byte[] EncodePng(BitmapSource bmp)
     {
         PngBitmapEncoder pngBitmapEncoder = new PngBitmapEncoder();
-        ((BitmapEncoder)pngBitmapEncoder).Frames.Add(BitmapFrame.Create((BitmapSource)bmp));
+        pngBitmapEncoder.Frames.Add(BitmapFrame.Create(bmp));
         using MemoryStream memoryStream = new MemoryStream();
-        ((BitmapEncoder)pngBitmapEncoder).Save((Stream)memoryStream);
+        pngBitmapEncoder.Save(memoryStream);
         return memoryStream.ToArray();
     }
 
@@ -486,7 +486,7 @@ public static class Model3DVisuals
             // The light direction is negated before it is passed to DirectionalLight.
             model3DGroup.Children.Add(new DirectionalLight(ToColor(light.Color), new Vector3D(0.0 - light.Direction.X, 0.0 - light.Direction.Y, 0.0 - light.Direction.Z)));
         }
-        ((Freezable)model3DGroup).Freeze();
+        model3DGroup.Freeze();
         return model3DGroup;
     }
 
@@ -521,7 +521,7 @@ public static class Model3DVisuals
             Content = scene.Model,
             Transform = new MatrixTransform3D(ModelTransform(view, scene.Info.Bounds))
         });
-        ((FrameworkElement)viewport3D2).Tag = scene.Info.Bounds;
+        viewport3D2.Tag = scene.Info.Bounds;
         return viewport3D2;
     }
 
@@ -531,7 +531,7 @@ public static class Model3DVisuals
         ModelBounds modelBounds;
         // Relies on BuildViewport's layout: the lights are child 0 and the model visual is child
         // 1.
-        if (viewport3D == null || (object)(modelBounds = ((FrameworkElement)viewport3D).Tag as ModelBounds) == null || viewport3D.Children.Count < 2 || !(viewport3D.Children[1] is ModelVisual3D modelVisual3D))
+        if (viewport3D == null || (object)(modelBounds = viewport3D.Tag as ModelBounds) == null || viewport3D.Children.Count < 2 || !(viewport3D.Children[1] is ModelVisual3D modelVisual3D))
         {
             return false;
         }
@@ -562,7 +562,7 @@ public static class Model3DVisuals
 
     private static Brush Frozen(SolidColorBrush b)
     {
-        ((Freezable)b).Freeze();
+        b.Freeze();
         return b;
     }
 
@@ -584,16 +584,16 @@ public static class Model3DVisuals
             _bounds = bounds;
             _view = model.GetView();
             _rotation = ModelViewMath.RotationMatrix(_view.RotationX, _view.RotationY, _view.RotationZ);
-            ((UIElement)this).IsHitTestVisible = false;
-            ((UIElement)this).ClipToBounds = true;
+            IsHitTestVisible = false;
+            ClipToBounds = true;
             foreach (Model3DHotspot hotspot in model.Hotspots)
             {
                 FrameworkElement frameworkElement = MarkerVisuals.CreateButton(hotspot, 32.0, 32.0, theme);
-                ((FrameworkElement)frameworkElement).Tag = hotspot;
-                ((Panel)this).Children.Add((UIElement)(object)frameworkElement);
+                frameworkElement.Tag = hotspot;
+                Children.Add(frameworkElement);
                 _items.Add((hotspot, frameworkElement));
             }
-            ((FrameworkElement)this).SizeChanged += delegate
+            SizeChanged += delegate
             {
                 // Positions depend on the layer's actual size, so they are placed again on every
                 // resize.
@@ -607,18 +607,18 @@ public static class Model3DVisuals
             _rotation = rotation;
             foreach (var (model3DHotspot, frameworkElement) in _items)
             {
-                Point? point = HotspotPoint(model3DHotspot, rotation, _view, _bounds, ((FrameworkElement)this).ActualWidth, ((FrameworkElement)this).ActualHeight);
-                ((UIElement)frameworkElement).Visibility = ((!point.HasValue) ? Visibility.Collapsed : Visibility.Visible);
+                Point? point = HotspotPoint(model3DHotspot, rotation, _view, _bounds, ActualWidth, ActualHeight);
+                frameworkElement.Visibility = ((!point.HasValue) ? Visibility.Collapsed : Visibility.Visible);
                 if (point.HasValue)
                 {
                     Point valueOrDefault = point.GetValueOrDefault();
                     // Shifted by half the 32-pixel marker so the marker is centred on the point.
-                    Canvas.SetLeft((UIElement)(object)frameworkElement, valueOrDefault.X - 16.0);
-                    Canvas.SetTop((UIElement)(object)frameworkElement, valueOrDefault.Y - 16.0);
+                    Canvas.SetLeft(frameworkElement, valueOrDefault.X - 16.0);
+                    Canvas.SetTop(frameworkElement, valueOrDefault.Y - 16.0);
                 }
             }
         }
 
-        public IEnumerable<FrameworkElement> Visible => _items.Where(((Model3DHotspot h, FrameworkElement el) i) => ((UIElement)i.el).Visibility == Visibility.Visible).Select(((Model3DHotspot h, FrameworkElement el) i) => i.el);
+        public IEnumerable<FrameworkElement> Visible => _items.Where(((Model3DHotspot h, FrameworkElement el) i) => i.el.Visibility == Visibility.Visible).Select(((Model3DHotspot h, FrameworkElement el) i) => i.el);
     }
 }
