@@ -41,7 +41,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 					Rect value2 = rect2.GetValueOrDefault();
 					// Correct regions get a solid green outline and wrong ones a dashed red
 					// outline, so the two can be told apart without relying on color alone.
-					dc.DrawRectangle(null, new Pen(new SolidColorBrush(region.IsCorrect ? Color.FromRgb((byte)22, (byte)163, (byte)74) : Color.FromRgb((byte)220, (byte)38, (byte)38)), 2.0)
+					dc.DrawRectangle(null, new Pen(new SolidColorBrush(region.IsCorrect ? Color.FromRgb(22, 163, 74) : Color.FromRgb(220, 38, 38)), 2.0)
 					{
 						DashStyle = (region.IsCorrect ? DashStyles.Solid : DashStyles.Dash)
 					}, value2);
@@ -82,7 +82,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 			bool first = true;
 			foreach (string tid in item.TargetIds)
 			{
-				int num = spec.DropTargets.IndexOf(spec.DropTargets.FirstOrDefault((NortaRo.Core.Model.DropTarget x) => ((ModelObject)x).Id == tid));
+				int num = spec.DropTargets.IndexOf(spec.DropTargets.FirstOrDefault((NortaRo.Core.Model.DropTarget x) => x.Id == tid));
 				if (num < 0)
 				{
 					continue;
@@ -123,7 +123,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 			};
 			// Alpha 40 of 255 gives a faint fill, so the object under the landing spot stays
 			// visible.
-			dc.DrawRectangle(new SolidColorBrush(Color.FromArgb((byte)40, color.R, color.G, color.B)), pen2, ToSurface(screen2));
+			dc.DrawRectangle(new SolidColorBrush(Color.FromArgb(40, color.R, color.G, color.B)), pen2, ToSurface(screen2));
 		}
 		foreach (var (id, role) in PartBadges())
 		{
@@ -142,10 +142,10 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 				if (dragItem != null && dragItem.TargetIds != null && dragItem.TargetIds.Count >= 1)
 				{
 					string first = dragItem.TargetIds[0];
-					num2 = spec.DropTargets.ToList().FindIndex((NortaRo.Core.Model.DropTarget x) => ((ModelObject)x).Id == first);
+					num2 = spec.DropTargets.ToList().FindIndex((NortaRo.Core.Model.DropTarget x) => x.Id == first);
 				}
 			}
-			Color color2 = ((num2 >= 0) ? DragDropVisual.PairColor(num2) : Color.FromRgb((byte)107, (byte)114, (byte)128));
+			Color color2 = ((num2 >= 0) ? DragDropVisual.PairColor(num2) : Color.FromRgb(107, 114, 128));
 			FormattedText text = new FormattedText(role, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, s_labelFace, 10.0, Brushes.White, VisualTreeHelper.GetDpi(_overlay).PixelsPerDip);
 			// The badge sits inside the object's bottom-left corner: 2 in from the left and 4 up
 			// from the bottom, with 4 of padding on each side of the text.
@@ -167,7 +167,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 				Rect value4 = rect7.GetValueOrDefault();
 				Color color3 = DragDropVisual.PairColor(num3);
 				string label = (status ? "Drag Over" : "No Drag Over state");
-				FormattedText text2 = new FormattedText(label, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, s_labelFace, 10.0, (Brush)(status ? Brushes.White : new SolidColorBrush(color3)), pixelsPerDip);
+				FormattedText text2 = new FormattedText(label, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, s_labelFace, 10.0, status ? Brushes.White : new SolidColorBrush(color3), pixelsPerDip);
 				Rect rect8 = new Rect(value4.X, value4.Y - text2.Height - 4.0, text2.Width + 8.0, text2.Height + 2.0);
 				// If the hint would sit above the top of the surface, it is moved just inside the
 				// target's top edge.
@@ -175,7 +175,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 				{
 					rect8.Y = value4.Y + 2.0;
 				}
-				dc.DrawRoundedRectangle(status ? new SolidColorBrush(color3) : new SolidColorBrush(Color.FromArgb((byte)220, byte.MaxValue, byte.MaxValue, byte.MaxValue)), status ? null : new Pen(new SolidColorBrush(color3), 1.0) { DashStyle = DashStyles.Dash }, rect8, 3.0, 3.0);
+				dc.DrawRoundedRectangle(status ? new SolidColorBrush(color3) : new SolidColorBrush(Color.FromArgb(220, byte.MaxValue, byte.MaxValue, byte.MaxValue)), status ? null : new Pen(new SolidColorBrush(color3), 1.0) { DashStyle = DashStyles.Dash }, rect8, 3.0, 3.0);
 				dc.DrawText(text2, new Point(rect8.X + 4.0, rect8.Y + 1.0));
 			}
 		}
@@ -221,7 +221,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 	{
 		foreach (var (o, node) in _nodeMap)
 		{
-			if (((ModelObject)o).Id == id)
+			if (o.Id == id)
 			{
 				return (o, new FreeformParts.Box(node.Rect.X, node.Rect.Y, node.Rect.Width, node.Rect.Height));
 			}
@@ -449,7 +449,7 @@ public partial class SlideCanvas : Control, IFreeformCanvas, IHotspotCanvas, IAn
 		{
 			return null;
 		}
-		if (Selection == null || Selection.Count != 1 || !(Selection.Primary is ShapeObject { Shape: ShapeKind.Freeform, Freeform: not null } result) || ((SlideObject)result).Locked)
+		if (Selection == null || Selection.Count != 1 || !(Selection.Primary is ShapeObject { Shape: ShapeKind.Freeform, Freeform: not null } result) || result.Locked)
 		{
 			return null;
 		}
