@@ -467,7 +467,7 @@ public static class AccessibilityChecker
             (byte, byte, byte)? under =
                 fillSpec is null ? slideBg
                 : TryRgbA(fillSpec, c.Project.Theme, out var fc, out var fa) && fa > 0
-                    ? Over(fc, slideBg ?? ((byte)255, (byte)255, (byte)255), fa)
+                    ? Over(fc, slideBg ?? (255, 255, 255), fa)
                     : null;
             if (under is not { } bg) continue;
             foreach (var run in text.Paragraphs.SelectMany(p => p.Runs).Where(x => x.Text.Trim().Length > 0))
@@ -632,7 +632,7 @@ public static class AccessibilityChecker
         // n is captured by the lambda and incremented as ToList enumerates, which numbers the
         // objects 1..N in sorted order. The ToList must stay so the numbering happens once.
         return new CompositeCommand("Renumber Focus Order",
-            ordered.Select(o => (IModelCommand)SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.TabIndex), ++n)).ToList());
+            ordered.Select(o => SetPropertyCommand.Create(o.Accessibility, nameof(AccessibilityInfo.TabIndex), ++n)).ToList());
     }
 
     /// <summary>Every slide needs a title of its own: a screen reader announces each slide by its title

@@ -145,7 +145,7 @@ public static class QuestionCommands
             ? SetPropertyCommand.Create(q, nameof(QuizQuestionObject.ShuffleChoices), on, "Shuffle")
             : q.Spec is { } spec
                 ? SetPropertyCommand.Create(spec, nameof(QuestionSpec.ShuffleItems), on, "Shuffle")
-                : (IModelCommand)SetPropertyCommand.Create(q, nameof(QuizQuestionObject.ShuffleChoices), on, "Shuffle");
+                : SetPropertyCommand.Create(q, nameof(QuizQuestionObject.ShuffleChoices), on, "Shuffle");
 
     /// <summary>The slide the quiz's results page is.</summary>
     public static IModelCommand SetResultSlide(Project project, string? slideId)

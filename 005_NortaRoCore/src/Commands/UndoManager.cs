@@ -174,7 +174,7 @@ public sealed class UndoManager : ObservableObject
         else if (!merged)
         {
             var step = applied is null
-                ? (IModelCommand)command
+                ? command
                 : new FollowedCommand(command, applied);
             Push(step);
         }

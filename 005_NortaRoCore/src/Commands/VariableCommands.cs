@@ -76,7 +76,7 @@ public static class VariableCommands
 			{
 				v.Type = oldType;
 				v.DefaultValue = oldDefault;
-			}) as IModelCommand;
+			});
 		}).ToList());
 
 	/// <summary>Parse a text for each variable's type and set it as its default.</summary>
@@ -87,14 +87,13 @@ public static class VariableCommands
 			// The text is parsed once per variable when the command is built, so a mixed selection
 			// gets a value of each variable's own type.
 			var value = VariableCsv.ParseValue(text, v.Type);
-			return new DelegateCommand("Default Value", () => v.DefaultValue = value, () => v.DefaultValue = old)
-				as IModelCommand;
+			return new DelegateCommand("Default Value", () => v.DefaultValue = value, () => v.DefaultValue = old);
 		}).ToList());
 
 	/// <summary>Delete variables, each through the integrity delete — one undo.</summary>
 	public static IModelCommand DeleteMany(Project project, IEnumerable<Variable> variables) =>
 		new CompositeCommand("Delete Variables", variables.Select(v =>
-			IntegrityCommands.DeleteVariable(project, v) as IModelCommand).ToList());
+			IntegrityCommands.DeleteVariable(project, v)).ToList());
 
 	/// <summary>The kind of run-time variable a control of that class mirrors.
 	/// A dropdown's variable holds its item's text when its value is Text, and
