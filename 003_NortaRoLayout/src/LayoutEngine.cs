@@ -658,7 +658,7 @@ public static class LayoutEngine
             // A height is forced only for stretched items or items with a definite height. Other
             // items are measured at their final width inside Place.
             Place(it.Node, ip, mx + it.MarginMainStart, cy, it.Main,
-                it.Stretch || it.CrossDefinite ? it.Cross : (double?)null, record: true);
+                it.Stretch || it.CrossDefinite ? it.Cross : null, record: true);
         }
 
         /// <summary>Grid wrap (<see cref="WrapMode.Balanced"/>): items of a row flow into equal-width columns with a fixed per-item width, wrapping into uniform rows — gallery use.</summary>
