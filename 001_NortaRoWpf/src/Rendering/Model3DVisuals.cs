@@ -387,7 +387,7 @@ public static class Model3DVisuals
         }
         // Trim may remove a still that another thread just added; the bitmap returned here is
         // still valid for the caller.
-        Trim(s_snapshots, s_snapOrder, 96);
+        Trim(s_snapshots, s_snapOrder, MaxSnapshots);
         return bitmapSource;
     }
 
@@ -588,7 +588,7 @@ public static class Model3DVisuals
             ClipToBounds = true;
             foreach (Model3DHotspot hotspot in model.Hotspots)
             {
-                FrameworkElement frameworkElement = MarkerVisuals.CreateButton(hotspot, 32.0, 32.0, theme);
+                FrameworkElement frameworkElement = MarkerVisuals.CreateButton(hotspot, HotspotSize, HotspotSize, theme);
                 frameworkElement.Tag = hotspot;
                 Children.Add(frameworkElement);
                 _items.Add((hotspot, frameworkElement));
