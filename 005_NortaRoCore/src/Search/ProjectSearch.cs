@@ -210,14 +210,14 @@ public static class ProjectSearch
             };
         foreach (ObjectState state in obj.States)
         {
-            RichText? stext = state.Text;
-            if (stext is null) continue;
+            RichText? stateText = state.Text;
+            if (stateText is null) continue;
             yield return new Target
             {
                 Key = "state:" + state.Id, Field = SearchField.SlideText, SlideId = slide.Id, ObjectId = obj.Id,
                 Where = where + " / state " + state.Name,
                 Texts = () => RunTexts(state.Text),
-                Rewrite = f => RewriteRich(stext, f) is { } nt
+                Rewrite = f => RewriteRich(stateText, f) is { } nt
                     ? SetPropertyCommand.Create(state, nameof(ObjectState.Text), nt, "Replace Text") : null,
             };
         }
