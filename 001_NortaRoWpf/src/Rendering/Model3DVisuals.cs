@@ -159,7 +159,7 @@ public static class Model3DVisuals
         }
         if (!task.IsCompleted)
         {
-            ShowMessage(root, fill, "Loading 3D model…");
+            ShowMessage(root, fill, LoadingText);
             // Capture the thread-static flag now; the continuation runs on another thread where
             // t_static has its own value, so reading it later would lose the scope.
             bool still = t_static;
