@@ -12,13 +12,13 @@ namespace NortaRo.App.ViewModels.Properties;
 /// <summary>What the properties inspector is holding, as observable state.</summary>
 public sealed partial class PropertiesViewModel : ObservableObject
 {
-    private sealed partial class awi
+    private sealed partial class LayerSectionScope
     {
         internal void RefreshEditors()
         {
             // This refreshes every editor in every section, not only the one that changed, so
             // values that depend on each other stay in step.
-            var editors = from s in mqc.Sections
+            var editors = from s in owner.Sections
                           from e in s.Editors
                           select e;
             foreach (var editor in editors)
@@ -38,59 +38,59 @@ public sealed partial class PropertiesViewModel : ObservableObject
             // can never be renamed to empty. The kept name is trimmed.
             if (!string.IsNullOrWhiteSpace(v))
             {
-                // mqd records the change as one undoable command with this description.
-                mqd("Name", v.Trim(), "Rename Layer");
+                // Set records the change as one undoable command with this description.
+                Set("Name", v.Trim(), "Rename Layer");
             }
         }
 
         internal IReadOnlyList<string> GetBackground()
         {
-            return mqe(x => x.Background);
+            return Values(x => x.Background);
         }
 
         internal void SetBackground(string v)
         {
-            mqd("Background", v, "Layer Background");
+            Set("Background", v, "Layer Background");
         }
 
         internal IReadOnlyList<bool> GetHideOtherLayers()
         {
-            return mqe(x => x.HideOtherLayers);
+            return Values(x => x.HideOtherLayers);
         }
 
         internal void SetHideOtherLayers(bool v)
         {
-            mqd("HideOtherLayers", v, "Hide Other Layers");
+            Set("HideOtherLayers", v, "Hide Other Layers");
         }
 
         internal IReadOnlyList<bool> GetHideBaseObjects()
         {
-            return mqe(x => x.HideBaseObjects);
+            return Values(x => x.HideBaseObjects);
         }
 
         internal void SetHideBaseObjects(bool v)
         {
-            mqd("HideBaseObjects", v, "Hide Base Objects");
+            Set("HideBaseObjects", v, "Hide Base Objects");
         }
 
         internal IReadOnlyList<bool> GetPreventBaseClicks()
         {
-            return mqe(x => x.PreventBaseClicks);
+            return Values(x => x.PreventBaseClicks);
         }
 
         internal void SetPreventBaseClicks(bool v)
         {
-            mqd("PreventBaseClicks", v, "Prevent Base Clicks");
+            Set("PreventBaseClicks", v, "Prevent Base Clicks");
         }
 
         internal IReadOnlyList<bool> GetPauseBaseTimeline()
         {
-            return mqe(x => x.PauseBaseTimeline);
+            return Values(x => x.PauseBaseTimeline);
         }
 
         internal void SetPauseBaseTimeline(bool v)
         {
-            mqd("PauseBaseTimeline", v, "Pause Base Timeline");
+            Set("PauseBaseTimeline", v, "Pause Base Timeline");
         }
     }
 
@@ -102,7 +102,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
 
         public string d;
 
-        public awi parent;
+        public LayerSectionScope parent;
 
         public LayerSetScope()
         {
@@ -112,7 +112,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
         {
             // LayerInheritance.Set takes the project as well as the layer, so the change can be
             // resolved against the layout the layer follows.
-            return LayerInheritance.Set(parent.mqc.Project, x, prop, v, d);
+            return LayerInheritance.Set(parent.owner.Project, x, prop, v, d);
         }
     }
 
@@ -737,13 +737,13 @@ public sealed partial class PropertiesViewModel : ObservableObject
         }
     }
 
-    private sealed partial class awu
+    private sealed partial class CellScope
     {
         public int col;
 
         public int row;
 
-        public awu()
+        public CellScope()
         {
         }
     }
