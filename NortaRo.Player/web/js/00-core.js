@@ -145,7 +145,6 @@ function varType(name) { return P.vars[name] ? P.vars[name].type : (typeof built
 /** Sets a variable and tells everything that shows or watches it. */
 function setVar(name, value, quiet) {
   var v = P.vars[name];
-  if (name === 'Player.DisplayCaptions' && !v) return frameCcSet(value === true || value === 'true');
   if (!v && frameVarSet(name, value)) return;
   if (!v) v = P.vars[name] = { name: name, type: typeof value === 'number' ? 'number' : typeof value === 'boolean' ? 'trueFalse' : 'text', value: value };
   if (v.access === 'readOnly' && !quiet) return;
@@ -192,7 +191,6 @@ function builtIn(name) {
     case 'Quiz.TimeUsed': return P.quiz.startedAt ? Math.round((Date.now() - P.quiz.startedAt) / 1000) : 0;
     case 'Learner.Name': return P.lms && P.lms.learnerName ? P.lms.learnerName() : '';
     case 'Learner.Id': return P.lms && P.lms.learnerId ? P.lms.learnerId() : '';
-    case 'Player.DisplayCaptions': return !frameCcPrefs().off;
     case 'Player.LanguageCode': return P.lang || (s && s.language) || 'en';
     case 'DateTime.Date': return now.toLocaleDateString();
     case 'DateTime.Time': return now.toLocaleTimeString();

@@ -32,6 +32,7 @@ function frameVarValue(name) {
     case 'Player.PlaybackSpeed': return 1;
     case 'Player.Volume': return P.frameVolume == null ? 1 : P.frameVolume;
     case 'Player.Muted': return !!P.frameMuted;
+    case 'Player.DisplayCaptions': return !frameCcPrefs().off;
     case 'Quiz.TimeLeft': return P.quizTimeLeft == null ? 0 : Math.max(0, Math.ceil(P.quizTimeLeft));
     case 'Learner.Status': return P.lms ? P.lms.state : TRIG.course || 'incomplete';
     case 'DateTime.Weekday': return now.getDay() || 7;
@@ -56,6 +57,7 @@ function frameVarSet(name, value) {
     case 'Player.BackgroundAudioVolume': P.frameAudioLevel = level(n); frameAudioVolume(); break;
     case 'Player.Muted': P.frameMuted = on; frameApplyVolume(); break;
     case 'Player.PlaybackSpeed': return true;
+    case 'Player.DisplayCaptions': frameCcSet(value === true || value === 'true'); return true;
     default: return false;
   }
   if (P.frameDisplay) {
