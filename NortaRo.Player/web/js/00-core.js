@@ -155,11 +155,16 @@ function setVar(name, value, quiet) {
   var changed = JSON.stringify(v.value) !== JSON.stringify(value);
   v.value = value;
   if (changed && !quiet) {
-    refreshTexts();
-    each(P.varWatchers, function (w) { w(); });
-    fire('variableChange', function (e) { return e.variableName === name; });
+    varsChanged([name]);
     saveProgress();
   }
+}
+
+/** Variables that changed: the texts showing them are drawn again, the watchers hear it and their change triggers fire. */
+function varsChanged(names) {
+  refreshTexts();
+  each(P.varWatchers, function (w) { w(); });
+  each(names, function (n) { fire('variableChange', function (e) { return e.variableName === n; }); });
 }
 
 /** Built-in variables the player computes. */

@@ -48,10 +48,7 @@ function frameCcSet(on) {
   each(P.root ? P.root.querySelectorAll('video, audio') : [], frameCcMedia);
   frameCcState();
   frameAnnounce(on ? frameLabel('captionsOn', 'Captions on') : frameLabel('captionsOff', 'Captions off'));
-  if (was === on) return;
-  refreshTexts();
-  each(P.varWatchers, function (w) { w(); });
-  fire('variableChange', function (e) { return e.variableName === 'Player.DisplayCaptions'; });
+  if (was !== on) varsChanged(['Player.DisplayCaptions']);
 }
 
 /** The button: shown while the slide (or its lightbox) has captioned media, pressed while the captions are on. */

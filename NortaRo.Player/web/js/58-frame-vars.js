@@ -90,10 +90,7 @@ function frameVarCheck() {
     var v = P.frameVarLast[n] = frameVarValue(n);
     if (Object.prototype.hasOwnProperty.call(last, n) && last[n] !== v) changed.push(n);
   });
-  if (!changed.length) return;
-  refreshTexts();
-  each(P.varWatchers, function (w) { w(); });
-  each(changed, function (n) { fire('variableChange', function (e) { return e.variableName === n; }); });
+  if (changed.length) varsChanged(changed);
 }
 
 registerFrameBuild(function () {
