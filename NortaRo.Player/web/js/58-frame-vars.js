@@ -6,7 +6,7 @@
 var FRAME_VARS = ['Player.FullScreen', 'Player.BackgroundAudioVolume', 'Player.HighContrast', 'Player.TextSize', 'Player.TextSpacing',
   'Player.StopAnimations', 'Player.ZoomToFit', 'Player.Volume', 'Player.Muted'];
 
-/** The learner's display options (64-frame-options.js), loaded as the Display panel loads them. */
+/** The learner's display options (64-frame-options.js), loaded once from where the Display panel keeps them. */
 function frameVarDisplay() {
   if (!P.frameDisplay) { try { P.frameDisplay = JSON.parse(global.localStorage.getItem('cf-display') || '{}') || {}; } catch (e) { P.frameDisplay = {}; } }
   return P.frameDisplay;

@@ -190,8 +190,7 @@ function frameLaunch(story) {
 /** The learner's display options: colour scheme, wider text spacing, no animations, zoom to fit and, when the learner may
     choose (quiz.timeExt.learner), the time limits, kept between visits. */
 function frameDisplayOptions(top, body) {
-  var d = P.frameDisplay;
-  if (!d) { try { d = JSON.parse(global.localStorage.getItem('cf-display') || '{}') || {}; } catch (e) { d = {}; } P.frameDisplay = d; }
+  var d = frameVarDisplay();
   var box = el('aside', 'cf-panel cf-panel-display', body);
   box.hidden = true; box.setAttribute('role', 'dialog');
   var head = el('h2', 'cf-panel-title', box);
