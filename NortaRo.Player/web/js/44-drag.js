@@ -15,6 +15,7 @@ function dragEnable(node, targets, onDrop, hooks) {
     dx += (b.left + b.width / 2 - a.left - a.width / 2) / (P.scale || 1); dy += (b.top + b.height / 2 - a.top - a.height / 2) / (P.scale || 1);
     node.style.transform = 'translate(' + dx + 'px,' + dy + 'px)';
   };
+  var back = function () { dx = 0; dy = 0; node.style.transform = ''; };
   node.classList.add('cf-draggable');
   node.style.touchAction = 'none';
   // Drawn again (a reset question re-renders over the same slide objects): the old drag lets go first.
@@ -44,7 +45,7 @@ function dragEnable(node, targets, onDrop, hooks) {
       return ev.clientX >= r.left && ev.clientX <= r.right && ev.clientY >= r.top && ev.clientY <= r.bottom;
     });
     if (hooks) hooks.end(ev);
-    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; }, centre);
+    onDrop(hit, back, centre);
   });
   node._dragOff = function () { node.removeEventListener('pointerdown', down_); node.removeEventListener('pointermove', move_); node.removeEventListener('pointerup', up_); };
   // A drop by keyboard or tap: the node moves onto the target's centre, as if released there; quiet (an answer put
@@ -53,7 +54,7 @@ function dragEnable(node, targets, onDrop, hooks) {
     var b = hit.el.getBoundingClientRect(), ev = { clientX: b.left + b.width / 2, clientY: b.top + b.height / 2 };
     centre(hit);
     if (hooks && !quiet) { hooks.move(ev); hooks.end(ev); }
-    onDrop(hit, function () { dx = 0; dy = 0; node.style.transform = ''; }, centre);
+    onDrop(hit, back, centre);
   };
 }
 
