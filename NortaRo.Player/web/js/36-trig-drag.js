@@ -78,9 +78,9 @@ function trigQuestionItem(id) {
 registerDecorator(function (o, e) {
   if (!find(slideTriggers(), function (x) { return TRIG_DRAG_EVENTS.indexOf(x.t.event.type) >= 0 && x.t.event.objectId === o.id; })) return;
   if (P.objects[o.id] !== o || trigQuestionItem(o.id)) return;
-  var keys = { id: o.id, spec: { drag: { targets: [] } }, _form: P.slideEl, _dragLive: P.frameLive, _placed: {} };
-  var drop = dragEnable(e, function () { return []; }, function (hit) { if (hit) keys._placed[o.id] = hit.id; }, trigDragHooks(o.id, null));
-  quizDragKeys(keys, { id: o.id }, e, function () { return trigDropTargets(o.id, null); }, drop);
+  var keys = { id: o.id, spec: { drag: { targets: [] } }, _form: P.slideEl, _dragLive: P.frameLive, _placed: {} }, it = { id: o.id };
+  var drop = dragEnable(e, function () { return []; }, function (hit) { dragPlace(keys, it, hit && hit.id); }, trigDragHooks(o.id, null));
+  quizDragKeys(keys, it, e, function () { return trigDropTargets(o.id, null); }, drop);
 });
 
 /** Checks what no single browser event reports: intersect and objectOnSlide triggers whose test turned. The first
