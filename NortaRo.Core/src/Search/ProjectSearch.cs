@@ -15,14 +15,18 @@ public static class ProjectSearch
     public static IReadOnlyList<SearchHit> Find(Project project, SearchOptions options)
     {
         var rx = options.Pattern();
-        var hits = new List<SearchHit>();
-        if (rx is null) return hits;
+        if (rx is null) return [];
+        return Matches(project, options, rx).Select(x => x.Hit).ToList();
+    }
+
+    /// <summary>Every match in walk order: the target, the text it was found in, the match, and the hit Find reports for it.</summary>
+    private static IEnumerable<(Target Target, string Text, Match Match, SearchHit Hit)> Matches(Project project, SearchOptions options, Regex rx)
+    {
         foreach (var t in Targets(project, options))
             foreach (string s in t.Texts())
                 foreach (Match m in rx.Matches(s))
-                    hits.Add(new SearchHit(t.Key, t.Field, t.SlideId, t.ObjectId, t.LayerId, t.Where,
-                                           Context(s, m), m.Value));
-        return hits;
+                    yield return (t, s, m, new SearchHit(t.Key, t.Field, t.SlideId, t.ObjectId, t.LayerId, t.Where,
+                                                         Context(s, m), m.Value));
     }
 
     /// <summary>
@@ -38,16 +42,9 @@ public static class ProjectSearch
         var commands = new List<IModelCommand>();
         // When a filter is given, it sees every hit once, in Find's order, and only the chosen
         // matches are rewritten: each is known by its target, its text and its offset there.
-        HashSet<(string Key, string Text, int Index)>? selected = null;
-        if (include is not null)
-        {
-            selected = [];
-            foreach (Target t in Targets(project, options))
-                foreach (string s in t.Texts())
-                    foreach (Match m in rx.Matches(s))
-                        if (include(new SearchHit(t.Key, t.Field, t.SlideId, t.ObjectId, t.LayerId, t.Where, Context(s, m), m.Value)))
-                            selected.Add((t.Key, s, m.Index));
-        }
+        HashSet<(string Key, string Text, int Index)>? selected = include is null ? null
+            : Matches(project, options, rx).Where(x => include(x.Hit))
+                                           .Select(x => (x.Target.Key, x.Text, x.Match.Index)).ToHashSet();
         foreach (Target t in Targets(project, options))
         {
             if (selected is not null && !selected.Any(x => x.Key == t.Key)) continue;
