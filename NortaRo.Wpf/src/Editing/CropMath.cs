@@ -64,34 +64,35 @@ public static class CropMath
         double left = frame.Left, top = frame.Top, right = frame.Right, bottom = frame.Bottom;
         double cLeft = crop.Left, cTop = crop.Top, cRight = crop.Right, cBottom = crop.Bottom;
 
+        // A positive d always means cropping inward. Inward motion is limited by the frame keeping
+        // MinSize and by the crop left before the axis's total reaches MaxCrop, never below zero;
+        // outward motion only back to zero crop on this side.
+        static double Inward(double d, double side, double cropLeftToMax, double frameSize, double picture) =>
+            Math.Clamp(d, -side / 100 * picture,
+                Math.Max(0, Math.Min(frameSize - MinSize, cropLeftToMax / 100 * picture)));
+
         if (handle is HandleKind.TopLeft or HandleKind.BottomLeft or HandleKind.Left)
         {
-            // Inward motion is limited by the frame keeping MinSize and total crop reaching
-            // MaxCrop; outward motion only back to zero crop on this side.
-            double d = Math.Clamp(dx, -cLeft / 100 * pictureW, Math.Max(0,
-                Math.Min(frame.Width - MinSize, (MaxCrop - cLeft - cRight) / 100 * pictureW)));
+            double d = Inward(dx, cLeft, MaxCrop - cLeft - cRight, frame.Width, pictureW);
             left += d;
             cLeft += d / pictureW * 100;
         }
         if (handle is HandleKind.TopRight or HandleKind.BottomRight or HandleKind.Right)
         {
             // dx is negated so a positive d always means cropping inward, as on the left edge.
-            double d = Math.Clamp(-dx, -cRight / 100 * pictureW, Math.Max(0,
-                Math.Min(frame.Width - MinSize, (MaxCrop - cLeft - cRight) / 100 * pictureW)));
+            double d = Inward(-dx, cRight, MaxCrop - cLeft - cRight, frame.Width, pictureW);
             right -= d;
             cRight += d / pictureW * 100;
         }
         if (handle is HandleKind.TopLeft or HandleKind.TopRight or HandleKind.Top)
         {
-            double d = Math.Clamp(dy, -cTop / 100 * pictureH, Math.Max(0,
-                Math.Min(frame.Height - MinSize, (MaxCrop - cTop - cBottom) / 100 * pictureH)));
+            double d = Inward(dy, cTop, MaxCrop - cTop - cBottom, frame.Height, pictureH);
             top += d;
             cTop += d / pictureH * 100;
         }
         if (handle is HandleKind.BottomLeft or HandleKind.BottomRight or HandleKind.Bottom)
         {
-            double d = Math.Clamp(-dy, -cBottom / 100 * pictureH, Math.Max(0,
-                Math.Min(frame.Height - MinSize, (MaxCrop - cTop - cBottom) / 100 * pictureH)));
+            double d = Inward(-dy, cBottom, MaxCrop - cTop - cBottom, frame.Height, pictureH);
             bottom -= d;
             cBottom += d / pictureH * 100;
         }
