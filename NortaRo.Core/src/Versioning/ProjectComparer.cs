@@ -38,9 +38,9 @@ public static class ProjectComparer
                     ChangeTarget.Asset, project, compareContent: false);
         CompareLinkedObjects(older, newer, project);
 
-        var oldSlides = older.AllSlides().DistinctBy(s => s.Id, StringComparer.Ordinal).ToDictionary(s => s.Id, StringComparer.Ordinal);
-        var oldOwner = older.Scenes.SelectMany(sc => sc.Slides.Select(s => (s.Id, sc.Id)))
-                                    .DistinctBy(x => x.Item1, StringComparer.Ordinal).ToDictionary(x => x.Item1, x => x.Item2, StringComparer.Ordinal);
+        // Each older slide with the id of the scene that holds it; the first slide with an id wins.
+        var oldSlides = older.Scenes.SelectMany(sc => sc.Slides.Select(s => (Slide: s, SceneId: sc.Id)))
+                                    .DistinctBy(x => x.Slide.Id, StringComparer.Ordinal).ToDictionary(x => x.Slide.Id, StringComparer.Ordinal);
         var newIds = new HashSet<string>(StringComparer.Ordinal);
         var slides = new List<SlideDiff>();
         foreach (var scene in newer.Scenes)
@@ -52,11 +52,11 @@ public static class ProjectComparer
                     slides.Add(new SlideDiff(slide.Id, slide.Name, ChangeKind.Added, []));
                 else
                 {
-                    var entries = CompareSlide(before, slide);
+                    var entries = CompareSlide(before.Slide, slide);
                     // A slide counts as moved when its scene id differs, even if the scene's name
                     // stayed the same. A scene that was only renamed keeps its id, so its slides
                     // are not reported as moved.
-                    bool moved = oldOwner.TryGetValue(slide.Id, out var scene2) && scene2 != scene.Id;
+                    bool moved = before.SceneId != scene.Id;
                     if (entries.Count > 0 || moved)
                     {
                         // The move goes in at index 0 after the slide was compared, so it always
