@@ -612,9 +612,9 @@ public static class Model3DVisuals
                 if (point.HasValue)
                 {
                     Point valueOrDefault = point.GetValueOrDefault();
-                    // Shifted by half the 32-pixel marker so the marker is centred on the point.
-                    Canvas.SetLeft(frameworkElement, valueOrDefault.X - 16.0);
-                    Canvas.SetTop(frameworkElement, valueOrDefault.Y - 16.0);
+                    // Shifted by half the marker's size so the marker is centred on the point.
+                    Canvas.SetLeft(frameworkElement, valueOrDefault.X - HotspotSize / 2);
+                    Canvas.SetTop(frameworkElement, valueOrDefault.Y - HotspotSize / 2);
                 }
             }
         }
