@@ -133,7 +133,7 @@ public sealed partial class StoryBuilder
         if (results.Count > 0)
             story["quiz"]!["results"] = results;
 
-        story["lms"] = BuildLms();
+        story["lms"] = BuildLms(slideIds);
         AddCourseExtras(story);
 
         var variables = new JsonArray();
@@ -312,7 +312,7 @@ public sealed partial class StoryBuilder
                 _ => LmsReporting.PassedIncomplete,
             };
 
-    private JsonObject BuildLms()
+    private JsonObject BuildLms(IReadOnlySet<string> exportedIds)
     {
         var lms = new JsonObject();
         // What the package declares and how it reports; a preview launches
@@ -325,8 +325,6 @@ public sealed partial class StoryBuilder
 
         var l = _project.Lms;
         // Completion is scoped by the Completion Criteria, progress included.
-        var exportedIds = SelectScope(_project, _options).SelectMany(s => s.Slides)
-            .Select(s => s.Id).ToHashSet(StringComparer.Ordinal);
         var counted = NortaRo.Core.Runtime.LmsRules.CountedSlides(_project)
             .Where(s => exportedIds.Contains(s.Id)).ToList();
         lms["reporting"] = E(ReportingFor(_project, _options));
