@@ -203,14 +203,13 @@ public static class PictureEffectBaking
                                 {
                                     state["imageUrl"] = Prefix + Uri.EscapeDataString(sb.FileName);
                                 }
-                            }
 
-                            if (srcPic is not null && state["name"] is JsonValue sn
-                                && sn.TryGetValue<string>(out var sName) && slots.ContainsKey(sName))
-                            {
-                                foreach (var bakedKey in BakedStoryKeys)
+                                if (srcPic is not null)
                                 {
-                                    srcPic.Remove(bakedKey);
+                                    foreach (var bakedKey in BakedStoryKeys)
+                                    {
+                                        srcPic.Remove(bakedKey);
+                                    }
                                 }
                             }
                         }
