@@ -415,6 +415,19 @@ public static class ChartLayout
         }
     }
 
+    /// <summary>One value stacked on category <paramref name="c"/>: positive and negative values
+    /// stack separately from zero, so mixed signs grow out on opposite sides of the baseline
+    /// instead of cancelling. Returns where the segment starts and ends, and moves that side's
+    /// running total to the end.</summary>
+    private static (double Baseline, double End) Stack(double[] pos, double[] neg, int c, double v)
+    {
+        var baseline = v >= 0 ? pos[c] : neg[c];
+        var end = baseline + v;
+        if (v >= 0) pos[c] = end;
+        else neg[c] = end;
+        return (baseline, end);
+    }
+
     private static void Cartesian(
         ChartSpec spec, ChartData data, List<ChartMark> marks,
         double left, double top, double right, double bottom, double fs, double small)
@@ -541,10 +554,7 @@ public static class ChartLayout
                 for (var c = 0; c < cats.Count; c++)
                 {
                     var v = series[s].ValueAt(c);
-                    lows[c] = !stacked ? 0 : v >= 0 ? stackPos[c] : stackNeg[c];
-                    highs[c] = stacked ? lows[c] + v : v;
-                    if (stacked && v >= 0) stackPos[c] = highs[c];
-                    else if (stacked) stackNeg[c] = highs[c];
+                    (lows[c], highs[c]) = stacked ? Stack(stackPos, stackNeg, c, v) : (0, v);
                 }
 
                 var line = new StringBuilder();
@@ -603,12 +613,7 @@ public static class ChartLayout
                 var alongOffset = band * c + (band - barSpan) / 2 + (stacked ? 0 : s * width);
                 if (stacked)
                 {
-                    // Positive and negative values stack separately from zero, so mixed signs grow
-                    // out on opposite sides of the baseline instead of cancelling.
-                    var baseline = v >= 0 ? pos[c] : neg[c];
-                    var end = baseline + v;
-                    if (v >= 0) pos[c] = end;
-                    else neg[c] = end;
+                    var (baseline, end) = Stack(pos, neg, c, v);
                     var from = Position(baseline);
                     var to = Position(end);
                     var mid = (from + to) / 2;
