@@ -99,8 +99,7 @@ public sealed class Model3DAnimationAndLightboxPlayerTests : IDisposable
         var first = project.Scenes[0].Slides[0];
         first.BaseLayer.Duration = 2;
         first.PlayerOptions = SlidePlayerOptions.Default with { NextEnabled = NextGate.AfterTimeline };
-        var leave = new ButtonObject { Name = "Go", X = 40, Y = 40, Width = 120, Height = 40, Text = RichText.FromPlain("Go", 16) };
-        first.BaseLayer.Objects.Add(leave);
+        var leave = FrameAccessibilityPlayerTests.Button(first.BaseLayer, "Go", 40);
         var second = Slide.CreateFixed("Second");
         project.Scenes[0].Slides.Add(second);
         var third = Slide.CreateFixed("Third");
@@ -126,8 +125,7 @@ public sealed class Model3DAnimationAndLightboxPlayerTests : IDisposable
     {
         var project = Project.CreateNew("Lightbox timeline");
         var first = project.Scenes[0].Slides[0];
-        var open = new ButtonObject { Name = "Open", X = 40, Y = 40, Width = 120, Height = 40, Text = RichText.FromPlain("Open", 16) };
-        first.BaseLayer.Objects.Add(open);
+        var open = FrameAccessibilityPlayerTests.Button(first.BaseLayer, "Open", 40);
         var help = Slide.CreateFixed("Help");
         project.Scenes[0].Slides.Add(help);
         help.BaseLayer.Duration = 6;
