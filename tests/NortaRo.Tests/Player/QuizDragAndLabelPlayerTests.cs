@@ -30,23 +30,12 @@ public sealed class QuizDragAndLabelPlayerTests : IDisposable
     private string Play(Project project, string scenario, int budgetMs = 20_000) =>
         PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario, budgetMs: budgetMs);
 
-    /// <summary>A slide holding a question of <paramref name="type"/> without answer objects, and a Submit button.</summary>
-    private static (Slide Slide, QuizQuestionObject Question) AddPlain(Project project, QuestionType type)
-    {
-        var slide = Slide.CreateFixed("Plain " + type);
-        var q = QuestionTypes.CreateDefault(type);
-        q.X = 80; q.Y = 60; q.Width = 1000; q.Height = 500;
-        slide.BaseLayer.Objects.Add(q);
-        project.Scenes[0].Slides.Add(slide);
-        return (slide, q);
-    }
-
     [Fact]
     public void Matching_sequence_and_word_bank_drag_questions_without_answer_objects_are_dragged_onto_their_targets_and_graded()
     {
         var project = Project.CreateNew("Plain drag");
         var slides = new[] { QuestionType.MatchingDragDrop, QuestionType.SequenceDragDrop, QuestionType.WordBank }
-            .Select(t => AddPlain(project, t).Slide.Id).ToArray();
+            .Select(t => QuizPlayerTests.AddPlain(project, t).Slide.Id).ToArray();
 
         var log = Play(project, $$"""
             var chain = Promise.resolve();
@@ -76,7 +65,7 @@ public sealed class QuizDragAndLabelPlayerTests : IDisposable
     public void A_dragged_answer_is_reported_to_the_lms_as_item_target_pairs()
     {
         var project = Project.CreateNew("Drag to LMS");
-        var (slide, q) = AddPlain(project, QuestionType.MatchingDragDrop);
+        var (slide, q) = QuizPlayerTests.AddPlain(project, QuestionType.MatchingDragDrop);
         const string Lms = """
             var responses = [];
             window.API_1484_11 = { Initialize: function () { return 'true'; }, GetValue: function () { return ''; }, Commit: function () { return 'true'; }, Terminate: function () { return 'true'; },
@@ -101,8 +90,8 @@ public sealed class QuizDragAndLabelPlayerTests : IDisposable
     public void A_drag_item_is_placed_by_keyboard_or_by_tapping_and_each_step_is_announced_with_the_course_labels()
     {
         var project = Project.CreateNew("Keyboard drag");
-        var (slide, q) = AddPlain(project, QuestionType.MatchingDragDrop);
-        var (hotspotSlide, hotspot) = AddPlain(project, QuestionType.Hotspot);
+        var (slide, q) = QuizPlayerTests.AddPlain(project, QuestionType.MatchingDragDrop);
+        var (hotspotSlide, hotspot) = QuizPlayerTests.AddPlain(project, QuestionType.Hotspot);
         hotspot.Spec!.Regions[0].Label = "";
         foreach (var (k, v) in new Dictionary<string, string>
                  {
@@ -207,7 +196,7 @@ public sealed class QuizDragAndLabelPlayerTests : IDisposable
     public void The_time_limit_warning_time_up_notice_and_certificate_show_the_course_labels()
     {
         var project = Project.CreateNew("Time labels");
-        var (slide, q) = AddPlain(project, QuestionType.TrueFalse);
+        var (slide, q) = QuizPlayerTests.AddPlain(project, QuestionType.TrueFalse);
         q.TimeLimitSeconds = 10;
         q.IncorrectFeedback = "";
         project.Quiz.ExtendTimeAllowed = true;

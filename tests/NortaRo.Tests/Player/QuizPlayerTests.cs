@@ -47,6 +47,17 @@ public sealed class QuizPlayerTests : IDisposable
         return (slide, question);
     }
 
+    /// <summary>A slide holding a question of <paramref name="type"/> without answer objects.</summary>
+    internal static (Slide Slide, QuizQuestionObject Question) AddPlain(Project project, QuestionType type)
+    {
+        var slide = Slide.CreateFixed("Plain " + type);
+        var q = QuestionTypes.CreateDefault(type);
+        q.X = 80; q.Y = 60; q.Width = 1000; q.Height = 500;
+        slide.BaseLayer.Objects.Add(q);
+        project.Scenes[0].Slides.Add(slide);
+        return (slide, q);
+    }
+
     private static Slide AddResults(Project project, string text)
     {
         var results = Slide.CreateFixed("Results");
@@ -220,14 +231,10 @@ public sealed class QuizPlayerTests : IDisposable
         }
         foreach (var type in new[] { QuestionType.Likert, QuestionType.WordBank })
         {
-            var plain = Slide.CreateFixed("Plain " + type);
-            var q = QuestionTypes.CreateDefault(type);
-            q.X = 80; q.Y = 60; q.Width = 1000; q.Height = 500;
-            plain.BaseLayer.Objects.Add(q);
+            var (plain, q) = AddPlain(project, type);
             var button = QuestionBankCommands.SubmitButton(980, 600);
             plain.BaseLayer.Objects.Add(button);
             plain.BaseLayer.Triggers.Add(Trigger.Create(new SubmitInteractionAction { ObjectId = q.Id }, new ClickEvent { ObjectId = button.Id }));
-            project.Scenes[0].Slides.Add(plain);
         }
 
         var log = Play(project, """

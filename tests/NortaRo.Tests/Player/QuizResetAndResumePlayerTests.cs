@@ -83,11 +83,7 @@ public sealed class QuizResetAndResumePlayerTests : IDisposable
     {
         var project = Project.CreateNew("Resume drag");
         project.Player.Resume = ResumeBehavior.Always;
-        var slide = Slide.CreateFixed("Drag");
-        var question = QuestionTypes.CreateDefault(QuestionType.MatchingDragDrop);
-        question.X = 80; question.Y = 60; question.Width = 1000; question.Height = 500;
-        slide.BaseLayer.Objects.Add(question);
-        project.Scenes[0].Slides.Add(slide);
+        var (slide, _) = QuizPlayerTests.AddPlain(project, QuestionType.MatchingDragDrop);
 
         var log = Play(project, $$"""
             var onTargets = function () { var q = quiz(); return q.spec.pairs.filter(function (p) { return q._targetEls[p.id].contains(q._dragNodes[p.id]); }).length; };
@@ -112,12 +108,8 @@ public sealed class QuizResetAndResumePlayerTests : IDisposable
     public void Extra_time_taken_and_a_certificate_kept_for_passing_are_told_with_the_course_labels()
     {
         var project = Project.CreateNew("Notices");
-        var slide = Slide.CreateFixed("Timed");
-        var q = QuestionTypes.CreateDefault(QuestionType.TrueFalse);
-        q.X = 80; q.Y = 60; q.Width = 1000; q.Height = 500;
+        var (slide, q) = QuizPlayerTests.AddPlain(project, QuestionType.TrueFalse);
         q.TimeLimitSeconds = 10;
-        slide.BaseLayer.Objects.Add(q);
-        project.Scenes[0].Slides.Add(slide);
         project.Quiz.ExtendTimeAllowed = true;
         project.Quiz.ExtendTimeSeconds = 30;
         var print = new ButtonObject { Name = "Certificate", X = 80, Y = 620, Width = 200, Height = 50, Text = RichText.FromPlain("Print", 20) };
