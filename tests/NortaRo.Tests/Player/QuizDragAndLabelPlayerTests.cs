@@ -170,11 +170,7 @@ public sealed class QuizDragAndLabelPlayerTests : IDisposable
     public void Resetting_a_question_answered_on_radio_objects_unticks_them()
     {
         var project = Project.CreateNew("Reset");
-        var (slide, question, command) = QuestionSlideGenerator.CreateQuestionSlide(project.Scenes[0], QuestionType.MultipleChoice, -1, project);
-        command.Execute();
-        var reset = new ButtonObject { Name = "Reset", X = 80, Y = 620, Width = 200, Height = 50, Text = RichText.FromPlain("Reset", 20) };
-        slide.BaseLayer.Objects.Add(reset);
-        slide.BaseLayer.Triggers.Add(Trigger.Create(new ResetQuestionAction { ObjectId = question.Id }, new ClickEvent { ObjectId = reset.Id }));
+        var (slide, question, reset) = QuizResetAndResumePlayerTests.WithReset(project, QuestionType.MultipleChoice);
         var choice = question.Choices[0];
 
         var log = Play(project, $$"""

@@ -24,7 +24,7 @@ public sealed class QuizResetAndResumePlayerTests : IDisposable
         PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), Helpers + scenario, budgetMs: budgetMs);
 
     /// <summary>A question slide of <paramref name="type"/> as the editor makes it, with a button that resets the question.</summary>
-    private static (Slide Slide, QuizQuestionObject Question, ButtonObject Reset) WithReset(Project project, QuestionType type)
+    internal static (Slide Slide, QuizQuestionObject Question, ButtonObject Reset) WithReset(Project project, QuestionType type)
     {
         var (slide, q, command) = QuestionSlideGenerator.CreateQuestionSlide(project.Scenes[0], type, -1, project);
         command.Execute();
