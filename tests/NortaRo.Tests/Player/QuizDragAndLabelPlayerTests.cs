@@ -23,7 +23,6 @@ public sealed class QuizDragAndLabelPlayerTests : IDisposable
           node.dispatchEvent(new PointerEvent('pointerup', { bubbles: true, pointerId: 1, clientX: f.left + 2, clientY: f.top + 2 }));
           node.click();
         };
-        var key = function (node, k) { node.dispatchEvent(new KeyboardEvent('keydown', { key: k, bubbles: true })); };
         var status = function () { return d().querySelector('.cf-drag-status').textContent; };
         """;
 

@@ -16,7 +16,7 @@ public sealed class QuizPlayerTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
     /// <summary>Scenario helpers: the player's state, slide objects by id, picking a choice object by its label text,
-    /// typing, choosing in a drop-down, dragging, and clicking the slide's own Submit button.</summary>
+    /// typing, choosing in a drop-down, dragging, pressing a key, and clicking the slide's own Submit button.</summary>
     internal const string Helpers = """
         var P = function () { return w().NortaRoPlayer.state; };
         var go = function (id) { w().NortaRoPlayer.goToSlide(id); };
@@ -29,6 +29,7 @@ public sealed class QuizPlayerTests : IDisposable
           from.dispatchEvent(new PointerEvent('pointerdown', { bubbles: true, pointerId: 1, clientX: f.left + 2, clientY: f.top + 2 }));
           from.dispatchEvent(new PointerEvent('pointerup', { bubbles: true, pointerId: 1, clientX: t.left + t.width / 2, clientY: t.top + t.height / 2 }));
         };
+        var key = function (node, k) { node.dispatchEvent(new KeyboardEvent('keydown', { key: k, bubbles: true })); };
         var submit = function () {
           var t = [].concat.apply([], P().slide.layers.map(function (l) { return l.triggers || []; }))
             .filter(function (t) { return t.action.type === 'submitInteraction'; })[0];

@@ -16,7 +16,6 @@ public sealed class QuizResetAndResumePlayerTests : IDisposable
 
     /// <summary>The quiz scenario helpers of <see cref="QuizPlayerTests"/>, and this file's own.</summary>
     private const string Helpers = QuizPlayerTests.Helpers + """
-        var key = function (node, k) { node.dispatchEvent(new KeyboardEvent('keydown', { key: k, bubbles: true })); };
         var notice = function () { var n = d().querySelector('.cf-notice'); return n ? n.textContent : ''; };
         """;
 
