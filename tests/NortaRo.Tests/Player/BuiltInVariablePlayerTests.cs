@@ -11,6 +11,9 @@ public sealed class BuiltInVariablePlayerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, recursive: true);
 
+    private string Play(Project project, string scenario) =>
+        PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), LightboxTextFitAndCaptionPlayerTests.Helpers + scenario, budgetMs: 20_000);
+
     [Fact]
     public void Frame_built_ins_show_in_text_follow_the_learner_and_a_trigger_sets_them()
     {
@@ -36,8 +39,7 @@ public sealed class BuiltInVariablePlayerTests : IDisposable
                 new AdjustVariableAction { VariableName = "flips", Operation = VariableOperation.Add, Value = ValueOperand.Literal(VarValue.FromNumber(1)) },
                 new VariableChangeEvent { VariableName = name }));
 
-        var log = PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), $$"""
-            var el = function (id) { return d().querySelector('[data-id="' + id + '"]'); };
+        var log = Play(project, $$"""
             var state = function () { return el('{{shows.Id}}').textContent.trim() + ' flips ' + w().NortaRoPlayer.getVar('flips'); };
             log('start: ' + state() + ' today ' + (new Date().getDay() || 7));
             el('{{contrast.Id}}').click();
@@ -48,7 +50,7 @@ public sealed class BuiltInVariablePlayerTests : IDisposable
             vol.value = '0.5'; vol.dispatchEvent(new (w().Event)('input'));
             log('learner: ' + state() + ' ' + (d().getElementById('cf-player') || d().querySelector('.cf-player')).classList.contains('cf-spacing'));
             w().localStorage.removeItem('cf-display');
-            """, budgetMs: 20_000);
+            """);
 
         var today = ((int)DateTime.Now.DayOfWeek + 6) % 7 + 1;
         Assert.Contains($"start: 1|50|false|false|1|true|incomplete|{today} flips 0 today {today}", log);
@@ -73,15 +75,14 @@ public sealed class BuiltInVariablePlayerTests : IDisposable
         set(BuiltInVariables.PlayerVolume, VarValue.FromNumber(0.3), quiet.Id);
         set(BuiltInVariables.PlayerMuted, VarValue.FromBool(false), loud.Id);
 
-        var log = PlayerBrowser.Run(PlayerBrowser.Publish(project, _dir), $$"""
-            var el = function (id) { return d().querySelector('[data-id="' + id + '"]'); };
+        var log = Play(project, $$"""
             var state = function () { var v = d().querySelector('video'); return el('{{shows.Id}}').textContent.trim() + ' ' + v.muted + ' ' + v.volume; };
             log('start: ' + state());
             el('{{quiet.Id}}').click();
             log('quiet: ' + state());
             el('{{loud.Id}}').click();
             log('loud: ' + state());
-            """, budgetMs: 20_000);
+            """);
 
         Assert.Contains("start: false|1 false 1", log);
         Assert.Contains("quiet: true|0.3 true 0.3", log);
