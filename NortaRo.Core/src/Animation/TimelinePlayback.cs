@@ -219,7 +219,7 @@ public sealed class TimelinePlayback
             case AnimationEffect.Swivel:
             {
                 // Keyframes 0%: scaleX .05, 40%: scaleX .6, 100%: scaleX 1, in two linear segments.
-                var swivel = p < 0.4 ? 0.05 + (0.55 - 0.05) * (p / 0.4) : 0.6 + 0.4 * ((p - 0.4) / 0.6);
+                var swivel = p < 0.4 ? 0.05 + (0.6 - 0.05) * (p / 0.4) : 0.6 + 0.4 * ((p - 0.4) / 0.6);
                 // Opacity reaches 1 at p = 0.4, the same point as the middle keyframe.
                 f = f with { ScaleX = swivel, Opacity = Math.Min(1.0, p / 0.4) };
                 break;

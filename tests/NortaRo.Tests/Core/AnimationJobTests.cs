@@ -40,6 +40,15 @@ public sealed class AnimationJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void SwivelReachesItsMiddleKeyframeWithoutAJump()
+    {
+        var swivel = new AnimationSpec { Effect = AnimationEffect.Swivel };
+        var play = new TimelinePlayback(1000, 500);
+        Assert.Equal(0.6, play.Reveal(swivel, 0.4 - 1e-9, 0, 0, 100, 100).ScaleX, 6);
+        Assert.Equal(0.6, play.Reveal(swivel, 0.4, 0, 0, 100, 100).ScaleX, 6);
+    }
+
+    [Fact]
     public void EveryEmphasisEffectEndsWhereItStarted()
     {
         foreach (var effect in EmphasisEffects.Registered)
