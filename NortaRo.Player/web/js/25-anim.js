@@ -68,7 +68,7 @@ function animReveal(spec, p, o) {
       f.clip = d === 'fromTop' || d === 'fromBottom' ? { l: 0, r: 0, t: gap, b: gap } : { l: gap, r: gap, t: 0, b: 0 };
       break;
     case 'circle': if (p < 1) f.clip = { circle: 71 * p }; break;
-    case 'swivel': f.sx = p < 0.4 ? 0.05 + 0.5 * (p / 0.4) : 0.6 + 0.4 * ((p - 0.4) / 0.6); f.op = Math.min(1, p / 0.4); break;
+    case 'swivel': f.sx = p < 0.4 ? 0.05 + 0.55 * (p / 0.4) : 0.6 + 0.4 * ((p - 0.4) / 0.6); f.op = Math.min(1, p / 0.4); break;
     case 'bounce':
       var keys = [[0, -60], [0.45, 0], [0.65, -18], [0.8, 0], [0.9, -5], [1, 0]], dy = 0;
       for (var i = 1; i < keys.length; i++) {
