@@ -341,8 +341,9 @@ public static class SlideRenderer
             s_images.Add(key, stamp, bitmap);
             return bitmap;
         }
-        catch (Exception ex) when (ex is IOException or NotSupportedException or UriFormatException
-                                          or UnauthorizedAccessException or InvalidOperationException)
+        catch (Exception ex) when (ex is IOException or NotSupportedException or FormatException
+                                          or ArgumentException or UnauthorizedAccessException or InvalidOperationException
+                                          or System.Runtime.InteropServices.COMException)
         {
             return null; // a missing or unreadable picture shows its placeholder rather than breaking the slide
         }
