@@ -603,7 +603,9 @@ public static class SlideRenderer
                 brush.Freeze();
                 return brush;
             }
-            catch (Exception ex) when (ex is IOException or NotSupportedException or InvalidOperationException)
+            catch (Exception ex) when (ex is IOException or NotSupportedException or FormatException
+                                              or ArgumentException or UnauthorizedAccessException or InvalidOperationException
+                                              or System.Runtime.InteropServices.COMException)
             {
                 // an unreadable picture falls through to the colour behind it
             }
