@@ -161,10 +161,13 @@ public sealed partial class TemplateGalleryViewModel : ObservableObject
         // Preserve the selection across filter/sort rebuilds when the
         // entry is still present; fall back to the first tile only
         // when the previous selection disappears (or none was set).
-        var keep = Selected?.Entry.Id;
+        var kept = Selected;
+        var keep = kept?.Entry.Id;
         Tiles.Clear();
-        foreach (var e in Filtered()) Tiles.Add(new TemplateTileViewModel(e));
-        // Selection is matched by Id, because every rebuild creates new tile objects.
+        // The selected tile is reused while its entry is unchanged, so re-filtering does not
+        // fire a selection change that reloads the template and resets its choices.
+        foreach (var e in Filtered()) Tiles.Add(kept?.Entry == e ? kept : new TemplateTileViewModel(e));
+        // Selection is matched by Id, because a rescan creates new tile objects.
         Selected = Tiles.FirstOrDefault(t => t.Entry.Id == keep) ?? (AutoSelectFirst ? Tiles.FirstOrDefault() : null);
     }
 
