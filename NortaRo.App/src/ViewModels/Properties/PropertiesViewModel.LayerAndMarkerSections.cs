@@ -168,7 +168,7 @@ public sealed partial class PropertiesViewModel : ObservableObject
             NumberField(label,
                 () => meters.Select(get).ToList(),
                 v => SetPlain(objs, o => o, prop, (double)v!, $"Change {label}"),
-                Minimum: 1, Maximum: ProgressObject.MinimumThickness, Unit: "%", Step: 1,
+                Minimum: 1, Maximum: 100, Unit: "%", Step: 1,
                 Decimals: 0);
         }
     }
