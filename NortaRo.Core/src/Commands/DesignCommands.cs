@@ -256,9 +256,9 @@ public static class DesignCommands
     public static IModelCommand ApplyToSlides(Project p, IReadOnlyList<Slide> slides, string what, Action<CourseTheme> edit)
     {
         var source = ProjectThemes.ThemeFor(p, slides.FirstOrDefault());
-        // The edit is applied to this clone. The source theme and its other slides keep their
-        // theme.
-        var derived = source.Clone(keepIds: true);
+        // The edit is applied to this clone, which gets its own id. The source theme and its
+        // other slides keep their theme.
+        var derived = source.Clone(keepIds: false);
         derived.BuiltIn = false;
         derived.LegacyBound = false;
         // A source "Ocean" edited with what "Colors" becomes "Ocean (Colors)". This also names the

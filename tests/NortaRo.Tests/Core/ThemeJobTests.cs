@@ -39,6 +39,19 @@ public sealed class ThemeJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void ColorsChangedOnSelectedSlidesGiveThemTheirOwnTheme()
+    {
+        var p = Project.CreateNew();
+        var slide = p.Scenes[0].Slides[0];
+        var source = ProjectThemes.ThemeFor(p, slide);
+        DesignCommands.ApplyToSlides(p, [slide], "Mine", t => t.Colors.Accent1 = "#123456").Execute();
+        var theme = ProjectThemes.ThemeFor(p, slide);
+        Assert.Equal("#123456", theme.Colors.Accent1);
+        Assert.Equal(source.Name + " (Mine)", theme.Name);
+        Assert.NotEqual("#123456", source.Colors.Accent1);
+    }
+
+    [Fact]
     public void DarkAndHighContrastSchemesKeepTextReadable()
     {
         var theme = BuiltInThemes.CreateDefault();
