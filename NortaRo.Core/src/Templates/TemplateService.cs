@@ -420,10 +420,13 @@ public static class TemplateService
         var masters = p.Masters.Where(m => o.MasterIds == null || o.MasterIds.Contains(m.Id)).ToList();
         if (!masters.Any(m => m.Kind == MasterKind.Content)) throw new InvalidOperationException("Choose at least one content master.");
         ProjectThemes.SyncLegacy(p);
+        var layoutMap = new Dictionary<string, string>();
         foreach (var m in masters)
         {
-            // The copy gets fresh ids, so the saved package shares no ids with the project.
+            // The copy gets fresh ids, so the saved package shares no ids with the project. Layouts
+            // are paired by position, so samples can be pointed at the copies.
             var c = ModelCloner.Clone(m, newIds: true);
+            for (int i = 0; i < m.Layouts.Count && i < c.Layouts.Count; i++) layoutMap[m.Layouts[i].Id] = c.Layouts[i].Id;
             if (m.Kind == MasterKind.Content)
             {
                 foreach (var l in c.Layouts.ToList())
@@ -459,7 +462,7 @@ public static class TemplateService
             var s = p.FindSlide(id);
             if (s == null) continue;
             if (s.Mode != SlideLayoutMode.Responsive) { skipped.Add($"Slide '{s.Name}' (not responsive)"); continue; }
-            var c = ModelCloner.CloneSlide(s, false);
+            var c = ModelCloner.Clone(s, false, layoutMap);
             if (c.LayoutId != null && !layoutIds.Contains(c.LayoutId)) c.LayoutId = null;
             if (o.StripTriggers) foreach (var l in c.AllLayers()) l.Triggers.Clear();
             pkg.Samples.Add(new TemplateSample { Slide = c, Kind = KindOf(c, pkg) });

@@ -128,6 +128,17 @@ public sealed class ThemeJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void SavedTemplateSamplesKeepTheirLayouts()
+    {
+        var source = TemplateService.CreateProject(BuiltInTemplates.All()[0], new CreateProjectOptions { IncludeSamples = true });
+        var slide = source.AllSlides().First(s => source.FindLayout(s.LayoutId)?.Role == LayoutRole.Title);
+        var saved = TemplateService.SaveAsTemplate(source, new TemplateService.SaveOptions { SlideIds = [slide.Id] });
+        var sample = Assert.Single(saved.Package.Samples);
+        Assert.Equal(source.FindLayout(slide.LayoutId)!.Name, saved.Package.AllLayouts().Single(l => l.Id == sample.Slide.LayoutId).Name);
+        Assert.Equal("section", sample.Kind);
+    }
+
+    [Fact]
     public void BuiltInTemplatesBuildAndPassTheirOwnChecks()
     {
         foreach (var pkg in BuiltInTemplates.All())
