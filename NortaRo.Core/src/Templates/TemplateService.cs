@@ -35,7 +35,7 @@ public static class TemplateService
             // and the variant is baked into it only once.
             if (!themeMap.TryGetValue(src.Id, out var t))
             {
-                t = src.Clone(true);
+                t = src.Clone(false);
                 t.BuiltIn = false; t.LegacyBound = false;
                 if (variant != null && variant.ThemeId == src.Id) TemplateVariants.Bake(t, variant);
                 themeMap[src.Id] = t;

@@ -139,6 +139,19 @@ public sealed class ThemeJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void TemplateInsertedAgainWithItsDesignBringsItsOwnTheme()
+    {
+        var pkg = BuiltInTemplates.All()[0];
+        var p = TemplateService.CreateProject(pkg);
+        var dark = pkg.Variants.First(v => v.ThemeVariantId is "dark" or "light");
+        var (insert, slides, _) = TemplateService.InsertSlides(p, pkg, [0], InsertDesignMode.KeepSourceDesign, p.Scenes[0], variant: dark);
+        insert.Execute();
+        Assert.Equal(p.ThemeLibrary.Themes.Count, p.ThemeLibrary.Themes.Select(t => t.Id).Distinct().Count());
+        var expected = pkg.Themes[0].Variants.Single(v => v.Id == dark.ThemeVariantId).Colors.Accent1;
+        Assert.Equal(expected, ProjectThemes.ThemeFor(p, slides[0]).Colors.Accent1);
+    }
+
+    [Fact]
     public void BuiltInTemplatesBuildAndPassTheirOwnChecks()
     {
         foreach (var pkg in BuiltInTemplates.All())
