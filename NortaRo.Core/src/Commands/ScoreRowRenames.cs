@@ -84,16 +84,19 @@ public static class ScoreRowRenames
         {
             var action = RenameInAction(trig.Action);
             var elseActions = trig.ElseActions.Select(RenameInAction).ToList();
+            var elseIfs = trig.ElseIfs.Select(b => b.Map(RenameInAction)).ToList();
             // Triggers are compared by reference, which works because RenameInAction returns the
             // same instance when nothing matched; any new instance marks the trigger as changed.
             if (action != trig.Action || !elseActions.SequenceEqual(
-                    trig.ElseActions, ReferenceEqualityComparer.Instance))
+                    trig.ElseActions, ReferenceEqualityComparer.Instance)
+                || !elseIfs.SelectMany(b => b.Actions).SequenceEqual(
+                    trig.ElseIfs.SelectMany(b => b.Actions), ReferenceEqualityComparer.Instance))
             {
-                changes.Add(new SetPropertyCommand<(TriggerAction, IReadOnlyList<TriggerAction>)>(
+                changes.Add(new SetPropertyCommand<(TriggerAction, IReadOnlyList<TriggerAction>, IReadOnlyList<ElseIfBranch>)>(
                     trig, "Definition",
-                    () => (trig.Action, trig.ElseActions),
-                    v => { trig.Action = v.Item1; trig.ElseActions = v.Item2; },
-                    (action, elseActions), "Rename Tag"));
+                    () => (trig.Action, trig.ElseActions, trig.ElseIfs),
+                    v => { trig.Action = v.Item1; trig.ElseActions = v.Item2; trig.ElseIfs = v.Item3; },
+                    (action, elseActions, elseIfs), "Rename Tag"));
             }
         }
         // Null is returned when no question, draw, scope or trigger uses the tag, so nothing is

@@ -122,6 +122,19 @@ public sealed class QuizJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void RenamingATagRewritesTheRetryInAnElseIfBranch()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var trigger = new Trigger { ElseIfs = [new ElseIfBranch { Actions = [new RetryQuizAction { Tag = "math" }] }] };
+        doc.Project.Scenes[0].Slides[0].BaseLayer.Triggers.Add(trigger);
+
+        doc.Execute(ScoreRowRenames.RenameTag(doc.Project, "math", "algebra")!);
+        Assert.Equal("algebra", ((RetryQuizAction)trigger.ElseIfs[0].Actions[0]).Tag);
+        Assert.True(doc.Undo.Undo());
+        Assert.Equal("math", ((RetryQuizAction)trigger.ElseIfs[0].Actions[0]).Tag);
+    }
+
+    [Fact]
     public async Task BankWithADrawSlideSavesAndIsChecked()
     {
         using var doc = ProjectDocument.CreateNew();
