@@ -351,9 +351,9 @@ public static class LayoutApplier
                                               .OrderBy(p => p.Idx))
         {
             var copy = ModelCloner.CloneObject(ph.Template!);
-            Normalise(copy);
             copy.Name = ph.Name;                           // readable layer name, not "Title 1 copy"
             copy.PlaceholderIdx = ph.Idx;                  // the role's number
+            Normalise(copy);
             if (copy.SupportsText)
             {
                 var theme = ProjectThemes.ThemeFor(project, slide);

@@ -2,6 +2,7 @@ using NortaRo.Core;
 using NortaRo.Core.Commands;
 using NortaRo.Core.IO;
 using NortaRo.Core.Model;
+using NortaRo.Core.Responsive;
 using NortaRo.Core.Templates;
 using NortaRo.Core.Tools;
 using Xunit;
@@ -37,6 +38,18 @@ public sealed class SlideDesignJobTests : CoreTestFiles
         Assert.Equal((640d, layout.Id), (reopened.SlideWidth, First(reopened).LayoutId));
         Assert.True(doc.Undo.Undo());
         Assert.Null(First(doc.Project).LayoutId);
+    }
+
+    [Fact]
+    public void AppliedTitleLayoutKeepsItsTitleFollowingTheLayout()
+    {
+        var p = Project.CreateNew();
+        var layout = p.Masters.First(m => m.Kind == MasterKind.Content).Layouts.First(l => l.Role == LayoutRole.Title);
+        LayoutApplier.Apply(p, First(p), layout);
+        var template = layout.Placeholders.First(ph => ph.Kind == PlaceholderKind.Title).Template!;
+        template.Y += 50;
+        LayoutApplier.SyncInherited(p, First(p));
+        Assert.Equal(template.Y, First(p).AllObjects().Single(o => o.PlaceholderIdx == 1).Y);
     }
 
     [Fact]
