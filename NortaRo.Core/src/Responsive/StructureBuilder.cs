@@ -103,9 +103,9 @@ public static class StructureBuilder
     /// <summary>A copy of the <paramref name="like"/> row with its columns emptied and its name kept.</summary>
     public static ContainerObject NewRowLike(ContainerObject like)
     {
-        // The ids are kept from the source row; the columns survive as empty shells so the new row
+        // The row and its columns get fresh ids; the columns survive as empty shells so the new row
         // keeps their widths and overrides.
-        var row = ModelCloner.CloneObject(like, newIds: false);
+        var row = ModelCloner.CloneObject(like);
         foreach (var col in row.Children.OfType<ContainerObject>()) col.Children.Clear();
         row.Name = like.Name;
         return row;

@@ -73,6 +73,20 @@ public sealed class TextAndResponsiveJobTests : CoreTestFiles
     }
 
     [Fact]
+    public void RowAddedBelowARowGetsItsOwnIds()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var slide = doc.Project.Scenes[0].Slides[0];
+        doc.Execute(SlideCommands.ConvertToResponsive(doc.Project, slide));
+        var root = slide.ResponsiveRoot!;
+        doc.Execute(StructureCommands.InsertStructure(new StructureTarget(root, root.Children.Count), StructurePresets.Find(StructurePresets.ThreeEqual)!, new StructureOptions(), out var row));
+        doc.Execute(StructureCommands.AddRowNextTo(slide, row, below: true, out var created));
+        Assert.Equal(3, created.Children.Count);
+        var ids = slide.AllObjects().Select(o => o.Id).ToList();
+        Assert.Equal(ids.Count, ids.Distinct().Count());
+    }
+
+    [Fact]
     public void TabletValueOverridesDesktopAndCopiesToMobile()
     {
         var box = new TextBoxObject { Width = 400 };
