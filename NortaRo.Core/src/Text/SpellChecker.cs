@@ -66,6 +66,16 @@ public sealed class SpellChecker
 		}
 	}
 
+	/// <summary>Creates a checker over another language's list that shares <paramref name="personal"/>'s
+	/// custom words and file, so a word added through either checker is kept by both.</summary>
+	public SpellChecker(WordList list, SpellChecker personal)
+	{
+		_list = list;
+		_customPath = personal._customPath;
+		_custom = personal._custom;
+		_gate = personal._gate;
+	}
+
 	private static WordList LoadBundled()
 	{
 		var asm = typeof(SpellChecker).Assembly;

@@ -177,9 +177,9 @@ public sealed class SpellDictionaries
                 using var dicStream = File.OpenRead(dic);
                 using var affStream = File.OpenRead(aff);
                 // Under a race the first stored checker wins and is returned. Every checker shares
-                // the fallback's CustomPath, so personal words apply in every language.
+                // the fallback's custom words and file, so personal words apply in every language.
                 return _byFile.GetOrAdd(dic, new SpellChecker(
-                    WordList.CreateFromStreams(dicStream, affStream), Fallback.CustomPath));
+                    WordList.CreateFromStreams(dicStream, affStream), Fallback));
             }
             catch (IOException) { }
             catch (UnauthorizedAccessException) { }

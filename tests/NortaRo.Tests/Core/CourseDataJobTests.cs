@@ -116,4 +116,18 @@ public sealed class CourseDataJobTests : CoreTestFiles
         Assert.Empty(checker.Check("See https://exmaple.test or mail ana@exmaple.test about NortaRo"));
         Assert.Single(checker.Check("A speling mistake"));
     }
+
+    [Fact]
+    public void WordsAddedThroughEnglishAndAnotherLanguageAreBothKept()
+    {
+        var custom = PathOf("custom.txt");
+        File.WriteAllText(PathOf("nl.aff"), "SET UTF-8\n");
+        File.WriteAllText(PathOf("nl.dic"), "1\nhuis\n");
+        var english = new SpellChecker(custom);
+        var dutch = new SpellDictionaries(english, Folder).For("nl")!;
+        english.Add("NortaRo");
+        dutch.Add("Moodle");
+        Assert.Equal(["Moodle", "NortaRo"], File.ReadAllLines(custom));
+        Assert.True(dutch.IsCorrect("NortaRo"));
+    }
 }
