@@ -108,8 +108,9 @@ public sealed class ValidationCache
 					}
 					else
 					{
-						// Fresh ids keep the pruned copy apart from its source slide.
-						copy = ModelCloner.CloneSlide(s, newIds: true);
+						// The copy keeps its source's ids, as in the full build, so issues and cache
+						// entries name objects the caller's project holds.
+						copy = ModelCloner.CloneSlide(s, newIds: false);
 						HiddenObjects.PruneSlide(copy);
 						rebuilt[s] = copy;
 					}

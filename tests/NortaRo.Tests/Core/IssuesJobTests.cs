@@ -31,4 +31,19 @@ public sealed class IssuesJobTests : CoreTestFiles
         doc.Undo.Undo();
         Assert.Contains(ProjectValidator.Validate(doc.Project), i => i.ElementId == jump.Id);
     }
+
+    [Fact]
+    public void IssueOnASlideWithHiddenObjectsKeepsItsIdAfterAnEdit()
+    {
+        using var doc = ProjectDocument.CreateNew();
+        var first = doc.Project.Scenes[0].Slides[0];
+        AddText(doc, "Hidden").EditorHidden = true;
+        var jump = Trigger.Create(new JumpToSlideAction { SlideId = "gone" }, new TimelineEndsEvent());
+        doc.Execute(ModelCommands.AddTrigger(first.BaseLayer, jump));
+        var cache = new ValidationCache();
+        Assert.Contains(ProjectValidator.Validate(doc.Project, cache), i => i.ElementId == jump.Id);
+
+        cache.Touched(new HashSet<string> { first.Id });
+        Assert.Contains(ProjectValidator.Validate(doc.Project, cache), i => i.ElementId == jump.Id);
+    }
 }
