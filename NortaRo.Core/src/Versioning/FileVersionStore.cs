@@ -139,7 +139,9 @@ public sealed class FileVersionStore : IVersionStore
     {
         ArgumentNullException.ThrowIfNull(snapshot);
         ArgumentNullException.ThrowIfNull(assets);
-        return Task.Run(() => Create(snapshot, assets, note, automatic, ct), ct);
+        // The lock is held from the first blob to the finished archive, so a Delete or retention
+        // pass cannot collect the new version's blobs before the archive that lists them exists.
+        return Task.Run(() => { lock (_gate) return Create(snapshot, assets, note, automatic, ct); }, ct);
     }
 
     private VersionInfo Create(
@@ -218,8 +220,8 @@ public sealed class FileVersionStore : IVersionStore
         lock (_gate)
         {
             var cache = EnsureCache();
-            // A concurrent List() may already have loaded this version from disk once the file was
-            // moved into place, so it is added only once.
+            // A cache not loaded yet reads this version from disk now that the file is in place, so
+            // it is added only once.
             if (!cache.Any(v => v.Id == id))
             {
                 cache.Add(info);
@@ -486,8 +488,8 @@ public sealed class FileVersionStore : IVersionStore
         {
             var name = Path.GetFileName(blob);
             // Blob copies are staged in this folder as "copy.tmp-…" until they are moved into
-            // place. The sweep holds this lock and a running copy does not, so half-written copies
-            // must be skipped.
+            // place. A copy made by another store or program on this folder does not hold this
+            // lock, so half-written copies must be skipped.
             if (name.Contains(".tmp-", StringComparison.Ordinal)) continue;
             if (referenced.Contains(name)) continue;
             // A blob that is in use cannot be deleted now. It stays until a later collection
