@@ -45,9 +45,7 @@ public static class TemplateService
         SlideMaster cloneMaster(SlideMaster m)
         {
             var c = ModelCloner.Clone(m, true);
-            // Layouts are paired by position. This relies on the clone keeping the source's layout
-            // order. Surplus layouts on either side are not mapped.
-            for (int i = 0; i < m.Layouts.Count && i < c.Layouts.Count; i++) layoutMap[m.Layouts[i].Id] = c.Layouts[i].Id;
+            PairLayouts(m, c, layoutMap);
             c.ThemeId = cloneTheme(m.ThemeId).Id;
             return c;
         }
@@ -64,6 +62,14 @@ public static class TemplateService
         if (remapMasterAssets) { assetMasters.Add(masterC); if (feedbackC != null) assetMasters.Add(feedbackC); }
         RemapAssets(d, assetMasters, [], target, store);
         return d;
+    }
+
+    /// <summary>Maps each layout id of <paramref name="source"/> to its copy's. Layouts are paired by position,
+    /// which relies on the clone keeping the source's layout order; surplus layouts on either side are not
+    /// mapped.</summary>
+    private static void PairLayouts(SlideMaster source, SlideMaster copy, Dictionary<string, string> map)
+    {
+        for (int i = 0; i < source.Layouts.Count && i < copy.Layouts.Count; i++) map[source.Layouts[i].Id] = copy.Layouts[i].Id;
     }
 
     /// <summary>Copies one sample, pointing it at the right *imported* layout.</summary>
@@ -423,10 +429,10 @@ public static class TemplateService
         var layoutMap = new Dictionary<string, string>();
         foreach (var m in masters)
         {
-            // The copy gets fresh ids, so the saved package shares no ids with the project. Layouts
-            // are paired by position, so samples can be pointed at the copies.
+            // The copy gets fresh ids, so the saved package shares no ids with the project. Its
+            // layouts are paired with the project's, so samples can be pointed at the copies.
             var c = ModelCloner.Clone(m, newIds: true);
-            for (int i = 0; i < m.Layouts.Count && i < c.Layouts.Count; i++) layoutMap[m.Layouts[i].Id] = c.Layouts[i].Id;
+            PairLayouts(m, c, layoutMap);
             if (m.Kind == MasterKind.Content)
             {
                 foreach (var l in c.Layouts.ToList())

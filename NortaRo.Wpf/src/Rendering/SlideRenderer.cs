@@ -282,6 +282,11 @@ public static class SlideRenderer
 
     public static BitmapSource? LoadImage(string path) => LoadImage(path, MaxDecodeWidth);
 
+    /// <summary>What decoding a missing, corrupt or unreadable picture file throws.</summary>
+    private static bool IsUnreadablePicture(Exception ex) =>
+        ex is IOException or NotSupportedException or FormatException or ArgumentException
+            or UnauthorizedAccessException or InvalidOperationException or System.Runtime.InteropServices.COMException;
+
     private static int PixelWidthOf(string path)
     {
         try
@@ -341,9 +346,7 @@ public static class SlideRenderer
             s_images.Add(key, stamp, bitmap);
             return bitmap;
         }
-        catch (Exception ex) when (ex is IOException or NotSupportedException or FormatException
-                                          or ArgumentException or UnauthorizedAccessException or InvalidOperationException
-                                          or System.Runtime.InteropServices.COMException)
+        catch (Exception ex) when (IsUnreadablePicture(ex))
         {
             return null; // a missing or unreadable picture shows its placeholder rather than breaking the slide
         }
@@ -603,9 +606,7 @@ public static class SlideRenderer
                 brush.Freeze();
                 return brush;
             }
-            catch (Exception ex) when (ex is IOException or NotSupportedException or FormatException
-                                              or ArgumentException or UnauthorizedAccessException or InvalidOperationException
-                                              or System.Runtime.InteropServices.COMException)
+            catch (Exception ex) when (IsUnreadablePicture(ex))
             {
                 // an unreadable picture falls through to the colour behind it
             }
