@@ -144,6 +144,7 @@ public sealed class FileVersionStore : IVersionStore
         return Task.Run(() => { lock (_gate) return Create(snapshot, assets, note, automatic, ct); }, ct);
     }
 
+    /// <summary>Runs under <c>_gate</c>, which <see cref="CreateAsync"/> holds, as does <see cref="StoreBlob"/>.</summary>
     private VersionInfo Create(
         VersionSnapshot snapshot, IAssetStore assets, string note, bool automatic, CancellationToken ct)
     {
@@ -217,16 +218,13 @@ public sealed class FileVersionStore : IVersionStore
             if (File.Exists(temp)) File.Delete(temp);
         }
 
-        lock (_gate)
+        var cache = EnsureCache();
+        // A cache not loaded yet reads this version from disk now that the file is in place, so
+        // it is added only once.
+        if (!cache.Any(v => v.Id == id))
         {
-            var cache = EnsureCache();
-            // A cache not loaded yet reads this version from disk now that the file is in place, so
-            // it is added only once.
-            if (!cache.Any(v => v.Id == id))
-            {
-                cache.Add(info);
-                cache.Sort((a, b) => string.CompareOrdinal(a.Id, b.Id));
-            }
+            cache.Add(info);
+            cache.Sort((a, b) => string.CompareOrdinal(a.Id, b.Id));
         }
         return info;
     }
@@ -246,17 +244,14 @@ public sealed class FileVersionStore : IVersionStore
         var safeName = FileAssetStore.SafeName(asset.FileName);
         string? known = null;
         long bytes = fingerprint?.Length ?? 0;
-        lock (_gate)
+        // A cache hit needs both the length and the last-write ticks to match. Any change to
+        // either forces a full re-read and a new hash.
+        if (fingerprint is { } current
+            && _hashCache.TryGetValue(safeName, out var cached)
+            && cached.Length == current.Length
+            && cached.TicksUtc == current.LastWriteUtc.Ticks)
         {
-            // A cache hit needs both the length and the last-write ticks to match. Any change to
-            // either forces a full re-read and a new hash.
-            if (fingerprint is { } fp
-                && _hashCache.TryGetValue(safeName, out var cached)
-                && cached.Length == fp.Length
-                && cached.TicksUtc == fp.LastWriteUtc.Ticks)
-            {
-                known = cached.Sha256;
-            }
+            known = cached.Sha256;
         }
         // An asset store that already knows this content's hash gives it back
         // without a second read.
@@ -298,7 +293,7 @@ public sealed class FileVersionStore : IVersionStore
                 // whose blob had vanished also ends up here, and the entry is refreshed.
                 if (known is null && fingerprint is { } fp)
                 {
-                    lock (_gate) _hashCache[safeName] = (fp.Length, fp.LastWriteUtc.Ticks, hash);
+                    _hashCache[safeName] = (fp.Length, fp.LastWriteUtc.Ticks, hash);
                 }
                 stored = total;
             }
